@@ -1,0 +1,12 @@
+namespace LansaLix
+{
+    public enum AbilityMoveAnimationType
+    {
+        /// <summary>
+        /// NONE means the move has no animation.
+        /// </summary>
+        NONE,
+        Teleport,
+        Tween,
+    }
+}

@@ -1,0 +1,10 @@
+namespace LansaLix.Ares.Networking
+{
+    public class BanAdminAction : IAdminAction
+    {
+        /// <summary>
+        /// Defaults to empty rather than null.
+        /// </summary>
+        public string PlayerId { get; set; } = "";
+    }
+}

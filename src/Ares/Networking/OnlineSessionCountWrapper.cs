@@ -1,0 +1,9 @@
+using System;
+
+namespace LansaLix.Ares.Networking {
+    [Serializable]
+    public class OnlineSessionCountWrapper {
+        public string playerId = "";
+        public int sessionCount;
+    }
+}

@@ -1,0 +1,256 @@
+namespace LansaLix.Ares
+{
+    using System;
+    using System.Collections.Generic;
+    using FlatBuffers;
+    public class QuestState : IVerifyHash, ICopyTo<QuestState>, QuestState.IReadonly
+    {
+        private string questDataGuid = string.Empty;
+        private List<QuestSubObjectiveProgress> subObjectiveProgress = new List<QuestSubObjectiveProgress>();
+        private List<QuestSubObjectiveBlockerProgress> subObjectiveCompletionBlockerProgress = new List<QuestSubObjectiveBlockerProgress>();
+
+        public QuestState()
+        {
+        }
+
+        public QuestState(string setQuestDataGuid)
+        {
+            questDataGuid = setQuestDataGuid;
+        }
+
+        public string GetQuestDataGuid()
+        {
+            return questDataGuid;
+        }
+
+        public IEnumerable<QuestSubObjectiveProgress> GetAllSubObjectiveProgress()
+        {
+            return subObjectiveProgress;
+        }
+
+        public bool GetHasAnyProgress()
+        {
+            foreach (var subObjective in subObjectiveProgress)
+            {
+                if (subObjective.GetAbsoluteProgress() > 0)
+                    return true;
+            }
+            return false;
+        }
+
+        public int FindAbsoluteProgressForSubObjective(string subObjectiveId)
+        {
+            foreach (var subObjective in subObjectiveProgress)
+            {
+                if (subObjective.GetId() == subObjectiveId)
+                {
+                    return subObjective.GetAbsoluteProgress();
+                }
+            }
+            return 0;
+        }
+
+        public int FindAbsoluteProgressForCompletionBlocker(string subObjectiveId, string completionBlockerId)
+        {
+            foreach (var subObjectiveBlocker in subObjectiveCompletionBlockerProgress)
+            {
+                if (subObjectiveBlocker.GetSubObjectiveId() == subObjectiveId
+                   && subObjectiveBlocker.GetId() == completionBlockerId)
+                {
+                    return subObjectiveBlocker.GetAbsoluteProgress();
+                }
+            }
+            return 0;
+        }
+
+        public bool DoesSubObjectiveHaveCompletionBlockerProgress(string subObjectiveId)
+        {
+            foreach (var subObjective in subObjectiveCompletionBlockerProgress)
+            {
+                if (subObjective.GetSubObjectiveId() == subObjectiveId)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void SetSubObjectiveProgress(string subObjectiveId, int newProgress)
+        {
+            foreach (var subObjective in subObjectiveProgress)
+            {
+                if (subObjective.GetId() == subObjectiveId)
+                {
+                    subObjective.SetProgress(newProgress);
+                    return;
+                }
+            }
+            // not found, add it.
+            if (newProgress != 0)
+            {
+                QuestSubObjectiveProgress questSubObjectiveProgress = new QuestSubObjectiveProgress(subObjectiveId);
+                questSubObjectiveProgress.SetProgress(newProgress);
+                subObjectiveProgress.Add(questSubObjectiveProgress);
+            }
+        }
+
+        public void ResetSubObjectiveProgress(string subObjectiveId)
+        {
+            subObjectiveProgress.RemoveAll(i => i.GetId() == subObjectiveId);
+        }
+
+        public void SetSubObjectiveBlockerProgress(string subObjectiveId, string completionBlockerId, int newProgress)
+        {
+            foreach (var subObjectiveBlocker in subObjectiveCompletionBlockerProgress)
+            {
+                if (subObjectiveBlocker.GetSubObjectiveId() == subObjectiveId && subObjectiveBlocker.GetId() == completionBlockerId)
+                {
+                    subObjectiveBlocker.SetProgress(newProgress);
+                    return;
+                }
+            }
+            // not found, add it.
+            if (newProgress != 0)
+            {
+                QuestSubObjectiveBlockerProgress questSubObjectiveBlockerProgress = new QuestSubObjectiveBlockerProgress(subObjectiveId, completionBlockerId);
+                questSubObjectiveBlockerProgress.SetProgress(newProgress);
+                subObjectiveCompletionBlockerProgress.Add(questSubObjectiveBlockerProgress);
+            }
+        }
+
+        public void ResetSubObjectiveBlockersProgress(string subObjectiveId)
+        {
+            subObjectiveCompletionBlockerProgress.RemoveAll(i => i.GetSubObjectiveId() == subObjectiveId);
+        }
+
+        public int GetVerifyHash(VerifyHash hash)
+        {
+            hash.Advance(questDataGuid);
+            hash.AdvanceList(subObjectiveProgress);
+            hash.AdvanceList(subObjectiveCompletionBlockerProgress);
+            return hash.hash;
+        }
+        //  -----------------------------------------
+        //  BEGIN QuestState  st FlatBuffer autogenerated serde
+        //  -----------------------------------------
+        public QuestState CopyTo(QuestState copyTo)
+        {
+            copyTo.questDataGuid = this.questDataGuid;
+            copyTo.subObjectiveProgress.Clear();
+            copyTo.subObjectiveCompletionBlockerProgress.Clear();
+            CoreUtilShared.CopyTo(this.subObjectiveProgress, copyTo.subObjectiveProgress);
+            CoreUtilShared.CopyTo(this.subObjectiveCompletionBlockerProgress, copyTo.subObjectiveCompletionBlockerProgress);
+            return copyTo;
+        }
+
+            public interface IReadonly
+            {
+                                IEnumerable<QuestSubObjectiveProgress> GetAllSubObjectiveProgress();
+                                int FindAbsoluteProgressForSubObjective(string subObjectiveId);
+                                int FindAbsoluteProgressForCompletionBlocker(string subObjectiveId, string completionBlockerId);
+            }
+
+        public struct FbQuestState : FlatBuffers.IFlatbufferObject
+        {
+            private FlatBuffers.Table __p;
+            public ByteBuffer ByteBuffer { get { return __p.bb; } }
+            public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_1_12_0(); }
+            public static FbQuestState GetRootAsFbQuestState(ByteBuffer _bb) { return GetRootAsFbQuestState(_bb, new FbQuestState()); }
+            public static FbQuestState GetRootAsFbQuestState(ByteBuffer _bb, FbQuestState obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
+            public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
+            public FbQuestState __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
+            public string QuestDataGuid { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
+#if ENABLE_SPAN_T
+                        public Span<byte> GetQuestDataGuidBytes() { return __p.__vector_as_span<byte>(4, 1); }
+#else
+            public ArraySegment<byte>? GetQuestDataGuidBytes() { return __p.__vector_as_arraysegment(4); }
+#endif
+                        public byte[] GetQuestDataGuidArray() { return __p.__vector_as_array<byte>(4); }
+                        public QuestSubObjectiveProgress.FbQuestSubObjectiveProgress? SubObjectiveProgress(int j)
+            { 
+
+                                int o = __p.__offset(6);
+                                return o != 0 ? (QuestSubObjectiveProgress.FbQuestSubObjectiveProgress?)(new QuestSubObjectiveProgress.FbQuestSubObjectiveProgress()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null;
+            }
+
+            public int SubObjectiveProgressLength { get {  int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
+                        public QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress? SubObjectiveCompletionBlockerProgress(int j)
+            { 
+
+                                int o = __p.__offset(8);
+                                return o != 0 ? (QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress?)(new QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null;
+            }
+
+            public int SubObjectiveCompletionBlockerProgressLength { get {  int o = __p.__offset(8); return o != 0 ? __p.__vector_len(o) : 0; } }
+
+            public static Offset<QuestState.FbQuestState> CreateFbQuestState(FlatBufferBuilder builder, IFlatBufferContext context,
+                            StringOffset questDataGuidOffset = default(StringOffset),
+                            VectorOffset subObjectiveProgressOffset = default(VectorOffset),
+                            VectorOffset subObjectiveCompletionBlockerProgressOffset = default(VectorOffset))
+            { 
+
+                                        builder.StartTable(3);
+                                        AddSubObjectiveCompletionBlockerProgress(builder, subObjectiveCompletionBlockerProgressOffset);
+                                        AddSubObjectiveProgress(builder, subObjectiveProgressOffset);
+                                        AddQuestDataGuid(builder, questDataGuidOffset);
+                                        return EndFbQuestState(builder);
+            }
+
+            public static void StartFbQuestState(FlatBufferBuilder builder) { builder.StartTable(3); }
+            public static void AddQuestDataGuid(FlatBufferBuilder builder, StringOffset questDataGuidOffset) { builder.AddOffset(0, questDataGuidOffset.Value, 0); }
+            public static void AddSubObjectiveProgress(FlatBufferBuilder builder, VectorOffset subObjectiveProgressOffset) { builder.AddOffset(1, subObjectiveProgressOffset.Value, 0); }
+            public static VectorOffset CreateSubObjectiveProgressVector(FlatBufferBuilder builder, IFlatBufferContext context, Offset<QuestSubObjectiveProgress.FbQuestSubObjectiveProgress>[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddOffset(data[i].Value); return builder.EndVector(); }
+            public static VectorOffset CreateSubObjectiveProgressVectorBlock(FlatBufferBuilder builder, IFlatBufferContext context, Offset<QuestSubObjectiveProgress.FbQuestSubObjectiveProgress>[] data) { builder.StartVector(4, data.Length, 4); builder.Add(data); return builder.EndVector(); }
+            public static void StartSubObjectiveProgressVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
+            public static void AddSubObjectiveCompletionBlockerProgress(FlatBufferBuilder builder, VectorOffset subObjectiveCompletionBlockerProgressOffset) { builder.AddOffset(2, subObjectiveCompletionBlockerProgressOffset.Value, 0); }
+            public static VectorOffset CreateSubObjectiveCompletionBlockerProgressVector(FlatBufferBuilder builder, IFlatBufferContext context, Offset<QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress>[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddOffset(data[i].Value); return builder.EndVector(); }
+            public static VectorOffset CreateSubObjectiveCompletionBlockerProgressVectorBlock(FlatBufferBuilder builder, IFlatBufferContext context, Offset<QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress>[] data) { builder.StartVector(4, data.Length, 4); builder.Add(data); return builder.EndVector(); }
+            public static void StartSubObjectiveCompletionBlockerProgressVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
+            public static Offset<QuestState.FbQuestState> EndFbQuestState(FlatBufferBuilder builder) {
+                int o = builder.EndTable();
+                return new Offset<QuestState.FbQuestState>(o);
+            }
+                        public QuestState UnPack() {
+                            var _o = new QuestState();
+                            return this.UnPackTo(_o);
+                        }
+
+                        public QuestState UnPackTo(QuestState _o) {
+                            _o.questDataGuid = this.QuestDataGuid;
+                            _o.subObjectiveProgress = new List<QuestSubObjectiveProgress>();
+                            for (var _j = 0; _j < this.SubObjectiveProgressLength; ++_j) {
+                                _o.subObjectiveProgress.Add(this.SubObjectiveProgress(_j).HasValue ? this.SubObjectiveProgress(_j).Value.UnPack() : null);
+                            }
+                            _o.subObjectiveCompletionBlockerProgress = new List<QuestSubObjectiveBlockerProgress>();
+                            for (var _j = 0; _j < this.SubObjectiveCompletionBlockerProgressLength; ++_j) {
+                                _o.subObjectiveCompletionBlockerProgress.Add(this.SubObjectiveCompletionBlockerProgress(_j).HasValue ? this.SubObjectiveCompletionBlockerProgress(_j).Value.UnPack() : null);
+                            }
+                            return _o;
+                        }
+
+            public static Offset<QuestState.FbQuestState> Pack(FlatBufferBuilder builder, QuestState _o, IFlatBufferContext context) {
+                            if (_o == null) return default(Offset<QuestState.FbQuestState>);
+                            var _questDataGuid = _o.questDataGuid == null ? default(StringOffset) : builder.CreateString(_o.questDataGuid);
+                            var _subObjectiveProgress = default(VectorOffset);
+                            if (_o.subObjectiveProgress != null) {
+                                var __subObjectiveProgress = new Offset<QuestSubObjectiveProgress.FbQuestSubObjectiveProgress>[_o.subObjectiveProgress.Count];
+                                for (var _j = 0; _j < __subObjectiveProgress.Length; ++_j) { __subObjectiveProgress[_j] = QuestSubObjectiveProgress.FbQuestSubObjectiveProgress.Pack(builder, _o.subObjectiveProgress[_j], context); }
+                                _subObjectiveProgress = CreateSubObjectiveProgressVector(builder, context, __subObjectiveProgress);
+                            }
+                            var _subObjectiveCompletionBlockerProgress = default(VectorOffset);
+                            if (_o.subObjectiveCompletionBlockerProgress != null) {
+                                var __subObjectiveCompletionBlockerProgress = new Offset<QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress>[_o.subObjectiveCompletionBlockerProgress.Count];
+                                for (var _j = 0; _j < __subObjectiveCompletionBlockerProgress.Length; ++_j) { __subObjectiveCompletionBlockerProgress[_j] = QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress.Pack(builder, _o.subObjectiveCompletionBlockerProgress[_j], context); }
+                                _subObjectiveCompletionBlockerProgress = CreateSubObjectiveCompletionBlockerProgressVector(builder, context, __subObjectiveCompletionBlockerProgress);
+                            }
+                            return CreateFbQuestState(builder, context,
+                                _questDataGuid,
+                                _subObjectiveProgress,
+                                _subObjectiveCompletionBlockerProgress);
+                        }
+        }
+        //  -----------------------------------------
+        //  END QuestState  ed FlatBuffer autogenerated serde
+        //  -----------------------------------------
+    }
+}

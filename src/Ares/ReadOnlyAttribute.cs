@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace LansaLix.Ares {
+    /// <summary>
+    /// Marker attribute with no fields.
+    /// </summary>
+    public class ReadOnlyAttribute : PropertyAttribute {
+    }
+}

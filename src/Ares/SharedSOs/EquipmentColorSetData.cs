@@ -1,0 +1,53 @@
+namespace LansaLix.Ares.SharedSOs
+{
+    using System;
+    using UnityEngine;
+
+    [Serializable]
+    public sealed class EquipmentColorSetData : BaseData
+    {
+        [SerializeField] private ColorData primaryColor;
+        [SerializeField] private ColorData secondaryColor;
+        [SerializeField] private ColorData tertiaryColor;
+        [SerializeField] private ColorData quaternaryColor;
+        
+        public ColorData PrimaryColor => primaryColor;
+        public ColorData SecondaryColor => secondaryColor;
+        public ColorData TertiaryColor => tertiaryColor;
+        public ColorData QuaternaryColor => quaternaryColor;
+        
+        /// <summary>
+        /// Each setter overwrites all four channels of the stored field in place. Nothing is
+        /// clamped, so values outside 0 to 1 are kept exactly as given. Other holders of this asset
+        /// see the change.
+        /// </summary>
+        public void SetPrimaryColor(float setR, float setG, float setB, float setA)
+        {
+            primaryColor.r = setR;
+            primaryColor.g = setG;
+            primaryColor.b = setB;
+            primaryColor.a = setA;
+        }
+        public void SetSecondaryColor(float setR, float setG, float setB, float setA)
+        {
+            secondaryColor.r = setR;
+            secondaryColor.g = setG;
+            secondaryColor.b = setB;
+            secondaryColor.a = setA;
+        }
+        public void SetTertiaryColor(float setR, float setG, float setB, float setA)
+        {
+            tertiaryColor.r = setR;
+            tertiaryColor.g = setG;
+            tertiaryColor.b = setB;
+            tertiaryColor.a = setA;
+        }
+        public void SetQuaternaryColor(float setR, float setG, float setB, float setA)
+        {
+            quaternaryColor.r = setR;
+            quaternaryColor.g = setG;
+            quaternaryColor.b = setB;
+            quaternaryColor.a = setA;
+        }
+    }
+}

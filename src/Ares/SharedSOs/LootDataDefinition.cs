@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using LansaLix.SharedDataLoader;
+using LansaLix.SharedDataLoader.UnityEngine;
+
+namespace LansaLix.Ares.SharedSOs
+{
+    [Serializable()]
+    public sealed class LootDataDefinition
+    {
+        /// <summary>
+        /// Serialized only; this type exposes no accessor.
+        /// </summary>
+        [ SerializeField ] private List< LootData > lootItems = new List< LootData >();
+    }
+}

@@ -1,0 +1,4 @@
+using FixedPointy;
+
+namespace LansaLix.Ares.SharedSOs {
+}

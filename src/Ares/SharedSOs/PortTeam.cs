@@ -1,0 +1,10 @@
+using System;
+
+namespace LansaLix.Ares.SharedSOs
+{
+    /// <summary>
+    /// Empty marker type that types a port carrying a team.
+    /// </summary>
+    [Serializable]
+    public sealed class PortTeam { }
+}

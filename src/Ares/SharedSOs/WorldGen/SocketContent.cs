@@ -1,0 +1,23 @@
+using LansaLix.SharedDataLoader.Table;
+using throwayResourcesMergeFix = LansaLix.SharedDataLoader;
+
+namespace LansaLix.Ares.SharedSOs.WorldGen
+{
+	/// <summary>
+	/// Content that fills a socket, possibly holding its own nested sockets.
+	/// </summary>
+	[throwayResourcesMergeFix.LocalizeGenerateDataKeys]
+	public class SocketContent : throwayResourcesMergeFix.BaseData
+	{
+		public Plug plug;
+		public WorldEntity[] entities;
+		public Socket[] sockets;
+		public CombatSocket[] combatSockets;
+		/// <summary>
+		/// A single descriptor, unlike the arrays on Socket.
+		/// </summary>
+		public string minSizeConnectionDescriptor;
+		public PlayerRecordCondition[] requiredPlayerRecordConditions;
+		public string prefabPath;
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace LansaLix.Ares {
+	/// <summary>
+	/// Marker attribute with no fields.
+	/// </summary>
+	public sealed class SimplifiedPlayerRecordConditionAttribute : PropertyAttribute
+	{
+	}
+}

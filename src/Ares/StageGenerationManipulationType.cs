@@ -1,0 +1,8 @@
+namespace LansaLix.Ares
+{
+	public enum StageGenerationManipulationType
+	{
+		ChangeSpawnChunkSet,
+		ChunkEndChunkSet
+	}
+}

@@ -1,0 +1,21 @@
+namespace LansaLix.Ares
+{
+    /// <summary>
+    /// Records a wave emote triggered by one unit; the only payload is that unit's handle.
+    /// </summary>
+    public sealed class WorldStateChangeUnitTriggeredWaveEmote : WorldStateChange
+    {
+        public EntityHandle UnitHandle { get; private set; } = EntityHandle.InvalidEntity;
+
+        public WorldStateChangeUnitTriggeredWaveEmote(EntityHandle unitHandle)
+        {
+            Log.Assert(LogGroups.Gameplay, unitHandle.IsValid, "Expected unitHandle to be valid");
+            UnitHandle = unitHandle;
+        }
+
+        public override string ToString()
+        {
+            return $"{nameof(WorldStateChangeUnitTriggeredWaveEmote)}-UnitHandle:{UnitHandle}";
+        }
+    }
+}

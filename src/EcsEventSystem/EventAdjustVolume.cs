@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// Pooled event with no payload; receiving it is the whole signal.
+    /// </summary>
+    public sealed class EventAdjustVolume : Event<EventAdjustVolume>
+    {
+        public static EventAdjustVolume Create()
+        {
+            var ev = GetFromPool<EventAdjustVolume>();
+            return ev;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// This event has no payload.
+    /// </summary>
+    public sealed class EventAdvanceNpcDialogue : Event<EventAdvanceNpcDialogue>
+    {
+        public static EventAdvanceNpcDialogue Create()
+        {
+            return Event.GetFromPool<EventAdvanceNpcDialogue>();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// Signal-only request to close the feedback screen.
+    /// </summary>
+    public sealed class EventCloseFeedbackScreen : Event<EventCloseFeedbackScreen>
+    {
+        public static EventCloseFeedbackScreen Create()
+        {
+            return GetFromPool<EventCloseFeedbackScreen>();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to close the settings screen; no payload.
+	/// </summary>
+	public sealed class EventCloseSettingsScreen : Event<EventCloseSettingsScreen>
+	{
+		public static EventCloseSettingsScreen Create()
+		{
+			EventCloseSettingsScreen newEvent = Event.GetFromPool<EventCloseSettingsScreen>();
+			return newEvent;
+		}
+	}
+}

@@ -1,0 +1,19 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// Pooled event with no payload that asks for the movement radius to be shown early.
+    /// </summary>
+    public sealed class EventDisplayMovementRadiusEarly : Event<EventDisplayMovementRadiusEarly>
+    {
+        public static EventDisplayMovementRadiusEarly Create()
+        {
+            var result = GetFromPool<EventDisplayMovementRadiusEarly>();
+            return result;
+        }
+
+        public override Event CreateCopy()
+        {
+            return Create();
+        }
+    }
+}

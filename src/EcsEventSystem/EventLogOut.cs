@@ -1,0 +1,16 @@
+using LansaLix;
+
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// This is a signal only and carries no data.
+    /// </summary>
+    public class EventLogOut : Event<EventLogOut>
+    {
+        public static EventLogOut Create()
+        {
+            EventLogOut eventInfo = Event.GetFromPool<EventLogOut>();
+            return eventInfo;
+        }
+    }
+}

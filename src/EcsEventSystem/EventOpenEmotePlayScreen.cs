@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the emote play screen; no payload.
+	/// </summary>
+	public sealed class EventOpenEmotePlayScreen : Event<EventOpenEmotePlayScreen>
+	{
+		public static EventOpenEmotePlayScreen Create()
+		{
+			EventOpenEmotePlayScreen newEvent = Event.GetFromPool<EventOpenEmotePlayScreen>();
+			return newEvent;
+		}
+	}
+}

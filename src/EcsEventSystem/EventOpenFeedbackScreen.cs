@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the feedback screen; no payload.
+	/// </summary>
+	public sealed class EventOpenFeedbackScreen : Event<EventOpenFeedbackScreen>
+	{
+		public static EventOpenFeedbackScreen Create()
+		{
+			EventOpenFeedbackScreen newEvent = Event.GetFromPool<EventOpenFeedbackScreen>();
+			return newEvent;
+		}
+	}
+}

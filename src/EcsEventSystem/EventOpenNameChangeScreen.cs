@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the name change screen; no payload.
+	/// </summary>
+	public sealed class EventOpenNameChangeScreen : Event<EventOpenNameChangeScreen>
+	{
+		public static EventOpenNameChangeScreen Create()
+		{
+			EventOpenNameChangeScreen newEvent = Event.GetFromPool<EventOpenNameChangeScreen>();
+			return newEvent;
+		}
+	}
+}

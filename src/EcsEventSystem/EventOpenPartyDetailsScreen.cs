@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the party details screen, with no data attached.
+	/// </summary>
+	public sealed class EventOpenPartyDetailsScreen : Event<EventOpenPartyDetailsScreen>
+	{
+		public static EventOpenPartyDetailsScreen Create()
+		{
+			EventOpenPartyDetailsScreen newEvent = Event.GetFromPool<EventOpenPartyDetailsScreen>();
+			return newEvent;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the party invite screen, with no data attached.
+	/// </summary>
+	public sealed class EventOpenPartyInviteScreen : Event<EventOpenPartyInviteScreen>
+	{
+		public static EventOpenPartyInviteScreen Create()
+		{
+			EventOpenPartyInviteScreen newEvent = Event.GetFromPool<EventOpenPartyInviteScreen>();
+			return newEvent;
+		}
+	}
+}

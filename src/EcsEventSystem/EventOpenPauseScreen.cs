@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the pause screen; no payload.
+	/// </summary>
+	public sealed class EventOpenPauseScreen : Event<EventOpenPauseScreen>
+	{
+		public static EventOpenPauseScreen Create()
+		{
+			EventOpenPauseScreen newEvent = Event.GetFromPool<EventOpenPauseScreen>();
+			return newEvent;
+		}
+	}
+}

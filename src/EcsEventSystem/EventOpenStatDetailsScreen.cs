@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+	/// <summary>
+	/// Pooled request to open the stat details screen, with no data attached.
+	/// </summary>
+	public sealed class EventOpenStatDetailsScreen : Event<EventOpenStatDetailsScreen>
+	{
+		public static EventOpenStatDetailsScreen Create()
+		{
+			EventOpenStatDetailsScreen newEvent = Event.GetFromPool<EventOpenStatDetailsScreen>();
+			return newEvent;
+		}
+	}
+}

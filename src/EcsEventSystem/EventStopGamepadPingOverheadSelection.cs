@@ -1,0 +1,20 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// Parameterless pooled signal that ends gamepad ping selection over heads.
+    /// </summary>
+    public sealed class EventStopGamepadPingOverheadSelection : Event<EventStopGamepadPingOverheadSelection>
+    {
+        public static EventStopGamepadPingOverheadSelection Create()
+        {
+            var eventObject = GetFromPool<EventStopGamepadPingOverheadSelection>();
+            return eventObject;
+        }
+
+        public override string ToString()
+        {
+            // Fixed name, because the event carries no data to show.
+            return "EventStopGamepadPingOverheadSelection";
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace LansaLix.EcsEventSystem
+{
+    /// <summary>
+    /// Parameterless pooled signal that targeting was cleared.
+    /// </summary>
+    public sealed class EventTargetingCleared : Event<EventTargetingCleared>
+    {
+        public static EventTargetingCleared Create()
+        {
+            var eventObject = GetFromPool<EventTargetingCleared>();
+            return eventObject;
+        }
+    }
+}

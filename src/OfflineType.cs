@@ -1,0 +1,12 @@
+using System;
+
+namespace LansaLix
+{
+    [Serializable]
+    public enum OfflineType : byte
+    {
+        None,
+        OfflineMode,
+        OfflineSoloRun
+    }
+}

@@ -1,0 +1,11 @@
+namespace LansaLix
+{
+    /// <summary>
+    /// Default is 0, so an unset value is Default, not Destructible.
+    /// </summary>
+    public enum UniqueInteractionType
+    {
+        Default,
+        Destructible,
+    }
+}
