@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using LansaLix;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.YamlDotNet.Core;
 using LansaLix.SharedDataLoader.YamlDotNet.Core.Events;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization;

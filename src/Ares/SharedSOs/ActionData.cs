@@ -50,7 +50,7 @@ using LansaLix.SharedDataLoader.Json;
 using LansaLix.SharedDataLoader.Unity.Localization;
 using LansaLix.SharedDataLoader.UnityEditor;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.System.Text.Json;
 using TMPro;
 using Unity.IO.LowLevel;

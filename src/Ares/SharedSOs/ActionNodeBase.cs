@@ -3,7 +3,7 @@ using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using System.Collections.Generic;
 using UnityEngine;
 

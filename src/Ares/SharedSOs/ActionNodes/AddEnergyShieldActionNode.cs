@@ -4,7 +4,7 @@ using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

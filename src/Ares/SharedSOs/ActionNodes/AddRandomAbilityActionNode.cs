@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

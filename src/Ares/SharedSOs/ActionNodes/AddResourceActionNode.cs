@@ -1,6 +1,6 @@
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using static XNode.Node;
 
 using AmountT = System.Int32;
 namespace LansaLix.Ares.SharedSOs.ActionNodes

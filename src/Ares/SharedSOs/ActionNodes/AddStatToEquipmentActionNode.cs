@@ -1,7 +1,7 @@
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

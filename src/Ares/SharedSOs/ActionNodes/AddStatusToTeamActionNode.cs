@@ -1,4 +1,3 @@
-using LansaLix.SharedDataLoader.XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 using XNode;
 

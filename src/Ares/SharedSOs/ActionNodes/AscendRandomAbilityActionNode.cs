@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -2,7 +2,7 @@ using System;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,7 +1,7 @@
 using System;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,5 @@
 using LansaLix;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

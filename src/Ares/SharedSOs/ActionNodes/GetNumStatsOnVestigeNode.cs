@@ -2,8 +2,8 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

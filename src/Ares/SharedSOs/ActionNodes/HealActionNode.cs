@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

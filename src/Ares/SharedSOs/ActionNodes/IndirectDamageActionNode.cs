@@ -4,8 +4,8 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.ActionGraph;
 using LansaLix.SharedData.Common.ServerSim.Actions;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using static LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -2,7 +2,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

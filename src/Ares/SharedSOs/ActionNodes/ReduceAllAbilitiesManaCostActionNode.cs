@@ -1,7 +1,7 @@
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using UnityEngine.Assertions;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -3,7 +3,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,6 +1,6 @@
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

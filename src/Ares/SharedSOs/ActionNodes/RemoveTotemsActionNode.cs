@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

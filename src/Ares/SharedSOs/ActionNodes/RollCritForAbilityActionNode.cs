@@ -1,6 +1,6 @@
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

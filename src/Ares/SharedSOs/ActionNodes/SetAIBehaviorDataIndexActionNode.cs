@@ -1,5 +1,5 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

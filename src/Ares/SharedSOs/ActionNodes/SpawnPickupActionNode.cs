@@ -1,7 +1,7 @@
 using LansaLix.Ares.Navigation.WorldStateNavigation;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.Utilities;
 using System;
 using UnityEngine;

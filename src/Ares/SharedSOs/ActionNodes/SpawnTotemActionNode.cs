@@ -3,8 +3,8 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

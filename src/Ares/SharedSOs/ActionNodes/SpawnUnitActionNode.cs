@@ -3,7 +3,7 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.SharedSOs.WorldGen.Events;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.Utilities;
 using System;
 using System.Linq;

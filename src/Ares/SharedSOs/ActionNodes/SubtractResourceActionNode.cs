@@ -1,5 +1,5 @@
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;

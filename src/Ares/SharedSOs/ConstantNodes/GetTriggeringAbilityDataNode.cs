@@ -1,7 +1,7 @@
 using LansaLix.SharedDataLoader.UnityEngine;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ConstantNodes
 {

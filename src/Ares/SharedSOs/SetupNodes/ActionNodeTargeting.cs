@@ -1,7 +1,7 @@
 #define LANSALIX_LOGGING_ENABLED
 
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using FixedPointy;
 
 namespace LansaLix.Ares.SharedSOs.SetupNodes

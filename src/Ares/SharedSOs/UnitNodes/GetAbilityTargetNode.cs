@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FixedPointy;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.UnitNodes
 {

@@ -1,6 +1,6 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.UnitNodes
 {

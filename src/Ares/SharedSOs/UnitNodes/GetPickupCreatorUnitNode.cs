@@ -1,5 +1,5 @@
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.Ares.WorldData;
 using LansaLix.Ares.SharedSOs.SetupNodes;
 
