@@ -1,4 +1,4 @@
-using LansaLix.FixedPointy;
+using FixedPointy;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

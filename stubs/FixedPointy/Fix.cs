@@ -32,6 +32,12 @@ namespace FixedPointy
             _raw = raw;
         }
 
+        /// <summary>Makes a value from a float, rounded to the nearest 1/65536.</summary>
+        public Fix(float value)
+        {
+            _raw = ((Fix)value)._raw;
+        }
+
         public int Raw { get { return _raw; } }
 
         public static Fix From(int value)
