@@ -1,16 +1,15 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using InputSystem.State;
+using static LansaLix.InputSystem.State;
 using Localization = UnityEngine.Localization;
 using FMODUnity;
-using LocalizationSystem.State;
+using static LansaLix.LocalizationSystem.State;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
-using LansaLix.Ui;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

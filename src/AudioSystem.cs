@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using AOT;
 using Cinemachine;
 using FMOD;
 using FMOD.Studio;
 using FMODUnity;
 using FixedPointy;
 using Newtonsoft.Json.Linq;
-using LansaLix.AddressableAssets;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs.WorldGen;

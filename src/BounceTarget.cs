@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace LansaLix
 {
-	using LansaLix.FxUtils;
 
 	/// <summary>
 	/// Draws a line from the unit toward a bounce target, with a filigree ornament placed near the

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cinemachine;
-using FixedPoint;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;

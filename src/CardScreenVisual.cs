@@ -4,11 +4,8 @@ using LansaLix.Ares.SharedSOs;
 using UnityEngine;
 using UnityEngine.UI;
 using LansaLix.EcsEventSystem;
-using LocalizationSystem.State;
 using LansaLix.SharedDataLoader;
 using System.Collections.Generic;
-using LansaLix.Ares.WorldEngine;
-using LansaLix.Ares.WorldState;
 
 namespace LansaLix
 {

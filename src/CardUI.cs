@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TMPro;
-using Tools.Scripts.Input;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LansaLix.Ares;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

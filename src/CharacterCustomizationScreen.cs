@@ -6,11 +6,10 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.Loading;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
-using VisualEffectsSystem.State;
+using static LansaLix.VisualEffectsSystem.State;
 
 namespace LansaLix {
   [ScreenName(ScreenName.CharacterCustomization)]

@@ -3,7 +3,6 @@ using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.FirstPartyProvider.Steam;
 using LansaLix.SharedDataLoader;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldState;
+using static LansaLix.Ares.WorldState;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ares.Bindings;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.EcsEventSystem;
-using LansaLix.Directing;
 using LansaLix.ReplaySystem;
 using UnityEngine;
 using UnityEngine.UIElements;

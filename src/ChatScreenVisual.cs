@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PreferencesSystem.State;
+using static LansaLix.PreferencesSystem.State;
 using LansaLix.Ares.Networking;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
-using LansaLix.UGC;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
-using PreferencesSystem.State;
+using static LansaLix.PreferencesSystem.State;
 using TMPro;
 
 #nullable enable

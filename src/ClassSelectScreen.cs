@@ -5,10 +5,7 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using UnityEngine;
 using System;
-using LansaLix.DataLoading;
 using LansaLix.EcsEventSystem;
-using LansaLix.Ares.WorldSystems.Entity.UnitCombat;
-using LansaLix.DataLoading.Localization.Ares;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 

@@ -1,12 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using LansaLix.Ares;
-using LansaLix.Ares.Chunking;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Persistence;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.UnityCodeGen;
 using UnityEngine;
 
 namespace LansaLix

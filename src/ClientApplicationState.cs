@@ -1,10 +1,7 @@
 using LansaLix.Ares;
-using LansaLix.Ares.Chunking;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Persistence;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.UnityCodeGen;
 
 namespace LansaLix
 {

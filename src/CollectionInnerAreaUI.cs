@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ability;
-using Ability.EventsV2;
-using Ability.State.Base;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Common.Cooldown;
 using LansaLix.EcsEventSystem;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,7 +1,6 @@
 using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.BitTee;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using FixedPointy;
-using EnumExtensions;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;

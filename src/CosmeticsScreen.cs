@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using EnumExtensions;
 using FMODUnity;
 using LansaLix.Ares;
-using LansaLix.Ares.Common;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.State;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
-using LansaLix.State;
 using UnityEngine;
 
 namespace LansaLix

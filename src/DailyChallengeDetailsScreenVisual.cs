@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Loc;
 using LansaLix.SharedDataLoader;
 using TMPro;
 using UnityEngine;

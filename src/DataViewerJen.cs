@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using FixedPointy;
 using FMODUnity;
 using LansaLix.Ares;
-using LansaLix.Ares.NetSerializerNativeBindings;
-using LansaLix.Networking;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
     /// <summary>

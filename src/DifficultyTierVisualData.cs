@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
 [CreateAssetMenu( fileName = "DifficultyTierVisualData", menuName = "Artemis/AllGameData/DifficultyTierVisualData" )]

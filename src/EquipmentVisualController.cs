@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Ares; using LansaLix.Ares.SharedSOs;
-using LansaLix.VisualEffectsSystem.State;
+using static LansaLix.VisualEffectsSystem.State;
 using UnityEngine;
 using UnityEngine.Rendering;
 

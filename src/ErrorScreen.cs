@@ -1,6 +1,4 @@
 using System;
-using Apollo.SharedSOs;
-using ExtInspector;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 namespace LansaLix;

@@ -1,4 +1,3 @@
-using ExtInspector;
 using UnityEngine;
 namespace LansaLix;
 /// <summary>

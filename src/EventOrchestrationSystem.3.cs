@@ -1,9 +1,8 @@
 using System;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.DynamicAnimations;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.DynamicAnimations;

@@ -8,8 +8,6 @@ using LansaLix.Ares.SharedSOs;
 using Log = LansaLix.Logging.Log;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.Localization;
-using LansaLix.DebugConsole;
 
 namespace LansaLix
 {
@@ -113,7 +111,7 @@ namespace LansaLix
             {
                 if (!ReplayHelper.Replay.IsPlayingClientSimulation()) // ignore predictions for client simulation playback
                 {
-                    PredictionFlow flowType = predictionRo.GetPredictionFlowType(supportsPredictionChange);
+                    PredictionFlowType flowType = predictionRo.GetPredictionFlowType(supportsPredictionChange);
                     return supportsPredictionChange.CreatePredictionWrapper(flowType);
                 }
             }
@@ -494,33 +492,6 @@ namespace LansaLix
 
         public partial class State : State.IReadonly, State.IScheduleRequest
         {
-            public interface IReadonly
-            {
-                ClientEntityState.IReadOnly ClientEntityStateRo { get; }
-                ClientUnitState.IReadOnly ClientUnitStateRo { get; }
-                ClientTotemState.IReadOnly ClientTotemStateRo { get; }
-                IReadOnlyList<WorldStateChange> GetLatestWorldStateChanges();
-
-                IReadOnlyCollection<string> DebugAnimationEventStreamRo { get; }
-            }
-
-            public interface IScheduleRequest
-            {
-                void RequestAbilityFxScheduledWaitDuration(EntityHandle unitHandle, bool isLocked, float waitDuractionSecs);
-
-                void RequestWorldChangeWaitForSystem(SystemId systemRequestingWait, bool shouldWait = true);
-                bool IsWaitForWorldChangeRequestedBySystem(SystemId systemRequestingWait, bool exclusively = false);
-                bool IsWaitingForWorldChange();
-
-                void RequestStageChangeWaitForSystem(SystemId systemRequestingWait, bool shouldWait = true);
-                bool IsWaitForStageChangeRequestedBySystem(SystemId systemRequestingWait, bool exclusively = false);
-                bool IsWaitForStageChangeScheduled();
-
-                void RequestEndRunWaitForSystem(SystemId systemRequestingWait, bool shouldWait = true);
-                bool IsWaitForEndRunRequestedBySystem(SystemId systemRequestingWait, bool exclusively = false);
-                bool IsWaitForEndRunRequested();
-            }
-
             public IReadOnlyList<WorldStateChange> LatestWorldStateChanges;
             
             /// <summary>
@@ -529,32 +500,6 @@ namespace LansaLix
             /// </summary>
             private static int debugMessageCounter;
             private static float debugTimeSinceLastMessage;
-
-            // Client side states
-            public ClientEntityState ClientEntityState;
-            public ClientUnitState ClientUnitState;
-            public ClientTotemState ClientTotemState;
-            
-            // Server simulation state
-            public Queue<IScheduledWorldStateChange> ScheduledWorldStateChangesQueue;
-            public List<IConditionAwaitingWorldStateChange> ConditionAwaitedWorldStateChanges;
-            /// <summary>
-            /// Both this set and the two below record which systems are asking for a hold, keyed by
-            /// SystemId. Adding the same system twice has no effect, and one removal releases it.
-            /// </summary>
-            public HashSet<SystemId> WorldChangeWaitRequests; // requires any running animations to COMPLETE and does not allow any new ones to start
-            public HashSet<SystemId> StageChangeWaitRequests; // requires any running animations to COMPLETE but allows new ones to start, when the stage change is done, those will be stalled until the new stage is fully ready
-            public HashSet<SystemId> EndRunWaitRequests; // A Top-level issue with the ScheduledWorldStateChangesQueue machine: That items stay in the queue through all stages until the end of the run! therefore this is only separated out from the StageChanges, because it's valid to invoke new animations and changes at the end of a stage that should be blocked for this wait.
-            
-            // Client Flags (also used by server to make UI decisions and stall-out warning messages)
-            public UnitAnimationEvent UnitSpawnAnimationCompleted;
-            public UnitAnimationEvent LocalPlayerUnitAwaitingAction; // only used to announce when local player unit is awaiting action (in response to a Pause during move animation)
-            public UnitAnimationEvent UnitMoveAnimationCompleted;
-            public UnitAnimationEvent UnitMoveAnimationTimedOut; // only used to indicate to Server logic that this flow needs to progress because client side timed out
-            public UnitAnimationEvent UnitAbilityAnimationImpactedOrCompleted;
-            public UnitAnimationEvent UnitAbilityAnimationCancelableOrCompleted;
-            public UnitAnimationEvent UnitAbilityAnimationCompleted;
-            public UnitAnimationEvent UnitAbilityAnimationTimedOut; // only used to indicate to Server logic that this flow needs to progress because client side timed out
 
             #region Client-only Methods
 

@@ -640,6 +640,10 @@ namespace LansaLix
             }
         }
 
+        public interface IScheduledWorldStateChange
+        {
+        }
+
         // ---------- Animation Helpers ----------
         public interface IConditionAwaitingWorldStateChange
         {

@@ -4,7 +4,6 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.FixedPointy;
 using LansaLix.ReplaySystem;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,6 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.SimpleEvent;
 using UnityEngine;
 using UnityEngine.UI;
 namespace LansaLix;

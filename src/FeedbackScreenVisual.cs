@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using ExtInspector;
 using UnityEngine;
 using UnityEngine.UI;
 namespace LansaLix;

@@ -1,6 +1,6 @@
 using FMODUnity;
-using LansaLix.InputSystem;
-using LansaLix.InputSystem.State;
+using static LansaLix.InputSystem;
+using static LansaLix.InputSystem.State;
 using UnityEngine;
 
 namespace LansaLix

@@ -1,7 +1,7 @@
 using DG.Tweening;
 using FMODUnity;
 using LansaLix.EcsEventSystem;
-using LansaLix.InputSystem;
+using static LansaLix.InputSystem;
 using System;
 using System.Collections.Generic;
 using TMPro;

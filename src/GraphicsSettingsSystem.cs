@@ -8,7 +8,6 @@ using LansaLix.ReplaySystem.UnityScreen;
 using LansaLix.ReplaySystem.UnityTime;
 using UnityEngine;
 using LansaLix.Logging;
-using LansaLix.Services;
 using Screen = LansaLix.ReplaySystem.UnityScreen.Screen;
 using QualitySettings = LansaLix.ReplaySystem.UnityScreen.QualitySettings;
 using Application = LansaLix.ReplaySystem.UnityScreen.Application;

@@ -5,7 +5,6 @@ using Shiny.ToMBEditor;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LansaLix.Loading;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;

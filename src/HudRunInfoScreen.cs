@@ -1,10 +1,7 @@
-using DrawingUtility;
-using GameRoundSystem;
-using PartySystem;
+using static LansaLix.PartySystem;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.SharedSOYML;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;

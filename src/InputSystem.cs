@@ -10,7 +10,6 @@ using SwitchProController = UnityEngine.InputSystem.Switch.SwitchProControllerHI
 using UnityEngine.InputSystem.DualShock;
 using UnityEngine.InputSystem.XInput;
 using UnityEngine.InputSystem.LowLevel;
-using LansaLix.Loc;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
 using VisualEffectsSystem = LansaLix.Ares.VisualEffectsSystem;

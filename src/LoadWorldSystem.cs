@@ -1,34 +1,16 @@
 using System;
 using System.Threading.Tasks;
 using System.Numerics;
-using Assets.Scripts.Networking.Shared.Requests;
-using Assets.Tool.SharedRuntimeScripts.MultiPlatform;
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.Ares.Auth;
-using LansaLix.Ares.Battle;
-using LansaLix.Ares.Body;
-using LansaLix.Ares.Cheats;
-using LansaLix.Ares.Encounters;
-using LansaLix.Ares.GameFlow;
-using LansaLix.Ares.Interactables;
-using LansaLix.Ares.LifeCycle;
-using LansaLix.Ares.Message;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Raids;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.Steam;
-using LansaLix.Ares.World;
-using LansaLix.DetailedTracebackLog;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
-using LansaLix.RestApi;
 using LansaLix.SharedDataLoader;
-using LansaLix.Tuning;
 using Unity.Mathematics;
 using UnityEngine;
-using LansaLix.Feat;
 
 namespace LansaLix {
     public sealed class LoadWorldSystem : EcsSystem<LoadWorldSystem.Components> {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using LansaLix.Ink;
 using LansaLix.EcsEventSystem;
 using LansaLix.LoggingTypes;
 using LansaLix.ReplaySystem;
@@ -10,7 +9,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
-using Domain;
 using LansaLix.Ares.Networking;
 
 namespace LansaLix

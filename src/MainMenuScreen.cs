@@ -2,7 +2,7 @@ using System;
 using FMODUnity;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.BackendPlayerService;
+using static LansaLix.Ares.Networking.BackendPlayerService;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;

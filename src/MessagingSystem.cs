@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Text;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using System;
 using System.Text.RegularExpressions;
 using ProfanityFilter;

@@ -1,7 +1,6 @@
 namespace LansaLix {
   using Ares;
   using EcsEventSystem;
-  using LocalizationSystem;
   using TMPro;
   using UnityEngine;
   using UnityEngine.Localization;

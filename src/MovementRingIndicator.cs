@@ -1,5 +1,4 @@
 using FixedPointy;
-using LansaLix.FxUtils;
 using UnityEngine;
 
 namespace LansaLix

@@ -8,7 +8,6 @@ using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.AssetBundles;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;

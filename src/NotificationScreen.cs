@@ -2,8 +2,6 @@ using FMODUnity;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.Localization;
-using LansaLix.Loading;
 using LansaLix.Logging;
 
 namespace LansaLix

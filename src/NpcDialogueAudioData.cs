@@ -2,6 +2,7 @@ using FMODUnity;
 using LansaLix.Ares;
 using System.Collections.Generic;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

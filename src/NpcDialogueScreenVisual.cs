@@ -2,7 +2,6 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using FMODUnity;
-using LocalizationSystem.State;
 using System;
 using TMPro;
 using UnityEngine;

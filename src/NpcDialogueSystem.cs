@@ -4,7 +4,6 @@ using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
-using LansaLix.Net;
 using LansaLix.Logging;
 using System;
 using System.Collections.Generic;

@@ -4,8 +4,8 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 
 using LansaLix.EcsEventSystem;
 
-using LocalizationSystem;
-using LocalizationSystem.State;
+using static LansaLix.LocalizationSystem;
+using static LansaLix.LocalizationSystem.State;
 
 using LansaLix.SharedDataLoader;
 

@@ -3,8 +3,6 @@ using LansaLix.Ares.SharedSOs;
 
 using LansaLix.EcsEventSystem;
 
-using LocalizationSystem;
-using LocalizationSystem.State;
 
 using LansaLix.SharedDataLoader;
 

@@ -3,7 +3,6 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 
-using LocalizationSystem;
 
 using TMPro;
 using UnityEngine;

@@ -2,8 +2,8 @@ using LansaLix.Ares;
 
 using LansaLix.EcsEventSystem;
 
-using LocalizationSystem;
-using LocalizationSystem.State;
+using static LansaLix.LocalizationSystem;
+using static LansaLix.LocalizationSystem.State;
 
 using TMPro;
 using UnityEngine;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares;
-using LansaLix.Ares.EventHandler;
 using LansaLix.EcsEventSystem;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldGenRuntime;
-using LansaLix.Ares.UniqueScreenSharedTypes;
-using LansaLix.Ares.UniqueScreenSharedTypes.NameplateTypes;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cinemachine;
-using FixedPoint;
-using InputSystem;
-using LocalizationSystem;
 using LansaLix;
 using LansaLix.Ares;
 using UnityEngine;

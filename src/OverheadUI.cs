@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Articy.World_Of_Midnight.GlobalVariables;
 using LansaLix.Ares;
-using LansaLix.Ares.Localization;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using TyrFramework.Localization;
-using TutorialGraphSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Stage = LansaLix.Ares.SharedSOs.WorldGen.Stage;

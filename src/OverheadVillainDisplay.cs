@@ -3,7 +3,7 @@ namespace LansaLix
     using Ares;
     using Ares.SharedSOs;
     using EcsEventSystem;
-    using LocalizationSystem.State;
+    using static LansaLix.LocalizationSystem.State;
     using UnityEngine;
     using UnityEngine.Localization.Components;
     using UnityEngine.UI;

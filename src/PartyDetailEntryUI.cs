@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix.Ares;
-using LansaLix.Ares.Loc;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using TMPro;

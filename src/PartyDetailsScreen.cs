@@ -2,10 +2,8 @@ using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.Serialization;
 using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
-using LansaLix.Loggables;
 using UnityEngine;
 
 namespace LansaLix

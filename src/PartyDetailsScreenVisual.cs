@@ -4,7 +4,6 @@ using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.Loggables;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LansaLix.Ares;
-using LansaLix.Ares.DataModel;
 
 namespace LansaLix
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldState;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;

@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.AnalyticsTracking.AnalyticsEvent;
+using static LansaLix.AnalyticsTracking.AnalyticsEvent;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.Ares.WorldEngine;
-using LansaLix.Ares.WorldState;
+using static LansaLix.Ares.WorldEngine;
+using static LansaLix.Ares.WorldState;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.TypedFixedPoint;
 using UnityEngine;
 
 namespace LansaLix

@@ -2,9 +2,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.Networking;
 using Time = UnityEngine.Time;
-using LansaLix.Ares.WorldState;
 using LansaLix.EcsEventSystem;
-using LansaLix.Loading;
 using LansaLix.Logging;
 using UnityEngine;
 

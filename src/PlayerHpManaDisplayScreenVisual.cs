@@ -1,4 +1,3 @@
-using LansaLix.Localization;
 using LansaLix.Ares;
 using FixedPointy;
 using Newtonsoft.Json;

@@ -1,15 +1,9 @@
 using System;
-using LansaLix_assets_scripts_shared_podcasts.Ares.Podcasts;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
-using LansaLix.Uix;
-using LansaLix.Uix.EcsSystems;
-using LansaLix_scripts_uix_navigation;
-using LansaLix.SteamIntegration;
 using LansaLix;
 using LansaLix.SharedDataLoader;
-using LansaLix_assets_scripts_shared_fullScreenWindow;
 
 namespace LansaLix
 {

@@ -3,14 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.UI.Extensions;
-using LansaLix.Loading;
 using System;
 using LansaLix.Ares;
-using LansaLix.Ares.Engine;
-using LansaLix_assets_scripts_shared_beastiary;
-using LansaLix_assets_scripts_shared_beastiary.Generated.Symbols;
 using UnityEngine.Localization.Components;
-using LansaLix_scripts_uix_navigation;
 
 namespace LansaLix{
 /// <summary>

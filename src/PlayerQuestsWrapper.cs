@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using QuestSystem.State;
-using RunTrackingSystem.State;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldEngine;
-using LansaLix.Ares.WorldState;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
 

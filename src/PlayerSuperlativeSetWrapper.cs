@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldEngine;
-using LansaLix.Ares.WorldState;
+using static LansaLix.Ares.WorldEngine;
+using static LansaLix.Ares.WorldState;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix

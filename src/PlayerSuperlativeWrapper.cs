@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldEngine;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using UnityEngine;
 using LansaLix.Ares;
-using LansaLix.Ares.Systems;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.ReplaySystem;
 using CoreUtilShared = LansaLix.Ares.CoreUtilShared;

@@ -1,11 +1,9 @@
 namespace LansaLix {
 	using Ares;
 	using Ares.SharedSOs;
-	using DataBinding;
 	using EcsEventSystem;
-	using LocalizationSystem;
-	using LocalizationSystem.State;
-	using Logging.New;
+	using static LansaLix.LocalizationSystem;
+	using static LansaLix.LocalizationSystem.State;
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;

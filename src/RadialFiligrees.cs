@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace LansaLix
 {
-	using LansaLix.FxUtils;
 
 	/// <summary>
 	/// Builds the range arc for an ability: an outer ring, an optional inner ring, an optional

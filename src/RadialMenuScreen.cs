@@ -1,9 +1,7 @@
 using LansaLix;
 using LansaLix.EcsEventSystem;
-using LansaLix.Loading;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
-using LansaLix.Uix;
 using UnityEngine;
 
 namespace LansaLix

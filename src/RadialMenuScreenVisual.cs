@@ -8,19 +8,16 @@ using System.Collections.Generic;
 using TMPro;
 using System.Linq;
 using UnityEngine.Localization;
-using LansaLix.Localization;
 using UnityEngine.Localization.Components;
 using FMODUnity;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Logging;
-using LansaLix.TutorialFramework;
 using LansaLix.UI;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.InputSystem.UI;
 using InputManager = LansaLix.InputManager;
-using LansaLix_scripts_uix_navigation;
 
 namespace LansaLix
 {

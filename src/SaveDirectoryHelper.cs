@@ -4,8 +4,6 @@ using LansaLix.Zenfulcrum;
 #if ENGINE_UNITY
 using LansaLix.Unity;
 #endif
-using LansaLix.Standalone;
-using LansaLix.Xbox;
 
 namespace LansaLix {
   public static class SaveDirectoryHelper {

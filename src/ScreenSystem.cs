@@ -4,7 +4,6 @@ using System.Reflection;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
-using LansaLix.Prototypes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

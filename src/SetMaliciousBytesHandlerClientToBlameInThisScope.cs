@@ -1,6 +1,5 @@
 using System;
 using LansaLix.Ares;
-using LansaLix.EcsBlob;
 
 namespace LansaLix
 {

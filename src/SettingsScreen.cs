@@ -1,9 +1,7 @@
-using LansaLix.ECS;
 using System;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
 using LansaLix.UI;
-using Gameplay;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;

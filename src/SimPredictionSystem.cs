@@ -8,7 +8,6 @@ using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader.UnityEngine;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.GameItems;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix

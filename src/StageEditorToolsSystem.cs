@@ -1,7 +1,5 @@
 using FlatBuffers;
-using Game.UI;
 using LansaLix;
-using LansaLix.Loading;
 using UnityEngine;
 
 namespace LansaLix

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using System.Collections.Generic;
 using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

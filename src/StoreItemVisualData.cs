@@ -5,7 +5,6 @@ using UnityEngine.Localization.Components;
 
 using TMPro;
 using LansaLix.Ares;
-using LansaLix.Loading;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix

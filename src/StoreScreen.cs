@@ -4,7 +4,6 @@ using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.UI;
-using LansaLix.Loading;
 using System;
 using JetBrains.Annotations;
 using System.Collections.Generic;

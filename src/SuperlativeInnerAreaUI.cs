@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Facepunch.Steamworks;
-using LansaLix.Loading;
 using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;

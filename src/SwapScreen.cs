@@ -1,13 +1,9 @@
 using System;
-using LansaLix.ResourceManagement;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.COOP;
 using LansaLix.EcsEventSystem;
-using LansaLix.Localization;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
-using TowerBuilders.OperationFramework;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 

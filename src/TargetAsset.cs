@@ -5,7 +5,6 @@ namespace LansaLix
 	using System.Collections.Generic;
 	using UnityEngine;
 
-	using FxUtils;
 
 	/// <summary>
 	/// Holds one mesh per ability id and swaps between them, and changes its material depending on

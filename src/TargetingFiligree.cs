@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace LansaLix
 {
-	using LansaLix.FxUtils;
 
 	/// <summary>
 	/// Picks the size, offset and material tier from the radius: small below mediumThreshold,

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace LansaLix
 {
-	using FxUtils;
 
 	/// <summary>
 	/// Places ornaments evenly around a circle and builds meshes only for those that fall inside

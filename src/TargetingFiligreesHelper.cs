@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace LansaLix
 {
-	using FxUtils;
 
 	/// <summary>
 	/// Does the same spread-and-arc selection as TargetingFiligrees, but for plain TargetAsset

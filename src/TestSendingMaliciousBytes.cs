@@ -1,6 +1,5 @@
 using FixedPointy;
 using LansaLix.Ares;
-using LansaLix.Compass;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix

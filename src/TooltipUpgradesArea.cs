@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LocalizationSystem.State;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine;

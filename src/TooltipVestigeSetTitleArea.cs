@@ -1,4 +1,3 @@
-using LocalizationSystem.State;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LansaLix.FxUtils;
 using UnityEngine;
 
 namespace LansaLix

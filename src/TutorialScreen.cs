@@ -1,7 +1,5 @@
 using System;
 using LansaLix.Ares;
-using Logging;
-using EasyButtons;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using LansaLix.Ares.SharedSOs;

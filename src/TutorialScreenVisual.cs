@@ -1,6 +1,5 @@
 using System;
 using LansaLix.Ares;
-using Logging;
 using TMPro;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine.UI;

@@ -6,9 +6,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
-using LansaLix.Services;
 using LansaLix.SharedDataLoader;
-using LansaLix.Utility;
 using UnityEngine;
 
 namespace LansaLix;

@@ -1,6 +1,5 @@
 using System;
 using LansaLix.Ares;
-using LansaLix.Ares.Combat;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix

@@ -1,6 +1,5 @@
 namespace LansaLix
 {
-    using GameplayMapDataCollection;
     using TMPro;
     using UnityEngine;
     using UnityEngine.Localization.Components;

@@ -1,4 +1,3 @@
-using LansaLix.Screens;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using DataBankDefinitions;
 using LansaLix;
 using FMODUnity;
 using QFSW.QC;

@@ -7,8 +7,6 @@ using QFSW.QC;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.FMODAudio;
-using LansaLix.RuntimeSceneHierarchy;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -9,7 +9,6 @@ using LansaLix.UI;
 using UnityEngine;
 using LansaLix.SharedDataLoader;
 using static LansaLix.Ares.ItemDraftHelper;
-using LansaLix.Ares.WorldState;
 
 namespace LansaLix
 {

@@ -7,7 +7,6 @@ using QFSW.QC;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Loading;
 using LansaLix.ReplaySystem;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using LansaLix.Analytics;
 using LansaLix.Analytics.Core;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;

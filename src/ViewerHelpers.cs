@@ -7,6 +7,7 @@ using FixedPointy;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using JetBrains.Annotations;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ares;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;

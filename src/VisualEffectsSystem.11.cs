@@ -3,7 +3,6 @@ using LansaLix.Ares;
 using Cinemachine;
 using System;
 using UnityEngine;
-using LansaLix.Ecs;
 using AmountFilter = LansaLix.Ares.FxStatResourceChange.AmountFilter;
 using ContextFilter = LansaLix.Ares.FxStatResourceChange.ContextFilter;
 

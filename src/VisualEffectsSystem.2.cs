@@ -3,11 +3,7 @@ using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using UnityEngine;
-using LansaLix.Ares.Highlight;
-using static LansaLix.LansaLixCommonAbstractionsDefinitions;
-using static LansaLix.ReplaySystem.UnityTime;
 using static UnityEngine.Object;
-using static LansaLix.LansaLixCommonAbstractionsFunctions;
 using SDataSceneMetadata = LansaLix.Ares.SharedSOs.SceneMetadata;
 #if LANSALIX_DEBUG
 using static LansaLix.UnityUtil;

@@ -7,7 +7,6 @@ using LansaLix.EcsEventSystem;
 using UnityEngine;
 using Tayx.Graphy;
 using UnityEngine.Assertions;
-using LansaLix.Loading;
 using LansaLix.UI;
 
 namespace LansaLix

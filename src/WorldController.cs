@@ -5,7 +5,6 @@ using System.Text;
 using Cinemachine;
 using LansaLix.Ares;
 using LansaLix.ReplaySystem;
-using LansaLix.ResourceLoader;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.Profiling;

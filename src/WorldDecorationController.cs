@@ -1,6 +1,5 @@
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
-using LansaLix.LocalizationContent;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using FixedPointy;

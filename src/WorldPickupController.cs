@@ -1,4 +1,3 @@
-using DataViewerSystem;
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;

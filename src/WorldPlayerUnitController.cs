@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using DataViewerSystem;
 using DG.Tweening;
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
-using LansaLix.FMODUtil;
 using UnityEngine;
 
 namespace LansaLix

@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using LansaLix;
-using LansaLix.ResourceManagement;
-using DataViewerSystem;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
-using LansaLix.SceneLoader;
 using Cinemachine;
 using UnityEngine.UI;
-using Shared.Localization;
 using FixedPointy;
 using FMODUnity;
 using UnityEngine.AI;

@@ -1,13 +1,11 @@
 using System;
 using System.Diagnostics;
-using DataViewer;
 using FixedPointy;
 using UnityEngine;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.ReplaySystem;
-using LansaLix.View;
 
 namespace LansaLix
 {

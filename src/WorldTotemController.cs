@@ -1,10 +1,7 @@
 using System;
-using Ares;
 using FixedPointy;
 using Highlighters;
-using NetworkMessages;
 using LansaLix.Ares;
-using SimpleJSON;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using TargetInfo = LansaLix.Ares.SharedSOs.TargetInfo;

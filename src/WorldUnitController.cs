@@ -6,10 +6,10 @@ using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using System.Collections.Generic;
-using AudioSystem.State;
+using static LansaLix.AudioSystem.State;
 using FMODUnity;
 using LansaLix.Playables;
-using VisualEffectsSystem.State;
+using static LansaLix.VisualEffectsSystem.State;
 
 
 namespace LansaLix

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.Ares.Detector;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;

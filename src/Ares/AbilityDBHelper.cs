@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.SharedSOs.Tutorial;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

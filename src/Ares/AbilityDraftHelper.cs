@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using FixedPointy;
-using LansaLix.Ares.ActionDataTree.Binding;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Ares.WorldStatus;
 using LansaLix.SharedDataLoader;
 using static LansaLix.Ares.SharedSOs.AbilityUpgradeDraftData;
 

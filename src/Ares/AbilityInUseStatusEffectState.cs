@@ -1,5 +1,4 @@
 using FlatBuffers;
-using FlatbuffersPack;
 using LansaLix.Ares.WorldHandle;
 
 namespace LansaLix.Ares

@@ -1,6 +1,5 @@
 using System;
 using FlatBuffers;
-using FlatbuffersPack;
 
 namespace LansaLix.Ares
 {

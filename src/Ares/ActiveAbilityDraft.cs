@@ -1,10 +1,6 @@
 using System;
-using Artemis.CodeGen.AresDataModel;
 using JetBrains.Annotations;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.CoreGame;
-using LansaLix.Loading;
-using WorldEngine;
 using LansaLix.Logging;
 
 namespace LansaLix.Ares

@@ -1,7 +1,5 @@
 using System;
-using LansaLix.Ares.Prediction;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.FlatBuffer;
 
 namespace LansaLix.Ares {
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using JetBrains.Annotations;
+using LansaLix.Ares.SharedSOs;
 
 
 namespace LansaLix.Ares

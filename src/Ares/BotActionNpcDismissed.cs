@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using CoreInterp = LansaLix.Ares.CoreUtils.CoreInterpolator;
 using System.Collections.Generic;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -1,8 +1,5 @@
-using LansaLix.Ares.Assets;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Core.Extensions;
 using FixedPointy;
-using LansaLix.DataAssetModule;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;

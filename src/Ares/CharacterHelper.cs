@@ -1,8 +1,6 @@
 using LansaLix.AnalyticsTracking;
-using LansaLix.AnalyticsTracking.AnalyticsEvent;
-using LansaLix.Ares.Legagy;
+using static LansaLix.AnalyticsTracking.AnalyticsEvent;
 using LansaLix.Ares.SharedSOs;
-using Snapshots;
 using UnityEngine;
 
 

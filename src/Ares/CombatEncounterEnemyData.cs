@@ -1,7 +1,6 @@
 namespace LansaLix.Ares {
 	using System;
 	using UnityEngine;
-	using Shared;
 	using SharedDataLoader;
 	using SharedSOs;
 	using Random = System.Random;

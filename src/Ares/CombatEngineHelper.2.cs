@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.WorldEngine.Core;
-using Charm.Pools;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;

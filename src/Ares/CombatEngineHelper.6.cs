@@ -5,8 +5,6 @@ using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.ConnectionTypes;
-using LansaLix.DistributedDetour;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

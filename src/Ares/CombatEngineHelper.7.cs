@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using FixedPointy;
-using LansaLix.Logs;
 using LansaLix.SharedDataLoader;
 using Unity.Mathematics;
 

@@ -6,8 +6,6 @@ using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.Tabla.Profanity;
-using Beltalio.Geometry;
 using Status = LansaLix.Ares.WorldHandle.Status;
 using StatusEffect = LansaLix.Ares.WorldHandle.StatusEffect;
 
@@ -52,12 +50,6 @@ namespace LansaLix.Ares {
             // range because of the early return above.
             return totalDeadEnemyValue + totalNearDeadEnemyValue >= enemyWaves[numEnemyWavesSpawned].GetEnemyValueToSpawnWave();
         }
-
-        private delegate void ActionStackDelegate(
-            EntityHandle targetEntHandle,
-            ActionData actionData,
-            ActionStackDB actionStackDB
-        );
 
         /// <summary>
         /// Spawns the wave at index numEnemyWavesSpawned and possibly the one after it. The caller
@@ -291,16 +283,6 @@ namespace LansaLix.Ares {
             unitOccupiedSpace = new UnitOccupiedSpace();
             return false;
         }
-
-        private delegate void SelectTargetsDelegate(
-            EntityHandle actionOwnerEntHandle,
-            Team actionOwnerTeam,
-            TargetInfo.IReadonly targetInfo,
-            bool targetSelfOnly,
-            FixedPointy.FixVec2 targetPosition,
-            WorldState worldState,
-            List<EntityHandle> outputTargetEntHandles
-        );
 
         /// <summary>
         /// Only one transition may be chosen per pass. A second one is asserted on but still

@@ -1,5 +1,3 @@
-using LansaLix.AddressableAssets;
-using LansaLix.Loading;
 using LansaLix.Logging;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 #define LANSALIX_LOGGING_ENABLED
 
 using Cinemachine;
-using FmodAudio;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Playables;

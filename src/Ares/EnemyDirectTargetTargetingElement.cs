@@ -1,6 +1,5 @@
 using System;
 using FixedPointy;
-using LansaLix.FxUtils;
 using UnityEngine;
 using static LansaLix.Ares.VisualEffectsSystem;
 

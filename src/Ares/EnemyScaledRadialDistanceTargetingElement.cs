@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.Ares.SharedSOs.TargetInfo;
+using static LansaLix.Ares.SharedSOs.TargetInfo;
 using UnityEngine;
 using static LansaLix.Ares.VisualEffectsSystem;
 

@@ -1,5 +1,5 @@
 using FixedPointy;
-using LansaLix.Ares.SharedSOs.TargetInfo;
+using static LansaLix.Ares.SharedSOs.TargetInfo;
 using UnityEngine;
 
 namespace LansaLix.Ares

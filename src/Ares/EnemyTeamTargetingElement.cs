@@ -1,6 +1,4 @@
 using FixedPointy;
-using LansaLix.FxUtils;
-using LansaLix.Ares.SharedSOs.TargetInfo;
 using UnityEngine;
 using Material = UnityEngine.Material;
 

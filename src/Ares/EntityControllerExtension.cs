@@ -8,15 +8,10 @@ using LansaLix.ReplaySystem;
 using FixedPointy;
 using UnityEngine.Events;
 using LansaLix.Ares.SharedSOs;
-using NetworkSystem.State;
-using WorldState;
-using WorldEngine;
+using static LansaLix.NetworkSystem.State;
 using LansaLix.EcsEventSystem;
-using ViewsSystem;
 using static LansaLix.Ares.FileLog;
-using Cysharp.Threading.Tasks;
 using System.Linq;
-using VisualClassRouting;
 
 namespace LansaLix.Ares
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using FlatBuffers;
-using LansaLix.VerifyTest;
 using UnityEngine;
 
 namespace LansaLix.Ares {

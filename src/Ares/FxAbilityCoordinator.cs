@@ -1,4 +1,3 @@
-using LansaLix.AddOns;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using LansaLix.AddOns;
-using LansaLix.FixedPointy;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

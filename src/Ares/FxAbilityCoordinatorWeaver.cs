@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using LansaLix.AddOns;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.FixedPointy;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

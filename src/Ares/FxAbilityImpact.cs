@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 
-using LansaLix.AddOns;
 
 namespace LansaLix.Ares
 {

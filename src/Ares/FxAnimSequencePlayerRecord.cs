@@ -1,5 +1,4 @@
 using System;
-using Serializables;
 using LansaLix;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using LansaLix.AddOns;
 
 namespace LansaLix.Ares
 {

@@ -1,4 +1,3 @@
-using LansaLix.FixedPointy;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares {
     [AddComponentMenu("FxExtension Cosmetic Kwill")]

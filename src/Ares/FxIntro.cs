@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Playables;
 using LansaLix.Ares.SharedSOs;
-using VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

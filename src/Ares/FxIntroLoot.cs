@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Playables;
 using LansaLix.Ares.SharedSOs;
-using VisualEffectsSystem;
+using static LansaLix.VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

@@ -1,5 +1,4 @@
 using LansaLix.Ares.SharedSOs;
-using VisualEffectsSystem;
 using UnityEngine;
 using UnityEngine.Playables;
 

@@ -1,6 +1,5 @@
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
-using VisualEffectsSystem;
 using UnityEngine.Playables;
 
 namespace LansaLix.Ares

@@ -1,7 +1,6 @@
 using LansaLix.Ares.SharedSOs;
 using System;
 using UnityEngine;
-using VisualEffectsSystem;
 using UnityEngine.Playables;
 
 namespace LansaLix.Ares

@@ -2,9 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Playables;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.VFAScripting.AnimationAction;
-using LansaLix.Collections;
-using VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

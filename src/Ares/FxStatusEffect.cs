@@ -4,8 +4,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Rendering;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Collections;
-using VisualEffectsSystem;
+using static LansaLix.VisualEffectsSystem;
 using ClassAffinity = VisualEffectsSystem.ClassAffinity;
 
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.Externals;
-using LansaLix.Shared;
 using UnityEngine;
 
 namespace LansaLix.Ares

@@ -1,11 +1,7 @@
 using FixedPointy;
-using LansaLix.Ares.Externals;
-using LansaLix.FX;
-using LansaLix.Shared;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.ReplaySystem.UnityTime;
 using UnityEngine;
-using UnityEngineExtension;
 
 namespace LansaLix.Ares
 {

@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.Externals;
 using LansaLix.ReplaySystem.UnityTime;
 using UnityEngine;
-using UnityEngineExtension;
 using WaitForSeconds = LansaLix.ReplaySystem.UnityTime.WaitForSeconds;
 
 namespace LansaLix.Ares

@@ -3,8 +3,6 @@ using UnityEngine.Playables;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Collections;
-using VisualEffectsSystem;
 using ClassAffinity = VisualEffectsSystem.ClassAffinity;
 
 namespace LansaLix.Ares

@@ -1,5 +1,3 @@
-using LansaLix.Ares.Context;
-using LansaLix.Simulation.Contexts;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

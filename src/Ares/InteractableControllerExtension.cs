@@ -6,14 +6,8 @@ using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
 
-using NetworkSystem.State;
-using WorldState;
-using WorldSystem;
-using WorldEngine;
 using LansaLix.Ares.SharedSOs;
 using static LansaLix.Ares.FileLog;
-using Cysharp.Threading.Tasks;
-using VisualClassRouting;
 
 namespace LansaLix.Ares
 {

@@ -9,10 +9,6 @@ using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
 
-using NetworkSystem.State;
-using WorldState;
-using WorldSystem;
-using WorldEngine;
 using LansaLix.Ares.SharedSOs;
 
 

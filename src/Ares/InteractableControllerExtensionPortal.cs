@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using UnityEngine;
 using FixedPointy;
@@ -9,7 +8,6 @@ using LansaLix;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using WorldSystem;
 
 using static LansaLix.Ares.FileLog;
 using static LansaLix.Ares.AssertionLog;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LansaLix;
-using LansaLix.Loading;
-using LansaLix.SharedInteractableData;
 
 namespace LansaLix.Ares
 {

@@ -4,7 +4,6 @@ using System.Text;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
-using LansaLix.Ares.SharedDataHelpers;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldGenRuntime;
 using LansaLix.Ares.WorldHandle;

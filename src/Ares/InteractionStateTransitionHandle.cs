@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using FlatBuffers;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

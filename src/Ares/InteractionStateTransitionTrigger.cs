@@ -1,5 +1,3 @@
-using LansaLix.Simulation;
-using LansaLix.Simulation.Arch;
 using UnityEngine;
 
 namespace LansaLix.Ares

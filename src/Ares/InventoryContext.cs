@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 
 using LansaLix.Ares.Networking;
 
-using static LansaLix.Ares.WorldHandle;
+using LansaLix.Ares.WorldHandle;
 
 namespace LansaLix.Ares {
 	/// <summary>

@@ -5,8 +5,6 @@ using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.CachedPooling;
-using LansaLix.DataLoading;
 using LansaLix.SharedDataLoader;
 using Vec2 = FixedPointy.FixVec2;
 

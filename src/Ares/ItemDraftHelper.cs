@@ -5,8 +5,6 @@ using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Ares.WorldHandle.Helpers;
-using LansaLix.Ares.WorldHandle.TileBasedMovement;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

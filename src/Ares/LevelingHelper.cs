@@ -1,10 +1,7 @@
 using LansaLix;
 using LansaLix.AnalyticsTracking;
 using FixedPointy;
-using LansaLix.CSharpFromTasks;
 using LansaLix.SharedDataLoader;
-using LansaLix.ResourceManagement;
-using LansaLix.ShopHelpers;
 using System.Linq;
 using LansaLix.Ares.SharedSOs;
 

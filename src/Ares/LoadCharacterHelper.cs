@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LansaLix.Ares.Data;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.WorldEngineSettings;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using UnityEngine;

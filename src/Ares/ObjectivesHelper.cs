@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Cluster;
-using LansaLix.DBM;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.Loc;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares

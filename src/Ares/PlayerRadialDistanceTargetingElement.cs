@@ -3,7 +3,7 @@ using UnityEngine;
 
 
 using LansaLix;
-using LansaLix.Ares.SharedSOs.TargetInfo;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -1,4 +1,3 @@
-using SharedCore.Utility;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Assertions;

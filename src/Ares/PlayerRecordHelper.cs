@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.Ares.WorldActions;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 

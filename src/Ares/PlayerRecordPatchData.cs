@@ -1,38 +1,9 @@
+using LansaLix.Ares.SharedSOs;
 namespace LansaLix.Ares
 {
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-
-    [CreateAssetMenu(fileName = "PlayerRecordPatchData", menuName = "Artemis/PlayerRecordPatchData")]
-    public class PlayerRecordPatchData : BaseData
-    {
-        [SerializeField]
-        private int currentPatchVersion;
-
-        public int CurrentPatchVersion => this.currentPatchVersion;
-
-        [SerializeField]
-        private List<PlayerRecordPatchEntry> entries = new List<PlayerRecordPatchEntry>();
-
-        public IReadOnlyList<PlayerRecordPatchEntry> Entries => this.entries;
-
-        /// <summary>
-        /// Appends to results without clearing it, so reusing a list keeps earlier entries.
-        /// </summary>
-        public void GetAllPatchesNecessary(int previousPatchVersion, List<PlayerRecordPatchEntry> results)
-        {
-            foreach (var entry in this.entries)
-            {
-                // Selects entries strictly newer than previousPatchVersion, in list order with no
-                // sorting. With previous 3 and entries 2, 4 and 5, it yields 4 and 5.
-                if (previousPatchVersion < entry.PatchVersion)
-                {
-                    results.Add(entry);
-                }
-            }
-        }
-    }
 
     /// <summary>
     /// One versioned change to saved records: its conditions, the records to update or reset, and

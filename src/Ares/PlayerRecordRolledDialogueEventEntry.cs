@@ -1,6 +1,5 @@
 using System;
 using LansaLix;
-using LansaLix.Loading;
 
 namespace LansaLix.Ares
 {

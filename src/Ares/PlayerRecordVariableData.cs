@@ -1,3 +1,4 @@
+using LansaLix.Ares.SharedSOs;
 namespace LansaLix.Ares
 {
     using UnityEngine;

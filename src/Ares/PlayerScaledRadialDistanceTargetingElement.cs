@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using LansaLix;
-using LansaLix.Ares.SharedSOs.TargetInfo;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

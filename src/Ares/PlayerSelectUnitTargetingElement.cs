@@ -4,7 +4,6 @@ using FixedPointy;
 using UnityEngine;
 
 using LansaLix;
-using LansaLix.FxUtils;
 
 namespace LansaLix.Ares
 {

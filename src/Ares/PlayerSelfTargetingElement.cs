@@ -2,8 +2,6 @@ using UnityEngine;
 
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.Ares.Visuals;
-using LansaLix.FxUtils;
 
 namespace LansaLix.Ares
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.FxUtils;
 using UnityEngine;
 using Color = UnityEngine.Color;
 using Mesh = UnityEngine.Mesh;

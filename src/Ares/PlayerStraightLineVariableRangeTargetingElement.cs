@@ -1,6 +1,5 @@
 using FixedPointy;
 using LansaLix.Ares;
-using LansaLix.FxUtils;
 using UnityEngine;
 
 namespace LansaLix.Ares {

@@ -1,5 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.FxUtils;
 using UnityEngine;
 
 namespace LansaLix.Ares {

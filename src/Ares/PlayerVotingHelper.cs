@@ -5,7 +5,6 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 
-using LansaLix.Ares.WorldGen;
 namespace LansaLix.Ares
 {
     public static class PlayerVotingHelper

@@ -1,18 +1,5 @@
 namespace LansaLix.Ares
 {
-	public enum PredictionFlowType
-	{
-		/// <summary>
-		/// Only Prediction and Misprediction are predicted; the other three kinds count as real in
-		/// IsRealAny.
-		/// </summary>
-		Prediction, // Prediction/Reconcilation Flow
-		Misprediction, // Prediction/Reconcilation Flow
-		RealAfterPrediction, // Authoritative/ConfirmedSimlated Flow
-		RealAfterMisprediction, // Authoritative/ConfirmedSimlated Flow
-		Real, // Authoritative/ConfirmedSimlated Flow
-	}
-
 	public static class PredictionFlowTypeExtensions
 	{
 		public static bool IsPrediction( this PredictionFlowType flowType )
@@ -38,7 +25,7 @@ namespace LansaLix.Ares
 		/// </summary>
 		public static bool IsSendingFirstTime( this PredictionFlowType flowType )
 		{
-			return flowType == PredictionFlowType.Real || flowType == PredictionFlowType.Prediction || flowType == PredictionFlowType.RealAfterMisprediction;
+			return flowType == PredictionFlowType.RealNotPredicted || flowType == PredictionFlowType.Prediction || flowType == PredictionFlowType.RealAfterMisprediction;
 		}
 	}
 }

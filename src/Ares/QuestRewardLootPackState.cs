@@ -1,5 +1,4 @@
 using System;
-using LansaLix.Loc;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares

@@ -1,13 +1,11 @@
 #define LANSALIX_LOGGING_ENABLED
 using System;
 using System.Collections.Generic;
-using FixedPoint;
 using LansaLix;
 using LansaLix.SharedDataLoader;
-using SaveSystem;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.BackendStoreService;
+using static LansaLix.Ares.Networking.BackendStoreService;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.ReplaySystem;
 

@@ -1,5 +1,4 @@
 namespace LansaLix.Ares {
-	using Shared;
 	using System.Collections.Generic;
 	using LansaLix.Ares.Networking;
 	using LansaLix.Ares.SharedSOs;

@@ -1,6 +1,5 @@
 namespace LansaLix.Ares {
 	using System;
-	using Shared;
 
 	public static class SelectionHelper
 	{

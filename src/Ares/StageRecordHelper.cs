@@ -1,6 +1,5 @@
 namespace LansaLix.Ares
 {
-	using Shared;
 	using SharedDataLoader;
 	using LansaLix.Ares.SharedSOs;
 	using FixedPointy;

@@ -1,5 +1,4 @@
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.Ares.Simulation;
 using UnityEngine;
 namespace LansaLix.Ares
 {

@@ -5,8 +5,6 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.Ares.WorldGenRuntime;
 using LansaLix.SharedDataLoader;
-using LansaLix.Ares.Responses;
-using LansaLix.Ares.Agent.Common;
 
 namespace LansaLix.Ares
 {

@@ -3,7 +3,6 @@ using FixedPointy;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Loading;
 using LansaLix.SharedDataLoader;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Loading;
 
 namespace LansaLix.Ares
 {

@@ -1,8 +1,5 @@
-using LansaLix.AI;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
-using LansaLix.Endless.Systems;
-using LansaLix.Descent.Systems;
 using UnityEngine;
 using static LansaLix.Ares.EntityHandle;
 using FlatBuffers;

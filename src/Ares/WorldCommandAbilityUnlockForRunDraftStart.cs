@@ -1,7 +1,6 @@
 using System;
 using System.Buffers;
 using FlatBuffers;
-using LansaLix.Ares.Logging;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.Logging;

@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using FixedPointy;
 using FlatBuffers;
 using JetBrains.Annotations;
-using LansaLix.Loader;
 using LansaLix.SharedDataLoader;
-using Stats;
-using Stats.Combat;
-using Stats.EventCycle;
-using Stats.Player;
-using Stats.Stages;
 
 namespace LansaLix.Ares
 {

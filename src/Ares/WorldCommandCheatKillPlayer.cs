@@ -1,7 +1,6 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader;
 using FlatBuffers;
-using LansaLix.Ares.Testing;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
 

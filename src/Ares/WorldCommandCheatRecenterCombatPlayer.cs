@@ -1,4 +1,3 @@
-using Artemis.Data.WorldEngine;
 using FixedPointy;
 using FlatBuffers;
 using LansaLix;

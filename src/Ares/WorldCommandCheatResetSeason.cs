@@ -1,6 +1,5 @@
 using FlatBuffers;
 using LansaLix;
-using LansaLix.CloudData.FlatBuffers;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

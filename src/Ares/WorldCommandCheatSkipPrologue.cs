@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader;
 using FlatBuffers;
-using LansaLix.Ares.Testing;
 
 namespace LansaLix.Ares
 {

@@ -1,6 +1,5 @@
 using FlatBuffers;
 using QFSW.QC;
-using LansaLix.Artemis;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
 using FlatBuffers;
-using LansaLix.Ares.Testing;
 
 namespace LansaLix.Ares
 {

@@ -2,7 +2,6 @@ using FlatBuffers;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Localization.Systems;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.DataLoader.RDD;

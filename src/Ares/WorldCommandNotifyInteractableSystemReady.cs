@@ -2,7 +2,6 @@ using FlatBuffers;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Logging;
-using LansaLix.Loot;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using static LansaLix.Ares.EntityHandle;

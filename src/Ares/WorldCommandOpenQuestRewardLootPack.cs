@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FlatBuffers;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Ares.WorldHandle.Combat;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

@@ -1,4 +1,3 @@
-using Artemis.Data.WorldEngine;
 using FlatBuffers;
 using LansaLix;
 

@@ -1,7 +1,6 @@
 using FixedPointy;
 using FlatBuffers;
 using LansaLix;
-using LansaLix.CloudData.FlatBuffers;
 using LansaLix.SharedDataLoader;
 using System;
 

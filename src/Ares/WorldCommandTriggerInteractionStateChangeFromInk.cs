@@ -1,7 +1,7 @@
 using FlatBuffers;
 using LansaLix.Ares;
 using LansaLix.Logging;
-using LansaLix.Ares.SharedSOs.InteractionStateMachine;
+using static LansaLix.Ares.SharedSOs.InteractionStateMachine;
 
 namespace LansaLix.Ares
 {

@@ -8,7 +8,6 @@ using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.AnalyticsTracking;
-using LansaLix.Ares.WorldGeneration;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System;
 using FlatBuffers;
-using LansaLix.ContentDatabase;
-using LansaLix.SaveSchema;
 using Debug = UnityEngine.Debug;
 
 namespace LansaLix.Ares {

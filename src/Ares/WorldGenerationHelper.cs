@@ -12,7 +12,6 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldGenRuntime;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.Logging;
-using LansaLix.LootFilter;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares

@@ -1,6 +1,5 @@
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Ares.WorldState;
 
 namespace LansaLix.Ares
 {

@@ -1,7 +1,6 @@
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Ares.WorldState;
 
 namespace LansaLix.Ares
 {

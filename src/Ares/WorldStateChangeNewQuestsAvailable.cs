@@ -1,5 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.Quests;
 
 namespace LansaLix.Ares
 {

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using FixedPointy;
 using FixedPointy.Mathlib;
-using InputSystem;
+using static LansaLix.InputSystem;
 using LansaLix;
-using LansaLix.SharedShared;
-using LansaLix.SharedShared.Enums;
-using LansaLix.SharedShared.Extensions;
-using LansaLix.SharedShared.Logging;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Volatile;

@@ -3,10 +3,8 @@ using FixedPointy;
 using QFSW.QC;
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.Data;
 using LansaLix.EcsEventSystem;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ships;
 using UnityEngine;
 
 namespace LansaLix.Ares

@@ -6,9 +6,9 @@ using UnityEngine;
 using UnityEngine.Playables;
 using FMODUnity;
 using Cinemachine;
-using LansaLix.Data;
 using LansaLix.Logging;
 using LansaLix.Playables;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -1,4 +1,4 @@
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares;
 
 namespace LansaLix.EcsEventSystem

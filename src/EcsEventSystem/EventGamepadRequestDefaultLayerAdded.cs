@@ -1,4 +1,3 @@
-using LansaLix.UIModulesCore.inputNavigation;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,5 +1,3 @@
-using LansaLix.UIModulesCore.inputNavigation;
-using LansaLix.Loading;
 
 namespace LansaLix.EcsEventSystem
 {

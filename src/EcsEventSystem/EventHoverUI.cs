@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LocalizationSystem.State;
+using static LansaLix.LocalizationSystem.State;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.Shared;
-using LansaLix.Shared.Schema.Entities;
 
 namespace LansaLix.EcsEventSystem
 {

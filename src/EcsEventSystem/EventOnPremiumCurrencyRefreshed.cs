@@ -1,4 +1,3 @@
-using LansaLix.Shared;
 
 namespace LansaLix.EcsEventSystem
 {

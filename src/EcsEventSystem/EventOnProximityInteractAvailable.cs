@@ -1,5 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.Shared;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,6 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.Shared.Schema.Entities;
-using LansaLix.Shared;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,5 +1,4 @@
 using LansaLix;
-using PartySystem;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 

@@ -1,6 +1,6 @@
 using LansaLix;
-using PartySystem;
-using PartySystem.State;
+using static LansaLix.PartySystem;
+using static LansaLix.PartySystem.State;
 using LansaLix.EcsEventSystem;
 
 namespace LansaLix.EcsEventSystem

@@ -1,4 +1,4 @@
-using PartySystem.State;
+using static LansaLix.PartySystem.State;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,5 +1,4 @@
 using System;
-using LansaLix.Shared;
 
 namespace LansaLix.EcsEventSystem
 {

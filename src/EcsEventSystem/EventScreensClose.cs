@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using LansaLix.Shared;
-using LansaLix.Utility;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,5 +1,4 @@
 using LansaLix.Ares;
-using LansaLix.Shared;
 using FixedPointy;
 
 namespace LansaLix.EcsEventSystem

@@ -1,6 +1,5 @@
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Shared;
 
 namespace LansaLix.EcsEventSystem
 {

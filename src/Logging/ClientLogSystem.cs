@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using QFSW.QC;
-using LansaLix.QuantumConsoleUtil;
 using UnityEngine;
 
 namespace LansaLix.Logging

@@ -1,4 +1,3 @@
-using LansaLix.Loader;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

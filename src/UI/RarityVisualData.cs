@@ -3,6 +3,7 @@ using LansaLix.Ares;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Serialization;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.UI
 {

@@ -1,123 +1,13 @@
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.Ares.Biomes;
-using LansaLix.Ares.Combat;
-using LansaLix.Ares.Equipment;
-using LansaLix.Ares.StatusEffect;
-using LansaLix.Ares.SubActions;
-using LansaLix.Loading;
 using FixedPointy;
 using FMODUnity;
 using Unity.Mathematics;
 using UnityEngine;
 using System;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares.ConstantNodes {
-    /// <summary>
-    /// Outputs the ability currently running. It does not return methodParams.abilityData directly:
-    /// it looks that ability up by Guid in the asset library, so the output is the library's copy.
-    /// A null ability still goes through the lookup, keyed by string.Empty, rather than throwing.
-    /// </summary>
-    [NodeTint("#0000A0")]
-    public class GetSourceAbilityDataNode : ActionNodeBase, IActionNodeAbilityData {
-
-        [SerializeField, Output(typeConstraint = TypeConstraint.Strict)]
-        PortAbilityData output = new PortAbilityData();
-
-        public override string GetDescription() {
-            return "Get the currently executing AbilityData.";
-        }
-
-        /// <summary>
-        /// Only the port named "output" answers. Any other name yields null, so callers must treat
-        /// null as "no value".
-        /// </summary>
-        public AbilityData GetAbilityData(string portName, ActionNodeMethodParameters methodParams) {
-            if (portName != "output") {
-                return null;
-            }
-
-            if(!methodParams.assetLibrary.TryGetData<AbilityData>(methodParams.abilityData?.Guid??string.Empty, out AbilityData abilityData, true)) {
-                return null;
-            }
-            
-            return abilityData;
-        }
-    }
-
-    /// <summary>
-    /// Same lookup as GetSourceAbilityDataNode, but keyed by the ability that triggered the status
-    /// effect proc rather than the one executing.
-    /// </summary>
-    [NodeTint("#0000A0")]
-    public class GetTriggeringAbilityDataNode : ActionNodeBase, IActionNodeAbilityData {
-
-        [SerializeField, Output(typeConstraint = TypeConstraint.Strict)]
-        PortAbilityData output = new PortAbilityData();
-
-        public override string GetDescription() {
-            return "Get the AbilityData that triggered this status effect proc.";
-        }
-
-        public AbilityData GetAbilityData(string portName, ActionNodeMethodParameters methodParams) {
-            if (portName != "output") {
-                return null;
-            }
-
-            if (!methodParams.assetLibrary.TryGetData<AbilityData>(methodParams.triggeredByAbilityData?.Guid??string.Empty, out AbilityData abilityData, true)) {
-                return null;
-            }
-            
-            return abilityData;
-        }
-    }
-
-    /// <summary>
-    /// Returns the asset assigned in the inspector as-is. An unassigned field comes out as null,
-    /// the same as a wrong port name.
-    /// </summary>
-    [NodeTint("#0000A0")]
-    public class AbilityDataConstantNode : ActionNodeBase, IActionNodeAbilityData {
-
-        [SerializeField] private AbilityData value;
-
-        [SerializeField, Output(typeConstraint = TypeConstraint.Strict)]
-        PortAbilityData output = new PortAbilityData();
-
-        public override string GetDescription() {
-            return "An AbilityData Constant used for ActionGraphs.";
-        }
-
-        public AbilityData GetAbilityData(string portName, ActionNodeMethodParameters methodParams) {
-            if (portName != "output") {
-                return null;
-            }
-
-            return value;
-        }
-    }
-
-    [NodeTint("#0000A0")]
-    public class AbilityListDataConstantNode : ActionNodeBase, IActionNodeAbilityListData {
-
-        [SerializeField] private AbilityListData value;
-
-        [SerializeField, Output(typeConstraint = TypeConstraint.Strict)]
-        PortAbilityListData output = new PortAbilityListData();
-
-        public override string GetDescription() {
-            return "An AbilityData Constant used for ActionGraphs.";
-        }
-
-        public AbilityListData GetAbilityListData(string portName, ActionNodeMethodParameters methodParams) {
-            if (portName != "output") {
-                return null;
-            }
-
-            return value;
-        }
-    }
-
     [NodeTint("#0000A0")]
     public class AbilityUpgradeDataConstantNode : ActionNodeBase, IActionNodeAbilityUpgradeData {
 

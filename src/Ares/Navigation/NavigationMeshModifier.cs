@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using FixedPointy;
 using LansaLix;
-using LansaLix.FxUtils;
 
 namespace LansaLix.Ares.Navigation {
     [AddComponentMenu("Navigation/Artemis NavigationMeshModifier")]

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using LansaLix.Ares.Backend;
 using System;
 
 namespace LansaLix.Ares.Networking

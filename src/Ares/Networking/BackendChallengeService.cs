@@ -1,4 +1,3 @@
-using LansaLix.Ares.Backend;
 using System;
 
 namespace LansaLix.Ares.Networking

@@ -1,9 +1,5 @@
-using Assets.Scripts.Networking;
-using Assets.Scripts.Networking.Shared.Requests;
 using System;
 using System.Collections.Generic;
-using LansaLix.Ares.Backend;
-using LansaLix.Ares.PlayerSession;
 
 namespace LansaLix.Ares.Networking
 {

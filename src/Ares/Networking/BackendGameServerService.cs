@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Networking.Shared.Requests;
 
 using GamePlacementWrapper = Assets.Scripts.Networking.Shared.Requests.GamePlacementWrapper;
 using LansaLix.ReplaySystem;

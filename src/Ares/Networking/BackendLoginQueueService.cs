@@ -1,7 +1,4 @@
-using Assets.Scripts.Networking.Shared.Requests;
 using System;
-using LansaLix.Ares.Backend;
-using LansaLix.Ares.PlayerSession;
 
 namespace LansaLix.Ares.Networking
 {

@@ -1,8 +1,6 @@
 using System;
 using JetBrains.Annotations;
 using LansaLix.Logging;
-using ExternalServices;
-using LansaLix.Async;
 using static LansaLix.Ares.Networking.BackendService;
 
 namespace LansaLix.Ares.Networking

@@ -2,9 +2,6 @@ using System;
 using System.Text;
 using JetBrains.Annotations;
 using LansaLix.Logging;
-using LansaLix.Networking;
-using ExternalServices;
-using LansaLix.Async;
 using static LansaLix.Ares.Networking.BackendService;
 
 namespace LansaLix.Ares.Networking

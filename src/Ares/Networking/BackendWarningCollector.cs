@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.Ares.Networking.Server;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 

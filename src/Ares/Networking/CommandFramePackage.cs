@@ -7,7 +7,6 @@ using FixedPointy;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.Testing;
-using LansaLix.Utils;
 
 
 namespace LansaLix.Ares.Networking

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using LansaLix;
 using LansaLix.ReplaySystem;
-using LansaLix.ReplaySystem.Dreams;
 
 namespace LansaLix.Ares.Networking
 {

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using LansaLix;
 using LansaLix.ReplaySystem;
-using LansaLix.ReplaySystem.Dreams;
 
 namespace LansaLix.Ares.Networking
 {

@@ -7,7 +7,6 @@ namespace LansaLix.Ares.Networking
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
-    using LansaLix.Ares.Gameplay;
     using LansaLix.Ares.SharedSOs;
     using LansaLix.SharedDataLoader;
     using SystemIo = LansaLix.ReplaySystem.IO;

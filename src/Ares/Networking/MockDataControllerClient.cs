@@ -1,4 +1,3 @@
-using MessagingSystem;
 
 namespace LansaLix.Ares.Networking {
     /// <summary>

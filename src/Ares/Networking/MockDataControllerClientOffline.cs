@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MessagingSystem;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Assets.Scripts.Networking.Shared.Requests;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 

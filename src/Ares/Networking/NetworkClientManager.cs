@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using FlatBuffers;
-using LansaLix.Ares.Networking.Server;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.Steam;
 using Unity.Profiling.LowLevel;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using LansaLix.Loading;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Description = LansaLix.DescriptionAttribute;

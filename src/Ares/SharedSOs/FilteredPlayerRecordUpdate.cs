@@ -1,5 +1,4 @@
 using System;
-using LansaLix.Analytics;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader.UnityEngine;
 using LansaLix.Ares.SharedSOs;
-using Assets.Scripts.Shared.SharedScriptableObjects.Shared;
 using LansaLix.Ares;
 
 namespace LansaLix.Ares.SharedSOs

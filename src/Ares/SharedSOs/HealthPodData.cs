@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.Loot.SharedSOs;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using FixedPointy;

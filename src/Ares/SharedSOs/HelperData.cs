@@ -1,5 +1,4 @@
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.Loot.SharedSOs;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 

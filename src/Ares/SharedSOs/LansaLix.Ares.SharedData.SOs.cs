@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.Loc;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using LansaLix.Ares.WorldGen;
 using FixedPointy;
-using LansaLix.Ares.Runs;
-using LansaLix.Ares.Character;
 using static LansaLix.Ares.DifficultyEventsHelper;
-using LansaLix.Ares.ActionGraph.BOs;
-using LansaLix.Ares.ActionGraph;
-using LansaLix.Ares.Mechanics;
-using LansaLix.Ares.Runs.Actions;
+using LansaLix.Ares.SharedSOs.WorldGen;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,4 +1,3 @@
-using LansaLix.LocalizationTables;
 using LansaLix.SharedDataLoader;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.LocalizationTables;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,7 +1,6 @@
 using System;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.Ares.Purchasables;
 
 namespace LansaLix.Ares.SharedSOs
 {

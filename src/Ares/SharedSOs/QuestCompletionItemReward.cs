@@ -1,6 +1,4 @@
 using System;
-using LansaLix.QuestData;
-using LansaLix.Ares.QuestData;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs {

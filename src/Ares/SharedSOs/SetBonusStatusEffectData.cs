@@ -1,5 +1,4 @@
 using System;
-using DataValidation;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
 

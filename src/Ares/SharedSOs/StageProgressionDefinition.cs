@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataValidation;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;

@@ -1,7 +1,6 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader;
 using System;
-using DataValidation;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs

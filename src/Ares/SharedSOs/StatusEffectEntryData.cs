@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader;
 using System;
-using DataValidation;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares.WorldEditor
 {

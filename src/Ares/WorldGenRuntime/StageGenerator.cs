@@ -7,7 +7,6 @@ using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.Loading;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

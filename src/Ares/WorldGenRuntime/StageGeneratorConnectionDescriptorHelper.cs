@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.Cruise.SharedDataRuntime;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares.WorldGenRuntime

@@ -1,4 +1,3 @@
-using LansaLix.ReplaySystem.LocalTime;
 using System;
 using System.Diagnostics;
 using System.Net.WebSockets;

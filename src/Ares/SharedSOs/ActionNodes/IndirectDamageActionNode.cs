@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.SharedSOs.ActionGraph;
-using LansaLix.SharedData.Common.ServerSim.Actions;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.XNode;
 using static LansaLix.SharedDataLoader.XNode.Node;

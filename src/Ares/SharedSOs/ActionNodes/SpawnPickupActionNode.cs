@@ -1,8 +1,6 @@
-using LansaLix.Ares.Navigation.WorldStateNavigation;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
 using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Utilities;
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;

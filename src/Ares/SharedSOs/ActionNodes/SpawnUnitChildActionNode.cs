@@ -1,9 +1,7 @@
-using LansaLix.Ares.Navigation.WorldStateNavigation;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
 using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Utilities;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
 using TrapHandle = EntityHandle;

@@ -1,4 +1,3 @@
-using LansaLix.SharedScriptableObjects.Actions;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
 using XNode;

@@ -1,7 +1,6 @@
 using System;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedScriptableObjects.Actions;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

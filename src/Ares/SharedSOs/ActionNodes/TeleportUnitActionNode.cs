@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedScriptableObjects.Actions;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedScriptableObjects.Actions;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

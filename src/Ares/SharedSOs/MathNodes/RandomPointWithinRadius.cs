@@ -1,5 +1,4 @@
  using FixedPointy;
-using LansaLix.Ares.DataModel;
 using LansaLix.Ares.Navigation;
 using UnityEngine;
 using XNode;

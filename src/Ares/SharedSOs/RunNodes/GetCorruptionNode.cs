@@ -1,7 +1,6 @@
 using LansaLix.Ares.SharedSOs.SetupNodes;
 using LansaLix.SharedDataLoader.UnityEngine;
 using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Ares.WorldData;
 
 namespace LansaLix.Ares.SharedSOs.RunNodes
 {

@@ -1,6 +1,5 @@
 using LansaLix.SharedDataLoader.UnityEngine;
 using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Ares.WorldData;
 using LansaLix.Ares.SharedSOs.SetupNodes;
 
 namespace LansaLix.Ares.SharedSOs.UnitNodes

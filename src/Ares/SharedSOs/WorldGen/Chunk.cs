@@ -1,7 +1,5 @@
 using LansaLix.SharedDataLoader;
 using System;
-using Graffiti.Graph;
-using LansaLix.Ares.SharedSOs.Build;
 using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.WorldGen
