@@ -37,7 +37,7 @@ namespace LansaLix
 			
 			// Local-server runs that expect config files must find the backend file; otherwise the
 			// local default is used when it is absent.
-			bool backendConfigRequired = comps.appState.ClientConfig.serverType == ServerType.Local && DoesExpectConfigFiles();
+			bool backendConfigRequired = comps.appState.ClientConfig.serverType == ServerConfig.ServerType.Local && DoesExpectConfigFiles();
 			comps.appState.BackendGameLiftConfig = BackendGameLiftConfig.LoadFromFile(BackendGameLiftConfig.GetConfigFilePath(), BackendGameLiftConfig.CreateDefaultLocal(), backendConfigRequired);
 
 			// The server config follows the same requirement as the backend config.

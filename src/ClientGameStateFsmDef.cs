@@ -22,7 +22,7 @@ namespace LansaLix
         static ClientGameStateFsmDef()
         {
             stateMachineDef = new StateMachineDef("ClientGameState", StateMachineDef.GetEnumStateId(GameState.Init));
-            stateMachineDef.AddStatesFromEnum<GameState>();
+            stateMachineDef.AddStatesFromEnum<GameState>(null);
             stateMachineDef.AddStatesFromEnum<RunState>(StateMachineDef.GetEnumStateId(GameState.World));
             stateMachineDef.AddStatesFromEnum<TurnPhase>(StateMachineDef.GetEnumStateId(RunState.Combat));
         }

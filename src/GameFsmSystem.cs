@@ -40,7 +40,7 @@ namespace LansaLix
             if (gameState == GameState.Init)
                 if (comps.gameFsm.gameStateTarget.gameState == GameState.None)
                     //check for special Init state: Set first game state to main menu if none is desired (will get overwritten by other systems)
-                    comps.gameFsm.gameStateTarget = new GameStateAndParams(GameState.MainMenu);
+                    comps.gameFsm.gameStateTarget = new GameStateAndParams(GameState.MainMenu, GameStateParamsNone.ImmutableInst);
 
             var unhandledSetGameStates = comps.events.GetEventDB().GetUnhandledEventsForSystem(SystemId.ClientGameStateFsm, comps.events);
             foreach (var evt in unhandledSetGameStates)
@@ -178,7 +178,7 @@ namespace LansaLix
                 }
                 // Being in a combat zone with a readable combat state means Combat, anything else
                 // means Meta.
-                ClientGameStateFsmDef.RunState runStateOfLocalPlayer = combatState == null ? ClientGameStateFsmDef.RunState.Meta : ClientGameStateFsmDef.RunState.Combat;
+                ClientGameStateFsmDef.RunState runStateOfLocalPlayer = combatState == null ? ClientGameStateFsmDef.RunState.Explore : ClientGameStateFsmDef.RunState.Combat;
 
                 string oldRunState = comps.FsmComps.stateMachineState.GetStateAtDepth(1);
                 string newRunState = StateMachineDef.GetEnumStateId(runStateOfLocalPlayer);

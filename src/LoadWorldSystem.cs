@@ -479,7 +479,7 @@ namespace LansaLix {
                                     }
                                 } else {
                                     // Handled by server if non-local, but explicitly update state for local dev
-                                    if (e.clientConfig.GetServerType() == ServerType.Local || evCopy.IsOfflineSoloRun) {
+                                    if (e.clientConfig.GetServerType() == ServerConfig.ServerType.Local || evCopy.IsOfflineSoloRun) {
                                         e.network.PartyService?.SetPartyActiveRun(
                                             new BackendPartyService.PartyRequestData {
                                                 partyId = e.party.PartyId,

@@ -30,14 +30,10 @@ namespace LansaLix
             };
 
             events.AddEvent(EventRequestGamePlacement.Create(new GameParameters(gameParams),
-                        requireServerInGroup: true,
-                        forceRestartServer: false,
-                        forceNewPlayerSession: false,
-                        otherPlayerIds: null,
-                        isAbandonSavedRun: isAbandonSavedRun,
-                        requireUniqueServer: false,
-                        matchmakingWorldJson: "",
-                        false));
+                        reservePlayerSessions: false,
+                        partyMembersPlayerIds: null,
+                        isAbandonRun: isAbandonSavedRun,
+                        partyInformationJson: ""));
         }
 
         /// <summary>
@@ -59,10 +55,9 @@ namespace LansaLix
             GameParameter gameParameterWorldStageOverride = new GameParameter(GameParameterKey.WorldStageOverride, firstRunStageGuid);
             GameParameters gameParams = new GameParameters(new GameParameter[] { gameParameter, gameParameterMaxPlayerCount, gameParameterWorldStageOverride });
 
-            // The server is force-restarted. The last argument is true only when online.
-            events.AddEvent(EventRequestGamePlacement.Create(gameParams, requireServerInGroup: true, forceRestartServer: true,
-                        forceNewPlayerSession: false, otherPlayerIds: null, isAbandonSavedRun: false, requireUniqueServer: false,
-                        matchmakingWorldJson: "", !isOfflineMode));
+            // Player sessions are reserved only when online.
+            events.AddEvent(EventRequestGamePlacement.Create(gameParams, reservePlayerSessions: !isOfflineMode, isFirstRun: true,
+                        partyMembersPlayerIds: null, isAbandonRun: false, partyInformationJson: ""));
         }
 
         public static void RejoinExistingWorld(string characterId, string characterDisplayName, string playerSessionId, string partyId, PartySystem.State party, IPlayerAccountSystemState playerAccount, EventSystemState events)
@@ -126,9 +121,8 @@ namespace LansaLix
                 gameParams.Add(new GameParameter(GameParameterKey.PartyId, saveGamePartyId));
             }
 
-            events.AddEvent(EventRequestGamePlacement.Create(new GameParameters(gameParams.ToArray()), requireServerInGroup: true,
-                        forceRestartServer: true, forceNewPlayerSession: false, otherPlayerIds: playerIds, isAbandonSavedRun: false,
-                        requireUniqueServer: true, matchmakingWorldJson: "", requireUniqueServer));
+            events.AddEvent(EventRequestGamePlacement.Create(new GameParameters(gameParams.ToArray()), reservePlayerSessions: requireUniqueServer,
+                        partyMembersPlayerIds: playerIds, isAbandonRun: false, partyInformationJson: ""));
         }
 
         public static void ReturnToHubFromScreen(LoadWorldState loadWorldSystemState, ScreenSystem.State screens, EventSystemState events)
@@ -155,17 +149,11 @@ namespace LansaLix
             GameParameter[] gameParams = {
                 new GameParameter(GameParameterKey.World, "hub"),
             };
-            // forceNewPlayerSession is true here, unlike JoinHubWithCharacter, so the player
-            // always gets a fresh hub session instead of the current one.
             events.AddEvent(EventRequestGamePlacement.Create(new GameParameters(gameParams),
-                        requireServerInGroup: true,
-                        forceRestartServer: false,
-                        forceNewPlayerSession: true,
-                        otherPlayerIds: null,
-                        isAbandonSavedRun: false,
-                        requireUniqueServer: false,
-                        matchmakingWorldJson: "",
-                        false));
+                        reservePlayerSessions: false,
+                        partyMembersPlayerIds: null,
+                        isAbandonRun: false,
+                        partyInformationJson: ""));
         }
 
         private static void HandlePlacementRequestWaitDone(LoadWorldState loadWorldState, bool isTimeout, float timeOutSecs)
@@ -358,7 +346,7 @@ namespace LansaLix
 
             // A live session is resumed only against a non-local server and only when the last
             // session was online. An offline session always falls through to the save-game checks.
-            if (clientConfigRo.GetServerType() != ServerType.Local && !offlineRo.WasOffline())
+            if (clientConfigRo.GetServerType() != ServerConfig.ServerType.Local && !offlineRo.WasOffline())
             {
                 var playerSessionId = activity?.playerSessionId;
                 if (!string.IsNullOrEmpty(playerSessionId))
@@ -396,7 +384,7 @@ namespace LansaLix
             // mode or when local-mode save games are enabled.
             if (SaveGameSystemHelper.TryGetSaveGame(saveGameId, saveGameSystemRo, out var _, out var saveGameHeaderCurSaveGame) && !saveGameHeaderCurSaveGame.IsHub)
             {
-                if (clientConfigRo.GetServerType() != ServerType.Local || offlineRo.IsOfflineMode() || SaveGameSystem.IsLocalModeSaveGamesEnabled())
+                if (clientConfigRo.GetServerType() != ServerConfig.ServerType.Local || offlineRo.IsOfflineMode() || SaveGameSystem.IsLocalModeSaveGamesEnabled())
                 {
                     saveGameHeader = saveGameHeaderCurSaveGame;
                 }
@@ -513,9 +501,9 @@ namespace LansaLix
 
             Log.Info(LogGroups.Networking, $"Requesting placement in run: {gameParameters}");
 
-            events.AddEvent(EventRequestGamePlacement.Create(gameParameters, requireServerInGroup: true,
-                        forceRestartServer: false, forceNewPlayerSession: false, otherPlayerIds: playersList.ToArray(),
-                        isAbandonSavedRun: false, requireUniqueServer: false, matchmakingWorldJson: matchMakingWorldInfoJsoN, requireUniqueServer));
+            events.AddEvent(EventRequestGamePlacement.Create(gameParameters, reservePlayerSessions: requireUniqueServer,
+                        partyMembersPlayerIds: playersList.ToArray(),
+                        isAbandonRun: false, partyInformationJson: matchMakingWorldInfoJsoN));
         }
     }
 

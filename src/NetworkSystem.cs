@@ -78,7 +78,7 @@ namespace LansaLix
             // Offline mode depends on the in-process server and the mock backend being built
             // below. Any other combination only logs the assert and continues.
             Log.Assert(LogGroups.Engine, !comps.offline.IsOfflineMode()
-                                         || (clientConfig.serverType == ServerConfig.ServerType.InProcessLocal && clientConfig.mockBackend),
+                                         || (clientConfig.serverType == ServerConfig.ServerType.Local && clientConfig.mockBackend),
                 "OfflineMode can require InProcessLocal ServerType and mockBackend");
 
             comps.network.MockNetworkPorts = new MockNetworkPorts();
@@ -102,7 +102,7 @@ namespace LansaLix
             
             // DEFAULT setup
             // create a mock http request or live http request, depending on mock setting
-            if (clientConfig.serverType == ServerConfig.ServerType.InProcessLocal)
+            if (clientConfig.serverType == ServerConfig.ServerType.Local)
             {
                 MockDataController mockDataController = comps.offline.IsOfflineMode()
                     ? new MockDataControllerClientOffline(comps.offline, comps.events, comps.assetLibrary, comps.messaging)
@@ -196,7 +196,7 @@ namespace LansaLix
             
 
             IUdpClient initialUdpClient;
-            if (clientConfig.serverType == ServerConfig.ServerType.InProcessLocal)
+            if (clientConfig.serverType == ServerConfig.ServerType.Local)
             {
                 // The InProcessLocal UDP client must sit on the same MockNetworkPorts as
                 // BackendDeployServersLocal above, or it cannot reach the local server.
@@ -1435,7 +1435,7 @@ namespace LansaLix
             }
                 
             PlayerSaveFile playerSaveFile = new PlayerSaveFile(
-                new PlayerSaveFileHeader(playerId, characterSheetWrapper.characterId, OfflineType.PlayerData, 0, DateTimeOffset.MinValue, 0),
+                new PlayerSaveFileHeader(playerId, characterSheetWrapper.characterId, OfflineType.None, 0, DateTimeOffset.MinValue, 0),
                 playerDataWrapper, characterSheetWrapper,
                 new OfflineProgressReport());
             

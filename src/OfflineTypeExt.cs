@@ -8,9 +8,9 @@ namespace LansaLix
         {
             switch (offlineType)
             {
-                // Off and Online both use the default mode.
-                case OfflineType.Off:
-                case OfflineType.Online:
+                // None and OfflineMode both use the default mode.
+                case OfflineType.None:
+                case OfflineType.OfflineMode:
                     return NetworkMode.Default;
                 case OfflineType.OfflineSoloRun:
                     return NetworkMode.OfflineSoloRun;

@@ -716,7 +716,7 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
     {
         // Offline mode has no messaging backend, so the notification is mocked as if sent on a
         // Local server.
-        if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Offline)
+        if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Local)
         {
             comps.messaging.MockSendPartyNotification(comps.party.PartyId, comps.party.Members, partyNotification,
                 ServerConfig.ServerType.Local, additionalAction);
@@ -1875,7 +1875,7 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
         // is deleted first so the hub placement is not blocked by it.
         comps.party.DeferredCallbacks.AddCallback((comps) =>
         {
-            if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Offline)
+            if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Local)
             {
                 comps.network.PartyService?.DeletePartyActiveRun(
                     new BackendPartyService.PartyRequestData { partyId = comps.party.PartyId },

@@ -1149,7 +1149,7 @@ namespace LansaLix
                             string linkForDataButton = comps.runSim.VerifyDataURL;
                             var events = comps.events;
                             ErrorUtil.GoToErrorState(comps.events.GetEventDB(), DialogType.RunSim_DesyncFromGameServers, false, false, false,
-                                openParamsOverride: new SimpleDialogScreenVisual.OpenParams
+                                setDialogParams: new SimpleDialogScreenVisual.OpenParams
                                 {
                                     titleDialogType = DialogType.RunSim_DesyncFromGameServers,
                                     button1Option = DialogOptionType.HowToVerify,

@@ -9,7 +9,7 @@ public static class UnitySystemInitLog {
     /// </summary>
     public static void InsertSystem(ref PlayerLoopSystem[] systems) {
         PlayerLoopSystem replayInput = new PlayerLoopSystem() { type = typeof(UnitySystemInitLog), updateDelegate = Invoke };
-        CustomUnityLoop.Insert(isPostUpdate: false, insertBeforeType: typeof(UnityEngine.PlayerLoop.Initialization.XREarlyUpdate), replayInput, ref systems);
+        CustomUnityLoop.Insert(insertBefore: true, systemTypeExisting: typeof(UnityEngine.PlayerLoop.Initialization.XREarlyUpdate), replayInput, ref systems);
     }
 
     public static void Invoke() {

@@ -11,7 +11,7 @@ public static class UnitySystemReplayCamera {
 
     public static void InsertSystem(ref PlayerLoopSystem[] systems) {
         PlayerLoopSystem replayInput = new PlayerLoopSystem() { type = typeof(UnitySystemReplayCamera), updateDelegate = Invoke };
-        CustomUnityLoop.Insert(isPostUpdate: true, insertBeforeType: typeof(UnityEngine.PlayerLoop.PreUpdate.PhysicsUpdate), replayInput, ref systems);
+        CustomUnityLoop.Insert(insertBefore: false, systemTypeExisting: typeof(UnityEngine.PlayerLoop.PreUpdate.PhysicsUpdate), replayInput, ref systems);
     }
 
     public static void Invoke() {

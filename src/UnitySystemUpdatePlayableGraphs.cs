@@ -16,7 +16,7 @@ namespace LansaLix {
 
         public static void InsertSystem(ref PlayerLoopSystem[] systems) {
             PlayerLoopSystem playableGraphSystem = new PlayerLoopSystem() { type = typeof(UnitySystemUpdatePlayableGraphs), updateDelegate = Invoke };
-            CustomUnityLoop.Insert(isPostUpdate: true, insertBeforeType: typeof(UnityEngine.PlayerLoop.Update.DirectorUpdate), playableGraphSystem, ref systems);
+            CustomUnityLoop.Insert(insertBefore: false, systemTypeExisting: typeof(UnityEngine.PlayerLoop.Update.DirectorUpdate), playableGraphSystem, ref systems);
         }
 
         public static void Invoke() {

@@ -704,7 +704,7 @@ namespace LansaLix.ArtemisServer
                     yield break;
                 }
 
-                bool bypassSaveGameHash = clientInfo.forceSaveGame && CoreUtilShared.AreCheatsEnabled() || offlineType != OfflineType.UseBackendActively;
+                bool bypassSaveGameHash = clientInfo.forceSaveGame && CoreUtilShared.AreCheatsEnabled() || offlineType != OfflineType.None;
                 {
                     const int secret = 12345;
                     const int calculatedHash = 0;
@@ -762,7 +762,7 @@ namespace LansaLix.ArtemisServer
             }
 
             // In offline modes, there is no need to communicate with the backend or do an analytics session increment.
-            if (offlineType == OfflineType.UseBackendActively)
+            if (offlineType == OfflineType.None)
             {
                 RequestResult? requestResult = null;
                 worldServer.BackendRequestIncrementSessionCount(clientInfo, (result) =>

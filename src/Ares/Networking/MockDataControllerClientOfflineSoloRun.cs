@@ -101,7 +101,7 @@ namespace LansaLix.Ares.Networking
                 var header = new PlayerSaveFileHeader(
                     playerId,
                     characterId,
-                    OfflineType.SoloGame,
+                    OfflineType.OfflineSoloRun,
                     0,
                     new System.DateTimeOffset(),
                     0);
