@@ -10,7 +10,7 @@ namespace LansaLix
     [ScreenName(ScreenName.CodeRedeem)]
     public sealed class CodeRedeemScreen : BaseScreen<CodeRedeemScreenVisual, CodeRedeemScreen.Components>
     {
-        protected override EcsEventSystem.SystemId EventSystemId => EcsEventSystem.SystemId.CodeRedeemScreen;
+        protected override SystemId EventSystemId => SystemId.CodeRedeemScreen;
 
         public override ScreenName GetScreenName()
         {

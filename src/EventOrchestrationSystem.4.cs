@@ -5,7 +5,7 @@ using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 

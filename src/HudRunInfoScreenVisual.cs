@@ -39,8 +39,8 @@ namespace LansaLix
         [Header("Daily Challenge Elements")]
         [SerializeField] private List<StatusEffectUI> dailyChallengeMutatorButtons = new List<StatusEffectUI>();
         [SerializeField] private GameObject dailyChallengeContainer;
-        [SerializeField, Debug.AssertNotNull] private TextMeshProUGUI dailyChallengeScoreText;
-        [SerializeField, Debug.AssertNotNull] private LocalizeStringEvent dailyChallengeScoreTextLocEvent;
+        [SerializeField, AssertNotNull] private TextMeshProUGUI dailyChallengeScoreText;
+        [SerializeField, AssertNotNull] private LocalizeStringEvent dailyChallengeScoreTextLocEvent;
         [SerializeField, Localize(IsSharedString: false)] private string dailyTitleKey = string.Empty;
         [SerializeField, Localize(IsSharedString: false)] private string dailyDescriptionKey = string.Empty;
 

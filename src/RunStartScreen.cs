@@ -39,7 +39,7 @@ namespace LansaLix
 		}
 
 		private bool hasBeenShown = false;
-		protected override EcsEventSystem.SystemId EventSystemId => EcsEventSystem.SystemId.RunStartScreen;
+		protected override SystemId EventSystemId => SystemId.RunStartScreen;
 
 		public override ScreenName GetScreenName()
 		{

@@ -1782,10 +1782,10 @@ namespace LansaLix.Ares {
                 pendingSeasonRewards.Add(seasonReward);
             }
             
-            List<Networking.SeasonProgress> seasonsProgress = new List<Networking.SeasonProgress>();
+            List<SeasonProgress> seasonsProgress = new List<SeasonProgress>();
             foreach (var seasonProgress in seasonDBRO.GetAllRewardSeasonsProgress(clientEntHandle))
             {
-                Networking.SeasonProgress progress = new Networking.SeasonProgress();
+                SeasonProgress progress = new SeasonProgress();
                 progress.progressForSeasonDataGuid = seasonProgress.GetSeasonDataGuid();
                 progress.progressLevelForSeason = seasonProgress.GetSeasonProgressLevel();
                 seasonsProgress.Add(progress);

@@ -46,7 +46,7 @@ namespace LansaLix.Ares {
                 foreach (var playerRecordCondition in requiredPlayerRecordConditions) {
                     // A condition whose variable data can't be found is skipped, not counted as
                     // failed.
-                    if (assetLibrary.TryGetData<LansaLix.Ares.SharedSOs.PlayerRecordVariableData>(playerRecordCondition.PlayerRecordVariable.Guid, out var playerRecordVariableData)) {
+                    if (assetLibrary.TryGetData<LansaLix.Ares.PlayerRecordVariableData>(playerRecordCondition.PlayerRecordVariable.Guid, out var playerRecordVariableData)) {
                         if (!PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(boundViewerEntityHandle, playerRecordVariableData, worldEngineRo, worldStateRo, assetLibrary)) {
                             return false;
                         }

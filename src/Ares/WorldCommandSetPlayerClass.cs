@@ -61,7 +61,7 @@ namespace LansaLix.Ares
             public byte[] GetClassIdArray() { return __p.__vector_as_array<byte>(6); }
             public static Offset<FbWorldCommandSetPlayerClass> CreateFbWorldCommandSetPlayerClass(FlatBufferBuilder builder,
                 IFlatBufferContext context,
-                LansaLix.EntityHandle playerUnitHandle = default(LansaLix.EntityHandle),
+                LansaLix.Ares.EntityHandle playerUnitHandle = default(LansaLix.Ares.EntityHandle),
                 StringOffset classIdOffset = default(StringOffset))
             {
                 // Two slots, one per field; the slot count must match the Add calls below.

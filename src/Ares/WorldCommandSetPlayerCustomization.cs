@@ -93,7 +93,7 @@ namespace LansaLix.Ares
             public bool NewFaceDecalsHasValue { get { int o = __p.__offset(20); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public static Offset<FbWorldCommandSetPlayerCustomization> CreateFbWorldCommandSetPlayerCustomization(FlatBufferBuilder builder,
                 IFlatBufferContext context,
-                LansaLix.EntityHandle playerUnitHandle = default(LansaLix.EntityHandle),
+                LansaLix.Ares.EntityHandle playerUnitHandle = default(LansaLix.Ares.EntityHandle),
                 FixColor3 skinTone = default(FixColor3),
                 bool skinToneHasValue = false,
                 StringOffset hairGuidOffset = default(StringOffset),

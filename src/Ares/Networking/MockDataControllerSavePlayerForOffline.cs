@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LansaLix.SharedDataLoader;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 
 namespace LansaLix.Ares.Networking
 {

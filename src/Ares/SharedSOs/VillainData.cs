@@ -18,19 +18,19 @@ namespace LansaLix.Ares.SharedSOs
         [Localize(false), SerializeField] [Description]
         private string description = string.Empty;
 
-        [SerializeField] [Asserts.AssertNotNull]
+        [SerializeField] [AssertNotNull]
         private Stage stage;
 
-        [SerializeField] [Asserts.AssertNotNull]
+        [SerializeField] [AssertNotNull]
         private CombatEncounter combatEncounter;
 
-        [SerializeField] [Asserts.AssertNotNull]
+        [SerializeField] [AssertNotNull]
         private InteractableData voteInteractable;
         
-        [SerializeField] [Asserts.AssertNotNull]
+        [SerializeField] [AssertNotNull]
         private InteractableData advanceToVillainInteractable;
         
-        [SerializeField] [Asserts.AssertNotNull]
+        [SerializeField] [AssertNotNull]
         private UnitData villainUnit;
         
         /// <summary>

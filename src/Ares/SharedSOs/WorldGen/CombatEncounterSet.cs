@@ -63,7 +63,7 @@ namespace LansaLix.Ares.SharedSOs.WorldGen
 		public int MinRankInclusive => minRankInclusive;
 		public int MaxRankInclusive => maxRankInclusive;
 		
-		[SerializeField] [Asserts.AssertNotNull]
+		[SerializeField] [AssertNotNull]
 		private CombatEncounter combatEncounter;
 
 		[SerializeField]
