@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.SharedSOs.ActionGraph;
-using LansaLix.SharedData.Common.ServerSim.Actions;
 using LansaLix.SharedDataLoader;
 using XNode;
 using static XNode.Node;

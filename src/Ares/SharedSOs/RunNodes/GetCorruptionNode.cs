@@ -1,7 +1,6 @@
 using LansaLix.Ares.SharedSOs.SetupNodes;
 using LansaLix.SharedDataLoader.UnityEngine;
 using XNode;
-using LansaLix.Ares.WorldData;
 
 namespace LansaLix.Ares.SharedSOs.RunNodes
 {
