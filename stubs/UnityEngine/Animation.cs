@@ -1,0 +1,306 @@
+// Stand-in for Unity's UnityEngine.Animator and Animation (the engine can't be had here): they hold the parameters,
+// clips and states that are set and return them; nothing is animated.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
+    public enum AnimationBlendMode { Blend = 0, Additive = 1 }
+    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+
+    public struct AnimatorStateInfo
+    {
+        internal int m_FullPath;
+        internal int m_Name;
+        internal float m_NormalizedTime;
+        internal float m_Length;
+        internal float m_Speed;
+        internal bool m_Loop;
+
+        public bool IsName(string name) { int hash = Animator.StringToHash(name); return hash == m_FullPath || hash == m_Name; }
+        public int fullPathHash => m_FullPath;
+        public int nameHash => m_Name;
+        public int shortNameHash => m_Name;
+        public float normalizedTime => m_NormalizedTime;
+        public float length => m_Length;
+        public float speed => m_Speed;
+        public float speedMultiplier => 1f;
+        public int tagHash => 0;
+        public bool IsTag(string tag) => false;
+        public bool loop => m_Loop;
+    }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip => null;
+        public float weight => 0f;
+    }
+
+    public struct AnimatorTransitionInfo
+    {
+        public bool IsName(string name) => false;
+        public bool IsUserName(string name) => false;
+        public int fullPathHash => 0;
+        public int nameHash => 0;
+        public int userNameHash => 0;
+        public float normalizedTime => 0f;
+        public bool anyState => false;
+        public float duration => 0f;
+    }
+
+    public sealed class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
+        private readonly Dictionary<int, string> m_ParameterNames = new Dictionary<int, string>();
+        private readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        private readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
+
+        public static int StringToHash(string name)
+        {
+            if (name == null) return 0;
+            // CRC-32 of the name, as Unity's hash.
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public Avatar avatar { get; set; }
+        public float speed { get; set; } = 1f;
+        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public bool applyRootMotion { get; set; }
+        public bool keepAnimatorStateOnDisable { get; set; }
+        public bool keepAnimatorControllerStateOnDisable { get; set; }
+        public bool fireEvents { get; set; } = true;
+        public bool logWarnings { get; set; } = true;
+        public bool isInitialized => runtimeAnimatorController != null;
+        public bool hasBoundPlayables => false;
+        public bool isHuman => false;
+        public bool hasRootMotion => false;
+        public bool isOptimizable => false;
+        public int layerCount => 1;
+        public int parameterCount => m_Parameters.Count;
+        public float playbackTime { get; set; }
+        public Vector3 deltaPosition => Vector3.zero;
+        public Quaternion deltaRotation => Quaternion.identity;
+        public Vector3 velocity => Vector3.zero;
+        public Vector3 rootPosition { get; set; }
+        public Quaternion rootRotation { get; set; } = Quaternion.identity;
+        public bool stabilizeFeet { get; set; }
+
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                List<AnimatorControllerParameter> list = new List<AnimatorControllerParameter>();
+                foreach (KeyValuePair<int, object> kv in m_Parameters)
+                {
+                    AnimatorControllerParameter p = new AnimatorControllerParameter { name = m_ParameterNames.TryGetValue(kv.Key, out string n) ? n : kv.Key.ToString() };
+                    switch (kv.Value)
+                    {
+                        case float f: p.type = AnimatorControllerParameterType.Float; p.defaultFloat = f; break;
+                        case int i: p.type = AnimatorControllerParameterType.Int; p.defaultInt = i; break;
+                        case bool b: p.type = AnimatorControllerParameterType.Bool; p.defaultBool = b; break;
+                    }
+                    list.Add(p);
+                }
+                return list.ToArray();
+            }
+        }
+
+        public AnimatorControllerParameter GetParameter(int index) => parameters[index];
+
+        private int Key(string name)
+        {
+            int id = StringToHash(name);
+            m_ParameterNames[id] = name;
+            return id;
+        }
+
+        private T Get<T>(int id) => m_Parameters.TryGetValue(id, out object v) && v is T t ? t : default;
+
+        public float GetFloat(string name) => Get<float>(Key(name));
+        public float GetFloat(int id) => Get<float>(id);
+        public void SetFloat(string name, float value) => m_Parameters[Key(name)] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => m_Parameters[Key(name)] = value;
+        public void SetFloat(int id, float value) => m_Parameters[id] = value;
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) => m_Parameters[id] = value;
+        public bool GetBool(string name) => Get<bool>(Key(name));
+        public bool GetBool(int id) => Get<bool>(id);
+        public void SetBool(string name, bool value) => m_Parameters[Key(name)] = value;
+        public void SetBool(int id, bool value) => m_Parameters[id] = value;
+        public int GetInteger(string name) => Get<int>(Key(name));
+        public int GetInteger(int id) => Get<int>(id);
+        public void SetInteger(string name, int value) => m_Parameters[Key(name)] = value;
+        public void SetInteger(int id, int value) => m_Parameters[id] = value;
+        public void SetTrigger(string name) => m_Parameters[Key(name)] = true;
+        public void SetTrigger(int id) => m_Parameters[id] = true;
+        public void ResetTrigger(string name) => m_Parameters[Key(name)] = false;
+        public void ResetTrigger(int id) => m_Parameters[id] = false;
+        public bool IsParameterControlledByCurve(string name) => false;
+        public bool IsParameterControlledByCurve(int id) => false;
+
+        public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f);
+        public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
+        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : string.Empty;
+        public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_States.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : new AnimatorStateInfo { m_Speed = 1f };
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
+        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
+        public void GetCurrentAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
+        public void GetNextAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
+        public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
+        public int GetNextAnimatorClipInfoCount(int layerIndex) => 0;
+        public bool IsInTransition(int layerIndex) => false;
+        public bool HasState(int layerIndex, int stateID) => m_States.TryGetValue(layerIndex, out AnimatorStateInfo s) && (s.m_FullPath == stateID || s.m_Name == stateID);
+
+        private void SetState(int stateNameHash, int layer, float normalizedTime)
+        {
+            if (layer < 0) layer = 0;
+            m_States[layer] = new AnimatorStateInfo { m_FullPath = stateNameHash, m_Name = stateNameHash, m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime, m_Speed = 1f };
+        }
+
+        public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
+        public void Play(string stateName, int layer) => Play(stateName, layer, float.NegativeInfinity);
+        public void Play(string stateName, int layer, float normalizedTime) => SetState(StringToHash(stateName), layer, normalizedTime);
+        public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
+        public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, float.NegativeInfinity);
+        public void Play(int stateNameHash, int layer, float normalizedTime) => SetState(stateNameHash, layer, normalizedTime);
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(StringToHash(stateName), layer, 0f);
+        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => SetState(stateNameHash, layer, 0f);
+        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateName, layer, normalizedTimeOffset);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration) => Play(stateHashName);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) => Play(stateHashName, layer);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateHashName, layer, normalizedTimeOffset);
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateHashName, layer);
+
+        public void Update(float deltaTime) { }
+        public void Rebind() { m_States.Clear(); }
+        public void WriteDefaultValues() { }
+        public void StartPlayback() { }
+        public void StopPlayback() { }
+        public void StartRecording(int frameCount) { }
+        public void StopRecording() { }
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
+    }
+
+    public enum HumanBodyBones { Hips = 0, Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftHand = 17, RightHand = 18, LastBone = 55 }
+
+    public sealed class AnimationState : TrackedReference
+    {
+        public bool enabled { get; set; }
+        public float weight { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public float time { get; set; }
+        public float normalizedTime { get; set; }
+        public float speed { get; set; } = 1f;
+        public float normalizedSpeed { get; set; } = 1f;
+        public float length => clip != null ? clip.length : 0f;
+        public int layer { get; set; }
+        public AnimationClip clip { get; internal set; }
+        public string name { get; set; }
+        public AnimationBlendMode blendMode { get; set; }
+        public void AddMixingTransform(Transform mix) { }
+        public void AddMixingTransform(Transform mix, bool recursive) { }
+        public void RemoveMixingTransform(Transform mix) { }
+    }
+
+    public class TrackedReference
+    {
+        protected TrackedReference() { }
+        public static implicit operator bool(TrackedReference exists) => exists != null;
+    }
+
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        private readonly List<AnimationState> m_States = new List<AnimationState>();
+        private AnimationState m_Playing;
+
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool animatePhysics { get; set; }
+        public bool animateOnlyIfVisible { get; set; }
+        public AnimationCullingType cullingType { get; set; }
+        public Bounds localBounds { get; set; }
+        public bool isPlaying => m_Playing != null;
+
+        public AnimationState this[string name] => m_States.Find(s => s.name == name);
+
+        public int GetClipCount() => m_States.Count;
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            m_States.Add(new AnimationState { clip = clip, name = newName });
+        }
+
+        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
+        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
+        public void RemoveClip(AnimationClip clip) => m_States.RemoveAll(s => s.clip == clip);
+        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
+
+        public bool Play() => Play(PlayMode.StopSameLayer);
+        public bool Play(PlayMode mode)
+        {
+            if (clip == null) return false;
+            m_Playing = this[clip.name] ?? new AnimationState { clip = clip, name = clip.name };
+            return true;
+        }
+        public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState state = this[animation];
+            if (state == null) return false;
+            m_Playing = state;
+            return true;
+        }
+        public void CrossFade(string animation) => Play(animation);
+        public void CrossFade(string animation, float fadeLength) => Play(animation);
+        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
+        public void Blend(string animation) { }
+        public void Blend(string animation, float targetWeight) { }
+        public void Blend(string animation, float targetWeight, float fadeLength) { }
+        public AnimationState PlayQueued(string animation) => this[animation];
+        public AnimationState PlayQueued(string animation, QueueMode queue) => this[animation];
+        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) => this[animation];
+        public AnimationState CrossFadeQueued(string animation) => this[animation];
+        public AnimationState CrossFadeQueued(string animation, float fadeLength) => this[animation];
+        public void Stop() => m_Playing = null;
+        public void Stop(string name) { if (m_Playing != null && m_Playing.name == name) m_Playing = null; }
+        public void Rewind() { }
+        public void Rewind(string name) { }
+        public void Sample() { }
+        public bool IsPlaying(string name) => m_Playing != null && m_Playing.name == name;
+        public void SyncLayer(int layer) { }
+        public IEnumerator GetEnumerator() => m_States.GetEnumerator();
+    }
+}
