@@ -1,5 +1,4 @@
 using FixedPointy;
-using FixedPointy.Extensions;
 using LansaLix.Ares;
 using UnityEngine;
 
