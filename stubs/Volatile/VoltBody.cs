@@ -1,19 +1,15 @@
-// Stand-in for the Volatile physics library's body, as the simulation's WorldStatePhysics uses it: a static or
-// dynamic body with shapes, placed in Fix coordinates (angle in radians), carrying the entity it stands for and
-// the collision settings the simulation gives it (type, filter flags, per-unit filter, and the 3D collision and
-// selection extents that pointer picking tests against).
-using System.Collections.Generic;
+// Stand-in for the Volatile physics library's body: a static or dynamic body with shapes, placed in Fix
+// coordinates (angle in radians), with ray, circle-cast, circle and point tests against its shapes.
+// Partial: the simulation's own additions to bodies (the entity a body stands for, collision settings, 3D
+// extents) are declared with the simulation, in src/Ares/VoltEntityPhysics.cs.
 using FixedPointy;
-using LansaLix.Ares;
-using Unity.Mathematics;
 using Volatile.Utils;
 
 namespace Volatile
 {
-    public class VoltBody
+    public partial class VoltBody
     {
         public VoltWorld World { get; internal set; }
-        public EntityHandle EntityHandle { get; private set; }
         public bool IsStatic { get; private set; }
 
         public FixVec2 Position { get; private set; }
@@ -27,26 +23,10 @@ namespace Volatile
         public VoltShape[] shapes;
         public int shapeCount;
 
-        public CollisionType collisionType;
-        public CollisionShape collisionShape;
-        public FixVec3 collisionCenter;
-        public CollisionFilterFlags collisionFilterFlags;
-        public bool collisionIsFilteredPerUnit;
-        public List<EntityHandle> collisionUnitsAllowedToCollide = new List<EntityHandle>();
-
-        public CollisionShape selectionShape;
-        public FixVec3 selectionCenter;
-
-        // 3D extents, in floats: pointer picking is a client matter and takes no part in the simulation.
-        internal float capsuleRadius, capsuleHeight;
-        internal float selectionCapsuleRadius, selectionCapsuleHeight;
-        internal float3 boxExtents, selectionBoxExtents;
-
-        internal VoltBody(VoltWorld world, bool isStatic, FixVec2 position, Fix radians, EntityHandle entityHandle, VoltShape[] bodyShapes)
+        internal VoltBody(VoltWorld world, bool isStatic, FixVec2 position, Fix radians, VoltShape[] bodyShapes)
         {
             World = world;
             IsStatic = isStatic;
-            EntityHandle = entityHandle;
             Position = position;
             Angle = radians;
             Rotation = VoltMath.Polar(radians);
@@ -96,28 +76,6 @@ namespace Volatile
             AABB = aabb;
         }
 
-        public void SetCapsuleShapeExtents(float radius, float height)
-        {
-            capsuleRadius = radius;
-            capsuleHeight = height;
-        }
-
-        public void SetCapsuleShapeSelectionExtents(float radius, float height)
-        {
-            selectionCapsuleRadius = radius;
-            selectionCapsuleHeight = height;
-        }
-
-        public void SetBoxShapeExtents(float3 extents)
-        {
-            boxExtents = extents;
-        }
-
-        public void SetBoxSelectionShapeExtents(float3 extents)
-        {
-            selectionBoxExtents = extents;
-        }
-
         public bool QueryPoint(FixVec2 point)
         {
             if (!AABB.QueryPoint(point))
@@ -142,6 +100,7 @@ namespace Volatile
             return false;
         }
 
+        /// <summary>A circle (radius 0: a ray) swept along the ray against the body's shapes; the nearest hit goes in result.</summary>
         public bool CircleCast(ref VoltRayCast ray, Fix radius, ref VoltRayResult result)
         {
             bool hit = false;
@@ -153,16 +112,6 @@ namespace Volatile
         public bool RayCast(ref VoltRayCast ray, ref VoltRayResult result)
         {
             return CircleCast(ref ray, Fix.Zero, ref result);
-        }
-
-        /// <summary>The ray against this body alone; the nearest hit is written to result.</summary>
-        public bool RayCast(ref VoltRayCast ray, ref RaycastResult result)
-        {
-            VoltRayResult rayResult = new VoltRayResult();
-            if (!RayCast(ref ray, ref rayResult))
-                return false;
-            VoltWorld.CopyResult(ref ray, ref rayResult, ref result);
-            return true;
         }
     }
 }
