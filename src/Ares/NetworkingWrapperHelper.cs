@@ -1,3 +1,4 @@
+using FixedPointy;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -131,6 +131,11 @@ namespace FixedPointy
             return (int)this;
         }
 
+        public Fix Square()
+        {
+            return this * this;
+        }
+
         public static Fix operator +(Fix rhs)
         {
             return rhs;

@@ -115,6 +115,29 @@ namespace FixedPointy
             return _x * rhs._y - _y * rhs._x;
         }
 
+        /// <summary>The vector turned a quarter clockwise: (x, y) becomes (y, -x).</summary>
+        public FixVec2 GetOrthoCW()
+        {
+            return new FixVec2(_y, -_x);
+        }
+
+        /// <summary>The vector turned a quarter counter-clockwise: (x, y) becomes (-y, x).</summary>
+        public FixVec2 GetOrthoCCW()
+        {
+            return new FixVec2(-_y, _x);
+        }
+
+        /// <summary>The ground-plane point in 3D, Y up: (x, y) becomes (x, 0, y).</summary>
+        public FixVec3 ToFixVec3()
+        {
+            return new FixVec3(_x, Fix.Zero, _y);
+        }
+
+        public Unity.Mathematics.float2 ToFloat2()
+        {
+            return new Unity.Mathematics.float2((float)_x, (float)_y);
+        }
+
         /// <summary>Squared length, worked out on the raw values so that small vectors keep their precision.</summary>
         public Fix GetMagnitudeSquared()
         {

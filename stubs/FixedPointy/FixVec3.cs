@@ -76,6 +76,21 @@ namespace FixedPointy
             return new FixVec3(_y * rhs._z - _z * rhs._y, _z * rhs._x - _x * rhs._z, _x * rhs._y - _y * rhs._x);
         }
 
+        /// <summary>Component-wise product.</summary>
+        public FixVec3 ComponentMultiply(FixVec3 rhs)
+        {
+            return new FixVec3(_x * rhs._x, _y * rhs._y, _z * rhs._z);
+        }
+
+        /// <summary>The ground-plane projection (Y up): (x, y, z) becomes (x, z).</summary>
+        public FixVec2 XZ { get { return new FixVec2(_x, _z); } }
+
+        /// <summary>The ground-plane projection (Y up): (x, y, z) becomes (x, z).</summary>
+        public FixVec2 ToFixVec2()
+        {
+            return XZ;
+        }
+
         public Fix GetMagnitude()
         {
             long sq = (long)_x.Raw * _x.Raw + (long)_y.Raw * _y.Raw + (long)_z.Raw * _z.Raw;

@@ -1,3 +1,4 @@
+using FixedPointy;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
 using XNode;

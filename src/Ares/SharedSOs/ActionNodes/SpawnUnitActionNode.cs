@@ -1,3 +1,4 @@
+using FixedPointy;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using LansaLix.SharedDataLoader.Boxed;
