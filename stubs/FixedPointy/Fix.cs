@@ -21,8 +21,9 @@ namespace FixedPointy
         public static readonly Fix MinValue = new Fix(int.MinValue);
         public static readonly Fix MaxValue = new Fix(int.MaxValue);
         public static readonly Fix Epsilon = new Fix(1);
-        public static readonly Fix MinInteger = new Fix(int.MinValue & ~FRACTION_MASK);
-        public static readonly Fix MaxInteger = new Fix(int.MaxValue & ~FRACTION_MASK);
+        /// <summary>The smallest and largest whole numbers a Fix holds.</summary>
+        public const int MinInteger = int.MinValue >> FRACTIONAL_BITS;
+        public const int MaxInteger = int.MaxValue >> FRACTIONAL_BITS;
 
         int _raw;
 
@@ -73,7 +74,7 @@ namespace FixedPointy
         }
 
         /// <summary>Rounds to the nearest 1/65536; the float's bits decide the result, so it is repeatable.</summary>
-        public static explicit operator Fix(float value)
+        public static implicit operator Fix(float value)
         {
             return new Fix((int)Math.Round((double)value * FRACTION_RANGE, MidpointRounding.AwayFromZero));
         }

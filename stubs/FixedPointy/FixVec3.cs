@@ -22,9 +22,15 @@ namespace FixedPointy
             _z = z;
         }
 
-        public Fix X { get { return _x; } }
-        public Fix Y { get { return _y; } }
-        public Fix Z { get { return _z; } }
+        public Fix X { get { return _x; } set { _x = value; } }
+        public Fix Y { get { return _y; } set { _y = value; } }
+        public Fix Z { get { return _z; } set { _z = value; } }
+
+        /// <summary>Widens a 2D vector with Z = 0.</summary>
+        public static explicit operator FixVec3(FixVec2 value)
+        {
+            return new FixVec3(value.X, value.Y, Fix.Zero);
+        }
 
         public static FixVec3 operator -(FixVec3 rhs)
         {
