@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.LogGroups;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using LansaLix.Localization;

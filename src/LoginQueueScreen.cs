@@ -1,4 +1,4 @@
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 using LogType = LansaLix.Logging.LogType;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;

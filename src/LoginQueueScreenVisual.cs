@@ -1,4 +1,4 @@
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 using LansaLix.Ares;
 using System.Collections;
 using UnityEngine;

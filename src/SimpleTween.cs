@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using LansaLix.ReplaySystem;
+using LansaLix;
 
 // This is a very simple timer based interpolater that handles a single tween at a time.   
 // This is repetitive boiler plate code repeated throughout the codebase for simple value tweens.

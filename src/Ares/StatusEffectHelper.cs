@@ -63,10 +63,10 @@ namespace LansaLix.Ares
                 return;
             }
             
-            Log.Assert(Log.LogGroups.Gameplay, !string.IsNullOrWhiteSpace(statusDataId), "Expected setStatusDataId to be valid");
-            Log.Assert(Log.LogGroups.Gameplay, setCasterEntityHandle.IsValid, "Expected setCasterEntityHandle to be valid for statusDataID: " + statusDataId);
-            Log.Assert(Log.LogGroups.Gameplay, setTargetAttachedUnitHandle.IsValid, "Expected setTargetAttachedUnitHandle to be valid for statusDataID: " + statusDataId);
-            Log.Assert(Log.LogGroups.Gameplay, stackCount >= 0, "Expected setStackCount to be valid for statusDataID: " + statusDataId);
+            Log.Assert(LogGroups.Gameplay, !string.IsNullOrWhiteSpace(statusDataId), "Expected setStatusDataId to be valid");
+            Log.Assert(LogGroups.Gameplay, setCasterEntityHandle.IsValid, "Expected setCasterEntityHandle to be valid for statusDataID: " + statusDataId);
+            Log.Assert(LogGroups.Gameplay, setTargetAttachedUnitHandle.IsValid, "Expected setTargetAttachedUnitHandle to be valid for statusDataID: " + statusDataId);
+            Log.Assert(LogGroups.Gameplay, stackCount >= 0, "Expected setStackCount to be valid for statusDataID: " + statusDataId);
 
             // Adding to a unit that no longer exists does nothing and leaves the outputs invalid.
             if (!worldState.GetEntityDBRo().GetHasEntity(setTargetAttachedUnitHandle))
@@ -135,7 +135,7 @@ namespace LansaLix.Ares
                 numStacksAdded = 0;
                 statusEffectInstanceHandle = Handle<LansaLix.Ares.WorldHandle.StatusEffect>.Invalid;
                 
-                Log.Info(Log.LogGroups.Gameplay, $"Aborting application of status effect {statusData.NameKey} because target entity {setTargetAttachedUnitHandle} is dead or near death");
+                Log.Info(LogGroups.Gameplay, $"Aborting application of status effect {statusData.NameKey} because target entity {setTargetAttachedUnitHandle} is dead or near death");
 
                 return;
             }
@@ -254,8 +254,8 @@ namespace LansaLix.Ares
         /// </summary>
         public static void RemoveStatusEffect(EntityHandle entityHandle, int stackCount, string statusDataId, Handle<LansaLix.Ares.WorldHandle.StatusEffect> statusInstanceHandle, WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges, EntityHandle? optionalSourceFilter = default, bool applyToAllInstances = false)
         {
-            Log.Assert(Log.LogGroups.Gameplay, entityHandle.IsValid, "Expected entityHandle to be valid");
-            Log.Assert(Log.LogGroups.Gameplay, !string.IsNullOrWhiteSpace(statusDataId), "Expected statusDataId to be valid");
+            Log.Assert(LogGroups.Gameplay, entityHandle.IsValid, "Expected entityHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, !string.IsNullOrWhiteSpace(statusDataId), "Expected statusDataId to be valid");
             
             if (assetLibrary.TryGetData<StatusEffectData>(statusDataId, out var statusData))
             {
@@ -343,7 +343,7 @@ namespace LansaLix.Ares
             foreach (var removedStatusEffectInfo in removedStatusEffectInfos)
             {
                 var removedStatusEffect = removedStatusEffectInfo.statusEffectState;
-                Log.Assert(Log.LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
+                Log.Assert(LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
                 // A null state is asserted, then skipped, so the remaining removals still run.
                 if (removedStatusEffect != null)
                 {
@@ -373,11 +373,11 @@ namespace LansaLix.Ares
             foreach (var removedStatusEffectInfo in removedStatusEffectInfos)
             {
                 var removedStatusEffect = removedStatusEffectInfo.statusEffectState;
-                Log.Assert(Log.LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
+                Log.Assert(LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
 
                 StatusEffectData statusData = null;
                 var statusExists = removedStatusEffect != null && assetLibrary.TryGetData<StatusEffectData>(removedStatusEffect.StatusDataId, out statusData);
-                Log.Assert(Log.LogGroups.Gameplay, statusExists, "Expected removed status effect's data to be valid");
+                Log.Assert(LogGroups.Gameplay, statusExists, "Expected removed status effect's data to be valid");
 
                 if (statusExists)
                 {
@@ -395,7 +395,7 @@ namespace LansaLix.Ares
         /// </summary>
         public static void RemoveChanneledStatusEffectsWithCaster(EntityHandle casterUnitEntityHandle, WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            Log.Assert(Log.LogGroups.Gameplay, casterUnitEntityHandle.IsValid, "Expected casterUnitEntityHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, casterUnitEntityHandle.IsValid, "Expected casterUnitEntityHandle to be valid");
 
             var unitCombatDbRo = worldState.GetUnitCombatDBRo();
             // A caster with no combat entry has nothing to clean up.
@@ -483,7 +483,7 @@ namespace LansaLix.Ares
                             // remove the status effect
                             var removedStatusEffectInfo = statusEffectDB.RemoveStatusEffect(affectedUnitEntityHandle, statusEffectState.Stacks, statusEffectState.InstanceHandle, sourceFilter: playerUnitHandle);
                             var actualRemovedStatusEffectState = removedStatusEffectInfo.statusEffectState;
-                            Log.Assert(Log.LogGroups.Gameplay, actualRemovedStatusEffectState != null, "Expected removed status effect's state value to never be null");
+                            Log.Assert(LogGroups.Gameplay, actualRemovedStatusEffectState != null, "Expected removed status effect's state value to never be null");
                             if (actualRemovedStatusEffectState != null && removedStatusEffectInfo.stacksRemoved > 0)
                             {
                                 // worldStateChange is required because the next HandleStatusEffectRemoval may start a combat transition,
@@ -523,7 +523,7 @@ namespace LansaLix.Ares
                         foreach (var removedStatusEffectInfo in removedStatusEffectsForAllInstances)
                         {
                             var removedStatusEffect = removedStatusEffectInfo.statusEffectState;
-                            Log.Assert(Log.LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
+                            Log.Assert(LogGroups.Gameplay, removedStatusEffect != null, "Expected removed status effect's state value to never be null");
                             if (removedStatusEffect != null && removedStatusEffectInfo.stacksRemoved > 0)
                             {
                                 // worldStateChange is required because the next HandleStatusEffectRemoval may start a combat transition,
@@ -860,7 +860,7 @@ namespace LansaLix.Ares
         // add rolled index to list
         public static int RollRandomSuffix(int numStatusEffects, List<int> alreadyAppliedSuffixIndices, RNG rng)
         {
-            Log.Assert(Log.LogGroups.Gameplay, numStatusEffects > 0, "");
+            Log.Assert(LogGroups.Gameplay, numStatusEffects > 0, "");
             
             // no valid indexes to roll
             // probably shouldn't hit here but just in case...
@@ -880,7 +880,7 @@ namespace LansaLix.Ares
             var numSkippedRolls = alreadyAppliedSuffixIndices?.Count ?? 0;
             var numRollableIndexes = numStatusEffects - numSkippedRolls;
             
-            Log.Assert(Log.LogGroups.Gameplay, numRollableIndexes > 0, "");
+            Log.Assert(LogGroups.Gameplay, numRollableIndexes > 0, "");
                 
             // first roll
             var rollIndex = rng.Next(numRollableIndexes);
@@ -975,7 +975,7 @@ namespace LansaLix.Ares
                     stacksToApply = playerRecordValue.GetInt();
                     break;
                 default:
-                    Log.Error(Log.LogGroups.Gameplay,
+                    Log.Error(LogGroups.Gameplay,
                         "Unhandled player record type when attempting to apply player purchased status effect: " +
                         Enum.GetName(typeof(PlayerRecordVariableDataType), playerRecordValue.ActualDataType));
                     break;
@@ -990,8 +990,8 @@ namespace LansaLix.Ares
         
         public static void ActivateTotem(EntityHandle unitEntityHandle, EntityHandle totemEntityHandle, WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            Log.Assert(Log.LogGroups.Gameplay, unitEntityHandle.IsValid, "Expected unityEntityHandle to be valid");
-            Log.Assert(Log.LogGroups.Gameplay, totemEntityHandle.IsValid, "Expected totemEntHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, unitEntityHandle.IsValid, "Expected unityEntityHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, totemEntityHandle.IsValid, "Expected totemEntHandle to be valid");
             var interactableDB = worldState.GetInteractableDB();
             var statusEffectDB = worldState.GetStatusEffectDB();
             var unitCombatDB = worldState.GetUnitCombatDBRo();
@@ -1048,9 +1048,9 @@ namespace LansaLix.Ares
             PassiveUpgradeDraftData passiveUpgradeDraftData, int numToDraft, RarityType baseRarity, RarityType maxRarity, WorldEngine worldEngine,
             WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            Log.Assert(Log.LogGroups.Gameplay, draftingUnitHandle.IsValid, "Expected draftingUnitHandle to be valid");
-            Log.Assert(Log.LogGroups.Gameplay, interactableHandle.IsValid, "Expected interactableHandle to be valid");
-            Log.Assert(Log.LogGroups.Gameplay, numToDraft > 0, "Expected numToDraft > 0");
+            Log.Assert(LogGroups.Gameplay, draftingUnitHandle.IsValid, "Expected draftingUnitHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, interactableHandle.IsValid, "Expected interactableHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, numToDraft > 0, "Expected numToDraft > 0");
 
             var abilityDraftDB = worldState.GetAbilityDraftDB();
             var unitCombatDbRo = worldState.GetUnitCombatDBRo();
@@ -1080,7 +1080,7 @@ namespace LansaLix.Ares
                     else
                     {
                         // failed to find the statusEffectData... probably a content mismatch issue
-                        Log.Error(Log.LogGroups.Gameplay, $"Unable to load StatusEffectData: {storedDataId} while loading existing choices for status effect draft for player: {draftingUnitHandle} interactable: {interactableHandle}");
+                        Log.Error(LogGroups.Gameplay, $"Unable to load StatusEffectData: {storedDataId} while loading existing choices for status effect draft for player: {draftingUnitHandle} interactable: {interactableHandle}");
                         // Any stored choice that fails to load aborts the whole resume. No partial
                         // list is sent.
                         return;
@@ -1101,7 +1101,7 @@ namespace LansaLix.Ares
             // A finished draft cannot be started again for the same unit and interactable.
             if (abilityDraftDB.TryGetHasCompleteDraft(draftingUnitHandle, interactableHandle, out var hasCompletedDraft) && hasCompletedDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to start draft for interactable {interactableHandle} but the draft has already ended");
+                Log.Warning(LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to start draft for interactable {interactableHandle} but the draft has already ended");
                 return;
             }
             
@@ -1181,65 +1181,65 @@ namespace LansaLix.Ares
 
             if (!abilityDraftDB.TryGetHasActiveDraft(draftingUnitHandle, interactableHandle, out var hasActiveDraft) || !hasActiveDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to reroll draft for interactable {interactableHandle} but the draft was never started");
+                Log.Warning(LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to reroll draft for interactable {interactableHandle} but the draft was never started");
                 return;
             }
             
             if (abilityDraftDB.TryGetHasCompleteDraft(draftingUnitHandle, interactableHandle, out var hasCompletedDraft) && hasCompletedDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to start draft for interactable {interactableHandle} but the draft has already ended");
+                Log.Warning(LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to start draft for interactable {interactableHandle} but the draft has already ended");
                 return;
             }
 
             if (!abilityDraftDB.TryGetPassiveDraftDataId(draftingUnitHandle, interactableHandle,
                     out var passiveUpgradeDraftDataId))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get draftDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get draftDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
 
             if (!assetLibrary.TryGetData<PassiveUpgradeDraftData>(passiveUpgradeDraftDataId,
                     out var passiveUpgradeDraftData))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get PassiveUpgradeDraftData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get PassiveUpgradeDraftData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
 
             var interactableDataId = interactableDbRo.GetInteractableDataGuid(interactableHandle);
             if (interactableDataId == null)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get interactableDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get interactableDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
             
             if (!assetLibrary.TryGetData<InteractableData>(interactableDataId, out var interactableData))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get InteractableData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get InteractableData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
             
             if (!abilityDraftDB.TryGetPassiveDraftNumToDraft(draftingUnitHandle, interactableHandle, out var numToDraft))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get numToDraft for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get numToDraft for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
             
             if (!abilityDraftDB.TryGetPassiveDraftBaseRarity(draftingUnitHandle, interactableHandle,
                     out var baseRarity))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get baseRarity for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get baseRarity for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
             
             if (!abilityDraftDB.TryGetPassiveDraftMaxRarity(draftingUnitHandle, interactableHandle, out var maxRarity))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get maxRarity for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get maxRarity for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
 
             if (!CanRerollPassiveDraft(draftingUnitHandle, interactableHandle, abilityDraftDB, worldGenerationDBRo, inventoryDbRo, assetLibrary))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to reroll item draft for interactable {interactableHandle} but reroll is not allowed");
+                Log.Warning(LogGroups.Gameplay, $"Player {draftingUnitHandle} trying to reroll item draft for interactable {interactableHandle} but reroll is not allowed");
                 return;
             }
 
@@ -1522,7 +1522,7 @@ namespace LansaLix.Ares
                                     if (HasAnyDupeUpgradeOrDowngrade(statusEffectData, chosenStatusEffects, out var dupeIndex))
                                     {
                                         
-                                        Log.Info(Log.LogGroups.Gameplay, $"Not including {statusEffectData.DebugName} because it is a dupe or upgrade/downgrade of existing selected option: " + chosenStatusEffects[dupeIndex].DebugName);
+                                        Log.Info(LogGroups.Gameplay, $"Not including {statusEffectData.DebugName} because it is a dupe or upgrade/downgrade of existing selected option: " + chosenStatusEffects[dupeIndex].DebugName);
                                         continue;
                                     }
 
@@ -1681,7 +1681,7 @@ namespace LansaLix.Ares
         public static void PassAndHealFromPassiveDraft(EntityHandle draftingUnitHandle, EntityHandle interactableHandle, WorldEngine worldEngine,
             WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            Log.Assert(Log.LogGroups.Gameplay, draftingUnitHandle.IsValid, "Expected entityHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, draftingUnitHandle.IsValid, "Expected entityHandle to be valid");
             
             var abilityDraftDB = worldState.GetAbilityDraftDB();
             var interactableDbRo = worldState.GetInteractableDBRo();
@@ -1690,46 +1690,46 @@ namespace LansaLix.Ares
 
             if (!abilityDraftDB.TryGetHasActiveDraft(draftingUnitHandle, interactableHandle, out var hasActiveDraft) || !hasActiveDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"[PassiveUpgradeDraftEnd] Player passing draft but there is no active draft. player: {draftingUnitHandle}");
+                Log.Warning(LogGroups.Gameplay, $"[PassiveUpgradeDraftEnd] Player passing draft but there is no active draft. player: {draftingUnitHandle}");
                 return;
             }
             
             if (abilityDraftDB.TryGetHasCompleteDraft(draftingUnitHandle, interactableHandle, out var hasCompletedDraft) && hasCompletedDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {draftingUnitHandle} passing draft but the draft has already ended");
+                Log.Warning(LogGroups.Gameplay, $"Player {draftingUnitHandle} passing draft but the draft has already ended");
                 return;
             }
 
             if (!abilityDraftDB.TryGetPassiveDraftDataId(draftingUnitHandle, interactableHandle,
                     out var passiveUpgradeDraftDataId))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get draftDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get draftDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
 
             if (!assetLibrary.TryGetData<PassiveUpgradeDraftData>(passiveUpgradeDraftDataId,
                     out var passiveUpgradeDraftData))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get PassiveUpgradeDraftData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
+                Log.Warning(LogGroups.Gameplay, $"Could not get PassiveUpgradeDraftData for interactable {interactableHandle} with draftDataId: {passiveUpgradeDraftDataId} when player {draftingUnitHandle} trying to reroll");
                 return;
             }
 
             var interactableDataId = interactableDbRo.GetInteractableDataGuid(interactableHandle);
             if (interactableDataId == null)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get interactableDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to pass draft and heal");
+                Log.Warning(LogGroups.Gameplay, $"Could not get interactableDataId for interactable {interactableHandle} when player {draftingUnitHandle} trying to pass draft and heal");
                 return;
             }
             
             if (!assetLibrary.TryGetData<InteractableData>(interactableDataId, out var interactableData))
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Could not get InteractableData for interactable {interactableHandle} with interactableDataId: {interactableDataId} when player {draftingUnitHandle} trying to pass draft and heal");
+                Log.Warning(LogGroups.Gameplay, $"Could not get InteractableData for interactable {interactableHandle} with interactableDataId: {interactableDataId} when player {draftingUnitHandle} trying to pass draft and heal");
                 return;
             }
             
             if (!passiveUpgradeDraftData.AllowPassAndHeal || passiveUpgradeDraftData.HealOnPassAmount == 0)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Pass and heal is not an allowed option for interactable {interactableHandle} ({interactableData.DebugName}) when player {draftingUnitHandle} trying to pass draft and heal");
+                Log.Warning(LogGroups.Gameplay, $"Pass and heal is not an allowed option for interactable {interactableHandle} ({interactableData.DebugName}) when player {draftingUnitHandle} trying to pass draft and heal");
                 return;
             }
             
@@ -1753,7 +1753,7 @@ namespace LansaLix.Ares
         /// </summary>
         public static bool PassiveUpgradeDraftEnd(EntityHandle playerEntHandle, EntityHandle interactableHandle, string statusEffectDataId, out ActivePassiveUpgradeDraftChoice draftChoiceOut, WorldState worldState)
         {
-            Log.Assert(Log.LogGroups.Gameplay, playerEntHandle.IsValid, "Expected entityHandle to be valid");
+            Log.Assert(LogGroups.Gameplay, playerEntHandle.IsValid, "Expected entityHandle to be valid");
             
             var abilityDraftDB = worldState.GetAbilityDraftDB();
 
@@ -1761,13 +1761,13 @@ namespace LansaLix.Ares
             
             if (!abilityDraftDB.TryGetHasActiveDraft(playerEntHandle, interactableHandle, out var hasActiveDraft) || !hasActiveDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"[PassiveUpgradeDraftEnd] Player making draft choice but there is no active draft. player: {playerEntHandle} choice: {statusEffectDataId} ");
+                Log.Warning(LogGroups.Gameplay, $"[PassiveUpgradeDraftEnd] Player making draft choice but there is no active draft. player: {playerEntHandle} choice: {statusEffectDataId} ");
                 return false;
             }
             
             if (abilityDraftDB.TryGetHasCompleteDraft(playerEntHandle, interactableHandle, out var hasCompleteDraft) && hasCompleteDraft)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Player {playerEntHandle} making draft choice {statusEffectDataId} but the draft has already ended");
+                Log.Warning(LogGroups.Gameplay, $"Player {playerEntHandle} making draft choice {statusEffectDataId} but the draft has already ended");
                 return false;
             }
 
@@ -1777,7 +1777,7 @@ namespace LansaLix.Ares
             var selectedValidChoice = abilityDraftDB.TryGetChoice(playerEntHandle, interactableHandle, statusEffectDataId, draftChoiceOut);
             if (!selectedValidChoice)
             {
-                Log.Warning(Log.LogGroups.Gameplay, $"Draft choice {statusEffectDataId} not found for player {playerEntHandle}.  Ending draft without making any choice.");
+                Log.Warning(LogGroups.Gameplay, $"Draft choice {statusEffectDataId} not found for player {playerEntHandle}.  Ending draft without making any choice.");
             }
 
             abilityDraftDB.TryEndDraft(playerEntHandle, interactableHandle);

@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
 
     /// <summary>
     /// Records a combat zone moving to a new turn phase; the handle must be valid, and outside

@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Marks that a turn phase advance has finished; it carries only the phase, with no zone handle

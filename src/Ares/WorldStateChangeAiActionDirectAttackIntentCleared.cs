@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records that a unit's direct attack intent was removed; the unit handle must be valid.

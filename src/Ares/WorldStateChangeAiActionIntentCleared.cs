@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records that a unit's AI action intent was cleared; the unit handle must be valid.

@@ -2,7 +2,7 @@ namespace LansaLix.Ares {
     using LansaLix.Ares.SharedSOs;
     using FixedPointy;
 
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
 
     /// <summary>
     /// Records a unit's AI action intent with its timing, ability, target position and two movement

@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records a unit drawing aggro within a combat zone; both handles must be valid.

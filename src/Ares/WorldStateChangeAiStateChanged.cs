@@ -1,5 +1,5 @@
 namespace LansaLix.Ares {
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records a unit's AI state by name, as a string; only the handle is checked, and the name may

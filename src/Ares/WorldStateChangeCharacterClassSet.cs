@@ -1,7 +1,7 @@
 namespace LansaLix.Ares {
     using LansaLix.Ares.SharedSOs;
 
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
 
     /// <summary>
     /// Records a unit's class with its HP and max HP at the time of the change.

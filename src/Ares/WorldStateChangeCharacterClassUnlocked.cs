@@ -1,7 +1,7 @@
 namespace LansaLix.Ares {
     using LansaLix.Ares.SharedSOs;
 
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
 
     /// <summary>
     /// Records that a class was unlocked for a unit; the handle must be valid.

@@ -1,7 +1,7 @@
 namespace LansaLix.Ares{
     using System.Collections.Generic;
     
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records a player's face decal placements; the items are copied into this record's own list.

@@ -1,7 +1,7 @@
 namespace LansaLix.Ares {
     using System.Collections.Generic;
     
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records a player's hair tints, copied into this record's own list.

@@ -2,7 +2,7 @@ namespace LansaLix.Ares {
     using System.Collections.Generic;
     using LansaLix.Ares.SharedSOs;
     
-    using static LansaLix.Ares.LogGroups;
+    using static LansaLix.LogGroups;
     
     /// <summary>
     /// Records a cheat draft of abilities; they are copied into this record's own list rather than

@@ -9,7 +9,7 @@ using LansaLix.SharedDataLoader.YamlDotNet.Core.Events;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization.NodeDeserializers;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization.ObjectFactories;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 
 namespace LansaLix.SharedDataLoader
 {

@@ -97,7 +97,7 @@ namespace LansaLix.Ares.Networking
             }
             else
             {
-                LansaLix.Logging.Log.Error(LansaLix.Logging.LogGroups.Engine, $"FlatBufferContextObjStack: Invalid pop {objStack.Count} {obj}");
+                LansaLix.Log.Error(LansaLix.LogGroups.Engine, $"FlatBufferContextObjStack: Invalid pop {objStack.Count} {obj}");
             }
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LansaLix.SharedDataLoader;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 
 namespace LansaLix.Ares.Networking
 {
@@ -26,7 +26,7 @@ namespace LansaLix.Ares.Networking
         public override Task<HttpReply> HandleRequest(HttpRequestBase.RequestNonCloudParams request)
         {
             // we don't allow creating a player
-            Log.Assert(Log.LogGroups.Engine, CanHandleRequest_Players(request.endpoint, out _) && request.requestMethod == "PUT");
+            Log.Assert(LogGroups.Engine, CanHandleRequest_Players(request.endpoint, out _) && request.requestMethod == "PUT");
             return base.HandleRequest(request);
         }
 
@@ -36,7 +36,7 @@ namespace LansaLix.Ares.Networking
         /// </summary>
         protected override bool TryGetPlayerDataFromMockFile(string playerId, out PlayerDataWrapper playerData)
         {
-            Log.Assert(Log.LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
+            Log.Assert(LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
             playerData = this.PlayerSaveFile.PlayerData;
             return true;
         }
@@ -46,7 +46,7 @@ namespace LansaLix.Ares.Networking
         /// </summary>
         protected override void SavePlayerDataMockFile(string playerId, PlayerDataWrapper playerData)
         {
-            Log.Assert(Log.LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
+            Log.Assert(LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
             this.PlayerSaveFile.SetPlayerData(playerData);
             this.DirtyCount++;
         }
@@ -56,7 +56,7 @@ namespace LansaLix.Ares.Networking
         /// </summary>
         protected override bool DeletePlayer(string playerId)
         {
-            Log.Error(Log.LogGroups.Networking, $"{nameof(MockDataControllerSavePlayerForOffline)}.{nameof(DeletePlayer)} was called");
+            Log.Error(LogGroups.Networking, $"{nameof(MockDataControllerSavePlayerForOffline)}.{nameof(DeletePlayer)} was called");
             return false;
         }
 
@@ -65,13 +65,13 @@ namespace LansaLix.Ares.Networking
         /// </summary>
         protected override IEnumerable<CharacterSheetWrapper> GetAllCharacterSheetsForPlayer(string playerId)
         {
-            Log.Assert(Log.LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
+            Log.Assert(LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase));
             yield return this.PlayerSaveFile.CharacterSheet;
         }
 
         protected override bool TryGetCharacterSheetFromMockFile(string playerId, string characterId, out CharacterSheetWrapper characterSheet)
         {
-            Log.Assert(Log.LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
+            Log.Assert(LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
                                              this.PlayerSaveFile.Header.CharacterId.Equals(characterId, System.StringComparison.OrdinalIgnoreCase));
             characterSheet = this.PlayerSaveFile.CharacterSheet;
             return true;
@@ -82,11 +82,11 @@ namespace LansaLix.Ares.Networking
         /// </summary>
         protected override void SaveMockCharacterSheet(string playerId, string characterId, CharacterSheetWrapper characterSheet, bool createIfDoesntExist)
         {
-            Log.Assert(Log.LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
+            Log.Assert(LogGroups.Engine, this.PlayerSaveFile.Header.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
                                              this.PlayerSaveFile.Header.CharacterId.Equals(characterId, System.StringComparison.OrdinalIgnoreCase));
             
             // The ids inside the sheet itself must match the ids of the call too.
-            Log.Assert(Log.LogGroups.Engine, characterSheet.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
+            Log.Assert(LogGroups.Engine, characterSheet.PlayerId.Equals(playerId, System.StringComparison.OrdinalIgnoreCase) &&
                                              characterSheet.CharacterId.Equals(characterId, System.StringComparison.OrdinalIgnoreCase));
             
             this.PlayerSaveFile.SetCharacterSheet(characterSheet);
