@@ -187,7 +187,7 @@ namespace LansaLix
             StatusEffectDB.IReadonly statusEffectDbRo,
             EntityHandle entHandle)
         {
-            using UsingGenericPoolObject<GenericPools.BitArrayPoolWrapper> bitArrayPool = GenericPools.GetBitArray(out BitArray abilityLocationMask, pile.GetNumAbilityUIs());
+            using UsingGenericPoolObject<GenericPools.BitArrayPoolWrapper> bitArrayPool = GenericPools.GetBitArray(out System.Collections.BitArray abilityLocationMask, pile.GetNumAbilityUIs());
             foreach (var abilityInUse in abilityDbRo.GetAllAbilitiesInUse(entHandle))
             {
                 // A location index at or above the slot count is skipped without a warning and its
