@@ -1,7 +1,7 @@
 using LansaLix.Ares.Networking;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
-using LansaLix.ReplaySystem.ReplayHelper;
+using static LansaLix.ReplaySystem.ReplayHelper;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -9,7 +9,7 @@ namespace LansaLix.ReplaySystem
     /// </summary>
     public static class ReplayEnumerable
     {
-        public static IEnumerable<T> WrapEnumerable<T>(IEnumerable<T> list, RecPlayObject<T> fnRecPlay, bool useOutsideContext = false)
+        public static IEnumerable<T> WrapEnumerable<T>(this IEnumerable<T> list, RecPlayObject<T> fnRecPlay, bool useOutsideContext = false)
         {
             // The context is captured when enumeration starts, not when this method is called,
             // because the method body runs lazily.
