@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Reflection;
 using System.Threading.Tasks;
 using LansaLix.ReplaySystem.SteamAPI;
@@ -23,7 +22,7 @@ namespace LansaLix.ReplaySystem
     /// File layout: the ReplayHeader, then entries. An entry is its id bytes (see
     /// ReplayEntryTypeUtil), an int32 payload length, and the payload. The length lets a reader
     /// skip entries that are not in its stream (ReplayEntryTypeUtil.IsUsedByApp). A compressed
-    /// replay is the same bytes in a GZip stream.
+    /// replay is the same bytes compressed with CoreUtilShared.CompressBytes.
     /// </summary>
     public sealed class Replay
     {
@@ -73,7 +72,6 @@ namespace LansaLix.ReplaySystem
         private bool idleMode = true;
         private bool paused;
         private bool suppressLogs;
-        private bool isCompressed;
         private Action<string> progressBar;
 
         // Recording.
@@ -298,7 +296,7 @@ namespace LansaLix.ReplaySystem
             try
             {
                 var fileBytes = System.IO.File.ReadAllBytes(setReplayFilePath);
-                var bytes = setIsCompressed ? Decompress(fileBytes) : fileBytes;
+                var bytes = setIsCompressed ? CoreUtilShared.DecompressBytes(fileBytes) : fileBytes;
                 readStream = new MemoryStream(bytes, false);
                 reader = new BinaryReader(readStream);
                 var header = new ReplayHeader();
@@ -326,7 +324,6 @@ namespace LansaLix.ReplaySystem
             clientReplayType = setClientReplayType;
             clientSimIndex = setClientSimIndex;
             skipIdle = setSkipIdle;
-            isCompressed = setIsCompressed;
             progressBar = setProgressBar;
             numMismatches = 0;
             mode = Mode.Playing;
@@ -369,27 +366,14 @@ namespace LansaLix.ReplaySystem
         }
 
         /// <summary>
-        /// The recording so far, GZip-compressed, for upload.
+        /// The recording so far, compressed, for upload.
         /// </summary>
         public byte[] CreateCompressedCopy()
         {
             Flush();
-            byte[] bytes;
             using (var fileStream = new FileStream(replayFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var memoryStream = new MemoryStream())
             {
-                fileStream.CopyTo(memoryStream);
-                bytes = memoryStream.ToArray();
-            }
-
-            using (var compressed = new MemoryStream())
-            {
-                using (var gzip = new GZipStream(compressed, System.IO.Compression.CompressionLevel.Optimal, true))
-                {
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
-
-                return compressed.ToArray();
+                return CoreUtilShared.CompressBytes(CoreUtilShared.CopyStreamToByteArray(fileStream));
             }
         }
 
@@ -508,17 +492,6 @@ namespace LansaLix.ReplaySystem
             }
 
             readStream.Position = startPos;
-        }
-
-        private static byte[] Decompress(byte[] bytes)
-        {
-            using (var input = new MemoryStream(bytes))
-            using (var gzip = new GZipStream(input, CompressionMode.Decompress))
-            using (var output = new MemoryStream())
-            {
-                gzip.CopyTo(output);
-                return output.ToArray();
-            }
         }
 
         private void CloseStreams()
