@@ -7,6 +7,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using System.Collections.Generic;
 using Event = LansaLix.EcsEventSystem.Event;
+using CoreInterp = LansaLix.Ares.CoreUtils.CoreInterpolator;
 namespace LansaLix
 {
 	public sealed class CameraSystem : EcsSystem<CameraSystem.Components>

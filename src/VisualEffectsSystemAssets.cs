@@ -376,7 +376,7 @@ namespace LansaLix
                     {
                         // The handle is stored only after LoadAssetAsync returns, so a throwing
                         // call leaves no cache entry and a later call retries.
-                        Log.Error(LogGroups.AssetLoading, Core.CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetAddress}", e));
+                        Log.Error(LogGroups.AssetLoading, CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetAddress}", e));
                         return false;
                     }
                     
@@ -425,7 +425,7 @@ namespace LansaLix
                         }
                         catch (Exception e)
                         {
-                            Log.Error(LogGroups.AssetLoading,Core.CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetGuid}", e));
+                            Log.Error(LogGroups.AssetLoading,CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetGuid}", e));
                             return false;
                         }
                         
@@ -540,7 +540,7 @@ namespace LansaLix
                     }
                     catch (Exception e)
                     {
-                        Log.Error(LogGroups.AssetLoading,Core.CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetAddress}", e));
+                        Log.Error(LogGroups.AssetLoading,CoreUtil.FormatExceptionString("VfxSystem", $"Error Loading asset: {assetAddress}", e));
                         return false;
                     }
                     

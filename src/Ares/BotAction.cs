@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using JetBrains.Annotations;
+using CoreInterp = LansaLix.Ares.CoreUtils.CoreInterpolator;
 
 
 namespace LansaLix.Ares
