@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.AnalyticsTracking.AnalyticsEvent;
+using static LansaLix.AnalyticsTracking.AnalyticsEvent;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
-using LansaLix.Ares.Networking.WebSocketMessage;
+using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.Ares.WorldEngine;
-using LansaLix.Ares.WorldState;
+using static LansaLix.Ares.WorldEngine;
+using static LansaLix.Ares.WorldState;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.TypedFixedPoint;
 using UnityEngine;
 
 namespace LansaLix
@@ -717,7 +716,7 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
     {
         // Offline mode has no messaging backend, so the notification is mocked as if sent on a
         // Local server.
-        if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Offline)
+        if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Local)
         {
             comps.messaging.MockSendPartyNotification(comps.party.PartyId, comps.party.Members, partyNotification,
                 ServerConfig.ServerType.Local, additionalAction);
@@ -1876,7 +1875,7 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
         // is deleted first so the hub placement is not blocked by it.
         comps.party.DeferredCallbacks.AddCallback((comps) =>
         {
-            if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Offline)
+            if (comps.clientConfig.GetServerType() == ServerConfig.ServerType.Local)
             {
                 comps.network.PartyService?.DeletePartyActiveRun(
                     new BackendPartyService.PartyRequestData { partyId = comps.party.PartyId },
