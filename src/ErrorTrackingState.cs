@@ -8,6 +8,7 @@ using UnityEngine;
 using LansaLix.ReplaySystem;
 using System.Threading.Tasks;
 using LansaLix.Logging;
+using LogType = UnityEngine.LogType;
 
 namespace LansaLix
 {

@@ -2,6 +2,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
+using LogType = LansaLix.Logging.LogType;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

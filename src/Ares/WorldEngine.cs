@@ -10,6 +10,7 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.SetupNodes;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.Logging;
+using LogType = LansaLix.Logging.LogType;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 
