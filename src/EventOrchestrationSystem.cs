@@ -4,6 +4,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using LansaLix.ReplaySystem;
 using TMPro;
 using UnityEngine;

@@ -3,6 +3,7 @@ using System.Linq;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;

@@ -12,6 +12,7 @@ using UnityEngine.InputSystem.XInput;
 using UnityEngine.InputSystem.LowLevel;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using VisualEffectsSystem = LansaLix.Ares.VisualEffectsSystem;
 
 namespace LansaLix

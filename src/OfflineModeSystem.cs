@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.ReplaySystem.UnityPlayerPrefs;

@@ -1,5 +1,6 @@
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using FixedPointy;
