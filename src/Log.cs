@@ -278,6 +278,15 @@ namespace LansaLix
         {
             Assert(group, exprTrue, message, options, methodName, sourceFile, lineNumber);
         }
+
+        /// <summary>
+        /// Error with a format string, compiled in only with LANSALIX_DEVELOPMENT like AssertDev.
+        /// </summary>
+        [System.Diagnostics.Conditional("LANSALIX_DEVELOPMENT")]
+        public static void ErrorDev(LogGroups group, string format, params object[] args)
+        {
+            _logSystem.Error(group, LogOptions.None, string.Format(format, args), nameof(ErrorDev), GetOwnSourceFile(), GetOwnLineNumber(), true);
+        }
         
         /// <summary>
         /// Same message as Assert, but logged at warning level and removed without
