@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FMODUnity;
 using Highlighters;
-using QFSW.QC.Utilities;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using TMPro;

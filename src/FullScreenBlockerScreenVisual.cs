@@ -1,4 +1,3 @@
-using Shiny.ToMBEditor;
 
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using QFSW.QC;
 using LansaLix.EcsEventSystem;
-using Shiny.ToMBEditor;
 
 using System;
 using System.Collections.Generic;

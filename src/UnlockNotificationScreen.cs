@@ -2,7 +2,6 @@ using System;
 using LansaLix;
 using FMODUnity;
 using QFSW.QC;
-using QFSW.QC.Actions;
 
 namespace LansaLix
 {
