@@ -29,6 +29,8 @@ namespace UnityEngine.Rendering
 
     public enum GraphicsDeviceType { Null = 4, Direct3D11 = 2, OpenGLCore = 17, Metal = 16, Vulkan = 21, Direct3D12 = 18 }
 
+    public enum GraphicsTier { Tier1 = 0, Tier2 = 1, Tier3 = 2 }
+
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
 
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
