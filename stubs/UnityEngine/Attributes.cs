@@ -191,12 +191,6 @@ namespace UnityEngine
         BeforeSplashScreen = 3,
         SubsystemRegistration = 4
     }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class MonoPInvokeCallbackAttribute : Attribute
-    {
-        public MonoPInvokeCallbackAttribute(Type type) { }
-    }
 }
 
 namespace UnityEngine.Serialization

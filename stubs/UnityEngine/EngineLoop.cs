@@ -113,12 +113,28 @@ namespace UnityEngine
         {
             if (type == null) return;
             if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.UpdatePreloading)) SceneManager.UpdatePendingOperations();
+            else if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.ExecuteMainThreadJobs)) RunMainThreadJobs();
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunBehaviourFixedUpdate)) CallOnBehaviours(MessageCache.FixedUpdate, false);
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunDelayedFixedFrameRate)) Coroutines.Resume(CoroutineRunner.Phase.FixedUpdate);
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunBehaviourUpdate)) { RunStarts(); CallOnBehaviours(MessageCache.Update, false); }
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate)) { Invokes.Run(); Coroutines.Resume(CoroutineRunner.Phase.Update); }
             else if (type == typeof(UnityEngine.PlayerLoop.PreLateUpdate.ScriptRunBehaviourLateUpdate)) CallOnBehaviours(MessageCache.LateUpdate, false);
             else if (type == typeof(UnityEngine.PlayerLoop.PostLateUpdate.PlayerSendFrameComplete)) Coroutines.Resume(CoroutineRunner.Phase.EndOfFrame);
+        }
+
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThreadJobs = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+        /// <summary>Runs an action on the frame loop's thread, early in the next frame (any thread may call it).</summary>
+        internal static void PostToMainThread(Action job) => s_MainThreadJobs.Enqueue(job);
+
+        private static void RunMainThreadJobs()
+        {
+            int count = s_MainThreadJobs.Count;
+            for (int i = 0; i < count && s_MainThreadJobs.TryDequeue(out Action job); i++)
+            {
+                try { job(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         // ---- registry ----

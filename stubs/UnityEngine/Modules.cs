@@ -1,0 +1,350 @@
+// Stand-in for Unity's smaller modules (the engine can't be had here): UnityEngine.Assertions (Assert logs a failed
+// assertion, as Unity's does by default), UnityEngine.Profiling (samples are not measured; memory figures come from
+// the .NET runtime), UnityEngine.Pool (real pools), UnityEngine.Animations constraints (they hold their sources; no
+// transform is driven), and AOT.MonoPInvokeCallbackAttribute.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Assertions
+{
+    public class AssertionException : UnityException
+    {
+        private readonly string m_UserMessage;
+        public AssertionException(string message, string userMessage) : base(message) { m_UserMessage = userMessage; }
+        public override string Message => m_UserMessage != null ? base.Message + '\n' + m_UserMessage : base.Message;
+    }
+
+    public static class Assert
+    {
+        public static bool raiseExceptions { get; set; }
+
+        private static void Fail(string message, string userMessage)
+        {
+            if (raiseExceptions) throw new AssertionException(message, userMessage);
+            Debug.LogAssertion(userMessage != null ? message + '\n' + userMessage : message);
+        }
+
+        public static void IsTrue(bool condition) => IsTrue(condition, null);
+        public static void IsTrue(bool condition, string message) { if (!condition) Fail("Value was False", message); }
+        public static void IsFalse(bool condition) => IsFalse(condition, null);
+        public static void IsFalse(bool condition, string message) { if (condition) Fail("Value was True", message); }
+        public static void IsNull<T>(T value) where T : class => IsNull(value, null);
+        public static void IsNull<T>(T value, string message) where T : class
+        {
+            bool isNull = value is Object o ? o == null : value == null;
+            if (!isNull) Fail("Value was not Null", message);
+        }
+        public static void IsNull(Object value, string message) { if (value != null) Fail("Value was not Null", message); }
+        public static void IsNotNull<T>(T value) where T : class => IsNotNull(value, null);
+        public static void IsNotNull<T>(T value, string message) where T : class
+        {
+            bool isNull = value is Object o ? o == null : value == null;
+            if (isNull) Fail("Value was Null", message);
+        }
+        public static void IsNotNull(Object value, string message) { if (value == null) Fail("Value was Null", message); }
+        public static void AreEqual<T>(T expected, T actual) => AreEqual(expected, actual, null);
+        public static void AreEqual<T>(T expected, T actual, string message)
+        {
+            if (!EqualityComparer<T>.Default.Equals(actual, expected)) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message);
+        }
+        public static void AreEqual<T>(T expected, T actual, string message, IEqualityComparer<T> comparer)
+        {
+            if (!comparer.Equals(actual, expected)) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message);
+        }
+        public static void AreEqual(Object expected, Object actual, string message) { if (actual != expected) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message); }
+        public static void AreNotEqual<T>(T expected, T actual) => AreNotEqual(expected, actual, null);
+        public static void AreNotEqual<T>(T expected, T actual, string message)
+        {
+            if (EqualityComparer<T>.Default.Equals(actual, expected)) Fail(string.Format("Values are equal.\nExpected: {0} != {1}", actual, expected), message);
+        }
+        public static void AreNotEqual(Object expected, Object actual, string message) { if (actual == expected) Fail(string.Format("Values are equal.\nExpected: {0} != {1}", actual, expected), message); }
+        public static void AreApproximatelyEqual(float expected, float actual) => AreApproximatelyEqual(expected, actual, null, 0.00001f);
+        public static void AreApproximatelyEqual(float expected, float actual, string message) => AreApproximatelyEqual(expected, actual, message, 0.00001f);
+        public static void AreApproximatelyEqual(float expected, float actual, float tolerance) => AreApproximatelyEqual(expected, actual, null, tolerance);
+        public static void AreApproximatelyEqual(float expected, float actual, string message, float tolerance)
+        {
+            if (Math.Abs(actual - expected) > tolerance) Fail(string.Format("Values are not close enough.\nExpected: {0} == {1}", actual, expected), message);
+        }
+        public static void AreNotApproximatelyEqual(float expected, float actual) => AreNotApproximatelyEqual(expected, actual, null, 0.00001f);
+        public static void AreNotApproximatelyEqual(float expected, float actual, string message, float tolerance)
+        {
+            if (Math.Abs(actual - expected) <= tolerance) Fail(string.Format("Values are close.\nExpected: {0} != {1}", actual, expected), message);
+        }
+    }
+}
+
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static bool enabled { get; set; }
+        public static bool supported => false;
+        public static bool enableBinaryLog { get; set; }
+        public static string logFile { get; set; } = string.Empty;
+        public static int maxUsedMemory { get; set; }
+
+        public static void BeginSample(string name) { }
+        public static void BeginSample(string name, Object targetObject) { }
+        public static void EndSample() { }
+        public static void BeginThreadProfiling(string threadGroupName, string threadName) { }
+        public static void EndThreadProfiling() { }
+        public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
+        public static long GetMonoHeapSizeLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
+        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalAllocatedBytes(false);
+        public static long GetTotalReservedMemoryLong() => GC.GetGCMemoryInfo().TotalCommittedBytes;
+        public static long GetTotalUnusedReservedMemoryLong() => 0;
+        public static long GetRuntimeMemorySizeLong(Object o) => 0;
+        public static long GetAllocatedMemoryForGraphicsDriver() => 0;
+    }
+
+    public sealed class CustomSampler : Sampler
+    {
+        private CustomSampler(string name) : base(name) { }
+        public static CustomSampler Create(string name, bool collectGpuData = false) => new CustomSampler(name);
+        public void Begin() { }
+        public void Begin(Object targetObject) { }
+        public void End() { }
+    }
+
+    public class Sampler
+    {
+        internal Sampler(string name) { this.name = name; }
+        public string name { get; }
+        public bool isValid => true;
+        public Recorder GetRecorder() => new Recorder();
+        public static Sampler Get(string name) => new Sampler(name);
+    }
+
+    public sealed class Recorder
+    {
+        public bool isValid => true;
+        public bool enabled { get; set; }
+        public long elapsedNanoseconds => 0;
+        public int sampleBlockCount => 0;
+        public void FilterToCurrentThread() { }
+        public void CollectFromAllThreads() { }
+        public static Recorder Get(string samplerName) => new Recorder();
+    }
+}
+
+namespace UnityEngine.Pool
+{
+    public interface IObjectPool<T> where T : class
+    {
+        int CountInactive { get; }
+        T Get();
+        PooledObject<T> Get(out T v);
+        void Release(T element);
+        void Clear();
+    }
+
+    public struct PooledObject<T> : IDisposable where T : class
+    {
+        private readonly T m_ToReturn;
+        private readonly IObjectPool<T> m_Pool;
+        internal PooledObject(T value, IObjectPool<T> pool) { m_ToReturn = value; m_Pool = pool; }
+        void IDisposable.Dispose() => m_Pool.Release(m_ToReturn);
+    }
+
+    public class ObjectPool<T> : IDisposable, IObjectPool<T> where T : class
+    {
+        private readonly Stack<T> m_Stack;
+        private readonly Func<T> m_CreateFunc;
+        private readonly Action<T> m_ActionOnGet;
+        private readonly Action<T> m_ActionOnRelease;
+        private readonly Action<T> m_ActionOnDestroy;
+        private readonly int m_MaxSize;
+        private readonly bool m_CollectionCheck;
+
+        public int CountAll { get; private set; }
+        public int CountActive => CountAll - CountInactive;
+        public int CountInactive => m_Stack.Count;
+
+        public ObjectPool(Func<T> createFunc, Action<T> actionOnGet = null, Action<T> actionOnRelease = null, Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
+        {
+            if (createFunc == null) throw new ArgumentNullException(nameof(createFunc));
+            if (maxSize <= 0) throw new ArgumentException("Max Size must be greater than 0", nameof(maxSize));
+            m_Stack = new Stack<T>(defaultCapacity);
+            m_CreateFunc = createFunc;
+            m_MaxSize = maxSize;
+            m_ActionOnGet = actionOnGet;
+            m_ActionOnRelease = actionOnRelease;
+            m_ActionOnDestroy = actionOnDestroy;
+            m_CollectionCheck = collectionCheck;
+        }
+
+        public T Get()
+        {
+            T element;
+            if (m_Stack.Count == 0)
+            {
+                element = m_CreateFunc();
+                CountAll++;
+            }
+            else
+            {
+                element = m_Stack.Pop();
+            }
+            m_ActionOnGet?.Invoke(element);
+            return element;
+        }
+
+        public PooledObject<T> Get(out T v) => new PooledObject<T>(v = Get(), this);
+
+        public void Release(T element)
+        {
+            if (m_CollectionCheck && m_Stack.Count > 0 && m_Stack.Contains(element))
+                throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
+            m_ActionOnRelease?.Invoke(element);
+            if (CountInactive < m_MaxSize) m_Stack.Push(element);
+            else m_ActionOnDestroy?.Invoke(element);
+        }
+
+        public void Clear()
+        {
+            if (m_ActionOnDestroy != null)
+                foreach (T item in m_Stack) m_ActionOnDestroy(item);
+            m_Stack.Clear();
+            CountAll = 0;
+        }
+
+        public void Dispose() => Clear();
+    }
+
+    public class CollectionPool<TCollection, TItem> where TCollection : class, ICollection<TItem>, new()
+    {
+        internal static readonly ObjectPool<TCollection> s_Pool = new ObjectPool<TCollection>(() => new TCollection(), null, l => l.Clear());
+        public static TCollection Get() => s_Pool.Get();
+        public static PooledObject<TCollection> Get(out TCollection value) => s_Pool.Get(out value);
+        public static void Release(TCollection toRelease) => s_Pool.Release(toRelease);
+    }
+
+    public class ListPool<T> : CollectionPool<List<T>, T> { }
+    public class HashSetPool<T> : CollectionPool<HashSet<T>, T> { }
+    public class DictionaryPool<TKey, TValue> : CollectionPool<Dictionary<TKey, TValue>, KeyValuePair<TKey, TValue>> { }
+
+    public static class GenericPool<T> where T : class, new()
+    {
+        internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T());
+        public static T Get() => s_Pool.Get();
+        public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
+        public static void Release(T toRelease) => s_Pool.Release(toRelease);
+    }
+
+    public static class UnsafeGenericPool<T> where T : class, new()
+    {
+        internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T(), null, null, null, false);
+        public static T Get() => s_Pool.Get();
+        public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
+        public static void Release(T toRelease) => s_Pool.Release(toRelease);
+    }
+}
+
+namespace UnityEngine.Animations
+{
+    [Flags]
+    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+
+    [Serializable]
+    public struct ConstraintSource
+    {
+        public Transform sourceTransform { get; set; }
+        public float weight { get; set; }
+    }
+
+    public interface IConstraint
+    {
+        float weight { get; set; }
+        bool constraintActive { get; set; }
+        bool locked { get; set; }
+        int sourceCount { get; }
+        int AddSource(ConstraintSource source);
+        void RemoveSource(int index);
+        ConstraintSource GetSource(int index);
+        void SetSource(int index, ConstraintSource source);
+        void GetSources(List<ConstraintSource> sources);
+        void SetSources(List<ConstraintSource> sources);
+    }
+
+    public abstract class ConstraintBase : Behaviour, IConstraint
+    {
+        private readonly List<ConstraintSource> m_Sources = new List<ConstraintSource>();
+
+        public float weight { get; set; } = 1f;
+        public bool constraintActive { get; set; }
+        public bool locked { get; set; }
+        public int sourceCount => m_Sources.Count;
+        public int AddSource(ConstraintSource source) { m_Sources.Add(source); return m_Sources.Count - 1; }
+        public void RemoveSource(int index) => m_Sources.RemoveAt(index);
+        public ConstraintSource GetSource(int index) => m_Sources[index];
+        public void SetSource(int index, ConstraintSource source) => m_Sources[index] = source;
+        public void GetSources(List<ConstraintSource> sources) { sources.Clear(); sources.AddRange(m_Sources); }
+        public void SetSources(List<ConstraintSource> sources) { m_Sources.Clear(); if (sources != null) m_Sources.AddRange(sources); }
+    }
+
+    public sealed class PositionConstraint : ConstraintBase
+    {
+        public Vector3 translationAtRest { get; set; }
+        public Vector3 translationOffset { get; set; }
+        public Axis translationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+    }
+
+    public sealed class RotationConstraint : ConstraintBase
+    {
+        public Vector3 rotationAtRest { get; set; }
+        public Vector3 rotationOffset { get; set; }
+        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+    }
+
+    public sealed class ScaleConstraint : ConstraintBase
+    {
+        public Vector3 scaleAtRest { get; set; } = Vector3.one;
+        public Vector3 scaleOffset { get; set; } = Vector3.one;
+        public Axis scalingAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+    }
+
+    public sealed class ParentConstraint : ConstraintBase
+    {
+        private readonly List<Vector3> m_TranslationOffsets = new List<Vector3>();
+        private readonly List<Vector3> m_RotationOffsets = new List<Vector3>();
+        public Vector3 translationAtRest { get; set; }
+        public Vector3 rotationAtRest { get; set; }
+        public Axis translationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+        public Vector3[] translationOffsets { get => m_TranslationOffsets.ToArray(); set { m_TranslationOffsets.Clear(); m_TranslationOffsets.AddRange(value); } }
+        public Vector3[] rotationOffsets { get => m_RotationOffsets.ToArray(); set { m_RotationOffsets.Clear(); m_RotationOffsets.AddRange(value); } }
+        public Vector3 GetTranslationOffset(int index) => index < m_TranslationOffsets.Count ? m_TranslationOffsets[index] : Vector3.zero;
+        public void SetTranslationOffset(int index, Vector3 value) { while (m_TranslationOffsets.Count <= index) m_TranslationOffsets.Add(Vector3.zero); m_TranslationOffsets[index] = value; }
+        public Vector3 GetRotationOffset(int index) => index < m_RotationOffsets.Count ? m_RotationOffsets[index] : Vector3.zero;
+        public void SetRotationOffset(int index, Vector3 value) { while (m_RotationOffsets.Count <= index) m_RotationOffsets.Add(Vector3.zero); m_RotationOffsets[index] = value; }
+    }
+
+    public sealed class LookAtConstraint : ConstraintBase
+    {
+        public float roll { get; set; }
+        public bool useUpObject { get; set; }
+        public Vector3 rotationAtRest { get; set; }
+        public Vector3 rotationOffset { get; set; }
+        public Transform worldUpObject { get; set; }
+    }
+
+    public sealed class AimConstraint : ConstraintBase
+    {
+        public Vector3 aimVector { get; set; } = Vector3.forward;
+        public Vector3 upVector { get; set; } = Vector3.up;
+        public Vector3 worldUpVector { get; set; } = Vector3.up;
+        public Transform worldUpObject { get; set; }
+        public Vector3 rotationAtRest { get; set; }
+        public Vector3 rotationOffset { get; set; }
+        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
+    }
+}
+
+namespace AOT
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class MonoPInvokeCallbackAttribute : Attribute
+    {
+        public MonoPInvokeCallbackAttribute(Type type) { }
+    }
+}
