@@ -201,6 +201,11 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateHashName, layer);
 
+        // No controller is loaded here, so no state machine behaviours are attached.
+        public T GetBehaviour<T>() where T : StateMachineBehaviour => null;
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => new T[0];
+        public StateMachineBehaviour[] GetBehaviours(int fullPathHash, int layerIndex) => new StateMachineBehaviour[0];
+
         public void Update(float deltaTime) { }
         public void Rebind() { m_States.Clear(); }
         public void WriteDefaultValues() { }

@@ -11,7 +11,7 @@ namespace UnityEngine
         Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
         RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20,
         YUY2 = 21, RGB9e5Float = 22, BC4 = 26, BC5 = 27, BC6H = 24, BC7 = 25, DXT1Crunched = 28, DXT5Crunched = 29,
-        ETC_RGB4 = 34, EAC_R = 41, ETC2_RGB = 45, ETC2_RGBA8 = 47, ASTC_4x4 = 48, RG16 = 62, R8 = 63
+        ETC_RGB4 = 34, EAC_R = 41, ETC2_RGB = 45, ETC2_RGBA8 = 47, ASTC_4x4 = 48, RG16 = 62, R8 = 63, RG32 = 72, RGB48 = 73, RGBA64 = 74
     }
 
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
@@ -19,7 +19,7 @@ namespace UnityEngine
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
     public enum SpriteAlignment { Center = 0, TopLeft = 1, TopCenter = 2, TopRight = 3, LeftCenter = 4, RightCenter = 5, BottomLeft = 6, BottomCenter = 7, BottomRight = 8, Custom = 9 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, RG16 = 25 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24, RG16 = 25, BGRA10101010_XR = 26, BGR101010_XR = 27, R16 = 28 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
     public class Texture : Object
@@ -197,6 +197,9 @@ namespace UnityEngine
         public int msaaSamples { get; set; }
         public int volumeDepth { get; set; }
         public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; }
+        public bool sRGB { get; set; }
+        public UnityEngine.Rendering.TextureDimension dimension { get; set; }
         public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0) { }
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits)
         {
@@ -207,6 +210,9 @@ namespace UnityEngine
             msaaSamples = 1;
             volumeDepth = 1;
             useMipMap = false;
+            autoGenerateMips = true;
+            sRGB = colorFormat != RenderTextureFormat.ARGBHalf && colorFormat != RenderTextureFormat.ARGBFloat;
+            dimension = UnityEngine.Rendering.TextureDimension.Tex2D;
         }
     }
 

@@ -158,3 +158,16 @@ namespace UnityEngine.Rendering
     [Serializable] public class Vector2Parameter : VolumeParameter<Vector2> { public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { } }
     [Serializable] public class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
 }
+
+namespace UnityEngine.Rendering
+{
+    public static class ListPool<T>
+    {
+        private static readonly UnityEngine.Pool.ObjectPool<System.Collections.Generic.List<T>> s_Pool =
+            new UnityEngine.Pool.ObjectPool<System.Collections.Generic.List<T>>(() => new System.Collections.Generic.List<T>(), null, l => l.Clear());
+
+        public static System.Collections.Generic.List<T> Get() => s_Pool.Get();
+        public static UnityEngine.Pool.PooledObject<System.Collections.Generic.List<T>> Get(out System.Collections.Generic.List<T> value) => s_Pool.Get(out value);
+        public static void Release(System.Collections.Generic.List<T> toRelease) => s_Pool.Release(toRelease);
+    }
+}

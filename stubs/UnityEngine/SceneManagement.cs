@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -94,9 +95,9 @@ namespace UnityEngine.SceneManagement
         private static int s_NextHandle;
         private static int s_ActiveHandle;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager()
         {
@@ -190,6 +191,21 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Queue("Scene" + sceneBuildIndex, sceneBuildIndex, mode).op;
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(NameOf(sceneName), -1, parameters.loadSceneMode).op;
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => Queue("Scene" + sceneBuildIndex, sceneBuildIndex, parameters.loadSceneMode).op;
+
+        [Obsolete("Use SceneManager.UnloadSceneAsync. This function is not safe to use during triggers and under other circumstances.")]
+        public static bool UnloadScene(Scene scene)
+        {
+            SceneData data = Data(scene.handle);
+            if (data == null || !data.loaded || s_LoadOrder.Count <= 1) return false;
+            Unload(data);
+            return true;
+        }
+
+        [Obsolete("Use SceneManager.UnloadSceneAsync. This function is not safe to use during triggers and under other circumstances.")]
+        public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
+
+        [Obsolete("Use SceneManager.UnloadSceneAsync. This function is not safe to use during triggers and under other circumstances.")]
+        public static bool UnloadScene(int sceneBuildIndex) => UnloadScene(GetSceneByBuildIndex(sceneBuildIndex));
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));

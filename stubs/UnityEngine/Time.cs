@@ -15,6 +15,7 @@ namespace UnityEngine
         private static float s_SceneLoadTime;
 
         public static int frameCount { get; private set; }
+        public static int renderedFrameCount => frameCount;
         public static float time => s_InFixedStep ? fixedTime : s_FrameTime;
         public static double timeAsDouble => time;
         public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_FrameDeltaTime;
@@ -25,6 +26,7 @@ namespace UnityEngine
         public static float fixedTime { get; private set; }
         public static double fixedTimeAsDouble => fixedTime;
         public static float fixedUnscaledTime { get; private set; }
+        public static double fixedUnscaledTimeAsDouble => fixedUnscaledTime;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
