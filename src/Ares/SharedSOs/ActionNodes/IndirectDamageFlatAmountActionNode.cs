@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using static LansaLix.SharedDataLoader.XNode.Node;
+using XNode;
+using static XNode.Node;
 using LansaLix.SharedDataLoader.UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,5 @@
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using UnityEngine;
 using UnityEngine.Serialization;
 using TrapHandle = EntityHandle;
