@@ -199,6 +199,8 @@ namespace UnityEngine
 
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) => false;
 
+        internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
+
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);

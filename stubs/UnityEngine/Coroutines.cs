@@ -19,6 +19,7 @@ namespace UnityEngine
         internal object m_Waiting;
         internal float m_WaitUntilTime;
         internal bool m_Done;
+        internal int m_LastStepFrame = -1;
 
         internal Coroutine() { }
     }
@@ -128,6 +129,8 @@ namespace UnityEngine
             {
                 if (co.m_Done) continue;
                 if (co.m_Owner.m_Destroyed) { Finish(co); continue; }
+                // As in Unity, what a coroutine yields in a frame is waited on from the next frame's pass.
+                if (phase == Phase.Update && co.m_LastStepFrame == Time.frameCount) continue;
                 if (!IsReady(co, phase)) continue;
                 co.m_Waiting = null;
                 Step(co);
@@ -169,6 +172,7 @@ namespace UnityEngine
         // Runs the coroutine until it yields something to wait for, or ends.
         private void Step(Coroutine co)
         {
+            co.m_LastStepFrame = Time.frameCount;
             while (!co.m_Done && co.m_Stack.Count > 0)
             {
                 if (co.m_Owner.m_Destroyed) { Finish(co); return; }

@@ -51,7 +51,8 @@ namespace UnityEngine
         public void LogFormat(LogType logType, Object context, string format, params object[] args)
         {
             string message = args == null || args.Length == 0 ? format : string.Format(format, args);
-            Debug.Write(logType, message, Environment.StackTrace);
+            bool wantsTrace = Application.HasLogListeners && Application.GetStackTraceLogType(logType) != StackTraceLogType.None;
+            Debug.Write(logType, message, wantsTrace ? Environment.StackTrace : string.Empty);
         }
 
         public void LogException(Exception exception, Object context)

@@ -319,3 +319,17 @@ namespace UnityEngine
 
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 }
+
+namespace UnityEngine
+{
+    public static class ScreenCapture
+    {
+        public enum StereoScreenCaptureMode { LeftEye = 1, RightEye = 2, BothEyes = 3 }
+
+        // There is no screen to capture: nothing is written.
+        public static void CaptureScreenshot(string filename) { }
+        public static void CaptureScreenshot(string filename, int superSize) { }
+        public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height);
+        public static Texture2D CaptureScreenshotAsTexture(int superSize) => new Texture2D(Screen.width, Screen.height);
+    }
+}
