@@ -1,7 +1,6 @@
 // Stand-in for Unity's smaller modules (the engine can't be had here): UnityEngine.Assertions (Assert logs a failed
 // assertion, as Unity's does by default), UnityEngine.Profiling (samples are not measured; memory figures come from
-// the .NET runtime), UnityEngine.Pool (real pools), UnityEngine.Animations constraints (they hold their sources; no
-// transform is driven), and AOT.MonoPInvokeCallbackAttribute.
+// the .NET runtime), UnityEngine.Pool (real pools) and AOT.MonoPInvokeCallbackAttribute.
 using System;
 using System.Collections.Generic;
 
@@ -237,106 +236,6 @@ namespace UnityEngine.Pool
         public static T Get() => s_Pool.Get();
         public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
         public static void Release(T toRelease) => s_Pool.Release(toRelease);
-    }
-}
-
-namespace UnityEngine.Animations
-{
-    [Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
-
-    [Serializable]
-    public struct ConstraintSource
-    {
-        public Transform sourceTransform { get; set; }
-        public float weight { get; set; }
-    }
-
-    public interface IConstraint
-    {
-        float weight { get; set; }
-        bool constraintActive { get; set; }
-        bool locked { get; set; }
-        int sourceCount { get; }
-        int AddSource(ConstraintSource source);
-        void RemoveSource(int index);
-        ConstraintSource GetSource(int index);
-        void SetSource(int index, ConstraintSource source);
-        void GetSources(List<ConstraintSource> sources);
-        void SetSources(List<ConstraintSource> sources);
-    }
-
-    public abstract class ConstraintBase : Behaviour, IConstraint
-    {
-        private readonly List<ConstraintSource> m_Sources = new List<ConstraintSource>();
-
-        public float weight { get; set; } = 1f;
-        public bool constraintActive { get; set; }
-        public bool locked { get; set; }
-        public int sourceCount => m_Sources.Count;
-        public int AddSource(ConstraintSource source) { m_Sources.Add(source); return m_Sources.Count - 1; }
-        public void RemoveSource(int index) => m_Sources.RemoveAt(index);
-        public ConstraintSource GetSource(int index) => m_Sources[index];
-        public void SetSource(int index, ConstraintSource source) => m_Sources[index] = source;
-        public void GetSources(List<ConstraintSource> sources) { sources.Clear(); sources.AddRange(m_Sources); }
-        public void SetSources(List<ConstraintSource> sources) { m_Sources.Clear(); if (sources != null) m_Sources.AddRange(sources); }
-    }
-
-    public sealed class PositionConstraint : ConstraintBase
-    {
-        public Vector3 translationAtRest { get; set; }
-        public Vector3 translationOffset { get; set; }
-        public Axis translationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
-    }
-
-    public sealed class RotationConstraint : ConstraintBase
-    {
-        public Vector3 rotationAtRest { get; set; }
-        public Vector3 rotationOffset { get; set; }
-        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
-    }
-
-    public sealed class ScaleConstraint : ConstraintBase
-    {
-        public Vector3 scaleAtRest { get; set; } = Vector3.one;
-        public Vector3 scaleOffset { get; set; } = Vector3.one;
-        public Axis scalingAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
-    }
-
-    public sealed class ParentConstraint : ConstraintBase
-    {
-        private readonly List<Vector3> m_TranslationOffsets = new List<Vector3>();
-        private readonly List<Vector3> m_RotationOffsets = new List<Vector3>();
-        public Vector3 translationAtRest { get; set; }
-        public Vector3 rotationAtRest { get; set; }
-        public Axis translationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
-        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
-        public Vector3[] translationOffsets { get => m_TranslationOffsets.ToArray(); set { m_TranslationOffsets.Clear(); m_TranslationOffsets.AddRange(value); } }
-        public Vector3[] rotationOffsets { get => m_RotationOffsets.ToArray(); set { m_RotationOffsets.Clear(); m_RotationOffsets.AddRange(value); } }
-        public Vector3 GetTranslationOffset(int index) => index < m_TranslationOffsets.Count ? m_TranslationOffsets[index] : Vector3.zero;
-        public void SetTranslationOffset(int index, Vector3 value) { while (m_TranslationOffsets.Count <= index) m_TranslationOffsets.Add(Vector3.zero); m_TranslationOffsets[index] = value; }
-        public Vector3 GetRotationOffset(int index) => index < m_RotationOffsets.Count ? m_RotationOffsets[index] : Vector3.zero;
-        public void SetRotationOffset(int index, Vector3 value) { while (m_RotationOffsets.Count <= index) m_RotationOffsets.Add(Vector3.zero); m_RotationOffsets[index] = value; }
-    }
-
-    public sealed class LookAtConstraint : ConstraintBase
-    {
-        public float roll { get; set; }
-        public bool useUpObject { get; set; }
-        public Vector3 rotationAtRest { get; set; }
-        public Vector3 rotationOffset { get; set; }
-        public Transform worldUpObject { get; set; }
-    }
-
-    public sealed class AimConstraint : ConstraintBase
-    {
-        public Vector3 aimVector { get; set; } = Vector3.forward;
-        public Vector3 upVector { get; set; } = Vector3.up;
-        public Vector3 worldUpVector { get; set; } = Vector3.up;
-        public Transform worldUpObject { get; set; }
-        public Vector3 rotationAtRest { get; set; }
-        public Vector3 rotationOffset { get; set; }
-        public Axis rotationAxis { get; set; } = Axis.X | Axis.Y | Axis.Z;
     }
 }
 
