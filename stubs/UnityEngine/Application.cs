@@ -204,7 +204,9 @@ namespace UnityEngine
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            // As in Unity, logMessageReceived is raised on the main thread only.
+            if (EngineLoop.IsMainThread)
+                logMessageReceived?.Invoke(condition, stackTrace, type);
         }
 
         internal static void RaiseQuitting() => quitting?.Invoke();

@@ -28,6 +28,11 @@ namespace UnityEngine
         internal static readonly CoroutineRunner Coroutines = new CoroutineRunner();
         internal static readonly InvokeRunner Invokes = new InvokeRunner();
 
+        private static int s_MainThreadId = Environment.CurrentManagedThreadId;
+
+        /// <summary>The main thread is the one that runs the frames (before the first frame: the one that first used the engine).</summary>
+        internal static bool IsMainThread => Environment.CurrentManagedThreadId == s_MainThreadId;
+
         /// <summary>True once Application.Quit went through (wantsToQuit allowed it): the host stops calling RunFrame.</summary>
         public static bool QuitRequested => s_QuitRequested;
 
@@ -45,6 +50,7 @@ namespace UnityEngine
         {
             if (s_InFrame) throw new InvalidOperationException("EngineLoop.RunFrame is already running.");
             s_InFrame = true;
+            s_MainThreadId = Environment.CurrentManagedThreadId;
             try
             {
                 Time.BeginFrame(deltaTime);
