@@ -280,6 +280,8 @@ namespace UnityEngine
             remove { m_Completed -= value; }
         }
 
+        internal void SetProgress(float value) => progress = value;
+
         internal void Complete()
         {
             if (m_IsDone) return;

@@ -180,17 +180,17 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(NameOf(sceneName), -1, mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue("Scene" + sceneBuildIndex, sceneBuildIndex, mode);
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) => new Scene(Queue(NameOf(sceneName), -1, parameters.loadSceneMode).scene.handle);
-        public static Scene LoadScene(int sceneBuildIndex, LoadSceneParameters parameters) => new Scene(Queue("Scene" + sceneBuildIndex, sceneBuildIndex, parameters.loadSceneMode).scene.handle);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, -1, mode);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue(null, sceneBuildIndex, mode);
+        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) => new Scene(Queue(sceneName, -1, parameters.loadSceneMode).scene.handle);
+        public static Scene LoadScene(int sceneBuildIndex, LoadSceneParameters parameters) => new Scene(Queue(null, sceneBuildIndex, parameters.loadSceneMode).scene.handle);
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(NameOf(sceneName), -1, mode).op;
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Queue("Scene" + sceneBuildIndex, sceneBuildIndex, mode).op;
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(NameOf(sceneName), -1, parameters.loadSceneMode).op;
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => Queue("Scene" + sceneBuildIndex, sceneBuildIndex, parameters.loadSceneMode).op;
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, -1, mode).op;
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Queue(null, sceneBuildIndex, mode).op;
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(sceneName, -1, parameters.loadSceneMode).op;
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => Queue(null, sceneBuildIndex, parameters.loadSceneMode).op;
 
         [Obsolete("Use SceneManager.UnloadSceneAsync. This function is not safe to use during triggers and under other circumstances.")]
         public static bool UnloadScene(Scene scene)
@@ -246,9 +246,13 @@ namespace UnityEngine.SceneManagement
             return name;
         }
 
-        private static (AsyncOperation op, SceneData scene) Queue(string name, int buildIndex, LoadSceneMode mode)
+        private static (AsyncOperation op, SceneData scene) Queue(string sceneNameOrPath, int buildIndex, LoadSceneMode mode)
         {
+            string name = sceneNameOrPath != null ? NameOf(sceneNameOrPath) : "Scene" + buildIndex;
             SceneData data = NewScene(name, buildIndex);
+            // A scene asked for by its path keeps that path.
+            if (sceneNameOrPath != null && (sceneNameOrPath.Contains("/") || sceneNameOrPath.EndsWith(".unity", StringComparison.Ordinal)))
+                data.path = sceneNameOrPath;
             AsyncOperation op = new AsyncOperation();
             s_Pending.Add((op, data, mode, false));
             return (op, data);
@@ -260,7 +264,12 @@ namespace UnityEngine.SceneManagement
             while (s_Pending.Count > 0)
             {
                 var pending = s_Pending[0];
-                if (!pending.unload && !pending.op.allowSceneActivation) return;
+                if (!pending.unload && !pending.op.allowSceneActivation)
+                {
+                    // As in Unity, a load held back by allowSceneActivation stops at 0.9.
+                    pending.op.SetProgress(0.9f);
+                    return;
+                }
                 s_Pending.RemoveAt(0);
                 if (pending.unload)
                 {
