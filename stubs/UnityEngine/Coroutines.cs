@@ -261,8 +261,8 @@ namespace UnityEngine
             {
                 if (p.time > now || !m_Pending.Contains(p)) continue;
                 if (p.owner.m_Destroyed) { m_Pending.Remove(p); continue; }
-                if (p.repeat > 0f && p.owner.isActiveAndEnabled) p.time += p.repeat;
-                else if (p.repeat > 0f) { p.time = now + p.repeat; continue; }
+                // As in Unity, an Invoke is called even while its behaviour is disabled.
+                if (p.repeat > 0f) p.time += p.repeat;
                 else m_Pending.Remove(p);
                 MethodInfoCall(p.owner, p.method);
             }

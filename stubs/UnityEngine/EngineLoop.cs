@@ -554,6 +554,7 @@ namespace UnityEngine
             s_FixedAccumulator = 0f;
             Time.Reset();
             SceneManager.Reset();
+            PlayerPrefs.Reload();
         }
     }
 }
