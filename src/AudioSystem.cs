@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using AOT;
 using Cinemachine;
 using FMOD;
 using FMOD.Studio;
