@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace LansaLix.Ares.Networking
+{
+    /// <summary>
+    /// Passed down through every Pack call, so a table being packed can find the objects that
+    /// enclose it (FlatBufferContextObjStack keeps them as a stack). May be null.
+    /// </summary>
+    public interface IFlatBufferContext
+    {
+        IReadOnlyList<object> ObjStack { get; }
+        void Push(object obj);
+        void Pop(object obj);
+        T FindParentObject<T>() where T : class;
+    }
+}
