@@ -1,4 +1,5 @@
 using LansaLix.Ares;
+using LansaLix.Ares.Networking;
 using LansaLix.Logging;
 using FlatBuffers;
 using System.IO;
