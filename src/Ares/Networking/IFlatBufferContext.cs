@@ -1,3 +1,7 @@
+// The generated Pack code names the context unqualified in every namespace (LansaLix.Ares, LansaLix, ...),
+// while FlatBufferContextObjStack names it LansaLix.Ares.Networking.IFlatBufferContext.
+global using IFlatBufferContext = LansaLix.Ares.Networking.IFlatBufferContext;
+
 using System.Collections.Generic;
 
 namespace LansaLix.Ares.Networking
