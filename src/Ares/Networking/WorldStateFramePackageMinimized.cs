@@ -2,6 +2,25 @@ using FlatBuffers;
 
 namespace LansaLix.Ares.Networking
 {
+	/// <summary>
+	/// The bytes of a WorldStateFramePackage written by ConvertToMinimized, UDP header included;
+	/// they are sent as they are.
+	/// </summary>
+	public class WorldStateFramePackageMinimized : IUdpMessage
+	{
+		public byte[] bytes;
+
+		public WorldStateFramePackageMinimized(byte[] setBytes)
+		{
+			bytes = setBytes;
+		}
+
+		public byte[] GetUdpMessageBytes()
+		{
+			return bytes;
+		}
+	}
+
 	//NOTE: this is a hack implementation of a minimized package so that the code base appropriately handles all these types of big network packages
 	//      the flatbuffer data is currently a minimized version of the non-flatbuffer package
 
