@@ -309,7 +309,7 @@ namespace LansaLix.Ares
                 // resolves, so the newly unlocked chunk does not inherit them.
                 WorldEngineHelper.RemoveChunkCombatZoneAndEntities( worldEngine, worldState, assetLibrary, worldStateChanges );
 
-                BTag btag = null;
+                string btag = null;
                 if (AnalyticsTracking.Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.StageChoice, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
                 {
                     // Analytics are only resolved when both a pending StageChoice event and a

@@ -78,7 +78,7 @@ namespace LansaLix.Ares.Networking
         /// The collected error record from SaveError is sent back as the body to flag its replay as
         /// uploaded.
         /// </summary>
-        public void SetReplayUploaded(Backend.ErrorCollected errorCollected, OnCompleteDelegate onComplete = null)
+        public void SetReplayUploaded(ErrorCollected errorCollected, OnCompleteDelegate onComplete = null)
         {
             string route = BaseResource + "/replay";
             RequestParams requestParams = new RequestParams
@@ -91,7 +91,7 @@ namespace LansaLix.Ares.Networking
             HttpRequest.Put(requestParams);
         }
 
-        public void SetFilesUploaded(Backend.ErrorCollected errorCollected, OnCompleteDelegate onComplete = null)
+        public void SetFilesUploaded(ErrorCollected errorCollected, OnCompleteDelegate onComplete = null)
         {
             string route = BaseResource + "/files";
             RequestParams requestParams = new RequestParams

@@ -45,7 +45,7 @@ namespace LansaLix.Ares.Networking
         /// <summary>
         /// The collected feedback record from SendFeedback flags its replay as uploaded.
         /// </summary>
-        public void SetReplayUploaded(Backend.FeedbackCollected feedbackCollected, OnCompleteDelegate onComplete = null)
+        public void SetReplayUploaded(FeedbackCollected feedbackCollected, OnCompleteDelegate onComplete = null)
         {
             string route = BaseResource + "/replay";
             RequestParams requestParams = new RequestParams
