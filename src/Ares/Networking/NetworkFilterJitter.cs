@@ -58,7 +58,6 @@ namespace LansaLix.Ares.Networking
 
         public void ResetSettings(Settings setSettings)
         {
-            Log.Info(LogGroups.Networking, $"{debugId}: {setSettings}");
             settings = setSettings.Copy();
         }
 
