@@ -1,0 +1,18 @@
+namespace LansaLix.Ares.SharedSOs
+{
+    /// <summary>
+    /// A vestige set as the UI shows it: the set's data paired with the owner's stat entry for the
+    /// set bonus, whose value counts how many pieces of the set are held.
+    /// </summary>
+    public class VestigeSetState
+    {
+        public VestigeSetData vestigeSetData;
+        public StatEntryState statEntryState;
+
+        public VestigeSetState(VestigeSetData setVestigeSetData, StatEntryState setStatEntryState)
+        {
+            vestigeSetData = setVestigeSetData;
+            statEntryState = setStatEntryState;
+        }
+    }
+}
