@@ -515,7 +515,7 @@ namespace LansaLix
             {
                 if (abilityUpgradeData != null)
                 {
-                    cardUI.Set(abilityUpgradeData, AbilityInUseHandle.Invalid, abilityData, playerEntHandle, false, localizationContext);
+                    cardUI.Set(abilityUpgradeData, LansaLix.Ares.WorldHandle.Handle<LansaLix.Ares.WorldHandle.AbilityInUse>.Invalid, abilityData, playerEntHandle, false, localizationContext);
                 }
                 else
                 {
@@ -524,7 +524,7 @@ namespace LansaLix
             }
             else
             {
-                cardUI.SetForAscension(abilityData, null, AbilityInUseHandle.Invalid, playerEntHandle, false, localizationContext);
+                cardUI.SetForAscension(abilityData, null, LansaLix.Ares.WorldHandle.Handle<LansaLix.Ares.WorldHandle.AbilityInUse>.Invalid, playerEntHandle, false, localizationContext);
             }
             
             cardUI.SetGamepadHints(CardUI.GamepadHintFlags.ShowBHints | CardUI.GamepadHintFlags.ShowXHints | CardUI.GamepadHintFlags.NoInspectHintIfAnyElementSelected);

@@ -633,7 +633,7 @@ namespace LansaLix
                 case WorldStateChangePredictionWrapper<WorldStateChangeEntityInteractionState> worldStateChangePredictionWrapper:
                     // Local-mode interaction changes are meant only for their instigator. Other
                     // clients drop them, while changes in other modes go to everyone.
-                    if (worldStateChangePredictionWrapper.WorldStateChange.SynchronizationMode == WorldStateChangeSynchronizationMode.Local &&
+                    if (worldStateChangePredictionWrapper.WorldStateChange.SynchronizationMode == InteractionStateMachine.SynchronizationMode.InstancedForLocalClient &&
                         worldStateChangePredictionWrapper.WorldStateChange.EntityHandleInstigator != localPlayerUnitHandle)
                     {
                         break;

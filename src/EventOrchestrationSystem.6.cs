@@ -83,7 +83,7 @@ namespace LansaLix
                             // of this generator's output.
                             var entityControllerType = CreateUnityEntitiesSystem.GetEntityControllerType(
                                 wscNe.EntityHandle, localPlayerUnitHandle, unitCombatDB);
-                            if (entityControllerType != UnityEntities.EntityControllerType.None)
+                            if (entityControllerType != UnitControllerType.None)
                             {
                                 comps.unityEntities.SetDelayEntityControllerSpawningForSystem(SystemId.EventOrchestration, wscNe.EntityHandle, true);
                                 var controllerUpdateToWait = new WaitForUnityEntityControllerInitialization

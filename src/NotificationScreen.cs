@@ -138,7 +138,7 @@ namespace LansaLix
                 return;
             }
 
-            WorldStateChangeLeveledUp worldStateChange = ev.WorldStateChange;
+            WorldStateChangeLevelUp worldStateChange = ev.WorldStateChange;
             // Level-ups from other players in the world are ignored, and the level-up sound is
             // played only when the banner is queued.
             if (worldStateChange.SourceEntityHandle != comps.networkRo.LocalEntityHandleInWorld)

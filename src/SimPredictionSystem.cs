@@ -287,7 +287,7 @@ namespace LansaLix
             // only want to predict if there is a transition with that command
             if (!InteractableHelper.TryGetInteractionStateTransition( wscToPredict.EntityHandle, wscToPredict.TransitionHandle,
                     comps.interactableDbRo, comps.assetLibrary, out InteractionStateTransition transition ) ||
-                transition.GetTriggerSource() != InteractablesTriggerSource.Default )
+                transition.GetTriggerSource() != InteractionStateTransitionTrigger.PlayerInput )
             {
                 return; // only want to predict transitions with interactions
             }

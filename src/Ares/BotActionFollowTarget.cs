@@ -46,7 +46,7 @@ namespace LansaLix.Ares {
                         case EntityType.Unit:
                             return 0f;
                         case EntityType.Interactable:
-                            WorldInteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
+                            InteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
                             if (blackboard.iBotViewerXForm.IsNullOrDestroyed() || !interactableDbRo.GetHasEntity(botEntity) || !worldBoardDb.GetHasEntity(botEntity))
                                 return 0f;
                             botPos = blackboard.iBotViewerXForm.GetEntityWorldPosition().ToFixVec2(); 

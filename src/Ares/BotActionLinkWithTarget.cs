@@ -17,7 +17,7 @@ namespace LansaLix.Ares {
             if (linkedEntityHandle.IsValid)
                 return false;
             
-            WorldInteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
+            InteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
             if (!interactableDbRo.GetHasEntity(botEntity))
                 return false;
 
@@ -48,7 +48,7 @@ namespace LansaLix.Ares {
                 case BotBrainTargetingMode.NearestUnit:
                     if (BotBrainUtils.GetNearestEntityInRange(comps, blackboard, botEntity, targetingRangeOuter, EntityType.Unit, out EntityHandle targetEntity))
                     {
-                        WorldInteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
+                        InteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
                         // Linking is requested as a buffered world command instead of being
                         // applied locally. The link takes effect once the command is processed,
                         // and until then this may re-send the request.
@@ -63,7 +63,7 @@ namespace LansaLix.Ares {
                 case BotBrainTargetingMode.NearestUnitPlayer:
                     if (BotBrainUtils.GeNearestPlayerInRange(comps, blackboard, botEntity, targetingRangeOuter, out EntityHandle playerEntity))
                     {
-                        WorldInteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
+                        InteractableDB.IReadonly interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
                         if (!interactableDbRo.GetHasEntity(botEntity))
                             break;
 

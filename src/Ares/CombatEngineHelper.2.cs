@@ -443,7 +443,7 @@ namespace LansaLix.Ares
             }
 
             WorldBoardDB worldBoardDB = worldState.GetWorldBoardDB();
-            NavigationDB.IReadonly navigationDbRo = worldEngine.GetNavigationRo();
+            Navigation.WorldStateNavigation.IReadonly navigationDbRo = worldEngine.GetNavigationRo();
 
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             FixVec2 pickupSpawnRange = globalGameData.PickupSpawnRange;

@@ -330,7 +330,7 @@ namespace LansaLix.Ares
                     worldState, assetLibrary, worldStateChanges);
             }
 
-            EquipmentDynamicStatListState.IReadonly equipmentDynamicStatListState =
+            EquipmentDynamicStats.IReadonly equipmentDynamicStatListState =
                 equipmentDB.GetEquipmentDynamicStats(itemEntityHandle);
             foreach (EquipmentDynamicStat.IReadonly equipmentDynamicStatRo in equipmentDynamicStatListState.GetDynamicStatsRo())
             {
@@ -391,7 +391,7 @@ namespace LansaLix.Ares
                     worldState, assetLibrary, worldStateChanges);
             }
 
-            EquipmentDynamicStatListState.IReadonly equipmentDynamicStatListState =
+            EquipmentDynamicStats.IReadonly equipmentDynamicStatListState =
                 equipmentDBRo.GetEquipmentDynamicStats(itemEntityHandle);
             foreach (EquipmentDynamicStat.IReadonly equipmentDynamicStatRo in equipmentDynamicStatListState.GetDynamicStatsRo())
             {

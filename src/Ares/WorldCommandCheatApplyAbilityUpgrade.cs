@@ -94,7 +94,7 @@ namespace LansaLix.Ares
             abilityInUseHandle = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
             abilityData = null;
 
-            HListReadOnly<WorldHandle.Handle<WorldHandle.AbilityInUse>> allAbilities = abilityDbRo.GetAllAbilitiesInUse( playerHandle );
+            System.Collections.Generic.IEnumerable<WorldHandle.Handle<WorldHandle.AbilityInUse>> allAbilities = abilityDbRo.GetAllAbilitiesInUse( playerHandle );
             foreach ( WorldHandle.Handle<WorldHandle.AbilityInUse> abilityInUse in allAbilities )
             {
                 string abilityDataId = abilityDbRo.GetAbilityInUseDataId( playerHandle, abilityInUse );

@@ -51,7 +51,7 @@ namespace LansaLix.Ares
             EntityHandle worldUnitCombatZoneEntityHandle = worldState.GetUnitCombatDBRo().GetCombatZoneEntityHandle(entityHandle);
             if (worldUnitCombatZoneEntityHandle.IsValid == true)
             {
-                EntityHandleList enemyEntities = worldState.GetUnitCombatDBRo().GetUnitsInCombatZone(worldUnitCombatZoneEntityHandle, Team.Enemy);
+                System.Collections.Generic.List<EntityHandle> enemyEntities = new System.Collections.Generic.List<EntityHandle>(worldState.GetUnitCombatDBRo().GetUnitsInCombatZone(worldUnitCombatZoneEntityHandle, Team.Enemy));
                 for (int i = 0; i < enemyEntities.Count; i++)
                 {
                     EntityHandle enemy = enemyEntities[i];

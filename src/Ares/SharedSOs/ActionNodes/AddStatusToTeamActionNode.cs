@@ -62,9 +62,9 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             Log.Assert(LogGroups.Gameplay, sourceUnitEntityHandle.IsValid, $"{nameof(AddStatusActionNode)} '{name}' Input sourceUnitEntityHandle {sourceUnitEntityHandle} is invalid (trying to add status effect {statusId})");
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(statusId), $"{nameof(AddStatusActionNode)} '{name}' Input statusId {statusId} is invalid (trying to add status effect {statusId})");
 
-            UnitCombatDBReadonly unitDB = methodParams.worldState.GetUnitCombatDBRo();
+            UnitCombatDB.IReadonly unitDB = methodParams.worldState.GetUnitCombatDBRo();
             // An empty team adds nothing. Each unit gets the same amount from the same source.
-            ListListState.IReadonly<EntityHandle> friends = unitDB.GetUnitsOnTeam(team);
+            System.Collections.Generic.IEnumerable<EntityHandle> friends = unitDB.GetUnitsOnTeam(team);
             foreach (EntityHandle friend in friends)
             {
                 // No ability guid is passed here, unlike the single-target node.

@@ -48,7 +48,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             }
 
 
-            UnitCombatDBReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
+            UnitCombatDB.IReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
 
             StatEntryState.IReadonly optBestEntry = null;
 

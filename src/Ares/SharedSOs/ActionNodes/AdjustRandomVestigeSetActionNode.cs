@@ -49,7 +49,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             }
 
 
-            UnitCombatDBReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
+            UnitCombatDB.IReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
 
             if (unitCombatDBReadonly.GetHasEntity(targetUnitEntityHandle)
                 && unitCombatDBReadonly.TryGetStatsRo(targetUnitEntityHandle, out StatEntryListState.IReadonly statListRo))
