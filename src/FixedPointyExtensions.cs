@@ -1,0 +1,19 @@
+namespace FixedPointy
+{
+    /// <summary>
+    /// Conversions into Fix for authored float values; rounding matches the explicit cast, so the
+    /// same float always gives the same raw value.
+    /// </summary>
+    public static class FixedPointyExtensions
+    {
+        public static Fix FloatToFix(this float value)
+        {
+            return (Fix)value;
+        }
+
+        public static Fix ToFix(this float value)
+        {
+            return FloatToFix(value);
+        }
+    }
+}
