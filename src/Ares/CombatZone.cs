@@ -4,6 +4,7 @@ using UnityEngine;
 using FlatBuffers;
 using LansaLix;
 using FixedPointy;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares {
 	public class CombatZone : IVerifyHash, ICopyTo<CombatZone>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FlatBuffers;
 using FixedPointy;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using FixedPointy;
 using FlatBuffers;
 using JetBrains.Annotations;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares
