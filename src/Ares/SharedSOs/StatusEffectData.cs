@@ -36,6 +36,9 @@ namespace LansaLix.Ares.SharedSOs
         private AssetReference assetAddressStatusEffectFx;
 
         [SerializeField]
+        private HelperData helperData;
+
+        [SerializeField]
         private VisualizeInUILocation visualizeInUILocation;
 
         [SerializeField]
@@ -54,10 +57,31 @@ namespace LansaLix.Ares.SharedSOs
         private bool hideNumeralWhenOneStackCount;
 
         [SerializeField]
+        private bool mergeVisualStacksAcrossInstances;
+
+        /// <summary>
+        /// When set, the class passive frame shows the stacks of this other status effect.
+        /// </summary>
+        [ScriptableObjectToGuid("Class Passive Numeral Reference", typeof(StatusEffectData))]
+        [SerializeField]
+        private string classPassiveStatusEffectNumeralReferenceGuid = string.Empty;
+
+        [SerializeField]
         private bool isChanneled;
 
         [SerializeField]
         private bool removeAtEndOfCombat;
+
+        [Tooltip("Kept through stage transitions and respawned on the unit")]
+        [SerializeField]
+        private bool isRunPersistent;
+
+        [SerializeField]
+        private bool deferPhasedRemoval;
+
+        [ScriptableObjectToGuidList("Overwrites Statuses", typeof(StatusEffectData))]
+        [SerializeField]
+        private List<string> overwritesStatuses = new List<string>();
 
         [SerializeField]
         private bool createNewInstancePerUnit;
@@ -96,6 +120,9 @@ namespace LansaLix.Ares.SharedSOs
         private List<ActionTagData> actionTags = new List<ActionTagData>();
 
         [SerializeField]
+        private List<PlayerRecordVariableData> sourceAppliesStacksPlayerRecordUpdates = new List<PlayerRecordVariableData>();
+
+        [SerializeField]
         private List<HelperData> additionalHelperDatas = new List<HelperData>();
 
         public string NameKey => statusEffectName;
@@ -107,7 +134,15 @@ namespace LansaLix.Ares.SharedSOs
         public string AssetAddressIconClassPassive => assetAddressIconClassPassive?.RuntimeKey as string ?? AssetAddressIcon;
         public string AssetAddressStatusEffectFx => assetAddressStatusEffectFx?.RuntimeKey as string ?? string.Empty;
 
+        public HelperData HelperData => helperData;
+        public bool UseCounterBacking => helperData != null && helperData.UseCounterBacking;
         public bool HideNotification => hideNotification;
+        public bool MergeVisualStacksAcrossInstances => mergeVisualStacksAcrossInstances;
+        public string ClassPassiveStatusEffectNumeralReferenceGuid => classPassiveStatusEffectNumeralReferenceGuid;
+        public bool IsRunPersistent => isRunPersistent;
+        public bool DeferPhasedRemoval => deferPhasedRemoval;
+        public IReadOnlyList<string> OverwritesStatuses => overwritesStatuses;
+        public IReadOnlyList<PlayerRecordVariableData> SourceAppliesStacksPlayerRecordUpdates => sourceAppliesStacksPlayerRecordUpdates;
         public bool IsStackable => isStackable;
         public int MaxStacks => maxStacks;
         public bool HideNumeralWhenOneStackCount => hideNumeralWhenOneStackCount;
@@ -175,6 +210,10 @@ namespace LansaLix.Ares.SharedSOs
             private bool pauseOnProc;
 
             [SerializeField]
+            [Localize(false)]
+            private string procFloatingTextOverride = string.Empty;
+
+            [SerializeField]
             private bool collapseMultiInstanceActions;
 
             [SerializeField]
@@ -238,6 +277,7 @@ namespace LansaLix.Ares.SharedSOs
             public int ProcLimitPerCombatEncounter => procLimitPerCombatEncounter;
             public bool SkipFirstCombatTurn => skipFirstCombatTurn;
             public bool PauseOnProc => pauseOnProc;
+            public string ProcFloatingTextOverride => procFloatingTextOverride;
             public bool CollapseMultiInstanceActions => collapseMultiInstanceActions;
             public bool DisallowDuringCombatPreview => disallowDuringCombatPreview;
             public IReadOnlyList<PlayerRecordVariableData> ProcEffectPlayerRecordUpdates => procEffectPlayerRecordUpdates;
