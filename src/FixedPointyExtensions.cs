@@ -15,5 +15,13 @@ namespace FixedPointy
         {
             return FloatToFix(value);
         }
+
+        /// <summary>
+        /// Drops the fraction, as Fix.ToInt does.
+        /// </summary>
+        public static int ToInt(Fix value)
+        {
+            return value.ToInt();
+        }
     }
 }
