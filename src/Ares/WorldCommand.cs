@@ -9,6 +9,10 @@ namespace LansaLix.Ares
 	/// </summary>
 	public abstract class WorldCommand : WorldCommand.IReadonly
 	{
+		public interface IReadonly
+		{
+		}
+
 		/// <summary>
 		/// Defaults to accepting any client command, so a client-sendable subclass must override
 		/// this to do its own checks.
