@@ -9,6 +9,10 @@ namespace LansaLix.Ares
 {
 	public partial class WorldCommandActivatePickup : WorldCommand, WorldCommandActivatePickup.IReadonly, WorldCommand.IReadonly
 	{
+		public new interface IReadonly : WorldCommand.IReadonly
+		{
+		}
+
 		/// <summary>
 		/// Both handles start invalid so a command built by the parameterless constructor and never
 		/// unpacked stays invalid.
