@@ -70,7 +70,7 @@ namespace LansaLix.Ares.Navigation
     }
 
     [Serializable]
-    public unsafe struct DtNavMeshParams
+    public unsafe partial struct DtNavMeshParams
     {
         public fixed int orig[3];            /// < The world space origin of the navigation mesh's tile space. [(x, y, z)]
         public int tileWidth;      /// < The width of each tile. (Along the x-axis.)
@@ -90,7 +90,7 @@ namespace LansaLix.Ares.Navigation
     }
 
     [Serializable]
-    public unsafe struct DtTileCacheParams
+    public unsafe partial struct DtTileCacheParams
     {
         public fixed int orig[3];
         public int cs, ch;            /// < The xz-plane cell size to use for fields. [Limit: > 0] [Units: wu] 
