@@ -21,6 +21,14 @@ namespace LansaLix.Ares
             string GetItemDataId(EntityHandle entHandle, bool expectToFind = true);
             System.Type GetItemDataType();
         }
+
+        /// <summary>
+        /// Marks the system that holds an entity type's item data, the one EntityTypeExtensions
+        /// looks up for each entity type.
+        /// </summary>
+        public interface IHasItemData : IHasItemDataReadonly
+        {
+        }
         
         //Actions
         void RegisterEntity(EntityHandle entHandle);
