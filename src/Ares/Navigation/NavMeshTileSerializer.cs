@@ -129,6 +129,13 @@ namespace LansaLix.Ares.Navigation
                     return header->BMin;
                 }
             }
+            set
+            {
+                fixed (byte* headerPtr = Data)
+                {
+                    ((DtTileHeader*)(headerPtr))->BMin = value;
+                }
+            }
         }
         unsafe public FixedPointy.FixVec3 BMax
         {
@@ -138,6 +145,13 @@ namespace LansaLix.Ares.Navigation
                 {
                     DtTileHeader* header = (DtTileHeader*)(headerPtr);
                     return header->BMax;
+                }
+            }
+            set
+            {
+                fixed (byte* headerPtr = Data)
+                {
+                    ((DtTileHeader*)(headerPtr))->BMax = value;
                 }
             }
         }

@@ -220,6 +220,13 @@ namespace LansaLix.Ares.Navigation
                     return header->BMin;
                 }
             }
+            set
+            {
+                fixed (byte* headerPtr = Data)
+                {
+                    ((DtTileCacheLayerHeader*)(headerPtr))->BMin = value;
+                }
+            }
         }
         unsafe public FixedPointy.FixVec3 BMax
         {
@@ -229,6 +236,13 @@ namespace LansaLix.Ares.Navigation
                 {
                     DtTileCacheLayerHeader* header = (DtTileCacheLayerHeader*)(headerPtr);
                     return header->BMax;
+                }
+            }
+            set
+            {
+                fixed (byte* headerPtr = Data)
+                {
+                    ((DtTileCacheLayerHeader*)(headerPtr))->BMax = value;
                 }
             }
         }
