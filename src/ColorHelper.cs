@@ -4,17 +4,11 @@ using UnityEngine;
 namespace LansaLix {
 public static class ColorHelper
 {
-    public static Color ToUnityColor( this SharedDataLoader.UnityEngine.Color c ) => new Color( c.r, c.g, c.b, c.a );
-
-    public static FixColor3 ToFixColor3( this SharedDataLoader.UnityEngine.Color c ) => new FixColor3( c.r, c.g, c.b );
+    public static Color ToUnityColor( this Color c ) => new Color( c.r, c.g, c.b, c.a );
 
     public static string ToHtmlStringRGB( this Color c ) => ColorUtility.ToHtmlStringRGB( c );
 
     public static string ToHtmlStringRGBA( this Color c ) => ColorUtility.ToHtmlStringRGBA( c );
-
-    public static string ToHtmlStringRGB( this SharedDataLoader.UnityEngine.Color c ) => ToUnityColor( c ).ToHtmlStringRGB();
-
-    public static string ToHtmlStringRGBA( this SharedDataLoader.UnityEngine.Color c ) => ToUnityColor( c ).ToHtmlStringRGBA();
 
     public static Color ToColor( this FixColor3 f3 ) => new Color( f3.R.ToFloat(), f3.G.ToFloat(), f3.B.ToFloat() );
 

@@ -5,7 +5,6 @@ using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.DynamicAnimations;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -829,7 +829,7 @@ namespace LansaLix
         /// The loader must succeed before anything is touched. On failure no story is registered
         /// and no screen opens.
         /// </summary>
-        private void BeginInkStory(Components comps, EntityHandle interactable, SharedDataLoader.UnityEngine.AssetReference inkAsset, string knot)
+        private void BeginInkStory(Components comps, EntityHandle interactable, AssetReference inkAsset, string knot)
         {
             if (!NpcDialogueSystemHelper.TryLoadInkStoryFile(inkAsset, knot, out string storyStandInSource))
             {

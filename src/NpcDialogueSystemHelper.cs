@@ -5,7 +5,7 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using System;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -39,7 +39,7 @@ namespace LansaLix
 
 
 
-        public static bool TryLoadInkStoryFile(LansaLix.SharedDataLoader.UnityEngine.AssetReference inkAsset, string knot, out string storyJson)
+        public static bool TryLoadInkStoryFile(AssetReference inkAsset, string knot, out string storyJson)
         {
             var asyncOp = Addressables.LoadAssetAsync<UnityEngine.TextAsset>(inkAsset.RuntimeKey);
             // Blocks the calling thread until the Addressables load finishes.

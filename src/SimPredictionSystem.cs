@@ -6,7 +6,8 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 

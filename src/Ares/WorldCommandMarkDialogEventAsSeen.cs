@@ -4,8 +4,6 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.DataLoader.RDD;
-using LansaLix.SharedDataLoader.UniqueDataIDs.SharedSOs;
 using System;
 using UnityEngine;
 using static LansaLix.Ares.EntityHandle;

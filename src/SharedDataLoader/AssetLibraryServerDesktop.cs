@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using YamlDotNet.Serialization;
 
 namespace LansaLix.SharedDataLoader

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEditor;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

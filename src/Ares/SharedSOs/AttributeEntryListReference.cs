@@ -9,7 +9,7 @@ namespace LansaLix.Ares.SharedSOs
     /// and status effects.
     /// </summary>
     [CreateAssetMenu(menuName = "Artemis/AttributeEntryListReference")]
-    public sealed class AttributeEntryListReference : ScriptableObject, IEquipmentAttributes
+    public sealed class AttributeEntryListReference : LansaLix.SharedDataLoader.UnityEngine.UnityAsset, IEquipmentAttributes
     {
         [SerializeField]
         private StatEntryListData statEntryList = new StatEntryListData();

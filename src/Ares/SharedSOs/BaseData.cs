@@ -6,7 +6,7 @@ namespace LansaLix.Ares.SharedSOs
     /// <summary>
     /// Base for data assets; each gets a generated id when created and uses it as its Guid.
     /// </summary>
-    public abstract class BaseData : ScriptableObject, IGuid
+    public abstract class BaseData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset, IGuid
     {
         [SerializeField]
         [Guid]

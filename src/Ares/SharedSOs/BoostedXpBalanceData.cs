@@ -1,5 +1,5 @@
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

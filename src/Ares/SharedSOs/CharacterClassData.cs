@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine;
-using Color = LansaLix.SharedDataLoader.UnityEngine.Color;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Color = UnityEngine.Color;
 
 namespace LansaLix.Ares.SharedSOs;
 

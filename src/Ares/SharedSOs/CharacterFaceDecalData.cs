@@ -1,4 +1,5 @@
-using LansaLix.SharedDataLoader.UnityEngine; // AssetReference is under this namespace (which is odd)
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 using FixedPointy;
 
 namespace LansaLix.Ares.SharedSOs;

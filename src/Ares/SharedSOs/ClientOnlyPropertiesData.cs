@@ -1,5 +1,5 @@
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 
@@ -7,7 +7,7 @@ namespace LansaLix.Ares.SharedSOs;
 /// Client-side timings, distances and input thresholds, kept apart from the shared BaseData assets.
 /// </summary>
 [CreateAssetMenu(fileName = "ClientOnlyPropertiesData", menuName = "Artemis/ClientOnlyPropertiesData")]
-public sealed class ClientOnlyPropertiesData : ScriptableObject
+public sealed class ClientOnlyPropertiesData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
 {
     /// <summary>
     /// Most values are stored as FixWrapper and converted to Fix each time a property is read.

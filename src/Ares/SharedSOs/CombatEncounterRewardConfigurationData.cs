@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FixedPointy;
 using LansaLix;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

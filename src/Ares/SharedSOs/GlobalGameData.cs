@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace LansaLix.Ares.SharedSOs
 {
@@ -9,7 +10,7 @@ namespace LansaLix.Ares.SharedSOs
     /// Contains all of the configuration for global game data
     /// </summary>
     [CreateAssetMenu(fileName = "GlobalGameData", menuName = "Artemis/GlobalGameData")]
-    public sealed class GlobalGameData : ScriptableObject
+    public sealed class GlobalGameData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         #region Shared client-server properties
         

@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares;
 
@@ -9,7 +9,7 @@ namespace LansaLix.Ares.SharedSOs
     /// rather than null on a newly created asset.
     /// </summary>
     [CreateAssetMenu(fileName = "GlobalPlayerRecordUpdateListData", menuName = "Artemis/GlobalPlayerRecordUpdateListData")]
-    public sealed class GlobalPlayerRecordUpdateListData : ScriptableObject {
+    public sealed class GlobalPlayerRecordUpdateListData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset {
         [SerializeField]
         private FilteredPlayerRecordUpdateList filteredPlayerRecordUpdateList = new FilteredPlayerRecordUpdateList();
         [SerializeField]

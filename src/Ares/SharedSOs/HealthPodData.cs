@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Serialization;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using FixedPointy;

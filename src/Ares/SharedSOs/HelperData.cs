@@ -1,4 +1,6 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Serialization;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace LansaLix.Ares.SharedSOs
 {
     [CreateAssetMenu(menuName = "Artemis/Interactables/InteractionState")]
-    public sealed class InteractionState : ScriptableObject, IEquatable<InteractionState>
+    public sealed class InteractionState : LansaLix.SharedDataLoader.UnityEngine.UnityAsset, IEquatable<InteractionState>
     {
         [SerializeField] private string stateName = string.Empty;
 

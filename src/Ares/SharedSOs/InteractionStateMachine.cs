@@ -6,7 +6,7 @@ using UnityEngine;
 namespace LansaLix.Ares.SharedSOs
 {
     [CreateAssetMenu(menuName = "Artemis/Interactables/InteractionStateMachine")]
-    public sealed class InteractionStateMachine : ScriptableObject
+    public sealed class InteractionStateMachine : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         /// <summary>
         /// InstancedForLocalClient gives each client its own state. SharedForAllClients keeps one

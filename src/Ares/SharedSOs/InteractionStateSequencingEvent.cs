@@ -7,7 +7,7 @@ using UnityEngine;
 namespace LansaLix.Ares.SharedSOs
 {
     [CreateAssetMenu(menuName = "Artemis/Interactables/SequencingEvent")]
-    public class InteractionStateSequencingEvent : ScriptableObject
+    public class InteractionStateSequencingEvent : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         /// <summary>
         /// Cached parse of commandName. It stays None until GetCommand runs, and a missing or

@@ -1,6 +1,6 @@
 using LansaLix.SharedDataLoader;
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

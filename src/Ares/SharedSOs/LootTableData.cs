@@ -1,7 +1,7 @@
 using LansaLix.SharedDataLoader;
 using System.Collections.Generic;
 using System.Linq;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
 using LansaLix.UI;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FixedPointy;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {
@@ -10,7 +10,7 @@ namespace LansaLix.Ares.SharedSOs
     /// one unit at (0,1); four at the corners (-1,1), (1,1), (-1,-1), (1,-1).
     /// </summary>
     [CreateAssetMenu(fileName = "PartySpawnPositionsData", menuName = "Artemis/PartySpawnPositionsData")]
-    public sealed class PartySpawnPositionsData : ScriptableObject
+    public sealed class PartySpawnPositionsData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         // partyCount - 1 ==> listIdx for partyCountToSpawnPositionOffsetsMap access 
         [SerializeField] List<GenericSerializedListData<FixVec2>> partyCountToSpawnPositionOffsetsMap = new List<GenericSerializedListData<FixVec2>>()

@@ -2,7 +2,7 @@ using LansaLix.SharedDataLoader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

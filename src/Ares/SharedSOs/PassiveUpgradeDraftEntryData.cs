@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using LansaLix;
 using LansaLix.SharedDataLoader;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

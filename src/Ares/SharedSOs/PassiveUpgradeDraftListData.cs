@@ -2,15 +2,15 @@ namespace LansaLix.Ares.SharedSOs
 {
     public sealed class PassiveUpgradeDraftListData : BaseData
     {
-        [LansaLix.SharedDataLoader.UnityEngine.SerializeField]
+        [SerializeField]
         RarityType rarity;
         public RarityType Rarity => this.rarity;
 
-        [LansaLix.SharedDataLoader.UnityEngine.SerializeField]
+        [SerializeField]
         CharacterClassType requiredCharacterClassType;
         public CharacterClassType RequiredCharacterClassType => this.requiredCharacterClassType;
 
-        [LansaLix.SharedDataLoader.UnityEngine.SerializeField]
+        [SerializeField]
         System.Collections.Generic.List<PassiveUpgradeDraftEntryData> items = new System.Collections.Generic.List<PassiveUpgradeDraftEntryData>();
         /// <summary>
         /// Returns the backing list itself behind a read-only interface, not a copy.

@@ -2,7 +2,7 @@ using System;
 using LansaLix;
 using LansaLix.SharedDataLoader;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.DataValidation;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares.SharedSOs;

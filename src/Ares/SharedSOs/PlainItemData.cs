@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using LansaLix;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.DataValidation;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace LansaLix.Ares.SharedSOs;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace LansaLix.Ares.SharedSOs;
 

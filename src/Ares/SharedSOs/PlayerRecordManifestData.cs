@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

@@ -1,5 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

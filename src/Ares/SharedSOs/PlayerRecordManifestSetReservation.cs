@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.UnityEngine.SharedScriptableObjects;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs;
 

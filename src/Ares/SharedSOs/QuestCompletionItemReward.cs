@@ -1,5 +1,5 @@
 using System;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs {
 	// These need to exist because C# does not support tuples with LansaLixDataLoader

@@ -1,6 +1,6 @@
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using System.Collections.Generic;
 
 namespace LansaLix.Ares.SharedSOs

@@ -1,4 +1,5 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 using System;
 
 namespace LansaLix.Ares.SharedSOs

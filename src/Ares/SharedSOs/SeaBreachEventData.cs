@@ -1,4 +1,5 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 using System;
 using System.Collections.Generic;
 

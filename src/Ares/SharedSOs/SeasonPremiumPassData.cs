@@ -1,4 +1,5 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
 
 namespace LansaLix.Ares.SharedSOs
 {

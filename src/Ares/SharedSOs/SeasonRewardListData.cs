@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using System.Collections.Generic;
 
 namespace LansaLix.Ares.SharedSOs

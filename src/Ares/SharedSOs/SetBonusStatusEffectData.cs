@@ -1,6 +1,7 @@
 using System;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace LansaLix.Ares.SharedSOs
 {

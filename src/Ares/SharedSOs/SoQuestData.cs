@@ -1,5 +1,7 @@
 using LansaLix;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,5 @@
 using LansaLix.Ares.SharedSOs.WorldGen;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using System;
 using System.Collections.Generic;
 

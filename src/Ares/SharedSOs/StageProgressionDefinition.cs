@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace LansaLix.Ares.SharedSOs
 {

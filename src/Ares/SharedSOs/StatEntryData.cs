@@ -1,7 +1,7 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader;
 using System;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

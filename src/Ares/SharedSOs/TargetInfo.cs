@@ -3,7 +3,7 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using System;
 using System.Collections.Generic;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

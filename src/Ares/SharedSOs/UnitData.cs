@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using FixedPointy;
 using LansaLix;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace LansaLix.Ares.SharedSOs
 {
@@ -12,7 +13,7 @@ namespace LansaLix.Ares.SharedSOs
     public sealed class UnitData : BaseData, INameable, ICollidable, IAssetAddress
     {
         [SerializeField]
-        private LansaLix.SharedDataLoader.UnityEngine.AssetReference   assetAddress;
+        private AssetReference   assetAddress;
 
         [SerializeField, Localize(false)] private string   unitName            = string.Empty;
 

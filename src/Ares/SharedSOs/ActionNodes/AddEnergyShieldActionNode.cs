@@ -3,7 +3,7 @@ using FixedPointy;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,5 @@
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using static XNode.Node;
 
 using AmountT = System.Int32;

@@ -1,6 +1,6 @@
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

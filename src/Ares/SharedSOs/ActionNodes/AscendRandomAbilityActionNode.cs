@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,5 +1,5 @@
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -3,7 +3,7 @@ using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

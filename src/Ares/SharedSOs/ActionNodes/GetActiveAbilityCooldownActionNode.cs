@@ -2,7 +2,7 @@ using System;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -4,7 +4,7 @@ using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using XNode;
 using static XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

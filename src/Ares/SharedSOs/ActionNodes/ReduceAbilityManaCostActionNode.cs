@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using UnityEngine.Assertions;
 

@@ -1,6 +1,6 @@
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using UnityEngine.Assertions;
 

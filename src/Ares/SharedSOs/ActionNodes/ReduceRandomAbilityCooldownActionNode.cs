@@ -2,7 +2,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,5 @@
 using LansaLix.Ares.WorldHandle;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

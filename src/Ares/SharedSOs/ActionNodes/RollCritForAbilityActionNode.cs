@@ -1,7 +1,7 @@
 using LansaLix;
 using LansaLix.Ares;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

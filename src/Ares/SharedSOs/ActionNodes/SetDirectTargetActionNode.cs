@@ -1,6 +1,6 @@
 using XNode;
 using static XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
 using XNode;
 using static XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

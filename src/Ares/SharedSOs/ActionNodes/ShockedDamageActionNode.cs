@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using FixedPointy;
 using LansaLix;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,4 @@
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
 using XNode;
 using System;
 using UnityEngine;

@@ -5,7 +5,7 @@ using LansaLix.Ares.Navigation;
 using LansaLix.SharedDataLoader;
 using XNode;
 using static XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

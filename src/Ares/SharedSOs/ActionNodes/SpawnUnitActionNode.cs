@@ -1,6 +1,5 @@
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
 using XNode;
 using System;
 using System.Linq;

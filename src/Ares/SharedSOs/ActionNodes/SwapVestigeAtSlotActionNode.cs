@@ -1,6 +1,6 @@
 using System;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

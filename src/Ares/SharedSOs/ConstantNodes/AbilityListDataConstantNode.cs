@@ -2,7 +2,7 @@ using LansaLix;
 using LansaLix.SharedDataLoader;
 using XNode;
 using static XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ConstantNodes
 {

@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using LansaLix.SharedDataLoader;
 using XNode;
 using static XNode.Node;

@@ -1,5 +1,5 @@
 using LansaLix.Ares.SharedSOs.SetupNodes;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.RunNodes

@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using LansaLix.SharedDataLoader.XNode;
 
 namespace LansaLix.Ares.SharedSOs.SetupNodes

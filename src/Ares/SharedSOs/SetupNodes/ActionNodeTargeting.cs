@@ -1,6 +1,6 @@
 #define LANSALIX_LOGGING_ENABLED
 
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using FixedPointy;
 

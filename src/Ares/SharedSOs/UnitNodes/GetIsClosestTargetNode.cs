@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using FixedPointy;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.UnitNodes

@@ -1,4 +1,4 @@
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using LansaLix.Ares.SharedSOs.SetupNodes;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using LansaLix.SharedDataLoader;
 using XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.UnitStatNodes
 {

@@ -1,5 +1,4 @@
 using System_Array = System.Array;
-using LansaLix.SharedDataLoader.Table;
 using LansaLix.SharedDataLoader;
 using System;
 

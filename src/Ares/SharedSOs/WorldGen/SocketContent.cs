@@ -1,4 +1,3 @@
-using LansaLix.SharedDataLoader.Table;
 using throwayResourcesMergeFix = LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares.SharedSOs.WorldGen
