@@ -2,15 +2,15 @@ namespace LansaLix.Ares.SharedSOs
 {
     public sealed class PassiveUpgradeDraftListData : BaseData
     {
-        [SerializeField]
+        [UnityEngine.SerializeField]
         RarityType rarity;
         public RarityType Rarity => this.rarity;
 
-        [SerializeField]
+        [UnityEngine.SerializeField]
         CharacterClassType requiredCharacterClassType;
         public CharacterClassType RequiredCharacterClassType => this.requiredCharacterClassType;
 
-        [SerializeField]
+        [UnityEngine.SerializeField]
         System.Collections.Generic.List<PassiveUpgradeDraftEntryData> items = new System.Collections.Generic.List<PassiveUpgradeDraftEntryData>();
         /// <summary>
         /// Returns the backing list itself behind a read-only interface, not a copy.

@@ -114,35 +114,35 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
         /// <summary>
         /// Generic action input, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortControl enter = new PortControl();
 
         /// <summary>
         /// Generic action output, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Output(connectionType = ConnectionType.Override)]
         PortControl exit = new PortControl();
 
         /// <summary>
         /// The heal percent as a value from 1-100
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortInteger percent1 = new PortInteger();
 
         /// <summary>
         /// A valid TargetUnitId
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortEntityHandle targetEntityHandle = new PortEntityHandle();
 
         /// <summary>
         /// A valid ownerUnitId
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortEntityHandle ownerEntityHandle = new PortEntityHandle();
     }

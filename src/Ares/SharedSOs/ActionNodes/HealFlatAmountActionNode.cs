@@ -133,49 +133,49 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
         /// <summary>
         /// Generic action input, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortControl enter = new PortControl();
 
         /// <summary>
         /// Generic action output, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Output(connectionType = ConnectionType.Override)]
         PortControl exit = new PortControl();
 
         /// <summary>
         /// The amount healed beyond the target's max health
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Output(connectionType = ConnectionType.Override)]
         PortInteger overHeal = new PortInteger();
 
         /// <summary>
         /// The flat heal amount
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortInteger amount = new PortInteger();
 
         /// <summary>
         /// A valid TargetUnitId
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortEntityHandle targetEntityHandle = new PortEntityHandle();
 
         /// <summary>
         /// A valid ownerUnitId
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortEntityHandle ownerEntityHandle = new PortEntityHandle();
 
         /// <summary>
         /// Whether to ignore healing and healing received modifiers
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortBool ignoreHealModifiers = new PortBool();
     }

@@ -104,21 +104,21 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
         /// <summary>
         /// Generic action input, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortControl enter = new PortControl();
 
         /// <summary>
         /// Generic action output, see ActionNodeBase for usage
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Output(connectionType = ConnectionType.Override)]
         PortControl exit = new PortControl();
 
         /// <summary>
         /// The target unit; when invalid, all friendly units are used
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [ActionNodePortCanBeNull]
         [Input(connectionType = ConnectionType.Override)]
         PortEntityHandle targetUnitHandle = new PortEntityHandle();
@@ -126,14 +126,14 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
         /// <summary>
         /// A player record variable
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortPlayerRecordVariableData playerRecordVariableData = new PortPlayerRecordVariableData();
 
         /// <summary>
         /// The value to be added to the record
         /// </summary>
-        [SerializeField]
+        [UnityEngine.SerializeField]
         [Input(connectionType = ConnectionType.Override)]
         PortInteger incrementAmount = new PortInteger();
     }
