@@ -13,7 +13,7 @@ namespace LansaLix.Ares.SharedSOs
     public sealed class UnitData : BaseData, INameable, ICollidable, IAssetAddress
     {
         [SerializeField]
-        private AssetReference   assetAddress;
+        private UnityEngine.AddressableAssets.AssetReference   assetAddress;
 
         [SerializeField, Localize(false)] private string   unitName            = string.Empty;
 

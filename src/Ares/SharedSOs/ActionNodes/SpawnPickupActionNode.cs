@@ -1,4 +1,5 @@
 using LansaLix.SharedDataLoader;
+using FixedPointy;
 using XNode;
 using System;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
+using FixedPointy;
 using XNode;
 using System;
 using System.Linq;
