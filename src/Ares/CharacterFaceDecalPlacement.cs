@@ -91,9 +91,7 @@ namespace LansaLix.Ares
             hash.Advance(normalizedPosition);
             hash.Advance(rotationInDegrees);
             hash.Advance(normalizedScale);
-            hash.Advance(decalTint.R);
-            hash.Advance(decalTint.G);
-            hash.Advance(decalTint.B);
+            hash.AdvanceStruct(decalTint);
             hash.Advance(isMirrored);
             hash.Advance(sortIndex);
             return hash.hash;

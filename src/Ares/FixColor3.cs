@@ -11,7 +11,7 @@ namespace LansaLix.Ares
     /// machine.
     /// </summary>
     [Serializable]
-    public struct FixColor3
+    public struct FixColor3 : IVerifyHash
     {
         public static readonly FixColor3 Black = new FixColor3(Fix.Zero, Fix.Zero, Fix.Zero);
         public static readonly FixColor3 White = new FixColor3(Fix.One, Fix.One, Fix.One);
@@ -44,6 +44,14 @@ namespace LansaLix.Ares
         public static FixColor3 FromFixColor3Raw(FixColor3Raw raw)
         {
             return new FixColor3(new Fix(raw.redRaw), new Fix(raw.greenRaw), new Fix(raw.blueRaw));
+        }
+
+        public int GetVerifyHash(VerifyHash hash)
+        {
+            hash.Advance(r);
+            hash.Advance(g);
+            hash.Advance(b);
+            return hash.hash;
         }
 
         public override string ToString()

@@ -9,7 +9,7 @@ namespace LansaLix.Ares
     /// same on every machine.
     /// </summary>
     [Serializable]
-    public struct FixColor4
+    public struct FixColor4 : IVerifyHash
     {
         [SerializeField]
         private Fix r;
@@ -35,5 +35,14 @@ namespace LansaLix.Ares
         public Fix G => g;
         public Fix B => b;
         public Fix A => a;
+
+        public int GetVerifyHash(VerifyHash hash)
+        {
+            hash.Advance(r);
+            hash.Advance(g);
+            hash.Advance(b);
+            hash.Advance(a);
+            return hash.hash;
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using LansaLix.SharedDataLoader.YamlDotNet.Core;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization;
