@@ -112,7 +112,7 @@ namespace LansaLix.Ares.SharedSOs
         public sealed class ClassRequirementData
         {
             [SerializeField] private bool requiresSpecificClass = false;
-            [SerializeField] private CharacterClassType characterClassType = CharacterClassType.ANY;
+            [SerializeField] private CharacterClassType characterClassType;
             [SerializeField] private List<CharacterClassData> specificCharacterClasses = new List<CharacterClassData>();
 
             public bool RequiresSpecificClass => requiresSpecificClass;

@@ -25,7 +25,7 @@ namespace LansaLix.Ares.SharedSOs
         private AssetReference assetAddress;
 
         [SerializeField]
-        private CollisionData collisionData = new CollisionData(CollisionType.Static, CollisionShape.Circle, 1, 1);
+        private CollisionData collisionData = new CollisionData(CollisionType.Static, CollisionShape.Capsule, 1, 1);
 
         /// <summary>
         /// Measured from the totem to the edge of a unit's targeting radius.
