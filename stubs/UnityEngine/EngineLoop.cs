@@ -28,6 +28,11 @@ namespace UnityEngine
         internal static readonly CoroutineRunner Coroutines = new CoroutineRunner();
         internal static readonly InvokeRunner Invokes = new InvokeRunner();
 
+        private static int s_MainThreadId = Environment.CurrentManagedThreadId;
+
+        /// <summary>The main thread is the one that runs the frames (before the first frame: the one that first used the engine).</summary>
+        internal static bool IsMainThread => Environment.CurrentManagedThreadId == s_MainThreadId;
+
         /// <summary>True once Application.Quit went through (wantsToQuit allowed it): the host stops calling RunFrame.</summary>
         public static bool QuitRequested => s_QuitRequested;
 
@@ -45,6 +50,7 @@ namespace UnityEngine
         {
             if (s_InFrame) throw new InvalidOperationException("EngineLoop.RunFrame is already running.");
             s_InFrame = true;
+            s_MainThreadId = Environment.CurrentManagedThreadId;
             try
             {
                 Time.BeginFrame(deltaTime);
@@ -113,12 +119,28 @@ namespace UnityEngine
         {
             if (type == null) return;
             if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.UpdatePreloading)) SceneManager.UpdatePendingOperations();
+            else if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.ExecuteMainThreadJobs)) RunMainThreadJobs();
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunBehaviourFixedUpdate)) CallOnBehaviours(MessageCache.FixedUpdate, false);
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunDelayedFixedFrameRate)) Coroutines.Resume(CoroutineRunner.Phase.FixedUpdate);
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunBehaviourUpdate)) { RunStarts(); CallOnBehaviours(MessageCache.Update, false); }
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate)) { Invokes.Run(); Coroutines.Resume(CoroutineRunner.Phase.Update); }
             else if (type == typeof(UnityEngine.PlayerLoop.PreLateUpdate.ScriptRunBehaviourLateUpdate)) CallOnBehaviours(MessageCache.LateUpdate, false);
             else if (type == typeof(UnityEngine.PlayerLoop.PostLateUpdate.PlayerSendFrameComplete)) Coroutines.Resume(CoroutineRunner.Phase.EndOfFrame);
+        }
+
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThreadJobs = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+        /// <summary>Runs an action on the frame loop's thread, early in the next frame (any thread may call it).</summary>
+        internal static void PostToMainThread(Action job) => s_MainThreadJobs.Enqueue(job);
+
+        private static void RunMainThreadJobs()
+        {
+            int count = s_MainThreadJobs.Count;
+            for (int i = 0; i < count && s_MainThreadJobs.TryDequeue(out Action job); i++)
+            {
+                try { job(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         // ---- registry ----
@@ -510,6 +532,9 @@ namespace UnityEngine
                 MessageCache.SendMessage(mb, "OnApplicationQuit", null);
             }
             Application.RaiseQuitting();
+            // Then, as when Unity's player closes, every object is disabled and destroyed.
+            foreach (GameObject go in s_GameObjects.ToArray())
+                if (!go.m_Destroyed && go.transform.m_Parent == null) DestroyGameObject(go, true);
         }
 
         /// <summary>

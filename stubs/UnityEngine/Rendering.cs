@@ -29,6 +29,8 @@ namespace UnityEngine.Rendering
 
     public enum GraphicsDeviceType { Null = 4, Direct3D11 = 2, OpenGLCore = 17, Metal = 16, Vulkan = 21, Direct3D12 = 18 }
 
+    public enum GraphicsTier { Tier1 = 0, Tier2 = 1, Tier3 = 2 }
+
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
 
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
@@ -155,4 +157,17 @@ namespace UnityEngine.Rendering
     [Serializable] public class ColorParameter : VolumeParameter<Color> { public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { } public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false) : base(value, overrideState) { } }
     [Serializable] public class Vector2Parameter : VolumeParameter<Vector2> { public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { } }
     [Serializable] public class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
+}
+
+namespace UnityEngine.Rendering
+{
+    public static class ListPool<T>
+    {
+        private static readonly UnityEngine.Pool.ObjectPool<System.Collections.Generic.List<T>> s_Pool =
+            new UnityEngine.Pool.ObjectPool<System.Collections.Generic.List<T>>(() => new System.Collections.Generic.List<T>(), null, l => l.Clear());
+
+        public static System.Collections.Generic.List<T> Get() => s_Pool.Get();
+        public static UnityEngine.Pool.PooledObject<System.Collections.Generic.List<T>> Get(out System.Collections.Generic.List<T> value) => s_Pool.Get(out value);
+        public static void Release(System.Collections.Generic.List<T> toRelease) => s_Pool.Release(toRelease);
+    }
 }

@@ -1,6 +1,7 @@
+using FixedPointy;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
+using FixedPointy;
 using XNode;
 using System;
 using System.Linq;
