@@ -186,7 +186,7 @@ namespace LansaLix
                 {
                     // Only run-length windows are compared across the team, because other windows
                     // would compare values over different spans.
-                    if (superlativeData.CanHaveTimeWindow && superlativeData.TimeWindow != SuperlativeTimeWindow.Run)
+                    if (superlativeData.CanHaveTimeWindow && superlativeData.TimeWindow != SuperlativeTimeWindowType.Run)
                     {
                         // Time windowed superlatives don't get team cmp sheen
                         continue;

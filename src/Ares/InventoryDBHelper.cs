@@ -2391,7 +2391,7 @@ namespace LansaLix.Ares
         {
             EntityType entityType = worldStateRo.GetEntityDBRo().GetEntityType(itemEntHandle);
 
-            ComponentType componentType = entityType.GetItemDataComponentType();
+            Type componentType = entityType.GetItemDataComponentType();
 
             var itemDataHolder = worldStateRo.GetSystemRo(componentType) as IWorldStateSystem.IHasItemDataReadonly;
             string itemDataId = itemDataHolder?.GetItemDataId(itemEntHandle, expectToFind) ?? string.Empty;
@@ -2407,7 +2407,7 @@ namespace LansaLix.Ares
         {
             EntityType entityType = worldStateRo.GetEntityDBRo().GetEntityType(itemEntHandle, expectToFind);
 
-            ComponentType componentType = entityType.GetItemDataComponentType();
+            Type componentType = entityType.GetItemDataComponentType();
 
             var itemDataHolder = worldStateRo.GetSystemRo(componentType) as IWorldStateSystem.IHasItemDataReadonly;
             string itemDataId = itemDataHolder?.GetItemDataId(itemEntHandle, expectToFind) ?? string.Empty;

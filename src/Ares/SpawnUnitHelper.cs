@@ -370,7 +370,7 @@ namespace LansaLix.Ares
                 CombatEngineHelper.GetOccupiedSpaces(combatZoneEntityHandle, occupiedSpaces, worldState, assetLibrary);
                 
                 AIMovementBehavior aiMovementBehavior = unitData.GetAIMovementBehavior(entUnitHandle, worldState, globalGameData);
-                IReadOnlyList<AIActionResultBlock> spawnEvaluationBlocks = unitData.GetMidTurnSpawnEvaluationBlocks(entUnitHandle, worldState);
+                IReadOnlyList<AIEvaluationBlock> spawnEvaluationBlocks = unitData.GetMidTurnSpawnEvaluationBlocks(entUnitHandle, worldState);
 
                 CombatEngineHelper.ExecuteEvaluationBlocks(
                     entUnitHandle,

@@ -107,7 +107,7 @@ namespace LansaLix.Ares
         public static int CalculateStageDifficulty(StageProgressionDefinition stageProgressionDefinition, GlobalGameData globalGameData, WorldGenerationDB.IReadonly worldGenerationDbRo)
         {
             int challengeRating = worldGenerationDbRo.GetStageChallengeRating();
-            ChallengeRatingToStageDifficultyMap challengeRatingMap = globalGameData.GetChallengeRatingStageDifficultyMap();
+            ChallengeRatingStageDifficultyMap challengeRatingMap = globalGameData.GetChallengeRatingStageDifficultyMap();
             return challengeRatingMap.StageDifficultyForChallengeRating(challengeRating) + 
                    GetStageTargetDifficultyMultiplier(stageProgressionDefinition);
         }

@@ -758,7 +758,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                 RunStabilizationHelper.Reseed(RunStabilizationHelper.ReseedContext.WorldGeneration, 0, EntityHandle.InvalidEntity, EntityHandle.InvalidEntity, worldState, assetLibrary);
 
                 int currentTier = worldGenerationDb.GetCurrentTier();
-                DifficultyScalingData scalingData = runConfigurationData.GetDifficultyScalingDataForTier(currentTier);
+                StageGenerationDifficultyScalingData scalingData = runConfigurationData.GetDifficultyScalingDataForTier(currentTier);
                 bool villainAboutToObtain = WorldGenerationHelper.IsCurrentStageDirectlyBeforeVillainEncounter(worldGenerationDb, assetLibrary);
                 string villainGuid = worldGenerationDb.GetVillainGuid();
                 int numBooksPerChoice = runConfigurationData.NumBooksPerChoice;
@@ -1033,7 +1033,7 @@ namespace LansaLix.Ares.WorldGenRuntime
         {
             int currentTier = worldGenerationDbRo.GetCurrentTier();
             RunConfigurationData runConfigurationData = WorldGenerationHelper.CurrentRunConfigurationData(worldGenerationDbRo, globalGameData);
-            DifficultyScalingData difficultyScalingData = runConfigurationData.GetDifficultyScalingDataForTier(currentTier);
+            StageGenerationDifficultyScalingData difficultyScalingData = runConfigurationData.GetDifficultyScalingDataForTier(currentTier);
             if (difficultyScalingData.EncounterRewardConfigurationData.TryGetRewardsForChallengeType(challengeType, out CombatEncounterRewardsForChallengeType rewardsForChallengeType))
             {
                 if (rewardsForChallengeType.NumCoreRewards > 0 || rewardsForChallengeType.NumBonusRewards > 0)
