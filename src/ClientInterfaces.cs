@@ -92,8 +92,8 @@ namespace LansaLix {
         OnlineStatus GetOnlineStatus();
         bool IsInitialized { get; }
         bool InitializationFailed { get; }
-        bool IsAchievementFinished( SharedSOs.QuestAchievementData achievementData);
-        void MarkAchievementFinished( SharedSOs.QuestAchievementData achievementData);
+        bool IsAchievementFinished( Ares.SharedSOs.QuestAchievementData achievementData);
+        void MarkAchievementFinished( Ares.SharedSOs.QuestAchievementData achievementData);
         void ResetAchievements();
         bool IsRunningOnSteamDeck();
     }

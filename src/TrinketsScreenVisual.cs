@@ -81,7 +81,7 @@ namespace LansaLix
         /// </summary>
         [Header("Trinkets -- this list is not shared data but the guids will determine what the actual sort will be")]
         [SerializeField]
-        private List<Ares.TrinketData> trinketDataOrder = new();
+        private List<Ares.SharedSOs.TrinketData> trinketDataOrder = new();
 
         // REF-ABLE DATA
         [Header("Audio")]
@@ -239,15 +239,15 @@ namespace LansaLix
             foreach (TrinketVisualEntry entry in srcTrinketVisualEntries)
             {
                 string guid = entry.trinketData.Guid;
-                if (this.trinketDataOrder.Exists((Ares.TrinketData e) => e.Guid == guid))
+                if (this.trinketDataOrder.Exists((Ares.SharedSOs.TrinketData e) => e.Guid == guid))
                 {
                     this.originalTrinketVisualEntries.Add(entry);
                 }
             }
             // Sorts by position in trinketDataOrder, scanning that list for each comparison. The
             // filter above guarantees every index is found, so no -1 values end up in the sort.
-            this.originalTrinketVisualEntries.Sort((TrinketVisualEntry a, TrinketVisualEntry b) => IEnumerableUtility.IndexOf(this.trinketDataOrder, (Ares.TrinketData e) => e.Guid == a.trinketData.Guid).CompareTo(
-                       IEnumerableUtility.IndexOf(this.trinketDataOrder, (Ares.TrinketData e) => e.Guid == b.trinketData.Guid)));
+            this.originalTrinketVisualEntries.Sort((TrinketVisualEntry a, TrinketVisualEntry b) => IEnumerableUtility.IndexOf(this.trinketDataOrder, (Ares.SharedSOs.TrinketData e) => e.Guid == a.trinketData.Guid).CompareTo(
+                       IEnumerableUtility.IndexOf(this.trinketDataOrder, (Ares.SharedSOs.TrinketData e) => e.Guid == b.trinketData.Guid)));
 
             // Re-runs the filter and rebuilds pagination using the last known currency amount.
             this.Set(this.lastCurrencyAmount, worldStateRo, assetLibrary);  // this will refilter and set refreshNextTick to true

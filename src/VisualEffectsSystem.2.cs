@@ -602,7 +602,7 @@ namespace LansaLix
         private static void AddTargetUnitsForWorldStateChange(
             Components comps,
             EntityHandle sourceEntityHandle, EntityHandle targetEntityHandle,
-            SharedSOs.StatusEffectData statusEffectData, string wscPlayedAbilityGuid,
+            Ares.SharedSOs.StatusEffectData statusEffectData, string wscPlayedAbilityGuid,
             int amount = 0,
             AbilityPlayedInfo.TargetedUnitContext context = AbilityPlayedInfo.TargetedUnitContext.FromWSC
         )
