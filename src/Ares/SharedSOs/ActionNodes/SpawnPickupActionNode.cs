@@ -1,6 +1,6 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
+using FixedPointy;
 using XNode;
 using System;
 using UnityEngine;
