@@ -6,7 +6,7 @@ namespace LansaLix.Ares.SharedSOs.WorldGen
 	/// Content that fills a socket, possibly holding its own nested sockets.
 	/// </summary>
 	[throwayResourcesMergeFix.LocalizeGenerateDataKeys]
-	public class SocketContent : throwayResourcesMergeFix.BaseData
+	public class SocketContent : BaseData
 	{
 		public Plug plug;
 		public WorldEntity[] entities;
