@@ -22,9 +22,15 @@ namespace FixedPointy
             _z = z;
         }
 
-        public Fix X { get { return _x; } }
-        public Fix Y { get { return _y; } }
-        public Fix Z { get { return _z; } }
+        public Fix X { get { return _x; } set { _x = value; } }
+        public Fix Y { get { return _y; } set { _y = value; } }
+        public Fix Z { get { return _z; } set { _z = value; } }
+
+        /// <summary>Widens a 2D vector with Z = 0.</summary>
+        public static explicit operator FixVec3(FixVec2 value)
+        {
+            return new FixVec3(value.X, value.Y, Fix.Zero);
+        }
 
         public static FixVec3 operator -(FixVec3 rhs)
         {
@@ -74,6 +80,21 @@ namespace FixedPointy
         public FixVec3 Cross(FixVec3 rhs)
         {
             return new FixVec3(_y * rhs._z - _z * rhs._y, _z * rhs._x - _x * rhs._z, _x * rhs._y - _y * rhs._x);
+        }
+
+        /// <summary>Component-wise product.</summary>
+        public FixVec3 ComponentMultiply(FixVec3 rhs)
+        {
+            return new FixVec3(_x * rhs._x, _y * rhs._y, _z * rhs._z);
+        }
+
+        /// <summary>The ground-plane projection (Y up): (x, y, z) becomes (x, z).</summary>
+        public FixVec2 XZ { get { return new FixVec2(_x, _z); } }
+
+        /// <summary>The ground-plane projection (Y up): (x, y, z) becomes (x, z).</summary>
+        public FixVec2 ToFixVec2()
+        {
+            return XZ;
         }
 
         public Fix GetMagnitude()

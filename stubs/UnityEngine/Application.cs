@@ -199,10 +199,14 @@ namespace UnityEngine
 
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) => false;
 
+        internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
+
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            // As in Unity, logMessageReceived is raised on the main thread only.
+            if (EngineLoop.IsMainThread)
+                logMessageReceived?.Invoke(condition, stackTrace, type);
         }
 
         internal static void RaiseQuitting() => quitting?.Invoke();
@@ -275,6 +279,8 @@ namespace UnityEngine
             }
             remove { m_Completed -= value; }
         }
+
+        internal void SetProgress(float value) => progress = value;
 
         internal void Complete()
         {
