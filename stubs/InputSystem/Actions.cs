@@ -93,6 +93,7 @@ namespace UnityEngine.InputSystem
             public InputAction action { get { return m_Action; } }
             public InputActionPhase phase { get { return m_Phase; } }
             public InputControl control { get { return m_Action?.activeControl; } }
+            public Type valueType { get { return m_Action?.valueType; } }
             public bool started { get { return m_Phase == InputActionPhase.Started; } }
             public bool performed { get { return m_Phase == InputActionPhase.Performed; } }
             public bool canceled { get { return m_Phase == InputActionPhase.Canceled; } }
@@ -127,6 +128,7 @@ namespace UnityEngine.InputSystem
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
         public InputControl activeControl { get; private set; }
         public IReadOnlyList<InputBinding> bindings { get { return m_Bindings; } }
+        internal Type valueType { get { return m_Value?.GetType(); } }
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;

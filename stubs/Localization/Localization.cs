@@ -58,6 +58,11 @@ namespace UnityEngine.Localization
             return new LocaleIdentifier(code);
         }
 
+        public static implicit operator LocaleIdentifier(CultureInfo culture)
+        {
+            return new LocaleIdentifier(culture);
+        }
+
         public static bool operator ==(LocaleIdentifier l1, LocaleIdentifier l2)
         {
             return l1.Equals(l2);

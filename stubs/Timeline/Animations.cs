@@ -201,6 +201,16 @@ namespace UnityEngine.Animations
             clips.Clear();
         }
 
+        public bool IsValid()
+        {
+            return m_Handle.IsValid();
+        }
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            state.stateName = stateNameHash.ToString();
+        }
+
         public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
         {
             state.stateName = stateName;
