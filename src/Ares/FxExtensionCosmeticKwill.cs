@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares {
     [AddComponentMenu("FxExtension Cosmetic Kwill")]
@@ -45,7 +46,7 @@ namespace LansaLix.Ares {
                 foreach (var playerRecordCondition in requiredPlayerRecordConditions) {
                     // A condition whose variable data can't be found is skipped, not counted as
                     // failed.
-                    if (assetLibrary.TryGetData<LansaLix.Ares.SharedSOs.PlayerRecordVariableData>(playerRecordCondition.PlayerRecordVariable.Guid, out var playerRecordVariableData)) {
+                    if (assetLibrary.TryGetData<LansaLix.Ares.PlayerRecordVariableData>(playerRecordCondition.PlayerRecordVariable.Guid, out var playerRecordVariableData)) {
                         if (!PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(boundViewerEntityHandle, playerRecordVariableData, worldEngineRo, worldStateRo, assetLibrary)) {
                             return false;
                         }
