@@ -115,6 +115,8 @@ namespace Cinemachine
         public class VcamActivatedEvent : UnityEvent<ICinemachineCamera, ICinemachineCamera> { }
 
         public VcamActivatedEvent m_CameraActivatedEvent = new VcamActivatedEvent();
+
+        public Camera OutputCamera { get { return GetComponent<Camera>(); } }
     }
 }
 

@@ -55,6 +55,7 @@ namespace UnityEngine.Playables
 
     public interface INotification
     {
+        PropertyName id { get; }
     }
 
     public interface INotificationReceiver
