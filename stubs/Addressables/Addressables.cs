@@ -127,8 +127,6 @@ namespace UnityEngine.AddressableAssets
 
         public virtual object RuntimeKey { get { return m_AssetGUID; } }
 
-        public AsyncOperationHandle OperationHandle { get { return m_Operation; } }
-
         public virtual Object Asset { get { return m_Operation.Result as Object; } }
 
         public bool IsDone { get { return m_Operation.IsDone; } }
@@ -158,11 +156,6 @@ namespace UnityEngine.AddressableAssets
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false)
         {
             return Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace);
-        }
-
-        public virtual void ReleaseAsset()
-        {
-            m_Operation = default;
         }
 
         public virtual void ReleaseInstance(GameObject obj)

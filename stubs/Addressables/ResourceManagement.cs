@@ -42,8 +42,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsDone { get { return m_Operation != null; } }
 
-        public float PercentComplete { get { return m_Operation != null ? 1f : 0f; } }
-
         public Task<TObject> Task { get { return System.Threading.Tasks.Task.FromResult(Result); } }
 
         /// <summary>The operation is already complete: a handler added is called at once.</summary>

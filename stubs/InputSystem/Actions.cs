@@ -288,8 +288,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps { get { return m_ActionMaps; } }
-
         public IEnumerable<InputBinding> bindings
         {
             get
@@ -462,17 +460,11 @@ namespace UnityEngine.InputSystem
 
             public InputAction action { get; }
             public int bindingIndex { get; }
-            public string expectedControlType { get; private set; }
+            public string expectedControlType { get; }
             public string cancelPath { get; private set; }
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
-
-            public RebindingOperation WithExpectedControlType(string layoutName)
-            {
-                expectedControlType = layoutName;
-                return this;
-            }
 
             public RebindingOperation WithCancelingThrough(string binding)
             {

@@ -139,9 +139,6 @@ namespace UnityEngine.InputSystem
             set { s_Settings = value; }
         }
 
-        public static event Action onBeforeUpdate;
-        public static event Action onAfterUpdate;
-
         public static TDevice AddDevice<TDevice>(string name = null) where TDevice : InputDevice, new()
         {
             TDevice device = new TDevice { name = name ?? typeof(TDevice).Name, added = true, deviceId = s_Devices.Count + 1 };
@@ -150,22 +147,12 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RemoveDevice(InputDevice device)
-        {
-            if (s_Devices.Remove(device))
-            {
-                device.added = false;
-            }
-        }
-
         public static void FlushDisconnectedDevices() { }
 
         /// <summary>Runs one input update: the buttons' this-frame edges move on by one frame.</summary>
         public static void Update()
         {
-            onBeforeUpdate?.Invoke();
             ButtonControl.AdvanceFrame();
-            onAfterUpdate?.Invoke();
         }
     }
 }
@@ -176,7 +163,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         private static int s_UpdateCount;
         private int m_PressedUpdate = -1;
-        private int m_ReleasedUpdate = -1;
 
         internal static void AdvanceFrame()
         {
@@ -186,8 +172,6 @@ namespace UnityEngine.InputSystem.Controls
         public bool isPressed { get { return value >= 0.5f; } }
 
         public bool wasPressedThisFrame { get { return m_PressedUpdate == s_UpdateCount; } }
-
-        public bool wasReleasedThisFrame { get { return m_ReleasedUpdate == s_UpdateCount; } }
 
         /// <summary>Presses or releases the button in the current update.</summary>
         public void SetPressed(bool pressed)
@@ -200,10 +184,6 @@ namespace UnityEngine.InputSystem.Controls
             if (pressed)
             {
                 m_PressedUpdate = s_UpdateCount;
-            }
-            else
-            {
-                m_ReleasedUpdate = s_UpdateCount;
             }
         }
     }

@@ -19,8 +19,6 @@ namespace UnityEngine.InputSystem.LowLevel
         {
         }
 
-        public long eventCount { get { return m_Events.Length > 0 ? 1 : 0; } }
-        public long totalEventSizeInBytes { get { return m_Events.Length; } }
         public bool enabled { get; private set; }
 
         public void Enable()

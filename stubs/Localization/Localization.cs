@@ -154,12 +154,6 @@ namespace UnityEngine.Localization
             }
         }
 
-        public void SetReference(TableReference table, TableEntryReference entry)
-        {
-            TableReference = table;
-            TableEntryReference = entry;
-        }
-
         public string GetLocalizedString()
         {
             StringTableEntry entry = LocalizationSettings.StringDatabase.GetTableEntry(TableReference, TableEntryReference).Entry;

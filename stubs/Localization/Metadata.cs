@@ -25,7 +25,6 @@ namespace UnityEngine.Localization.Metadata
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class MetadataAttribute : Attribute
     {
-        public string MenuItem { get; set; }
         public bool AllowMultiple { get; set; } = true;
         public MetadataType AllowedTypes { get; set; } = MetadataType.All;
     }
@@ -34,7 +33,6 @@ namespace UnityEngine.Localization.Metadata
     {
         IList<IMetadata> MetadataEntries { get; }
         void AddMetadata(IMetadata md);
-        bool RemoveMetadata(IMetadata md);
     }
 
     [Serializable]
@@ -47,11 +45,6 @@ namespace UnityEngine.Localization.Metadata
         public void AddMetadata(IMetadata md)
         {
             m_Items.Add(md);
-        }
-
-        public bool RemoveMetadata(IMetadata md)
-        {
-            return m_Items.Remove(md);
         }
     }
 }

@@ -130,13 +130,6 @@ namespace UnityEngine.Localization.Tables
             return tableEntryReference.KeyId;
         }
 
-        public string ResolveKeyName(SharedTableData sharedData)
-        {
-            if (ReferenceType == Type.Name) return m_Key;
-            if (ReferenceType == Type.Id) return sharedData?.GetKey(m_KeyId);
-            return null;
-        }
-
         public bool Equals(TableEntryReference other)
         {
             if (ReferenceType != other.ReferenceType) return false;

@@ -156,18 +156,12 @@ namespace TMPro
         public int caretPosition { get; set; }
         public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
         public bool customCaretColor { get; set; }
-        public int characterLimit { get; set; }
         public bool isFocused { get; private set; }
 
         public string text
         {
             get { return m_Text; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         private void SetText(string value, bool sendCallback)

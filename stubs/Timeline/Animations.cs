@@ -33,16 +33,6 @@ namespace UnityEngine.Animations
             return m_Handle;
         }
 
-        public Animator GetTarget()
-        {
-            return m_Handle.output.target as Animator;
-        }
-
-        public void SetTarget(Animator value)
-        {
-            m_Handle.output.target = value;
-        }
-
         public static implicit operator PlayableOutput(AnimationPlayableOutput output)
         {
             return new PlayableOutput(output.GetHandle());
@@ -310,19 +300,9 @@ namespace UnityEngine.Animations
         private readonly Dictionary<int, Vector3> m_TranslationOffsets = new Dictionary<int, Vector3>();
         private readonly Dictionary<int, Vector3> m_RotationOffsets = new Dictionary<int, Vector3>();
 
-        public Vector3 GetTranslationOffset(int index)
-        {
-            return m_TranslationOffsets.TryGetValue(index, out Vector3 offset) ? offset : Vector3.zero;
-        }
-
         public void SetTranslationOffset(int index, Vector3 value)
         {
             m_TranslationOffsets[index] = value;
-        }
-
-        public Vector3 GetRotationOffset(int index)
-        {
-            return m_RotationOffsets.TryGetValue(index, out Vector3 offset) ? offset : Vector3.zero;
         }
 
         public void SetRotationOffset(int index, Vector3 value)

@@ -354,11 +354,6 @@ namespace UnityEngine.Playables
             return m_Data != null && m_Data.valid;
         }
 
-        public string GetEditorName()
-        {
-            return m_Data?.name;
-        }
-
         public bool IsPlaying()
         {
             return IsValid() && m_Data.playing;
@@ -426,25 +421,10 @@ namespace UnityEngine.Playables
             data.timeUpdateMode = value;
         }
 
-        public int GetOutputCount()
-        {
-            return data.outputs.Count;
-        }
-
         public PlayableOutput GetOutput(int index)
         {
             GraphData graph = data;
             return index >= 0 && index < graph.outputs.Count ? new PlayableOutput(new PlayableOutputHandle(graph.outputs[index])) : PlayableOutput.Null;
-        }
-
-        public int GetRootPlayableCount()
-        {
-            int count = 0;
-            foreach (PlayableNode node in data.nodes)
-            {
-                if (node.valid && node.outputs.Count == 0) count++;
-            }
-            return count;
         }
 
         public Playable GetRootPlayable(int index)

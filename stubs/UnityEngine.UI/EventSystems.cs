@@ -45,12 +45,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -59,16 +53,9 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
     }
@@ -79,7 +66,6 @@ namespace UnityEngine.EventSystems
         public float distance;
         public int index;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
         public bool isValid { get { return gameObject != null; } }
     }
@@ -95,10 +81,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public bool alreadySelecting { get; private set; }
-
         public void SetSelectedGameObject(GameObject selected)
         {
             m_CurrentSelected = selected;
@@ -112,11 +94,6 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
         }
 
         protected override void OnEnable()

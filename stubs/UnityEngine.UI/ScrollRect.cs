@@ -33,12 +33,6 @@ namespace UnityEngine.UI
             get { return m_Viewport != null ? m_Viewport : transform as RectTransform; }
         }
 
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { SetNormalizedPosition(value, 0); }
-        }
-
         public float verticalNormalizedPosition
         {
             get { return m_NormalizedPosition.y; }
@@ -80,20 +74,11 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetLayoutHorizontal() { }
-
         public virtual void SetLayoutVertical() { }
-
-        public virtual void StopMovement() { }
     }
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
     }
 }

@@ -1,9 +1,8 @@
 // Stand-in for Unity's uGUI controls (UnityEngine.UI: Selectable, Navigation, SpriteState,
-// ColorBlock, Button, Toggle, ToggleGroup, Slider, Scrollbar): they hold their values, and
+// Button, Toggle, Slider, Scrollbar): they hold their values, and
 // Button.onClick, Toggle.onValueChanged, Slider.onValueChanged and Scrollbar.onValueChanged invoke
 // their listeners, so a test or the start program can press them.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -45,18 +44,6 @@ namespace UnityEngine.UI
         public Sprite disabledSprite { get; set; }
     }
 
-    [Serializable]
-    public struct ColorBlock
-    {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
-    }
-
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -67,7 +54,6 @@ namespace UnityEngine.UI
 
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Transition transition { get; set; } = Transition.ColorTint;
-        public ColorBlock colors { get; set; }
         public SpriteState spriteState { get; set; }
         public Graphic targetGraphic { get; set; }
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
@@ -90,11 +76,6 @@ namespace UnityEngine.UI
                 EventSystem.current.SetSelectedGameObject(gameObject);
             }
         }
-
-        public virtual Selectable FindSelectableOnUp() { return navigation.selectOnUp; }
-        public virtual Selectable FindSelectableOnDown() { return navigation.selectOnDown; }
-        public virtual Selectable FindSelectableOnLeft() { return navigation.selectOnLeft; }
-        public virtual Selectable FindSelectableOnRight() { return navigation.selectOnRight; }
 
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
@@ -143,21 +124,8 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         private bool m_IsOn;
-        private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public Graphic graphic { get; set; }
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group != null) m_Group.RegisterToggle(this);
-            }
-        }
 
         public bool isOn
         {
@@ -177,10 +145,6 @@ namespace UnityEngine.UI
                 return;
             }
             m_IsOn = value;
-            if (m_Group != null && m_IsOn)
-            {
-                m_Group.NotifyToggleOn(this, sendCallback);
-            }
             if (sendCallback)
             {
                 onValueChanged.Invoke(m_IsOn);
@@ -190,10 +154,6 @@ namespace UnityEngine.UI
         private void InternalToggle()
         {
             if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            if (m_Group != null && m_IsOn && !m_Group.allowSwitchOff)
             {
                 return;
             }
@@ -215,50 +175,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        private readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-        public bool allowSwitchOff { get; set; }
-
-        public void RegisterToggle(Toggle toggle)
-        {
-            if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
-        }
-
-        public void UnregisterToggle(Toggle toggle)
-        {
-            m_Toggles.Remove(toggle);
-        }
-
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            foreach (Toggle other in m_Toggles)
-            {
-                if (other == toggle) continue;
-                if (sendCallback) other.isOn = false;
-                else other.SetIsOnWithoutNotify(false);
-            }
-        }
-
-        public bool AnyTogglesOn()
-        {
-            return m_Toggles.Exists(t => t.isOn);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle toggle in m_Toggles.ToArray())
-            {
-                if (sendCallback) toggle.isOn = false;
-                else toggle.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = oldAllowSwitchOff;
-        }
-    }
-
     public class Slider : Selectable
     {
         [Serializable]
@@ -273,8 +189,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public Direction direction { get; set; }
         public bool wholeNumbers { get; set; }
-        public RectTransform fillRect { get; set; }
-        public RectTransform handleRect { get; set; }
 
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
@@ -326,7 +240,6 @@ namespace UnityEngine.UI
 
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get; set; } = 0.2f;
-        public int numberOfSteps { get; set; }
 
         public float value
         {

@@ -85,11 +85,6 @@ namespace UnityEngine.Video
             time = 0d;
         }
 
-        public float GetDirectAudioVolume(ushort trackIndex)
-        {
-            return m_DirectAudioVolumes.TryGetValue(trackIndex, out float volume) ? volume : 1f;
-        }
-
         public void SetDirectAudioVolume(ushort trackIndex, float volume)
         {
             m_DirectAudioVolumes[trackIndex] = volume;
