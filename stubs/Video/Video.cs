@@ -21,7 +21,11 @@ namespace UnityEngine.Video
         public double length { get; set; }
     }
 
-    public sealed class VideoPlayer : Behaviour
+    /// <summary>
+    /// A MonoBehaviour here, not an engine Behaviour, so that the stand-in's frame loop calls its
+    /// Update, which ends the playing.
+    /// </summary>
+    public sealed class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
 
