@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LansaLix.LogGroups;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.Ares;
