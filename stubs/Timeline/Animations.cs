@@ -1,5 +1,5 @@
 // Stand-in for Unity's animation playables and constraints (UnityEngine.Animations:
-// AnimationPlayableOutput, AnimationMixerPlayable, AnimatorControllerPlayable, IConstraint,
+// AnimationPlayableOutput, AnimationMixerPlayable, AnimationClipPlayable, AnimatorControllerPlayable, IConstraint,
 // ConstraintSource, ParentConstraint, PositionConstraint, RotationConstraint, ScaleConstraint,
 // LookAtConstraint): the playables hold their inputs and the controller's parameters; no pose is
 // computed and no transform is moved.
@@ -81,6 +81,55 @@ namespace UnityEngine.Animations
         }
 
         public bool Equals(AnimationMixerPlayable other)
+        {
+            return m_Handle == other.m_Handle;
+        }
+    }
+
+    /// <summary>Holds its clip; no pose is sampled.</summary>
+    public struct AnimationClipPlayable : IPlayable, IEquatable<AnimationClipPlayable>
+    {
+        private readonly PlayableHandle m_Handle;
+
+        internal AnimationClipPlayable(PlayableHandle handle)
+        {
+            m_Handle = handle;
+        }
+
+        public static AnimationClipPlayable Null { get { return default; } }
+
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
+        {
+            PlayableHandle handle = PlayableHandle.Create(graph, typeof(AnimationClipPlayable), 0, null);
+            handle.node.state = clip;
+            if (clip != null)
+            {
+                handle.node.duration = clip.length;
+            }
+            return new AnimationClipPlayable(handle);
+        }
+
+        public PlayableHandle GetHandle()
+        {
+            return m_Handle;
+        }
+
+        public AnimationClip GetAnimationClip()
+        {
+            return m_Handle.node.state as AnimationClip;
+        }
+
+        public static implicit operator Playable(AnimationClipPlayable playable)
+        {
+            return new Playable(playable.GetHandle());
+        }
+
+        public static explicit operator AnimationClipPlayable(Playable playable)
+        {
+            return new AnimationClipPlayable(playable.GetHandle());
+        }
+
+        public bool Equals(AnimationClipPlayable other)
         {
             return m_Handle == other.m_Handle;
         }
