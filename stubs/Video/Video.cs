@@ -21,7 +21,11 @@ namespace UnityEngine.Video
         public double length { get; set; }
     }
 
-    public sealed class VideoPlayer : Behaviour
+    /// <summary>
+    /// A MonoBehaviour here, not an engine Behaviour, so that the stand-in's frame loop calls its
+    /// Update, which ends the playing.
+    /// </summary>
+    public sealed class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
 
@@ -83,11 +87,6 @@ namespace UnityEngine.Video
             m_Playing = false;
             isPrepared = false;
             time = 0d;
-        }
-
-        public float GetDirectAudioVolume(ushort trackIndex)
-        {
-            return m_DirectAudioVolumes.TryGetValue(trackIndex, out float volume) ? volume : 1f;
         }
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume)
