@@ -1,5 +1,5 @@
 // Stand-in for Unity's animation playables and constraints (UnityEngine.Animations:
-// AnimationPlayableOutput, AnimationMixerPlayable, AnimatorControllerPlayable, IConstraint,
+// AnimationPlayableOutput, AnimationMixerPlayable, AnimationClipPlayable, AnimatorControllerPlayable, IConstraint,
 // ConstraintSource, ParentConstraint, PositionConstraint, RotationConstraint, ScaleConstraint,
 // LookAtConstraint): the playables hold their inputs and the controller's parameters; no pose is
 // computed and no transform is moved.
@@ -31,16 +31,6 @@ namespace UnityEngine.Animations
         public PlayableOutputHandle GetHandle()
         {
             return m_Handle;
-        }
-
-        public Animator GetTarget()
-        {
-            return m_Handle.output.target as Animator;
-        }
-
-        public void SetTarget(Animator value)
-        {
-            m_Handle.output.target = value;
         }
 
         public static implicit operator PlayableOutput(AnimationPlayableOutput output)
@@ -91,6 +81,55 @@ namespace UnityEngine.Animations
         }
 
         public bool Equals(AnimationMixerPlayable other)
+        {
+            return m_Handle == other.m_Handle;
+        }
+    }
+
+    /// <summary>Holds its clip; no pose is sampled.</summary>
+    public struct AnimationClipPlayable : IPlayable, IEquatable<AnimationClipPlayable>
+    {
+        private readonly PlayableHandle m_Handle;
+
+        internal AnimationClipPlayable(PlayableHandle handle)
+        {
+            m_Handle = handle;
+        }
+
+        public static AnimationClipPlayable Null { get { return default; } }
+
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
+        {
+            PlayableHandle handle = PlayableHandle.Create(graph, typeof(AnimationClipPlayable), 0, null);
+            handle.node.state = clip;
+            if (clip != null)
+            {
+                handle.node.duration = clip.length;
+            }
+            return new AnimationClipPlayable(handle);
+        }
+
+        public PlayableHandle GetHandle()
+        {
+            return m_Handle;
+        }
+
+        public AnimationClip GetAnimationClip()
+        {
+            return m_Handle.node.state as AnimationClip;
+        }
+
+        public static implicit operator Playable(AnimationClipPlayable playable)
+        {
+            return new Playable(playable.GetHandle());
+        }
+
+        public static explicit operator AnimationClipPlayable(Playable playable)
+        {
+            return new AnimationClipPlayable(playable.GetHandle());
+        }
+
+        public bool Equals(AnimationClipPlayable other)
         {
             return m_Handle == other.m_Handle;
         }
@@ -201,6 +240,16 @@ namespace UnityEngine.Animations
             clips.Clear();
         }
 
+        public bool IsValid()
+        {
+            return m_Handle.IsValid();
+        }
+
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            state.stateName = stateNameHash.ToString();
+        }
+
         public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
         {
             state.stateName = stateName;
@@ -300,19 +349,9 @@ namespace UnityEngine.Animations
         private readonly Dictionary<int, Vector3> m_TranslationOffsets = new Dictionary<int, Vector3>();
         private readonly Dictionary<int, Vector3> m_RotationOffsets = new Dictionary<int, Vector3>();
 
-        public Vector3 GetTranslationOffset(int index)
-        {
-            return m_TranslationOffsets.TryGetValue(index, out Vector3 offset) ? offset : Vector3.zero;
-        }
-
         public void SetTranslationOffset(int index, Vector3 value)
         {
             m_TranslationOffsets[index] = value;
-        }
-
-        public Vector3 GetRotationOffset(int index)
-        {
-            return m_RotationOffsets.TryGetValue(index, out Vector3 offset) ? offset : Vector3.zero;
         }
 
         public void SetRotationOffset(int index, Vector3 value)
