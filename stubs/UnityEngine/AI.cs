@@ -14,7 +14,6 @@ namespace UnityEngine.AI
         public Vector3 size { get; set; }
         public NavMeshBuildSourceShape shape { get; set; }
         public int area { get; set; }
-        public bool generateLinks { get; set; }
         public Object sourceObject { get; set; }
         public Component component { get; set; }
     }
@@ -23,11 +22,7 @@ namespace UnityEngine.AI
     {
         public bool overrideArea { get; set; }
         public int area { get; set; }
-        public bool overrideIgnore { get; set; }
         public bool ignoreFromBuild { get; set; }
-        public bool overrideGenerateLinks { get; set; }
-        public bool generateLinks { get; set; }
-        public bool applyToChildren { get; set; }
         public Transform root { get; set; }
     }
 }

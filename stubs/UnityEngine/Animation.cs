@@ -11,8 +11,6 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum AnimationBlendMode { Blend = 0, Additive = 1 }
-    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
 
     public struct AnimatorStateInfo
     {
@@ -22,17 +20,11 @@ namespace UnityEngine
         internal float m_Length;
         internal float m_Speed;
         internal bool m_Loop;
-
-        public bool IsName(string name) { int hash = Animator.StringToHash(name); return hash == m_FullPath || hash == m_Name; }
         public int fullPathHash => m_FullPath;
-        public int nameHash => m_Name;
         public int shortNameHash => m_Name;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public float speed => m_Speed;
-        public float speedMultiplier => 1f;
-        public int tagHash => 0;
-        public bool IsTag(string tag) => false;
         public bool loop => m_Loop;
     }
 
@@ -42,22 +34,9 @@ namespace UnityEngine
         public float weight => 0f;
     }
 
-    public struct AnimatorTransitionInfo
-    {
-        public bool IsName(string name) => false;
-        public bool IsUserName(string name) => false;
-        public int fullPathHash => 0;
-        public int nameHash => 0;
-        public int userNameHash => 0;
-        public float normalizedTime => 0f;
-        public bool anyState => false;
-        public float duration => 0f;
-    }
-
     public sealed class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public int nameHash => Animator.StringToHash(name);
         public AnimatorControllerParameterType type { get; set; }
         public float defaultFloat { get; set; }
         public int defaultInt { get; set; }
@@ -68,7 +47,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
         private readonly Dictionary<int, string> m_ParameterNames = new Dictionary<int, string>();
-        private readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
         private readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 
         public static int StringToHash(string name)
@@ -85,29 +63,12 @@ namespace UnityEngine
         }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
         public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public bool applyRootMotion { get; set; }
-        public bool keepAnimatorStateOnDisable { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
         public bool logWarnings { get; set; } = true;
         public bool isInitialized => runtimeAnimatorController != null;
-        public bool hasBoundPlayables => false;
-        public bool isHuman => false;
-        public bool hasRootMotion => false;
-        public bool isOptimizable => false;
-        public int layerCount => 1;
-        public int parameterCount => m_Parameters.Count;
-        public float playbackTime { get; set; }
-        public Vector3 deltaPosition => Vector3.zero;
-        public Quaternion deltaRotation => Quaternion.identity;
         public Vector3 velocity => Vector3.zero;
-        public Vector3 rootPosition { get; set; }
-        public Quaternion rootRotation { get; set; } = Quaternion.identity;
-        public bool stabilizeFeet { get; set; }
 
         public AnimatorControllerParameter[] parameters
         {
@@ -158,24 +119,10 @@ namespace UnityEngine
         public void SetTrigger(int id) => m_Parameters[id] = true;
         public void ResetTrigger(string name) => m_Parameters[Key(name)] = false;
         public void ResetTrigger(int id) => m_Parameters[id] = false;
-        public bool IsParameterControlledByCurve(string name) => false;
-        public bool IsParameterControlledByCurve(int id) => false;
-
-        public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f);
-        public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
-        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : string.Empty;
-        public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_States.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : new AnimatorStateInfo { m_Speed = 1f };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
         public void GetCurrentAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
-        public void GetNextAnimatorClipInfo(int layerIndex, List<AnimatorClipInfo> clips) => clips.Clear();
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
-        public int GetNextAnimatorClipInfoCount(int layerIndex) => 0;
-        public bool IsInTransition(int layerIndex) => false;
         public bool HasState(int layerIndex, int stateID) => m_States.TryGetValue(layerIndex, out AnimatorStateInfo s) && (s.m_FullPath == stateID || s.m_Name == stateID);
 
         private void SetState(int stateNameHash, int layer, float normalizedTime)
@@ -207,16 +154,8 @@ namespace UnityEngine
         public StateMachineBehaviour[] GetBehaviours(int fullPathHash, int layerIndex) => new StateMachineBehaviour[0];
 
         public void Update(float deltaTime) { }
-        public void Rebind() { m_States.Clear(); }
-        public void WriteDefaultValues() { }
-        public void StartPlayback() { }
-        public void StopPlayback() { }
         public void StartRecording(int frameCount) { }
-        public void StopRecording() { }
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
     }
-
-    public enum HumanBodyBones { Hips = 0, Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftHand = 17, RightHand = 18, LastBone = 55 }
 
     public sealed class AnimationState : TrackedReference
     {
@@ -226,15 +165,10 @@ namespace UnityEngine
         public float time { get; set; }
         public float normalizedTime { get; set; }
         public float speed { get; set; } = 1f;
-        public float normalizedSpeed { get; set; } = 1f;
         public float length => clip != null ? clip.length : 0f;
         public int layer { get; set; }
         public AnimationClip clip { get; internal set; }
         public string name { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
-        public void AddMixingTransform(Transform mix) { }
-        public void AddMixingTransform(Transform mix, bool recursive) { }
-        public void RemoveMixingTransform(Transform mix) { }
     }
 
     public class TrackedReference
@@ -249,18 +183,12 @@ namespace UnityEngine
         private AnimationState m_Playing;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public bool animateOnlyIfVisible { get; set; }
-        public AnimationCullingType cullingType { get; set; }
-        public Bounds localBounds { get; set; }
         public bool isPlaying => m_Playing != null;
 
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
 
         public int GetClipCount() => m_States.Count;
-        public AnimationClip GetClip(string name) => this[name]?.clip;
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -297,15 +225,12 @@ namespace UnityEngine
         public AnimationState PlayQueued(string animation) => this[animation];
         public AnimationState PlayQueued(string animation, QueueMode queue) => this[animation];
         public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) => this[animation];
-        public AnimationState CrossFadeQueued(string animation) => this[animation];
-        public AnimationState CrossFadeQueued(string animation, float fadeLength) => this[animation];
         public void Stop() => m_Playing = null;
         public void Stop(string name) { if (m_Playing != null && m_Playing.name == name) m_Playing = null; }
         public void Rewind() { }
         public void Rewind(string name) { }
         public void Sample() { }
         public bool IsPlaying(string name) => m_Playing != null && m_Playing.name == name;
-        public void SyncLayer(int layer) { }
         public IEnumerator GetEnumerator() => m_States.GetEnumerator();
     }
 }

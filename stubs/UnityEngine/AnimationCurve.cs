@@ -42,7 +42,6 @@ namespace UnityEngine
         public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
         public float inWeight { get => m_InWeight; set => m_InWeight = value; }
         public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
-        public WeightedMode weightedMode { get => (WeightedMode)m_WeightedMode; set => m_WeightedMode = (int)value; }
     }
 
     [Serializable]
@@ -77,18 +76,6 @@ namespace UnityEngine
             Sort();
             return m_Keys.IndexOf(key);
         }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            m_Keys.Add(key);
-            Sort();
-            return m_Keys.IndexOf(key);
-        }
-
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
-        public void SmoothTangents(int index, float weight) { }
 
         private float WrapTime(float t)
         {
@@ -135,12 +122,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0f));
         }
 
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, 0.0f), new Keyframe(timeEnd, valueEnd, 0.0f, 0.0f));
-        }
-
         public bool Equals(AnimationCurve other)
         {
             if (ReferenceEquals(other, null)) return false;
@@ -184,24 +165,6 @@ namespace UnityEngine
         [SerializeField] private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public GradientMode mode { get; set; }
-
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])m_ColorKeys.Clone();
-            set { m_ColorKeys = (GradientColorKey[])value.Clone(); Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time)); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-            set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time)); }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
 
         public Color Evaluate(float time)
         {

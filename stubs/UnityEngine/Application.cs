@@ -45,21 +45,6 @@ namespace UnityEngine
         Unknown = 43
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum ThreadPriority
-    {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
-    }
-
     public enum StackTraceLogType
     {
         None = 0,
@@ -67,32 +52,18 @@ namespace UnityEngine
         Full = 2
     }
 
-    public enum ApplicationInstallMode
-    {
-        Unknown = 0,
-        Store = 1,
-        DeveloperBuild = 2,
-        Adhoc = 3,
-        Enterprise = 4,
-        Editor = 5
-    }
-
     public static class Application
     {
         public const string DataPathVariable = "LANSALIX_DATA_PATH";
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public delegate void LowMemoryCallback();
-        public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event LowMemoryCallback lowMemory;
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
         public static event Action unloading;
         public static event Action<bool> focusChanged;
-        public static event Action<string> deepLinkActivated;
 
         private static string BaseFolder
         {
@@ -126,17 +97,11 @@ namespace UnityEngine
                 return path;
             }
         }
-        public static string consoleLogPath => string.Empty;
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isBatchMode => false;
         public static bool isFocused { get; private set; } = true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool runInBackground { get; set; }
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
 
         public static RuntimePlatform platform
         {
@@ -149,22 +114,12 @@ namespace UnityEngine
         }
 
         public static string version { get; set; } = "0.0.0";
-        public static string unityVersion => "2022.3.0f1";
-        public static string productName { get; set; } = "LansaLix";
-        public static string companyName { get; set; } = string.Empty;
         public static string identifier { get; set; } = string.Empty;
-        public static string buildGUID => string.Empty;
-        public static string cloudProjectId => string.Empty;
-        public static string absoluteURL => string.Empty;
         public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
 
         private static readonly StackTraceLogType[] s_StackTraceTypes = { StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly, StackTraceLogType.ScriptOnly };
         public static StackTraceLogType GetStackTraceLogType(LogType logType) => s_StackTraceTypes[(int)logType];
-        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) => s_StackTraceTypes[(int)logType] = stackTraceType;
 
         public static void Quit() => Quit(0);
 
@@ -191,14 +146,6 @@ namespace UnityEngine
 
         public static void Unload() => unloading?.Invoke();
 
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0;
-
-        public static bool HasUserAuthorization(UserAuthorization mode) => false;
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => AsyncOperation.Completed();
-
-        public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) => false;
-
         internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
@@ -224,15 +171,6 @@ namespace UnityEngine
 
         /// <summary>Tells the behaviours that the application was paused or resumed (OnApplicationPause).</summary>
         public static void SetPaused(bool paused) => EngineLoop.SendToAll("OnApplicationPause", paused);
-
-        internal static void RaiseLowMemory() => lowMemory?.Invoke();
-        internal static void RaiseDeepLink(string url) => deepLinkActivated?.Invoke(url);
-    }
-
-    public enum UserAuthorization
-    {
-        WebCam = 1,
-        Microphone = 2
     }
 
     public class UnityException : SystemException
@@ -240,24 +178,6 @@ namespace UnityEngine
         public UnityException() : base("A Unity Runtime error occurred!") { }
         public UnityException(string message) : base(message) { }
         public UnityException(string message, Exception innerException) : base(message, innerException) { }
-    }
-
-    public class MissingReferenceException : SystemException
-    {
-        public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
-    }
-
-    public class MissingComponentException : SystemException
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
-    }
-
-    public class UnassignedReferenceException : SystemException
-    {
-        public UnassignedReferenceException() { }
-        public UnassignedReferenceException(string message) : base(message) { }
     }
 
     public class AsyncOperation : YieldInstruction

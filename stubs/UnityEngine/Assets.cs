@@ -1,4 +1,4 @@
-// Stand-in for Unity's asset types (Texture, Texture2D, RenderTexture, Sprite, Material, Shader, Mesh, TextAsset,
+// Stand-in for Unity's asset types (Texture, Texture2D, RenderTexture, Sprite, Material, Shader, TextAsset,
 // AnimationClip, ...; the engine can't be had here): they hold what is set and return it, and render nothing.
 using System;
 using System.Collections.Generic;
@@ -13,12 +13,8 @@ namespace UnityEngine
         YUY2 = 21, RGB9e5Float = 22, BC4 = 26, BC5 = 27, BC6H = 24, BC7 = 25, DXT1Crunched = 28, DXT5Crunched = 29,
         ETC_RGB4 = 34, EAC_R = 41, ETC2_RGB = 45, ETC2_RGBA8 = 47, ASTC_4x4 = 48, RG16 = 62, R8 = 63, RG32 = 72, RGB48 = 73, RGBA64 = 74
     }
-
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
-    public enum SpriteAlignment { Center = 0, TopLeft = 1, TopCenter = 2, TopRight = 3, LeftCenter = 4, RightCenter = 5, BottomLeft = 6, BottomCenter = 7, BottomRight = 8, Custom = 9 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24, RG16 = 25, BGRA10101010_XR = 26, BGR101010_XR = 27, R16 = 28 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
@@ -26,23 +22,13 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
-        public bool isReadable => true;
         public UnityEngine.Rendering.TextureDimension dimension => UnityEngine.Rendering.TextureDimension.Tex2D;
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
-        public static int masterTextureLimit { get; set; }
-        public static int globalMipmapLimit { get; set; }
     }
 
     public sealed class Texture2D : Texture
     {
         private Color32[] m_Pixels;
-        private byte[] m_EncodedData;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -56,19 +42,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount > 1, linear) { }
 
         public TextureFormat format { get; private set; }
-        public bool alphaIsTransparency { get; set; }
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        public static Texture2D grayTexture => Filled(Color.gray);
-        public static Texture2D redTexture => Filled(Color.red);
-        public static Texture2D normalTexture => Filled(new Color(0.5f, 0.5f, 1f, 0.5f));
-
-        private static Texture2D Filled(Color c)
-        {
-            Texture2D t = new Texture2D(4, 4);
-            for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c;
-            return t;
-        }
 
         public bool Reinitialize(int width, int height) => Reinitialize(width, height, format, false);
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
@@ -80,79 +53,23 @@ namespace UnityEngine
             return true;
         }
         public bool Resize(int width, int height) => Reinitialize(width, height);
-
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0) return Color.clear;
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return m_Pixels[y * width + x];
-        }
-        public Color GetPixelBilinear(float u, float v) => GetPixel(Mathf.FloorToInt(u * width), Mathf.FloorToInt(v * height));
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             m_Pixels[y * width + x] = color;
         }
-        public Color[] GetPixels()
-        {
-            Color[] result = new Color[m_Pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = m_Pixels[i];
-            return result;
-        }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return result;
-        }
-        public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];
-        }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];
-        }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public void Compress(bool highQuality) { }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-        public byte[] GetRawTextureData() => m_EncodedData ?? new byte[0];
-        public void LoadRawTextureData(byte[] data) { m_EncodedData = data; }
-        public void LoadRawTextureData(IntPtr data, int size) { }
-
-        /// <summary>Keeps the encoded image (there is no decoder here): the size stays as it was.</summary>
-        internal bool LoadImage(byte[] data, bool markNonReadable)
-        {
-            if (data == null || data.Length == 0) return false;
-            m_EncodedData = data;
-            return true;
-        }
-
-        internal byte[] EncodedData => m_EncodedData;
     }
 
+    // There is no image codec here: nothing is decoded (the texture stays as it was) and nothing is encoded.
     public static class ImageConversion
     {
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
-        public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadImage(data, false);
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodedData ?? new byte[0];
-        public static byte[] EncodeToJPG(this Texture2D tex) => tex.EncodedData ?? new byte[0];
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality) => tex.EncodedData ?? new byte[0];
-        public static byte[] EncodeToTGA(this Texture2D tex) => tex.EncodedData ?? new byte[0];
-        public static byte[] EncodeToEXR(this Texture2D tex) => tex.EncodedData ?? new byte[0];
+        public static bool LoadImage(this Texture2D tex, byte[] data) => false;
+        public static byte[] EncodeToJPG(this Texture2D tex) => new byte[0];
     }
 
     public class RenderTexture : Texture
@@ -173,19 +90,10 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
         public RenderTextureDescriptor descriptor => new RenderTextureDescriptor(width, height, format, depth);
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-        public static RenderTexture GetTemporary(RenderTextureDescriptor desc) => new RenderTexture(desc);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public struct RenderTextureDescriptor
@@ -216,10 +124,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Cubemap : Texture { }
-    public sealed class Texture3D : Texture { }
-    public sealed class Texture2DArray : Texture { }
-
     public sealed class Sprite : Object
     {
         private Texture2D m_Texture;
@@ -248,14 +152,9 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
         public Vector4 border => m_Border;
-        public bool packed => false;
-        public SpritePackingMode packingMode => SpritePackingMode.Rectangle;
-        public Texture2D associatedAlphaSplitTexture => null;
         public Bounds bounds => new Bounds(new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height / 2f - m_Pivot.y) / m_PixelsPerUnit, 0f), new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0f));
         public Vector2[] vertices => new Vector2[0];
         public ushort[] triangles => new ushort[0];
@@ -305,25 +204,13 @@ namespace UnityEngine
         }
 
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
-        public int passCount => 1;
-        public static int globalMaximumLOD { get; set; }
-        public int maximumLOD { get; set; }
 
         private static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
         private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
         public static void SetGlobalFloat(string name, float value) => s_Globals[name] = value;
         public static void SetGlobalFloat(int nameID, float value) => s_Globals[NameOfID(nameID)] = value;
-        public static void SetGlobalInt(string name, int value) => s_Globals[name] = value;
-        public static void SetGlobalInt(int nameID, int value) => s_Globals[NameOfID(nameID)] = value;
         public static void SetGlobalColor(string name, Color value) => s_Globals[name] = value;
         public static void SetGlobalColor(int nameID, Color value) => s_Globals[NameOfID(nameID)] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals[name] = value;
-        public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals[NameOfID(nameID)] = value;
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals[name] = value;
-        public static void SetGlobalTexture(int nameID, Texture value) => s_Globals[NameOfID(nameID)] = value;
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => s_Globals[name] = value;
-        public static void SetGlobalMatrix(int nameID, Matrix4x4 value) => s_Globals[NameOfID(nameID)] = value;
         public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public static float GetGlobalFloat(int nameID) => GetGlobalFloat(NameOfID(nameID));
         public static Vector4 GetGlobalVector(string name) => s_Globals.TryGetValue(name, out object v) && v is Vector4 f ? f : Vector4.zero;
@@ -331,9 +218,6 @@ namespace UnityEngine
         public static Color GetGlobalColor(string name) => s_Globals.TryGetValue(name, out object v) && v is Color f ? f : Color.clear;
         public static Color GetGlobalColor(int nameID) => GetGlobalColor(NameOfID(nameID));
         public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
-        public static void DisableKeyword(string keyword) => s_GlobalKeywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
-        public int FindPropertyIndex(string propertyName) => -1;
     }
 
     public class Material : Object
@@ -354,21 +238,8 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public bool enableInstancing { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
-        public bool doubleSidedGI { get; set; }
-        public int passCount => 1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-
-        public string[] shaderKeywords
-        {
-            get => new List<string>(m_Keywords).ToArray();
-            set { m_Keywords.Clear(); if (value != null) foreach (string k in value) m_Keywords.Add(k); }
-        }
 
         private static string N(int id) => Shader.NameOfID(id);
         private T Get<T>(string name, T fallback) => m_Values.TryGetValue(name, out object v) && v is T t ? t : fallback;
@@ -404,12 +275,8 @@ namespace UnityEngine
         public Color GetColor(int nameID) => Get(N(nameID), Color.white);
         public void SetVector(string name, Vector4 value) => m_Values[name] = value;
         public void SetVector(int nameID, Vector4 value) => m_Values[N(nameID)] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int nameID) => Get(N(nameID), Vector4.zero);
         public void SetTexture(string name, Texture value) => m_Values[name] = value;
         public void SetTexture(int nameID, Texture value) => m_Values[N(nameID)] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int nameID) => Get<Texture>(N(nameID), null);
         public void SetTextureOffset(string name, Vector2 value) => m_Values[name + "_ST_Offset"] = value;
         public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(N(nameID), value);
         public Vector2 GetTextureOffset(string name) => Get(name + "_ST_Offset", Vector2.zero);
@@ -418,98 +285,9 @@ namespace UnityEngine
         public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(N(nameID), value);
         public Vector2 GetTextureScale(string name) => Get(name + "_ST_Scale", Vector2.one);
         public Vector2 GetTextureScale(int nameID) => GetTextureScale(N(nameID));
-        public void SetMatrix(string name, Matrix4x4 value) => m_Values[name] = value;
-        public void SetMatrix(int nameID, Matrix4x4 value) => m_Values[N(nameID)] = value;
-        public Matrix4x4 GetMatrix(string name) => Get(name, Matrix4x4.identity);
-        public Matrix4x4 GetMatrix(int nameID) => Get(N(nameID), Matrix4x4.identity);
-        public void SetFloatArray(string name, float[] values) => m_Values[name] = values;
-        public void SetFloatArray(int nameID, float[] values) => m_Values[N(nameID)] = values;
-        public void SetFloatArray(string name, List<float> values) => m_Values[name] = values.ToArray();
-        public void SetColorArray(string name, Color[] values) => m_Values[name] = values;
-        public void SetVectorArray(string name, Vector4[] values) => m_Values[name] = values;
-        public void SetVectorArray(int nameID, Vector4[] values) => m_Values[N(nameID)] = values;
-        public void SetVectorArray(string name, List<Vector4> values) => m_Values[name] = values.ToArray();
-        public void SetBuffer(string name, ComputeBuffer value) => m_Values[name] = value;
         public void SetOverrideTag(string tag, string val) => m_Values["tag:" + tag] = val;
-        public string GetTag(string tag, bool searchFallbacks) => Get("tag:" + tag, string.Empty);
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue) => Get("tag:" + tag, defaultValue);
-        public void SetPass(int pass) { }
-        public bool SetPassFast(int pass) => true;
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-        public void SetKeyword(UnityEngine.Rendering.LocalKeyword keyword, bool value) { if (value) m_Keywords.Add(keyword.name); else m_Keywords.Remove(keyword.name); }
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (mat == null) return;
-            foreach (KeyValuePair<string, object> kv in mat.m_Values) m_Values[kv.Key] = kv.Value;
-        }
         public void Lerp(Material start, Material end, float t) { }
-        public int ComputeCRC() => m_Values.Count;
-        public string[] GetTexturePropertyNames()
-        {
-            List<string> names = new List<string>();
-            foreach (KeyValuePair<string, object> kv in m_Values) if (kv.Value is Texture) names.Add(kv.Key);
-            return names.ToArray();
-        }
-    }
-
-    [Flags]
-    public enum MaterialGlobalIlluminationFlags
-    {
-        None = 0,
-        RealtimeEmissive = 1,
-        BakedEmissive = 2,
-        EmissiveIsBlack = 4,
-        AnyEmissive = 3
-    }
-
-    public sealed class MaterialPropertyBlock
-    {
-        private readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
-        public bool isEmpty => m_Values.Count == 0;
-        public void Clear() => m_Values.Clear();
-        private T Get<T>(string name, T fallback) => m_Values.TryGetValue(name, out object v) && v is T t ? t : fallback;
-        public void SetFloat(string name, float value) => m_Values[name] = value;
-        public void SetFloat(int nameID, float value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetInt(string name, int value) => m_Values[name] = value;
-        public void SetInt(int nameID, int value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetInteger(int nameID, int value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetColor(string name, Color value) => m_Values[name] = value;
-        public void SetColor(int nameID, Color value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetVector(string name, Vector4 value) => m_Values[name] = value;
-        public void SetVector(int nameID, Vector4 value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetTexture(string name, Texture value) => m_Values[name] = value;
-        public void SetTexture(int nameID, Texture value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetMatrix(string name, Matrix4x4 value) => m_Values[name] = value;
-        public void SetMatrix(int nameID, Matrix4x4 value) => m_Values[Shader.NameOfID(nameID)] = value;
-        public void SetFloatArray(string name, float[] values) => m_Values[name] = values;
-        public void SetFloatArray(int nameID, float[] values) => m_Values[Shader.NameOfID(nameID)] = values;
-        public void SetVectorArray(string name, Vector4[] values) => m_Values[name] = values;
-        public void SetVectorArray(int nameID, Vector4[] values) => m_Values[Shader.NameOfID(nameID)] = values;
-        public float GetFloat(string name) => Get(name, 0f);
-        public float GetFloat(int nameID) => Get(Shader.NameOfID(nameID), 0f);
-        public int GetInt(string name) => Get(name, 0);
-        public Color GetColor(string name) => Get(name, Color.clear);
-        public Color GetColor(int nameID) => Get(Shader.NameOfID(nameID), Color.clear);
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
-        public Vector4 GetVector(int nameID) => Get(Shader.NameOfID(nameID), Vector4.zero);
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int nameID) => Get<Texture>(Shader.NameOfID(nameID), null);
-        public bool HasProperty(string name) => m_Values.ContainsKey(name);
-        public bool HasProperty(int nameID) => m_Values.ContainsKey(Shader.NameOfID(nameID));
-    }
-
-    public sealed class ComputeBuffer : IDisposable
-    {
-        public ComputeBuffer(int count, int stride) { this.count = count; this.stride = stride; }
-        public int count { get; }
-        public int stride { get; }
-        public void SetData(Array data) { }
-        public void GetData(Array data) { }
-        public void Release() { }
-        public void Dispose() { }
-        public bool IsValid() => true;
     }
 
     public class TextAsset : Object
@@ -539,45 +317,29 @@ namespace UnityEngine
     public class Motion : Object
     {
         public bool isLooping => false;
-        public float averageDuration => 0f;
     }
 
     public sealed class AnimationClip : Motion
     {
         private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
         public bool empty => length <= 0f;
-        public bool hasGenericRootTransform => false;
-        public Bounds localBounds { get; set; }
         public AnimationEvent[] events
         {
             get => m_Events.ToArray();
             set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); }
         }
         public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
-        public void SampleAnimation(GameObject go, float time) { }
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
-        public void ClearCurves() { }
-        public void EnsureQuaternionContinuity() { }
     }
 
     public sealed class AnimationEvent
     {
         public string stringParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
         public string functionName { get; set; }
         public float time { get; set; }
-        public SendMessageOptions messageOptions { get; set; }
-        public bool isFiredByLegacy => false;
-        public bool isFiredByAnimator => false;
         public AnimationState animationState => null;
         public AnimatorStateInfo animatorStateInfo => default;
-        public AnimatorClipInfo animatorClipInfo => default;
     }
 
     public class RuntimeAnimatorController : Object
@@ -591,7 +353,6 @@ namespace UnityEngine
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public int overridesCount => m_Overrides.Count;
         public AnimationClip this[string name]
         {
             get
@@ -610,22 +371,6 @@ namespace UnityEngine
             get => clip != null && m_Overrides.TryGetValue(clip, out AnimationClip v) ? v : null;
             set { if (clip != null) m_Overrides[clip] = value; }
         }
-        public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            overrides.Clear();
-            overrides.AddRange(m_Overrides);
-        }
-        public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-        {
-            foreach (KeyValuePair<AnimationClip, AnimationClip> kv in overrides)
-                if (kv.Key != null) m_Overrides[kv.Key] = kv.Value;
-        }
-    }
-
-    public class Avatar : Object
-    {
-        public bool isValid => true;
-        public bool isHuman => false;
     }
 
     public sealed class Font : Object
@@ -633,19 +378,8 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-        public bool dynamic => true;
         public int fontSize => 0;
-        public int ascent => 0;
         public int lineHeight => 0;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames.Length > 0 ? fontnames[0] : string.Empty);
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public static string[] GetPathsToOSFonts() => new string[0];
-        public bool HasCharacter(char c) => true;
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
     }
 
     public enum FontStyle
@@ -656,6 +390,6 @@ namespace UnityEngine
         BoldAndItalic = 3
     }
 
-    public sealed class PhysicMaterial : Object { public float bounciness { get; set; } public float dynamicFriction { get; set; } public float staticFriction { get; set; } }
-    public sealed class PhysicsMaterial2D : Object { public float bounciness { get; set; } public float friction { get; set; } }
+    public sealed class PhysicMaterial : Object { }
+    public sealed class PhysicsMaterial2D : Object { public float friction { get; set; } }
 }

@@ -87,11 +87,6 @@ namespace UnityEngine
         internal int m_ExecutionOrder;
         internal long m_Sequence;
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -121,16 +116,10 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineLoop.Coroutines.Stop(this, routine);
         public void StopCoroutine(Coroutine routine) => EngineLoop.Coroutines.Stop(this, routine);
         public void StopCoroutine(string methodName) => EngineLoop.Coroutines.Stop(this, methodName);
-        public void StopAllCoroutines() => EngineLoop.Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => EngineLoop.Invokes.Add(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.Invokes.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => EngineLoop.Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => EngineLoop.Invokes.Cancel(this, methodName);
         public bool IsInvoking() => EngineLoop.Invokes.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => EngineLoop.Invokes.IsInvoking(this, methodName);
-
-        public System.Threading.CancellationToken destroyCancellationToken => EngineLoop.DestroyToken(this);
     }
 
     public class ScriptableObject : Object
@@ -159,7 +148,5 @@ namespace UnityEngine
         }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public void SetDirty() { }
     }
 }

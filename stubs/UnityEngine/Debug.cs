@@ -109,8 +109,6 @@ namespace UnityEngine
         public static ILogger logger => unityLogger;
 
         public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
-        public static bool developerConsoleEnabled { get; set; }
 
         internal static void Write(LogType type, string message, string stackTrace)
         {
@@ -129,8 +127,6 @@ namespace UnityEngine
         public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args) => unityLogger.LogFormat(logType, context, format, args);
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
-        public static void LogWarningFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, format, args);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => unityLogger.LogFormat(LogType.Warning, context, format, args);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
         public static void LogErrorFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Error, format, args);
@@ -139,7 +135,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
         public static void LogAssertion(object message) => unityLogger.Log(LogType.Assert, message);
         public static void LogAssertion(object message, Object context) => unityLogger.Log(LogType.Assert, message, context);
-        public static void LogAssertionFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Assert, format, args);
 
         public static void Assert(bool condition) { if (!condition) unityLogger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, Object context) { if (!condition) unityLogger.Log(LogType.Assert, (object)"Assertion failed", context); }
@@ -147,19 +142,10 @@ namespace UnityEngine
         public static void Assert(bool condition, string message) { if (!condition) unityLogger.Log(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) unityLogger.Log(LogType.Assert, message, context); }
         public static void Assert(bool condition, string message, Object context) { if (!condition) unityLogger.Log(LogType.Assert, (object)message, context); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) unityLogger.LogFormat(LogType.Assert, format, args); }
-
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
-        public static void DebugBreak() { }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 }

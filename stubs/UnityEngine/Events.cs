@@ -11,34 +11,11 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum PersistentListenerMode
-    {
-        EventDefined = 0,
-        Void = 1,
-        Object = 2,
-        Int = 3,
-        Float = 4,
-        String = 5,
-        Bool = 6
-    }
-
-    public enum UnityEventCallState
-    {
-        Off = 0,
-        EditorAndRuntime = 1,
-        RuntimeOnly = 2
-    }
-
     [Serializable]
     public abstract class UnityEventBase
     {
         [NonSerialized]
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
-
-        public int GetPersistentEventCount() => 0;
-        public string GetPersistentMethodName(int index) => string.Empty;
-        public Object GetPersistentTarget(int index) => null;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
 
         public void RemoveAllListeners() => m_Listeners.Clear();
 

@@ -74,8 +74,6 @@ namespace UnityEngine
             }
         }
 
-        public ulong sceneCullingMask => 0;
-
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -285,9 +283,6 @@ namespace UnityEngine
                     if (c is T found && !c.m_Destroyed) results.Add(found);
             }
         }
-
-        public int GetComponentCount() => m_Components.Count;
-        public Component GetComponentAtIndex(int index) => m_Components[index];
         public int GetComponentIndex(Component component) => m_Components.IndexOf(component);
 
         // ---- messages ----
@@ -344,23 +339,6 @@ namespace UnityEngine
             foreach (GameObject go in EngineLoop.AllGameObjects())
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> results = new List<GameObject>();
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) results.Add(go);
-            return results.ToArray();
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

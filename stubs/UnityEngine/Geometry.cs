@@ -53,9 +53,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-        public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -145,7 +142,6 @@ namespace UnityEngine
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
         public Vector3 lossyScale => new Vector3(GetColumn(0).magnitude, GetColumn(1).magnitude, GetColumn(2).magnitude);
         public Quaternion rotation
@@ -157,18 +153,7 @@ namespace UnityEngine
                 return Quaternion.FromMatrix(m00 / s.x, m01 / s.y, m02 / s.z, m10 / s.x, m11 / s.y, m12 / s.z, m20 / s.x, m21 / s.y, m22 / s.z);
             }
         }
-        public bool isIdentity => this == identity;
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = default;
-                for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) t[r, c] = this[c, r];
-                return t;
-            }
-        }
 
         public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
 
@@ -293,11 +278,6 @@ namespace UnityEngine
             return self.Overlaps(other);
         }
 
-        public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-            => new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-        public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-            => new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
-
         public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
         public static bool operator ==(Rect lhs, Rect rhs) => lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
         public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
@@ -358,14 +338,9 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
-        public void Expand(float amount) { amount *= .5f; extents += new Vector3(amount, amount, amount); }
-        public void Expand(Vector3 amount) { extents += amount * .5f; }
-        public bool Intersects(Bounds bounds)
-            => (min.x <= bounds.max.x) && (max.x >= bounds.min.x) && (min.y <= bounds.max.y) && (max.y >= bounds.min.y) && (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
         public bool Contains(Vector3 point)
             => point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         public bool IntersectRay(Ray ray, out float distance)
         {
@@ -398,19 +373,6 @@ namespace UnityEngine
         public override string ToString() => string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
     }
 
-    [Serializable]
-    public struct BoundsInt
-    {
-        public Vector3Int position;
-        public Vector3Int size;
-        public BoundsInt(Vector3Int position, Vector3Int size) { this.position = position; this.size = size; }
-        public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ) { position = new Vector3Int(xMin, yMin, zMin); size = new Vector3Int(sizeX, sizeY, sizeZ); }
-        public Vector3Int min => position;
-        public Vector3Int max => position + size;
-        public Vector3 center => new Vector3(position.x + size.x / 2f, position.y + size.y / 2f, position.z + size.z / 2f);
-        public bool Contains(Vector3Int p) => p.x >= min.x && p.y >= min.y && p.z >= min.z && p.x < max.x && p.y < max.y && p.z < max.z;
-    }
-
     public struct Ray
     {
         private Vector3 m_Origin;
@@ -420,16 +382,6 @@ namespace UnityEngine
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
-    }
-
-    public struct Ray2D
-    {
-        private Vector2 m_Origin;
-        private Vector2 m_Direction;
-        public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 
     public struct Plane
@@ -443,15 +395,6 @@ namespace UnityEngine
 
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public Plane flipped => new Plane(-m_Normal, -m_Distance);
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { m_Normal = Vector3.Normalize(inNormal); m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a)); m_Distance = -Vector3.Dot(m_Normal, a); }
-        public void Flip() { m_Normal = -m_Normal; m_Distance = -m_Distance; }
-        public Vector3 ClosestPointOnPlane(Vector3 point) => point - m_Normal * GetDistanceToPoint(point);
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0.0F;
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1) { float d0 = GetDistanceToPoint(inPt0), d1 = GetDistanceToPoint(inPt1); return (d0 > 0.0f && d1 > 0.0f) || (d0 <= 0.0f && d1 <= 0.0f); }
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, m_Normal);
@@ -474,24 +417,11 @@ namespace UnityEngine
 
         private static readonly string[] s_LayerNames = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_LayerNames.Length ? s_LayerNames[layer] ?? string.Empty : string.Empty;
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < s_LayerNames.Length; i++)
                 if (s_LayerNames[i] == layerName) return i;
             return -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

@@ -43,33 +43,20 @@ namespace UnityEngine
         public static Event current { get => s_Current ?? (s_Current = new Event { type = EventType.Layout }); set => s_Current = value; }
 
         public EventType type { get; set; } = EventType.Layout;
-        public EventType rawType => type;
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
         public EventModifiers modifiers { get; set; }
-        public float pressure { get; set; }
         public int clickCount { get; set; }
         public char character { get; set; }
         public string commandName { get; set; }
         public KeyCode keyCode { get; set; }
-        public int displayIndex { get; set; }
         public bool shift => (modifiers & EventModifiers.Shift) != 0;
         public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
         public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool capsLock => (modifiers & EventModifiers.CapsLock) != 0;
-        public bool numeric => (modifiers & EventModifiers.Numeric) != 0;
-        public bool functionKey => (modifiers & EventModifiers.FunctionKey) != 0;
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
-        public bool isScrollWheel => type == EventType.ScrollWheel;
 
         public void Use() => type = EventType.Used;
-        public static Event KeyboardEvent(string key) => new Event { type = EventType.KeyDown };
-        public static bool PopEvent(Event outEvent) => false;
-        public static int GetEventCount() => 0;
-        public EventType GetTypeForControl(int controlID) => type;
     }
 
     [Serializable]
@@ -96,7 +83,6 @@ namespace UnityEngine
     {
         public Texture2D background { get; set; }
         public Color textColor { get; set; } = Color.black;
-        public Texture2D[] scaledBackgrounds { get; set; } = new Texture2D[0];
     }
 
     [Serializable]
@@ -169,7 +155,6 @@ namespace UnityEngine
         public bool stretchWidth { get; set; } = true;
         public bool stretchHeight { get; set; }
         public float lineHeight => fontSize > 0 ? fontSize * 1.2f : 16f;
-        public bool isHeightDependantOnWidth => wordWrap;
 
         // No font is rendered: a line of text is taken as half its font size wide per character.
         public Vector2 CalcSize(GUIContent content)
@@ -185,12 +170,6 @@ namespace UnityEngine
             }
             return new Vector2(longest * charWidth + padding.horizontal, lines * lineHeight + padding.vertical);
         }
-
-        public float CalcHeight(GUIContent content, float width) => CalcSize(content).y;
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) { minWidth = maxWidth = CalcSize(content).x; }
-        public Vector2 CalcScreenSize(Vector2 contentSize) => contentSize;
-        public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
-        public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public static implicit operator GUIStyle(string str) => new GUIStyle { name = str };
     }
 
@@ -200,27 +179,11 @@ namespace UnityEngine
         public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
         public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
         public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
-        public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea" };
         public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
         public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
         public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
-        public GUIStyle horizontalSlider { get; set; } = new GUIStyle();
-        public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle();
-        public GUIStyle verticalSlider { get; set; } = new GUIStyle();
-        public GUIStyle verticalSliderThumb { get; set; } = new GUIStyle();
         public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle();
         public GUIStyle verticalScrollbar { get; set; } = new GUIStyle();
-        public GUIStyle scrollView { get; set; } = new GUIStyle();
-        public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
-        public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? new GUIStyle { name = styleName };
-        public GUIStyle FindStyle(string styleName)
-        {
-            foreach (GUIStyle s in new[] { box, label, textField, textArea, button, toggle, window })
-                if (string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
-            foreach (GUIStyle s in customStyles)
-                if (s != null && s.name == styleName) return s;
-            return null;
-        }
     }
 
     public sealed class GUILayoutOption
@@ -270,45 +233,18 @@ namespace UnityEngine
         public static bool Button(Rect position, string text, GUIStyle style) => false;
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
         public static bool Button(Rect position, Texture image, GUIStyle style) => false;
-        public static bool RepeatButton(Rect position, string text) => false;
-        public static string TextField(Rect position, string text) => text;
-        public static string TextField(Rect position, string text, int maxLength) => text;
-        public static string TextField(Rect position, string text, GUIStyle style) => text;
         public static string TextArea(Rect position, string text) => text;
         public static string TextArea(Rect position, string text, GUIStyle style) => text;
-        public static string PasswordField(Rect position, string password, char maskChar) => password;
         public static bool Toggle(Rect position, bool value, string text) => value;
         public static bool Toggle(Rect position, bool value, GUIContent content) => value;
         public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => value;
-        public static int Toolbar(Rect position, int selected, string[] texts) => selected;
-        public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) => selected;
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => value;
-        public static float HorizontalScrollbar(Rect position, float value, float size, float leftValue, float rightValue) => value;
-        public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) => clientRect;
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
-        public static void DragWindow() { }
-        public static void DragWindow(Rect position) { }
-        public static void BringWindowToFront(int windowID) { }
-        public static void FocusWindow(int windowID) { }
-        public static void UnfocusWindow() { }
-        public static void BeginGroup(Rect position) { }
-        public static void BeginGroup(Rect position, GUIStyle style) { }
-        public static void EndGroup() { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) => scrollPosition;
         public static void EndScrollView() { }
         public static void EndScrollView(bool handleScrollWheel) { }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
-        public static string GetNameOfFocusedControl() => string.Empty;
     }
 
     public class GUILayout
@@ -327,20 +263,11 @@ namespace UnityEngine
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => false;
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => false;
-        public static bool RepeatButton(string text, params GUILayoutOption[] options) => false;
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) => text;
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => text;
         public static string TextArea(string text, params GUILayoutOption[] options) => text;
         public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => text;
-        public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) => password;
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
         public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) => value;
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => value;
-        public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => selected;
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) => selected;
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
-        public static float VerticalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
@@ -366,28 +293,14 @@ namespace UnityEngine
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) => screenRect;
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => screenRect;
         public static GUILayoutOption Width(float width) => new GUILayoutOption("Width", width);
-        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption("MinWidth", minWidth);
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption("MaxWidth", maxWidth);
         public static GUILayoutOption Height(float height) => new GUILayoutOption("Height", height);
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption("MinHeight", minHeight);
         public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption("MaxHeight", maxHeight);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("ExpandWidth", expand);
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption("ExpandHeight", expand);
     }
 
     public static class GUIUtility
     {
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
         public static string systemCopyBuffer { get; set; } = string.Empty;
-        public static int GetControlID(FocusType focus) => 0;
-        public static int GetControlID(int hint, FocusType focus) => 0;
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint) { }
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
-        public static void ExitGUI() { }
     }
-
-    public enum FocusType { Passive = 2, Keyboard = 1 }
 }

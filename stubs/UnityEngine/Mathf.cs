@@ -86,29 +86,10 @@ namespace UnityEngine
         }
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360);
-            if (delta > 180) delta -= 360;
-            return a + delta * Clamp01(t);
-        }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
-        }
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float deltaAngle = DeltaAngle(current, target);
-            if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
-            target = current + deltaAngle;
-            return MoveTowards(current, target, maxDelta);
-        }
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2.0F * t * t * t + 3.0F * t * t;
-            return to * t + from * (1F - t);
         }
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
@@ -161,64 +142,10 @@ namespace UnityEngine
             if (delta > 180.0F) delta -= 360.0F;
             return delta;
         }
-        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 0) return 0;
-            value--;
-            value |= value >> 1; value |= value >> 2; value |= value >> 4; value |= value >> 8; value |= value >> 16;
-            return value + 1;
-        }
-        public static int ClosestPowerOfTwo(int value)
-        {
-            int next = NextPowerOfTwo(value);
-            int prev = next >> 1;
-            return (value - prev) < (next - value) ? prev : next;
-        }
         public static float GammaToLinearSpace(float value)
         {
             if (value <= 0.04045f) return value / 12.92f;
             return Pow((value + 0.055f) / 1.055f, 2.4f);
-        }
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0.0031308f) return value * 12.92f;
-            return 1.055f * Pow(value, 1f / 2.4f) - 0.055f;
-        }
-        public static float PerlinNoise(float x, float y)
-        {
-            // Classic 2D gradient noise, in [0, 1].
-            int xi = FloorToInt(x) & 255, yi = FloorToInt(y) & 255;
-            float xf = x - Floor(x), yf = y - Floor(y);
-            float u = Fade(xf), v = Fade(yf);
-            int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1];
-            int ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
-            float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1, yf), u);
-            float x2 = LerpUnclamped(Grad(ab, xf, yf - 1), Grad(bb, xf - 1, yf - 1), u);
-            return Clamp01((LerpUnclamped(x1, x2, v) + 1f) / 2f);
-        }
-
-        private static float Fade(float t) => t * t * t * (t * (t * 6 - 15) + 10);
-        private static float Grad(int hash, float x, float y)
-        {
-            switch (hash & 3)
-            {
-                case 0: return x + y;
-                case 1: return -x + y;
-                case 2: return x - y;
-                default: return -x - y;
-            }
-        }
-        private static readonly int[] Perm = BuildPerm();
-        private static int[] BuildPerm()
-        {
-            var rng = new System.Random(0);
-            int[] p = new int[256];
-            for (int i = 0; i < 256; i++) p[i] = i;
-            for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); int t = p[i]; p[i] = p[j]; p[j] = t; }
-            int[] perm = new int[512];
-            for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
-            return perm;
         }
     }
 }

@@ -77,23 +77,13 @@ namespace UnityEngine.Profiling
     public static class Profiler
     {
         public static bool enabled { get; set; }
-        public static bool supported => false;
-        public static bool enableBinaryLog { get; set; }
         public static string logFile { get; set; } = string.Empty;
-        public static int maxUsedMemory { get; set; }
 
         public static void BeginSample(string name) { }
         public static void BeginSample(string name, Object targetObject) { }
         public static void EndSample() { }
-        public static void BeginThreadProfiling(string threadGroupName, string threadName) { }
-        public static void EndThreadProfiling() { }
         public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
-        public static long GetMonoHeapSizeLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
         public static long GetTotalAllocatedMemoryLong() => GC.GetTotalAllocatedBytes(false);
-        public static long GetTotalReservedMemoryLong() => GC.GetGCMemoryInfo().TotalCommittedBytes;
-        public static long GetTotalUnusedReservedMemoryLong() => 0;
-        public static long GetRuntimeMemorySizeLong(Object o) => 0;
-        public static long GetAllocatedMemoryForGraphicsDriver() => 0;
     }
 
     public sealed class CustomSampler : Sampler
@@ -110,7 +100,6 @@ namespace UnityEngine.Profiling
         internal Sampler(string name) { this.name = name; }
         public string name { get; }
         public bool isValid => true;
-        public Recorder GetRecorder() => new Recorder();
         public static Sampler Get(string name) => new Sampler(name);
     }
 
@@ -118,10 +107,6 @@ namespace UnityEngine.Profiling
     {
         public bool isValid => true;
         public bool enabled { get; set; }
-        public long elapsedNanoseconds => 0;
-        public int sampleBlockCount => 0;
-        public void FilterToCurrentThread() { }
-        public void CollectFromAllThreads() { }
         public static Recorder Get(string samplerName) => new Recorder();
     }
 }
@@ -156,7 +141,6 @@ namespace UnityEngine.Pool
         private readonly bool m_CollectionCheck;
 
         public int CountAll { get; private set; }
-        public int CountActive => CountAll - CountInactive;
         public int CountInactive => m_Stack.Count;
 
         public ObjectPool(Func<T> createFunc, Action<T> actionOnGet = null, Action<T> actionOnRelease = null, Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
@@ -219,20 +203,10 @@ namespace UnityEngine.Pool
     }
 
     public class ListPool<T> : CollectionPool<List<T>, T> { }
-    public class HashSetPool<T> : CollectionPool<HashSet<T>, T> { }
-    public class DictionaryPool<TKey, TValue> : CollectionPool<Dictionary<TKey, TValue>, KeyValuePair<TKey, TValue>> { }
 
     public static class GenericPool<T> where T : class, new()
     {
         internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T());
-        public static T Get() => s_Pool.Get();
-        public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
-        public static void Release(T toRelease) => s_Pool.Release(toRelease);
-    }
-
-    public static class UnsafeGenericPool<T> where T : class, new()
-    {
-        internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T(), null, null, null, false);
         public static T Get() => s_Pool.Get();
         public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
         public static void Release(T toRelease) => s_Pool.Release(toRelease);

@@ -62,7 +62,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public abstract class UploadHandler : IDisposable
@@ -93,7 +92,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient s_Client = new HttpClient();
@@ -119,9 +117,6 @@ namespace UnityEngine.Networking
         public Uri uri { get => url != null ? new Uri(url) : null; set => url = value?.ToString(); }
         public string method { get; set; } = kHttpVerbGET;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
-        public bool chunkedTransfer { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public CertificateHandler certificateHandler { get; set; }
@@ -132,16 +127,8 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public bool isModifiable => m_Operation == null;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
-
-        [Obsolete("UnityWebRequest.isNetworkError is deprecated. Use (UnityWebRequest.result == UnityWebRequest.Result.ConnectionError) instead.")]
-        public bool isNetworkError => result == Result.ConnectionError;
-        [Obsolete("UnityWebRequest.isHttpError is deprecated. Use (UnityWebRequest.result == UnityWebRequest.Result.ProtocolError) instead.")]
-        public bool isHttpError => result == Result.ProtocolError;
 
         public void SetRequestHeader(string name, string value)
         {
@@ -150,8 +137,6 @@ namespace UnityEngine.Networking
         }
 
         public string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out string v) ? v : null;
-        public string GetResponseHeader(string name) => m_ResponseHeaders.TryGetValue(name, out string v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>(m_ResponseHeaders);
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -226,12 +211,6 @@ namespace UnityEngine.Networking
 
         private bool m_Aborted;
 
-        public void Abort()
-        {
-            m_Aborted = true;
-            m_Cancel?.Cancel();
-        }
-
         public void Dispose()
         {
             if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
@@ -254,14 +233,6 @@ namespace UnityEngine.Networking
         {
             UnityWebRequest request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? string.Empty)));
             request.uploadHandler.contentType = contentType;
-            return request;
-        }
-
-        public static UnityWebRequest PostWwwForm(string uri, string form)
-        {
-            UnityWebRequest request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), null);
-            if (!string.IsNullOrEmpty(form))
-                request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(form)) { contentType = "application/x-www-form-urlencoded" };
             return request;
         }
 
@@ -305,14 +276,10 @@ namespace UnityEngine.Networking
             data.AddRange(Encoding.UTF8.GetBytes("\r\n--" + b + "--"));
             return data.ToArray();
         }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? string.Empty);
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? string.Empty);
     }
 
     public abstract class CertificateHandler : IDisposable
     {
-        protected virtual bool ValidateCertificate(byte[] certificateData) => false;
         public void Dispose() { }
     }
 }

@@ -20,18 +20,6 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
-    public enum FindObjectsSortMode
-    {
-        None = 0,
-        InstanceID = 1
-    }
-
-    public enum FindObjectsInactive
-    {
-        Exclude = 0,
-        Include = 1
-    }
-
     public class Object
     {
         private static int s_NextInstanceID;
@@ -124,7 +112,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
-        public static void DestroyObject(Object obj) => Destroy(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -140,20 +127,10 @@ namespace UnityEngine
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => EngineLoop.FindObjects(type, includeInactive).FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => (T)FindObjectOfType(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-        public static T FindAnyObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => (T)FindObjectOfType(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-        public static Object FindFirstObjectByType(Type type) => FindObjectOfType(type, false);
-        public static Object FindAnyObjectByType(Type type) => FindObjectOfType(type, false);
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindObjects(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineLoop.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => EngineLoop.FindObjects(type, false).ToArray();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => EngineLoop.FindObjects(type, includeInactive).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(false);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode sortMode) => FindObjectsOfType(type, false);
-        public static Object[] FindObjectsByType(Type type, FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) => FindObjectsOfType(type, findObjectsInactive == FindObjectsInactive.Include);
 
         internal Object MemberwiseCopy() => (Object)MemberwiseClone();
     }

@@ -13,8 +13,6 @@ namespace UnityEngine.LowLevel
         public Type type;
         public PlayerLoopSystem[] subSystemList;
         public UpdateFunction updateDelegate;
-        public IntPtr updateFunction;
-        public IntPtr loopConditionFunction;
 
         public override string ToString() => type?.Name ?? "null";
     }
@@ -24,8 +22,6 @@ namespace UnityEngine.LowLevel
         private static PlayerLoopSystem s_Current = CreateDefault();
 
         internal static PlayerLoopSystem CurrentLoopForRun => s_Current;
-
-        public static PlayerLoopSystem GetDefaultPlayerLoop() => CreateDefault();
 
         public static PlayerLoopSystem GetCurrentPlayerLoop() => Copy(s_Current);
 

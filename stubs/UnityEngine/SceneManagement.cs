@@ -54,8 +54,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => SceneManager.Data(m_Handle)?.loaded ?? false;
         public int buildIndex => SceneManager.Data(m_Handle)?.buildIndex ?? -1;
         public bool isDirty => false;
-        public bool isSubScene { get => false; set { } }
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -128,15 +126,7 @@ namespace UnityEngine.SceneManagement
         internal static int ActiveSceneHandle => s_ActiveHandle;
         internal static Scene SceneFromHandle(int handle) => new Scene(handle);
 
-        internal static int RootSiblingIndex(Transform t)
-        {
-            GameObject[] roots = t.gameObject.scene.GetRootGameObjects();
-            return Array.IndexOf(roots, t.gameObject);
-        }
-
         public static int sceneCount => s_LoadOrder.Count;
-        public static int loadedSceneCount => s_LoadOrder.Count(h => s_Scenes[h].loaded);
-        public static int sceneCountInBuildSettings => 0;
 
         public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
 
@@ -158,8 +148,6 @@ namespace UnityEngine.SceneManagement
                 if (s_Scenes[h].name == name || s_Scenes[h].path == name) return new Scene(h);
             return default;
         }
-
-        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
@@ -221,20 +209,6 @@ namespace UnityEngine.SceneManagement
             AsyncOperation op = new AsyncOperation();
             s_Pending.Add((op, data, LoadSceneMode.Additive, true));
             return op;
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go == null || go.transform.parent != null || Data(scene.handle) == null)
-                throw new ArgumentException("Gameobject or scene is not valid, or the object is not a root");
-            go.m_SceneHandle = scene.handle;
-        }
-
-        public static void MergeScenes(Scene sourceScene, Scene destinationScene)
-        {
-            foreach (GameObject go in sourceScene.GetRootGameObjects())
-                go.m_SceneHandle = destinationScene.handle;
-            Unload(Data(sourceScene.handle));
         }
 
         private static string NameOf(string sceneNameOrPath)

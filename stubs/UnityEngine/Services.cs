@@ -41,35 +41,7 @@ namespace UnityEngine
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)s_Random.NextDouble() * (maxInclusive - minInclusive);
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? s_Random.Next(minInclusive, maxExclusive) : minInclusive;
         public static float value => (float)s_Random.NextDouble();
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do { v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f);
-                return v;
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector2 v;
-                do { v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f);
-                return v;
-            }
-        }
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do { v = insideUnitSphere; } while (v.sqrMagnitude < 1e-6f);
-                return v.normalized;
-            }
-        }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Quaternion rotationUniform => rotation;
         public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
         public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax) => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
@@ -251,19 +223,8 @@ namespace UnityEngine
                 result.Add(new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) });
             return result.ToArray();
         }
-
-        public static T GetBuiltinResource<T>(string path) where T : Object => null;
-        public static Object GetBuiltinResource(Type type, string path) => null;
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Completed();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
-        public static Object InstanceIDToObject(int instanceID)
-        {
-            foreach (Object o in Object.FindObjectsOfType(typeof(Object), true))
-                if (o.GetInstanceID() == instanceID) return o;
-            return null;
-        }
     }
 
     public static class ColorUtility
@@ -348,11 +309,6 @@ namespace UnityEngine
             ulong.TryParse(s.Substring(16, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong b);
             return new Hash128(a, b);
         }
-        public static Hash128 Compute(string data)
-        {
-            byte[] hash = System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(data ?? string.Empty));
-            return new Hash128(BitConverter.ToUInt64(hash, 0), BitConverter.ToUInt64(hash, 8));
-        }
         public override string ToString() => u64_0.ToString("x16") + u64_1.ToString("x16");
         public int CompareTo(Hash128 other) { int c = u64_0.CompareTo(other.u64_0); return c != 0 ? c : u64_1.CompareTo(other.u64_1); }
         public bool Equals(Hash128 other) => u64_0 == other.u64_0 && u64_1 == other.u64_1;
@@ -362,23 +318,12 @@ namespace UnityEngine
         public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
     }
 
-    // ---- audio ----
-
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-
     public sealed class AudioClip : Object
     {
         public float length { get; set; }
         public int samples { get; set; }
         public int channels { get; set; } = 1;
         public int frequency { get; set; } = 44100;
-        public bool loadInBackground { get; set; }
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
-        public bool GetData(float[] data, int offsetSamples) => false;
-        public bool SetData(float[] data, int offsetSamples) => true;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
@@ -389,41 +334,20 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public float time { get; set; }
-        public int timeSamples { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
         public int priority { get; set; } = 128;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public bool bypassEffects { get; set; }
         public bool isPlaying => m_Playing;
         public void Play() => m_Playing = true;
         public void Play(ulong delay) => m_Playing = true;
         public void PlayDelayed(float delay) => m_Playing = true;
-        public void PlayScheduled(double time) => m_Playing = true;
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() => m_Playing = false;
         public void Pause() => m_Playing = false;
-        public void UnPause() => m_Playing = true;
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     // ---- terrain ----
@@ -431,19 +355,12 @@ namespace UnityEngine
     public sealed class TerrainData : Object
     {
         public Vector3 size { get; set; }
-        public int heightmapResolution { get; set; } = 33;
         public Bounds bounds => new Bounds(size * 0.5f, size);
         public float GetHeight(int x, int y) => 0f;
-        public float[,] GetHeights(int xBase, int yBase, int width, int height) => new float[height, width];
-        public void SetHeights(int xBase, int yBase, float[,] heights) { }
     }
 
     public sealed class Terrain : Behaviour
     {
-        public static Terrain activeTerrain => null;
-        public static Terrain[] activeTerrains => new Terrain[0];
-        public TerrainData terrainData { get; set; }
-        public float SampleHeight(Vector3 worldPosition) => 0f;
         public Vector3 GetPosition() => transform.position;
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
         internal static Transform CreateFor(GameObject go) => new Transform { m_GameObject = go };
 
         public bool hasChanged { get; set; }
-        public int hierarchyCapacity { get; set; }
-        public int hierarchyCount => 1 + CountDescendants();
 
         private int CountDescendants()
         {
@@ -95,18 +93,6 @@ namespace UnityEngine
             this.localRotation = localRotation;
         }
 
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-        {
-            position = this.position;
-            rotation = this.rotation;
-        }
-
-        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation)
-        {
-            localPosition = m_LocalPosition;
-            localRotation = m_LocalRotation;
-        }
-
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
@@ -163,12 +149,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
@@ -259,9 +239,6 @@ namespace UnityEngine
             return m_Children[index];
         }
 
-        [Obsolete("use Transform.childCount instead.")]
-        public int GetChildCount() => m_Children.Count;
-
         public Transform Find(string n)
         {
             if (n == null) throw new ArgumentNullException("Name cannot be null");
@@ -284,23 +261,11 @@ namespace UnityEngine
             return current;
         }
 
-        [Obsolete("FindChild has been deprecated. Use Find instead")]
-        public Transform FindChild(string n) => Find(n);
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-                if (ReferenceEquals(t, parent)) return true;
-            return false;
-        }
-
         public void DetachChildren()
         {
             foreach (Transform child in m_Children.ToArray())
                 child.SetParent(null, true);
         }
-
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : SceneManagement.SceneManager.RootSiblingIndex(this);
 
         public void SetSiblingIndex(int index)
         {
@@ -311,8 +276,6 @@ namespace UnityEngine
             siblings.Insert(index, this);
             MessageCache.SendToBehaviours(m_Parent.gameObject, "OnTransformChildrenChanged");
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling()
         {
@@ -325,22 +288,11 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
         public enum Axis
         {
             Horizontal = 0,
             Vertical = 1
         }
-
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -382,9 +334,6 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
         }
-
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; Changed(); } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; Changed(); } }
         public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; Changed(); } }
 
         public Vector2 pivot
@@ -411,12 +360,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); Vector3 lp = localPosition; lp.z = value.z; localPosition = lp; }
-        }
-
         public Vector2 offsetMin
         {
             get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
@@ -427,70 +370,5 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
             }
         }
-
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set
-            {
-                Vector2 offset = value - (anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot));
-                sizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, pivot);
-            }
-        }
-
-        public Object drivenByObject { get; set; }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
-            fourCornersArray[1] = new Vector3(r.x, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.y, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            GetLocalCorners(fourCornersArray);
-            Matrix4x4 m = localToWorldMatrix;
-            for (int i = 0; i < 4; i++)
-                fourCornersArray[i] = m.MultiplyPoint(fourCornersArray[i]);
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchorValue = end ? 1 : 0;
-            Vector2 min = anchorMin; min[axis] = anchorValue; anchorMin = min;
-            Vector2 max = anchorMax; max[axis] = anchorValue; anchorMax = max;
-            Vector2 sd = sizeDelta; sd[axis] = size; sizeDelta = sd;
-            Vector2 pos = anchoredPosition;
-            pos[axis] = end ? -inset - size * (1 - pivot[axis]) : inset + size * pivot[axis];
-            anchoredPosition = pos;
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 sd = sizeDelta;
-            Rect pr = ParentRect;
-            float parentSize = i == 0 ? pr.width : pr.height;
-            sd[i] = size - parentSize * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = sd;
-        }
-
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -49,12 +49,6 @@ namespace UnityEngine
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
-        }
-        public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
         public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public float sqrMagnitude => x * x + y * y;
@@ -82,8 +76,6 @@ namespace UnityEngine
             }
             return vector;
         }
-        public static float SqrMagnitude(Vector2 a) => a.x * a.x + a.y * a.y;
-        public float SqrMagnitude() => x * x + y * y;
         public static Vector2 Min(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y));
         public static Vector2 Max(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y));
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
@@ -118,8 +110,6 @@ namespace UnityEngine
         public static Vector2 down => new Vector2(0F, -1F);
         public static Vector2 left => new Vector2(-1F, 0F);
         public static Vector2 right => new Vector2(1F, 0F);
-        public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
     }
 
     [Serializable]
@@ -192,11 +182,6 @@ namespace UnityEngine
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2F * Dot(inNormal, inDirection);
-            return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
-        }
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = Magnitude(value);
@@ -210,20 +195,6 @@ namespace UnityEngine
         }
         public Vector3 normalized => Normalize(this);
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            if (sqrMag < Mathf.Epsilon) return zero;
-            float dot = Dot(vector, onNormal);
-            return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
-        }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon) return vector;
-            float dot = Dot(vector, planeNormal);
-            return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
-        }
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -257,27 +228,17 @@ namespace UnityEngine
         }
         public static float Magnitude(Vector3 vector) => (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public static float SqrMagnitude(Vector3 vector) => vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
         public float sqrMagnitude => x * x + y * y + z * z;
         public static Vector3 Min(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
         public static Vector3 Max(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-        {
-            normal.Normalize();
-            tangent = ProjectOnPlane(tangent, normal);
-            tangent.Normalize();
-        }
 
         public static Vector3 zero => new Vector3(0F, 0F, 0F);
         public static Vector3 one => new Vector3(1F, 1F, 1F);
         public static Vector3 forward => new Vector3(0F, 0F, 1F);
-        public static Vector3 back => new Vector3(0F, 0F, -1F);
         public static Vector3 up => new Vector3(0F, 1F, 0F);
         public static Vector3 down => new Vector3(0F, -1F, 0F);
         public static Vector3 left => new Vector3(-1F, 0F, 0F);
         public static Vector3 right => new Vector3(1F, 0F, 0F);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -340,8 +301,6 @@ namespace UnityEngine
 
         public static Vector4 zero => new Vector4(0F, 0F, 0F, 0F);
         public static Vector4 one => new Vector4(1F, 1F, 1F, 1F);
-        public static Vector4 positiveInfinity => new Vector4(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector4 negativeInfinity => new Vector4(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
@@ -479,6 +438,5 @@ namespace UnityEngine
         public static Vector3Int left => new Vector3Int(-1, 0, 0);
         public static Vector3Int right => new Vector3Int(1, 0, 0);
         public static Vector3Int forward => new Vector3Int(0, 0, 1);
-        public static Vector3Int back => new Vector3Int(0, 0, -1);
     }
 }
