@@ -1610,10 +1610,10 @@ namespace LansaLix.Ares {
                     
                     QuestState questState = questDBRO.FindQuestState( clientEntHandle, questDataGuid );
                     if( questState != null ) {
-                        List<QuestSubObjectiveProgress> subObjectiveProgresses = new List<QuestSubObjectiveProgress>();
+                        List<Networking.QuestSubObjectiveProgress> subObjectiveProgresses = new List<Networking.QuestSubObjectiveProgress>();
 
                         foreach( var subObjectiveRo in questState.GetAllSubObjectiveProgress() ) {
-                            var qsp = new QuestSubObjectiveProgress( subObjectiveRo.GetId(), subObjectiveRo.GetAbsoluteProgress() );
+                            var qsp = new Networking.QuestSubObjectiveProgress( subObjectiveRo.GetId(), subObjectiveRo.GetAbsoluteProgress() );
                             subObjectiveProgresses.Add( qsp );
                         }
 
@@ -1806,10 +1806,10 @@ namespace LansaLix.Ares {
                 playerSeason.seasonItemUnlockProgress = seasonDBRO.GetSeasonItemUnlockProgressLevel(clientEntHandle);
                 playerSeason.completedAuthoredChallengeGuids = seasonDBRO.GetCompletedAuthoredChallengeGuids(clientEntHandle).ToArray();
                 
-                List<SeasonLevelHistoryEntry> historyEntries = new List<SeasonLevelHistoryEntry>();
+                List<Networking.SeasonLevelHistoryEntry> historyEntries = new List<Networking.SeasonLevelHistoryEntry>();
                 foreach (var historyEntry in seasonDBRO.GetSeasonLevelHistory(clientEntHandle))
                 {
-                    SeasonLevelHistoryEntry entry = new SeasonLevelHistoryEntry(historyEntry.GetSeasonDataGuid(), historyEntry.GetSeasonLevel());
+                    Networking.SeasonLevelHistoryEntry entry = new Networking.SeasonLevelHistoryEntry(historyEntry.GetSeasonDataGuid(), historyEntry.GetSeasonLevel());
                     historyEntries.Add(entry);
                 }
                 playerSeason.seasonLevelHistory = historyEntries.ToArray();
