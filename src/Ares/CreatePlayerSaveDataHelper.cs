@@ -1782,10 +1782,10 @@ namespace LansaLix.Ares {
                 pendingSeasonRewards.Add(seasonReward);
             }
             
-            List<SeasonProgress> seasonsProgress = new List<SeasonProgress>();
+            List<Networking.SeasonProgress> seasonsProgress = new List<Networking.SeasonProgress>();
             foreach (var seasonProgress in seasonDBRO.GetAllRewardSeasonsProgress(clientEntHandle))
             {
-                SeasonProgress progress = new SeasonProgress();
+                Networking.SeasonProgress progress = new Networking.SeasonProgress();
                 progress.progressForSeasonDataGuid = seasonProgress.GetSeasonDataGuid();
                 progress.progressLevelForSeason = seasonProgress.GetSeasonProgressLevel();
                 seasonsProgress.Add(progress);

@@ -285,11 +285,11 @@ namespace LansaLix.Ares
             retval.cosmeticItemIds = defaultCosmetics.ToArray();
 
             // Pooled list. Only its ToArray copy is kept once the method returns.
-            using var seasonProgressPoolObject = GenericPools.GetList(out List<SeasonProgress> seasonProgress);
+            using var seasonProgressPoolObject = GenericPools.GetList(out List<Networking.SeasonProgress> seasonProgress);
             IReadOnlyList<Ares.SharedSOs.SeasonData> seasonDatas = SeasonHelper.GetAllSeasonDatas(assetLibrary);
             foreach (Ares.SharedSOs.SeasonData seasonData in seasonDatas)
             {
-                seasonProgress.Add(new SeasonProgress(seasonData.Guid));
+                seasonProgress.Add(new Networking.SeasonProgress(seasonData.Guid));
             }
 
             retval.Seasons.season.selectedRewardSeasonGuid = globalGameData.GetCurrentSeasonData().Guid;
