@@ -1,0 +1,83 @@
+// The start. Unity is the host that would load this client; it can't be had here, so this program does the engine's
+// part and no more: it runs the [RuntimeInitializeOnLoadMethod] methods, builds the startup scene's objects (an
+// AppManager object held inactive and the GameStartup that wakes it), and runs the Unity stand-in's frame loop until
+// Application.Quit, or for the number of frames given with -frames N, after which it asks the client to quit. The
+// rest of the command line reaches the client as Environment.GetCommandLineArgs, as Unity passes it on.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace LansaLix.Host
+{
+    public static class Program
+    {
+        // Frames to let the client run through its shutdown once it was asked to quit.
+        private const int MaxShutdownFrames = 600;
+
+        public static int Main(string[] args)
+        {
+            int frames = -1;
+            int framesArg = Array.IndexOf(args, "-frames");
+            if (framesArg >= 0 && framesArg + 1 < args.Length)
+            {
+                frames = int.Parse(args[framesArg + 1]);
+            }
+
+            Assembly product = Assembly.Load("Assembly-CSharp");
+            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.BeforeSceneLoad);
+            BuildStartupScene(product);
+            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.AfterSceneLoad);
+
+            while (!EngineLoop.QuitRequested && (frames < 0 || Time.frameCount < frames))
+            {
+                EngineLoop.RunFrame();
+            }
+
+            if (!EngineLoop.QuitRequested)
+            {
+                Application.Quit();
+                for (int i = 0; i < MaxShutdownFrames && !EngineLoop.QuitRequested; i++)
+                {
+                    EngineLoop.RunFrame();
+                }
+            }
+            return EngineLoop.QuitRequested ? Application.ExitCode : 1;
+        }
+
+        private static void RunInitializeOnLoadMethods(Assembly product, RuntimeInitializeLoadType loadType)
+        {
+            foreach (MethodInfo method in product.GetTypes()
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == loadType))
+            {
+                method.Invoke(null, null);
+            }
+        }
+
+        /// <summary>
+        /// The startup scene: its art (the loading image, the cross-scene prefabs) is missing here, so those stay
+        /// blank placeholders.
+        /// </summary>
+        private static void BuildStartupScene(Assembly product)
+        {
+            GameObject appManagerObject = new GameObject("AppManager");
+            appManagerObject.SetActive(false);
+            Component appManager = appManagerObject.AddComponent(product.GetType("LansaLix.AppManager", true));
+
+            GameObject loadingScreenImage = new GameObject("LoadingScreenImage");
+            loadingScreenImage.SetActive(false);
+
+            GameObject startupObject = new GameObject("GameStartup");
+            Type gameStartupType = product.GetType("LansaLix.GameStartup", true);
+            Component gameStartup = startupObject.AddComponent(gameStartupType);
+            SetField(gameStartup, "appManager", appManager);
+            SetField(gameStartup, "loadingScreenImage", loadingScreenImage.transform);
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+    }
+}
