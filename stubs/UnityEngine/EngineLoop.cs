@@ -2,6 +2,8 @@
 // the tests call EngineLoop.RunFrame() once per frame. It walks the player loop (PlayerLoop.GetCurrentPlayerLoop,
 // with the systems that CustomUnityLoop inserts), and at Unity's built-in steps calls the MonoBehaviour messages
 // (Start, FixedUpdate, Update, LateUpdate), resumes coroutines and Invokes, and ends the objects that Destroy queued.
+// As Unity does, it puts a synchronization context on the thread that runs the frames, so that an await on that
+// thread continues there, in a later frame's Update.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +53,8 @@ namespace UnityEngine
             if (s_InFrame) throw new InvalidOperationException("EngineLoop.RunFrame is already running.");
             s_InFrame = true;
             s_MainThreadId = Environment.CurrentManagedThreadId;
+            if (System.Threading.SynchronizationContext.Current == null)
+                System.Threading.SynchronizationContext.SetSynchronizationContext(s_SyncContext);
             try
             {
                 Time.BeginFrame(deltaTime);
@@ -124,8 +128,47 @@ namespace UnityEngine
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunDelayedFixedFrameRate)) Coroutines.Resume(CoroutineRunner.Phase.FixedUpdate);
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunBehaviourUpdate)) { RunStarts(); CallOnBehaviours(MessageCache.Update, false); }
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate)) { Invokes.Run(); Coroutines.Resume(CoroutineRunner.Phase.Update); }
+            else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedTasks)) s_SyncContext.Execute();
             else if (type == typeof(UnityEngine.PlayerLoop.PreLateUpdate.ScriptRunBehaviourLateUpdate)) CallOnBehaviours(MessageCache.LateUpdate, false);
             else if (type == typeof(UnityEngine.PlayerLoop.PostLateUpdate.PlayerSendFrameComplete)) Coroutines.Resume(CoroutineRunner.Phase.EndOfFrame);
+        }
+
+        private static readonly MainThreadSynchronizationContext s_SyncContext = new MainThreadSynchronizationContext();
+
+        /// <summary>Unity's synchronization context of the main thread: what is posted runs in Update.</summary>
+        private sealed class MainThreadSynchronizationContext : System.Threading.SynchronizationContext
+        {
+            private readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback callback, object state, System.Threading.ManualResetEventSlim done)> m_Queue =
+                new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object, System.Threading.ManualResetEventSlim)>();
+
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => m_Queue.Enqueue((d, state, null));
+
+            public override void Send(System.Threading.SendOrPostCallback d, object state)
+            {
+                if (IsMainThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim(false))
+                {
+                    m_Queue.Enqueue((d, state, done));
+                    done.Wait();
+                }
+            }
+
+            internal void Execute()
+            {
+                int count = m_Queue.Count;
+                for (int i = 0; i < count && m_Queue.TryDequeue(out var item); i++)
+                {
+                    try { item.callback(item.state); }
+                    catch (Exception e) { Debug.LogException(e); }
+                    finally { item.done?.Set(); }
+                }
+            }
         }
 
         private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThreadJobs = new System.Collections.Concurrent.ConcurrentQueue<Action>();
