@@ -124,7 +124,7 @@ namespace UnityEngine
             if (type == null) return;
             if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.UpdatePreloading)) SceneManager.UpdatePendingOperations();
             else if (type == typeof(UnityEngine.PlayerLoop.EarlyUpdate.ExecuteMainThreadJobs)) RunMainThreadJobs();
-            else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunBehaviourFixedUpdate)) CallOnBehaviours(MessageCache.FixedUpdate, false);
+            else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunBehaviourFixedUpdate)) { RunStarts(); CallOnBehaviours(MessageCache.FixedUpdate, false); }
             else if (type == typeof(UnityEngine.PlayerLoop.FixedUpdate.ScriptRunDelayedFixedFrameRate)) Coroutines.Resume(CoroutineRunner.Phase.FixedUpdate);
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunBehaviourUpdate)) { RunStarts(); CallOnBehaviours(MessageCache.Update, false); }
             else if (type == typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate)) { Invokes.Run(); Coroutines.Resume(CoroutineRunner.Phase.Update); }
