@@ -8,7 +8,6 @@ using FMOD.Studio;
 using FMODUnity;
 using FixedPointy;
 using Newtonsoft.Json.Linq;
-using LansaLix.AddressableAssets;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs.WorldGen;

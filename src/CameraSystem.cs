@@ -1,12 +1,12 @@
 using UnityEngine;
 using Cinemachine;
-using FixedPoint;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using System.Collections.Generic;
 using Event = LansaLix.EcsEventSystem.Event;
+using CoreInterp = LansaLix.Ares.CoreUtils.CoreInterpolator;
 namespace LansaLix
 {
 	public sealed class CameraSystem : EcsSystem<CameraSystem.Components>

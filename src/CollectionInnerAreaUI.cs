@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ability;
-using Ability.EventsV2;
-using Ability.State.Base;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Common.Cooldown;
 using LansaLix.EcsEventSystem;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -515,7 +511,7 @@ namespace LansaLix
             {
                 if (abilityUpgradeData != null)
                 {
-                    cardUI.Set(abilityUpgradeData, AbilityInUseHandle.Invalid, abilityData, playerEntHandle, false, localizationContext);
+                    cardUI.Set(abilityUpgradeData, LansaLix.Ares.WorldHandle.Handle<LansaLix.Ares.WorldHandle.AbilityInUse>.Invalid, abilityData, playerEntHandle, false, localizationContext);
                 }
                 else
                 {
@@ -524,7 +520,7 @@ namespace LansaLix
             }
             else
             {
-                cardUI.SetForAscension(abilityData, null, AbilityInUseHandle.Invalid, playerEntHandle, false, localizationContext);
+                cardUI.SetForAscension(abilityData, null, LansaLix.Ares.WorldHandle.Handle<LansaLix.Ares.WorldHandle.AbilityInUse>.Invalid, playerEntHandle, false, localizationContext);
             }
             
             cardUI.SetGamepadHints(CardUI.GamepadHintFlags.ShowBHints | CardUI.GamepadHintFlags.ShowXHints | CardUI.GamepadHintFlags.NoInspectHintIfAnyElementSelected);

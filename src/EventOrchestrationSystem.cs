@@ -4,7 +4,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.FixedPointy;
+using Event = LansaLix.EcsEventSystem.Event;
 using LansaLix.ReplaySystem;
 using TMPro;
 using UnityEngine;

@@ -1,11 +1,9 @@
 using QFSW.QC;
 using LansaLix.EcsEventSystem;
-using Shiny.ToMBEditor;
 
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LansaLix.Loading;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;

@@ -10,9 +10,9 @@ using SwitchProController = UnityEngine.InputSystem.Switch.SwitchProControllerHI
 using UnityEngine.InputSystem.DualShock;
 using UnityEngine.InputSystem.XInput;
 using UnityEngine.InputSystem.LowLevel;
-using LansaLix.Loc;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
+using Event = LansaLix.EcsEventSystem.Event;
 using VisualEffectsSystem = LansaLix.Ares.VisualEffectsSystem;
 
 namespace LansaLix

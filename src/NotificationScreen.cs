@@ -2,8 +2,6 @@ using FMODUnity;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
-using LansaLix.Localization;
-using LansaLix.Loading;
 using LansaLix.Logging;
 
 namespace LansaLix
@@ -138,7 +136,7 @@ namespace LansaLix
                 return;
             }
 
-            WorldStateChangeLeveledUp worldStateChange = ev.WorldStateChange;
+            WorldStateChangeLevelUp worldStateChange = ev.WorldStateChange;
             // Level-ups from other players in the world are ignored, and the level-up sound is
             // played only when the banner is queued.
             if (worldStateChange.SourceEntityHandle != comps.networkRo.LocalEntityHandleInWorld)

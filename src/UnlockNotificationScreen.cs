@@ -1,9 +1,7 @@
 using System;
-using DataBankDefinitions;
 using LansaLix;
 using FMODUnity;
 using QFSW.QC;
-using QFSW.QC.Actions;
 
 namespace LansaLix
 {

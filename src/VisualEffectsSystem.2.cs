@@ -3,11 +3,7 @@ using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using UnityEngine;
-using LansaLix.Ares.Highlight;
-using static LansaLix.LansaLixCommonAbstractionsDefinitions;
-using static LansaLix.ReplaySystem.UnityTime;
 using static UnityEngine.Object;
-using static LansaLix.LansaLixCommonAbstractionsFunctions;
 using SDataSceneMetadata = LansaLix.Ares.SharedSOs.SceneMetadata;
 #if LANSALIX_DEBUG
 using static LansaLix.UnityUtil;
@@ -606,7 +602,7 @@ namespace LansaLix
         private static void AddTargetUnitsForWorldStateChange(
             Components comps,
             EntityHandle sourceEntityHandle, EntityHandle targetEntityHandle,
-            SharedSOs.StatusEffectData statusEffectData, string wscPlayedAbilityGuid,
+            Ares.SharedSOs.StatusEffectData statusEffectData, string wscPlayedAbilityGuid,
             int amount = 0,
             AbilityPlayedInfo.TargetedUnitContext context = AbilityPlayedInfo.TargetedUnitContext.FromWSC
         )

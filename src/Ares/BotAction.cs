@@ -1,6 +1,8 @@
 using System;
 using UnityEngine;
 using JetBrains.Annotations;
+using CoreInterp = LansaLix.Ares.CoreUtils.CoreInterpolator;
+using LansaLix.Ares.SharedSOs;
 
 
 namespace LansaLix.Ares

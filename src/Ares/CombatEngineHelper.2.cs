@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.WorldEngine.Core;
-using Charm.Pools;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
@@ -443,7 +441,7 @@ namespace LansaLix.Ares
             }
 
             WorldBoardDB worldBoardDB = worldState.GetWorldBoardDB();
-            NavigationDB.IReadonly navigationDbRo = worldEngine.GetNavigationRo();
+            Navigation.WorldStateNavigation.IReadonly navigationDbRo = worldEngine.GetNavigationRo();
 
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             FixVec2 pickupSpawnRange = globalGameData.PickupSpawnRange;

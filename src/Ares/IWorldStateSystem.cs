@@ -1,5 +1,3 @@
-using LansaLix.Ares.Context;
-using LansaLix.Simulation.Contexts;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares
@@ -22,6 +20,14 @@ namespace LansaLix.Ares
             /// </summary>
             string GetItemDataId(EntityHandle entHandle, bool expectToFind = true);
             System.Type GetItemDataType();
+        }
+
+        /// <summary>
+        /// Marks the system that holds an entity type's item data, the one EntityTypeExtensions
+        /// looks up for each entity type.
+        /// </summary>
+        public interface IHasItemData : IHasItemDataReadonly
+        {
         }
         
         //Actions

@@ -5,8 +5,6 @@ using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.CachedPooling;
-using LansaLix.DataLoading;
 using LansaLix.SharedDataLoader;
 using Vec2 = FixedPointy.FixVec2;
 
@@ -2393,7 +2391,7 @@ namespace LansaLix.Ares
         {
             EntityType entityType = worldStateRo.GetEntityDBRo().GetEntityType(itemEntHandle);
 
-            ComponentType componentType = entityType.GetItemDataComponentType();
+            Type componentType = entityType.GetItemDataComponentType();
 
             var itemDataHolder = worldStateRo.GetSystemRo(componentType) as IWorldStateSystem.IHasItemDataReadonly;
             string itemDataId = itemDataHolder?.GetItemDataId(itemEntHandle, expectToFind) ?? string.Empty;
@@ -2409,7 +2407,7 @@ namespace LansaLix.Ares
         {
             EntityType entityType = worldStateRo.GetEntityDBRo().GetEntityType(itemEntHandle, expectToFind);
 
-            ComponentType componentType = entityType.GetItemDataComponentType();
+            Type componentType = entityType.GetItemDataComponentType();
 
             var itemDataHolder = worldStateRo.GetSystemRo(componentType) as IWorldStateSystem.IHasItemDataReadonly;
             string itemDataId = itemDataHolder?.GetItemDataId(itemEntHandle, expectToFind) ?? string.Empty;

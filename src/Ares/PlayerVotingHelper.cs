@@ -5,7 +5,6 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 
-using LansaLix.Ares.WorldGen;
 namespace LansaLix.Ares
 {
     public static class PlayerVotingHelper
@@ -310,7 +309,7 @@ namespace LansaLix.Ares
                 // resolves, so the newly unlocked chunk does not inherit them.
                 WorldEngineHelper.RemoveChunkCombatZoneAndEntities( worldEngine, worldState, assetLibrary, worldStateChanges );
 
-                BTag btag = null;
+                string btag = null;
                 if (AnalyticsTracking.Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.StageChoice, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
                 {
                     // Analytics are only resolved when both a pending StageChoice event and a

@@ -8,11 +8,9 @@ using LansaLix.Ares.Navigation;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.SetupNodes;
-using LansaLix.Ares.UnitComponents;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.AresEvents;
-using LansaLix.Loading;
 using LansaLix.Logging;
+using LogType = LansaLix.Logging.LogType;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 

@@ -12,7 +12,6 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldGenRuntime;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.Logging;
-using LansaLix.LootFilter;
 using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares
@@ -108,7 +107,7 @@ namespace LansaLix.Ares
         public static int CalculateStageDifficulty(StageProgressionDefinition stageProgressionDefinition, GlobalGameData globalGameData, WorldGenerationDB.IReadonly worldGenerationDbRo)
         {
             int challengeRating = worldGenerationDbRo.GetStageChallengeRating();
-            ChallengeRatingToStageDifficultyMap challengeRatingMap = globalGameData.GetChallengeRatingStageDifficultyMap();
+            ChallengeRatingStageDifficultyMap challengeRatingMap = globalGameData.GetChallengeRatingStageDifficultyMap();
             return challengeRatingMap.StageDifficultyForChallengeRating(challengeRating) + 
                    GetStageTargetDifficultyMultiplier(stageProgressionDefinition);
         }

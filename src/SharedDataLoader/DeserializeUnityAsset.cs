@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using LansaLix;
 using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 using LansaLix.SharedDataLoader.YamlDotNet.Core;
 using LansaLix.SharedDataLoader.YamlDotNet.Core.Events;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization.NodeDeserializers;
 using LansaLix.SharedDataLoader.YamlDotNet.Serialization.ObjectFactories;
-using Log = LansaLix.Logging.Log;
+using Log = LansaLix.Log;
 
 namespace LansaLix.SharedDataLoader
 {

@@ -1,9 +1,5 @@
-using Assets.Scripts.Networking;
-using Assets.Scripts.Networking.Shared.Requests;
 using System;
 using System.Collections.Generic;
-using LansaLix.Ares.Backend;
-using LansaLix.Ares.PlayerSession;
 
 namespace LansaLix.Ares.Networking
 {
@@ -49,7 +45,7 @@ namespace LansaLix.Ares.Networking
         /// <summary>
         /// The collected feedback record from SendFeedback flags its replay as uploaded.
         /// </summary>
-        public void SetReplayUploaded(Backend.FeedbackCollected feedbackCollected, OnCompleteDelegate onComplete = null)
+        public void SetReplayUploaded(FeedbackCollected feedbackCollected, OnCompleteDelegate onComplete = null)
         {
             string route = BaseResource + "/replay";
             RequestParams requestParams = new RequestParams

@@ -1,5 +1,6 @@
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.Loot.SharedSOs;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Serialization;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 

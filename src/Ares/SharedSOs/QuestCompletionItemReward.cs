@@ -1,7 +1,5 @@
 using System;
-using LansaLix.QuestData;
-using LansaLix.Ares.QuestData;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs {
 	// These need to exist because C# does not support tuples with LansaLixDataLoader

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using DataValidation;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,8 +1,7 @@
 using FixedPointy;
 using LansaLix.SharedDataLoader;
 using System;
-using DataValidation;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

@@ -1,7 +1,6 @@
 using LansaLix.SharedDataLoader;
 using System;
-using DataValidation;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs
 {

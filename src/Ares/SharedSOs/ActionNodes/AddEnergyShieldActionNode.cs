@@ -3,8 +3,8 @@ using FixedPointy;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using UnityEngine;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode.Node;
+using UnityEngine;
+using static XNode.Node;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

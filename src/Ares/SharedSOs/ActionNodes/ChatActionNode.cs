@@ -1,5 +1,5 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

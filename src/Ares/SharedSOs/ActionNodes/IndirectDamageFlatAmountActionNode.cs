@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.SharedSOs;
-using LansaLix.Ares.SharedSOs.ActionGraph;
-using LansaLix.SharedData.Common.ServerSim.Actions;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using static LansaLix.SharedDataLoader.XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using static XNode.Node;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using UnityEngine;
+using XNode;
 using UnityEngine.Assertions;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

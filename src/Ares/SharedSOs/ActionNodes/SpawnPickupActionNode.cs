@@ -1,8 +1,7 @@
-using LansaLix.Ares.Navigation.WorldStateNavigation;
+using FixedPointy;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Utilities;
+using FixedPointy;
+using XNode;
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -3,9 +3,9 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.Navigation;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using static XNode.Node;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -1,9 +1,8 @@
-using LansaLix.Ares.Navigation.WorldStateNavigation;
+using FixedPointy;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.Utilities;
+using FixedPointy;
+using XNode;
 using System;
 using System.Linq;
 using UnityEngine;

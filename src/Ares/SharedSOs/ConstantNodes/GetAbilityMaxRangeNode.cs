@@ -1,9 +1,9 @@
 using FixedPointy;
 using LansaLix;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using static XNode.Node;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ConstantNodes
 {
