@@ -325,7 +325,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public float scaleFactor { get; set; } = 1f;
         public int sortingOrder { get; set; }
         public Camera worldCamera { get; set; }
     }

@@ -180,7 +180,6 @@ namespace UnityEngine
         public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
         public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
         public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
-        public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
         public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
         public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle();
         public GUIStyle verticalScrollbar { get; set; } = new GUIStyle();
@@ -192,8 +191,6 @@ namespace UnityEngine
         internal readonly object m_Value;
         internal GUILayoutOption(string kind, object value) { m_Kind = kind; m_Value = value; }
     }
-
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public class GUI
     {
