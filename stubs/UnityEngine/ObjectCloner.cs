@@ -143,6 +143,8 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(FieldFlags))
                 {
                     if (f.IsStatic || f.IsLiteral) continue;
+                    // Never copied, as in Unity: what is marked [NonSerialized] (a UnityEvent's runtime listeners).
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!all && !IsSerialized(f)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
                 }
