@@ -208,6 +208,7 @@ namespace UnityEngine
             m_Playing = this[clip.name] ?? new AnimationState { clip = clip, name = clip.name };
             return true;
         }
+
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
         public bool Play(string animation, PlayMode mode)
         {
@@ -216,6 +217,7 @@ namespace UnityEngine
             m_Playing = state;
             return true;
         }
+
         public void CrossFade(string animation) => Play(animation);
         public void CrossFade(string animation, float fadeLength) => Play(animation);
         public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);

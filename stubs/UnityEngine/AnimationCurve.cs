@@ -30,6 +30,7 @@ namespace UnityEngine
             m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
             m_WeightedMode = 0; m_InWeight = 1f / 3f; m_OutWeight = 1f / 3f;
         }
+
         public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
             : this(time, value, inTangent, outTangent)
         {

@@ -13,6 +13,7 @@ namespace UnityEngine
         YUY2 = 21, RGB9e5Float = 22, BC4 = 26, BC5 = 27, BC6H = 24, BC7 = 25, DXT1Crunched = 28, DXT5Crunched = 29,
         ETC_RGB4 = 34, EAC_R = 41, ETC2_RGB = 45, ETC2_RGBA8 = 47, ASTC_4x4 = 48, RG16 = 62, R8 = 63, RG32 = 72, RGB48 = 73, RGBA64 = 74
     }
+
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24, RG16 = 25, BGRA10101010_XR = 26, BGR101010_XR = 27, R16 = 28 }
@@ -39,6 +40,7 @@ namespace UnityEngine
             format = textureFormat;
             m_Pixels = new Color32[Math.Max(0, width * height)];
         }
+
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount > 1, linear) { }
 
         public TextureFormat format { get; private set; }
@@ -52,12 +54,14 @@ namespace UnityEngine
             m_Pixels = new Color32[Math.Max(0, width * height)];
             return true;
         }
+
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             m_Pixels[y * width + x] = color;
         }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -82,6 +86,7 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
         }
+
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits, desc.colorFormat) { }
         public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth, textureToCopy.format) { }
@@ -330,6 +335,7 @@ namespace UnityEngine
             get => m_Events.ToArray();
             set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); }
         }
+
         public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
     }
 
@@ -366,6 +372,7 @@ namespace UnityEngine
                     if (key.name == name) { m_Overrides[key] = value; return; }
             }
         }
+
         public AnimationClip this[AnimationClip clip]
         {
             get => clip != null && m_Overrides.TryGetValue(clip, out AnimationClip v) ? v : null;

@@ -22,6 +22,7 @@ namespace UnityEngine
             if (formatProvider == null) formatProvider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
             return string.Format("RGBA({0}, {1}, {2}, {3})", r.ToString(format, formatProvider), g.ToString(format, formatProvider), b.ToString(format, formatProvider), a.ToString(format, formatProvider));
         }
+
         public override int GetHashCode() => ((Vector4)this).GetHashCode();
         public override bool Equals(object other) => other is Color c && Equals(c);
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
@@ -58,6 +59,7 @@ namespace UnityEngine
             get { switch (index) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
             set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
         }
+
         public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
         public static Color HSVToRGB(float H, float S, float V, bool hdr)
         {

@@ -49,6 +49,7 @@ namespace UnityEngine
             get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
             set { rect = new Rect(value.x / Mathf.Max(1, Screen.width), value.y / Mathf.Max(1, Screen.height), value.width / Mathf.Max(1, Screen.width), value.height / Mathf.Max(1, Screen.height)); }
         }
+
         public UnityEngine.SceneManagement.Scene scene { get; set; }
         public Matrix4x4 worldToCameraMatrix
         {
@@ -59,6 +60,7 @@ namespace UnityEngine
             }
             set { }
         }
+
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
         public Matrix4x4 projectionMatrix
         {
@@ -67,6 +69,7 @@ namespace UnityEngine
                 : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
             set { }
         }
+
         public Vector3 velocity => Vector3.zero;
         public void Render() { }
         public void CopyFrom(Camera other)
@@ -88,6 +91,7 @@ namespace UnityEngine
             if (clip.w == 0f) return new Vector3(0.5f, 0.5f, -view.z);
             return ViewportFromClip(clip, -view.z);
         }
+
         public Vector3 WorldToViewportPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToViewportPoint(position);
 
         public Vector3 WorldToScreenPoint(Vector3 position)
@@ -96,6 +100,7 @@ namespace UnityEngine
             Rect pr = pixelRect;
             return new Vector3(pr.x + v.x * pr.width, pr.y + v.y * pr.height, v.z);
         }
+
         public Vector3 WorldToScreenPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToScreenPoint(position);
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
@@ -111,6 +116,7 @@ namespace UnityEngine
                 viewPoint = dir.z != 0f ? dir * (-position.z / dir.z) : dir;
             return cameraToWorldMatrix.MultiplyPoint3x4(viewPoint);
         }
+
         public Vector3 ViewportToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) => ViewportToWorldPoint(position);
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
@@ -128,6 +134,7 @@ namespace UnityEngine
             Vector3 far = ViewportToWorldPoint(new Vector3(pos.x, pos.y, farClipPlane));
             return new Ray(near, far - near);
         }
+
         public Ray ViewportPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ViewportPointToRay(pos);
         public Ray ScreenPointToRay(Vector3 pos) => ViewportPointToRay(ScreenToViewportPoint(pos));
         public Ray ScreenPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ScreenPointToRay(pos);
@@ -150,8 +157,10 @@ namespace UnityEngine
             get => m_SharedMaterials.Length > 0 ? m_SharedMaterials[0] : null;
             set
             {
-                if (m_SharedMaterials.Length == 0) m_SharedMaterials = new Material[1];
-                m_SharedMaterials[0] = value;
+                // A new array each time, so a copy made by Instantiate never shares it.
+                Material[] materials = m_SharedMaterials.Length == 0 ? new Material[1] : (Material[])m_SharedMaterials.Clone();
+                materials[0] = value;
+                m_SharedMaterials = materials;
             }
         }
 
@@ -194,6 +203,7 @@ namespace UnityEngine
         {
             if (m_MaterialsInstanced) return;
             m_MaterialsInstanced = true;
+            m_SharedMaterials = (Material[])m_SharedMaterials.Clone();
             for (int i = 0; i < m_SharedMaterials.Length; i++)
             {
                 Material shared = m_SharedMaterials[i];
@@ -204,6 +214,7 @@ namespace UnityEngine
 
         public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
     }
+
     public enum LineAlignment { View = 0, Local = 1, TransformZ = 1 }
 
     public sealed class MeshRenderer : Renderer
@@ -286,6 +297,7 @@ namespace UnityEngine
             colors = new Color[0];
             colors32 = new Color32[0];
         }
+
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { bounds = default; return; }
@@ -295,6 +307,7 @@ namespace UnityEngine
             b.SetMinMax(min, max);
             bounds = b;
         }
+
         public void RecalculateNormals() { }
     }
 
@@ -315,6 +328,7 @@ namespace UnityEngine
     {
         public Material material { get; set; }
     }
+
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -481,6 +495,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in WithChildren(withChildren)) { ps.m_Playing = true; ps.m_Paused = false; ps.m_Emitting = true; }
         }
+
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
@@ -493,22 +508,26 @@ namespace UnityEngine
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { ps.m_ParticleCount = 0; ps.time = 0f; }
             }
         }
+
         public void Pause() => Pause(true);
         public void Pause(bool withChildren)
         {
             foreach (ParticleSystem ps in WithChildren(withChildren)) if (ps.m_Playing) ps.m_Paused = true;
         }
+
         public void Clear() => Clear(true);
         public void Clear(bool withChildren)
         {
             foreach (ParticleSystem ps in WithChildren(withChildren)) ps.m_ParticleCount = 0;
         }
+
         public bool IsAlive() => IsAlive(true);
         public bool IsAlive(bool withChildren)
         {
             foreach (ParticleSystem ps in WithChildren(withChildren)) if (ps.m_Playing || ps.m_ParticleCount > 0) return true;
             return false;
         }
+
         public void Simulate(float t) => Simulate(t, true, true, true);
         public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true, true);
         public void Simulate(float t, bool withChildren, bool restart) => Simulate(t, withChildren, restart, true);
@@ -521,6 +540,7 @@ namespace UnityEngine
                 ps.m_Playing = true;
             }
         }
+
         public void Emit(int count) => m_ParticleCount = Math.Min(m_ParticleCount + Math.Max(0, count), m_Settings.maxParticles);
         public void Emit(EmitParams emitParams, int count) => Emit(count);
 

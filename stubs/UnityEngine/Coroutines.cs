@@ -57,6 +57,7 @@ namespace UnityEngine
                 return wait;
             }
         }
+
         public override void Reset() { m_WaitUntilTime = -1; }
     }
 

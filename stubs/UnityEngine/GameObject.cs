@@ -283,6 +283,7 @@ namespace UnityEngine
                     if (c is T found && !c.m_Destroyed) results.Add(found);
             }
         }
+
         public int GetComponentIndex(Component component) => m_Components.IndexOf(component);
 
         // ---- messages ----

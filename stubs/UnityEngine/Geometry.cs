@@ -81,6 +81,7 @@ namespace UnityEngine
             for (int i = 0; i < 16; i++) if (!this[i].Equals(other[i])) return false;
             return true;
         }
+
         public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
 
         public Vector3 MultiplyPoint(Vector3 point)
@@ -153,6 +154,7 @@ namespace UnityEngine
                 return Quaternion.FromMatrix(m00 / s.x, m01 / s.y, m02 / s.z, m10 / s.x, m11 / s.y, m12 / s.z, m20 / s.x, m21 / s.y, m22 / s.z);
             }
         }
+
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
         public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
@@ -338,6 +340,7 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
+
         public bool Contains(Vector3 point)
             => point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));

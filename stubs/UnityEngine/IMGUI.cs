@@ -170,6 +170,7 @@ namespace UnityEngine
             }
             return new Vector2(longest * charWidth + padding.horizontal, lines * lineHeight + padding.vertical);
         }
+
         public static implicit operator GUIStyle(string str) => new GUIStyle { name = str };
     }
 

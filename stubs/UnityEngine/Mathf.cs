@@ -30,6 +30,7 @@ namespace UnityEngine
             for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
             return m;
         }
+
         public static int Min(int a, int b) => a < b ? a : b;
         public static int Min(params int[] values)
         {
@@ -38,6 +39,7 @@ namespace UnityEngine
             for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
             return m;
         }
+
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Max(params float[] values)
         {
@@ -46,6 +48,7 @@ namespace UnityEngine
             for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
             return m;
         }
+
         public static int Max(int a, int b) => a > b ? a : b;
         public static int Max(params int[] values)
         {
@@ -54,6 +57,7 @@ namespace UnityEngine
             for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
             return m;
         }
+
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Exp(float power) => (float)Math.Exp(power);
         public static float Log(float f, float p) => (float)Math.Log(f, p);
@@ -72,18 +76,21 @@ namespace UnityEngine
             else if (value > max) value = max;
             return value;
         }
+
         public static int Clamp(int value, int min, int max)
         {
             if (value < min) value = min;
             else if (value > max) value = max;
             return value;
         }
+
         public static float Clamp01(float value)
         {
             if (value < 0f) return 0f;
             if (value > 1f) return 1f;
             return value;
         }
+
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float MoveTowards(float current, float target, float maxDelta)
@@ -91,6 +98,7 @@ namespace UnityEngine
             if (Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
         }
+
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001F, smoothTime);
@@ -112,6 +120,7 @@ namespace UnityEngine
             }
             return output;
         }
+
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
@@ -121,6 +130,7 @@ namespace UnityEngine
             target = current + DeltaAngle(current, target);
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
         }
+
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
             => SmoothDampAngle(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         public static bool Approximately(float a, float b)
@@ -131,17 +141,20 @@ namespace UnityEngine
             t = Repeat(t, length * 2F);
             return length - Abs(t - length);
         }
+
         public static float InverseLerp(float a, float b, float value)
         {
             if (a != b) return Clamp01((value - a) / (b - a));
             return 0.0f;
         }
+
         public static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360.0F);
             if (delta > 180.0F) delta -= 360.0F;
             return delta;
         }
+
         public static float GammaToLinearSpace(float value)
         {
             if (value <= 0.04045f) return value / 12.92f;

@@ -33,6 +33,7 @@ namespace UnityEngine.Assertions
             bool isNull = value is Object o ? o == null : value == null;
             if (!isNull) Fail("Value was not Null", message);
         }
+
         public static void IsNull(Object value, string message) { if (value != null) Fail("Value was not Null", message); }
         public static void IsNotNull<T>(T value) where T : class => IsNotNull(value, null);
         public static void IsNotNull<T>(T value, string message) where T : class
@@ -40,22 +41,26 @@ namespace UnityEngine.Assertions
             bool isNull = value is Object o ? o == null : value == null;
             if (isNull) Fail("Value was Null", message);
         }
+
         public static void IsNotNull(Object value, string message) { if (value == null) Fail("Value was Null", message); }
         public static void AreEqual<T>(T expected, T actual) => AreEqual(expected, actual, null);
         public static void AreEqual<T>(T expected, T actual, string message)
         {
             if (!EqualityComparer<T>.Default.Equals(actual, expected)) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message);
         }
+
         public static void AreEqual<T>(T expected, T actual, string message, IEqualityComparer<T> comparer)
         {
             if (!comparer.Equals(actual, expected)) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message);
         }
+
         public static void AreEqual(Object expected, Object actual, string message) { if (actual != expected) Fail(string.Format("Values are not equal.\nExpected: {0} == {1}", actual, expected), message); }
         public static void AreNotEqual<T>(T expected, T actual) => AreNotEqual(expected, actual, null);
         public static void AreNotEqual<T>(T expected, T actual, string message)
         {
             if (EqualityComparer<T>.Default.Equals(actual, expected)) Fail(string.Format("Values are equal.\nExpected: {0} != {1}", actual, expected), message);
         }
+
         public static void AreNotEqual(Object expected, Object actual, string message) { if (actual == expected) Fail(string.Format("Values are equal.\nExpected: {0} != {1}", actual, expected), message); }
         public static void AreApproximatelyEqual(float expected, float actual) => AreApproximatelyEqual(expected, actual, null, 0.00001f);
         public static void AreApproximatelyEqual(float expected, float actual, string message) => AreApproximatelyEqual(expected, actual, message, 0.00001f);
@@ -64,6 +69,7 @@ namespace UnityEngine.Assertions
         {
             if (Math.Abs(actual - expected) > tolerance) Fail(string.Format("Values are not close enough.\nExpected: {0} == {1}", actual, expected), message);
         }
+
         public static void AreNotApproximatelyEqual(float expected, float actual) => AreNotApproximatelyEqual(expected, actual, null, 0.00001f);
         public static void AreNotApproximatelyEqual(float expected, float actual, string message, float tolerance)
         {

@@ -42,6 +42,7 @@ namespace UnityEngine.Networking
             this.fileName = fileName ?? "file.dat";
             this.contentType = contentType ?? "application/octet-stream";
         }
+
         public MultipartFormFileSection(byte[] data) : this(null, data, null, null) { }
         public MultipartFormFileSection(string fileName, byte[] data) : this(null, data, fileName, null) { }
         public string sectionName { get; }

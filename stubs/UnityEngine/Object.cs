@@ -110,6 +110,7 @@ namespace UnityEngine
             if (!IsNativeObjectAlive(obj)) return;
             EngineLoop.QueueDestroy(obj, t);
         }
+
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
 

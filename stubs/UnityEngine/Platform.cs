@@ -81,6 +81,7 @@ namespace UnityEngine
             get => s_Mode != FullScreenMode.Windowed;
             set => s_Mode = value ? (s_Mode == FullScreenMode.Windowed ? FullScreenMode.FullScreenWindow : s_Mode) : FullScreenMode.Windowed;
         }
+
         public static FullScreenMode fullScreenMode { get => s_Mode; set => s_Mode = value; }
         public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRateRatio = s_Rate };
         public static Resolution[] resolutions => new[]
@@ -100,6 +101,7 @@ namespace UnityEngine
             s_Height = Math.Max(1, height);
             s_Mode = fullscreenMode;
         }
+
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
 
@@ -171,6 +173,7 @@ namespace UnityEngine
                 return result;
             }
         }
+
         public static int GetLayerValueFromID(int id) => id >= 0 && id < s_Names.Length ? id : 0;
         public static string IDToName(int id) => id >= 0 && id < s_Names.Length ? s_Names[id] : string.Empty;
         public static bool IsValid(int id) => id >= 0 && id < s_Names.Length;

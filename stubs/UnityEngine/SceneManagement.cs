@@ -51,6 +51,7 @@ namespace UnityEngine.SceneManagement
             get => SceneManager.Data(m_Handle)?.name ?? string.Empty;
             set { SceneManager.SceneData d = SceneManager.Data(m_Handle); if (d != null) d.name = value; }
         }
+
         public bool isLoaded => SceneManager.Data(m_Handle)?.loaded ?? false;
         public int buildIndex => SceneManager.Data(m_Handle)?.buildIndex ?? -1;
         public bool isDirty => false;

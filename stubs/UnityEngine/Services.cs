@@ -213,6 +213,7 @@ namespace UnityEngine
             foreach (Object o in LoadAll(path, typeof(T))) if (o is T t) result.Add(t);
             return result.ToArray();
         }
+
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return new Object[0];
@@ -223,6 +224,7 @@ namespace UnityEngine
                 result.Add(new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) });
             return result.ToArray();
         }
+
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Completed();
     }
@@ -309,6 +311,7 @@ namespace UnityEngine
             ulong.TryParse(s.Substring(16, 16), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong b);
             return new Hash128(a, b);
         }
+
         public override string ToString() => u64_0.ToString("x16") + u64_1.ToString("x16");
         public int CompareTo(Hash128 other) { int c = u64_0.CompareTo(other.u64_0); return c != 0 ? c : u64_1.CompareTo(other.u64_1); }
         public bool Equals(Hash128 other) => u64_0 == other.u64_0 && u64_1 == other.u64_1;

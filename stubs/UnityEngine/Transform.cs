@@ -127,6 +127,7 @@ namespace UnityEngine
             if (relativeTo == Space.World) position += translation;
             else position += TransformDirection(translation);
         }
+
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
         public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
         public void Translate(Vector3 translation, Transform relativeTo)
@@ -142,6 +143,7 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * eulerRot;
             else rotation = rotation * (Quaternion.Inverse(rotation) * eulerRot * rotation);
         }
+
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
@@ -334,6 +336,7 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
         }
+
         public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; Changed(); } }
 
         public Vector2 pivot

@@ -30,6 +30,7 @@ namespace UnityEngine
             float dist = (float)Math.Sqrt(sqDist);
             return new Vector2(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta);
         }
+
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
         public void Normalize()
@@ -37,6 +38,7 @@ namespace UnityEngine
             float mag = magnitude;
             if (mag > kEpsilon) this = this / mag; else this = zero;
         }
+
         public Vector2 normalized { get { Vector2 v = new Vector2(x, y); v.Normalize(); return v; } }
         public override string ToString() => ToString(null, null);
         public string ToString(string format) => ToString(format, null);
@@ -46,6 +48,7 @@ namespace UnityEngine
             if (formatProvider == null) formatProvider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
             return string.Format("({0}, {1})", x.ToString(format, formatProvider), y.ToString(format, formatProvider));
         }
+
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
@@ -59,12 +62,14 @@ namespace UnityEngine
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1F, 1F);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
+
         public static float SignedAngle(Vector2 from, Vector2 to)
         {
             float unsignedAngle = Angle(from, to);
             float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
             return unsignedAngle * sign;
         }
+
         public static float Distance(Vector2 a, Vector2 b) { float dx = a.x - b.x, dy = a.y - b.y; return (float)Math.Sqrt(dx * dx + dy * dy); }
         public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
         {
@@ -76,6 +81,7 @@ namespace UnityEngine
             }
             return vector;
         }
+
         public static Vector2 Min(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y));
         public static Vector2 Max(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y));
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
@@ -86,6 +92,7 @@ namespace UnityEngine
             currentVelocity = new Vector2(vx, vy);
             return new Vector2(rx, ry);
         }
+
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed)
@@ -147,6 +154,7 @@ namespace UnityEngine
             Vector3 dir = na * (float)Math.Cos(theta) + relative * (float)Math.Sin(theta);
             return dir * Mathf.LerpUnclamped(magA, magB, t);
         }
+
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             float toX = target.x - current.x, toY = target.y - current.y, toZ = target.z - current.z;
@@ -155,6 +163,7 @@ namespace UnityEngine
             float dist = (float)Math.Sqrt(sqdist);
             return new Vector3(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta, current.z + toZ / dist * maxDistanceDelta);
         }
+
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
         {
             float angle = Angle(current, target) * Mathf.Deg2Rad;
@@ -163,6 +172,7 @@ namespace UnityEngine
             float mag = Mathf.MoveTowards(current.magnitude, target.magnitude, maxMagnitudeDelta);
             return dir.normalized * mag;
         }
+
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             float vx = currentVelocity.x, vy = currentVelocity.y, vz = currentVelocity.z;
@@ -172,6 +182,7 @@ namespace UnityEngine
             currentVelocity = new Vector3(vx, vy, vz);
             return new Vector3(rx, ry, rz);
         }
+
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
@@ -188,11 +199,13 @@ namespace UnityEngine
             if (mag > kEpsilon) return value / mag;
             return zero;
         }
+
         public void Normalize()
         {
             float mag = Magnitude(this);
             if (mag > kEpsilon) this = this / mag; else this = zero;
         }
+
         public Vector3 normalized => Normalize(this);
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
         public static float Angle(Vector3 from, Vector3 to)
@@ -202,6 +215,7 @@ namespace UnityEngine
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1F, 1F);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
+
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
             float unsignedAngle = Angle(from, to);
@@ -211,11 +225,13 @@ namespace UnityEngine
             float sign = Mathf.Sign(axis.x * cross_x + axis.y * cross_y + axis.z * cross_z);
             return unsignedAngle * sign;
         }
+
         public static float Distance(Vector3 a, Vector3 b)
         {
             float diff_x = a.x - b.x, diff_y = a.y - b.y, diff_z = a.z - b.z;
             return (float)Math.Sqrt(diff_x * diff_x + diff_y * diff_y + diff_z * diff_z);
         }
+
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         {
             float sqrmag = vector.sqrMagnitude;
@@ -226,6 +242,7 @@ namespace UnityEngine
             }
             return vector;
         }
+
         public static float Magnitude(Vector3 vector) => (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -252,6 +269,7 @@ namespace UnityEngine
             float sqrmag = diff_x * diff_x + diff_y * diff_y + diff_z * diff_z;
             return sqrmag < kEpsilon * kEpsilon;
         }
+
         public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
 
         public override string ToString() => ToString(null, null);
@@ -340,6 +358,7 @@ namespace UnityEngine
             get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2Int index!"); } }
             set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2Int index!"); } }
         }
+
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public int sqrMagnitude => x * x + y * y;
         public static float Distance(Vector2Int a, Vector2Int b) { float dx = a.x - b.x, dy = a.y - b.y; return (float)Math.Sqrt(dx * dx + dy * dy); }
@@ -371,6 +390,7 @@ namespace UnityEngine
             if (formatProvider == null) formatProvider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
             return string.Format("({0}, {1})", x.ToString(format, formatProvider), y.ToString(format, formatProvider));
         }
+
         public static Vector2Int zero => new Vector2Int(0, 0);
         public static Vector2Int one => new Vector2Int(1, 1);
         public static Vector2Int up => new Vector2Int(0, 1);
@@ -397,6 +417,7 @@ namespace UnityEngine
             get { switch (index) { case 0: return x; case 1: return y; case 2: return z; default: throw new IndexOutOfRangeException("Invalid Vector3Int index!"); } }
             set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3Int index!"); } }
         }
+
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public int sqrMagnitude => x * x + y * y + z * z;
         public static float Distance(Vector3Int a, Vector3Int b) => (a - b).magnitude;
@@ -424,6 +445,7 @@ namespace UnityEngine
             int yHash = y.GetHashCode(), zHash = z.GetHashCode();
             return x.GetHashCode() ^ (yHash << 4) ^ (yHash >> 28) ^ (zHash >> 4) ^ (zHash << 28);
         }
+
         public override string ToString() => ToString(null, null);
         public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
@@ -431,6 +453,7 @@ namespace UnityEngine
             if (formatProvider == null) formatProvider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
             return string.Format("({0}, {1}, {2})", x.ToString(format, formatProvider), y.ToString(format, formatProvider), z.ToString(format, formatProvider));
         }
+
         public static Vector3Int zero => new Vector3Int(0, 0, 0);
         public static Vector3Int one => new Vector3Int(1, 1, 1);
         public static Vector3Int up => new Vector3Int(0, 1, 0);
