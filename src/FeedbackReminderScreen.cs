@@ -79,7 +79,7 @@ public sealed class FeedbackReminderScreen : BaseScreen<FeedbackReminderScreenVi
 		FeedbackReminderScreenVisual visualSpecific = GetVisualSpecific();
 		// The hint hides with the whole world UI or with the Feedback toggle alone. Other toggle
 		// types leave it as it is.
-		if (!(visualSpecific == null) && (ev.ToggleType == WorldScreen.VisualToggleType.ALL || ev.ToggleType == WorldScreen.VisualToggleType.Feedback))
+		if (!(visualSpecific == null) && (ev.ToggleType == WorldScreen.VisualToggleType.All || ev.ToggleType == WorldScreen.VisualToggleType.Feedback))
 		{
 			visualSpecific.SetVisible(ev.EnableUI);
 		}

@@ -7,7 +7,7 @@ namespace LansaLix
 	/// Dimming layer driven entirely by open/close events of other screens; it has no open
 	/// parameters of its own.
 	/// </summary>
-	[Screen(ScreenName.FullScreenBlocker)]
+	[ScreenName(ScreenName.FullScreenBlocker)]
 	public sealed class FullScreenBlockerScreen : BaseScreen<FullScreenBlockerScreenVisual, FullScreenBlockerScreen.Components>
 	{
 		public sealed class Components : BaseScreen<FullScreenBlockerScreenVisual, Components>.Components

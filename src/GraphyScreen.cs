@@ -6,7 +6,7 @@ namespace LansaLix
 	/// <summary>
 	/// Wraps the Graphy performance overlay; visibility is handled entirely by the visual.
 	/// </summary>
-	[Screen(ScreenName.Graphy)]
+	[ScreenName(ScreenName.Graphy)]
 	public sealed class GraphyScreen : BaseScreen<GraphyScreenVisual, GraphyScreen.Components>
 	{
 		public sealed class Components : BaseScreen<GraphyScreenVisual, Components>.Components

@@ -3,7 +3,7 @@ using LansaLix.Logging;
 
 namespace LansaLix
 {
-	[Screen(ScreenName.HudInspect)]
+	[ScreenName(ScreenName.HudInspect)]
 	public sealed class HudInspectScreen : BaseScreen<HudInspectScreenVisual, HudInspectScreen.Components>
 	{
 		public sealed class Components : BaseScreen<HudInspectScreenVisual, Components>.Components

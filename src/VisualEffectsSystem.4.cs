@@ -694,7 +694,7 @@ namespace LansaLix
                         {
                             // Only VillainBattle cinematics register the cinematic controller and
                             // touch the music.
-                            if (cinematicDecoDataViewer.CinematicType == CinematicType.VillainBattle)
+                            if (cinematicDecoDataViewer.CinematicType == FxCinematicType.Villain)
                             {
                                 // Set Controller
                                 comps.vfxState.RegisterVillainCinematicController( cinematicDecoDataViewer);

@@ -127,7 +127,7 @@ namespace LansaLix.Ares
             
             var targetingArrowMesh = new Mesh();
             // Shifted back by filigreeOffset along its length from the point set in UpdateAbility.
-            FxUtils.ProceduralMeshUtils.CreatePlane(targetingArrowMesh, -filigreeSize.x, filigreeSize.y, 1, 1, new Vector2(0, -filigreeOffset));
+            ProceduralMeshUtils.CreatePlane(targetingArrowMesh, -filigreeSize.x, filigreeSize.y, 1, 1, new Vector2(0, -filigreeOffset));
             filigreeAsset.SetMesh(targetingArrowMesh, abilityId);
         }
 

@@ -78,7 +78,7 @@ namespace LansaLix.Ares
             var targetingArrowMesh = new Mesh();
             // The arrow sits filigreeOffset back from the outline's far end. With height 6.5 and
             // offset 1 it sits at 5.5.
-            FxUtils.ProceduralMeshUtils.CreatePlane(targetingArrowMesh, -filigreeSize.x, filigreeSize.y, 1, 1, new Vector2(0, outlineHeight - filigreeOffset));
+            ProceduralMeshUtils.CreatePlane(targetingArrowMesh, -filigreeSize.x, filigreeSize.y, 1, 1, new Vector2(0, outlineHeight - filigreeOffset));
             filigreeAsset.SetMesh(targetingArrowMesh, abilityId);
         }
 

@@ -77,7 +77,7 @@ namespace LansaLix.Ares
 			var mesh = new Mesh();
 			// The negative width flips the plane to face the direction the rest of the code
 			// expects.
-			FxUtils.ProceduralMeshUtils.CreatePlane(mesh, FLIP_MESH_FACING_DIRECTION * width, length, 1, 1, meshPivotPosition);
+			ProceduralMeshUtils.CreatePlane(mesh, FLIP_MESH_FACING_DIRECTION * width, length, 1, 1, meshPivotPosition);
 			lavaAsset.SetMesh(mesh, abilityId);
 		}
 
