@@ -190,7 +190,7 @@ namespace LansaLix
 			{
 				if (buttonUi.gameObject.activeSelf)
 				{
-					if (buttonUi.GetGameUIButton().State == GameUIComponent.GameUIState.Default)
+					if (buttonUi.GetGameUIButton().State == GameUIButton.StateType.Enabled)
 					{
 						activeButtons.Add(buttonUi.GetGameUIButton());
 					}

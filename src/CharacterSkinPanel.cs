@@ -98,7 +98,7 @@ namespace LansaLix
 			{
 				if (skinToneButton.gameObject.activeSelf)
 				{
-					if (skinToneButton.GetButton().State == GameUIComponent.GameUIState.Default)
+					if (skinToneButton.GetButton().State == GameUIButton.StateType.Enabled)
 					{
 						activeButtons.Add(skinToneButton.GetButton());
 					}

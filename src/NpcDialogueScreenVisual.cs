@@ -174,15 +174,15 @@ namespace LansaLix
         {
             get
             {
-                if (advanceButton.gameObject.activeInHierarchy && advanceButton.State == GameUIButtonState.Normal)
+                if (advanceButton.gameObject.activeInHierarchy && advanceButton.State == GameUIButton.StateType.Enabled)
                 {
                     return advanceButton.GetSelectable();
                 }
-                if (questAcceptButton.gameObject.activeInHierarchy && questAcceptButton.State == GameUIButtonState.Normal)
+                if (questAcceptButton.gameObject.activeInHierarchy && questAcceptButton.State == GameUIButton.StateType.Enabled)
                 {
                     return questAcceptButton.GetSelectable();
                 }
-                if (questTurnInButton.gameObject.activeInHierarchy && questTurnInButton.State == GameUIButtonState.Normal)
+                if (questTurnInButton.gameObject.activeInHierarchy && questTurnInButton.State == GameUIButton.StateType.Enabled)
                 {
                     return questTurnInButton.GetSelectable();
                 }

@@ -289,7 +289,7 @@ namespace LansaLix {
                 sb.AppendLine();
                 // The right-click hint is only shown for mouse and keyboard, but the blank line
                 // before it is added whatever the input mode.
-                if (gamepadUIContextSystemRo is { Mode: GamepadUIMode.MouseAndKeyboard }) {
+                if (gamepadUIContextSystemRo is { Mode: GamepadUIContextSystem.Mode.NoGamepad }) {
                     sb.AppendLine(rightClickDetailsLocString.GetLocalizedString());
                 }
             }
