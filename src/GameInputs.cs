@@ -1,0 +1,123 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace LansaLix
+{
+    /// <summary>
+    /// The game's input actions, laid out as the Input System's generated wrapper: a "UI" map with
+    /// the pointer and navigation actions, and a "Gameplay" map with one action per
+    /// GameInputName (InputSystem looks each name up in the asset). Bindings come from the
+    /// binding overrides the player saves.
+    /// </summary>
+    public sealed class GameInputs : IInputActionCollection2, IDisposable
+    {
+        private static readonly string[] UIActionNames = { "Submit", "Cancel", "Click", "MiddleClick", "RightClick", "Navigate" };
+
+        public InputActionAsset asset { get; }
+
+        private readonly InputActionMap m_UI;
+        private readonly InputAction m_UI_Submit;
+        private readonly InputAction m_UI_Cancel;
+        private readonly InputAction m_UI_Click;
+        private readonly InputAction m_UI_MiddleClick;
+        private readonly InputAction m_UI_RightClick;
+        private readonly InputAction m_UI_Navigate;
+
+        private readonly InputActionMap m_Gameplay;
+
+        public GameInputs()
+        {
+            asset = ScriptableObject.CreateInstance<InputActionAsset>();
+
+            m_UI = asset.AddActionMap("UI");
+            foreach (string actionName in UIActionNames)
+            {
+                m_UI.AddAction(actionName);
+            }
+            m_UI_Submit = m_UI.FindAction("Submit", throwIfNotFound: true);
+            m_UI_Cancel = m_UI.FindAction("Cancel", throwIfNotFound: true);
+            m_UI_Click = m_UI.FindAction("Click", throwIfNotFound: true);
+            m_UI_MiddleClick = m_UI.FindAction("MiddleClick", throwIfNotFound: true);
+            m_UI_RightClick = m_UI.FindAction("RightClick", throwIfNotFound: true);
+            m_UI_Navigate = m_UI.FindAction("Navigate", throwIfNotFound: true);
+
+            m_Gameplay = asset.AddActionMap("Gameplay");
+            foreach (string inputName in Enum.GetNames(typeof(GameInputName)))
+            {
+                if (inputName != nameof(GameInputName.None) && Array.IndexOf(UIActionNames, inputName) < 0)
+                {
+                    m_Gameplay.AddAction(inputName);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Object.Destroy(asset);
+        }
+
+        public IEnumerable<InputBinding> bindings => asset.bindings;
+
+        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
+        {
+            return asset.FindAction(actionNameOrId, throwIfNotFound);
+        }
+
+        public IEnumerator<InputAction> GetEnumerator()
+        {
+            return asset.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Enable()
+        {
+            asset.Enable();
+        }
+
+        public void Disable()
+        {
+            asset.Disable();
+        }
+
+        public struct UIActions
+        {
+            private readonly GameInputs m_Wrapper;
+
+            public UIActions(GameInputs wrapper)
+            {
+                m_Wrapper = wrapper;
+            }
+
+            public InputAction Submit => m_Wrapper.m_UI_Submit;
+            public InputAction Cancel => m_Wrapper.m_UI_Cancel;
+            public InputAction Click => m_Wrapper.m_UI_Click;
+            public InputAction MiddleClick => m_Wrapper.m_UI_MiddleClick;
+            public InputAction RightClick => m_Wrapper.m_UI_RightClick;
+            public InputAction Navigate => m_Wrapper.m_UI_Navigate;
+            public InputActionMap Get() => m_Wrapper.m_UI;
+        }
+
+        public UIActions UI => new UIActions(this);
+
+        public struct GameplayActions
+        {
+            private readonly GameInputs m_Wrapper;
+
+            public GameplayActions(GameInputs wrapper)
+            {
+                m_Wrapper = wrapper;
+            }
+
+            public InputActionMap Get() => m_Wrapper.m_Gameplay;
+        }
+
+        public GameplayActions Gameplay => new GameplayActions(this);
+    }
+}
