@@ -5,7 +5,6 @@ using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.DynamicAnimations;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -632,7 +631,7 @@ namespace LansaLix
                 case WorldStateChangePredictionWrapper<WorldStateChangeEntityInteractionState> worldStateChangePredictionWrapper:
                     // Local-mode interaction changes are meant only for their instigator. Other
                     // clients drop them, while changes in other modes go to everyone.
-                    if (worldStateChangePredictionWrapper.WorldStateChange.SynchronizationMode == WorldStateChangeSynchronizationMode.Local &&
+                    if (worldStateChangePredictionWrapper.WorldStateChange.SynchronizationMode == InteractionStateMachine.SynchronizationMode.InstancedForLocalClient &&
                         worldStateChangePredictionWrapper.WorldStateChange.EntityHandleInstigator != localPlayerUnitHandle)
                     {
                         break;

@@ -1,5 +1,4 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

@@ -1,5 +1,4 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using System;
 
@@ -48,7 +47,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             }
 
 
-            UnitCombatDBReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
+            UnitCombatDB.IReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
 
             StatEntryState.IReadonly optBestEntry = null;
 

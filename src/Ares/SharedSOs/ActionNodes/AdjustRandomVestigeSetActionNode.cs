@@ -1,5 +1,4 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using UnityEngine;
 using XNode;
 using System;
 using System.Collections.Generic;
@@ -49,7 +48,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             }
 
 
-            UnitCombatDBReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
+            UnitCombatDB.IReadonly unitCombatDBReadonly = methodParams.worldState.GetUnitCombatDB();
 
             if (unitCombatDBReadonly.GetHasEntity(targetUnitEntityHandle)
                 && unitCombatDBReadonly.TryGetStatsRo(targetUnitEntityHandle, out StatEntryListState.IReadonly statListRo))

@@ -2,9 +2,9 @@ using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using static XNode.Node;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

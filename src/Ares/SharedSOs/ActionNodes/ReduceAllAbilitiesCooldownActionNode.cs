@@ -1,8 +1,8 @@
 using System;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using UnityEngine;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

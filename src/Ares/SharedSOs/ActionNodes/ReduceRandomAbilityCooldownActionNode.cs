@@ -2,8 +2,8 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using UnityEngine;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

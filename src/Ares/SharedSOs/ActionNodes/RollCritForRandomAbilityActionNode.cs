@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.WorldHandle;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

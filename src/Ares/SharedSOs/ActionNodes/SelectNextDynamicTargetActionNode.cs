@@ -1,7 +1,7 @@
 using LansaLix;
 using LansaLix.Ares;
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using UnityEngine;
 using FixedPointy;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes

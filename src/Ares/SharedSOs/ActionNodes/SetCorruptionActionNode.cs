@@ -1,6 +1,6 @@
-using LansaLix.SharedDataLoader.XNode;
-using LansaLix.SharedDataLoader.XNode.Node;
-using LansaLix.SharedDataLoader.UnityEngine;
+using XNode;
+using static XNode.Node;
+using UnityEngine;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

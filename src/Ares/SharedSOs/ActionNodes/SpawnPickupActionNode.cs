@@ -1,6 +1,7 @@
+using FixedPointy;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
+using FixedPointy;
+using XNode;
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,8 @@
+using FixedPointy;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
-using LansaLix.SharedDataLoader.Boxed;
-using LansaLix.SharedDataLoader.XNode;
+using FixedPointy;
+using XNode;
 using System;
 using System.Linq;
 using UnityEngine;
