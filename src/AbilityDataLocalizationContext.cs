@@ -1,6 +1,7 @@
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

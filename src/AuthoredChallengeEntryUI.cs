@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix;
 

@@ -1,6 +1,7 @@
 using LansaLix.Ares;
 using UnityEngine;
 using UnityEngine.UI;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix;
 

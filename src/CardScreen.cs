@@ -3,6 +3,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix;
 

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -8,6 +8,7 @@ using LansaLix.Ares.Networking;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.UI;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
 

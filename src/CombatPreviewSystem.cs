@@ -8,6 +8,7 @@ using LansaLix.ReplaySystem.UnityPlayerPrefs;
 using LansaLix.SharedDataLoader;
 using System;
 using System.Collections.Generic;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     public class CombatPreviewSystem : EcsSystem<CombatPreviewSystem.Components> {

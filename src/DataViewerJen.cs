@@ -5,6 +5,7 @@ using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using LansaLix.Ares.SharedSOs;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
     /// <summary>

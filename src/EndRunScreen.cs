@@ -8,6 +8,7 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -37,9 +38,9 @@ namespace LansaLix
         {
             // The cosmetic handler is subscribed with true, unlike the two emote screen handlers;
             // the other two use the default.
-            comps.events.Subscribe<EventOnCosmeticPlayStateChanged>(HandleEventOnCosmeticPlayStateChanged, true);
-            comps.events.Subscribe<EventOpenEmotePlayScreen>(HandleEventOpenEmotePlayScreen);
-            comps.events.Subscribe<EventCloseEmotePlayScreen>(HandleEventCloseEmotePlayScreen);
+            EventHandlers.Subscribe<EventOnCosmeticPlayStateChanged>(comps.events, HandleEventOnCosmeticPlayStateChanged, true);
+            EventHandlers.Subscribe<EventOpenEmotePlayScreen>(comps.events, HandleEventOpenEmotePlayScreen);
+            EventHandlers.Subscribe<EventCloseEmotePlayScreen>(comps.events, HandleEventCloseEmotePlayScreen);
 
             // Open side screens
             comps.events.AddEvent(EventScreenOpen.Create(ScreenName.EmotePlay));

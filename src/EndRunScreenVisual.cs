@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -37,18 +37,18 @@ namespace LansaLix
 
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            comps.events.Subscribe<EventOnUnitPlayedAbility>(HandleEventOnUnitPlayedAbility);
-            comps.events.Subscribe<EventOnTurnPhaseAdvanced>(HandleEventOnTurnPhaseAdvanced);
-            comps.events.Subscribe<EventScreenWorldSync>(HandleEventScreenWorldSync);
-            comps.events.Subscribe<EventOnUnitExitCombat>(HandleEventOnUnitExitCombat);
-            comps.events.Subscribe<EventOnResumeTurnSucceeded>(HandleEventResumeTurn);
-            comps.events.Subscribe<EventOnEndTurnRequestSucceeded>(HandleEventEndTurn);
-            comps.events.Subscribe<EventOnResumeTurnStateRequestFailed>(HandleEventResumeTurnRequestFailed);
-            comps.events.Subscribe<EventOnEndTurnStateRequestFailed>(HandleEndTurnStateRequestFailed);
-            comps.events.Subscribe<EventOnAbilityBeginTargetingUnlocked>(HandleEventOnAbilityBeginTargetingUnlocked);
-            comps.events.Subscribe<EventOnUnitDied>(HandleEventPlayerDied);
-            comps.events.Subscribe<EventOnUnitRespawned>(HandleEventPlayerRespawned);
-            comps.events.Subscribe<EventOnTutorialStateChanged>(HandleOnTutorialStateChanged);
+            EventHandlers.Subscribe<EventOnUnitPlayedAbility>(comps.events, HandleEventOnUnitPlayedAbility);
+            EventHandlers.Subscribe<EventOnTurnPhaseAdvanced>(comps.events, HandleEventOnTurnPhaseAdvanced);
+            EventHandlers.Subscribe<EventScreenWorldSync>(comps.events, HandleEventScreenWorldSync);
+            EventHandlers.Subscribe<EventOnUnitExitCombat>(comps.events, HandleEventOnUnitExitCombat);
+            EventHandlers.Subscribe<EventOnResumeTurnSucceeded>(comps.events, HandleEventResumeTurn);
+            EventHandlers.Subscribe<EventOnEndTurnRequestSucceeded>(comps.events, HandleEventEndTurn);
+            EventHandlers.Subscribe<EventOnResumeTurnStateRequestFailed>(comps.events, HandleEventResumeTurnRequestFailed);
+            EventHandlers.Subscribe<EventOnEndTurnStateRequestFailed>(comps.events, HandleEndTurnStateRequestFailed);
+            EventHandlers.Subscribe<EventOnAbilityBeginTargetingUnlocked>(comps.events, HandleEventOnAbilityBeginTargetingUnlocked);
+            EventHandlers.Subscribe<EventOnUnitDied>(comps.events, HandleEventPlayerDied);
+            EventHandlers.Subscribe<EventOnUnitRespawned>(comps.events, HandleEventPlayerRespawned);
+            EventHandlers.Subscribe<EventOnTutorialStateChanged>(comps.events, HandleOnTutorialStateChanged);
         }
 
         protected override void OnRegisterVisual(EndTurnScreenVisual visual, Components comps)

@@ -7,6 +7,7 @@ using FixedPointy;
 using LansaLix.Logging;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     public sealed class EndTurnScreenVisual : BaseScreenVisual

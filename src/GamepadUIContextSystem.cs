@@ -8,6 +8,7 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     /// <summary>

@@ -17,6 +17,7 @@ using UnityEngine.UI;
 using AssetLibrary = LansaLix.SharedDataLoader.AssetLibrary;
 using Event = LansaLix.EcsEventSystem.Event;
 using SharedSOs = LansaLix.Ares.SharedSOs;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
