@@ -16,11 +16,11 @@ namespace LansaLix
         /// </summary>
         public override void Initialize(Components comps)
         {
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitRemoved>(comps.events, HandleEventOnUnitRemoved, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterBodyTintSet>(comps.events, HandleEventOnCharacterBodyTintSet, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterHairTintSet>(comps.events, HandleEventOnCharacterHairTintSet, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterFaceDecalsSet>(comps.events, HandleEventOnCharacterFaceDecalsSet, subscribeLogSpam: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitRemoved>(comps.events, HandleEventOnUnitRemoved, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterBodyTintSet>(comps.events, HandleEventOnCharacterBodyTintSet, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterHairTintSet>(comps.events, HandleEventOnCharacterHairTintSet, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterFaceDecalsSet>(comps.events, HandleEventOnCharacterFaceDecalsSet, loggable: true);
         }
 
         public override void Deinitialize(Components comps)

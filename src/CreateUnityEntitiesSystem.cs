@@ -515,21 +515,21 @@ namespace LansaLix
 
         public override void OnEnterState_WorldTransitionIn(Components comps)
         {
-            comps.entities.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnUnitDied>(comps.events, HandleEventOnUnitDied, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnUnitRespawned>(comps.events, HandleEventOnUnitRespawned, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnCombatZoneAdded>(comps.events, HandleEventOnCombatZoneAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventAssetLoaded>(comps.events, HandleEventAssetLoaded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnDecorationAdded>(comps.events, HandleEventOnDecorationAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnLootAdded>(comps.events, HandleEventOnLootAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnLootShared>(comps.events, HandleEventOnLootShared, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnLootRemoved>(comps.events, HandleEventOnLootRemoved, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnTotemAdded>(comps.events, HandleEventOnTotemAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnTotemRemoved>(comps.events, HandleEventOnTotemRemoved, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnInteractableAdded>(comps.events, HandleEventOnInteractableAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnPickupAdded>(comps.events, HandleEventOnPickupAdded, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnPickupRemoved>(comps.events, HandleEventOnPickupRemoved, logLevel: LogType.Debug);
-            comps.entities.eventHandlers.Subscribe<EventOnUnitPreSpawningDone>(comps.events, HandleEventOnUnitPreSpawningDone, logLevel: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnUnitDied>(comps.events, HandleEventOnUnitDied, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnUnitRespawned>(comps.events, HandleEventOnUnitRespawned, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnCombatZoneAdded>(comps.events, HandleEventOnCombatZoneAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventAssetLoaded>(comps.events, HandleEventAssetLoaded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnDecorationAdded>(comps.events, HandleEventOnDecorationAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnLootAdded>(comps.events, HandleEventOnLootAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnLootShared>(comps.events, HandleEventOnLootShared, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnLootRemoved>(comps.events, HandleEventOnLootRemoved, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnTotemAdded>(comps.events, HandleEventOnTotemAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnTotemRemoved>(comps.events, HandleEventOnTotemRemoved, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnInteractableAdded>(comps.events, HandleEventOnInteractableAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnPickupAdded>(comps.events, HandleEventOnPickupAdded, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnPickupRemoved>(comps.events, HandleEventOnPickupRemoved, logType: LogType.Debug);
+            comps.entities.eventHandlers.Subscribe<EventOnUnitPreSpawningDone>(comps.events, HandleEventOnUnitPreSpawningDone, logType: LogType.Debug);
         }
 
         /// <summary>
