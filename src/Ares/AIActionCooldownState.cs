@@ -51,6 +51,10 @@ namespace LansaLix.Ares
 			get => actionCooldowns[ index ];
 			set => actionCooldowns[ index ] = value;
 		}
+		public bool HasIndex( int index )
+		{
+			return IEnumerableUtility.HasIndex( actionCooldowns, index );
+		}
 		public IEnumerator<int> GetEnumerator()
 		{
 			return actionCooldowns.GetEnumerator();
@@ -143,7 +147,7 @@ namespace LansaLix.Ares
 		/// </summary>
 		public void SetActionCooldown( int evaluationBlockIndex, int actionIndex, int value )
 		{
-			bool blockIndexExists = evaluationBlockCooldowns.HasIndex( evaluationBlockIndex );
+			bool blockIndexExists = IEnumerableUtility.HasIndex( evaluationBlockCooldowns, evaluationBlockIndex );
 			Log.Assert( LogGroups.GameData, blockIndexExists, $"Could not set AI action cooldown. Evaluation block index for AI entity {entityHandle} did not exist - index: {evaluationBlockIndex}" );
 
 			if( blockIndexExists )
@@ -165,7 +169,7 @@ namespace LansaLix.Ares
 		{
 			bool isValid = false;
 			value = 0;
-			if( evaluationBlockCooldowns.HasIndex( evaluationBlockIndex ) && evaluationBlockCooldowns[ evaluationBlockIndex ].HasIndex( actionIndex ) )
+			if( IEnumerableUtility.HasIndex( evaluationBlockCooldowns, evaluationBlockIndex ) && evaluationBlockCooldowns[ evaluationBlockIndex ].HasIndex( actionIndex ) )
 			{
 				value = evaluationBlockCooldowns[ evaluationBlockIndex ][ actionIndex ];
 				isValid = true;

@@ -205,9 +205,9 @@ namespace LansaLix.Ares
             EntityDB.IReadonly entityDbRo = worldState.GetEntityDBRo();
 
             using UsingGenericPoolObject<List<FixVec2>> pooledNextSimulatePath = GenericPools.GetList(out List<FixVec2> nextSimulatePath);
-            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledUnitOccupiedSpaces = GenericPools.GetList(out var existingUnitOccupiedSpaces);
-            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledThreatOccupiedSpaces = GenericPools.GetList(out var existingThreatOccupiedSpaces);
-            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledCompletedMovementOccupiedSpaces = GenericPools.GetList(out var completedMovementOccupiedSpaces);
+            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledUnitOccupiedSpaces = GenericPools.GetList<UnitOccupiedSpace>(out var existingUnitOccupiedSpaces);
+            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledThreatOccupiedSpaces = GenericPools.GetList<UnitOccupiedSpace>(out var existingThreatOccupiedSpaces);
+            using UsingGenericPoolObject<List<UnitOccupiedSpace>> pooledCompletedMovementOccupiedSpaces = GenericPools.GetList<UnitOccupiedSpace>(out var completedMovementOccupiedSpaces);
 
             FixVec2 combatPlayerPosition = worldBoardDb.GetEntityPosition(combatZoneEntityHandle);
             FixVec2 roomCenter = combatPlayerPosition;

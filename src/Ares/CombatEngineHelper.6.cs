@@ -183,7 +183,7 @@ namespace LansaLix.Ares
             bool movementTriggered = false;
             Team movingUnitTeam = unitCombatDB.GetTeam(movingUnitEntHandle);
 
-            using UsingGenericPoolObject<List<FixVec2>> _ = GenericPools.GetList(out var movePath);
+            using UsingGenericPoolObject<List<FixVec2>> _ = GenericPools.GetList<FixVec2>(out var movePath);
             // A custom move goes straight from the current board position to the arc point, with
             // no pathfinding and no use of PickMovementTarget.
             if (selectedMovement.IsCustomMoveToBehavior() && TryGetArcToWorldPosition(worldState, movingUnitEntHandle, selectedMovement.GetCustomMoveToArc(), selectedMovement.GetCustomMoveToPercent(), out FixVec2 targetPos))

@@ -294,7 +294,7 @@ namespace LansaLix.Ares
 		{
 			// Yields the handles newest first. The lazy iterator walks the live list, so it should
 			// be consumed before zones are registered or unregistered.
-			foreach (CombatZone combatZone in this.combatZones.IterateInReverseOrder("GetCombatZones", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\WorldEngine\\CombatZoneDB.cs", 334))
+			foreach (CombatZone combatZone in CoreUtilShared.IterateInReverseOrder<CombatZone, CombatZone>(this.combatZones, "GetCombatZones", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\WorldEngine\\CombatZoneDB.cs", 334))
 			{
 				yield return combatZone.GetEntityHandle();
 			}

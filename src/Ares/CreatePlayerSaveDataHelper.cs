@@ -18,7 +18,7 @@ namespace LansaLix.Ares {
             // (true), so the caller treats this as nothing to do rather than as a failed backend
             // save.
             if (!worldStateRo.GetEntityDBRo().GetHasEntity(playerSaveEntry.UnitEntHandle)) {
-                Log.Error( LogGroups.Gameplay, $"Trying to save data for EntityHandle-{playerSaveEntry.UnitEntHandle}, but that player isn't in the world", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:36, sourceMemberName:nameof(SaveCharacterSheet) );
+                Log.Error( LogGroups.Gameplay, $"Trying to save data for EntityHandle-{playerSaveEntry.UnitEntHandle}, but that player isn't in the world", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:36, methodName:nameof(SaveCharacterSheet) );
                 return true;
             }
             
@@ -42,20 +42,20 @@ namespace LansaLix.Ares {
                 // A mismatch here means the two lists are out of order. The component is skipped
                 // rather than saved under the wrong key.
                 if( playerSaveHashOld.SaveComponent != playerSaveHashNew.SaveComponent ) {
-                    Log.Error (LogGroups.Networking, $"Player save hash elements are different: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld.saveComponent {playerSaveHashOld}, playerSaveHashNew.saveComponent {playerSaveHashNew}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:59 );
+                    Log.Error (LogGroups.Networking, $"Player save hash elements are different: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld.saveComponent {playerSaveHashOld}, playerSaveHashNew.saveComponent {playerSaveHashNew}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:59 );
                     continue;
                 }
                 
                 // An old hash that was never initialized has no baseline to compare against. The
                 // component is not saved until a valid baseline exists.
                 if( playerSaveHashOld.StatusType == PlayerSaveHash.Status.Uninitialized ) {
-                    Log.Error (LogGroups.Networking, $"Failed to create initial player hash for {playerSaveHashOld.SaveComponent}.  Not saving player save: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld {playerSaveHashOld}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:64 );
+                    Log.Error (LogGroups.Networking, $"Failed to create initial player hash for {playerSaveHashOld.SaveComponent}.  Not saving player save: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld {playerSaveHashOld}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:64 );
                     continue;
                 }
                 // Only a Valid new hash may replace the stored one. Otherwise a failed read of
                 // world state could be written out as an empty save.
                 if( playerSaveHashNew.StatusType != PlayerSaveHash.Status.Valid ) {
-                    Log.Error (LogGroups.Networking, $"Failed to create player hash for {playerSaveHashNew.SaveComponent}.  Not saving player save: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld {playerSaveHashOld}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:69 );
+                    Log.Error (LogGroups.Networking, $"Failed to create player hash for {playerSaveHashNew.SaveComponent}.  Not saving player save: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld {playerSaveHashOld}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:69 );
                     continue;
                 }
 
@@ -80,7 +80,7 @@ namespace LansaLix.Ares {
                         playerSaveEntry.SaveHashes.SetSaveHash(playerSaveHashNew);
                     }
                     else {
-                        Log.Error (LogGroups.Networking, $"Failed to create player save data for {playerSaveHashOld.SaveComponent}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:89 );
+                        Log.Error (LogGroups.Networking, $"Failed to create player save data for {playerSaveHashOld.SaveComponent}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:89 );
                     }
                 }
                 }
@@ -92,7 +92,7 @@ namespace LansaLix.Ares {
             if (playerSaveEntry.DebugSaveFlags != SaveComponentHelper.saveComponentsNone && !playerSaveEntry.LoggedErrorForDebugSaveFlagCheck)
             {
                 Log.Error(LogGroups.Networking, $"Expected to save for components {playerSaveEntry.DebugSaveFlags} but didn't. Inspect the replay to try & find out why.",
-                    sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:99);
+                    sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:99);
                 playerSaveEntry.LoggedErrorForDebugSaveFlagCheck = true;
             }
             // Flags are cleared whether or not the error was logged, so each call starts from an
@@ -155,7 +155,7 @@ namespace LansaLix.Ares {
                     case SaveComponent.PlayerReset:
                         return TryGetPlayerResetSaveHash(clientEntHandle, worldStateRo, out hash);
                     default:
-                        Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:143 );
+                        Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:143 );
                         return false;
                 }
             }
@@ -237,7 +237,7 @@ namespace LansaLix.Ares {
                     saveData = playerResetSaveData;
                     break;
                 default:
-                    Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:170 );
+                    Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:170 );
                     break;
             }
 
@@ -353,7 +353,7 @@ namespace LansaLix.Ares {
                 }
             }
             else {
-                Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:310 );
+                Log.Error( LogGroups.Networking, $"Unknown save component type: {saveComponent}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:310 );
             }
             
             // Reached when building failed for a known component, or when the component is
@@ -545,7 +545,7 @@ namespace LansaLix.Ares {
                 if (!inventoryDBRO.GetHasEntity(clientEntHandle)) {
                     // Unlike the hash path, a missing inventory here is logged, because reaching
                     // this point means a save was expected.
-                    Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"InventoryDB"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:452 );
+                    Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"InventoryDB"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:452 );
                     
                     return false;
                 }
@@ -604,7 +604,7 @@ namespace LansaLix.Ares {
                                             // A cosmetic resolved to the Invalid slot is reported
                                             // but still saved.
                                             Log.Assert(LogGroups.Gameplay, cosmeticItem.attachedSlot != CosmeticSlotType.Invalid,
-                                                "", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:498);
+                                                "", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:498);
                             
                                             // Per-class cosmetics are copied into the list of
                                             // every class whose flag bit is set. One cosmetic worn
@@ -1082,7 +1082,7 @@ namespace LansaLix.Ares {
             
             if (!worldStateRo.GetUnitCombatDBRo().TryGetUnitStateRo(clientEntHandle, out var unitRO))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"UnitCombatDB"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:864 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"UnitCombatDB"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:864 );
                 return false;
             }
             
@@ -1293,7 +1293,7 @@ namespace LansaLix.Ares {
             var unitCombatDBRO = worldStateRo.GetUnitCombatDBRo(); 
             if (!unitCombatDBRO.GetHasEntity(clientEntHandle))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"UnitCombatDB"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1091 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"UnitCombatDB"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1091 );
                 return false;
             }
 
@@ -1335,7 +1335,7 @@ namespace LansaLix.Ares {
                 return false;
             }
             
-            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList(out var tempVariableSetList);
+            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList<IPlayerRecordVariableSet>(out var tempVariableSetList);
 
             playerRecordDbRO.GetAllVariableSets(clientEntHandle, tempVariableSetList);
 
@@ -1378,11 +1378,11 @@ namespace LansaLix.Ares {
             PlayerRecordManifestData playerRecordManifestData = assetLibrary.GetOrLoadGlobalGameData().GetPlayerRecordManifestData(); 
             if (!playerRecordDbRO.GetHasEntity(clientEntHandle))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"PlayerRecordDBV2"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1168 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"PlayerRecordDBV2"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1168 );
                 return false;
             }
 
-            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList(out var tempVariableSetList);
+            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList<IPlayerRecordVariableSet>(out var tempVariableSetList);
 
             playerRecordDbRO.GetAllVariableSets(clientEntHandle, tempVariableSetList);
             
@@ -1393,7 +1393,7 @@ namespace LansaLix.Ares {
                 // Sets with id 0 or less are logged and left out of the save.
                 if (variableSet.SetId <= 0)
                 {
-                    Log.Error( LogGroups.Gameplay, $"Attempting to save a player record variable set with ID {variableSet.SetId}. This shouldn't happen, throwing away that data", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1180 );
+                    Log.Error( LogGroups.Gameplay, $"Attempting to save a player record variable set with ID {variableSet.SetId}. This shouldn't happen, throwing away that data", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1180 );
                 }
                 else if (playerRecordManifestData.ScopeForSet(variableSet.SetId) == PlayerRecordVariableScope.Character)
                 {
@@ -1446,7 +1446,7 @@ namespace LansaLix.Ares {
                 return false;
             }
             
-            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList(out var tempVariableSetList);
+            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList<IPlayerRecordVariableSet>(out var tempVariableSetList);
 
             playerRecordDbRO.GetAllVariableSets(clientEntHandle, tempVariableSetList);
             
@@ -1479,11 +1479,11 @@ namespace LansaLix.Ares {
             PlayerRecordManifestData playerRecordManifestData = assetLibrary.GetOrLoadGlobalGameData().GetPlayerRecordManifestData(); 
             if (!playerRecordDbRO.GetHasEntity(clientEntHandle))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"PlayerRecordDBV2"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1255 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"PlayerRecordDBV2"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1255 );
                 return false;
             }
 
-            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList(out var tempVariableSetList);
+            using UsingGenericPoolObject<List<IPlayerRecordVariableSet>> _ = GenericPools.GetList<IPlayerRecordVariableSet>(out var tempVariableSetList);
 
             playerRecordDbRO.GetAllVariableSets(clientEntHandle, tempVariableSetList);
             
@@ -1493,7 +1493,7 @@ namespace LansaLix.Ares {
             {
                 if (variableSet.SetId <= 0)
                 {
-                    Log.Error( LogGroups.Gameplay, $"Attempting to save a player record variable set with ID {variableSet.SetId}. This shouldn't happen, throwing away that data", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1267 );
+                    Log.Error( LogGroups.Gameplay, $"Attempting to save a player record variable set with ID {variableSet.SetId}. This shouldn't happen, throwing away that data", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1267 );
                 }
                 else if (playerRecordManifestData.ScopeForSet(variableSet.SetId) == PlayerRecordVariableScope.Player)
                 {
@@ -1537,7 +1537,7 @@ namespace LansaLix.Ares {
                 return false;
             }
 
-            using UsingGenericPoolObject<List<string>> _0 = GenericPools.GetList(out var questStringList);
+            using UsingGenericPoolObject<List<string>> _0 = GenericPools.GetList<string>(out var questStringList);
             questDBRO.GetActiveQuests(clientEntHandle, questStringList);
 
             // log replay will be bad if player progress different quests
@@ -1562,13 +1562,13 @@ namespace LansaLix.Ares {
             // quest progressed.
             saveHash.Advance(questDBRO.GetDailyQuestDayLastRefreshed(clientEntHandle));
             
-            using UsingGenericPoolObject<List<string>> _2 = GenericPools.GetList(out var trackedQuestsStringList);
+            using UsingGenericPoolObject<List<string>> _2 = GenericPools.GetList<string>(out var trackedQuestsStringList);
             questDBRO.GetAllTrackedQuests(clientEntHandle, trackedQuestsStringList);
             // Tracked and dirty lists are hashed in list order. Reordering either list counts as a
             // change.
             saveHash.AdvanceList(trackedQuestsStringList);
 
-            using UsingGenericPoolObject<List<string>> _ = GenericPools.GetList(out var dirtyQuestsStringList);
+            using UsingGenericPoolObject<List<string>> _ = GenericPools.GetList<string>(out var dirtyQuestsStringList);
             questDBRO.GetAllDirtyQuests(clientEntHandle, dirtyQuestsStringList);
             saveHash.AdvanceList(dirtyQuestsStringList);
 
@@ -1595,11 +1595,11 @@ namespace LansaLix.Ares {
             QuestDB.IReadonly questDBRO = worldStateRo.GetQuestDBRo();
             if (!questDBRO.GetHasEntity(clientEntHandle))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"QuestDB"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1357 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"QuestDB"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1357 );
                 return false;
             }
 
-            using UsingGenericPoolObject<List<string>> _0 = GenericPools.GetList(out var questStringList);
+            using UsingGenericPoolObject<List<string>> _0 = GenericPools.GetList<string>(out var questStringList);
             questDBRO.GetActiveQuests(clientEntHandle, questStringList);
 
             // The order of quests follows GetActiveQuests. Quests that the filter skips are absent
@@ -1623,8 +1623,8 @@ namespace LansaLix.Ares {
                 }
             }
             
-            using UsingGenericPoolObject<List<string>> _1 = GenericPools.GetList(out var tempTrackedQuestsStringList);
-            using UsingGenericPoolObject<List<string>> _2 = GenericPools.GetList(out var tempDirtyQuestsStringList);
+            using UsingGenericPoolObject<List<string>> _1 = GenericPools.GetList<string>(out var tempTrackedQuestsStringList);
+            using UsingGenericPoolObject<List<string>> _2 = GenericPools.GetList<string>(out var tempDirtyQuestsStringList);
             
             int dayDailyQuestsLastMade = questDBRO.GetDailyQuestDayLastRefreshed(clientEntHandle);
 
@@ -1769,7 +1769,7 @@ namespace LansaLix.Ares {
             SeasonDB.IReadonly seasonDBRO = worldStateRo.GetSeasonDBRo();
             if (!seasonDBRO.GetHasEntity(clientEntHandle))
             {
-                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"SeasonDB"}. Cannot save!", sourceFilename:"CreatePlayerSaveDataHelper.cs", sourceLineNumber:1513 );
+                Log.Error( LogGroups.Save, $"Cannot find client {clientEntHandle} in {"SeasonDB"}. Cannot save!", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:1513 );
                 return false;
             }
             

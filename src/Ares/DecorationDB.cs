@@ -164,7 +164,7 @@ namespace LansaLix.Ares
         {
             // Iteration runs back to front over read-only views, so callers get handles newest
             // first.
-            foreach (var decoration in decorationStates.IterateInReverseOrder<DecorationState, DecorationState.IReadonly>())
+            foreach (var decoration in CoreUtilShared.IterateInReverseOrder<DecorationState, DecorationState.IReadonly>(decorationStates))
             {
                 yield return decoration.GetEntHandle();
             }
