@@ -220,7 +220,7 @@ namespace LansaLix.Ares
             // Proc ability begin status effects
             if (!wasPlayedFromActionNode)
             {
-                CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnAbilityBegin, 0, abilityData.GetActionTags(),
+                CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnPlayAbilityStart, 0, abilityData.GetActionTags(),
                     ownerPositionBeforeAbility, ownerPositionBeforeAbility, abilityData, 
                     null, null, null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
             }
@@ -309,7 +309,7 @@ namespace LansaLix.Ares
                 if (unitCombatDbRo.GetTeam(friendlyUnit) == Team.Friendly 
                     && (!validCombatZone || combatZonesRo.GetTurnPhase(combatZoneEntityHandle).IsPlayerTurn()))
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(friendlyUnit, friendlyUnit, ProcType.WhenFriendlyUnitFinishingActionStackTurn, 0, (IReadOnlyList<ActionTagData>)null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                    CombatEngineHelper.ProcAllStatusEffects(friendlyUnit, friendlyUnit, ProcType.OnActionEnd, 0, (IReadOnlyList<ActionTagData>)null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                 }
             }
         }
@@ -355,7 +355,7 @@ namespace LansaLix.Ares
                             enemyTargetCountHit++;
                             if (!unitCombatDbRo.GetIsDead(targetHandle) && !unitCombatDbRo.GetIsNearDeath(targetHandle))
                             {
-                                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, targetHandle, ProcType.OnUnitHit, enemyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, targetHandle, ProcType.OnAbilityPlayPerTargetEnemy, enemyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                             }
                         }
                         else if (potentialTargetTeam == team)
@@ -369,11 +369,11 @@ namespace LansaLix.Ares
                     }
                     if (friendlyTargetCountHit > 0)
                     {
-                        CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnOwnerHealUnits, friendlyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                        CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnAbilityHitAnyAlly, friendlyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
                     if (enemyTargetCountHit > 0)
                     {
-                        CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnOwnerHitEnemies, enemyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                        CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnAbilityHitAnyEnemy, enemyTargetCountHit, abilityData.GetActionTags(), FixVec2.Zero, FixVec2.Zero, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
                 }
                 
@@ -383,13 +383,13 @@ namespace LansaLix.Ares
                     var friendlyUnits = worldState.GetUnitCombatDBRo().GetUnitsInCombatZone(combatZoneHandle);
                     foreach (var friendlyUnit in friendlyUnits)
                     {
-                        CombatEngineHelper.ProcAllStatusEffects(friendlyUnit, abilityOwnerHandle, ProcType.OnFriendlyUnitPlayedAbility, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                        CombatEngineHelper.ProcAllStatusEffects(friendlyUnit, abilityOwnerHandle, ProcType.OnFriendlyPlayAbilityEndPerUnit, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
                 }
                 
-                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnOwnerAbilityPlayed, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnPlayAbilityEnd, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
                 // The end proc passes false where the procs above pass true.
-                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnAbilityEnd, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
+                CombatEngineHelper.ProcAllStatusEffects(abilityOwnerHandle, abilityOwnerHandle, ProcType.OnPlayAbilityEndCleanup, 0, abilityData.GetActionTags(), ownerPositionBefore, ownerPositionAfter, abilityData, null, null, null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
             }
             
             // No more actions to resolve, set unit's position and play animation
@@ -655,9 +655,9 @@ namespace LansaLix.Ares
                     abilityDb.SetAbilityInUseWillCrit(playerUnitHandle, abilityInUseHandle, true);
                     worldStateChanges.Add(new WorldStateChangeUnitRolledCritForAbility(playerUnitHandle, abilityInUseHandle, abilityData));
                     
-                    // The OnAbilityCritted proc runs only when a crit is set, never on a failed
+                    // The OnGainingCrit proc runs only when a crit is set, never on a failed
                     // roll.
-                    CombatEngineHelper.ProcAllStatusEffects(playerUnitHandle, playerUnitHandle, ProcType.OnAbilityCritted, 0, (IReadOnlyList<string>)null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
+                    CombatEngineHelper.ProcAllStatusEffects(playerUnitHandle, playerUnitHandle, ProcType.OnGainingCrit, 0, (IReadOnlyList<string>)null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
                     
                     rolledCrit = true;
                 }

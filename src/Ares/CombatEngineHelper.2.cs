@@ -275,14 +275,14 @@ namespace LansaLix.Ares
 
                         Team unitTeam = unitCombatDB.GetTeam(unitEntityHandle);
 
-                        // OnCombatStart fires only on the first StartPlayerTurn, when turn is 0.
+                        // OnFirstTurnInCombat fires only on the first StartPlayerTurn, when turn is 0.
                         // It tests with HasFlag, so any unit whose team includes Friendly
                         // qualifies. The turn-start and turn-end procs below require the team to
                         // be exactly Friendly.
                         if (currentTurnPhase == TurnPhase.StartPlayerTurn && unitTeam.HasFlag(Team.Friendly) &&
                             currentTurn == 0)
                         {
-                            ProcAllStatusEffects(unitEntityHandle, unitEntityHandle, ProcType.OnCombatStart, 0, matchingTags: null,
+                            ProcAllStatusEffects(unitEntityHandle, unitEntityHandle, ProcType.OnFirstTurnInCombat, 0, matchingTags: null,
                                 true, worldEngine, worldState, assetLibrary, worldStateChanges);
                         }
 
@@ -338,7 +338,7 @@ namespace LansaLix.Ares
                                     // This proc passes resolveStack as false, unlike the other
                                     // procs in this loop.
                                     ProcAllStatusEffects(unitEntityHandle, unitEntityHandle,
-                                        ProcType.OnFictionWalkedOnTurnEnd, fictionUnitMoved, actionTagIds: null, false, worldEngine,
+                                        ProcType.OnPlayerMoved, fictionUnitMoved, actionTagIds: null, false, worldEngine,
                                         worldState, assetLibrary, worldStateChanges);
                                 }
                             }

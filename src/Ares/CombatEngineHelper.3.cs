@@ -27,7 +27,7 @@ namespace LansaLix.Ares
                 EquipmentDB.IReadonly equipmentReadonly = worldState.GetEquipmentDBRo();
 
                 // Exits before any pooled list is taken or any status state is touched.
-                if (procType == ProcType.None)
+                if (procType == ProcType.NONE)
                 {
                     return;
                 }
@@ -117,7 +117,7 @@ namespace LansaLix.Ares
         {
             procDidTriggerActionCollapse = false;
 
-            if (procType == ProcType.None)
+            if (procType == ProcType.NONE)
             {
                 return;
             }

@@ -267,11 +267,11 @@ namespace LansaLix.Ares
                 // At_Turn_Start procs
                 if (turnIndex == 0)
                 {
-                    // On the first turn, the first-turn procs fire before the regular AtTurnStart
+                    // On the first turn, the first-turn procs fire before the regular OnTurnStart
                     // procs, so both kinds fire on turn 0.
-                    ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.AtTurnStart_FIRST_TURN, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
+                    ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.OnFirstTurnInCombat, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
                 }
-                ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.AtTurnStart, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
+                ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.OnTurnStart, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
 
                 // Failsafe, units shouldnt start their turn as dead, but if they did they would not be removed before killing themselves this turn
                 bool isDead = unitCombatDb.GetIsDead(unitEntHandle);
@@ -397,7 +397,7 @@ namespace LansaLix.Ares
                 {
                     // End-of-turn procs fire only for units that survived their intents. The
                     // subphase end is recorded either way.
-                    ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.AtTurnEnd, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
+                    ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.OnTurnEnd, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
                 }
 
                 WorldStateChangeEnemyUnitTurnSubphaseEnd unitTurnPhaseEndItem = new(combatZoneEntityHandle, unitEntHandle);
@@ -496,7 +496,7 @@ namespace LansaLix.Ares
             {
                 // Units with no team still get end-of-turn procs once per enemy turn, after all
                 // enemy subphases have closed.
-                ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.AtTurnEnd_NoTeam, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
+                ProcAllStatusEffects(unitEntHandle, unitEntHandle, ProcType.OnEndEnemyTurnCleanup, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges, null, false);
             }
         }
 

@@ -909,7 +909,7 @@ namespace LansaLix.Ares
                 damageAmount = tempDamageAmount + (parameters.ignoreShield ? 0 : es);
 
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                    ProcType.OnCheckBossHpSegment, 0, parameters.matchingTags, false, worldEngine: worldEngine,
+                    ProcType.OnBossTriggeredPhase, 0, parameters.matchingTags, false, worldEngine: worldEngine,
                     worldState, assetLibrary, worldStateChanges, false);
             }
 
@@ -1016,13 +1016,13 @@ namespace LansaLix.Ares
                 // These procs get the pre-clamp damage as a negative value. The later OnHitting
                 // and OnBeingHit procs get it as a positive value.
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                    ProcType.OnTakeAttackDamage, -originalDamageAmount, parameters.matchingTags, false, worldEngine,
+                    ProcType.OnDamageDoneToUnit, -originalDamageAmount, parameters.matchingTags, false, worldEngine,
                     worldState, assetLibrary, worldStateChanges, true);
 
                 if (parameters.ownerEntityHandle.IsValid)
                 {
                     CombatEngineHelper.ProcAllStatusEffects(parameters.ownerEntityHandle, parameters.targetEntityHandle,
-                        ProcType.OnDealAttackDamage, -originalDamageAmount, parameters.matchingTags, false, worldEngine,
+                        ProcType.OnDamageDoneByUnit, -originalDamageAmount, parameters.matchingTags, false, worldEngine,
                         worldState, assetLibrary, worldStateChanges, true);
                 }
             }
@@ -1036,10 +1036,10 @@ namespace LansaLix.Ares
                 if (isCriticalHit)
                 {
                     CombatEngineHelper.ProcAllStatusEffects(parameters.ownerEntityHandle, parameters.targetEntityHandle, 
-                        ProcType.OnDealAttackDamageCritically, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
+                        ProcType.OnCrit, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
                         worldStateChanges, true);
                     CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                        ProcType.OnTakeAttackDamageCritically, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
+                        ProcType.OnBeingCrit, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
                         worldStateChanges, true);
                 }
 
@@ -1066,17 +1066,17 @@ namespace LansaLix.Ares
                     PlayerRecordHelper.UpdatePlayerRecord(parameters.targetEntityHandle, "xpWjkqEa", worldEngine, playerRecordUpdateParams.WorldState, playerRecordUpdateParams.AssetLibrary, worldStateChanges, true);
                 }
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                    ProcType.OnDodge, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
+                    ProcType.OnDodging, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
                     worldStateChanges, true);
             }
 
             // HP-change procs fire only when HP actually dropped. Hits fully absorbed by the
-            // shield, or reduced to 0, fire OnBlock below instead.
+            // shield, or reduced to 0, fire OnHitDamageFullyMitigated below instead.
             if (tempDamageAmount > 0)
             {
                 var negDamageDealt = -tempDamageAmount;
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                    ProcType.OnHpChange, negDamageDealt, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
+                    ProcType.OnHealthAmountChanged, negDamageDealt, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
                     worldStateChanges, true);
 
                 // A friendly unit goes back to idle after HP loss when out of combat, or on the
@@ -1093,17 +1093,17 @@ namespace LansaLix.Ares
             if (tempDamageAmount <= 0 && parameters.allowOnHittingProc)
             {
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                    ProcType.OnBlock, tempDamageAmount, parameters.matchingTags, false, worldEngine, worldState,
+                    ProcType.OnHitDamageFullyMitigated, tempDamageAmount, parameters.matchingTags, false, worldEngine, worldState,
                     assetLibrary, worldStateChanges, true);
             }
 
             CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle,
-                ProcType.OnAnyCombatPointerChange, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
+                ProcType.HPUpdateCheckpoint, 0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary,
                 worldStateChanges, true);
 
             if (tempEs == 0 && oldEs != 0)
             {
-                CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle, ProcType.OnEnergyShieldBroke,
+                CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, parameters.ownerEntityHandle, ProcType.OnEnergyShieldDepleted,
                     0, parameters.matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, true);
             }
 
@@ -1221,23 +1221,23 @@ namespace LansaLix.Ares
                 if (unitHandle.IsValid)
                 {
                     CombatEngineHelper.ProcAllStatusEffects(unitHandle, parameters.targetEntityHandle,
-                        ProcType.OnKilling, 0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
+                        ProcType.OnKill, 0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
 
                     var playerRecordUpdateParameters = new PlayerRecordUpdateParameters(worldEngine, worldState,
                         assetLibrary, true);
                     PlayerRecordHelper.AddToPlayerRecordForUnitDeathImmediate(parameters.targetEntityHandle,
                         playerRecordUpdateParameters, worldStateChanges);
                 }
-                // OnBeingKilled fires even when no valid killer was found.
+                // OnDeath fires even when no valid killer was found.
                 CombatEngineHelper.ProcAllStatusEffects(parameters.targetEntityHandle, unitHandle,
-                    ProcType.OnBeingKilled, 0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
+                    ProcType.OnDeath, 0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
 
                 // 3. Check if an ally was killed and trigger effects if we have any
                 var team = unitCombatDb.GetTeam(parameters.targetEntityHandle);
                 var allies = unitCombatDb.GetUnitsOnTeam(team);
                 foreach (var ally in allies)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(ally, parameters.targetEntityHandle, ProcType.OnKillingAlly,
+                    CombatEngineHelper.ProcAllStatusEffects(ally, parameters.targetEntityHandle, ProcType.OnAllyDied,
                         0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
                 }
 
@@ -1261,14 +1261,14 @@ namespace LansaLix.Ares
                 var enemies = unitCombatDb.GetUnitsOnTeam(oppositeTeam);
                 foreach (var enemy in enemies)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(enemy, parameters.targetEntityHandle, ProcType.OnKillingEnemy,
+                    CombatEngineHelper.ProcAllStatusEffects(enemy, parameters.targetEntityHandle, ProcType.OnEnemyDied,
                         0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
                 }
 
                 var everyone = unitCombatDb.GetUnits();
                 foreach (var unit in everyone)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unit, parameters.targetEntityHandle, ProcType.OnUnitDeath,
+                    CombatEngineHelper.ProcAllStatusEffects(unit, parameters.targetEntityHandle, ProcType.OnStatusEffectOwnerDied,
                         0, matchingTags, false, worldEngine, worldState, assetLibrary, worldStateChanges, null, true);
                 }
 
@@ -1537,10 +1537,10 @@ namespace LansaLix.Ares
             if (instigatorEntityHandle.IsValid)
             {
                 CombatEngineHelper.ProcAllStatusEffects(instigatorEntityHandle, targetEntityHandle,
-                    ProcType.OnHealingUnit, healAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
+                    ProcType.OnHeal, healAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
                     worldStateChanges, false);
                 CombatEngineHelper.ProcAllStatusEffects(targetEntityHandle, instigatorEntityHandle,
-                    ProcType.OnHpChange, healAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
+                    ProcType.OnHealthAmountChanged, healAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
                     worldStateChanges, false);
             }
 
@@ -1607,7 +1607,7 @@ namespace LansaLix.Ares
             if (addEnergyShieldAmount > 0)
             {
                 CombatEngineHelper.ProcAllStatusEffects(targetEntityHandle, instigatorEntityHandle,
-                    ProcType.OnGainingEnergyShield, addEnergyShieldAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
+                    ProcType.OnEnergyShieldAdded, addEnergyShieldAmount, (IReadOnlyList<string>)null, false, worldEngine: worldEngine, worldState, assetLibrary,
                     worldStateChanges, false);
             }
 

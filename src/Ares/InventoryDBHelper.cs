@@ -993,7 +993,7 @@ namespace LansaLix.Ares
             {
                 // Send AddedCurrency procs all status effects in play
                 // This only happens if a unit picks up money. If we add new currency event cards we'll need to review the proper way to consider sending this out
-                CombatEngineHelper.ProcAllStatusEffects(ownerEntHandle, ownerEntHandle, ProcType.AddedCurrency, 
+                CombatEngineHelper.ProcAllStatusEffects(ownerEntHandle, ownerEntHandle, ProcType.OnRunGoldModified, 
                     (int) amountOfMoneyLooted, actionTags: null, false, playerRecordParams.WorldEngine, playerRecordParams.WorldState,
                     playerRecordParams.AssetLibrary, worldStateChanges);
             }
@@ -1038,7 +1038,7 @@ namespace LansaLix.Ares
             {
                 // Send AddedCurrency procs all status effects in play
                 // This only happens if a unit picks up money. If we add new currency event cards we'll need to review the proper way to consider sending this out
-                CombatEngineHelper.ProcAllStatusEffects(ownerUnitHandle, ownerUnitHandle, ProcType.AddedCurrency, (int) valueDelta, actionTags: null, false,
+                CombatEngineHelper.ProcAllStatusEffects(ownerUnitHandle, ownerUnitHandle, ProcType.OnRunGoldModified, (int) valueDelta, actionTags: null, false,
                     playerRecordParams.WorldEngine, playerRecordParams.WorldState, playerRecordParams.AssetLibrary, worldStateChanges);
             }
             
@@ -1218,7 +1218,7 @@ namespace LansaLix.Ares
                         }
                     }
                     
-                    CombatEngineHelper.ProcAllStatusEffects(playerHandle, playerHandle, ProcType.ConsumeEquipment, 0, 
+                    CombatEngineHelper.ProcAllStatusEffects(playerHandle, playerHandle, ProcType.OnEquipmentConsumed, 0, 
                         itemDataAsEquipment.ActionTagsForOnConsume, false, worldEngine, worldState, assetLibrary, worldStateChanges);
                     
                     // The actions applied to an item on consume need to be resolved immediately using the action stack then discarded via ClearConsumedItemProcessingData.
