@@ -15,7 +15,7 @@ namespace LansaLix.Ares {
 		/// false. A table that omits slot 10 therefore unpacks with the unit unable to move. Code
 		/// that builds buffers by hand must write true explicitly.
 		/// </summary>
-		private AIActionIntentType actionIntent = AIActionIntentType.TYPE_NOT_SET;
+		private AIActionIntentType actionIntent = AIActionIntentType.None;
 		public AIActionIntentType ActionIntent => actionIntent;
 
 		/// <summary>
@@ -27,7 +27,7 @@ namespace LansaLix.Ares {
 		/// <summary>
 		/// CONSTRAINT - The type of unit allowed to be targeted for this ability.
 		/// </summary>
-		private TeamAlignment targetUnitTeamFilter = TeamAlignment.NONE;
+		private TeamAlignment targetUnitTeamFilter = TeamAlignment.None;
 		public TeamAlignment TargetUnitTeamFilter => targetUnitTeamFilter;
 
 		/// <summary>

@@ -71,7 +71,7 @@ namespace LansaLix.Ares
             WorldStateChanges worldStateChanges)
         {
             Log.Assert(LogGroups.Gameplay, abilityOwnerUnitEntityHandle.IsValid, "Expected abilityOwnerUnitEntityHandle to be valid");
-            Log.Assert(LogGroups.Gameplay, intentTiming != AIActionTimingType.Invalid, "Expected intentTiming to be valid");
+            Log.Assert(LogGroups.Gameplay, intentTiming != AIActionTimingType.None, "Expected intentTiming to be valid");
 
             bool isAIActionStartingOnNextTurn = intentTiming == AIActionTimingType.OnNextTurn;
             // An intent that starts on the next turn must carry an on-hit behavior; other timings
@@ -162,7 +162,7 @@ namespace LansaLix.Ares
            WorldStateChanges worldStateChanges)
         {
             Log.Assert(LogGroups.Gameplay, abilityOwnerUnitHandle.IsValid, "Expected abilityOwnerUnitHandle to be valid");
-            Log.Assert(LogGroups.Gameplay, targetUnitTeamFilter != TeamAlignment.Invalid, "Expected targetUnitTeamFilter to be valid");
+            Log.Assert(LogGroups.Gameplay, targetUnitTeamFilter != TeamAlignment.None, "Expected targetUnitTeamFilter to be valid");
 
             Log.Info(LogGroups.Gameplay, $"SetAiDirectAttackIntent: AbilityOwnerUnitEntityHandle:{abilityOwnerUnitHandle}-InventVisibility:{inventVisibility}-AbilityData:{abilityData.DebugName}-PlayAnimationIfNoTargetsHit:{playAnimationIfNoTargetsHit}-MaxAbilityDistance:{maxAbilityDistance}-MaxAbilityDistanceWithoutMoving:{maxAbilityDistanceWithoutMoving}-PreferredDistanceFromTarget:{preferredDistanceFromTarget}");
 

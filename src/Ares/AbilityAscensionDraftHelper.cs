@@ -410,12 +410,12 @@ namespace LansaLix.Ares
             // one entry.
             if (abilityAscensionDraftData.CostIncrementsPerReroll.Count == 0)
             {
-                return (CurrencyType.COINS, CostForNoReroll);
+                return (CurrencyType.Gold, CostForNoReroll);
             }
 
             if (!abilityAscensionDraftData.AllowReroll)
             {
-                return (CurrencyType.COINS, CostForNoReroll);
+                return (CurrencyType.Gold, CostForNoReroll);
             }
             
             // The first roll is the free initial offer made when the draft starts, so it costs 0

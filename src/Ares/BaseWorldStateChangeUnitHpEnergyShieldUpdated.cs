@@ -12,7 +12,7 @@ namespace LansaLix.Ares {
     /// </summary>
     public abstract class BaseWorldStateChangeUnitHpEnergyShieldUpdated : WorldStateChangeSupportsPrediction {
         public EntityHandle UnitEntityHandle { get; protected set; } = EntityHandle.InvalidEntity;
-        public Team UnitTeam { get; protected set; } = Team.Invalid;
+        public Team UnitTeam { get; protected set; } = Team.None;
         public bool IsInActiveCombat { get; protected set; }
         protected   int       Value                { get; private set; }
         public      HpEnergyShield HpEnergyShield { get; protected set; }

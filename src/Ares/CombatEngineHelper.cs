@@ -565,7 +565,7 @@ namespace LansaLix.Ares
 			{
 				// The new target is chosen as if from the start of the intent, against the player
 				// team, from the unit's current position.
-				PickAbilityTarget(enemyUnitEntityHandle, teamAlignment, targetFilterMode, abilityData, inIntentFlag, AIActionTimingType.Start, combatZoneEntityHandle, Team.Player, position, inTargetSelfOnly, worldEngine, assetLibrary, worldState, worldStateChanges, out _, out _, out _);
+				PickAbilityTarget(enemyUnitEntityHandle, teamAlignment, targetFilterMode, abilityData, inIntentFlag, AIActionTimingType.Start, combatZoneEntityHandle, Team.Friendly, position, inTargetSelfOnly, worldEngine, assetLibrary, worldState, worldStateChanges, out _, out _, out _);
 			}
 		}
 	}

@@ -68,7 +68,7 @@ namespace LansaLix.Ares {
 		public static List<CosmeticState> GetAttachedCosmetics(List<CosmeticState> inList, EntityHandle unitPlayerHandle, CharacterClassType characterClassType, InventoryDB.IReadonly inventoryDbRo) {
 			inList.Clear();
 
-			if (characterClassType == CharacterClassType.None) {
+			if (characterClassType == CharacterClassType.NONE) {
 				return inList;
 			}
 			
@@ -368,7 +368,7 @@ namespace LansaLix.Ares {
 
 			// A class of None is asserted against but not rejected. With None, only defaults with
 			// an empty filter can match.
-			Log.Assert(LogGroups.Gameplay, characterClassType != CharacterClassType.None);
+			Log.Assert(LogGroups.Gameplay, characterClassType != CharacterClassType.NONE);
 			
 			IReadOnlyList<CosmeticData> defaultCosmetics = globalGameData.GetDefaultCosmetics();
 			foreach (CosmeticData defaultCosmetic in defaultCosmetics) {

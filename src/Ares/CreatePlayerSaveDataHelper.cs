@@ -603,7 +603,7 @@ namespace LansaLix.Ares {
                                             };
                                             // A cosmetic resolved to the Invalid slot is reported
                                             // but still saved.
-                                            Log.Assert(LogGroups.Gameplay, cosmeticItem.attachedSlot != CosmeticSlotType.Invalid,
+                                            Log.Assert(LogGroups.Gameplay, cosmeticItem.attachedSlot != CosmeticSlotType.None,
                                                 "", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:498);
                             
                                             // Per-class cosmetics are copied into the list of

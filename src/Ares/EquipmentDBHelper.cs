@@ -435,7 +435,7 @@ namespace LansaLix.Ares
             // Every innate slot is emptied; None is ignored as a filter and no slot is required to
             // be empty.
             InventoryDBHelper.RemoveEquipmentFromLocation(playerUnitHandle, InventoryLocationType.Innate, emptyLocationFilter: new EquipmentType[0],
-                ignorelocationFilter: new[] {EquipmentType.None}, worldEngine, worldState, assetLibrary, worldStateChanges);
+                ignorelocationFilter: new[] {EquipmentType.NONE}, worldEngine, worldState, assetLibrary, worldStateChanges);
             
             // NOTE: Populate new innate items, which will unequip, refresh and reequip
             InventoryDBHelper.PopulateInnateEquipment(playerUnitHandle, newClassType, worldEngine, worldState, assetLibrary, worldStateChanges);

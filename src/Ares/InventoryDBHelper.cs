@@ -1008,7 +1008,7 @@ namespace LansaLix.Ares
             WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
             Log.Assert(LogGroups.Gameplay, ownerUnitHandle.IsValid, "Expected ownerUnitHandle to be valid");
-            Log.Assert(LogGroups.Gameplay, currencyType != CurrencyType.None, "Expected currencyType to be valid");
+            Log.Assert(LogGroups.Gameplay, currencyType != CurrencyType.NONE, "Expected currencyType to be valid");
 
             Log.Info(LogGroups.Gameplay, $"ModifyInventoryCurrency: OwnerUnitHandle:{ownerUnitHandle}-CurrencyType:{Enum.GetName(typeof(CurrencyType), currencyType)}-{(absolute ? "Value" : "ValueDelta")}:{valueDelta}");
 

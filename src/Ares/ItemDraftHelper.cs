@@ -389,12 +389,12 @@ namespace LansaLix.Ares
             // lookup below from going out of range.
             if (itemDraftData.CostIncrementsPerReroll.Count == 0)
             {
-                return (CurrencyType.Invalid, CostForNoReroll);
+                return (CurrencyType.NONE, CostForNoReroll);
             }
             
             if( !itemDraftData.AllowReroll)
             {
-                return (CurrencyType.Invalid, CostForNoReroll);
+                return (CurrencyType.NONE, CostForNoReroll);
             }
             
             // The first roll is free but keeps the base currency type so CanReroll has a real
@@ -956,7 +956,7 @@ namespace LansaLix.Ares
                 
                 // Try to equip the item if there is an open slot
                 PaperdollLocationType freeSlot = InventoryDBHelper.FindFreePaperdollLocationForEquipment(ownerUnitHandle, equipmentData, inventoryDb);
-                if( freeSlot != PaperdollLocationType.None)
+                if( freeSlot != PaperdollLocationType.NONE)
                 {
                     var inventoryLocation = new InventoryLocation(InventoryLocationType.Paperdoll, freeSlot.ToLocationIndex());
                     var inventoryItemHandle = inventoryDb.CreateInventoryItem(ownerUnitHandle, inventoryLocation, itemEntHandle);

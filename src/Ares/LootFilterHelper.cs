@@ -103,14 +103,14 @@ namespace LansaLix.Ares
         public static bool DoesLootFailClassFilterCheckOnClass(EntityHandle lootForUnitEntHandle, IItemable item, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary)
         {
             var myClass = CharacterClassDBHelper.GetCharacterClassType(lootForUnitEntHandle, characterClassDbRo, assetLibrary, expectToFind: false);
-            var invalidClass = myClass == CharacterClassType.None; // in case player is initializing data or we are still waiting for spawn
+            var invalidClass = myClass == CharacterClassType.NONE; // in case player is initializing data or we are still waiting for spawn
             return !invalidClass && item.CharacterClassFilter.Count > 0 && !item.CharacterClassFilter.Contains(myClass);
         }
 
         private static bool DoesLootFailClassFilterCheck(EntityHandle lootForUnitEntHandle, IItemable item, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary)
         {
             var myClass = CharacterClassDBHelper.GetCharacterClassType(lootForUnitEntHandle, characterClassDbRo, assetLibrary, expectToFind: false);
-            var invalidClass = myClass == CharacterClassType.None; // in case player is initializing data or we are still waiting for spawn
+            var invalidClass = myClass == CharacterClassType.NONE; // in case player is initializing data or we are still waiting for spawn
             return !invalidClass && item.CharacterClassFilter.Count > 0 && !item.CharacterClassFilter.Contains(myClass);
         }
 

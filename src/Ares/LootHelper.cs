@@ -78,7 +78,7 @@ namespace LansaLix.Ares
 
             if (lootData.TryGetLoot(out IItemable lootItemable, out Type lootType))
             {
-                // RarityType.None and CharacterClassType.None mean "don't filter" on that axis.
+                // RarityType.None and CharacterClassType.NONE mean "don't filter" on that axis.
                 if (filterParams.rarity != RarityType.None)
                 {
                     if (lootItemable.Rarity != filterParams.rarity)
@@ -87,7 +87,7 @@ namespace LansaLix.Ares
                     }
                 }
 
-                if (filterParams.characterClass != CharacterClassType.None)
+                if (filterParams.characterClass != CharacterClassType.NONE)
                 {
                     if (lootItemable.CharacterClassFilter != null &&
                         lootItemable.CharacterClassFilter.Count > 0 &&

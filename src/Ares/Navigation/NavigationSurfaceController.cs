@@ -297,7 +297,7 @@ namespace LansaLix.Ares.Navigation
                             if(mesh is null) 
                                 break;
 
-                            if (modifier != null && modifier.area == DtArea.Unwalkable)
+                            if (modifier != null && modifier.area == DtArea.NotWalkable)
                                 break;
 
                             b = GetWorldBounds(worldToLocal * sources[i].transform, mesh.bounds);
@@ -332,7 +332,7 @@ namespace LansaLix.Ares.Navigation
                     case NavMeshBuildSourceShape.ModifierBox:
                         {
                             // We don't have mesh for box sources, but obstacle has shape and its transform defines the bounds
-                            if(modifier != null && modifier.area == DtArea.Unwalkable)
+                            if(modifier != null && modifier.area == DtArea.NotWalkable)
                                 break;
 
                             b = GetWorldBounds(worldToLocal * sources[i].transform, new Bounds(Vector3.zero, sources[i].size));
