@@ -35,7 +35,7 @@ namespace LansaLix.Ares
 
             // Records the id of the ability being replaced, read before SwapAbility runs, because
             // after the swap the old handle no longer refers to it.
-            worldStateChanges.Add(new WorldStateChangeAbilityAscended(draftingUnitHandle, abilityDbRw.GetAbilityInUseDataId(draftingUnitHandle, abilityToReplace), ascendedAbilityData.Guid), isImpactful: false);
+            worldStateChanges.Add(new WorldStateChangeAbilityAscended(draftingUnitHandle, abilityDbRw.GetAbilityInUseDataId(draftingUnitHandle, abilityToReplace), ascendedAbilityData.Guid), skipLogging: false);
 
             WorldHandle.Handle<WorldHandle.AbilityInUse> newAscendedAbilityHandle = AbilityDBHelper.SwapAbility(
                 draftingUnitHandle,

@@ -33,7 +33,7 @@ namespace LansaLix.Ares
             Log.Info(LogGroups.Gameplay, $"SetCorruption: old {corruptionPrevious}, new {corruptionNew}");
             unitCombatDb.SetCorruption(corruptionNew);
             // The change is recorded as non-contingent.
-            worldStateChanges.Add(new WorldStateChangeCorruptionUpdated(corruptionNew), contingent: false);
+            worldStateChanges.Add(new WorldStateChangeCorruptionUpdated(corruptionNew), skipLogging: false);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace LansaLix.Ares
 
             // On exit the dialogue camera is reactivated for this bot, using the extra arguments 0
             // and false.
-            var camEvt = EcsEventSystem.EventActivateNpcDialogueCamera.Create(entityActor: botEntity, 0, false);
+            var camEvt = EcsEventSystem.EventActivateNpcDialogueCamera.Create(followEntityHandle: botEntity, 0, false);
             comps.events.AddEvent(camEvt);
         }
 

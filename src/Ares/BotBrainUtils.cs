@@ -65,7 +65,7 @@ namespace LansaLix.Ares
 				if (desiredEntityType == entityDBRo.GetEntityType(entity)) {
 					if (desiredEntityType == EntityType.Interactable) {
 						InteractableData iactData;
-						if (InteractableHelper.TryGetInteractableData(entity, interactableDBRo, comps.assetLibrary, out iactData, logErrors:false)) {
+						if (InteractableHelper.TryGetInteractableData(entity, interactableDBRo, comps.assetLibrary, out iactData, expectToFind:false)) {
 							// Interactables hidden from Kwills are skipped only for cosmetic bots
 							// or NPC-Kwill interactables; other bots still see them.
 							if (!iactData.IsVisibleToKwills && (blackboard.BotEntityType == EntityType.Cosmetic || (blackboard.IactData != null && blackboard.IactData.IsNpcInteractableKwill)))

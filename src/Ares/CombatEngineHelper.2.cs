@@ -215,7 +215,7 @@ namespace LansaLix.Ares
             Log.Info(LogGroups.Gameplay, $"Unit has triggered state transition. Context: {logDescriptionOfContext}. Current State: {currentState} - Target State: {transitionToStateName} - UnitHandle - {unitHandle} - UnitData: {unitData.DebugName}");
             unitCombatDb.SetCurrentAIState(unitHandle, transitionToStateName);
             // Recorded with allowFastForwardSkip set to false.
-            worldStateChanges.Add(new WorldStateChangeAiStateChanged(unitHandle, transitionToStateName), allowFastForwardSkip: false);
+            worldStateChanges.Add(new WorldStateChangeAiStateChanged(unitHandle, transitionToStateName), skipLogging: false);
         }
 
         /// <summary>
@@ -477,14 +477,14 @@ namespace LansaLix.Ares
             //First try to find a spawn spot with all requirements, including the minimum spawn distance from other entities
             if (PickupHelper.TryFindPickupSpawnPoint(pickupSpawnRange.X, pickupSpawnRange.Y,
                     optimalOrbPickupSpawnPosition, minSpawnDistance, combatZoneEntityHandle, 
-                    orbSpawnRng, ignoreMinDistaceRequirement: false, worldEngine, worldState,
+                    orbSpawnRng, ignoreOccupiedSpaces: false, worldEngine, worldState,
                     out FixVec2 spawnLocation))
             {
                 fallbackOrbWorldPosition = spawnLocation;
             }
             else if (PickupHelper.TryFindPickupSpawnPoint(pickupSpawnRange.X, pickupSpawnRange.Y,
                          optimalOrbPickupSpawnPosition, minSpawnDistance, combatZoneEntityHandle,
-                         orbSpawnRng, ignoreMinDistaceRequirement: true, worldEngine, worldState,
+                         orbSpawnRng, ignoreOccupiedSpaces: true, worldEngine, worldState,
                          out spawnLocation))
             {
                 fallbackOrbWorldPosition = spawnLocation;

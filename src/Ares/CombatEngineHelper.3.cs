@@ -149,12 +149,12 @@ namespace LansaLix.Ares
                             // Handles a status on an enemy unit that makes the player gain cocoons or other records
                             foreach (EntityHandle friendlyUnitHandle in unitCombatDBRo.GetUnitsOnTeam(Team.Friendly))
                             {
-                                PlayerRecordHelper.UpdatePlayerRecord(friendlyUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, listenWrite: true);
+                                PlayerRecordHelper.UpdatePlayerRecord(friendlyUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, updateQuestProgress: true);
                             }
                         }
                         else if (unitCombatDBRo.GetTeam(attachedUnitHandle) == Team.Friendly)
                         {
-                            PlayerRecordHelper.UpdatePlayerRecord(attachedUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, listenWrite: true);
+                            PlayerRecordHelper.UpdatePlayerRecord(attachedUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, updateQuestProgress: true);
                         }
                     }
 
@@ -167,7 +167,7 @@ namespace LansaLix.Ares
                         // When suppressed, no action record is added, but the proc still counts
                         // toward its limits below.
                         WorldStateChangeUnitStatusEffectAction worldStateChangeUnitStatusEffectAction = new WorldStateChangeUnitStatusEffectAction(attachedUnitHandle, statusEffectState.ContextTargetUnitEntityHandle, statusEffect, procType, skipsPauseOnActionStatus, procEffect);
-                        worldStateChanges.Add(worldStateChangeUnitStatusEffectAction, associateWithUnitState: false);
+                        worldStateChanges.Add(worldStateChangeUnitStatusEffectAction, skipLogging: false);
                     }
 
                     // "OnHitting" type procs don't actually run until the end of the combat step after the ability hits
@@ -632,7 +632,7 @@ namespace LansaLix.Ares
 
                 foreach (var abilityHandle in abilityInUseHandles)
                 {
-                    AbilityDBHelper.RollCritForAbility(playerUnitHandle, abilityHandle, doPreviewOnly: false, worldEngine, worldState, assetLibrary, worldStateChanges);
+                    AbilityDBHelper.RollCritForAbility(playerUnitHandle, abilityHandle, guaranteeCrit: false, worldEngine, worldState, assetLibrary, worldStateChanges);
                 }
             }
         }
@@ -718,8 +718,8 @@ namespace LansaLix.Ares
             {
                 int entityHealAmount = unitCombatDB.GetFunctionalStat(entityHandle, "SgbJbG2n");
 
-                PlayerRecordUpdateParameters playerRecordUpdateParameters = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, listenWrite: true);
-                DamageHelper.ApplyHeal(DamageHelper.GetHeal(entityHealAmount, casterUnitHandle: null, healTargetUnitHandle: entityHandle, worldState), EntityHandle.InvalidEntity, entityHandle, null, null, null, null, null, playerRecordUpdateParameters, GameplayChangeContext.StartOfCombatTurn, worldEngine, worldState, assetLibrary, worldStateChanges, out _, false, false);
+                PlayerRecordUpdateParameters playerRecordUpdateParameters = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
+                DamageHelper.ApplyHeal(DamageHelper.GetHeal(entityHealAmount, casterEntityHandle: null, targetEntityHandle: entityHandle, worldState), EntityHandle.InvalidEntity, entityHandle, null, null, null, null, null, playerRecordUpdateParameters, GameplayChangeContext.StartOfCombatTurn, worldEngine, worldState, assetLibrary, worldStateChanges, out _, false, false);
             }
             int oldAliveUnitsCount = WorldEngineHelper.CountAliveUnitsInCombatZone(combatZoneEntityHandle, Team.Friendly, unitCombatDB, out _);
 
@@ -730,7 +730,7 @@ namespace LansaLix.Ares
 
             foreach (EntityHandle unitHandle in unitCombatDB.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Friendly))
             {
-                AbilityDBHelper.ReduceCooldownForAllAbilities(unitHandle, amount: 1, worldEngine, worldState, assetLibrary, worldStateChanges);
+                AbilityDBHelper.ReduceCooldownForAllAbilities(unitHandle, turnCountToReduce: 1, worldEngine, worldState, assetLibrary, worldStateChanges);
                 // Capture Total Turns
                 PlayerRecordHelper.IncrementPlayerRecord(unitHandle, "Rdo9OtzA", 1, worldEngine, worldState, assetLibrary, worldStateChanges);
             }

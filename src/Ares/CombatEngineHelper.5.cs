@@ -490,7 +490,7 @@ namespace LansaLix.Ares
                                 break;
                         case AIActionConditionType.NumberOfAlliesAlive:
                             // don't count self
-                            int allyCount = unitCombatDbRo.GetNumEnemyUnitsInCombatZone(combatZoneEntityHandle, worldState, assetLibrary, requireAlive:false, shouldExcludePreSpawned:false) - 1;
+                            int allyCount = unitCombatDbRo.GetNumEnemyUnitsInCombatZone(combatZoneEntityHandle, worldState, assetLibrary, includingDead: true, includingPrespawned: true) - 1;
                             if (!condition.IsConditionMetWithNoMaxValuePercentWontWork(allyCount))
                             {
                                 meetsConditions = false;

@@ -63,7 +63,7 @@ namespace LansaLix.Ares
 
             // Marked not impactful, so adding a zone is recorded without counting as an impactful
             // change.
-            worldStateChanges.Add(new WorldStateChangeCombatZoneAdded(combatZoneHandle, worldPosition, triggerRadius, fenceRadius, combatZoneRingType), isImpactful: false);
+            worldStateChanges.Add(new WorldStateChangeCombatZoneAdded(combatZoneHandle, worldPosition, triggerRadius, fenceRadius, combatZoneRingType), skipLogging: false);
 
             // Each zone gets a combat start vote interactable at its own position, owned by the
             // zone handle, with zero rotation and no currency.

@@ -66,7 +66,7 @@ namespace LansaLix.Ares {
                 // Nothing happens if the player already owns every cosmetic.
                 if (droppableCosmetics.TryGetRandomElement(worldState.GetRNG(), out string rndCosmeticGuid, out _)) {
                     cosmeticVaultDb.SetPendingCosmeticRewardGuid(entityInstigator, rndCosmeticGuid);
-                    worldStateChanges.Add(new WorldStateChangeGrantCosmeticVaultReward(entityInstigator, entityInteractable, rndCosmeticGuid), checkForDuplicates: false);
+                    worldStateChanges.Add(new WorldStateChangeGrantCosmeticVaultReward(entityInstigator, entityInteractable, rndCosmeticGuid), skipLogging: false);
                 }
             }
         }
@@ -201,7 +201,7 @@ namespace LansaLix.Ares {
 
                     // A roll of 0–99 compared with <=, so a drop_percent of 0 still drops on a
                     // roll of 0.
-                    int rnd = worldState.GetRNG().Range(minInclusive: 0, maxExclusive: 100);
+                    int rnd = worldState.GetRNG().Range(min: 0, maxExclusive: 100);
 
                     // roll the dice
                     if (hasAvailableCosmetics && (rnd <= drop_percent || receivedCosmeticVault)) {

@@ -104,7 +104,7 @@ namespace LansaLix.Ares {
 		}
 		
 		public static bool IsCosmeticAttached(EntityHandle unitPlayerHandle, string cosmeticDataId, InventoryDB.IReadonly inventoryDbRo, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary) {
-			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, warnIfNotInCharacterParty: true);
+			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, expectToFind: true);
 			return IsCosmeticAttached(unitPlayerHandle, characterClassType, cosmeticDataId, inventoryDbRo);
 		}
 
@@ -304,7 +304,7 @@ namespace LansaLix.Ares {
 		}
 
 		public static bool TryGetCosmeticInSlot(EntityHandle unitPlayerHandle, CosmeticSlotType cosmeticSlotType, InventoryDB.IReadonly inventoryDbRo, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary, out CosmeticData cosmeticData) {
-			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, warnIfNotInCharacterParty: true);
+			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, expectToFind: true);
 			return TryGetCosmeticInSlot(unitPlayerHandle, characterClassType, cosmeticSlotType, inventoryDbRo, assetLibrary, out cosmeticData);
 		}
 

@@ -1002,7 +1002,7 @@ namespace LansaLix.Ares
                     setAbilityData: parameters.abilityData,
                     setStatusEffectData: parameters.statusEffectData,
                     setLootableData: parameters.lootableData,
-                    context: GameplayChangeContext.DamageResolution));
+                    setContext: GameplayChangeContext.DamageResolution));
                 HealthOrbHelper.CheckQueueSpawnHealthOrbOnDamage(parameters.ownerEntityHandle, parameters.targetEntityHandle, oldHp, 
                     worldEngine, worldState, assetLibrary);
             }

@@ -205,7 +205,7 @@ namespace LansaLix.Ares
             {
                 // Writing each condition true is what stops PlayCinematicForLevelStart from
                 // replaying this cinematic for the player later.
-                WorldCommandSetPlayerRecord worldCommand = new WorldCommandSetPlayerRecord(localPlayer, requireFalseCondition.PlayerRecordVariable.Guid, isTrue: true);
+                WorldCommandSetPlayerRecord worldCommand = new WorldCommandSetPlayerRecord(localPlayer, requireFalseCondition.PlayerRecordVariable.Guid, setValue: true);
                 worldClient.BufferWorldCommand(worldCommand);
             }
         }

@@ -44,8 +44,8 @@ namespace LansaLix.Ares
         /// <summary>
         /// Negative duration leaves the timer unarmed until StartTimer gives it a real length.
         /// </summary>
-        private ExpirationTimer waitForRagdollStart = new ExpirationTimer(smooth:false, durationInSeconds:-1f);
-        private ExpirationTimer waitForRagdollEnd = new ExpirationTimer(smooth: false, durationInSeconds: -1f);
+        private ExpirationTimer waitForRagdollStart = new ExpirationTimer(useRealTime:false, minTimeBetween:-1f);
+        private ExpirationTimer waitForRagdollEnd = new ExpirationTimer(useRealTime: false, minTimeBetween: -1f);
 
         private FxOutro.TweenOut tweenOut = new FxOutro.TweenOut();
         private Rigidbody boundRigidBody = null;

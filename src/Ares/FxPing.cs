@@ -173,17 +173,17 @@ namespace LansaLix.Ares
         /// </summary>
         public override void BindEntityController(WorldInteractableController iactController, FxHandle handle)
         {
-            BindEntityControllerInternal(iactController, handle, isWorldFx: true);
+            BindEntityControllerInternal(iactController, handle, gatherRenderers: true);
         }
 
         public override void BindEntityController(WorldPickupController pickupCtrl, FxHandle handle)
         {
-            BindEntityControllerInternal(pickupCtrl, handle, isWorldFx: true);
+            BindEntityControllerInternal(pickupCtrl, handle, gatherRenderers: true);
         }
 
         public override void BindEntityController(WorldLootController lootCtrl, FxHandle handle)
         {
-            BindEntityControllerInternal(lootCtrl, handle, isWorldFx: true);
+            BindEntityControllerInternal(lootCtrl, handle, gatherRenderers: true);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace LansaLix.Ares
         [Tooltip("Optional Assets for XXLarge sized Fx are embedded under this root (toggled on when spawned)"), SerializeField]
         private Transform extraExtraLargeAssetsRoot = null;
 
-        ExpirationTimer waitTimerDespawn = new ExpirationTimer(autoReset: false);
+        ExpirationTimer waitTimerDespawn = new ExpirationTimer(useRealTime: false);
 
         public bool FaceMovementDirection
         { get { return faceMovementDirection; } }

@@ -172,7 +172,7 @@ namespace LansaLix.Ares
                             // The configured rarity is only a starting point; the loot filter and
                             // magic find may move it, and upgrading is allowed unless the draft
                             // data forbids it.
-                            rarity = LootFilterHelper.PickRarityForFiltering(LootFilterHelper.RarityTypeToLootFilterType(rarity), lootFilterData, magicFindBonus, rng, upgradeRarity: !itemDraftData.DoNotUpgradeRarity);
+                            rarity = LootFilterHelper.PickRarityForFiltering(LootFilterHelper.RarityTypeToLootFilterType(rarity), lootFilterData, magicFindBonus, rng, allowRarityUpgrade: !itemDraftData.DoNotUpgradeRarity);
                         }
 
                         // exclusionIds is never cleared between choices before this point, so
@@ -668,7 +668,7 @@ namespace LansaLix.Ares
                     // create item instances and perform final sorting
                     foreach (string guid in previousDraftableItemDataGuids)
                     {
-                        if (!InventoryDBHelper.TryGetItemData(guid, assetLibrary, out IItemable item, printError: false))
+                        if (!InventoryDBHelper.TryGetItemData(guid, assetLibrary, out IItemable item, expectToFind: false))
                         {
                             // A single unresolvable item aborts the rebuild; a partial list would
                             // misalign with previousDraftableItemEnts.
@@ -1023,19 +1023,19 @@ namespace LansaLix.Ares
         
             // Find placing in command type fashion
             FixVec2 lootSpawningPoint = RandomPositionHelper.RandomNavigablePointInCircle(
-                description: "Drop Item As Loot",
-                origin: ownerPosition, 
-                minRange: spawningRadiusMinMax.minRange.ToFix(), 
-                maxRange: spawningRadiusMinMax.maxRange.ToFix(), 
-                tileClearanceRadius: spawningCollisionRadius, 
+                contextNameForLogging: "Drop Item As Loot",
+                center: ownerPosition, 
+                minRadius: spawningRadiusMinMax.minRange.ToFix(), 
+                maxRadius: spawningRadiusMinMax.maxRange.ToFix(), 
+                collisionRadius: spawningCollisionRadius, 
                 rng: rng,  
                 physicsRo: worldStatePhysicsRo, 
-                worldStateNavigationRo: worldStateNavigationRo, 
+                navigationRo: worldStateNavigationRo, 
                 allowLastResort: false);
             
             // Make a new loot spawned at ownerPosition which will path to lootSpawningPoint
             EntityHandle newLootHandle = EntityDBHelpers.AddDroppedLoot(worldState, globalGameData,
-                lootGenData, owningUnitEnt: ownerUnitHandle, lootSpawningPoint, endPoint: lootSpawningPoint, 
+                lootGenData, lootForUnitEntHandle: ownerUnitHandle, lootSpawningPoint, atPosition: lootSpawningPoint, 
                 lootableData, equipmentHandle, itemLevel, existingEquipmentRolls, existingEquipmentDynamicStats, 
                 true,
                 true);
@@ -1044,8 +1044,8 @@ namespace LansaLix.Ares
             if (newLootHandle.IsValid)
             {
                 // The client is only told when the loot entity was actually created.
-                worldStateChanges.Add(new WorldStateChangeLootAdded(newLootHandle, spawningPoint: lootSpawningPoint, 
-                    endPoint: lootSpawningPoint));
+                worldStateChanges.Add(new WorldStateChangeLootAdded(newLootHandle, worldPositionOrigin: lootSpawningPoint, 
+                    worldPosition: lootSpawningPoint));
             }
             
             return newLootHandle;

@@ -52,7 +52,7 @@ namespace LansaLix.Ares
                     StatusEffectDB.IReadonly statusEffectDBRo = filterParams.worldStateRo.GetStatusEffectDBRo();
                     foreach (StatusEffectData requiredEffect in lootList.RequireAllStatusEffectsFilter)
                     {
-                        if (!statusEffectDBRo.TryFindStatusEffectInstanceHandle(filterParams.playerEntityHandle, requiredEffect.Guid, out _, expectToFind: false))
+                        if (!statusEffectDBRo.TryFindStatusEffectInstanceHandle(filterParams.playerEntityHandle, requiredEffect.Guid, out _, expectedToFind: false))
                         {
                             return true;
                         }
@@ -173,7 +173,7 @@ namespace LansaLix.Ares
                 StatusEffectDB.IReadonly statusEffectDBRo = filterParams.worldStateRo.GetStatusEffectDBRo();
                 foreach (StatusEffectData requiredEffect in lootListData.RequireAllStatusEffectsFilter)
                 {
-                    if (!statusEffectDBRo.TryFindStatusEffectInstanceHandle(filterParams.playerEntityHandle, requiredEffect.Guid, out _, expectToFind: false))
+                    if (!statusEffectDBRo.TryFindStatusEffectInstanceHandle(filterParams.playerEntityHandle, requiredEffect.Guid, out _, expectedToFind: false))
                     {
                         allConditionsValid = false;
                     }
