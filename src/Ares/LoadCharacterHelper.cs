@@ -183,12 +183,12 @@ namespace LansaLix.Ares
                 {
                     var seasons = playerDataWrapper.Seasons.season;
                     SeasonHelper.LoadSeasonData(unitHandle, seasons.currentSeasonGuid, seasons.currentSeasonSliceGuid, worldState);
-                    foreach (ClaimedSeasonReward claimedSeasonReward in seasons.claimedSeasonRewards)
+                    foreach (Networking.ClaimedSeasonReward claimedSeasonReward in seasons.claimedSeasonRewards)
                     {
                         SeasonHelper.LoadClaimedSeasonReward(unitHandle, claimedSeasonReward.seasonRewardDataGuid, worldState);
                     }
 
-                    foreach (PendingSeasonReward pendingSeasonReward in seasons.pendingSeasonRewards)
+                    foreach (Networking.PendingSeasonReward pendingSeasonReward in seasons.pendingSeasonRewards)
                     {
                         // Pending rewards missing either guid are skipped.
                         if (string.IsNullOrEmpty(pendingSeasonReward.seasonDataGuid)
@@ -806,7 +806,7 @@ namespace LansaLix.Ares
                 if (assetLibrary.TryGetData(quest.dataId, out QuestData questData) && !questData.Deprecated)
                 {
                     LoadQuestStarted(unitHandle, quest.dataId, worldState);
-                    foreach (QuestSubObjectiveProgress subObjectiveProgress in quest.subObjectiveProgress)
+                    foreach (Networking.QuestSubObjectiveProgress subObjectiveProgress in quest.subObjectiveProgress)
                     {
                         LoadQuestProgress(unitHandle, quest.dataId, subObjectiveProgress.subObjectiveId, subObjectiveProgress.progress, worldState);
                     }
@@ -949,7 +949,7 @@ namespace LansaLix.Ares
             }
         }
 
-        private static void LoadFriendship(EntityHandle playerUnitHandle, FriendshipState[] friendshipStates, WorldState worldState, AssetLibrary assetLibrary)
+        private static void LoadFriendship(EntityHandle playerUnitHandle, Networking.FriendshipState[] friendshipStates, WorldState worldState, AssetLibrary assetLibrary)
         {
             FriendshipDB db = worldState.GetFriendshipDB();
             foreach (var state in friendshipStates)
