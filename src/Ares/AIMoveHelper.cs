@@ -148,7 +148,7 @@ namespace LansaLix.Ares {
 
             // Status effects proc on move end before the move change is added. Changes they
             // produce therefore come earlier in worldStateChanges than the move itself.
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnMoved, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnMoved, 0, (IReadOnlyList<ActionTagData>)null, false, worldEngine, worldState, assetLibrary, worldStateChanges);
 
             Fix movePathVelocity = worldStateGlobalGameData.GetClientOnlyPropertiesData().MovePathVelocity;
             if (unitCombatDbRo.GetOverrideGlobalMovePathVelocity(entityHandle)) {
@@ -256,7 +256,7 @@ namespace LansaLix.Ares {
                 worldStateChanges.Add(teleportUnitChange);
             }
             
-            CombatEngineHelper.ProcAllStatusEffects(translatingUnitEntityHandle, translatingUnitEntityHandle, ProcType.OnMoved, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+            CombatEngineHelper.ProcAllStatusEffects(translatingUnitEntityHandle, translatingUnitEntityHandle, ProcType.OnMoved, 0, (IReadOnlyList<ActionTagData>)null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace LansaLix.Ares {
                 worldStateChanges.Add(teleportUnitChange);
             }
             
-            CombatEngineHelper.ProcAllStatusEffects(teleportingUnitEntityHandle, teleportingUnitEntityHandle, ProcType.OnMoved, 0, null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
+            CombatEngineHelper.ProcAllStatusEffects(teleportingUnitEntityHandle, teleportingUnitEntityHandle, ProcType.OnMoved, 0, (IReadOnlyList<ActionTagData>)null, true, worldEngine, worldState, assetLibrary, worldStateChanges);
             modifiedMoveToPosition = moveToPosition;
         }
 

@@ -100,7 +100,7 @@ namespace LansaLix.Ares {
 				scaleY = Mathf.Max(scaleX, scaleZ);
 			}
 
-			transform.SetScale(scaleX, scaleY, scaleZ);
+			GameObjectUtil.SetScale(transform, scaleX, scaleY, scaleZ);
 		}
 	}
 }

@@ -5,7 +5,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
-using UnityEngine.ResourceManagement.ResourceProviders;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
@@ -151,7 +150,7 @@ namespace LansaLix.Ares
 
             if (gameObject != null && gameObject.layer != 0)
             {
-                gameObject.SetLayer(0, true);
+                GameObjectUtil.SetLayer(gameObject, 0);
             }
 
             base.Despawn(isVisible);

@@ -5,7 +5,6 @@ using UnityEngine.Playables;
 using UnityEngine.Rendering;
 using LansaLix.Ares.SharedSOs;
 using static LansaLix.VisualEffectsSystem;
-using ClassAffinity = VisualEffectsSystem.ClassAffinity;
 
 
 namespace LansaLix.Ares

@@ -3,7 +3,6 @@ using UnityEngine.Playables;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
-using ClassAffinity = VisualEffectsSystem.ClassAffinity;
 
 namespace LansaLix.Ares
 {

@@ -109,7 +109,7 @@ namespace LansaLix.Ares
                 _o.interactableDataGuid = this.InteractableDataGuid;
                 _o.auxDataGuid = this.AuxDataGuid;
                 _o.aux2DataGuid = this.Aux2DataGuid;
-                _o.currencyType = (LansaLix.CurrencyType)this.CurrencyType;
+                _o.currencyType = (LansaLix.Ares.CurrencyType)this.CurrencyType;
                 _o.sharedInteractionStateHandle = this.SharedInteractionStateHandle.HasValue ? this.SharedInteractionStateHandle.Value.UnPack() : new LansaLix.Ares.InteractionStateHandle();
                 _o.usedByUnitHandles = new List<LansaLix.Ares.EntityHandle>();
                 for (var _j = 0; _j < this.UsedByUnitHandlesLength; ++_j) { _o.usedByUnitHandles.Add(this.UsedByUnitHandles(_j).HasValue ? this.UsedByUnitHandles(_j).Value.UnPack() : new LansaLix.Ares.EntityHandle()); }

@@ -981,7 +981,7 @@ namespace LansaLix.Ares
                 {
                     // The proc amount is the negated cost, so a spend reaches status effects as a
                     // negative change.
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnRunGoldModified, (int)-currencyTypeToValue.Value, null, false, playerRecordUpdateParams.WorldEngine, playerRecordUpdateParams.WorldState, playerRecordUpdateParams.AssetLibrary, worldStateChanges);
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnRunGoldModified, (int)-currencyTypeToValue.Value, (IReadOnlyList<ActionTagData>)null, false, playerRecordUpdateParams.WorldEngine, playerRecordUpdateParams.WorldState, playerRecordUpdateParams.AssetLibrary, worldStateChanges);
                 }
             }
         }
@@ -1004,7 +1004,7 @@ namespace LansaLix.Ares
                 //Run currency change needs to recalculate all active character's stat modifiers
                 if (currencyType == CurrencyType.Run)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnRunGoldModified, currencyTypeToValue.Value.ToInt(), null, false, playerRecordUpdateParams.WorldEngine, playerRecordUpdateParams.WorldState, playerRecordUpdateParams.AssetLibrary, worldStateChanges);
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnRunGoldModified, currencyTypeToValue.Value.ToInt(), (IReadOnlyList<ActionTagData>)null, false, playerRecordUpdateParams.WorldEngine, playerRecordUpdateParams.WorldState, playerRecordUpdateParams.AssetLibrary, worldStateChanges);
                 }
             }
         }

@@ -994,7 +994,7 @@ namespace LansaLix.Ares
                 // Send AddedCurrency procs all status effects in play
                 // This only happens if a unit picks up money. If we add new currency event cards we'll need to review the proper way to consider sending this out
                 CombatEngineHelper.ProcAllStatusEffects(ownerEntHandle, ownerEntHandle, ProcType.OnRunGoldModified, 
-                    (int) amountOfMoneyLooted, actionTags: null, false, playerRecordParams.WorldEngine, playerRecordParams.WorldState,
+                    (int) amountOfMoneyLooted, actionTagIds: null, false, playerRecordParams.WorldEngine, playerRecordParams.WorldState,
                     playerRecordParams.AssetLibrary, worldStateChanges);
             }
         }
@@ -1038,7 +1038,7 @@ namespace LansaLix.Ares
             {
                 // Send AddedCurrency procs all status effects in play
                 // This only happens if a unit picks up money. If we add new currency event cards we'll need to review the proper way to consider sending this out
-                CombatEngineHelper.ProcAllStatusEffects(ownerUnitHandle, ownerUnitHandle, ProcType.OnRunGoldModified, (int) valueDelta, actionTags: null, false,
+                CombatEngineHelper.ProcAllStatusEffects(ownerUnitHandle, ownerUnitHandle, ProcType.OnRunGoldModified, (int) valueDelta, actionTagIds: null, false,
                     playerRecordParams.WorldEngine, playerRecordParams.WorldState, playerRecordParams.AssetLibrary, worldStateChanges);
             }
             
