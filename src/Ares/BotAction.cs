@@ -140,7 +140,7 @@ namespace LansaLix.Ares
                 blackboard.SetInterpolator(interpMethodOverride, interpConstantOverride);
             }
 
-            if (onEnterFxState != FxState.Invalid)
+            if (onEnterFxState != FxState.INVALID)
             {
                 if (blackboard.BotEntityType == EntityType.Cosmetic)
                 {
@@ -175,9 +175,9 @@ namespace LansaLix.Ares
                 blackboard.SetInterpolator(interpMethodOverride, interpConstantOverride);
             }
 
-            // FxState.Invalid means no on-enter FX state is configured. ExclusiveActivation is
+            // FxState.INVALID means no on-enter FX state is configured. ExclusiveActivation is
             // passed when the state is activated.
-            if (onEnterFxState != FxState.Invalid)
+            if (onEnterFxState != FxState.INVALID)
             {
                 if (blackboard.BotEntityType == EntityType.Cosmetic)
                 {

@@ -107,7 +107,7 @@ namespace LansaLix.Ares
                         TransitionToNewAIStateImmediately(targetUnitHandle, targetUnitData, transitionToStateName, transitionDescription, unitCombatDB, worldStateChanges);
                     }
                 }
-                else if (!unitCombatDB.GetUnitIsPlayer(targetUnitHandle))
+                else if (!UnitCombatDBHelper.GetUnitIsPlayer(unitCombatDB, targetUnitHandle))
                 {
                     Log.Warning(LogGroups.Gameplay, $"Was unable to find state that matched the current state: \"{currentStateName}\" for the AI unit: {targetUnitHandle}");
                 }
@@ -199,12 +199,28 @@ namespace LansaLix.Ares
                             transitionDescription, unitCombatDB, worldStateChanges);
                     }
                 }
-                else if (!unitCombatDB.GetUnitIsPlayer(sourceUnitHandle))
+                else if (!UnitCombatDBHelper.GetUnitIsPlayer(unitCombatDB, sourceUnitHandle))
                 {
                     Log.Warning(LogGroups.Gameplay, $"Was unable to find state that matched the current state: \"{currentStateName}\" for the AI unit: {sourceUnitHandle}");
                 }
             }
         }
+        /// <summary>
+        /// Takes the state name of a matched transition. A transition without a state name leaves
+        /// transitionToStateName as it was.
+        /// </summary>
+        private static void SetTransitionToStateName(EntityHandle unitHandle, UnitData unitData, AIStateTopLevelTransition topLevelTransition, ref string transitionToStateName)
+        {
+            if (topLevelTransition.Transition.TryGetTransitionToStateName(out string stateName))
+            {
+                transitionToStateName = stateName;
+            }
+            else
+            {
+                Log.Warning(LogGroups.Gameplay, $"AI State Transition for trigger {topLevelTransition.Trigger} has no target state. UnitHandle {unitHandle} - UnitData: {unitData.DebugName}");
+            }
+        }
+
         /// <summary>
         /// Writes the new state name straight into the combat DB and records the change in
         /// worldStateChanges. It does not wait for a turn boundary.
@@ -214,7 +230,7 @@ namespace LansaLix.Ares
             string currentState = unitCombatDb.GetCurrentAIState(unitHandle);
             Log.Info(LogGroups.Gameplay, $"Unit has triggered state transition. Context: {logDescriptionOfContext}. Current State: {currentState} - Target State: {transitionToStateName} - UnitHandle - {unitHandle} - UnitData: {unitData.DebugName}");
             unitCombatDb.SetCurrentAIState(unitHandle, transitionToStateName);
-            // Recorded with allowFastForwardSkip set to false.
+            // Recorded with skipLogging set to false.
             worldStateChanges.Add(new WorldStateChangeAiStateChanged(unitHandle, transitionToStateName), skipLogging: false);
         }
 
@@ -238,7 +254,7 @@ namespace LansaLix.Ares
                 if (advanceToTurnPhase != null && currentTurnPhase == advanceToTurnPhase) return false;
 
                 return !combatHasCompleted && currentTurnPhase != TurnPhase.PlayerTurn &&
-                       currentTurnPhase != TurnPhase.NONE &&
+                       currentTurnPhase != TurnPhase.INITIAL &&
                        currentTurnPhase != TurnPhase.FINAL &&
                        combatZoneDbRo.GetHasEntity(combatZoneEntityHandle);
             }

@@ -48,7 +48,7 @@ namespace LansaLix.Ares {
                 
                 // An old hash that was never initialized has no baseline to compare against. The
                 // component is not saved until a valid baseline exists.
-                if( playerSaveHashOld.StatusType == PlayerSaveHash.Status.Uninitialized ) {
+                if( playerSaveHashOld.StatusType == PlayerSaveHash.Status.Invalid ) {
                     Log.Error (LogGroups.Networking, $"Failed to create initial player hash for {playerSaveHashOld.SaveComponent}.  Not saving player save: playerId {playerSaveEntry.PlayerId}, playerSaveHashOld {playerSaveHashOld}", sourceFile:"CreatePlayerSaveDataHelper.cs", lineNumber:64 );
                     continue;
                 }

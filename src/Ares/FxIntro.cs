@@ -11,7 +11,7 @@ namespace LansaLix.Ares
     public abstract class FxIntro : FxController
     {
         [SerializeField]
-        protected FxState initialEntityFxState = FxState.NONE;
+        protected FxState initialEntityFxState = FxState.INVALID;
 
         [Tooltip("Default Timeline Director")]
         [AssertNotNull]
@@ -77,7 +77,7 @@ namespace LansaLix.Ares
                 BoundViewerFxStateController.RegisterIntroFxInstance(handle);
 
                 // Sync FxController's initial FxState to Entity's FxStatus, if they are both valid/set
-                if (initialEntityFxState != FxState.NONE)
+                if (initialEntityFxState != FxState.INVALID)
                 {
                     if (BoundViewerFxStateController.HasFxState(initialEntityFxState))
                     {
@@ -103,7 +103,7 @@ namespace LansaLix.Ares
                 GameObjectUtil.SetScale(target, 1, 1, 1);
 
                 BoundViewerFxStateController.RegisterIntroFxInstance(FxHandle.Invalid);
-                if (initialEntityFxState != FxState.NONE) {
+                if (initialEntityFxState != FxState.INVALID) {
                     BoundViewerFxStateController.DeactivateFxState(initialEntityFxState);
                 }
             }

@@ -28,7 +28,7 @@ namespace LansaLix.Ares
         // FxState controller binding
         [Space]
         [SerializeField]
-        protected FxState initialEntityFxState = FxState.NONE;
+        protected FxState initialEntityFxState = FxState.INVALID;
 
         [Space]
         [SerializeField]
@@ -132,7 +132,7 @@ namespace LansaLix.Ares
                 BoundViewerFxStateController.RegisterOutroFxInstance(handle);
 
                 // Sync FxController's initial FxState to Entity's FxStatus, if they are both valid/set
-                if (initialEntityFxState != FxState.NONE)
+                if (initialEntityFxState != FxState.INVALID)
                 {
                     if (BoundViewerFxStateController.HasFxState(initialEntityFxState))
                     {
@@ -153,7 +153,7 @@ namespace LansaLix.Ares
             else
             {
                 BoundViewerFxStateController.RegisterOutroFxInstance(FxHandle.Invalid);
-                if (initialEntityFxState != FxState.NONE) {
+                if (initialEntityFxState != FxState.INVALID) {
                     BoundViewerFxStateController.DeactivateFxState(initialEntityFxState);
                 }
             }

@@ -45,7 +45,7 @@ namespace LansaLix.Ares
         [SerializeField]
         [Tooltip("Optional FxState Per Stacks\n\n " +
                  "Activates At/Between Min/Max stacks\n\n " +
-                 "Trigger FxState.NONE clears all previous States\n\n " +
+                 "Trigger FxState.INVALID clears all previous States\n\n " +
                  "Exclusive  TRUE, deactivate previous States\n \t     " +
                  "FALSE, coexist with previous States")]
         private List<StackCountStates> stackCountFxStates = new List<StackCountStates>();
@@ -147,7 +147,7 @@ namespace LansaLix.Ares
             {
                 if (newStacksAmount >= countState.stackCountMin && newStacksAmount <= countState.stackCountMax)
                 {
-                    if (countState.triggerFxState == FxState.NONE)
+                    if (countState.triggerFxState == FxState.INVALID)
                     {
                         DeactivateAllFxStates();
 
