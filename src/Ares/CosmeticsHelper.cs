@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares.Networking;
@@ -67,7 +68,7 @@ namespace LansaLix.Ares {
 		public static List<CosmeticState> GetAttachedCosmetics(List<CosmeticState> inList, EntityHandle unitPlayerHandle, CharacterClassType characterClassType, InventoryDB.IReadonly inventoryDbRo) {
 			inList.Clear();
 
-			if (characterClassType == CharacterClassType.None) {
+			if (characterClassType == CharacterClassType.NONE) {
 				return inList;
 			}
 			
@@ -103,7 +104,7 @@ namespace LansaLix.Ares {
 		}
 		
 		public static bool IsCosmeticAttached(EntityHandle unitPlayerHandle, string cosmeticDataId, InventoryDB.IReadonly inventoryDbRo, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary) {
-			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, warnIfNotInCharacterParty: true);
+			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, expectToFind: true);
 			return IsCosmeticAttached(unitPlayerHandle, characterClassType, cosmeticDataId, inventoryDbRo);
 		}
 
@@ -303,7 +304,7 @@ namespace LansaLix.Ares {
 		}
 
 		public static bool TryGetCosmeticInSlot(EntityHandle unitPlayerHandle, CosmeticSlotType cosmeticSlotType, InventoryDB.IReadonly inventoryDbRo, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary, out CosmeticData cosmeticData) {
-			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, warnIfNotInCharacterParty: true);
+			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, expectToFind: true);
 			return TryGetCosmeticInSlot(unitPlayerHandle, characterClassType, cosmeticSlotType, inventoryDbRo, assetLibrary, out cosmeticData);
 		}
 
@@ -367,7 +368,7 @@ namespace LansaLix.Ares {
 
 			// A class of None is asserted against but not rejected. With None, only defaults with
 			// an empty filter can match.
-			Log.Assert(LogGroups.Gameplay, characterClassType != CharacterClassType.None);
+			Log.Assert(LogGroups.Gameplay, characterClassType != CharacterClassType.NONE);
 			
 			IReadOnlyList<CosmeticData> defaultCosmetics = globalGameData.GetDefaultCosmetics();
 			foreach (CosmeticData defaultCosmetic in defaultCosmetics) {
