@@ -337,9 +337,9 @@ namespace LansaLix.Ares
                 {
                     currentPlayerLevel = Math.Min(currentPlayerLevel, season1.SeasonRewardListData.GetMaxLevel());
                 }
-                playerDataWrapper.Seasons.season.allRewardSeasonsProgress = new SeasonProgress[]
+                playerDataWrapper.Seasons.season.allRewardSeasonsProgress = new Networking.SeasonProgress[]
                 {
-                    new SeasonProgress("PwBbw0Fl", currentPlayerLevel)
+                    new Networking.SeasonProgress("PwBbw0Fl", currentPlayerLevel)
                 };
             }
 
@@ -363,8 +363,8 @@ namespace LansaLix.Ares
                 if (seasonsWrapper.version == 2)
                 {
                     // Upgrade season pass premium rewards
-                    List<ClaimedSeasonReward> claimedSeasonRewards = new List<ClaimedSeasonReward>();
-                    List<PendingSeasonReward> pendingSeasonRewards = new List<PendingSeasonReward>();
+                    List<Networking.ClaimedSeasonReward> claimedSeasonRewards = new List<Networking.ClaimedSeasonReward>();
+                    List<Networking.PendingSeasonReward> pendingSeasonRewards = new List<Networking.PendingSeasonReward>();
                     if (seasonsWrapper.season.claimedSeasonRewards != null)
                     {
                         claimedSeasonRewards.AddRange(seasonsWrapper.season.claimedSeasonRewards);
@@ -394,8 +394,8 @@ namespace LansaLix.Ares
                                     {
                                         if (claimedSeasonRewards.Find(x => x.seasonRewardDataGuid == premiumReward.Guid) == null)
                                         {
-                                            claimedSeasonRewards.Add(new ClaimedSeasonReward(premiumReward.Guid));
-                                            pendingSeasonRewards.Add(new PendingSeasonReward("PwBbw0Fl", premiumReward.Guid));
+                                            claimedSeasonRewards.Add(new Networking.ClaimedSeasonReward(premiumReward.Guid));
+                                            pendingSeasonRewards.Add(new Networking.PendingSeasonReward("PwBbw0Fl", premiumReward.Guid));
                                         }
                                     }
                                 }
@@ -419,8 +419,8 @@ namespace LansaLix.Ares
                                     {
                                         if (claimedSeasonRewards.Find(x => x.seasonRewardDataGuid == premiumReward.Guid) == null)
                                         {
-                                            claimedSeasonRewards.Add(new ClaimedSeasonReward(premiumReward.Guid));
-                                            pendingSeasonRewards.Add(new PendingSeasonReward("6eLfJ0QQ", premiumReward.Guid));
+                                            claimedSeasonRewards.Add(new Networking.ClaimedSeasonReward(premiumReward.Guid));
+                                            pendingSeasonRewards.Add(new Networking.PendingSeasonReward("6eLfJ0QQ", premiumReward.Guid));
                                         }
                                     }
                                 }
@@ -900,9 +900,9 @@ namespace LansaLix.Ares
 
         static bool HandleOldFriendship(FriendshipWrapper friendshipWrapper, ref SaveComponent saveComponentsModified, AssetLibrary assetLibrary)
         {
-            using (GenericPools.GetList<FriendshipState>(out List<FriendshipState> friendshipStates, friendshipWrapper.friendshipStates))
+            using (GenericPools.GetList<Networking.FriendshipState>(out List<Networking.FriendshipState> friendshipStates, friendshipWrapper.friendshipStates))
             {
-                foreach (FriendshipState friendshipState in friendshipWrapper.friendshipStates)
+                foreach (Networking.FriendshipState friendshipState in friendshipWrapper.friendshipStates)
                 {
                     if (!assetLibrary.TryGetData(friendshipState.npcGuid, out NpcData npcData, false))
                     {
@@ -936,7 +936,7 @@ namespace LansaLix.Ares
                 saveComponentsModified |= SaveComponent.Season;
             }
 
-            using (GenericPools.GetList(out List<SeasonProgress> allRewardSeasonProgress))
+            using (GenericPools.GetList(out List<Networking.SeasonProgress> allRewardSeasonProgress))
             {
                 allRewardSeasonProgress.AddRange(seasonsWrapper.season.allRewardSeasonsProgress);
 
@@ -948,11 +948,11 @@ namespace LansaLix.Ares
                     {
                         if (seasonData.Guid == "PwBbw0Fl")
                         {
-                            allRewardSeasonProgress.Add(new SeasonProgress(seasonData.Guid, GetCurrentPlayerLevelStat(playerDataWrapper.Stats)));
+                            allRewardSeasonProgress.Add(new Networking.SeasonProgress(seasonData.Guid, GetCurrentPlayerLevelStat(playerDataWrapper.Stats)));
                         }
                         else
                         {
-                            allRewardSeasonProgress.Add(new SeasonProgress(seasonData.Guid));
+                            allRewardSeasonProgress.Add(new Networking.SeasonProgress(seasonData.Guid));
                         }
                     }
                 }

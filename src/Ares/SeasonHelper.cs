@@ -26,7 +26,7 @@ namespace LansaLix.Ares
 			seasonDB.SetCurrentSeasonSliceGuid(playerHandle, seasonSliceDataGuid);
 		}
 
-		public static void LoadSeasonsProgressData(EntityHandle playerHandle, string selectedSeasonGuid, SeasonProgress[] seasonsProgress, int seasonItemUnlockProgress, WorldState worldState)
+		public static void LoadSeasonsProgressData(EntityHandle playerHandle, string selectedSeasonGuid, Networking.SeasonProgress[] seasonsProgress, int seasonItemUnlockProgress, WorldState worldState)
 		{
 			SeasonDB seasonDB = worldState.GetSeasonDB();
 
@@ -66,7 +66,7 @@ namespace LansaLix.Ares
 			worldStateChanges.Add(new WorldStateChangeLoadedSeasonPremiumPasses(playerHandle, premiumPassesOwnedGuids), false);
 		}
 
-		public static void LoadSeasonLevelHistory(EntityHandle playerHandle, SeasonLevelHistoryEntry[] seasonLevelHistory, WorldState worldState)
+		public static void LoadSeasonLevelHistory(EntityHandle playerHandle, Networking.SeasonLevelHistoryEntry[] seasonLevelHistory, WorldState worldState)
 		{
 			SeasonDB seasonDB = worldState.GetSeasonDB();
 			foreach (var seasonLevelHistoryEntry in seasonLevelHistory)

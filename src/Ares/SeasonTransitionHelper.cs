@@ -56,9 +56,9 @@ namespace LansaLix.Ares {
 			IReadOnlyList<DifficultyTierData> difficultyTierDatas = assetLibrary.GetDataList<DifficultyTierData>();
 
 			SeasonsWrapper seasonsWrapper = playerDataWrapper.Seasons;
-			List<ClaimedSeasonReward> newClaimedRewards = new List<ClaimedSeasonReward>();
+			List<Networking.ClaimedSeasonReward> newClaimedRewards = new List<Networking.ClaimedSeasonReward>();
 
-			foreach (SeasonProgress seasonSeasonProgress in seasonsWrapper.season.allRewardSeasonsProgress)
+			foreach (Networking.SeasonProgress seasonSeasonProgress in seasonsWrapper.season.allRewardSeasonsProgress)
 			{
 				if (assetLibrary.TryGetData(seasonSeasonProgress.progressForSeasonDataGuid, out SeasonData seasonData, true))
 				{
@@ -74,14 +74,14 @@ namespace LansaLix.Ares {
 						if (seasonRewards.TryGetSeasonRewardsForLevel(i, out SeasonRewardsForLevel rewards)) {
 							SeasonRewardData freeReward = rewards.GetFreeReward();
 							if (freeReward != null && i <= seasonSeasonProgress.progressLevelForSeason) {
-								newClaimedRewards.Add(new ClaimedSeasonReward(freeReward.Guid));
+								newClaimedRewards.Add(new Networking.ClaimedSeasonReward(freeReward.Guid));
 							}
 
 							// unlock premium reward if player has premium pass
 							if (hasPremiumSeasonPass) {
 								SeasonRewardData premiumReward = rewards.GetPremiumReward();
 								if (premiumReward != null) {
-									newClaimedRewards.Add(new ClaimedSeasonReward(premiumReward.Guid));
+									newClaimedRewards.Add(new Networking.ClaimedSeasonReward(premiumReward.Guid));
 								}
 							}
 						}
@@ -98,7 +98,7 @@ namespace LansaLix.Ares {
 				SeasonRewardData reward = itemReward.GetReward();
 				// if it was already claimed
 				if (reward != null && Array.Find(seasonsWrapper.season.claimedSeasonRewards, x => x.seasonRewardDataGuid == reward.Guid) != null) {
-					newClaimedRewards.Add(new ClaimedSeasonReward(reward.Guid));
+					newClaimedRewards.Add(new Networking.ClaimedSeasonReward(reward.Guid));
 				}
 			}
 
@@ -122,7 +122,7 @@ namespace LansaLix.Ares {
 						// A tier reward tied to a cosmetic is only re-granted when the player
 						// already owns that cosmetic.
 						if (difficultyTierData.SoloSeasonReward.CosmeticData == null || playerDataWrapper.cosmeticItemIds.Contains(difficultyTierData.SoloSeasonReward.CosmeticData.Guid)) {
-							newClaimedRewards.Add(new ClaimedSeasonReward(difficultyTierData.SoloSeasonReward.Guid));
+							newClaimedRewards.Add(new Networking.ClaimedSeasonReward(difficultyTierData.SoloSeasonReward.Guid));
 						}
 					}
 				}
@@ -130,13 +130,13 @@ namespace LansaLix.Ares {
 				if (difficultyTierData.StartingThreshold <= mpRankedDifficulty) {
 					if (difficultyTierData.MpSeasonReward != null) {
 						if (difficultyTierData.MpSeasonReward.CosmeticData == null || playerDataWrapper.cosmeticItemIds.Contains(difficultyTierData.MpSeasonReward.CosmeticData.Guid)) {
-							newClaimedRewards.Add(new ClaimedSeasonReward(difficultyTierData.MpSeasonReward.Guid));
+							newClaimedRewards.Add(new Networking.ClaimedSeasonReward(difficultyTierData.MpSeasonReward.Guid));
 						}
 					}
 				}
 			}
 
-			List<PendingSeasonReward> pendingRewards = new List<PendingSeasonReward>(seasonsWrapper.season.pendingSeasonRewards);
+			List<Networking.PendingSeasonReward> pendingRewards = new List<Networking.PendingSeasonReward>(seasonsWrapper.season.pendingSeasonRewards);
 			// Walks backwards so RemoveAt does not shift entries still to be checked.
 			for (int i = pendingRewards.Count - 1; i >= 0; i--) {
 				if (newClaimedRewards.Find(claimedReward => claimedReward.seasonRewardDataGuid == pendingRewards[i].seasonRewardDataGuid) == null) {
@@ -268,12 +268,12 @@ namespace LansaLix.Ares {
 				return;
 			}
 
-			List<SeasonLevelHistoryEntry> newHistoryEntries = new List<SeasonLevelHistoryEntry>(seasonsWrapper.season.seasonLevelHistory);
+			List<Networking.SeasonLevelHistoryEntry> newHistoryEntries = new List<Networking.SeasonLevelHistoryEntry>(seasonsWrapper.season.seasonLevelHistory);
 
 			// find our current level
 			foreach (Stat stat in statsWrapper.stats) {
 				if (stat.statDataGuid == "ggntvzpF") {
-					SeasonLevelHistoryEntry newHistoryEntry = new SeasonLevelHistoryEntry(seasonsWrapper.season.currentSeasonGuid, stat.value);
+					Networking.SeasonLevelHistoryEntry newHistoryEntry = new Networking.SeasonLevelHistoryEntry(seasonsWrapper.season.currentSeasonGuid, stat.value);
 					newHistoryEntries.Add(newHistoryEntry);
 					break;
 				}
