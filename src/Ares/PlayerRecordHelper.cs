@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldHandle;
@@ -294,7 +295,7 @@ namespace LansaLix.Ares
             QuestDB questDbRw = worldState.GetQuestDB();
             QuestHelper.UpdateQuestProgressForPlayerRecordUpdate(entityHandle, playerRecordVariable, questDbRw, worldEngine, worldState, worldStateChanges, assetLibrary, updateAmount);
             InteractableHelper.HandlePlayerRecordUpdateTrigger(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnPlayerRecordChanged, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, playerRecordVariable);
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnPlayerRecordUpdated, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, playerRecordVariable);
             worldStateChanges.Add(new WorldStateChangePlayerRecordUpdated(entityHandle, playerRecordVariable.Guid));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldHandle;

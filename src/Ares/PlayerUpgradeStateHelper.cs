@@ -2,6 +2,7 @@ using LansaLix.SharedDataLoader;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LansaLix.Ares
 {

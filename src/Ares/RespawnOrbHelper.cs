@@ -137,7 +137,7 @@ namespace LansaLix.Ares
 			{
 				if (allyEntHandle != unitToRespawnEntHandle)
 				{
-					CombatEngineHelper.ProcAllStatusEffects(allyEntHandle, unitToRespawnEntHandle, ProcType.OnRespawn, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, false);
+					CombatEngineHelper.ProcAllStatusEffects(allyEntHandle, unitToRespawnEntHandle, ProcType.OnAllyRevived, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, false);
 				}
 			}
 

@@ -1,5 +1,6 @@
 namespace LansaLix.Ares {
 	using System.Collections.Generic;
+	using System.Linq;
 	using LansaLix.Ares.Networking;
 	using LansaLix.Ares.SharedSOs;
 	using System;

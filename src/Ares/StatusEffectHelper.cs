@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
@@ -204,10 +205,10 @@ namespace LansaLix.Ares
                 
                 // Both procs run only when stacks were actually added. The first runs on the
                 // target and the second on the caster, with the roles swapped.
-                CombatEngineHelper.ProcAllStatusEffects(setTargetAttachedUnitHandle, setCasterEntityHandle, ProcType.OnHealingChange, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
+                CombatEngineHelper.ProcAllStatusEffects(setTargetAttachedUnitHandle, setCasterEntityHandle, ProcType.OnOtherStatusEffectAdded, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
                     worldEngine, worldState, assetLibrary, worldStateChanges);
                 
-                CombatEngineHelper.ProcAllStatusEffects(setCasterEntityHandle, setTargetAttachedUnitHandle, ProcType.OnBuffOrDebuff, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
+                CombatEngineHelper.ProcAllStatusEffects(setCasterEntityHandle, setTargetAttachedUnitHandle, ProcType.OnAttachedAddsStatusEffect, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
                     worldEngine, worldState, assetLibrary, worldStateChanges);
             }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 

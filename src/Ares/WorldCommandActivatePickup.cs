@@ -240,7 +240,7 @@ namespace LansaLix.Ares
 
 			// Movement since the last recorded combat position is settled before the pickup fires.
 			// For example, a distance of 1.25 gives floor(12.5) = 12, so the stat drops by 12 and
-			// UnitMove procs receive 12.
+			// OnMoved procs receive 12.
 			var lastPosition = unitCombatDB.GetLastWorldPositionInCombat(playerUnitHandle);
 			var distMoved = worldBoardDbRo.GetEntityPosition(playerUnitHandle) - lastPosition;
 			int decayAmount = (int)FixedPointy.FixMath.Floor(distMoved.GetMagnitude() * 10);
@@ -250,7 +250,7 @@ namespace LansaLix.Ares
 			// move procs.
 			if (decayAmount > 0)
 			{
-				CombatEngineHelper.ProcAllStatusEffects(playerUnitHandle, playerUnitHandle, ProcType.UnitMove, decayAmount, null, false,
+				CombatEngineHelper.ProcAllStatusEffects(playerUnitHandle, playerUnitHandle, ProcType.OnMoved, decayAmount, null, false,
 					worldEngine, worldState, assetLibrary, worldStateChanges, false);
 			}
 			// Start and end player-action evaluation bracket the cost, the position reset and the

@@ -194,13 +194,13 @@ namespace LansaLix.Ares
             // stays as it was.
             StatHelper.ModifyStatDelta(entityHandle, "kvrYgaKv", -amountOfMoveBetweenFullAttacks, GameplayChangeContext.Movement, worldEngine, worldState, assetLibrary, worldStateChanges);
 
-            // OnMove procs and the movement record fire only when at least one tenth of a unit was
+            // OnMoved procs and the movement record fire only when at least one tenth of a unit was
             // moved since the last combat position.
             if (amountOfMoveBetweenFullAttacks > 0)
             {
                 CombatEngineHelper.ProcAllStatusEffects(entityHandle,
                                              entityHandle,
-                                             ProcType.OnMove,
+                                             ProcType.OnMoved,
                                              amountOfMoveBetweenFullAttacks,
                                              abilityData.GetActionTags(),
                                              updateLocationRecord: false,
@@ -234,13 +234,13 @@ namespace LansaLix.Ares
                 Log.Warning(LogGroups.Gameplay, $"Unit was not in combat DB when trying to resolve play ability command: {entityHandle}");
             }
 
-            // Totem auras in the unit's combat zone are applied before OnActionResolvedStart
+            // Totem auras in the unit's combat zone are applied before OnActionStart
             // procs, so those procs see the auras.
             TotemHelper.ApplyTotemAurasInCombatZone(cmbZone, worldEngine, worldState, assetLibrary, worldStateChanges);
 
             CombatEngineHelper.ProcAllStatusEffects(entityHandle,
                 entityHandle,
-                ProcType.OnActionResolvedStart,
+                ProcType.OnActionStart,
                 0,
                 abilityData.GetActionTags(),
                 startWorldPosition: lastWorldPositionInCombat,

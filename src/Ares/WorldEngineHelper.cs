@@ -773,7 +773,7 @@ namespace LansaLix.Ares
             StatusEffectHelper.ApplyAllPendingStatuses(entityHandle, worldEngine, worldState, assetLibrary,
                 worldStateChanges);
                 
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnStarted, 0,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnStart, 0,
                 probCanProc: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
@@ -786,7 +786,7 @@ namespace LansaLix.Ares
             // Do this before the turn transitions so static targeting retains the victim
             HealthOrbHelper.TriggerSpawnAnyQueuedHealthOrbs(worldState, assetLibrary, worldEngine, worldStateChanges);
             
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnEnded, 0,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnEnd, 0,
                 probCanProc: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
@@ -978,7 +978,7 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup && ownerEnt.IsValid)
                     {
                         // Proc killed vs. target
-                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.KilledTarget,
+                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.OnKill,
                             0, tags: actionTags,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
@@ -994,7 +994,7 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Proc killed 
-                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.KilledByAttacker, 0, 
+                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.OnDeath, 0, 
                             tags: actionTags,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
@@ -1013,7 +1013,7 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AllyDefeated,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnAllyDied,
                                 0, tags: actionTags,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
@@ -1047,7 +1047,7 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyAllyKilled,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnEnemyDied,
                                 0, tags: actionTags,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
@@ -1079,7 +1079,7 @@ namespace LansaLix.Ares
                             continue;
                         }
                         
-                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyUnitMuerta,
+                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnStatusEffectOwnerDied,
                             0, tags: (IReadOnlyList<ActionTagData>)null,
                             probCanProc: true,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
@@ -1469,10 +1469,10 @@ namespace LansaLix.Ares
             foreach (var unitAliveCombatEnd in livingUnits)
             {
                 // This is a cross product. With 3 survivors and 2 respawned allies, the
-                // AllyResurrected proc fires 6 times, once per survivor and respawned pair.
+                // OnAllyRevived proc fires 6 times, once per survivor and respawned pair.
                 foreach (var unitDeadCombatEnd in unitsThatRespawned)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.AllyResurrected,
+                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.OnAllyRevived,
                         0, tags: (IReadOnlyList<string>)null,
                         probCanProc: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
@@ -1487,7 +1487,7 @@ namespace LansaLix.Ares
                 // not trigger real status effects.
                 if (!worldEngine.IsDoingCombatPreview)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.CombatVictory, 0, tags: (IReadOnlyList<string>)null,
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnCombatComplete, 0, tags: (IReadOnlyList<string>)null,
                         probCanProc: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }

@@ -427,7 +427,7 @@ namespace LansaLix.Ares
                     CombatEngineHelper.ProcAllStatusEffects(
                                     playerHandle,
                                     playerHandle,
-                                    ProcType.ManualCast,
+                                    ProcType.OnChunkUnlocked,
                                     0,
                                     null,
                                     FixVec2.Zero,

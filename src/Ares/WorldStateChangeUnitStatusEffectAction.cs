@@ -23,8 +23,8 @@ namespace LansaLix.Ares
             // may pass the invalid handle.
             Log.Assert(LogGroups.Gameplay, !ProcTypeUtil.DoesExpectValidContextTarget(procType) || contextTargetUnitEntityHandle.IsValid,
                 "Expected contextTargetUnitEntityHandle to be valid");
-            // Invalid is rejected, so every recorded action has a concrete proc type.
-            Log.Assert(LogGroups.Gameplay, procType != ProcType.Invalid, "Expected procType to be valid");
+            // NONE is rejected, so every recorded action has a concrete proc type.
+            Log.Assert(LogGroups.Gameplay, procType != ProcType.NONE, "Expected procType to be valid");
             UnitEntityHandle = unitEntityHandle;
             ContextTargetUnitEntityHandle = contextTargetUnitEntityHandle;
             StatusEffectData = setStatusEffectData;

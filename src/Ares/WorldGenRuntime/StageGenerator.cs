@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.AnalyticsTracking;
 using LansaLix.Ares.Navigation;

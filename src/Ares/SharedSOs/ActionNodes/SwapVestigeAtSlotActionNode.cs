@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using XNode;
