@@ -308,7 +308,7 @@ namespace LansaLix.Ares
             {
                 // We have a few special cases where we want to handle the value of a particular dynamic container, but the handling 
                 // for these is custom, not generic, so we just go and do the right thing, and don't need to run any switch statements
-                if (variable.QueriedRecordParams.QueryType == QueriedPlayerRecordQueryType.CustomLogic)
+                if (variable.QueriedRecordParams.QueryType == QueriedPlayerRecordQueryType.RequiresCustomLogic)
                 {
                     return HandleGetQueriedCustomLogicRecordValue(entityHandle, variable, worldEngineRo, worldState, assetLibrary);
                 }

@@ -22,7 +22,7 @@ namespace LansaLix.Ares
         private PlayerRecordVariableDataType dataType = PlayerRecordVariableDataType.Bool;
 
         [SerializeField]
-        private PlayerRecordVariableLifetime lifetime = PlayerRecordVariableLifetime.Lifetime;
+        private PlayerRecordVariableLifetime lifetime = PlayerRecordVariableLifetime.Perpetual;
 
         [SerializeField]
         private int timeHorizonRange = 0;
@@ -31,7 +31,7 @@ namespace LansaLix.Ares
         private PlayerRecordVariableScope scope = PlayerRecordVariableScope.Character;
 
         [SerializeField]
-        private PlayerRecordVariableContext context = PlayerRecordVariableContext.Aggressive;
+        private PlayerRecordVariableContext context = PlayerRecordVariableContext.General;
 
         [SerializeField]
         private bool resetOnSeasonTransition = false;

@@ -421,7 +421,7 @@ namespace LansaLix.Ares
     public static class SaveComponentHelper
     {
         public static readonly EnumValuesCache<SaveComponent> valuesCache = new();
-        public static readonly SaveComponent saveComponentsNone = SaveComponent.None;
-        public static readonly SaveComponent saveComponentsAll = SaveComponent.All;
+        public static readonly SaveComponent saveComponentsNone = 0;
+        public static readonly SaveComponent saveComponentsAll = (SaveComponent)((int)SaveComponent.PlayerReset * 2 - 1);
     }
 }

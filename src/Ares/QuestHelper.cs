@@ -921,7 +921,7 @@ namespace LansaLix.Ares
                 List<CharacterClassData> specificCharacterClasses = subObjectiveData.CharacterClassData.SpecificCharacterClasses;
 
                 //check for our player to ask for any class, or their class is a match for whatever the quest requires them to use.
-                if (requiredClassType != CharacterClassType.ANY &&
+                if (requiredClassType != CharacterClassType.NONE &&
                        requiredClassType != currentCharacterClassData.ClassType)
                 {
                     return false;
@@ -2678,7 +2678,7 @@ namespace LansaLix.Ares
         /// </summary>
         public static void ClearIncompleteQuestProgressWithLifetime(EntityHandle entityHandle, QuestSubObjectiveProgressLifetime lifetime, WorldEngine worldEngine, WorldState worldState, SharedDataLoader.AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            if (lifetime == QuestSubObjectiveProgressLifetime.Quest)
+            if (lifetime == QuestSubObjectiveProgressLifetime.Always)
             {
                 Log.Error(LogGroups.Gameplay, $"Trying to reset sub-objective progress for most quests. This is never the right thing to do.");
                 return;
@@ -2756,7 +2756,7 @@ namespace LansaLix.Ares
                         {
                             foreach (var subObjective in currentObjective.SubObjectives)
                             {
-                                if (subObjective.ProgressLifetime != QuestSubObjectiveProgressLifetime.Quest)
+                                if (subObjective.ProgressLifetime != QuestSubObjectiveProgressLifetime.Always)
                                 {
                                     int currentSubObjectiveProgress = questDb.FindQuestSubObjectiveProgress(entityHandle, checkingQuestData.Guid, subObjective.Id);
                                     int subObjectiveProgressNeeded = subObjective.GetRequiredProgressForPlayerCount(maxPlayerCount);
@@ -3373,7 +3373,7 @@ namespace LansaLix.Ares
             {
                 foreach (QuestSubObjectiveData subObjectiveData in objective.SubObjectives)
                 {
-                    if (subObjectiveData.PlayerRecord.Lifetime == PlayerRecordVariableLifetime.Persistent)
+                    if (subObjectiveData.PlayerRecord.Lifetime == PlayerRecordVariableLifetime.Perpetual)
                     {
                         PlayerRecordHelper.UpdatePlayerRecord(playerHandle, subObjectiveData.PlayerRecord.Guid, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }

@@ -207,7 +207,7 @@ namespace LansaLix.Ares {
 			Dictionary<PlayerRecordSetIdAndPosition, PlayerRecordVariableData> playerRecordVariables = new Dictionary<PlayerRecordSetIdAndPosition, PlayerRecordVariableData>();
 			foreach (var prv in recordVariables) {
 				PlayerRecordSetIdAndPosition varSet = new PlayerRecordSetIdAndPosition(prv.SetId, prv.SetPosition);
-				if (prv.Lifetime == PlayerRecordVariableLifetime.Infinite) {
+				if (prv.Lifetime == PlayerRecordVariableLifetime.Perpetual) {
 					// The first infinite-lifetime variable found for a set and position wins;
 					// later duplicates are ignored.
 					if (!playerRecordVariables.ContainsKey(varSet)) {

@@ -338,7 +338,7 @@ namespace LansaLix.Ares
                 switch (turnPhase)
                 {
                     case TurnPhase.PlayerTurn:
-                    case TurnPhase.PlayerBrawlTurn:
+                    case TurnPhase.StartPlayerTurn:
                     {
                         break;
                     }

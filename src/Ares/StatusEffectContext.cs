@@ -206,7 +206,7 @@ namespace LansaLix.Ares
                 // did not find status effect, so add a new one
                 statusEffectInstanceHandle = new WorldHandle.Handle<WorldHandle.StatusEffect>(handleCounter);
                 handleCounter++;
-                StatusEffectState statusEffectState = new StatusEffectState(statusEffectData.Guid, stackCount, currentTurnIndex, combatZoneWhereAddedHandle, statusEffectInstanceHandle, sourceEntHandle, statusEffectData.IsChanneled, statusEffectData.IsEffectCountdown, statusEffectData.EffectCountdownCount, statusEffectData.EffectCountdownUsesTargeting, statusEffectData.EffectCountdownIgnoresBalanceScaling, statusEffectData.AllowInstantApplicationDuringAbilities, isInActiveCombat, Team.Hero0);
+                StatusEffectState statusEffectState = new StatusEffectState(statusEffectData.Guid, stackCount, currentTurnIndex, combatZoneWhereAddedHandle, statusEffectInstanceHandle, sourceEntHandle, statusEffectData.IsChanneled, statusEffectData.IsEffectCountdown, statusEffectData.EffectCountdownCount, statusEffectData.EffectCountdownUsesTargeting, statusEffectData.EffectCountdownIgnoresBalanceScaling, statusEffectData.AllowInstantApplicationDuringAbilities, isInActiveCombat, Team.Friendly);
                 statusEffectState.SetContextEquipmentHandle(sourceEquipmentHandle);
                 statusEffectStates.Add(statusEffectState);
 

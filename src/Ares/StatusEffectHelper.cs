@@ -1470,7 +1470,7 @@ namespace LansaLix.Ares
                 {
                     //next check if the class type restriction is valid
                     var requiredClassType = validRoll.RequiredCharacterClassType;
-                    if (requiredClassType != CharacterClassType.Any)
+                    if (requiredClassType != CharacterClassType.NONE)
                     {
                         var currentValidClassType = false;
                         // An unknown class or class data counts as no match, so a restricted list

@@ -4,7 +4,7 @@ namespace LansaLix.Ares {
     /// </summary>
     public static class TurnPhaseExtensions {
         public static bool HasCombatStarted(this TurnPhase turnPhase) {
-            return turnPhase != TurnPhase.INVALID;
+            return turnPhase != TurnPhase.INITIAL;
         }
         
         public static bool IsCombatFinished(this TurnPhase turnPhase) {

@@ -34,7 +34,7 @@ public class WorldCommandAttachCosmetics : WorldCommand
 		{
 			// Each cosmetic must map to a real slot for this class; this is asserted only when
 			// built locally, not when unpacked from the network.
-			Log.Assert(LogGroups.Gameplay, cosmeticState.GetAttachedSlot(setCharacterClassType) != CosmeticSlotType.Invalid);
+			Log.Assert(LogGroups.Gameplay, cosmeticState.GetAttachedSlot(setCharacterClassType) != CosmeticSlotType.None);
 			// Stores copies, so later changes to the caller's states do not change the command.
 			this.cosmeticStates.Add(cosmeticState.CopyTo(new CosmeticState()));
 		}

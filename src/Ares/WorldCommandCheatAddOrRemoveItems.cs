@@ -24,7 +24,7 @@ namespace LansaLix.Ares
         public WorldCommandCheatAddOrRemoveItems( EntityHandle setEntHandle, EntityType setItemType, string setEquipmentDataId, int setStackCount, int setLootLevel, bool setRemove )
         {
             Log.Assert(LogGroups.Gameplay, setEntHandle.IsValid, "Expected setEntHandle to be valid");
-            Log.Assert(LogGroups.Gameplay, setItemType != EntityType.Invalid, "Expected setItemType to be valid");
+            Log.Assert(LogGroups.Gameplay, setItemType != EntityType.None, "Expected setItemType to be valid");
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrWhiteSpace(setEquipmentDataId), "Expected setEquipmentDataId to be valid");
             // A zero stack count or loot level still passes these asserts. Asserts run only in
             // this constructor, so values from a deserialized message are never checked here.
@@ -61,7 +61,7 @@ namespace LansaLix.Ares
                 // Removal looks only at the paper-doll location, so the same item sitting in
                 // regular inventory slots is not touched. The item type and loot level are ignored
                 // when removing.
-                InventoryDBHelper.TryToRemoveItemFromLocationType(entityHandle, itemDataId, stackCount, true, InventoryLocationType.PaperDoll, worldEngine, worldState, assetLibrary, worldStateChanges);
+                InventoryDBHelper.TryToRemoveItemFromLocationType(entityHandle, itemDataId, stackCount, true, InventoryLocationType.Paperdoll, worldEngine, worldState, assetLibrary, worldStateChanges);
             }
         }
         

@@ -90,8 +90,8 @@ namespace LansaLix.Ares
                 var maxDropRarityFilter = interactableData.MaxEquipmentModificationRarity;
                 var equipRarity = equipData.Rarity;
                 var equipRarityFilterCheck =
-                    (minDropRarityFilter == RarityType.Undefined || equipRarity >= minDropRarityFilter) &&
-                    (maxDropRarityFilter == RarityType.Undefined || equipRarity <= maxDropRarityFilter);
+                    (minDropRarityFilter == RarityType.None || equipRarity >= minDropRarityFilter) &&
+                    (maxDropRarityFilter == RarityType.None || equipRarity <= maxDropRarityFilter);
                 var interactableFilterCheck = interactableData.AllowUntouchableModification || equipData.CanDrop;
                 var equipForceCannotDropCheck = inventoryDB.GetForceCannotDrop(unitEntityHandle,inventoryHandle,true);
                 if( !(equipRarityFilterCheck && interactableFilterCheck) || equipForceCannotDropCheck)

@@ -114,7 +114,7 @@ namespace LansaLix.Ares
 		public WorldCommandModifyInventoryCurrency(EntityHandle setOwnerUnitHandle, CurrencyType setCurrencyType, long setValueDelta)
 		{
 			Log.Assert(LogGroups.Gameplay, setOwnerUnitHandle.IsValid, "Expected setOwnerUnitHandle to be valid");
-			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.INVALID, "Expected setCurrencyType to be valid");
+			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.NONE, "Expected setCurrencyType to be valid");
 
 			this.ownerUnitHandle = setOwnerUnitHandle;
 			this.currencyType = setCurrencyType;
@@ -125,7 +125,7 @@ namespace LansaLix.Ares
 		public WorldCommandModifyInventoryCurrency(EntityHandle setOwnerUnitHandle, CurrencyType setCurrencyType, long setValueDelta, bool setAbsolute)
 		{
 			Log.Assert(LogGroups.Gameplay, setOwnerUnitHandle.IsValid, "Expected setOwnerUnitHandle to be valid");
-			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.INVALID, "Expected setCurrencyType to be valid");
+			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.NONE, "Expected setCurrencyType to be valid");
 
 			this.ownerUnitHandle = setOwnerUnitHandle;
 			this.currencyType = setCurrencyType;

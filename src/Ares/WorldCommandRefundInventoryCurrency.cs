@@ -86,7 +86,7 @@ namespace LansaLix.Ares
 		public WorldCommandRefundInventoryCurrency(EntityHandle setOwnerUnitHandle, CurrencyType setCurrencyType, long setValueDelta)
 		{
 			Log.Assert(LogGroups.Gameplay, setOwnerUnitHandle.IsValid, "Expected setOwnerUnitHandle to be valid");
-			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.INVALID, "Expected setCurrencyType to be valid");
+			Log.Assert(LogGroups.Gameplay, setCurrencyType != CurrencyType.NONE, "Expected setCurrencyType to be valid");
 			// A refund can only add, so zero or negative amounts are rejected here.
 			Log.Assert(LogGroups.Gameplay, setValueDelta > 0, "Expected setValueDelta > 0");
 

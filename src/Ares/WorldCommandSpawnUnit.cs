@@ -42,8 +42,8 @@ public class WorldCommandSpawnUnit : WorldCommand, IVerifyHash, ICopyTo<WorldCom
         bool isSpawningInBattle, bool allowSubstitutions,
         CombatEncounterEnemyScalingModel? scalingModel = null, int? chunkLayerOfUnit= null, int groupSuffixIndex = -1, bool isInitialWave = true, bool prespawn = false, bool findValidSpawnPosition = false)
     {
-        // The asserts only log. Construction still proceeds with an Unknown team or a blank guid.
-        Log.Assert(LogGroups.Gameplay, team != Team.Unknown, "Expected team to be valid");
+        // The asserts only log. Construction still proceeds with a None team or a blank guid.
+        Log.Assert(LogGroups.Gameplay, team != Team.None, "Expected team to be valid");
         Log.Assert(LogGroups.Gameplay, !string.IsNullOrWhiteSpace(scriptableObjectGuid), "Expected scriptableObjectGuid to be valid");
         this.worldPositionOrigin = worldPositionOrigin;
         this.worldPosition = worldPosition;

@@ -64,7 +64,7 @@ namespace LansaLix.Ares
 
                 // Startup is allowed so players can position themselves before the first turn
                 // begins. Outside a zone, or without a combat state, turn phase imposes no limit.
-                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.Startup)
+                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.INITIAL)
                 {
                     return false; // can't move when it's not the player's turn
                 }
@@ -109,7 +109,7 @@ namespace LansaLix.Ares
 
             // Exception: Unrestrict movement at combat start, before first player input
             if (worldState.GetCombatZoneDBRo().TryGetCombatStateRo(combatZoneEntityHandle, out var combatState) && 
-                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.Startup)
+                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.INITIAL)
             {
                 return endPos;
             }

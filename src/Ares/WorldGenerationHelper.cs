@@ -655,7 +655,7 @@ namespace LansaLix.Ares
 
             // Only Normal chunks become the anchor for the next choice and move the layer counter
             // forward; bridges and other chunk types do neither.
-            if (chunkData.chunkType == ChunkType.Normal)
+            if (chunkData.chunkType == ChunkType.Standard)
             {
                 worldGenerationDB.SetLastUnlockedChunk(chunkHandle);
                 
@@ -672,7 +672,7 @@ namespace LansaLix.Ares
                 }
             }
 
-            if (chunkData.chunkType == ChunkType.Normal)
+            if (chunkData.chunkType == ChunkType.Standard)
             {
                 // Set level of current combat encounter, or migrate combat rewards from Pending Chunk Choice to Combat Zone, which is done in some instances
                 WorldGenerationHelper.MigrateCombatRewardsFromPendingChunkChoiceToCombatZone(chunkHandle, combatRewardInteractables, worldState, assetLibrary);
@@ -1515,7 +1515,7 @@ namespace LansaLix.Ares
                 int numNormalChunksSinceLastBridge = 0;
                 for (int i = chunks.Count - 1; i >= 0; i--)
                 {
-                    if (chunks[i].chunkType == LansaLix.Ares.SharedSOs.WorldGen.ChunkType.Normal)
+                    if (chunks[i].chunkType == LansaLix.Ares.SharedSOs.WorldGen.ChunkType.Standard)
                     {
                         numNormalChunksSinceLastBridge++;
                         if (numNormalChunksSinceLastBridge > 2)
@@ -1548,7 +1548,7 @@ namespace LansaLix.Ares
                 for (int i = firstChunkToDestroy; i <= lastChunkToDestroy; i++)
                 {
                     LansaLix.Ares.SharedSOs.WorldGen.ChunkType expectedChunkType = (i - firstChunkToDestroy) % 2 == 0
-                        ? LansaLix.Ares.SharedSOs.WorldGen.ChunkType.Normal
+                        ? LansaLix.Ares.SharedSOs.WorldGen.ChunkType.Standard
                         : LansaLix.Ares.SharedSOs.WorldGen.ChunkType.Bridge;
                     if (chunks[i].chunkType != expectedChunkType)
                     {

@@ -15,7 +15,7 @@ namespace LansaLix.Ares
 
 		[SerializeField]
 		[Space]
-		private LootFxType lootFxType = LootFxType.None;
+		private LootFxType lootFxType = LootFxType.ItemNoRarity;
 
 		[SerializeField]
 		[Tooltip("Used to sync visual effect colors to Rarity standards")]

@@ -18,7 +18,7 @@ namespace LansaLix.Ares
         /// </summary>
         public List<LansaLix.Ares.SharedSOs.AbilityData> AbilitiesToDraft { get; private set; } = new List<LansaLix.Ares.SharedSOs.AbilityData>();
         public bool IsRerollAllowed { get; private set; } = false;
-        public CurrencyType RerollCostCurrencyType { get; private set; } = CurrencyType.None;
+        public CurrencyType RerollCostCurrencyType { get; private set; } = CurrencyType.NONE;
         public int RerollCostAmount { get; private set; } = 0;
 
         /// <summary>

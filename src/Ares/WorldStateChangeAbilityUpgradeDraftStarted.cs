@@ -21,7 +21,7 @@ namespace LansaLix.Ares
         /// </summary>
         public Dictionary<LansaLix.Ares.SharedSOs.AbilityUpgradeData, Handle<AbilityInUse>> AbilityUpgradeToInUseMap { get; private set; } = new Dictionary<LansaLix.Ares.SharedSOs.AbilityUpgradeData, Handle<AbilityInUse>>();
         public bool IsRerollAllowed { get; private set; } = false;
-        public CurrencyType RerollCostCurrencyType { get; private set; } = CurrencyType.None;
+        public CurrencyType RerollCostCurrencyType { get; private set; } = CurrencyType.NONE;
         public int RerollCostAmount { get; private set; } = 0;
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace LansaLix.Ares
             WorldStateChangeId worldStateChangeId )
         {
             Log.Assert( LogGroups.Gameplay, unitEntityHandle.IsValid, "Expected valid unitEntityHandle value" );
-            Log.Assert( LogGroups.Gameplay, currencyType != CurrencyType.None, "Expected valid currencyType value" );
+            Log.Assert( LogGroups.Gameplay, currencyType != CurrencyType.NONE, "Expected valid currencyType value" );
             Log.Assert( LogGroups.Gameplay, newCurrencyAmount >= 0, "Expected valid newCurrencyAmount value" );
             UnitEntityHandle = unitEntityHandle;
             CurrencyType = currencyType;

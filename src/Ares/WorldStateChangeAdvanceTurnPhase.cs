@@ -14,7 +14,7 @@ namespace LansaLix.Ares {
             Log.Assert( Gameplay, combatZoneEntityHandle.IsValid, "Expected combatZoneEntityHandle to be valid" );
             // A world sync may carry NULL or FINAL, so the sentinel check applies only when
             // worldSync is false.
-            Log.Assert( Gameplay, ( worldSync || ( newTurnPhase != TurnPhase.NULL && newTurnPhase != TurnPhase.FINAL ) ), "New turn phase must be valid non-sentinal value. Was: " + System.Enum.GetName( typeof( TurnPhase ), newTurnPhase ) );
+            Log.Assert( Gameplay, ( worldSync || ( newTurnPhase != TurnPhase.INITIAL && newTurnPhase != TurnPhase.FINAL ) ), "New turn phase must be valid non-sentinal value. Was: " + System.Enum.GetName( typeof( TurnPhase ), newTurnPhase ) );
             CombatZoneEntityHandle = combatZoneEntityHandle;
             NewTurnPhase = newTurnPhase;
         }

@@ -21,7 +21,7 @@ namespace LansaLix.Ares {
             Log.Assert( Gameplay, ownerUnitHandle.IsValid, "Expected ownerUnitHandle to be valid" );
             // Timing must not be the NULL sentinel, while the intent type is stored without any
             // check.
-            Log.Assert( Gameplay, actionTiming != AIActionTimingType.NULL, "Expected actionTiming to be valid value" );
+            Log.Assert( Gameplay, actionTiming != AIActionTimingType.None, "Expected actionTiming to be valid value" );
             OwnerUnitHandle = ownerUnitHandle;
             ActionTiming = actionTiming;
             ActionIntent = actionIntent;

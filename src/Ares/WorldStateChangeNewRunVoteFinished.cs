@@ -15,7 +15,7 @@ namespace LansaLix.Ares
         {
             Log.Assert(LogGroups.Gameplay, playerHandle.IsValid, "Expected playerHandle to be valid.");
             // INVALID is a sentinel, so a finished vote must name a real run type.
-            Log.Assert(LogGroups.Gameplay, runType != RunType.INVALID, "Expected runType to be valid.");
+            Log.Assert(LogGroups.Gameplay, runType != RunType.None, "Expected runType to be valid.");
             
             PlayerHandle = playerHandle;
             RunType = runType;

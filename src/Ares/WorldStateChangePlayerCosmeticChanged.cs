@@ -10,7 +10,7 @@ namespace LansaLix.Ares
         {
             Log.Assert(LogGroups.Gameplay, unitPlayerHandle.IsValid, "");
             // INVALID is a sentinel and never a real class.
-            Log.Assert(LogGroups.Gameplay, classType != CharacterClassType.INVALID, "");
+            Log.Assert(LogGroups.Gameplay, classType != CharacterClassType.NONE, "");
             // Null and empty ids are both rejected, since an empty id names no cosmetic.
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(cosmeticDataId), "");
 

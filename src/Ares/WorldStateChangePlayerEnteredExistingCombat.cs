@@ -17,7 +17,7 @@ namespace LansaLix.Ares
             Log.Assert(LogGroups.Gameplay, combatZoneEntityHandle.IsValid, "Expected combatZoneEntityHandle to be valid");
             // INVALID and FINAL are both sentinels that bound the enum, so a joining player must
             // land on a real phase in between; the name is logged to show which bad value came in.
-            Log.Assert(LogGroups.Gameplay, newTurnPhase != TurnPhase.INVALID && newTurnPhase != TurnPhase.FINAL, "New turn phase must be valid non-sentinal value. Was: " + Enum.GetName(typeof(TurnPhase), newTurnPhase));
+            Log.Assert(LogGroups.Gameplay, newTurnPhase != TurnPhase.INITIAL && newTurnPhase != TurnPhase.FINAL, "New turn phase must be valid non-sentinal value. Was: " + Enum.GetName(typeof(TurnPhase), newTurnPhase));
 
             PlayerEntityHandle = playerEntityHandle;
             CombatZoneEntityHandle = combatZoneEntityHandle;

@@ -9,8 +9,8 @@ namespace LansaLix.Ares
         {
             Log.Assert(LogGroups.Gameplay, interactableHandle.IsValid, "Expected interactableHandle to be valid");
             Log.Assert(LogGroups.Gameplay, playerUnitHandle.IsValid, "Expected playerUnitHandle to be valid");
-            // PartyVoteType.None is rejected, since a vote needs a concrete type.
-            Log.Assert(LogGroups.Gameplay, partyVoteType != PartyVoteType.None, "Expected partyVoteType to be valid");
+            // PartyVoteType.Invalid is rejected, since a vote needs a concrete type.
+            Log.Assert(LogGroups.Gameplay, partyVoteType != PartyVoteType.Invalid, "Expected partyVoteType to be valid");
 
             InteractableHandle = interactableHandle;
             PlayerUnitHandle = playerUnitHandle;

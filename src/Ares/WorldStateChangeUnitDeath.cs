@@ -23,8 +23,8 @@ namespace LansaLix.Ares
         public WorldStateChangeUnitDeath(EntityHandle setUnitEntityHandle, Team setTeam, bool setIsInActiveCombat, bool setSkipDeathEffects, EntityHandle setMostRecentAttackerHandle, bool setIsInvulnerable, FixVec2 setPositionOnDeath, bool setIsCombatGunk)
         {
             Log.Assert(LogGroups.Gameplay, setUnitEntityHandle.IsValid, "Expected setUnitEntityHandle to be valid");
-            // Team.INVALID is rejected, so every death carries a real team.
-            Log.Assert(LogGroups.Gameplay, setTeam != Team.INVALID, "Expected setTeam to be valid");
+            // Team.None is rejected, so every death carries a real team.
+            Log.Assert(LogGroups.Gameplay, setTeam != Team.None, "Expected setTeam to be valid");
 
             UnitEntityHandle = setUnitEntityHandle;
             Team = setTeam;

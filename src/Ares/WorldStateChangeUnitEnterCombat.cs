@@ -15,7 +15,7 @@ namespace LansaLix.Ares
             Log.Assert(LogGroups.Gameplay, unitEntityHandle.IsValid, "Expected unitEntityHandle to be valid");
             Log.Assert(LogGroups.Gameplay, combatZoneEntityHandle.IsValid, "Expected combatZoneEntityHandle to be valid");
             // Both handles and the team must be valid; CurrentTurnPhase is not checked.
-            Log.Assert(LogGroups.Gameplay, team != Team.INVALID, "Expected team to be valid");
+            Log.Assert(LogGroups.Gameplay, team != Team.None, "Expected team to be valid");
 
             UnitEntityHandle = unitEntityHandle;
             CombatZoneEntityHandle = combatZoneEntityHandle;

@@ -23,8 +23,8 @@ namespace LansaLix.Ares
         public WorldStateChangeUnitFinishPlayAbility(EntityHandle unitEntityHandle, bool isUnit, Team unitTeam, bool isUnitImmobile, bool wasPlayedFromActionNode, AbilityData abilityData, bool overrideGlobalPauseDuration, Fix localPauseDuration)
         {
             Log.Assert(LogGroups.Gameplay, unitEntityHandle.IsValid, "Expected unitEntityHandle to be valid");
-            // Team is only required when IsUnit is true; non-unit sources may pass Team.INVALID.
-            Log.Assert(LogGroups.Gameplay, !(isUnit) || (unitTeam != Team.INVALID), "Expected unitTeam to be valid");
+            // Team is only required when IsUnit is true; non-unit sources may pass Team.None.
+            Log.Assert(LogGroups.Gameplay, !(isUnit) || (unitTeam != Team.None), "Expected unitTeam to be valid");
             // A negative pause duration is rejected; zero is allowed.
             Log.Assert(LogGroups.Gameplay, localPauseDuration >= Fix.Zero, "Expected localPauseDuration to be valid");
             

@@ -18,7 +18,7 @@ namespace LansaLix.Ares
         public WorldStateChangeUnitFinishStatusEffectAction(EntityHandle casterEntityHandle, EntityHandle attachedUnitHandle, Team unitTeam, StatusEffectData statusEffectData, bool skipPause, StatusEffectProcPauseType setStatusEffectProcPauseType)
         {
             Log.Assert(LogGroups.Gameplay, attachedUnitHandle.IsValid, "Expected attachedUnitHandle to be valid");
-            Log.Assert(LogGroups.Gameplay, unitTeam != Team.INVALID, "Expected unitTeam to be valid");
+            Log.Assert(LogGroups.Gameplay, unitTeam != Team.None, "Expected unitTeam to be valid");
             
             CasterEntityHandle = casterEntityHandle;
             AttachedUnitHandle = attachedUnitHandle;

@@ -81,9 +81,9 @@ namespace LansaLix.Ares.Networking
 			HttpReply reply = await HandleRequest(request).RecPlayAwait<HttpReply>(RecPlayConfigKey.HttpListenerLocal);
 			if(!reply.result.Success)
 			{
-				DialogType dialogType = DialogType.LogR;
+				DialogType dialogType = DialogType.HttpError_UnknownOrInvalidError;
 				// The error is rebuilt so its dialog type follows the shared error-key map, with
-				// LogR used for keys the map does not contain.
+				// HttpError_UnknownOrInvalidError used for keys the map does not contain.
 				if(HttpRequestBase.ErrorResponseKeyToDialogTypeEnum.ContainsKey(reply.result.Error.ErrorKey))
 				{
 					dialogType = HttpRequestBase.ErrorResponseKeyToDialogTypeEnum[reply.result.Error.ErrorKey];

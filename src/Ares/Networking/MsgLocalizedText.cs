@@ -24,7 +24,7 @@ namespace LansaLix.Ares.Networking
         {
             // None is asserted against but still passed through in builds where the assert does
             // not stop execution.
-            Log.Assert(LogGroups.Localization, locKey != MsgLocKey.None);
+            Log.Assert(LogGroups.Localization, locKey != MsgLocKey.NONE);
             
             return Create(locKey.GetKey(), textArgs);
         }

@@ -142,8 +142,8 @@ namespace LansaLix.Ares.Networking
                     //clear the request attempts regardless of whether we maxed out or not since we are done sending the request
                     ClearRequestAttempts(routeParams.requestId);
 
-                    // Keys missing from the map fall back to the System dialog.
-                    var dialogType = ErrorResponseKeyToDialogTypeEnum.ContainsKey(errorResponse.key) ? ErrorResponseKeyToDialogTypeEnum[errorResponse.key] : DialogType.System;
+                    // Keys missing from the map fall back to the unknown-error dialog.
+                    var dialogType = ErrorResponseKeyToDialogTypeEnum.ContainsKey(errorResponse.key) ? ErrorResponseKeyToDialogTypeEnum[errorResponse.key] : DialogType.HttpError_UnknownOrInvalidError;
                     result.SetError(new RequestError(errorResponse.key, (int)requestResult.responseCode, dialogType));
 
                     if (errorResponse.key == ErrorResponseKeyUnknownError)

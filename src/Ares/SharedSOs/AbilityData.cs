@@ -300,7 +300,7 @@ namespace LansaLix.Ares.SharedSOs
 		/// </summary>
 		public bool TryGetAnimationTypeTag(out AbilityAnimationTypeTag value)
 		{
-			bool result = animationType != AbilityAnimationType.UNSET && (animationType != AbilityAnimationType.Custom || !string.IsNullOrEmpty(customAnimationTypeTag));
+			bool result = animationType != AbilityAnimationType.NONE && (animationType != AbilityAnimationType.Custom || !string.IsNullOrEmpty(customAnimationTypeTag));
 			value = new AbilityAnimationTypeTag(animationType, customAnimationTypeTag ?? string.Empty);
 			return result;
 		}

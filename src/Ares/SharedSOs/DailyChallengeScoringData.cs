@@ -62,7 +62,7 @@ namespace LansaLix.Ares.SharedSOs
             
             //fall back: just return 'normal' encounter
             foreach(var encounterScoringData in encounterScoringData) {
-                if(encounterScoringData.ChallengeType == CombatEncounterChallengeType.Fighting && encounterScoringData.Tier == -1) { //Normal combat no tier
+                if(encounterScoringData.ChallengeType == CombatEncounterChallengeType.Normal && encounterScoringData.Tier == -1) { //Normal combat no tier
                     result = encounterScoringData;
                     return true;
                 }

@@ -68,7 +68,7 @@ namespace LansaLix.Ares.SharedSOs
 
         [AssertNotNull]
         [SerializeField] private AIBehaviorData aiBehaviorData                  = null;
-        [SerializeField] private AIBehaviorType aiBehaviorType                  = AIBehaviorType.Default;
+        [SerializeField] private AIBehaviorType aiBehaviorType                  = AIBehaviorType.General;
 
         [Tooltip("If spawned by stage generation, will apply this offset angle combined with spawnOffsetDistance, to the spawn position")]
         [SerializeField] private FixWrapper spawnOffsetArc                      = null;

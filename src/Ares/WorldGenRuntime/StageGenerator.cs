@@ -1833,7 +1833,7 @@ namespace LansaLix.Ares.WorldGenRuntime
             if (generatedWorld.stage.LightingChunk != null)
             {
                 var loadLightingStageChunkCommand = new WorldCommandLoadLightingStageChunk(new StageChunkData(
-                    new List<string>() { generatedWorld.stage.LightingChunk.Guid }, StageWalkDirection.Undefined, new List<StageChunkData>(),
+                    new List<string>() { generatedWorld.stage.LightingChunk.Guid }, StageWalkDirection.None, new List<StageChunkData>(),
                     new List<StageChunkData>(), -1, -1),
                     new List<StageChunkData>());
                 results.Add(loadLightingStageChunkCommand);
