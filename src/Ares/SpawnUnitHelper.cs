@@ -745,8 +745,8 @@ namespace LansaLix.Ares
                     
                     // A negative index means no suffix and is allowed. The assert only fires for a
                     // non-negative index that is out of range.
-                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || suffixes.HasIndex(groupSuffixIndex));
-                    if (suffixes.HasIndex(groupSuffixIndex))
+                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex));
+                    if (IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex))
                     {
                         StatusEffectEntryData groupSuffix = suffixes[groupSuffixIndex];
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit {unitHandle}: groupSuffixIndex {groupSuffixIndex} ({groupSuffix.StatusEffectData.name})");

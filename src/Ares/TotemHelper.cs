@@ -22,7 +22,7 @@ namespace LansaLix.Ares {
             
             EntityHandle totemHandle = EntityDBHelpers.AddTotem(creatorUnitHandle, worldPositionOrigin, worldPosition, rotation, scriptableObjectGuid, out TotemData totemData, out EntityHandle combatZoneHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
             
-            worldStateChanges.Add(new WorldStateChangeTotemAdded(totemData, totemHandle, combatZoneHandle, worldPosition, rotation), checkForDuplicates: false);
+            worldStateChanges.Add(new WorldStateChangeTotemAdded(totemData, totemHandle, combatZoneHandle, worldPosition, rotation), skipLogging: false);
             
             // Try to add the auras that this totem has
             foreach (TotemAuraData auraData in totemData.Auras) {
@@ -30,7 +30,7 @@ namespace LansaLix.Ares {
                 // itself does not give this totem that aura.
                 if (IsAuraUnlocked(statusEffectDbRo, creatorUnitHandle, auraData)) {
                     totemDb.TryAddAura(totemHandle, auraData.Guid);
-                    worldStateChanges.Add(new WorldStateChangeTotemAuraAdded(totemHandle, creatorUnitHandle, auraData), checkForDuplicates: false);
+                    worldStateChanges.Add(new WorldStateChangeTotemAuraAdded(totemHandle, creatorUnitHandle, auraData), skipLogging: false);
                 }
             }
             
@@ -57,7 +57,7 @@ namespace LansaLix.Ares {
                 RemoveTotemAuras(totemHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 
                 totemDb.SetIsRemoved(totemHandle, true);
-                worldStateChanges.Add(new WorldStateChangeTotemRemoved(totemHandle), checkForDuplicates: false);                
+                worldStateChanges.Add(new WorldStateChangeTotemRemoved(totemHandle), skipLogging: false);                
             }
         }
         
@@ -222,7 +222,7 @@ namespace LansaLix.Ares {
             } else {
                 Log.Error(LogGroups.Gameplay, $"Could not get combat zone for totem {totemHandle} when moving it. Cannot apply or remove aura status effects");
             }
-            worldStateChanges.Add(new WorldStateChangeTotemMoved(totemHandle, targetWorldPosition, originTeleportPosition), checkForDuplicates: false);
+            worldStateChanges.Add(new WorldStateChangeTotemMoved(totemHandle, targetWorldPosition, originTeleportPosition), skipLogging: false);
         }
 
 

@@ -1210,7 +1210,7 @@ namespace LansaLix.Ares {
     /// Yields handles from last registered to first.
     /// </summary>
     public IEnumerable<EntityHandle> GetUnits() {
-      foreach (UnitState.IReadonly unitState in unitStates.IterateInReverseOrder<UnitState, UnitState.IReadonly>()) {
+      foreach (UnitState.IReadonly unitState in CoreUtilShared.IterateInReverseOrder<UnitState, UnitState.IReadonly>(unitStates)) {
         yield return unitState.EntityHandle;
       }
     }

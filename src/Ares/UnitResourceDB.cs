@@ -133,7 +133,7 @@ namespace LansaLix.Ares
 		public IEnumerable<EntityHandle> GetUnitResources()
 		{
 			// Handles come out last-registered first.
-			foreach (var resource in unitResourceStates.IterateInReverseOrder())
+			foreach (var resource in CoreUtilShared.IterateInReverseOrder<UnitResourceState, UnitResourceState>(unitResourceStates))
 			{
 				yield return resource.GetEntityHandle();
 			}

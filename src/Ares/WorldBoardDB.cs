@@ -551,7 +551,7 @@ namespace LansaLix.Ares
         public IEnumerable<EntityHandle> GetEntityInWorlds()
         {
             // Yields handles from last registered to first.
-            foreach (var ewp in worldEntityPositions.IterateInReverseOrder())
+            foreach (var ewp in CoreUtilShared.IterateInReverseOrder<EntityInWorld, EntityInWorld>(worldEntityPositions))
             {
                 yield return ewp.GetEntityHandle();
             }

@@ -745,8 +745,8 @@ namespace LansaLix.Ares
             int frame0 = clientFrames[0].GetFrame();
             int index = frame - frame0;
 
-            Log.Assert(LogGroups.Networking, !expectToFind || clientFrames.HasIndex(index));
-            if (clientFrames.HasIndex(index) == false)
+            Log.Assert(LogGroups.Networking, !expectToFind || IEnumerableUtility.HasIndex(clientFrames, index));
+            if (IEnumerableUtility.HasIndex(clientFrames, index) == false)
             {
                 return null;
             }
@@ -767,7 +767,7 @@ namespace LansaLix.Ares
             int frame0 = (predictedCommandFrames.IsEmpty) ? 0 : predictedCommandFrames[0].GetFrame();
             int index = frame - frame0;
 
-            if (predictedCommandFrames.HasIndex(index))
+            if (IEnumerableUtility.HasIndex(predictedCommandFrames, index))
             {
                 // A mismatch means the list is no longer contiguous. It is logged, but the index
                 // is still returned.

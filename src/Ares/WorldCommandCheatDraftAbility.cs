@@ -52,7 +52,7 @@ namespace LansaLix.Ares {
       // what TryGetData itself logs.
       if (assetLibrary.TryGetData(abilityId, out SharedSOs.AbilityData abilityToDraft, true)) {
         // The draft offers a single choice: a one-item list holding the requested ability.
-        worldStateChanges.Add(new WorldStateChangeCheatAbilityUnlockForRunDraftStarted(entityHandle, new List<SharedSOs.AbilityData>() { abilityToDraft }), broadcast: false);
+        worldStateChanges.Add(new WorldStateChangeCheatAbilityUnlockForRunDraftStarted(entityHandle, new List<SharedSOs.AbilityData>() { abilityToDraft }), skipLogging: false);
       }
 
     }

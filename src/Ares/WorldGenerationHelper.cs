@@ -146,7 +146,7 @@ namespace LansaLix.Ares
             };
             
             // Handle stage change specific state changes.
-            worldStateChanges.Add(new WorldStateChangeStageChanged(stageGuid, isFromVote), isLocalOnly: false);
+            worldStateChanges.Add(new WorldStateChangeStageChanged(stageGuid, isFromVote), skipLogging: false);
             // Gameplay tags are cleared for each new stage so that tags used in the old stage can
             // be rolled again.
             worldGenerationDB.ClearUsedGameplayTags();

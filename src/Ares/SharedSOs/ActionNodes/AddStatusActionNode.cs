@@ -68,7 +68,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             {
                 if (!string.IsNullOrEmpty(actionData.AssetAddressGenericFx))
                 {
-                    worldStateChanges.Add(new WorldStateChangeActionPlayVfx(targetUnitEntityHandle, actionData), preCombatResolveAdd: false);
+                    worldStateChanges.Add(new WorldStateChangeActionPlayVfx(targetUnitEntityHandle, actionData), skipLogging: false);
                 }
             }
 
