@@ -480,7 +480,7 @@ namespace LansaLix.Ares
                             out var removedStatusEffectData))
                         {
                             // remove the status effect
-                            var removedStatusEffectInfo = statusEffectDB.RemoveStatusEffect(affectedUnitEntityHandle, statusEffectState.Stacks, statusEffectState.InstanceHandle, sourceFilter: playerUnitHandle);
+                            var removedStatusEffectInfo = statusEffectDB.RemoveStatusEffect(affectedUnitEntityHandle, statusEffectState.Stacks, statusEffectState.InstanceHandle, optionalSourceFilter: playerUnitHandle);
                             var actualRemovedStatusEffectState = removedStatusEffectInfo.statusEffectState;
                             Log.Assert(LogGroups.Gameplay, actualRemovedStatusEffectState != null, "Expected removed status effect's state value to never be null");
                             if (actualRemovedStatusEffectState != null && removedStatusEffectInfo.stacksRemoved > 0)
@@ -518,7 +518,7 @@ namespace LansaLix.Ares
                     {
                         // This removes all instances of the type regardless of source, including
                         // ones from non-friendly sources of the same type.
-                        var removedStatusEffectsForAllInstances = statusEffectDB.RemoveAllStatusEffectInstances(attachedUnitHandle, removedStatusEffectData.Guid,sourceFilter: null);
+                        var removedStatusEffectsForAllInstances = statusEffectDB.RemoveAllStatusEffectInstances(attachedUnitHandle, removedStatusEffectData.Guid,optionalSourceHandle: null);
                         foreach (var removedStatusEffectInfo in removedStatusEffectsForAllInstances)
                         {
                             var removedStatusEffect = removedStatusEffectInfo.statusEffectState;
@@ -1476,8 +1476,8 @@ namespace LansaLix.Ares
                         // An unknown class or class data counts as no match, so a restricted list
                         // is skipped.
                         if (characterClassDbRo.TryGetCharacterClassDataId(draftingUnitHandle, out var characterClassDataGuid
-                                , skipDebugLog: true)
-                            && assetLibrary.TryGetData<CharacterClassData>(characterClassDataGuid, out var characterClassData, skipDebugLog:true))
+                                , expectToFind: false)
+                            && assetLibrary.TryGetData<CharacterClassData>(characterClassDataGuid, out var characterClassData, expectToFind: false))
                         {
                             currentValidClassType = requiredClassType == characterClassData.ClassType;
                         }

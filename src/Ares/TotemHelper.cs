@@ -349,7 +349,7 @@ namespace LansaLix.Ares {
                                     // Add status effect
                                     if (!doesUnitHaveAuraStatusEffectInstance) {
                                         StatusEffectHelper.AddStatusEffect(creatorUnitHandle, unitInCombatZoneHandle, 1, totemAuraData.StatusEffect.Guid, 
-                                                                           extendedStatusEffectData: null, out Handle<StatusEffect> addedStatusEffectInstanceHandle, 
+                                                                           sourceActionDataId: null, out Handle<StatusEffect> addedStatusEffectInstanceHandle, 
                                                                            out _, out _, worldEngine, worldState, assetLibrary, worldStateChanges);                                            
                                         // Record the instance so it can be removed later, when
                                         // leaving range or removing the totem.

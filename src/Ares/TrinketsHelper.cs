@@ -358,7 +358,7 @@ namespace LansaLix.Ares
                     // which read the current class.
                     if (inventoryDB.TryGetTrinketIsEquipped(playerUnitHandle, classId, trinketData.Guid, out var isEquipped) && isEquipped && trinketData.TryGetStatusEffectData(out StatusEffectData statusEffectData, assetLibrary))
                     {
-                        StatusEffectHelper.AddStatusEffect(attackerEntityHandle: playerUnitHandle, defenderHandle: playerUnitHandle, stackAmount: 1, statusEffectDataGuid: statusEffectData.Guid, statusEffectDataId: null, worldEngine, worldState, assetLibrary, worldStateChanges);
+                        StatusEffectHelper.AddStatusEffect(setCasterEntityHandle: playerUnitHandle, setTargetAttachedUnitHandle: playerUnitHandle, stackCount: 1, statusDataId: statusEffectData.Guid, sourceActionDataId: null, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
                 }
             }

@@ -67,7 +67,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             foreach (EntityHandle friend in friends)
             {
                 // No ability guid is passed here, unlike the single-target node.
-                StatusEffectHelper.AddStatusEffect(sourceUnitEntityHandle, friend, amountValue, statusId, methodParams.actionData.Guid, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, abilityGuid: null);
+                StatusEffectHelper.AddStatusEffect(sourceUnitEntityHandle, friend, amountValue, statusId, methodParams.actionData.Guid, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, sourceAbilityGuid: null);
             }
 
             return GetExitNode();

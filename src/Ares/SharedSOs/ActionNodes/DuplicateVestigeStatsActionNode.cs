@@ -207,7 +207,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                         // Stat change events are suppressed for these per-stat deltas.
                         StatHelper.ModifyStatDelta(sourceEntityHandle, equipmentStatEntry.StatDataGuid,
                             equipmentStatEntry.StatValue * numTimesToDuplicate, GameplayChangeContext.ActionNode,
-                            worldEngine, worldState, assetLibrary, worldStateChanges, skipStatChangesEvents: true);
+                            worldEngine, worldState, assetLibrary, worldStateChanges, setShouldSendNotification: false);
                     }
                 }
                 
@@ -229,7 +229,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
 
                         StatHelper.ModifyStatDelta(sourceEntityHandle, equipmentDynamicStat.StatDataGuid,
                             equipmentDynamicStat.StatValue * numTimesToDuplicate, GameplayChangeContext.ActionNode,
-                            worldEngine, worldState, assetLibrary, worldStateChanges, skipStatChangesEvents: true);
+                            worldEngine, worldState, assetLibrary, worldStateChanges, setShouldSendNotification: false);
                     }
                 }
             }
