@@ -359,7 +359,7 @@ namespace LansaLix.Ares.Networking
             }
             
             MinByte1 minByte1 = 0;
-            minByte1 |= (MinByte1)BytePackUtil.GetEntityHandleMinSizeAsBits(commandOwnerEntHandle, (byte)MinByte1.CommandOwnerEntHandleSize1, (byte)MinByte1.CommandOwnerEntHandleSize2);
+            minByte1 |= (MinByte1)BytePackUtil.GetEntityHandleMinSizeAsBits(commandOwnerEntHandle, (byte)MinByte1.CommandOwnerEntHandleSize1, (byte)MinByte1.CommandOwnerEntHandleSize2, false);
                 
             if (BytePackUtil.CanUseSByteOffset(frame, frameReference))
             {
@@ -377,7 +377,7 @@ namespace LansaLix.Ares.Networking
             {
                 minByte1 |= MinByte1.UsesPrevInputState;
             }
-            minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(worldCommandsBytes.Length, (byte)MinByte1.WorldCommandsByteArrayLenSize1, (byte)MinByte1.WorldCommandsByteArrayLenSize2);
+            minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(worldCommandsBytes.Length, (byte)MinByte1.WorldCommandsByteArrayLenSize1, (byte)MinByte1.WorldCommandsByteArrayLenSize2, false);
                 
             MinByte2 minByte2 = (MinByte2)0;
             
@@ -385,7 +385,7 @@ namespace LansaLix.Ares.Networking
             {
                 minByte2 |= MinByte2.MissingFramesSequence;
             }
-            minByte2 |= (MinByte2)BytePackUtil.GetUIntMinSizeAsBits(numMissingFrames, (byte)MinByte2.NumMissingFramesSize1, (byte)MinByte2.NumMissingFramesSize2);
+            minByte2 |= (MinByte2)BytePackUtil.GetUIntMinSizeAsBits(numMissingFrames, (byte)MinByte2.NumMissingFramesSize1, (byte)MinByte2.NumMissingFramesSize2, false);
             
             writer.Write((byte)minByte1);
             writer.Write((byte)minByte2);
@@ -418,12 +418,12 @@ namespace LansaLix.Ares.Networking
             
             commandOwnerEntHandle = BytePackUtil.ReadEntityHandleMinimized(reader, 
                 0 != (minByte1 & (byte)MinByte1.CommandOwnerEntHandleSize1), 
-                0 != (minByte1 & (byte)MinByte1.CommandOwnerEntHandleSize2));
+                0 != (minByte1 & (byte)MinByte1.CommandOwnerEntHandleSize2), false);
             
             frame = BytePackUtil.ReadIntAsSByteOffset(reader, frameReference,  0 != (minByte1 & (byte)MinByte1.UsesFrameOffset) );
             var worldCommandsByteLength = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, 
                 0 != (minByte1 & (byte)MinByte1.WorldCommandsByteArrayLenSize1), 
-                0 != (minByte1 & (byte)MinByte1.WorldCommandsByteArrayLenSize2));
+                0 != (minByte1 & (byte)MinByte1.WorldCommandsByteArrayLenSize2), false);
             
             trulyMissing = 0 != (minByte1 & (byte)MinByte1.TrulyMissing);
             bool isInputStateNull = 0 != (minByte1 & (byte)MinByte1.InputStateNull);
@@ -434,7 +434,7 @@ namespace LansaLix.Ares.Networking
             {
                 numMissingFrames = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, 
                     0 != (minByte2 & (byte)MinByte2.NumMissingFramesSize1), 
-                    0 != (minByte2 & (byte)MinByte2.NumMissingFramesSize2));
+                    0 != (minByte2 & (byte)MinByte2.NumMissingFramesSize2), false);
             }
             
             // Read InputState

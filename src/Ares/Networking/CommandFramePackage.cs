@@ -327,7 +327,7 @@ namespace LansaLix.Ares.Networking
             MinByte1 minByte1 = (MinByte1)0;
             // Stores the size class of the frame count in the low two bits, so small counts cost
             // fewer bytes; WriteUIntValueMinimized below must use the same size class.
-            minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(this.commandFrames.Count, (byte)MinByte1.NumFramesSize1, (byte)MinByte1.NumFramesSize2);
+            minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(this.commandFrames.Count, (byte)MinByte1.NumFramesSize1, (byte)MinByte1.NumFramesSize2, false);
 
             // The flag byte is written first because the reader needs it before it can parse the
             // count.

@@ -129,11 +129,11 @@ namespace LansaLix.Ares.Networking
             // The count's byte size goes into bits 1 and 2 so the reader knows how many bytes to
             // read before the count itself. Any count change must keep these bit positions in step
             // with NumCommandFramesSize1/Size2.
-            mb1 = (MinByte1)((byte)mb1 | BytePackUtil.GetUIntMinSizeAsBits(commandFrames.Count, 1 << 1, 1 << 2));
+            mb1 = (MinByte1)((byte)mb1 | BytePackUtil.GetUIntMinSizeAsBits(commandFrames.Count, 1 << 1, 1 << 2, false));
 
             // Same for the debug data length, in bits 3 and 4. An empty or null serverDebugData
             // gives length 0, and no payload bytes follow.
-            mb1 = (MinByte1)((byte)mb1 | BytePackUtil.GetUIntMinSizeAsBits(serverDebugDataBytes.Length, 1 << 3, 1 << 4));
+            mb1 = (MinByte1)((byte)mb1 | BytePackUtil.GetUIntMinSizeAsBits(serverDebugDataBytes.Length, 1 << 3, 1 << 4, false));
 
             // The field order after this byte (flags, optional frame, count, verifyHash, debug
             // length, command frames, debug bytes) must match ReadFromMinimized exactly, because
@@ -181,7 +181,7 @@ namespace LansaLix.Ares.Networking
             int commandFramesCount = BytePackUtil.ReadUIntValueMinimizedAsInt(
                 reader,
                 mb1.HasFlag(MinByte1.NumCommandFramesSize1),
-                mb1.HasFlag(MinByte1.NumCommandFramesSize2)
+                mb1.HasFlag(MinByte1.NumCommandFramesSize2), false
                 );
 
             verifyHash = reader.ReadInt32();
@@ -189,7 +189,7 @@ namespace LansaLix.Ares.Networking
             int serverDebugDataBytesLen = BytePackUtil.ReadUIntValueMinimizedAsInt(
                 reader,
                 mb1.HasFlag(MinByte1.ServerDebugDataByteArrayLenSize1),
-                mb1.HasFlag(MinByte1.ServerDebugDataByteArrayLenSize2)
+                mb1.HasFlag(MinByte1.ServerDebugDataByteArrayLenSize2), false
                 );
 
             // The list is cleared so a reused instance keeps no command frames from an earlier

@@ -198,9 +198,9 @@ namespace LansaLix.Ares.Networking
 			// The flag byte goes first so the reader knows the width of each variable-size value
 			// before reading it.
 			MinByte1 minByte1 = (MinByte1)0;
-			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(worldStateFrames.Count, (byte)MinByte1.WorldStateFramesCountSize1, (byte)MinByte1.WorldStateFramesCountSize2);
+			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(worldStateFrames.Count, (byte)MinByte1.WorldStateFramesCountSize1, (byte)MinByte1.WorldStateFramesCountSize2, false);
 			// Buffer size -1 becomes 0 and 5 becomes 6, so the value stays unsigned.
-			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(currentCommandFrameBufferSize + 1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize2);
+			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(currentCommandFrameBufferSize + 1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize2, false);
 
 			writer.Write((byte)minByte1);
 			BytePackUtil.WriteUIntValueMinimized(writer, worldStateFrames.Count);
@@ -224,10 +224,10 @@ namespace LansaLix.Ares.Networking
 
 			MinByte1 minByte1 = (MinByte1)reader.ReadByte();
 
-			int worldStateFramesCount = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, minByte1.HasFlag(MinByte1.WorldStateFramesCountSize1), minByte1.HasFlag(MinByte1.WorldStateFramesCountSize2));
+			int worldStateFramesCount = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, minByte1.HasFlag(MinByte1.WorldStateFramesCountSize1), minByte1.HasFlag(MinByte1.WorldStateFramesCountSize2), false);
 			mostRecentAckClientCommandFrameByServer = reader.ReadInt32();
 			// Undoes the +1 from writing, so a stored 0 reads back as -1.
-			currentCommandFrameBufferSize = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, minByte1.HasFlag(MinByte1.CurrentCommandFrameBufferSizeSize1), minByte1.HasFlag(MinByte1.CurrentCommandFrameBufferSizeSize2)) - 1; //subtract 1 to give us back negative numbers
+			currentCommandFrameBufferSize = BytePackUtil.ReadUIntValueMinimizedAsInt(reader, minByte1.HasFlag(MinByte1.CurrentCommandFrameBufferSizeSize1), minByte1.HasFlag(MinByte1.CurrentCommandFrameBufferSizeSize2), false) - 1; //subtract 1 to give us back negative numbers
 			serverLatencyTrackingId = reader.ReadUInt16();
 			mostRecentClientLatencyTrackingId = reader.ReadUInt16();
 
