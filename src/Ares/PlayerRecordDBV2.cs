@@ -93,6 +93,46 @@ namespace LansaLix.Ares
 
 
         /// <summary>
+        /// Writes value into the variable's slot and creates the variable set if it is missing.
+        /// </summary>
+        public void SetPlayerRecordValue(EntityHandle entityHandle, PlayerRecordVariableData variable, bool value)
+        {
+            if (!TryFindPlayerRecordContext(entityHandle, out var context))
+            {
+                Log.Error(LogGroups.Gameplay, $"Trying to query the player record for an entity that doesn't exist. Entity:{entityHandle}-Record:{variable.Guid}");
+                return;
+            }
+
+            context.TryGetBoolVariableSetWithId(variable.SetId, out var variableSet, true);
+            variableSet.SetValue(variable.SetPosition, value);
+        }
+
+        public void SetPlayerRecordValue(EntityHandle entityHandle, PlayerRecordVariableData variable, byte value)
+        {
+            if (!TryFindPlayerRecordContext(entityHandle, out var context))
+            {
+                Log.Error(LogGroups.Gameplay, $"Trying to query the player record for an entity that doesn't exist. Entity:{entityHandle}-Record:{variable.Guid}");
+                return;
+            }
+
+            context.TryGetByteVariableSetWithId(variable.SetId, out var variableSet, true);
+            variableSet.SetValue(variable.SetPosition, value);
+        }
+
+        public void SetPlayerRecordValue(EntityHandle entityHandle, PlayerRecordVariableData variable, int value)
+        {
+            if (!TryFindPlayerRecordContext(entityHandle, out var context))
+            {
+                Log.Error(LogGroups.Gameplay, $"Trying to query the player record for an entity that doesn't exist. Entity:{entityHandle}-Record:{variable.Guid}");
+                return;
+            }
+
+            context.TryGetIntegerVariableSetWithId(variable.SetId, out var variableSet, true);
+            variableSet.SetValue(variable.SetPosition, value);
+        }
+
+
+        /// <summary>
         /// Adds amount to a byte or integer slot and creates the variable set if it is missing.
         /// Bool slots cannot be incremented.
         /// </summary>
@@ -219,7 +259,7 @@ namespace LansaLix.Ares
                         }
                         else
                         {
-                            output.Set<byte>(byte.MinValue);
+                            output.Set(byte.MinValue);
                         }
                         break;
                     }
@@ -232,7 +272,7 @@ namespace LansaLix.Ares
                         }
                         else
                         {
-                            output.Set<int>(0);
+                            output.Set(0);
                         }
                         break;
                     }

@@ -455,7 +455,7 @@ namespace LansaLix.Ares
                 string abilityBeingExecutedDataId   = worldState.GetAbilityDBRo().GetHasEntity(entityHandle) ? worldState.GetAbilityDBRo().GetAbilityBeingExecuted(entityHandle) : string.Empty;
                 AbilityData                  abilityBeingExecutedData      = null;
                 bool                         hasAbilityBeingExecutedData   = !string.IsNullOrEmpty(abilityBeingExecutedDataId) && assetLibrary.TryGetData(abilityBeingExecutedDataId, out abilityBeingExecutedData);
-                PlayerRecordUpdateParameters playerRecordUpdateParameters  = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParameters  = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
                 // The context is built once before the loop, so every iteration shares the same
                 // target data and player count. The target is invalid here, so the player count is
                 // 0.
@@ -1015,7 +1015,7 @@ namespace LansaLix.Ares
                 return;
             }
 
-            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
             if (DoesEntityHavePlayerRecord(playerHandle, playerRecordUpdateParams))
             {
@@ -1049,7 +1049,7 @@ namespace LansaLix.Ares
                     PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
                 }
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
                 FilteredPlayerRecordUpdateList globalFilteredPlayerUpdates = assetLibrary.GetOrLoadGlobalGameData().GetFilteredPlayerRecordUpdates().FilteredPlayerRecordUpdateList;
 
                 foreach (EntityHandle entityHandle in playerEntityHandles)
@@ -1076,7 +1076,7 @@ namespace LansaLix.Ares
                 return;
             }
             
-            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
             FilteredPlayerRecordUpdateList globalFilteredPlayerUpdates = assetLibrary.GetOrLoadGlobalGameData().GetFilteredPlayerRecordUpdates().FilteredPlayerRecordUpdateList;
 
             if (DoesEntityHavePlayerRecord(playerHandle, playerRecordUpdateParams))
@@ -1117,7 +1117,7 @@ namespace LansaLix.Ares
                 // Increment the run finished records for all players in the party.
                 PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
                 // Don't increment run counter in intro stage or lobby
                 if (ShouldIncrementRunCounterPlayerRecords(worldGenDbRo, globalGameData))
@@ -1311,7 +1311,7 @@ namespace LansaLix.Ares
                 // Increment the run finished records for all players in the party.
                 PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
                 // Don't increment run counter in intro stage
                 if (ShouldIncrementRunCounterPlayerRecords(worldGenDbRo, globalGameData))

@@ -674,7 +674,7 @@ namespace LansaLix.Ares
             
             if (healthOnCombatEnd > 0)
             {
-                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                 // The recorded heal excludes overheal. For example, 30 HP missing with a heal
                 // value of 50 records 30, while the change event still reports 50 with HP capped
                 // at max.
@@ -987,7 +987,7 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Kill counter
-                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                         PlayerRecordHelper.AddToPlayerRecordForUnitDeathImmediate(localDeadUnitOfInterest, playerRecordParams, worldStateChanges);
                     }
 
