@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
@@ -337,7 +338,7 @@ namespace LansaLix.Ares
                 switch (turnPhase)
                 {
                     case TurnPhase.PlayerTurn:
-                    case TurnPhase.PlayerBrawlTurn:
+                    case TurnPhase.StartPlayerTurn:
                     {
                         break;
                     }
@@ -744,8 +745,8 @@ namespace LansaLix.Ares
                     
                     // A negative index means no suffix and is allowed. The assert only fires for a
                     // non-negative index that is out of range.
-                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || suffixes.HasIndex(groupSuffixIndex));
-                    if (suffixes.HasIndex(groupSuffixIndex))
+                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex));
+                    if (IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex))
                     {
                         StatusEffectEntryData groupSuffix = suffixes[groupSuffixIndex];
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit {unitHandle}: groupSuffixIndex {groupSuffixIndex} ({groupSuffix.StatusEffectData.name})");

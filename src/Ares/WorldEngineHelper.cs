@@ -64,7 +64,7 @@ namespace LansaLix.Ares
 
                 // Startup is allowed so players can position themselves before the first turn
                 // begins. Outside a zone, or without a combat state, turn phase imposes no limit.
-                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.Startup)
+                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.INITIAL)
                 {
                     return false; // can't move when it's not the player's turn
                 }
@@ -109,7 +109,7 @@ namespace LansaLix.Ares
 
             // Exception: Unrestrict movement at combat start, before first player input
             if (worldState.GetCombatZoneDBRo().TryGetCombatStateRo(combatZoneEntityHandle, out var combatState) && 
-                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.Startup)
+                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.INITIAL)
             {
                 return endPos;
             }
@@ -674,7 +674,7 @@ namespace LansaLix.Ares
             
             if (healthOnCombatEnd > 0)
             {
-                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                 // The recorded heal excludes overheal. For example, 30 HP missing with a heal
                 // value of 50 records 30, while the change event still reports 50 with HP capped
                 // at max.
@@ -773,7 +773,7 @@ namespace LansaLix.Ares
             StatusEffectHelper.ApplyAllPendingStatuses(entityHandle, worldEngine, worldState, assetLibrary,
                 worldStateChanges);
                 
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnStarted, 0,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnStart, 0,
                 probCanProc: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
@@ -786,7 +786,7 @@ namespace LansaLix.Ares
             // Do this before the turn transitions so static targeting retains the victim
             HealthOrbHelper.TriggerSpawnAnyQueuedHealthOrbs(worldState, assetLibrary, worldEngine, worldStateChanges);
             
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnEnded, 0,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnEnd, 0,
                 probCanProc: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
@@ -978,7 +978,7 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup && ownerEnt.IsValid)
                     {
                         // Proc killed vs. target
-                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.KilledTarget,
+                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.OnKill,
                             0, tags: actionTags,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
@@ -987,14 +987,14 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Kill counter
-                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                         PlayerRecordHelper.AddToPlayerRecordForUnitDeathImmediate(localDeadUnitOfInterest, playerRecordParams, worldStateChanges);
                     }
 
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Proc killed 
-                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.KilledByAttacker, 0, 
+                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.OnDeath, 0, 
                             tags: actionTags,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
@@ -1013,7 +1013,7 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AllyDefeated,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnAllyDied,
                                 0, tags: actionTags,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
@@ -1047,7 +1047,7 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyAllyKilled,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnEnemyDied,
                                 0, tags: actionTags,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
@@ -1079,7 +1079,7 @@ namespace LansaLix.Ares
                             continue;
                         }
                         
-                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyUnitMuerta,
+                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnStatusEffectOwnerDied,
                             0, tags: (IReadOnlyList<ActionTagData>)null,
                             probCanProc: true,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
@@ -1469,10 +1469,10 @@ namespace LansaLix.Ares
             foreach (var unitAliveCombatEnd in livingUnits)
             {
                 // This is a cross product. With 3 survivors and 2 respawned allies, the
-                // AllyResurrected proc fires 6 times, once per survivor and respawned pair.
+                // OnAllyRevived proc fires 6 times, once per survivor and respawned pair.
                 foreach (var unitDeadCombatEnd in unitsThatRespawned)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.AllyResurrected,
+                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.OnAllyRevived,
                         0, tags: (IReadOnlyList<string>)null,
                         probCanProc: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
@@ -1487,7 +1487,7 @@ namespace LansaLix.Ares
                 // not trigger real status effects.
                 if (!worldEngine.IsDoingCombatPreview)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.CombatVictory, 0, tags: (IReadOnlyList<string>)null,
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnCombatComplete, 0, tags: (IReadOnlyList<string>)null,
                         probCanProc: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }
