@@ -2,6 +2,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 namespace LansaLix
 {
 public sealed class InventoryHandScreenVisual : BaseScreenVisual

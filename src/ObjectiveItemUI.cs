@@ -6,6 +6,7 @@ using LansaLix.Logging;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
 

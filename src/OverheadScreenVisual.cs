@@ -4,6 +4,7 @@ using Cinemachine;
 using LansaLix;
 using LansaLix.Ares;
 using UnityEngine;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

@@ -7,6 +7,7 @@ using LansaLix.SharedDataLoader;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

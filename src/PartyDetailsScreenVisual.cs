@@ -6,6 +6,7 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -8,6 +8,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

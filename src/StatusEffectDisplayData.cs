@@ -1,5 +1,6 @@
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

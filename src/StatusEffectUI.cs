@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using Sprite = UnityEngine.Sprite;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 
 namespace LansaLix
