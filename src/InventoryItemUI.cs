@@ -151,7 +151,7 @@ namespace LansaLix {
 
             // The hover effect stays off while the button is disabled or pressed, so it shows only
             // in the Normal state.
-            var shouldShowHoverEffect = (IsHovered && (button.State == GameUIButton.StateType.Normal) && useHoverEffect);
+            var shouldShowHoverEffect = (IsHovered && (button.State == GameUIButton.StateType.Enabled) && useHoverEffect);
             hoverEffect.gameObject.SetActive(shouldShowHoverEffect);
         }
         
@@ -221,7 +221,7 @@ namespace LansaLix {
         }
 
         public void SetButtonState(bool interactable) {
-            button.SetState(interactable ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled, false);
+            button.SetState(interactable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
             button.Button.interactable = interactable;
         }
 

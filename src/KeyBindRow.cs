@@ -121,7 +121,7 @@ namespace LansaLix
 				localizedText.StringReference = locStr;
 			}
 
-			remapButton.SetState(isClicktoRemap ? GameUIButton.StateType.Default : GameUIButton.StateType.Active);
+			remapButton.SetState(isClicktoRemap ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Activated);
 
 			currentMappingLabel.SetText(isClicktoRemap ? lastKeybindStr : remappingRemapLocString.GetLocalizedString());
 			// Row name and mapping text share one color, so the active row stands out as a whole.

@@ -423,7 +423,7 @@ namespace LansaLix
             showGleam &= (isDisabled == false && isTabActive == false);
             // The active tab is drawn pressed even if its button was disabled. The disabled state
             // is read before SetState, so a disabled button that is not active stays disabled.
-            button.SetState(isTabActive ? GameUIButton.StateType.Pressed : isDisabled ? GameUIButton.StateType.Disabled : GameUIButton.StateType.Unpressed);
+            button.SetState(isTabActive ? GameUIButton.StateType.Activated : isDisabled ? GameUIButton.StateType.Disabled : GameUIButton.StateType.Enabled);
             innerArea.SetActive(isTabActive);
             gleamImage.enabled = showGleam;
         }

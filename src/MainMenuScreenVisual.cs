@@ -136,7 +136,7 @@ namespace LansaLix
         {
             // Both the visual state and the Button's interactable flag are set, so a disabled play
             // button also looks disabled.
-            playButton.SetState(allowPlay ? GameUIButton.StateType.Active : GameUIButton.StateType.Disabled, false);
+            playButton.SetState(allowPlay ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
             playButton.Button.interactable = allowPlay;
 
             inputHolder.SetActive(false);

@@ -37,7 +37,7 @@ namespace LansaLix
         /// is possible, otherwise the offline one.
         /// </summary>
         public override Selectable FirstGamepadSelectable =>
-            onlineButton.State == GameUIButton.StateType.Active
+            onlineButton.State == GameUIButton.StateType.Enabled
                 ? onlineButton.GetSelectable()
                 : offlineButton.GetSelectable();
 
@@ -48,8 +48,8 @@ namespace LansaLix
             var online = offlineRo.IsBackendOnline && offlineRo.InternetConnectionAtStartup == OnlineStatus.Online;
             // The online button is actionable only while offline and online is reachable; the
             // offline button only while online.
-            onlineButton.SetState(offlineMode && online ? GameUIButton.StateType.Active : GameUIButton.StateType.Exists, false);
-            offlineButton.SetState(offlineMode ? GameUIButton.StateType.Exists : GameUIButton.StateType.Active, false);
+            onlineButton.SetState(offlineMode && online ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
+            offlineButton.SetState(offlineMode ? GameUIButton.StateType.Disabled : GameUIButton.StateType.Enabled, false);
             onlineDescLocEvent.StringReference = onlineDescNormalLocString;
             if (offlineMode)
             {

@@ -128,7 +128,7 @@ namespace LansaLix
 			// Deleting data is only allowed from the main menu; elsewhere the button is greyed,
 			// not interactable, and the explanation is shown.
 			bool isMainMenu = comps.gameFsmRo.GetGameState() == GameState.MainMenu;
-			deleteButton.SetState(isMainMenu ? GameUIButton.StateType.Default : GameUIButton.StateType.Disabled);
+			deleteButton.SetState(isMainMenu ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
 			deleteButton.Button.interactable = isMainMenu;
 			deleteWhyDisabled.gameObject.SetActive(!isMainMenu);
 

@@ -90,11 +90,11 @@ namespace LansaLix
             lastTab = tab;
             
             // Party
-            partiesButton.SetState(tab == Tab.Parties ? GameUIButton.StateType.Selected : GameUIButton.StateType.Enabled);
+            partiesButton.SetState(tab == Tab.Parties ? GameUIButton.StateType.Activated : GameUIButton.StateType.Enabled);
             partiesInnerAreaUI.gameObject.SetActive(tab == Tab.Parties);
             
             // Friends
-            friendsButton.SetState(tab == Tab.Friends ? GameUIButton.StateType.Selected : GameUIButton.StateType.Enabled);
+            friendsButton.SetState(tab == Tab.Friends ? GameUIButton.StateType.Activated : GameUIButton.StateType.Enabled);
             friendsInnerAreaUI.gameObject.SetActive(tab == Tab.Friends);
             
             // Moves gamepad focus into the newly shown area, since the previous selection may have

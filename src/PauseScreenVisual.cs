@@ -73,7 +73,7 @@ namespace LansaLix
                         : leavePartyLocString));
 
             abandonRunOrPartyButton.SetState(
-                abandonRunOrPartyButtonInteractable ? GameUIButton.StateType.Interactable : GameUIButton.StateType.Disabled,
+                abandonRunOrPartyButtonInteractable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled,
                 fireAnims: false);
 
             // The label is swapped only if a string is set and the button exposes a localized
@@ -84,7 +84,7 @@ namespace LansaLix
             }
             
             // Code redemption needs to be online and in the hub.
-            redeemCodeButton.SetState((!isOfflineMode && isHub) ? GameUIButton.StateType.Interactable : GameUIButton.StateType.Disabled,fireAnims:false);
+            redeemCodeButton.SetState((!isOfflineMode && isHub) ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled,fireAnims:false);
 
             // This order sets the gamepad's up and down path through the menu.
             NavigationHelper.SetButtonNavigation(

@@ -43,7 +43,7 @@ public sealed class PlayerInteractScreenVisual : BaseScreenVisual
     /// <summary>
     /// Gamepad focus starts on invite when it is usable, otherwise on block.
     /// </summary>
-    public override Selectable FirstGamepadSelectable => inviteButton.State == GameUIButton.StateType.Hoverable ? inviteButton.GetSelectable() : blockButton.GetSelectable();
+    public override Selectable FirstGamepadSelectable => inviteButton.State == GameUIButton.StateType.Enabled ? inviteButton.GetSelectable() : blockButton.GetSelectable();
 
     public void Set(bool inHub, bool inParty, bool isSelfPartyLeader, string setPlayerDisplayName, string setPlayerId, bool setIsBlockedPlayer, bool showBlockButton)
     {
@@ -60,7 +60,7 @@ public sealed class PlayerInteractScreenVisual : BaseScreenVisual
         // the hub. For example, in the hub and not the leader: a party member shows a disabled
         // Kick, a non-member shows an enabled Invite.
         bool canInviteMembers = inParty ? isSelfPartyLeader : inHub;
-        inviteButton.SetState(canInviteMembers ? GameUIButton.StateType.Hoverable : GameUIButton.StateType.Disabled);
+        inviteButton.SetState(canInviteMembers ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
         // Both the visual state and the Selectable's interactable flag are set, so the button
         // looks disabled and cannot be clicked.
         inviteButton.Button.interactable = canInviteMembers;

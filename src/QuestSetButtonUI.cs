@@ -104,7 +104,7 @@ public sealed class QuestSetButtonUI : MonoBehaviour {
             LocalizationHelper.AddArgument(titleLocEvent, localizationRo, true);
         }
 
-        var stateType = isLocked ? GameUIButton.StateType.Locked : GameUIButton.StateType.Interactable;
+        var stateType = isLocked ? GameUIButton.StateType.Locked : GameUIButton.StateType.Enabled;
         button.SetState(stateType, false);
         // The locked visual state and the Selectable's interactable flag are set together, so a
         // locked row both looks and behaves disabled.

@@ -103,7 +103,7 @@ namespace LansaLix
 
         void InternalSetButtonState(RadialMenuEntry entry, bool enabled)
         {
-            entry.button.SetState(enabled ? GameUIButton.StateType.Hoverable : GameUIButton.StateType.Disabled);
+            entry.button.SetState(enabled ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
             entry.button.Button.interactable = enabled;
         }
 
@@ -207,7 +207,7 @@ namespace LansaLix
                 RadialMenuEntry stickSelection = RadialDisplayHelper.GetSelectedStickInput(radialMenuEntries, inputSignal.ValueVector2, innerIndicator, innerRadius);
                 if (stickSelection != null)
                 {
-                    if (stickSelection.button.State == GameUIButton.StateType.Hoverable)
+                    if (stickSelection.button.State == GameUIButton.StateType.Enabled)
                     {
                         SetSelectedEntry(stickSelection);
                     }

@@ -47,7 +47,7 @@ namespace LansaLix
     /// Gamepad focus starts on the purchase button only when it is enabled, so an owned or
     /// unaffordable item starts on cancel.
     /// </summary>
-    public Selectable FirstGamepadSelectable => this.purchaseButton.State == GameUIButton.StateType.Normal ? this.purchaseButton.GetSelectable() : this.cancelButton.GetSelectable();
+    public Selectable FirstGamepadSelectable => this.purchaseButton.State == GameUIButton.StateType.Enabled ? this.purchaseButton.GetSelectable() : this.cancelButton.GetSelectable();
 
     public CharacterPreviewUI CharacterPreview => this.characterPreview;
     public StoreItemEntry ItemEntry { get; private set; } = null!;
@@ -194,7 +194,7 @@ namespace LansaLix
       
       // Owned items can never be bought even if affordable.
       var buttonState = !this.isOwned && this.isAffordable;
-      this.purchaseButton.SetState(buttonState ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled);
+      this.purchaseButton.SetState(buttonState ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
       this.purchaseButton.Button.interactable = buttonState;
     }
 
