@@ -322,7 +322,7 @@ namespace LansaLix {
             } else {
                 DialogType errorDialogType = HttpRequestBase.ErrorResponseKeyToDialogTypeEnum.ContainsKey(ev.WorldStateChange.FailureReasonKey)
                     ? HttpRequestBase.ErrorResponseKeyToDialogTypeEnum[ev.WorldStateChange.FailureReasonKey]
-                    : DialogType.LoadWorld_PlacementFail;
+                    : DialogType.LoadWorld_UnableToJoinServer;
                 
                 comps.events.AddEvent(EventScreenOpen.Create(ScreenName.ErrorDialog, new SimpleDialogScreenVisual.OpenParams(errorDialogType)));
             }

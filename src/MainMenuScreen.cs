@@ -294,7 +294,7 @@ namespace LansaLix
             {
                 // A specific failure reason from token retrieval takes priority over the generic
                 // communication error.
-                if (comps.network.AuthTokenRetrievalFailedReason != DialogType.None)
+                if (comps.network.AuthTokenRetrievalFailedReason != DialogType.NONE)
                 {
                     this.DisplayErrorAndExit(comps, comps.network.AuthTokenRetrievalFailedReason);
                 }

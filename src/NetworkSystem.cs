@@ -546,7 +546,7 @@ namespace LansaLix
                 if (!VersionsMatch(comps.buildNumber, serverVersion))
                 {
                     Log.Warning(LogGroups.Networking, "Version mismatch - client: " + comps.buildNumber + ", server: " + serverVersion);
-                    ErrorUtil.GoToErrorState(comps.events.GetEventDB(), DialogType.VersionMismatch, false, true, false);
+                    ErrorUtil.GoToErrorState(comps.events.GetEventDB(), DialogType.Network_ClientOutOfDate, false, true, false);
                 }
                 
                 Log.Info(LogGroups.Networking,
@@ -1398,7 +1398,7 @@ namespace LansaLix
                                 : !string.IsNullOrEmpty(
                                     result.Error.ErrorKey)
                                     ? result.Error.ErrorDialog
-                                    : DialogType.GenericError;
+                                    : DialogType.UnknownError;
                             comps.events.AddEvent(
                                 EventScreenOpen.Create(ScreenName.ErrorDialog,
                                     new SimpleDialogScreenVisual.OpenParams(dialogType)));
@@ -1492,8 +1492,8 @@ namespace LansaLix
                     $"Save game not found on disk [DDI] saveGameId {clientPropsRequest.SaveGameId}");
                 ErrorUtil.GoToErrorState(events.GetEventDB(),
                     (!hasSaveGameLocally)
-                        ? DialogType.Network_FailedToFindSaveGame
-                        : DialogType.Network_InvalidSession, false, false, false);
+                        ? DialogType.Network_SaveGameFileNotFound
+                        : DialogType.Network_CannotConnect, false, false, false);
                 return;
             }
 

@@ -283,8 +283,8 @@ namespace LansaLix
                 return;
             }
             
-            // With DialogType.Empty the title localization is left as it stands.
-            if (createArgs.titleDialogType != DialogType.Empty)
+            // With DialogType.NONE the title localization is left as it stands.
+            if (createArgs.titleDialogType != DialogType.NONE)
             {
                 this.SetGameStateLocType(createArgs.titleDialogType, createArgs.intParam, createArgs.stringParam, createArgs.dictParams);
             }
