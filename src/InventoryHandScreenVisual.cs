@@ -230,7 +230,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 	{
 		// Details, drags and drops are ignored during any swap or action mode, so they cannot
 		// interfere with a pending choice.
-		if (item.ItemEntityHandle.IsValid && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemEntityHandle.IsValid && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemDetailsRequested?.Invoke(item);
 		}
@@ -257,7 +257,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemDragStarted(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemDragStarted?.Invoke(item);
 		}
@@ -265,7 +265,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemGamepadDropped(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemGamepadDropped?.Invoke(item);
 		}
@@ -273,7 +273,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemDragEnded(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			// The flag is true only for the two consumable slots, so listeners can tell consumable
 			// drops from charm drops.
@@ -404,7 +404,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 			RarityType rarity = equipmentData.Rarity;
 			// A bound of NONE leaves that side of the range open; both bounds are inclusive, so
 			// min = max keeps exactly one rarity.
-			bool flag = (minRarity == RarityType.NONE || rarity >= minRarity) && (maxRarity == RarityType.NONE || rarity <= maxRarity);
+			bool flag = (minRarity == RarityType.None || rarity >= minRarity) && (maxRarity == RarityType.None || rarity <= maxRarity);
 			// allowUntouchable lets items flagged CanDrop = false through, but a slot-level
 			// ForceCannotDrop still excludes the item.
 			bool flag2 = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;

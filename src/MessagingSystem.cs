@@ -1642,7 +1642,7 @@ namespace LansaLix
             }
             else if (team == Ares.Team.Enemy)
                 filter   =  ChatSystemFilterType.CombatEnemy;
-            else if (team == Ares.Team.Unknown)
+            else if (team == Ares.Team.None)
                 Log.Warning(LogGroups.Messaging, $"Could not determine valid {nameof(ChatSystemFilterType)} from entity handle {entityHandle}");
 
             // The display name is preferred; if it is empty and the unit's data can be found, its

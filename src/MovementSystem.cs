@@ -254,14 +254,13 @@ namespace LansaLix
             }
         }
         /// <summary>
-        /// A world sync sets the turn flag for every phase: the two start phases grant the turn and
+        /// A world sync sets the turn flag for every phase: the player turn's start phase grants the turn and
         /// any other phase clears it.
         /// </summary>
         static void HandleEventOnTurnPhaseInitWorld(EcsEventSystem.EventOnTurnPhaseWorldSync ev, bool wasQueued, Components comps)
         {
             switch (ev.WorldStateChange.NewTurnPhase)
             {
-                case TurnPhase.StartFriendlyPlanningTurn:
                 case TurnPhase.StartPlayerTurn:
                     comps.movement.IsPlayerTurn = true;
                     break;

@@ -534,17 +534,17 @@ namespace LansaLix
                     case "cinematic12":
                         return FxState.Cinematic12;
                     default:
-                        return FxState.NONE;
+                        return FxState.INVALID;
                 }
             }
 
-            cinematicFxState = FxState.NONE;
+            cinematicFxState = FxState.INVALID;
             // A null or empty external tag falls through to the story tags. A non-empty tag that
             // is not a cinematic tag falls through as well.
             if (!string.IsNullOrEmpty(externalTag))
             {
                 cinematicFxState = GetCinematicTag(externalTag);
-                if (cinematicFxState != FxState.NONE)
+                if (cinematicFxState != FxState.INVALID)
                 {
                     return true;
                 }
@@ -555,7 +555,7 @@ namespace LansaLix
                 foreach (string currentTag in inkStory.currentTags)
                 {
                     cinematicFxState = GetCinematicTag(currentTag);
-                    if (cinematicFxState != FxState.NONE)
+                    if (cinematicFxState != FxState.INVALID)
                     {
                         return true;
                     }

@@ -10,7 +10,7 @@ namespace LansaLix
     {
         public readonly ScreenName screenName;
         
-        public static readonly ScreenAssetOwnerId Invalid = new ScreenAssetOwnerId(ScreenName.Invalid);
+        public static readonly ScreenAssetOwnerId Invalid = new ScreenAssetOwnerId(ScreenName.None);
 
         public ScreenAssetOwnerId(ScreenName setScreenName)
         {
@@ -18,9 +18,9 @@ namespace LansaLix
         }
         
         /// <summary>
-        /// Any name other than ScreenName.Invalid counts as a valid owner.
+        /// Any name other than ScreenName.None counts as a valid owner.
         /// </summary>
-        public bool IsValid => screenName != ScreenName.Invalid;
+        public bool IsValid => screenName != ScreenName.None;
 
         public override bool Equals(object obj)
         {

@@ -10,7 +10,7 @@ namespace LansaLix {
                                             result == PredictionResult.MispredictionServerFrameDifferent ||
                                             result == PredictionResult.MispredictionServerFrameMissing ||
                                             result == PredictionResult.MispredictionErrorPredictionCommandFrameNotFound;
-        public static bool IsResult(this PredictionResult result) => result != PredictionResult.NotComplete;
+        public static bool IsResult(this PredictionResult result) => result != PredictionResult.Waiting;
         /// <summary>
         /// Only Success and the server-frame mispredictions end tracking; the other mispredictions
         /// count as results but leave the prediction open.

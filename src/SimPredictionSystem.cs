@@ -246,8 +246,8 @@ namespace LansaLix
                 if (frame.GetLatestWorldStateChangesRo().HasPredictedWorldStateChange(predictedWsc, out var validForApplying))
                 {
                     // got it
-                    return validForApplying ? PredictionResult.MispredictionServerFrameEarlier
-                            :PredictionResult.Waiting_MissingValidWsc;
+                    return validForApplying ? PredictionResult.MispredictionServerFrameDifferent
+                            :PredictionResult.Waiting;
                 }
             }
 
