@@ -376,8 +376,8 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		SetHighlightedIfFilterPasses(accessoryItem5, minRarity, maxRarity, allowUntouchable);
 		SetHighlightedIfFilterPasses(accessoryItem6, minRarity, maxRarity, allowUntouchable);
 		SetHighlightedIfFilterPasses(accessoryItem7, minRarity, maxRarity, allowUntouchable);
-		worldItem1.SetSwapHighlighted(setHighlighted: false);
-		worldItem2.SetSwapHighlighted(setHighlighted: false);
+		worldItem1.SetSwapHighlighted(setSwapHighlighted: false);
+		worldItem2.SetSwapHighlighted(setSwapHighlighted: false);
 		// Clicks use this handle later to route the action; an invalid handle makes every click
 		// report a failed filter.
 		actionInteractableHandle = setActionInteractableHandle;
@@ -393,7 +393,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		}
 		else
 		{
-			item.SetSwapHighlighted(setHighlighted: false);
+			item.SetSwapHighlighted(setSwapHighlighted: false);
 		}
 	}
 
@@ -412,7 +412,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		}
 		else
 		{
-			item.SetSwapHighlighted(setHighlighted: false);
+			item.SetSwapHighlighted(setSwapHighlighted: false);
 		}
 	}
 

@@ -176,7 +176,7 @@ namespace LansaLix
 				{
 					if (resetButton.transform is RectTransform rectTransform)
 					{
-						scrollRect.FrameElementInViewportForGamepad(rectTransform, updateTimeCap: 0f);
+						scrollRect.FrameElementInViewportForGamepad(rectTransform, yPositionOffset: 0f);
 						return true;
 					}
 				}
@@ -187,7 +187,7 @@ namespace LansaLix
 				{
 					if (remapButton.transform is RectTransform rectTransform)
 					{
-						scrollRect.FrameElementInViewportForGamepad(rectTransform, updateTimeCap: 0f);
+						scrollRect.FrameElementInViewportForGamepad(rectTransform, yPositionOffset: 0f);
 						return true;
 					}
 				}

@@ -168,7 +168,7 @@ namespace LansaLix
                 {
                     // The timeout is truncated to whole seconds for the dialog, so 40.0 is shown
                     // as 40.
-                    ErrorUtil.GoToErrorState(comps.events.GetEventDB(), DialogType.Network_ConnectionTimeout, isReconnect: false, isLocal: false, isOffline: false, null, ("sec", (int)timeOutSecs));
+                    ErrorUtil.GoToErrorState(comps.events.GetEventDB(), DialogType.Network_ConnectionTimeout, shouldLogOut: false, shouldExit: false, allowGoingDirectlyBackToGame: false, null, ("sec", (int)timeOutSecs));
                 });
 
             }

@@ -140,10 +140,10 @@ namespace LansaLix
                switch (argType)
                {
                   case MsgLocalizedTextArg.ArgType.Bool:
-                     locString.SetBoolVariable(textArg.name, textArg.GetBool());
+                     locString.SetBoolVariable(textArg.name, textArg.GetBool(false));
                      break;
                   case MsgLocalizedTextArg.ArgType.Int:
-                     locString.SetIntVariable(textArg.name, textArg.GetInt());
+                     locString.SetIntVariable(textArg.name, textArg.GetInt(0));
                      break;
                   case MsgLocalizedTextArg.ArgType.String:
                      locString.SetStringVariable(textArg.name, textArg.value);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
-using LansaLix.LoggingTypes;
+using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
@@ -108,7 +108,7 @@ public sealed class LocalizationSystem : EcsSystem<LocalizationSystem.Components
         }
 
         // Wait until language settings are loaded
-        await CoreUtilShared.WaitUntil(() => preferencesRo.PreferencesLoaded).RecPlayAwait();
+        await CoreUtilShared.WaitUntil(() => preferencesRo.PreferencesLoaded, 25).RecPlayAwait();
 
         // Deduce the language to be used
         RefreshCurrentLanguage(true, localization, preferencesRo, events);
@@ -291,16 +291,16 @@ public sealed class LocalizationSystem : EcsSystem<LocalizationSystem.Components
             this.DeferredCallbacks.AddCallback(LocalizationSystem.OnSelectedLocaleChanged);
         }
 
-        public string Localize(string locKey, (string name, object value) nameValueArg1, params (string name, object value)[] nameValueArgsMore)
+        public string Localize(string locKey, ValueTuple<string, object> nameValueArg1, params ValueTuple<string, object>[] nameValueArgsMore)
         {
             // Named values are gathered into one pooled dictionary passed as the sole argument, so
             // placeholders resolve by name. A repeated name makes the dictionary add fail.
             using (GenericPools.Get<LocArgDict>(out var locArgDict))
             {
-                locArgDict.Add(nameValueArg1.name, nameValueArg1.value);
+                locArgDict.Add(nameValueArg1.Item1, nameValueArg1.Item2);
                 for (int i = 0; i < nameValueArgsMore.Length; i++)
                 {
-                    locArgDict.Add(nameValueArgsMore[i].name, nameValueArgsMore[i].value);
+                    locArgDict.Add(nameValueArgsMore[i].Item1, nameValueArgsMore[i].Item2);
                 }
                 using (GenericPools.GetList<object>(out var args))
                 {

@@ -609,7 +609,7 @@ namespace LansaLix
             {
                 // Both dialogs use the same dialog screen, so the first one has to close before
                 // the second can open.
-                await CoreUtilShared.WaitUntil(() => !comps.screens.IsScreenOpen(ScreenName.GeneralDialogAboveLoading)).RecPlayAwait(); // delay for last dialog to close
+                await CoreUtilShared.WaitUntil(() => !comps.screens.IsScreenOpen(ScreenName.GeneralDialogAboveLoading), 25).RecPlayAwait(); // delay for last dialog to close
                 TaskCompletionSource<bool> confirmationTcs = new TaskCompletionSource<bool>();
                 comps.events.AddEvent(EventScreenOpen.Create(ScreenName.GeneralDialogAboveLoading, new SimpleDialogScreenVisual.OpenParams()
                 {

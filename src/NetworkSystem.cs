@@ -990,7 +990,7 @@ namespace LansaLix
                     LocalizationHelper.SetLocalization(errorLocalization, dialogType);
                     string errorReasonString = errorLocalization.GetLocalizedString();
 
-                    LocalizationHelper.SetRegionRttLocalization(errorLocalization, forLatencyTest:false, comps.network.MostRecentPlacedRegionCode, comps.network.UdpClientEstimatedRttMs);
+                    LocalizationHelper.SetRegionRttLocalization(errorLocalization, isOffline:false, comps.network.MostRecentPlacedRegionCode, comps.network.UdpClientEstimatedRttMs);
             
                     dialogType = DialogType.Network_ClientFellBehind;
 

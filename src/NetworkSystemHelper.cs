@@ -206,7 +206,7 @@ namespace LansaLix
             var playerDataTcs = new TaskCompletionSource<(RequestResult result, PlayerDataWrapper player)>();
             network.PlayerService.GetCur(network).GetPlayerData(
                 new BackendPlayerService.PlayerRequestData { playerId = playerId },
-                maxNestedFetch: 1,
+                maxAttempts: 1,
                 (result, playerWrapper, reason) => playerDataTcs.SetResult((result, playerWrapper)));
             var (resultPlayer, playerDataWrapper) = await playerDataTcs.Task.RecPlayAwait(5000);
             if (!resultPlayer.Success || playerDataWrapper == null)

@@ -1064,9 +1064,9 @@ namespace LansaLix
                     // This keeps at most maxNumBackupFiles - 1 (19) old files, so after the new
                     // write there are 20.
                     CoreUtilShared.DeleteExcessFilesInDir(
-                        directory: playerSaveFilePath,
-                        fileSearchPattern: "*.plr",
-                        maxFilesCount: State.maxNumBackupFiles - 1);
+                        dirPath: playerSaveFilePath,
+                        fileTypes: "*.plr",
+                        maxNumFiles: State.maxNumBackupFiles - 1);
                 }
                 OfflineModeSystemHelper.WritePlayerSaveToFile(
                     Path.Combine(playerSaveFilePath, string.Format(State.playerSaveBackupOfflineFileName, SystemTime.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"))),
@@ -1108,9 +1108,9 @@ namespace LansaLix
                 if (!ReplayHelper.Replay.IsPlaying())
                 {
                     CoreUtilShared.DeleteExcessFilesInDir(
-                        directory: playerSaveFilePath,
-                        fileSearchPattern: "*.plr",
-                        maxFilesCount: State.maxNumBackupFiles - 1);
+                        dirPath: playerSaveFilePath,
+                        fileTypes: "*.plr",
+                        maxNumFiles: State.maxNumBackupFiles - 1);
                 }
                 OfflineModeSystemHelper.WritePlayerSaveToFile(
                     Path.Combine(playerSaveFilePath, string.Format(State.playerSaveBackupOnlineFileName, SystemTime.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"))),

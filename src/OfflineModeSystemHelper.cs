@@ -121,7 +121,7 @@ namespace LansaLix
                 byte[] saveBytes = WritePlayerSaveToBytes(playerSaveFile);
                 // The save is written uncompressed. The read paths pass the raw bytes straight to
                 // Deserialize with no decompression step.
-                await fileSystem.WriteAllBytesAndFlush(filePath, saveBytes, compressStream: false);
+                await fileSystem.WriteAllBytesAndFlush(filePath, saveBytes, backup: false);
             }
             catch (Exception e)
             {
@@ -136,7 +136,7 @@ namespace LansaLix
             try
             {
                 byte[] saveBytes = WritePlayerSaveToBytes(playerSaveFile);
-                File.WriteAllBytesAndFlush(filePath, saveBytes, compressStream: false);
+                File.WriteAllBytesAndFlush(filePath, saveBytes, backup: false);
             }
             catch (Exception e)
             {

@@ -6,7 +6,7 @@ using UnityEngine;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.ReplaySystem;
-using CoreUtilShared = LansaLix.Ares.CoreUtilShared;
+using CoreUtilShared = LansaLix.CoreUtilShared;
 
 namespace LansaLix
 {
@@ -852,7 +852,7 @@ namespace LansaLix
         {
             // wait until the preferences save completes before allowing the scene to load
             var savingTask = SavePreferencesAsync(comps);
-            comps.gameFsm.prolongingGameStateTransition.AddWait(new WaitForTaskDone(savingTask, timeout: 1f));
+            comps.gameFsm.prolongingGameStateTransition.AddWait(new WaitForTaskDone(savingTask, timeOutSecs: 1f));
         }
 
         public override void Update(Components comps, GameState gameState)
@@ -962,7 +962,7 @@ namespace LansaLix
                 }
 
                 var preferencesJson = compsCopy.preferences.GetPreferencesAsJson(whichPrefs);
-                await compsCopy.saveDataFileSystem.WriteAllTextAndFlush(preferencesFilePath, preferencesJson, saveAsync: true).RecPlayAwait(5000);
+                await compsCopy.saveDataFileSystem.WriteAllTextAndFlush(preferencesFilePath, preferencesJson, backup: false).RecPlayAwait(5000);
             }
             catch(Exception e)
             {

@@ -80,7 +80,7 @@ namespace LansaLix
             var questReadyToAccept = QuestHelper.QuestReadyToAccept(localPlayerUnitHandle, interactableHandle, worldStateRo.GetQuestDBRo(), worldStateRo.GetScriptableObjectDBRo(),
                 worldEngineRo, worldStateRo, assetLibrary, true);
             var questQuestAwaitingInteraction = QuestHelper.QuestAwaitingInteraction(localPlayerUnitHandle, interactableHandle, worldStateRo.GetQuestDBRo(),
-                worldEngineRo, worldStateRo, worldStateRo.GetScriptableObjectDBRo(), assetLibrary, dontCheckQuestLog: false);
+                worldEngineRo, worldStateRo, worldStateRo.GetScriptableObjectDBRo(), assetLibrary);
             NpcDialogueEventData currentDialogueEventData =
                 playerRecordDbRo.TryGetRolledDialogueEvent(localPlayerUnitHandle, interactableHandle, out string assetEntryId) &&
                 assetLibrary.TryGetData(assetEntryId, out NpcDialogueEventData npcDialogueEventData)
@@ -203,7 +203,7 @@ namespace LansaLix
                     return true;
                 }
                 if (QuestHelper.QuestAwaitingInteraction(localPlayerUnitHandle, interactableHandle, worldStateRo.GetQuestDBRo(),
-                    worldEngineRo, worldStateRo, worldStateRo.GetScriptableObjectDBRo(), assetLibrary, dontCheckQuestLog: false) != null)
+                    worldEngineRo, worldStateRo, worldStateRo.GetScriptableObjectDBRo(), assetLibrary) != null)
                 {
                     return true;
                 }
