@@ -5,7 +5,6 @@ using static LansaLix.Ares.Networking.WebSocketMessage;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using UnityEngine;
-using UnityEngine.UIElements;
 using ChatMode = LansaLix.Ares.Networking.WebSocketMessage.ChatMode;
 
 namespace LansaLix

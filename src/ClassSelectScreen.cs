@@ -9,7 +9,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 
-using static ResourceRegistrySystem;
+using static LansaLix.ResourceRegistrySystem;
 using QuestInstance = QuestInstanceHandleHelper.QuestInstance;
 
 namespace LansaLix

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
-using LansaLix.LoggingTypes;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;

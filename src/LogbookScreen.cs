@@ -9,7 +9,7 @@ using LansaLix.ReplaySystem;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static PlayerCollectionsWrapper;
+using static LansaLix.PlayerCollectionsWrapper;
 
 namespace LansaLix
 {

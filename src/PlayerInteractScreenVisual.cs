@@ -2,7 +2,6 @@ using LansaLix;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UnityEngine.UI.Extensions;
 using System;
 using LansaLix.Ares;
 using UnityEngine.Localization.Components;

@@ -15,8 +15,6 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Logging;
 using LansaLix.UI;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.EnhancedTouch;
-using UnityEngine.InputSystem.UI;
 using InputManager = LansaLix.InputManager;
 
 namespace LansaLix

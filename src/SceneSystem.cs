@@ -6,7 +6,6 @@ using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.UserInterface;
 using Object = UnityEngine.Object;
 
 namespace LansaLix

@@ -7,7 +7,6 @@ using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using TMPro;
 using Unity.Mathematics;
-using Unity.Profiling;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

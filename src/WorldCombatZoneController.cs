@@ -7,7 +7,6 @@ using LansaLix;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
-using UnityEngine.ResourceManagement.ResourceProviders;
 
 namespace LansaLix
 {

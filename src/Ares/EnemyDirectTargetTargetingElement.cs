@@ -1,7 +1,7 @@
 using System;
 using FixedPointy;
 using UnityEngine;
-using static LansaLix.Ares.VisualEffectsSystem;
+using static LansaLix.VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

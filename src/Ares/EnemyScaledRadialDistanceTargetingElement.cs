@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using FixedPointy;
 using static LansaLix.Ares.SharedSOs.TargetInfo;
 using UnityEngine;
-using static LansaLix.Ares.VisualEffectsSystem;
+using static LansaLix.VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

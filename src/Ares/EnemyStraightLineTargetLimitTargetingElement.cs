@@ -1,7 +1,7 @@
 using FixedPointy;
 using static LansaLix.Ares.SharedSOs.TargetInfo;
 using UnityEngine;
-using static LansaLix.Ares.VisualEffectsSystem;
+using static LansaLix.VisualEffectsSystem;
 
 namespace LansaLix.Ares
 {

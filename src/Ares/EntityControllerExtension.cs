@@ -10,7 +10,6 @@ using UnityEngine.Events;
 using LansaLix.Ares.SharedSOs;
 using static LansaLix.NetworkSystem.State;
 using LansaLix.EcsEventSystem;
-using static LansaLix.Ares.FileLog;
 using System.Linq;
 
 namespace LansaLix.Ares

@@ -4,7 +4,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
-using UnityEngine.ResourceManagement.ResourceProviders;
 using LansaLix.Ares;
 
 namespace LansaLix.Ares

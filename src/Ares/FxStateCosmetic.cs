@@ -5,7 +5,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
-using UnityEngine.ResourceManagement.ResourceProviders;
 using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares

@@ -7,7 +7,6 @@ using LansaLix.SharedDataLoader;
 using LansaLix.EcsEventSystem;
 
 using LansaLix.Ares.SharedSOs;
-using static LansaLix.Ares.FileLog;
 
 namespace LansaLix.Ares
 {

@@ -9,8 +9,6 @@ using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 
-using static LansaLix.Ares.FileLog;
-using static LansaLix.Ares.AssertionLog;
 
 namespace LansaLix.Ares
 {

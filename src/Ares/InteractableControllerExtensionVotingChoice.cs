@@ -6,7 +6,6 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using LansaLix.ReplaySystem;
 
-using static LansaLix.Ares.FileLog;
 using FixedPointy;
 
 namespace LansaLix.Ares

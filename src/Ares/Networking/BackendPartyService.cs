@@ -1,7 +1,6 @@
 using System;
 using JetBrains.Annotations;
 using LansaLix.Logging;
-using static LansaLix.Ares.Networking.BackendService;
 
 namespace LansaLix.Ares.Networking
 {

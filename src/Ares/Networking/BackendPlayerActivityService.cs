@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using JetBrains.Annotations;
 using LansaLix.Logging;
-using static LansaLix.Ares.Networking.BackendService;
 
 namespace LansaLix.Ares.Networking
 {

@@ -4,7 +4,6 @@ using FlatBuffers;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
-using Unity.Profiling.LowLevel;
 using UnityEngine;
 
 namespace LansaLix.Ares.Networking

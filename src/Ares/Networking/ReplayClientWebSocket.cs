@@ -1,6 +1,6 @@
 using LansaLix.ReplaySystem;
 using System.Threading.Tasks;
-using static ThreadUtil;
+using static LansaLix.ThreadUtil;
 
 namespace LansaLix.Ares.Networking {
     /// <summary>

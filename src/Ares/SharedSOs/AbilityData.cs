@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Serialization;
 using TMPro;
-using Unity.IO.LowLevel;
 using Unity.Mathematics;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

@@ -5,7 +5,6 @@ using LansaLix;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using TMPro;
-using Unity.IO.LowLevel;
 using Unity.Mathematics;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

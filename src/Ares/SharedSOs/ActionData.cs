@@ -7,7 +7,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine;
 using XNode;
 using TMPro;
-using Unity.IO.LowLevel;
 using Unity.Mathematics;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

@@ -5,7 +5,6 @@ using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using FixedPointy;
-using static LansaLix.Ares.DifficultyEventsHelper;
 using LansaLix.Ares.SharedSOs.WorldGen;
 
 namespace LansaLix.Ares.SharedSOs

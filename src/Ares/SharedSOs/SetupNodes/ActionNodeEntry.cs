@@ -1,5 +1,5 @@
 using UnityEngine;
-using LansaLix.SharedDataLoader.XNode;
+using XNode;
 
 namespace LansaLix.Ares.SharedSOs.SetupNodes
 {
