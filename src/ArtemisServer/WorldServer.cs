@@ -169,6 +169,7 @@ namespace LansaLix.ArtemisServer
                 maxPlayerCount = gameParameters.GetParameter(GameParameterKey.MaxPlayerCount).GetValueAsInt(1);
                 partyId = gameParameters.GetParameter(GameParameterKey.PartyId)?.GetValueAsString("") ?? "";
                 saveGameId = gameParameters.GetParameter(GameParameterKey.SaveGameId)?.GetValueAsInt(0) ?? 0;
+                saveGamePlayerId = gameParameters.GetParameter(GameParameterKey.SaveGamePlayerId)?.GetValueAsString("") ?? "";
                 bool isRanked = gameParameters.GetParameter(GameParameterKey.IsRanked)?.GetValueAsBool(false) ?? false;
                 bool isDailyChallenge = gameParameters.GetParameter(GameParameterKey.IsDailyChallenge)?.GetValueAsBool(false) ?? false;
                 int challengeRating = gameParameters.GetParameter(GameParameterKey.ChallengeRating)?.GetValueAsInt(1) ?? 1;
@@ -211,11 +212,8 @@ namespace LansaLix.ArtemisServer
                 if (!IsFromASaveGame())
                 {
                     worldEngine.ResolveWorldCommand(new WorldCommandMaxPlayerCount(maxPlayerCount), worldState, worldStateChanges);
-                    worldEngine.ResolveWorldCommand(new WorldCommandChangeStage(stageGuid, maxPlayerCount, challengeRating, seed, tier), worldState, worldStateChanges);
-                    if (!string.IsNullOrEmpty(mutatorGuid))
-                    {
-                        Log.Info(LogGroups.Networking, $"WorldServer.InitWorld mutator override {mutatorGuid}");
-                    }
+                    WorldGenerationHelper.ChangeStage(false, stageGuid, mutatorGuid, maxPlayerCount, challengeRating, seed, tier, false,
+                        worldEngine, worldState, assetLibrary, worldStateChanges);
                 }
 
                 currentSimFrame = 0;
@@ -741,7 +739,7 @@ namespace LansaLix.ArtemisServer
             {
                 if (party != null && clientInfo.entHandle.IsValid)
                 {
-                    QueueSetPlayerParty(clientInfo, party);
+                    QueueSetPlayerParty(clientInfo.entHandle, party);
                 }
             });
         }
@@ -875,7 +873,7 @@ namespace LansaLix.ArtemisServer
             queuedServerWorldCommands.Add(worldCommand);
         }
 
-        private void QueueSetPlayerParty(ClientInfo clientInfo, PartyWrapper party)
+        private void QueueSetPlayerParty(EntityHandle playerUnit, PartyWrapper party)
         {
             var members = new List<string>();
             string leaderId = "";
@@ -887,7 +885,7 @@ namespace LansaLix.ArtemisServer
                     leaderId = member.playerId;
                 }
             }
-            QueueServerWorldCommand(new WorldCommandSetPlayerParty(clientInfo.entHandle, party.partyId, leaderId, members));
+            QueueServerWorldCommand(new WorldCommandSetPlayerParty(playerUnit, party.partyId, leaderId, members));
         }
 
         //
@@ -1112,13 +1110,11 @@ namespace LansaLix.ArtemisServer
             saveGameSimulationStarted = false;
             worldStateFrameHistory.Clear();
 
-            if (partyWrapper != null && clientInfo.entHandle.IsInvalid)
+            // the party may have changed since the save; AddUnit then takes the saved unit over
+            EntityHandle playerUnit = worldState.GetUnitCombatDBRo().GetEntityHandleByPlayerId(clientInfo.playerId);
+            if (partyWrapper != null && playerUnit.IsValid)
             {
-                SetupPlayerInSaveGame(clientInfo);
-                if (clientInfo.entHandle.IsValid)
-                {
-                    QueueSetPlayerParty(clientInfo, partyWrapper);
-                }
+                QueueSetPlayerParty(playerUnit, partyWrapper);
             }
         }
 

@@ -110,8 +110,13 @@ namespace LansaLix.Ares.Networking {
 			if (request.endpoint.EndsWith("mockgamelift/gamesession")) {
 				var gameSession = JsonSerializerShared.Deserialize<MockGameLiftBackend.GameSession>(request.body, null);
 				Log.Info(LogGroups.Networking, $"Join Server (3/12) Start Game (2/3): Server asked to begin a game (gameSessionId: {_gameSessionId}, world: {gameSession?.GetWorld()})");
-				if (gameSession != null && _onStartGameSession(gameSession.gameParameters, gameSession.gameSessionData)) {
-					return Task.FromResult(HttpReply.CreateSuccess());
+				try {
+					if (gameSession != null && _onStartGameSession(gameSession.gameParameters, gameSession.gameSessionData)) {
+						return Task.FromResult(HttpReply.CreateSuccess());
+					}
+				}
+				catch (Exception e) {
+					Log.Error(LogGroups.Networking, $"MockGameLiftServer: the game session failed to start (gameSessionId: {_gameSessionId}): {e}");
 				}
 				return Task.FromResult(HttpReply.CreateUnhandled());
 			}
