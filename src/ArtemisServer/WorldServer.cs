@@ -66,6 +66,8 @@ namespace LansaLix.ArtemisServer
         private readonly List<ClientInfo> clients = new List<ClientInfo>();
         private readonly Dictionary<ClientInfo, SortedDictionary<int, CommandFrame>> receivedCommandFrames = new Dictionary<ClientInfo, SortedDictionary<int, CommandFrame>>();
         private readonly List<WorldCommand> queuedServerWorldCommands = new List<WorldCommand>();
+        // the clients' commands that are not tied to their frame run in the next server frame
+        private readonly List<(ClientInfo clientInfo, WorldCommand worldCommand)> queuedClientNonScheduledWorldCommands = new List<(ClientInfo, WorldCommand)>();
         private readonly List<WorldStateFrame> worldStateFrameHistory = new List<WorldStateFrame>();
         private readonly Queue<SpecialMessage> specialMessages = new Queue<SpecialMessage>();
         // connected clients get frame packages only once their initial world sync is taken
@@ -278,6 +280,18 @@ namespace LansaLix.ArtemisServer
             currentSimFrame++;
             var worldStateChanges = new WorldStateChanges();
             var commandFrames = new List<CommandFrame>();
+
+            foreach (var (clientInfo, worldCommand) in queuedClientNonScheduledWorldCommands)
+            {
+                using (new SetMaliciousBytesHandlerClientToBlameInThisScope(this, clientInfo.clientId))
+                {
+                    if (clients.Contains(clientInfo) && WorldEngine.IsValidCommandFromClientPass2(worldCommand, worldEngine, worldState, assetLibrary))
+                    {
+                        queuedServerWorldCommands.Add(worldCommand);
+                    }
+                }
+            }
+            queuedClientNonScheduledWorldCommands.Clear();
 
             if (queuedServerWorldCommands.Count > 0)
             {
@@ -632,6 +646,18 @@ namespace LansaLix.ArtemisServer
                 if (commandFrame.IsInputStateValid() && commandFrame.GetInputState() != null)
                 {
                     clientInfo.mostRecentReceivedInputState = new InputStateAtFrame(frame, commandFrame.GetInputState());
+                }
+
+                using (GenericPools.GetList(out List<WorldCommand> nonScheduledWorldCommands))
+                {
+                    using (new SetMaliciousBytesHandlerClientToBlameInThisScope(this, clientId))
+                    {
+                        commandFrame.RemoveNonScheduledWorldCommands(clientInfo.entHandle, nonScheduledWorldCommands);
+                    }
+                    foreach (WorldCommand worldCommand in nonScheduledWorldCommands)
+                    {
+                        queuedClientNonScheduledWorldCommands.Add((clientInfo, worldCommand));
+                    }
                 }
 
                 // frames the server already simulated came too late
