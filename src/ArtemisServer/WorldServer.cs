@@ -848,7 +848,7 @@ namespace LansaLix.ArtemisServer
         {
             Log.Info(LogGroups.Networking, $"WorldServer removing player {clientInfo.playerId} (allowReconnect: {allowReconnect}, clean: {clientIntendsClean}, reason: {reason})");
 
-            clientInfo.connectingCoroutine?.Stop();
+            // a removed client's connecting coroutine is not stepped again; it may be the caller
             clientInfo.worldStateFramePackagesToSend.Clear();
             receivedCommandFrames.Remove(clientInfo);
             clientsAwaitingInitialWorldSync.Remove(clientInfo);
