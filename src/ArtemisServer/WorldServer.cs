@@ -923,7 +923,6 @@ namespace LansaLix.ArtemisServer
             initialWorldSyncPlayerId = playerId;
             initialWorldSyncClientIp = ipAddress ?? "";
             initialWorldSync = new InitialWorldSync();
-            initialWorldSync.Set(currentSimFrame, worldState, playerId, versionNumber, serverInstanceId, serverInstanceRegion, initialWorldSyncClientIp);
         }
 
         public void SetInitialWorldSyncIsResuming(bool isResuming)
@@ -931,8 +930,8 @@ namespace LansaLix.ArtemisServer
             initialWorldSync?.SetIsResuming(isResuming);
         }
 
-        // The sync is taken again at the frame it is sent, so that the unit added since it was set
-        // is in it; from there the client gets every following frame.
+        // The world state is taken at the frame the sync is sent, so that the unit added since it
+        // was set is in it; from there the client gets every following frame.
         public InitialWorldSync GetInitialWorldSync(string playerId)
         {
             Log.Assert(LogGroups.Networking, initialWorldSync != null && initialWorldSyncPlayerId.Equals(playerId, StringComparison.OrdinalIgnoreCase));
@@ -940,9 +939,7 @@ namespace LansaLix.ArtemisServer
             {
                 SetInitialWorldSync(playerId, "");
             }
-            bool isResuming = initialWorldSync.GetIsResuming();
             initialWorldSync.Set(currentSimFrame, worldState, playerId, versionNumber, serverInstanceId, serverInstanceRegion, initialWorldSyncClientIp);
-            initialWorldSync.SetIsResuming(isResuming);
 
             ClientInfo clientInfo = GetClientInfoFromPlayerId(playerId);
             if (clientInfo != null)
