@@ -47,6 +47,7 @@ namespace LansaLix.ArtemisServer
         private readonly BackendPlayerService playerService;
         private readonly BackendPartyService partyService;
         private readonly BackendChallengeService challengeService;
+        private readonly BackendPlayerActivityService playerActivityService;
         private readonly IDeployServer deployServer;
         private readonly string versionNumber;
         private readonly string serverInstanceId;
@@ -94,7 +95,6 @@ namespace LansaLix.ArtemisServer
 
         private IDeployServer.ShutdownType shutdownType = IDeployServer.ShutdownType.None;
         private DateTime shutdownDateTimeUtc = DateTime.MinValue;
-        private bool analyticsConfigured;
 
         public WorldServer(IHttpRequest setHttpRequest, IHttpRequest setHttpRequestGameLiftBackend, IHttpRequest setHttpRequestPlayer,
             BackendPartyService.OnSetPartyId onSetPartyId, IDeployServer setDeployServer, string setVersionNumber, string setServerInstanceId,
@@ -107,6 +107,7 @@ namespace LansaLix.ArtemisServer
             playerService = new BackendPlayerService(httpRequestPlayer);
             partyService = new BackendPartyService(httpRequest, onSetPartyId);
             challengeService = new BackendChallengeService(httpRequest);
+            playerActivityService = new BackendPlayerActivityService(httpRequestGameLiftBackend);
             deployServer = setDeployServer;
             versionNumber = setVersionNumber;
             serverInstanceId = setServerInstanceId;
@@ -830,6 +831,7 @@ namespace LansaLix.ArtemisServer
             }
 
             receivedCommandFrames[clientInfo] = new SortedDictionary<int, CommandFrame>();
+            SavePlayerActivity(clientInfo);
             Log.Info(LogGroups.Networking, $"WorldServer added unit {clientInfo.entHandle} for player {clientInfo.playerId} (new: {isNewUnit}, party {partyMemberIndex + 1}/{partySize})");
         }
 
@@ -867,11 +869,28 @@ namespace LansaLix.ArtemisServer
             }
             clients.Remove(clientInfo);
             deployServer.RemovePlayer(clientInfo.playerSessionId);
+            playerActivityService.ClearPlayerActivity(new BackendPlayerService.PlayerRequestData { playerId = clientInfo.playerId }, serverInstanceId,
+                HttpRequestBase.ServerClearPlayerActivityMaxAttempts);
 
             if (initialWorldSync != null && initialWorldSyncPlayerId.Equals(clientInfo.playerId, StringComparison.OrdinalIgnoreCase))
             {
                 initialWorldSync = null;
             }
+        }
+
+        // The backend tells where the player is (friends, party joins) from this activity.
+        private void SavePlayerActivity(ClientInfo clientInfo)
+        {
+            playerActivityService.SavePlayerActivity(new BackendPlayerService.PlayerRequestData { playerId = clientInfo.playerId }, new Activity
+            {
+                playerId = clientInfo.playerId,
+                playerDisplayName = clientInfo.playerDisplayName,
+                serverInstanceId = serverInstanceId,
+                characterId = clientInfo.characterId,
+                characterDisplayName = clientInfo.characterDisplayName,
+                partyId = partyId,
+                playerSessionId = clientInfo.playerSessionId
+            }, HttpRequestBase.ServerSavePlayerActivityMaxAttempts);
         }
 
         private void KickClient(ClientInfo clientInfo, DisconnectReason reason)
@@ -1063,7 +1082,7 @@ namespace LansaLix.ArtemisServer
                 partyId = partyId,
                 gameSessionId = deployServer.GetGameSessionId(),
                 maxPlayerCount = setMaxPlayerCount
-            }, 3);
+            }, HttpRequestBase.ServerSetPartyActiveRunMaxAttempts);
         }
 
         public async Task<List<WebSocketMessage.PlayerCharacter>> GetPlayerCharactersFromParty()
@@ -1084,7 +1103,6 @@ namespace LansaLix.ArtemisServer
 
         public void ConfigureAnalytics()
         {
-            analyticsConfigured = true;
             Log.Info(LogGroups.Analytics, $"WorldServer analytics configured for {analyticsIdentity.CommonProperties.producerId} ({analyticsIdentity.CommonProperties.buildNumber})");
         }
 
