@@ -518,6 +518,9 @@ namespace LansaLix.ArtemisServer
                 case FbMessageType.FbClientMessageRefreshPartyMembership:
                     HandleRefreshPartyMembership(flatMessage.message.AsFbClientMessageRefreshPartyMembership(), clientId);
                     break;
+                case FbMessageType.FbClientMessageRefreshCosmeticsOwned:
+                    HandleRefreshCosmeticsOwned(flatMessage.message.AsFbClientMessageRefreshCosmeticsOwned(), clientId);
+                    break;
                 case FbMessageType.FbClientMessageSetLatestSaveGame:
                     HandleSetLatestSaveGame(flatMessage.message.AsFbClientMessageSetLatestSaveGame(), clientId);
                     break;
@@ -767,6 +770,27 @@ namespace LansaLix.ArtemisServer
                 if (party != null && clientInfo.entHandle.IsValid)
                 {
                     QueueSetPlayerParty(clientInfo.entHandle, party);
+                }
+            });
+        }
+
+        // The cosmetics owned are read again from the character sheet, after a purchase or a reward.
+        private void HandleRefreshCosmeticsOwned(ClientMessageRefreshCosmeticsOwned refresh, uint clientId)
+        {
+            ClientInfo clientInfo = GetClientInfoFromClientId(clientId);
+            if (refresh == null || clientInfo == null || !clientInfo.playerId.Equals(refresh.GetPlayerId(), StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+            playerService.GetCharacterSheet(new BackendPlayerService.PlayerRequestData
+            {
+                playerId = clientInfo.playerId,
+                characterId = clientInfo.characterId
+            }, (result, characterSheetWrapper, reason) =>
+            {
+                if (result.Success && characterSheetWrapper != null && clientInfo.entHandle.IsValid && clients.Contains(clientInfo))
+                {
+                    QueueServerWorldCommand(new WorldCommandLoadCosmeticsOwned(clientInfo.entHandle, characterSheetWrapper.cosmeticItemIds ?? Array.Empty<string>()));
                 }
             });
         }
