@@ -583,7 +583,8 @@ namespace LansaLix.ArtemisServer
 
             if (clientInfo == null)
             {
-                if (GetConnectedClientCount() >= maxPlayerCount)
+                // a dirty disconnected player keeps its slot
+                if (clients.Count >= maxPlayerCount)
                 {
                     Log.Warning(LogGroups.Networking, $"WorldServer is full ({maxPlayerCount}), refusing player {clientProps.GetPlayerId()}");
                     server.RemoveClient(clientId, DisconnectReason.NotAccepted);
