@@ -58,62 +58,62 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
     protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null) {
         // All these events route through one filter that ignores invalid handles and entities
         // other than the local player before rebuilding.
-        EventHandlers.Subscribe(comps.events, (in EventStageRecordUpdated ev, bool _, Components b) => {
+        EventHandlers.Subscribe(comps.events, (EventStageRecordUpdated ev, bool _, Components b) => {
             HandleGenericEvent(ev.SourceEntityHandle, b);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnPlayerRecordUpdated ev, bool _, Components c) => {
+        EventHandlers.Subscribe(comps.events, (EventOnPlayerRecordUpdated ev, bool _, Components c) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerUnitHandle, c);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnQuestStarted ev, bool _, Components d) => {
+        EventHandlers.Subscribe(comps.events, (EventOnQuestStarted ev, bool _, Components d) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerEntityHandle, d);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnQuestTurnedIn ev, bool _, Components e) => {
+        EventHandlers.Subscribe(comps.events, (EventOnQuestTurnedIn ev, bool _, Components e) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerUnitHandle, e);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnQuestFailed ev, bool _, Components f) => {
+        EventHandlers.Subscribe(comps.events, (EventOnQuestFailed ev, bool _, Components f) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerEntityHandle, f);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnQuestTrackingChanged ev, bool _, Components g) => {
+        EventHandlers.Subscribe(comps.events, (EventOnQuestTrackingChanged ev, bool _, Components g) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerEntityHandle, g);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnQuestDirtyChanged ev, bool _, Components h) => {
+        EventHandlers.Subscribe(comps.events, (EventOnQuestDirtyChanged ev, bool _, Components h) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerEntityHandle, h);
         });
-        EventHandlers.Subscribe(comps.events, HandleEventOnQuestUpdated);
-        EventHandlers.Subscribe(comps.events, HandleEventOnAbilityUnlocked);
-        EventHandlers.Subscribe(comps.events, HandleEventOnItemUnlocked);
-        EventHandlers.Subscribe(comps.events, HandleEventOnCharacterClassUnlocked);
-        EventHandlers.Subscribe(comps.events, HandleEventOnNewQuestsAvailable);
-        EventHandlers.Subscribe(comps.events, (in EventOnUnitCharacterSheetLoaded ev, bool wasQueued, Components i) => {
+        EventHandlers.Subscribe<EventOnQuestUpdated>(comps.events, HandleEventOnQuestUpdated);
+        EventHandlers.Subscribe<EventOnAbilityUnlocked>(comps.events, HandleEventOnAbilityUnlocked);
+        EventHandlers.Subscribe<EventOnItemUnlocked>(comps.events, HandleEventOnItemUnlocked);
+        EventHandlers.Subscribe<EventOnCharacterClassUnlocked>(comps.events, HandleEventOnCharacterClassUnlocked);
+        EventHandlers.Subscribe<EventOnNewQuestsAvailable>(comps.events, HandleEventOnNewQuestsAvailable);
+        EventHandlers.Subscribe(comps.events, (EventOnUnitCharacterSheetLoaded ev, bool wasQueued, Components i) => {
             HandleGenericEvent(ev.WorldStateChange.CharacterUnitEntityHandle, i);
         });
         // World sync, keybinding and language events carry no player, so the local entity is
         // passed to pass the filter.
-        EventHandlers.Subscribe(comps.events, (in EventScreenWorldSync ev, bool wasQueued, Components j) => {
+        EventHandlers.Subscribe(comps.events, (EventScreenWorldSync ev, bool wasQueued, Components j) => {
             HandleGenericEvent(j.networkRo.LocalEntityHandleInWorld, j);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnItemDraftQuestRewardAvailable ev, bool _, Components l) => {
+        EventHandlers.Subscribe(comps.events, (EventOnItemDraftQuestRewardAvailable ev, bool _, Components l) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerUnitHandle, l);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnItemDraftComplete ev, bool _, Components m) => {
+        EventHandlers.Subscribe(comps.events, (EventOnItemDraftComplete ev, bool _, Components m) => {
             HandleGenericEvent(ev.WorldStateChange.PlayerUnitHandle, m);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnUnitEnterCombat ev, bool _, Components o) => {
+        EventHandlers.Subscribe(comps.events, (EventOnUnitEnterCombat ev, bool _, Components o) => {
             HandleGenericEvent(ev.WorldStateChange.UnitEntityHandle, o);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnUnitExitCombat ev, bool _, Components p) => {
+        EventHandlers.Subscribe(comps.events, (EventOnUnitExitCombat ev, bool _, Components p) => {
             HandleGenericEvent(ev.WorldStateChange.UnitEntityHandle, p);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnInteractiveKeybindStateChange ev, bool _, Components q) => {
+        EventHandlers.Subscribe(comps.events, (EventOnInteractiveKeybindStateChange ev, bool _, Components q) => {
             HandleGenericEvent(q.networkRo.LocalEntityHandleInWorld, q);
         });
-        EventHandlers.Subscribe(comps.events, (in EventRequestResetKeybinding ev, bool _, Components r) => {
+        EventHandlers.Subscribe(comps.events, (EventRequestResetKeybinding ev, bool _, Components r) => {
             HandleGenericEvent(r.networkRo.LocalEntityHandleInWorld, r);
         });
-        EventHandlers.Subscribe(comps.events, (in EventRequestResetAllKeybindings ev, bool _, Components s) => {
+        EventHandlers.Subscribe(comps.events, (EventRequestResetAllKeybindings ev, bool _, Components s) => {
             HandleGenericEvent(s.networkRo.LocalEntityHandleInWorld, s);
         });
-        EventHandlers.Subscribe(comps.events, (in EventOnCurrentLanguageChanged ev, bool _, Components t) => {
+        EventHandlers.Subscribe(comps.events, (EventOnCurrentLanguageChanged ev, bool _, Components t) => {
             HandleGenericEvent(t.networkRo.LocalEntityHandleInWorld, t);
         });
     }
@@ -146,7 +146,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
         UpdateObjectiveVisuals(visual, comps);
     }
 
-    void HandleEventOnQuestUpdated(in EventOnQuestUpdated ev, bool wasQueued, Components comps) {
+    void HandleEventOnQuestUpdated(EventOnQuestUpdated ev, bool wasQueued, Components comps) {
         WorldStateChangeQuestUpdated stateChange = ev.WorldStateChange;
         EntityHandle playerEntHandle = stateChange.EntityHandle;
         if (playerEntHandle.IsInvalid) {
@@ -176,7 +176,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
         UpdateObjectiveVisuals(visual, comps);
     }
 
-    void HandleEventOnAbilityUnlocked(in EventOnAbilityUnlocked ev, bool wasQueued, Components comps) {
+    void HandleEventOnAbilityUnlocked(EventOnAbilityUnlocked ev, bool wasQueued, Components comps) {
         WorldStateChangeAbilityUnlocked stateChange = ev.WorldStateChange;
         SharedSOs.AbilityData abilityData = stateChange.AbilityData;
         EntityHandle playerEntHandle = stateChange.SourceEntityHandle;
@@ -195,7 +195,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
         comps.events.AddEvent(EventOnQuestNotification.Create(notificationInfo));
     }
 
-    void HandleEventOnItemUnlocked(in EventOnItemUnlocked ev, bool wasQueued, Components comps) {
+    void HandleEventOnItemUnlocked(EventOnItemUnlocked ev, bool wasQueued, Components comps) {
         WorldStateChangeItemUnlocked stateChange = ev.WorldStateChange;
         SharedSOs.EquipmentData equipmentData = stateChange.EquipmentData;
         EntityHandle playerEntHandle = stateChange.SourceEntityHandle;
@@ -217,7 +217,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
     /// Unlike the other notification handlers this does not filter by player, so it notifies for
     /// any such event once the visual exists.
     /// </summary>
-    void HandleEventOnNewQuestsAvailable(in EventOnNewQuestsAvailable ev, bool wasQueued, Components comps) {
+    void HandleEventOnNewQuestsAvailable(EventOnNewQuestsAvailable ev, bool wasQueued, Components comps) {
         ObjectiveScreenVisual visual = GetVisualSpecific();
         if (visual == null) {
             return;
@@ -226,7 +226,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
         comps.events.AddEvent(EventOnQuestNotification.Create(notificationInfo));
     }
 
-    void HandleEventOnCharacterClassUnlocked(in EventOnCharacterClassUnlocked ev, bool wasQueued, Components comps) {
+    void HandleEventOnCharacterClassUnlocked(EventOnCharacterClassUnlocked ev, bool wasQueued, Components comps) {
         SharedSOs.CharacterClassData characterClassData = ev.CharacterClassData;
         ObjectiveScreenVisual visual = GetVisualSpecific();
         if (visual == null) {

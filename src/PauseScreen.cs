@@ -59,10 +59,10 @@ namespace LansaLix
         /// </summary>
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            EventHandlers.Subscribe<EventOpenPauseScreen>(comps.events, HandleEventOpenPauseScreen, enableGuiLogging: true);
-            EventHandlers.Subscribe<EventClosePauseScreen>(comps.events, HandleEventClosePauseScreen, enableGuiLogging: true);
-            EventHandlers.Subscribe<EventOpenCodeRedeemScreen>(comps.events, HandleEventOpenCodeRedeemScreen, enableGuiLogging: true);
-            EventHandlers.Subscribe<EventCloseCodeRedeemScreen>(comps.events, HandleEventCloseCodeRedeemScreen, enableGuiLogging: true);
+            EventHandlers.Subscribe<EventOpenPauseScreen>(comps.events, HandleEventOpenPauseScreen, loggable: true);
+            EventHandlers.Subscribe<EventClosePauseScreen>(comps.events, HandleEventClosePauseScreen, loggable: true);
+            EventHandlers.Subscribe<EventOpenCodeRedeemScreen>(comps.events, HandleEventOpenCodeRedeemScreen, loggable: true);
+            EventHandlers.Subscribe<EventCloseCodeRedeemScreen>(comps.events, HandleEventCloseCodeRedeemScreen, loggable: true);
         }
 
         protected override void OnRegisterVisual(PauseScreenVisual visual, Components comps)

@@ -256,7 +256,7 @@ namespace LansaLix
         {
             comps.saveGame.SetSaveGameDevPlayerDir(comps.clientConfigRo);
             comps.saveGame.eventHandlers.Subscribe<EventCheatSaveGame>(
-                comps.events, HandleEventCheatSaveGame, subscribeQueuedEvents: true);
+                comps.events, HandleEventCheatSaveGame, queueable: true);
         }
 
         public override void Deinitialize(Components comps)

@@ -50,11 +50,11 @@ namespace LansaLix
 		protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
 		{
 			// Event Handlers
-			comps.events.Subscribe<EventOpenSeaBreachScreen>(HandleEventOpenSeaBreachScreen, true, false, LogType.Debug);
-			comps.events.Subscribe<EventCloseSeaBreachScreen>(HandleEventCloseSeaBreachScreen, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnEntityInteractionStateChange>(HandleEventOnEntityInteractionStateChange, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnPlayerRecordUpdated>(HandleEventOnPlayerRecordUpdated, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnSeaBreachFeedback>(HandleEventOnSeaBreachFeedback, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOpenSeaBreachScreen>(comps.events, HandleEventOpenSeaBreachScreen, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventCloseSeaBreachScreen>(comps.events, HandleEventCloseSeaBreachScreen, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnEntityInteractionStateChange>(comps.events, HandleEventOnEntityInteractionStateChange, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnPlayerRecordUpdated>(comps.events, HandleEventOnPlayerRecordUpdated, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnSeaBreachFeedback>(comps.events, HandleEventOnSeaBreachFeedback, true, false, LogType.Debug);
 
 			// Set during init so the screen is always marked as needing to close.
 			screenStateHelper.SetMustClose();

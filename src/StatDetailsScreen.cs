@@ -58,8 +58,8 @@ namespace LansaLix
 
 		protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
 		{
-			EventHandlers.Subscribe<EventOpenStatDetailsScreen>(comps.events, HandleEventOpenStatDetailsScreen, register: true, register_empty_queue_handler: false, LansaLix.Logging.LogType.Debug);
-			EventHandlers.Subscribe<EventCloseStatDetailsScreen>(comps.events, HandleEventCloseStatDetailsScreen, register: true, register_empty_queue_handler: false, LansaLix.Logging.LogType.Debug);
+			EventHandlers.Subscribe<EventOpenStatDetailsScreen>(comps.events, HandleEventOpenStatDetailsScreen, queueable: true, loggable: false, LansaLix.Logging.LogType.Debug);
+			EventHandlers.Subscribe<EventCloseStatDetailsScreen>(comps.events, HandleEventCloseStatDetailsScreen, queueable: true, loggable: false, LansaLix.Logging.LogType.Debug);
 			// Starts closed; it only becomes visible through EventOpenStatDetailsScreen.
 			screenStateHelper.SetMustClose();
 		}
