@@ -14,5 +14,14 @@ namespace LansaLix
                 && Mathf.Approximately(a.b, b.b)
                 && Mathf.Approximately(a.a, b.a);
         }
+
+        /// <summary>
+        /// The same color with its alpha replaced.
+        /// </summary>
+        public static Color SetAlpha(this Color color, float alpha)
+        {
+            color.a = alpha;
+            return color;
+        }
     }
 }

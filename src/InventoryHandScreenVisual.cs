@@ -332,7 +332,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 			}
 			// ForceCannotDrop is read for this slot and stored on it, and the swap and action
 			// filters later depend on it.
-			inventoryItemUI.SetEquipment(inventoryHandle, setStacks, itemEntHandle, itemData, worldStateRo.GetInventoryDBRo().GetForceCannotDrop(ownerEntHandle, inventoryHandle, forHand: true));
+			inventoryItemUI.SetEquipment(inventoryHandle, setStacks, itemEntHandle, itemData, worldStateRo.GetInventoryDBRo().GetForceCannotDrop(ownerEntHandle, inventoryHandle));
 			inventoryItemUI.SetGamepadHighlighted(setGamepadHighlighted);
 			inventoryItemUI.SetHudMasteryFrame(setMasteryHighlight);
 		}

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using System.Linq;
 namespace LansaLix
 {
     public sealed class LeaderboardInnerAreaUI : MonoBehaviour

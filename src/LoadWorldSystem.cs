@@ -183,8 +183,8 @@ namespace LansaLix {
 
         private void TryDisconnectFromWorld(Components comps, bool transitionInFailed) {
             // Clean only when leaving normally toward another placement or logging out. A failed
-            // transition-in, or a target without placement params, counts as switching sessions.
-            var disconnectReason = !transitionInFailed && (comps.gameFsm.GetGameStateTarget().gameStateParams as GameStateParamsPlacement != null || comps.loadWorldState.IsLogOutDisconnect) ? DisconnectReason.Clean : DisconnectReason.SwitchedGameSessions;
+            // transition-in, or a target without placement params, counts as a client disconnect.
+            var disconnectReason = !transitionInFailed && (comps.gameFsm.GetGameStateTarget().gameStateParams as GameStateParamsPlacement != null || comps.loadWorldState.IsLogOutDisconnect) ? DisconnectReason.Clean : DisconnectReason.ClientDisconnected;
             DisconnectFromWorld(comps, disconnectReason);
         }
 

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using static LansaLix.PlayerCollectionsWrapper;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -453,7 +454,7 @@ namespace LansaLix
             {
                 AddCallback((comps) =>
                 {
-                    VestigeIconUI[] icons = card.VestigeIcons;
+                    IReadOnlyList<VestigeIconUI> icons = card.VestigeIcons;
                     foreach (VestigeIconUI icon in icons)
                     {
                         if (icon.gameObject.activeSelf)
@@ -788,7 +789,7 @@ namespace LansaLix
             if (openParams != null)
             {
                 LogbookScreenVisual.Tab initialTab = openParams.InitialTab;
-                if (initialTab == LogbookScreenVisual.Tab.None)
+                if (initialTab == LogbookScreenVisual.Tab.NONE)
                 {
                     visual.GetGleamStatus(out bool questGlean, out bool seasonGleam, out bool victoryGleam);
 

@@ -123,7 +123,7 @@ namespace LansaLix
                         {
                             if (result.Success == false)
                             {
-                                Logging.Log.Info(LogGroups.Networking, $"Failed to leave login queue: {result.Error}");
+                                Log.Info(LogGroups.Networking, $"Failed to leave login queue: {result.Error}");
                             }
                         });
 
@@ -175,7 +175,7 @@ namespace LansaLix
 
                                 if (result.Success == false)
                                 {
-                                    Logging.Log.Info(LogGroups.Networking, $"Failed to ping login queue: {result.Error}");
+                                    Log.Info(LogGroups.Networking, $"Failed to ping login queue: {result.Error}");
                                 }
 
                                 // A failed ping still schedules the next one. The last step also

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using ProfanityFilter;
 using LansaLix.ReplaySystem;
 using TMPro;
+using System.Linq;
 
 namespace LansaLix
 {
@@ -319,7 +320,7 @@ namespace LansaLix
 
             public void SendPartyInviteAccept(string partyId, PartyMember[] members, string senderDisplayName)
             {
-                Log.Info(LogGroups.Messaging, "Party invite accept sent to " + string.Join(",", members) + " for party " + partyId);
+                Log.Info(LogGroups.Messaging, "Party invite accept sent to " + string.Join<PartyMember>(",", members) + " for party " + partyId);
 
                 Ares.Networking.WebSocketMessage.PartyInviteResponseOutgoing partyInviteAcceptMsg = new Ares.Networking.WebSocketMessage.PartyInviteResponseOutgoing
                 {
@@ -335,7 +336,7 @@ namespace LansaLix
 
             public void SendPartyLeave(string partyId, PartyMember[] members, string senderDisplayName)
             {
-                Log.Info(LogGroups.Messaging, "Leaving party " + partyId + " sent to " + string.Join(",", members) + " for " + partyId);
+                Log.Info(LogGroups.Messaging, "Leaving party " + partyId + " sent to " + string.Join<PartyMember>(",", members) + " for " + partyId);
 
                 var msg = new Ares.Networking.WebSocketMessage.PartyLeaveOutgoing
                 {
@@ -414,7 +415,7 @@ namespace LansaLix
 
             public void SendPartyRunAbandon(string partyId, PartyMember[] members, string senderDisplayName)
             {
-                Log.Info(LogGroups.Messaging, "Sending party run abandon to " + string.Join(",", members) + " for " + partyId);
+                Log.Info(LogGroups.Messaging, "Sending party run abandon to " + string.Join<PartyMember>(",", members) + " for " + partyId);
 
                 var partyRunAbandonMsg = new PartyRunAbandonOutgoing
                 {
@@ -429,7 +430,7 @@ namespace LansaLix
 
             public void SendPartyJoinAndJoinRun(string partyId, PartyMember[] members, string senderDisplayName)
             {
-                Log.Info(LogGroups.Messaging, "Sending party join run to " + string.Join(",", members) + " for " + partyId);
+                Log.Info(LogGroups.Messaging, "Sending party join run to " + string.Join<PartyMember>(",", members) + " for " + partyId);
 
                 var outgoingMessage = new PartyJoinAndJoinRunOutgoing
                 {
@@ -444,7 +445,7 @@ namespace LansaLix
 
             public void SendPartyChangeWorld(string partyId, PartyMember[] members)
             {
-                Log.Info(LogGroups.Messaging, "Sending party change world to " + string.Join(",", members) + " for " + partyId);
+                Log.Info(LogGroups.Messaging, "Sending party change world to " + string.Join<PartyMember>(",", members) + " for " + partyId);
 
                 var outgoingMessage = new PartyChangeWorldOutgoing
                 {
@@ -472,7 +473,7 @@ namespace LansaLix
 
             public void SendPartyKick(string partyId, PartyMember[] members, string kickPlayerId)
             {
-                Log.Info(LogGroups.Messaging, "Party kick sent to " + string.Join(",", members) + " for party " + partyId + " and player " + kickPlayerId);
+                Log.Info(LogGroups.Messaging, "Party kick sent to " + string.Join<PartyMember>(",", members) + " for party " + partyId + " and player " + kickPlayerId);
 
                 var outgoingMessage = new PartyKickOutgoing
                 {
@@ -2173,7 +2174,7 @@ namespace LansaLix
                     MsgLocalizedTextArg.CreateArg(MsgLocArg.EquipmentName, MsgLocalizedText.Create(seasonRewardData.EquipmentData.NameKey)));
                 comps.messaging.SendLocalGeneralMessage(msgEquipmentUnlocked, chatSystemFilterType: ChatSystemFilterType.AlwaysOn);
             }
-            else if (seasonRewardData.PremiumCurrencyCode != Ares.SharedSOs.SeasonRewardData.EnumPremiumCurrencyCode.None)
+            else if (seasonRewardData.PremiumCurrencyCode != 0)
             {
                 var msgVaultDustObtained = MsgLocalizedText.Create(
                     MsgLocKey.VaultDustObtained,

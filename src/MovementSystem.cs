@@ -342,7 +342,7 @@ namespace LansaLix
                     else
                     {
                         // When hidden, the positions and radius are placeholders.
-                        viewer.SetUnitMovementRadiusVisible(false, new FixVec2(), new FixVec2(), moveRadiusWorld: 1.0f, new FixVec2());
+                        viewer.SetUnitMovementRadiusVisible(false, new FixVec2(), new FixVec2(), setMaxMoveRadius: 1.0f, new FixVec2());
                     }
                 }
             }

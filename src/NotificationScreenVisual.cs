@@ -13,6 +13,7 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using LansaLix.UI;
 
 namespace LansaLix
 {

@@ -162,7 +162,7 @@ public sealed class ObjectiveScreen : BaseScreen<ObjectiveScreenVisual, Objectiv
         SharedSOs.QuestData questData = stateChange.QuestData;
         // Notifies only for unsuppressed default-level quests, and then only when a passive
         // non-composite quest changes or the objective reaches its required progress.
-        if (!stateChange.SuppressNotification && questData.NotificationLevel == QuestNotificationLevel.Default) {
+        if (!stateChange.SuppressNotification && questData.NotificationLevel == QuestNotificationLevel.All) {
             if ((questData.Passive && !stateChange.IsCompositeObjective) || stateChange.AbsoluteProgress >= stateChange.RequiredProgress) {
                 // Whole-quest completion is queried separately because reaching one objective's
                 // target does not mean the quest is finished.

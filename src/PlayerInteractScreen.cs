@@ -4,6 +4,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix;
 using LansaLix.SharedDataLoader;
+using System.Linq;
 
 namespace LansaLix
 {

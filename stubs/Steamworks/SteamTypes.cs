@@ -33,6 +33,11 @@ namespace Steamworks
             return new AppId { Value = value };
         }
 
+        public static implicit operator AppId(int value)
+        {
+            return new AppId { Value = (uint)value };
+        }
+
         public static implicit operator uint(AppId value)
         {
             return value.Value;
