@@ -38,11 +38,11 @@ namespace LansaLix {
     private void Update() {
       addressableSpriteHelper.Update(
           mainIcon,
-          spriteOverrideToApplyImmediately: null,
-          alpha: 1f,
-          doApplyAndConsumeSpriteOverrideImmediately: false,
-          fadeInAlphaRate: 1f,
-          doInterpolateSpriteAlpha: false
+          fallback: null,
+          maxOpacity: 1f,
+          alwaysFade: false,
+          fadeTimeMultiplier: 1f,
+          setDimensions: false
       );
     }
     public void Initialize(

@@ -28,7 +28,7 @@ namespace LansaLix
             public bool CinematicIsPlaying { get; set; }
             public bool ViewDistance { get; set; }
 
-            public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.Movement, isCaptureEventRecord: true, LogGroups.Engine, "MovementSystem");
+            public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.Movement, markHandled: true, LogGroups.Engine, "MovementSystem");
 
             /// <summary>
             /// Builds the dictionary key, so the same unit with the same totem stores one applied

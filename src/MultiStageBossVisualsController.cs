@@ -36,7 +36,7 @@ namespace LansaLix
 
                 if(value > RigRootObjects.Count - 1 || value < 0)
                 {
-                    Log.Error(LogGroups.Animation, $"{nameof(MultiStageBossVisualsComponent)} on {gameObject} has an been given an invalid index of {value} - visuals remain unchanged");
+                    Log.Error(LogGroups.Animation, $"{nameof(MultiStageBossVisualsController)} on {gameObject} has an been given an invalid index of {value} - visuals remain unchanged");
                     return;
                 }
                 currentActiveRigIndex = value;
@@ -51,7 +51,7 @@ namespace LansaLix
             }
             if(index > RigRootObjects.Count - 1 || index < 0)
             {
-                Log.Error(LogGroups.Animation, $"{nameof(MultiStageBossVisualsComponent)} on {gameObject} has an been given an invalid index of {index} - visuals remain unchanged");
+                Log.Error(LogGroups.Animation, $"{nameof(MultiStageBossVisualsController)} on {gameObject} has an been given an invalid index of {index} - visuals remain unchanged");
                 return;
             }
 

@@ -86,8 +86,8 @@ namespace LansaLix
                                         else
                                         {
                                             // An error without an error key falls back to the
-                                            // generic rename error dialog.
-                                            var dialogType = string.IsNullOrEmpty(result.Error.ErrorKey) ? DialogType.CHARACTER_RENAME_GENERIC_ERROR : result.Error.ErrorDialog;
+                                            // generic error dialog.
+                                            var dialogType = string.IsNullOrEmpty(result.Error.ErrorKey) ? DialogType.UnknownError : result.Error.ErrorDialog;
                                             b.events.AddEvent(EcsEventSystem.EventScreenOpen.Create(ScreenName.ErrorDialog,
                                                 new SimpleDialogScreenVisual.OpenParams(dialogType)));
                                         }

@@ -172,7 +172,7 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
         public LansaLix.EcsEventSystem.EventHandlers<Components> EventHandlers { get; } =
             new LansaLix.EcsEventSystem.EventHandlers<Components>(
                 SystemId.PartySystem,
-                log: LogGroups.Engine);
+                logGroup: LogGroups.Engine);
 
         public enum PartyFormedMethod
         {

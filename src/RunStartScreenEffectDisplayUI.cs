@@ -26,7 +26,7 @@ namespace LansaLix
 		/// </summary>
 		public void Update()
 		{
-			addressableSpriteHelper.Update(icon, null);
+			addressableSpriteHelper.Update(icon, fallback: null);
 		}
 
 		public void Initialize(EntityHandle playerHandle, ClientAssetDB clientAssetDb, EcsEventSystem.EventDB eventDb)

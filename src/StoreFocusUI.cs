@@ -57,8 +57,8 @@ namespace LansaLix
     /// </summary>
     private void Update()
     {
-      this.iconSpriteHelper.Update(this.icon, null);
-      this.nameplateSpriteHelper.Update(this.nameplatePreview, null);
+      this.iconSpriteHelper.Update(this.icon, fallback: null);
+      this.nameplateSpriteHelper.Update(this.nameplatePreview, fallback: null);
     }
 
     public void Initialize(Ares.EntityHandle setEntHandle, ClientAssetDB setClientAssetDb, LansaLix.EcsEventSystem.EventDB setEventDb, ResourceRegistrySystem.State.IReadonly setResourcesRo, AssetLibrary setAssetLibrary)
