@@ -346,7 +346,7 @@ namespace LansaLix
          locStringEvent.RefreshString();
       }
 
-      public static void AddArgument(this LocalizeStringEvent locStringEvent, object arg, bool refresh)
+      public static void AddArgument(this LocalizeStringEvent locStringEvent, object arg, bool refresh = true)
       {
          locStringEvent.ClearEmptyTextOverride(refreshString: false);
          locStringEvent.StringReference.AddArgument(arg);

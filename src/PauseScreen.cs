@@ -251,7 +251,7 @@ namespace LansaLix
                 // The wait ends on whichever label finishes first. After 40 seconds it reports a
                 // timeout.
                 comps.screens.LoadingWaits.AddWait(
-                    new WaitForLabelDoneAny(waitLabels, overrideTimeOutSecs: 40f, doneCallback, LoadingScreen.DisplayStyle.Spinner));
+                    new WaitForLabelDoneAny(waitLabels, timeoutSecs: 40f, doneCallback, LoadingScreen.DisplayStyle.Spinner));
             }
         }
 

@@ -73,8 +73,7 @@ namespace LansaLix
                         : leavePartyLocString));
 
             abandonRunOrPartyButton.SetState(
-                abandonRunOrPartyButtonInteractable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled,
-                fireAnims: false);
+                abandonRunOrPartyButtonInteractable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
 
             // The label is swapped only if a string is set and the button exposes a localized
             // label. Otherwise the old text stays.
@@ -84,7 +83,7 @@ namespace LansaLix
             }
             
             // Code redemption needs to be online and in the hub.
-            redeemCodeButton.SetState((!isOfflineMode && isHub) ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled,fireAnims:false);
+            redeemCodeButton.SetState((!isOfflineMode && isHub) ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
 
             // This order sets the gamepad's up and down path through the menu.
             NavigationHelper.SetButtonNavigation(

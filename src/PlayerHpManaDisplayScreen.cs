@@ -99,12 +99,12 @@ namespace LansaLix
                 predictedHpEnergyShield = previewHpEnergyShield;
             }
             
-            var hash = new VerifyHash()
-                .AdvanceStruct(currHpEnergyShield)
-                .AdvanceStruct(predictedHpEnergyShield)
-                .Advance(isPlayerTurn)
-                .Advance(isAltHeld)
-                .hash;
+            var verifyHash = new VerifyHash();
+            verifyHash.AdvanceStruct(currHpEnergyShield);
+            verifyHash.AdvanceStruct(predictedHpEnergyShield);
+            verifyHash.Advance(isPlayerTurn);
+            verifyHash.Advance(isAltHeld);
+            var hash = verifyHash.hash;
             if (lastHash != hash)
             {
                 lastHash = hash;

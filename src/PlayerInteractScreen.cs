@@ -5,6 +5,7 @@ using LansaLix.Logging;
 using LansaLix;
 using LansaLix.SharedDataLoader;
 using System.Linq;
+using LansaLix.Ares.Networking;
 
 namespace LansaLix
 {

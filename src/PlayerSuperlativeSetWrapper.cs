@@ -29,7 +29,7 @@ namespace LansaLix
         }
 
         public PlayerSuperlativeSetWrapper(EntityHandle playerHandle, SuperlativeSetData setSuperlativeSetData,
-            IReadonly worldEngineRo, WorldState.IReadonly worldStateRo, AssetLibrary assetLibrary)
+            WorldEngine.IReadonly worldEngineRo, WorldState.IReadonly worldStateRo, AssetLibrary assetLibrary)
         {
             superlativeSetData = setSuperlativeSetData;
             // Values are read once here; the wrapper has to be rebuilt to pick up later changes to

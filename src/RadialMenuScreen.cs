@@ -3,6 +3,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using LansaLix.Ares;
 
 namespace LansaLix
 {

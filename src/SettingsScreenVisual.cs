@@ -4,6 +4,7 @@ using LansaLix;
 using LansaLix.Ares;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace LansaLix
 {
