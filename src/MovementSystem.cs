@@ -28,7 +28,7 @@ namespace LansaLix
             public bool CinematicIsPlaying { get; set; }
             public bool ViewDistance { get; set; }
 
-            public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.Movement, isCaptureEventRecord: true, LogGroups.Engine, "MovementSystem");
+            public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.Movement, markHandled: true, LogGroups.Engine, "MovementSystem");
 
             /// <summary>
             /// Builds the dictionary key, so the same unit with the same totem stores one applied
@@ -254,14 +254,13 @@ namespace LansaLix
             }
         }
         /// <summary>
-        /// A world sync sets the turn flag for every phase: the two start phases grant the turn and
+        /// A world sync sets the turn flag for every phase: the player turn's start phase grants the turn and
         /// any other phase clears it.
         /// </summary>
         static void HandleEventOnTurnPhaseInitWorld(EcsEventSystem.EventOnTurnPhaseWorldSync ev, bool wasQueued, Components comps)
         {
             switch (ev.WorldStateChange.NewTurnPhase)
             {
-                case TurnPhase.StartFriendlyPlanningTurn:
                 case TurnPhase.StartPlayerTurn:
                     comps.movement.IsPlayerTurn = true;
                     break;
@@ -343,7 +342,7 @@ namespace LansaLix
                     else
                     {
                         // When hidden, the positions and radius are placeholders.
-                        viewer.SetUnitMovementRadiusVisible(false, new FixVec2(), new FixVec2(), moveRadiusWorld: 1.0f, new FixVec2());
+                        viewer.SetUnitMovementRadiusVisible(false, new FixVec2(), new FixVec2(), setMaxMoveRadius: 1.0f, new FixVec2());
                     }
                 }
             }

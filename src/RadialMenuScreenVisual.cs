@@ -15,8 +15,6 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Logging;
 using LansaLix.UI;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.EnhancedTouch;
-using UnityEngine.InputSystem.UI;
 using InputManager = LansaLix.InputManager;
 
 namespace LansaLix
@@ -103,7 +101,7 @@ namespace LansaLix
 
         void InternalSetButtonState(RadialMenuEntry entry, bool enabled)
         {
-            entry.button.SetState(enabled ? GameUIButton.StateType.Hoverable : GameUIButton.StateType.Disabled);
+            entry.button.SetState(enabled ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
             entry.button.Button.interactable = enabled;
         }
 
@@ -207,7 +205,7 @@ namespace LansaLix
                 RadialMenuEntry stickSelection = RadialDisplayHelper.GetSelectedStickInput(radialMenuEntries, inputSignal.ValueVector2, innerIndicator, innerRadius);
                 if (stickSelection != null)
                 {
-                    if (stickSelection.button.State == GameUIButton.StateType.Hoverable)
+                    if (stickSelection.button.State == GameUIButton.StateType.Enabled)
                     {
                         SetSelectedEntry(stickSelection);
                     }
