@@ -6,6 +6,7 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

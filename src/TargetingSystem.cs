@@ -9,6 +9,7 @@ using FixedPointy;
 using LansaLix.Ares.Navigation;
 using Cinemachine;
 using LansaLix.Ares.SharedSOs;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -4,6 +4,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -2,6 +2,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using UnityEngine.Localization;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

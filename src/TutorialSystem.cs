@@ -8,6 +8,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix;
 

@@ -12,6 +12,7 @@ using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Time = LansaLix.ReplaySystem.UnityTime.Time;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

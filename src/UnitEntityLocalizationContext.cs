@@ -1,6 +1,7 @@
 using System;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

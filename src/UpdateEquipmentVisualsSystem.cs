@@ -4,6 +4,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
 using UnityEngine.Rendering;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
   /// <summary>

@@ -9,6 +9,7 @@ using LansaLix.UI;
 using UnityEngine;
 using LansaLix.SharedDataLoader;
 using static LansaLix.Ares.ItemDraftHelper;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

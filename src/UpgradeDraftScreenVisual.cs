@@ -15,6 +15,7 @@ using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Object = UnityEngine.Object;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

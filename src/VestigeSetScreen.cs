@@ -7,6 +7,7 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using LansaLix.Logging;
 using LansaLix.EcsEventSystem;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {

@@ -11,6 +11,7 @@ using UnityEngine.Profiling;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix
 {

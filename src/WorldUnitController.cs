@@ -10,6 +10,7 @@ using static LansaLix.AudioSystem.State;
 using FMODUnity;
 using LansaLix.Playables;
 using static LansaLix.VisualEffectsSystem.State;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 
 namespace LansaLix

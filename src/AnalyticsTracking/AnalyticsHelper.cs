@@ -4,6 +4,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.Networking;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix.AnalyticsTracking {
 	/// <summary>

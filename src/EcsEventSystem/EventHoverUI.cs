@@ -3,6 +3,7 @@ using static LansaLix.LocalizationSystem.State;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix.EcsEventSystem
 {

@@ -1,4 +1,5 @@
 using LansaLix.Ares;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix.EcsEventSystem
 {
