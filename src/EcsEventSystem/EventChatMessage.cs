@@ -29,7 +29,7 @@ namespace LansaLix.EcsEventSystem
         public static EventReceiveChatMessage Create(ChatMessageIncoming chatMessage, ChatSystemFilterType chatSystemFilterType = ChatSystemFilterType.AlwaysOn)
         {
             Log.Assert(LogGroups.Gameplay, chatMessage.IsValid(), "Expected chatMessage to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 26);
-            Log.Assert(LogGroups.Gameplay, chatSystemFilterType != ChatSystemFilterType.None, "Expected chatSystemFilterType to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 27);
+            Log.Assert(LogGroups.Gameplay, chatSystemFilterType != 0, "Expected chatSystemFilterType to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 27);
 
             EventReceiveChatMessage evt = Event.GetFromPool<EventReceiveChatMessage>();
             evt._chatMessage = chatMessage;
@@ -62,7 +62,7 @@ namespace LansaLix.EcsEventSystem
             // The mode is stored as a string, so it is compared against the name of ChatMode.None
             // rather than against the enum value.
             Log.Assert(LogGroups.Gameplay, chatMessage.mode != ChatMode.None.ToString(), "Expected chatMessage.Mode to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 44);
-            Log.Assert(LogGroups.Gameplay, chatSystemFilterType != ChatSystemFilterType.None, "Expected chatSystemFilterType to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 45);
+            Log.Assert(LogGroups.Gameplay, chatSystemFilterType != 0, "Expected chatSystemFilterType to be valid", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\UI\\EventChatMessage.cs", 45);
             
             EventReceiveLocalChatMessage evt = Event.GetFromPool<EventReceiveLocalChatMessage>();
             evt._chatMessage = chatMessage;

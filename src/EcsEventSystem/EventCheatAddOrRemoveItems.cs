@@ -8,7 +8,7 @@ namespace LansaLix.EcsEventSystem
     public sealed class EventCheatAddOrRemoveItems : Event<EventCheatAddOrRemoveItems>
     {
         /// <summary>
-        /// EntityType.Unknown is rejected in Create.
+        /// EntityType.None is rejected in Create.
         /// </summary>
         private EntityType  _itemType;
         /// <summary>
@@ -50,7 +50,7 @@ namespace LansaLix.EcsEventSystem
         /// </summary>
         public static EventCheatAddOrRemoveItems Create(EntityType itemType, string equipmentId, int stackCount, int lootLevel, bool remove)
         {
-            Log.Assert(LogGroups.Gameplay, itemType != EntityType.Unknown, "Expected itemType to be valid");
+            Log.Assert(LogGroups.Gameplay, itemType != EntityType.None, "Expected itemType to be valid");
             // Whitespace-only ids fail just as null or empty ones do.
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrWhiteSpace(equipmentId), "Expected equipmentId to be valid");
             // Zero passes both count checks. Negative stack counts or loot levels are asserted

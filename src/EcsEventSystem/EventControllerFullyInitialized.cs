@@ -24,9 +24,9 @@ namespace LansaLix.EcsEventSystem
         public static EventControllerFullyInitialized Create(EntityHandle entHandle, EntityType entType)
         {
             Log.Assert(LogGroups.Gameplay, entHandle.IsValid, "Expected entHandle to be valid");
-            // EntityType.Undefined is rejected, so listeners can switch on the type without a
+            // EntityType.None is rejected, so listeners can switch on the type without a
             // default case for it.
-            Log.Assert(LogGroups.Gameplay, entType != EntityType.Undefined, "Expected entType to be valid");
+            Log.Assert(LogGroups.Gameplay, entType != EntityType.None, "Expected entType to be valid");
 
             var result = GetFromPool<EventControllerFullyInitialized>();
             result.entHandle = entHandle;

@@ -14,8 +14,8 @@ namespace LansaLix.EcsEventSystem
         public static EventControllerQueuedForSpawning Create(EntityHandle entHandle, EntityType entType)
         {
             Log.Assert(LogGroups.Gameplay, entHandle.IsValid, "Expected EntityHandle to be valid");
-            // Undefined is rejected so listeners always receive a concrete entity type.
-            Log.Assert(LogGroups.Gameplay, entType != EntityType.Undefined, "Expected EntityType to be valid");
+            // None is rejected so listeners always receive a concrete entity type.
+            Log.Assert(LogGroups.Gameplay, entType != EntityType.None, "Expected EntityType to be valid");
             var result = GetFromPool<EventControllerQueuedForSpawning>();
             result.EntityHandle = entHandle;
             result.EntityType = entType;

@@ -19,8 +19,8 @@ namespace LansaLix.EcsEventSystem
         {
             // Asserts only log; a null or empty id is still stored.
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(playerId), "Expected playerId to be valid");
-            // NA is rejected here by assertion only, under the GameBoard group, not Gameplay.
-            Log.Assert(LogGroups.GameBoard, formedMethod != PartySystem.State.PartyFormedMethod.NA, "Expected inviteMethod to valid");
+            // None is rejected here by assertion only, under the GameBoard group, not Gameplay.
+            Log.Assert(LogGroups.GameBoard, formedMethod != PartySystem.State.PartyFormedMethod.None, "Expected inviteMethod to valid");
             var inst = GetFromPool<EventPartyInviteSend>();
             inst.PlayerId = playerId;
             inst.FormedMethod = formedMethod;

@@ -17,8 +17,8 @@ namespace LansaLix.EcsEventSystem
         public MatchmakingPool Pool { get; set; }
         public static EventPartyMatchmakingMatchCanceled Create(string matchId, MatchmakingPool pool)
         {
-            // NA and empty ids are only asserted against, not blocked.
-            Log.Assert(LogGroups.Gameplay, pool != MatchmakingPool.NA, "Expected pool to be populated");
+            // Invalid and empty ids are only asserted against, not blocked.
+            Log.Assert(LogGroups.Gameplay, pool != MatchmakingPool.Invalid, "Expected pool to be populated");
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(matchId), "Expected matchId to be populated");
             var inst = GetFromPool<EventPartyMatchmakingMatchCanceled>();
             inst.Pool = pool;

@@ -17,7 +17,7 @@ namespace LansaLix.EcsEventSystem
             // The three checks only assert. Execution still continues to the pool fetch below with
             // whatever was passed in.
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(matchId), "Expected matchId to be populated", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\Party\\EventPartyMatchmakingMatchConfirmed.cs", 13);
-            Log.Assert(LogGroups.Gameplay, pool != MatchmakingPool.None, "Expected pool to be populated", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\Party\\EventPartyMatchmakingMatchConfirmed.cs", 14);
+            Log.Assert(LogGroups.Gameplay, pool != MatchmakingPool.Invalid, "Expected pool to be populated", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\Party\\EventPartyMatchmakingMatchConfirmed.cs", 14);
             Log.Assert(LogGroups.Gameplay, !string.IsNullOrEmpty(partyId), "Expected partyId to be populated", LogOptions.None, "Create", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\Game\\Events\\Party\\EventPartyMatchmakingMatchConfirmed.cs", 15);
 
             // Pooled instances are reused, so every field is assigned below. Otherwise a match id

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LocalizationSystem = LansaLix.Localization.LocalizationSystem;
+using LocalizationSystem = LansaLix.LocalizationSystem;
 
 namespace LansaLix.EcsEventSystem
 {

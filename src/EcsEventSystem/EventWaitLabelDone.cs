@@ -17,7 +17,7 @@ namespace LansaLix.EcsEventSystem
             // NONE is not a meaningful label here. The assert logs but does not block creation.
             Log.Assert(
                 LogGroups.Gameplay,
-                label != WaitForLabelDone.Label.NONE,
+                label != WaitForLabelDone.Label.None,
                 "Expected label to be valid");
 
             var evt = GetFromPool<EventWaitLabelDone>();
