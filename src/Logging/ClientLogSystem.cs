@@ -96,7 +96,11 @@ namespace LansaLix.Logging
 				Error(
 					LogGroups.Engine,
 					LogOptions.None,
-					$"Exception configuring Log: {e}"
+					$"Exception configuring Log: {e}",
+					nameof(Init),
+					"ClientLogSystem.cs",
+					0,
+					true
 				);
 			}
 
@@ -110,7 +114,7 @@ namespace LansaLix.Logging
 
 		protected override void LogFormatException(Exception ex, string msg)
 		{
-			Debug.LogError($"Log Format Exception: {ex} for message {msg}");
+			UnityEngine.Debug.LogError($"Log Format Exception: {ex} for message {msg}");
 		}
 
 		static LogConfig LoadRuntimeConfig()
@@ -139,7 +143,7 @@ namespace LansaLix.Logging
 			}
 
 			// Outside the editor the console logger reports errors only.
-			_loggerConsole = Debug.isDebugBuild ? new LogProviderUnityConsole(!Application.isEditor) : null;
+			_loggerConsole = UnityEngine.Debug.isDebugBuild ? new LogProviderUnityConsole(!Application.isEditor) : null;
 
 			RefreshLogSettings();
 
