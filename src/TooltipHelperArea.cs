@@ -138,7 +138,7 @@ namespace LansaLix {
             titleRt.offsetMin = new Vector2(titleOffsetWithIcon, titleRt.offsetMin.y);
         }
 
-        public ITooltipArea Set(EntityHandle localPlayerUnitHandle, string title, string description, Sprite manualSprite, HorizontalAlignmentOptions horizontalAlignment = HorizontalAlignmentOptions.Center) {
+        public ITooltipArea Set(EntityHandle localPlayerUnitHandle, string title, string description, Sprite manualSprite = null, HorizontalAlignmentOptions horizontalAlignment = HorizontalAlignmentOptions.Center) {
             PrepareSet();
             titleField.SetText(title);
             descriptionField.SetText(description);

@@ -7,7 +7,6 @@ using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using TMPro;
 using Unity.Mathematics;
-using Unity.Profiling;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -130,7 +129,7 @@ namespace LansaLix
 
 			if (showXHide)
 			{
-				inputIconContainer.SetState(InputIconContainerUI.State.X);
+				inputIconContainer.SetState(InputIconContainerUI.State.Hide);
 			}
 			else
 			{
@@ -248,13 +247,13 @@ namespace LansaLix
 						// With the defaults of 2 and 17, one dash adds 21 to the height.
 						currentOffset += dashPadding;
 						
-						var dividerTypeToSet = TooltipDashUI.DividerType.Thick;
+						var dividerTypeToSet = TooltipDashUI.DividerType.ThickLong;
 						var nextHeaderType = localAreas[i + 1].HeaderType;
 						// A divider is thin when the next area has the same header type as the one
 						// that set the previous divider, and thick when a new kind of section
 						// starts. The first divider compares against None.
 						if(nextHeaderType == lastHeaderType)
-							dividerTypeToSet = TooltipDashUI.DividerType.Thin;
+							dividerTypeToSet = TooltipDashUI.DividerType.ThinLong;
 						
 						dash.SetDivider(dividerTypeToSet, nextHeaderType, setFrameType == FrameType.Ascended);
 						lastHeaderType = nextHeaderType;						
@@ -542,7 +541,7 @@ namespace LansaLix
 			}
 
 			// Set before ResizeTooltip, which clears the icon state at its start.
-			inputIconContainer.SetState(allowRightClickHelper ? InputIconContainerUI.State.RMB : InputIconContainerUI.State.NONE);
+			inputIconContainer.SetState(allowRightClickHelper ? InputIconContainerUI.State.Inspect : InputIconContainerUI.State.NONE);
 			ResizeTooltip(defaultPos, flippedPos, anchor, false);
 		}
 

@@ -218,7 +218,7 @@ namespace LansaLix
                     // unlock button is active; otherwise the cell just gains focus.
                     if (ui.Entry != null && u.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.UI)
                     {
-                        if (unlockButton.State == GameUIButton.UIButtonState.Active)
+                        if (unlockButton.State == GameUIButton.StateType.Enabled)
                         {
                             visual.OnActionButtonPressed?.Invoke(ui.Entry.trinketData);
                         }
@@ -293,8 +293,8 @@ namespace LansaLix
                     CurrencyType.Trinket);
 
                 // Cache list of unlocked and equipped trinkets.
-                comps.worldStateRo.GetInventoryDBRo().TryGetPlayerUnlockedTrinkets(playerHandle, unlockedTrinketDatas, comps.assetLibrary);
-                comps.worldStateRo.GetInventoryDBRo().TryGetPlayerEquippedTrinketsForCurrentClass(playerHandle, equippedTrinketDatas, comps.worldStateRo, comps.assetLibrary);
+                TrinketsHelper.TryGetPlayerUnlockedTrinkets(playerHandle, unlockedTrinketDatas, comps.worldStateRo, comps.assetLibrary);
+                TrinketsHelper.TryGetPlayerEquippedTrinketsForCurrentClass(playerHandle, equippedTrinketDatas, comps.worldStateRo, comps.assetLibrary);
 
                 // Recompute the visual entry state.
                 foreach (TrinketVisualEntry entry in trinketVisualEntries)

@@ -121,7 +121,7 @@ namespace LansaLix
         /// Filled in Initialize. Its index order must match the FilterType values, because dropdown
         /// indices are cast straight to FilterType.
         /// </summary>
-        private IReadOnlyList<EnumValuesCache<FilterType>.Elem> filterDropdownList = Array.Empty<EnumValuesCache<FilterType>.Elem>();
+        private IReadOnlyList<EnumValuesCache<FilterType>.Elem<FilterType>> filterDropdownList = Array.Empty<EnumValuesCache<FilterType>.Elem<FilterType>>();
 
         #region inherited
         public override string GetResourceName() { return ResourceName; }
@@ -204,7 +204,7 @@ namespace LansaLix
             this.cardUI.gameObject.SetActive(false);
 
             // setup filterDropdown
-            this.filterDropdown.SetOptions(this.filterDropdownList.Select((EnumValuesCache<FilterType>.Elem e) => setLocalizationRo.Localize($"UI_TrinketsScreen_FilterType_{e.name}")));
+            this.filterDropdown.SetOptions(this.filterDropdownList.Select((EnumValuesCache<FilterType>.Elem<FilterType> e) => setLocalizationRo.Localize($"UI_TrinketsScreen_FilterType_{e.name}")));
             this.filterDropdown.Close();
 
             // setup unlockButton
@@ -258,7 +258,7 @@ namespace LansaLix
             LocalizationHelper.SetLongVariable(this.currencyLocEvent, "count", currencyAmount);
             // Set always reapplies currentFilter to the dropdown, so a stale dropdown choice is
             // overwritten.
-            this.filterDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(this.filterDropdownList, (EnumValuesCache<FilterType>.Elem e) => e.value == this.currentFilter));
+            this.filterDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(this.filterDropdownList, (EnumValuesCache<FilterType>.Elem<FilterType> e) => e.value == this.currentFilter));
 
             this.filterDropdown.OnDropdownSubmit = (int selectedIndex) => this.OnFilterTypeChanged?.Invoke((FilterType)selectedIndex);
 
@@ -376,7 +376,7 @@ namespace LansaLix
             // button.
             bool isInteractable = this.lastTrinketEntry.isUnlocked || this.lastCurrencyAmount >= this.lastTrinketEntry.trinketData.TrinketCurrencyCost;
             this.unlockCostLabel.color = isInteractable ? Color.white : this.currencyVisualData.CostUnaffordableColor;
-            this.unlockButton.SetState(isInteractable ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled);
+            this.unlockButton.SetState(isInteractable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled);
             this.unlockButton.Button.interactable = isInteractable;
 
             // The action label is Unlock when locked, Unequip when equipped, and Equip otherwise.

@@ -99,7 +99,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 			bool IsEndTurnBlocked();
 		}
 
-		public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.TutorialScreen, isClientOnly: true, LogGroups.Engine);
+		public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.TutorialScreen, markHandled: true, LogGroups.Engine);
 
 		public DeferredCallbacks<Components> deferredCallbacks = new DeferredCallbacks<Components>();
 
@@ -292,7 +292,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 	/// </summary>
 	public override void Update(Components comps, GameState gameState)
 	{
-		comps.state.eventHandlers.HandleEvents(comps.events, comps, wasQueued: false);
+		comps.state.eventHandlers.HandleEvents(comps.events, comps, queueEvents: false);
 		if (comps.network.LocalEntityHandleInWorld.IsInvalid)
 		{
 			return;
@@ -591,7 +591,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 						// even after InitializeTutorials resets it to None.
 						if (transition.StateFrom == TutorialStateName.None)
 						{
-							comps.worldClient.BufferWorldCommand(new WorldCommandSetPlayerRecord(comps.network.LocalEntityHandleInWorld, key.SeenPlayerRecord.Guid));
+							comps.worldClient.BufferWorldCommand(new WorldCommandSetPlayerRecord(comps.network.LocalEntityHandleInWorld, key.SeenPlayerRecord.Guid, true));
 						}
 						// Finishing a tutorial frees the single active slot, so the oldest queued
 						// trigger gets one replay. Only the head of the queue is taken here. If
@@ -624,7 +624,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 	{
 		if (tutorialState.BlockAllAbilities || tutorialState.UseModalDialog || tutorialState.BlockInput)
 		{
-			comps.events.AddEvent(EventAbilityDeactivate.Create());
+			comps.events.AddEvent(EventAbilityDeactivate.Create(false, false));
 			comps.events.AddEvent(EventUnhoverUI.Create());
 		}
 	}
@@ -697,11 +697,11 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 		comps.state.currentlyHighlightedEntity = comps.state.TryGetEntityToHighlight(comps);
 		if (comps.state.currentlyHighlightedEntity != currentlyHighlightedEntity && comps.state.currentlyHighlightedEntity.IsValid)
 		{
-			comps.events.AddEvent(EventTutorialHighlightDisplayUpdated.Create(comps.state.currentlyHighlightedEntity));
+			comps.events.AddEvent(EventTutorialHighlightDisplayUpdated.Create(comps.state.currentlyHighlightedEntity, true));
 		}
 		if (currentlyHighlightedEntity.IsValid && currentlyHighlightedEntity != comps.state.currentlyHighlightedEntity)
 		{
-			comps.events.AddEvent(EventTutorialHighlightDisplayUpdated.Create(currentlyHighlightedEntity, isHighlightActive: false));
+			comps.events.AddEvent(EventTutorialHighlightDisplayUpdated.Create(currentlyHighlightedEntity, shouldBeHighlighted: false));
 		}
 	}
 }

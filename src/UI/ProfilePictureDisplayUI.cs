@@ -10,7 +10,7 @@ namespace LansaLix.UI
         {
             // Both the visual state and the interactable flag are set, so the look and the input
             // handling stay in agreement.
-            button.SetState( isEnabled ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled );
+            button.SetState( isEnabled ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled );
             button.Button.interactable = isEnabled;
         }
 
