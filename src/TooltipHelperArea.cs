@@ -5,6 +5,7 @@ using LansaLix.EcsEventSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using LansaLix.UI;
 
 namespace LansaLix {
     /// <summary>

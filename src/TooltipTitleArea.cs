@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Scripting;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using LansaLix.UI;
 using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix

@@ -756,7 +756,7 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Sets combat stance for living player units in the given combat zone. The EXECUTING and
+        /// Sets combat stance for living player units in the given combat zone. The PlayerTurn and
         /// FINAL phases count as the player's own turn and show out of combat; every other phase
         /// shows the in-combat stance.
         /// </summary>
@@ -768,7 +768,7 @@ namespace LansaLix
 
             switch (ev.WorldStateChange.NewTurnPhase)
             {
-                case TurnPhase.EXECUTING:
+                case TurnPhase.PlayerTurn:
                 case TurnPhase.FINAL:
                     isOpponentTurn = false;
                     break;
@@ -1059,7 +1059,7 @@ namespace LansaLix
                     {
                         foreach (IDataViewerCombatNotification viewer in notifyViewers)
                         {
-                            viewer.TriggerRawNotification(ev.WorldStateChange.UnitEntityHandle, entityWorldPos, message);
+                            viewer.TriggerRawNotification(ev.WorldStateChange.UnitEntityHandle, entityWorldPos, message, false);
                         }
                     }
                 }
@@ -1128,7 +1128,7 @@ namespace LansaLix
             {
                 foreach (IDataViewerCombatNotification viewer in notifyViewers)
                 {
-                    viewer.TriggerRawNotification(viewer.EntityHandle, entWorldPos, message);
+                    viewer.TriggerRawNotification(viewer.EntityHandle, entWorldPos, message, false);
                 }
             }
         }

@@ -15,6 +15,7 @@ using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.PlayerLoop;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using LansaLix.UI;
 
 namespace LansaLix {
     public sealed class UnlockNotificationScreenVisual : BaseScreenVisual
@@ -116,7 +117,7 @@ namespace LansaLix {
                 }
             }
 
-            addressableSpriteHelper.Update(unlockableImage, null);
+            addressableSpriteHelper.Update(unlockableImage, fallback: null);
             
             // Runs after the sprite helper each frame, so the icon's color, alpha included, always
             // follows offscreenAlphaHackForUnlockableIcon rather than any value set on

@@ -129,7 +129,7 @@ namespace LansaLix {
           comps.equipmentVisuals.EquipmentVisualControllers[entity] = equipmentVisualController;
         }
         else {
-          Log.Error(LogGroup, "An entity has configurable equipment but no EquipmentVisualController component to handle it: " + entity);
+          Log.Error(LogGroups.Gameplay, "An entity has configurable equipment but no EquipmentVisualController component to handle it: " + entity);
         }
       }
     }
