@@ -4,6 +4,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
 using UnityEngine.Rendering;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
   /// <summary>
@@ -128,7 +129,7 @@ namespace LansaLix {
           comps.equipmentVisuals.EquipmentVisualControllers[entity] = equipmentVisualController;
         }
         else {
-          Log.Error(LogGroup, "An entity has configurable equipment but no EquipmentVisualController component to handle it: " + entity);
+          Log.Error(LogGroups.Gameplay, "An entity has configurable equipment but no EquipmentVisualController component to handle it: " + entity);
         }
       }
     }
