@@ -302,7 +302,7 @@ namespace LansaLix {
             }
             
             var isOpenForNewAbility= ev.AbilityData != null;
-            var swapType = isOpenForNewAbility ? SwapInteractionType.AddAbility : SwapInteractionType.Default;
+            var swapType = isOpenForNewAbility ? SwapInteractionType.ActivelySwapping : SwapInteractionType.Default;
             visual.SetSwapInteractionType(swapType);
 
             // When the swap screen opens to add a new ability (AbilityData is set), the hand may

@@ -27,7 +27,7 @@ namespace LansaLix
         public Action<Handle<AbilityInUse>, Vector3> OnAbilityHovered;
         public Action OnAbilityUnhovered;
 
-        SwapInteractionType swapInteractionType = SwapInteractionType.NotSwapping;
+        SwapInteractionType swapInteractionType = SwapInteractionType.Default;
         bool isLocked;
         Coroutine keybindRefreshCoroutine;
 
@@ -90,7 +90,7 @@ namespace LansaLix
             Handle<AbilityInUse> handle = ui.AbilityHandle;
             // Details are not opened while any swap is in progress. The hover is cleared so the
             // hover tooltip does not stay over the details.
-            if (handle.IsValid && swapInteractionType == SwapInteractionType.NotSwapping)
+            if (handle.IsValid && swapInteractionType == SwapInteractionType.Default)
             {
                 OnAbilityDetailsRequested?.Invoke(handle);
                 OnAbilityUnhovered?.Invoke();

@@ -33,7 +33,7 @@ namespace LansaLix
 
         public bool IsAutoplay()
         {
-            return autoplayType != AutoplayType.NONE;
+            return autoplayType != AutoplayType.None;
         }
 
         public void PostDeserialize()
@@ -238,7 +238,7 @@ namespace LansaLix
 
         public bool IsAutoplay()
         {
-            return autoplayType != AutoplayType.NONE;
+            return autoplayType != AutoplayType.None;
         }
 
         public AutoplayConfigOld Copy()

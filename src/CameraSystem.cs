@@ -267,7 +267,7 @@ namespace LansaLix
 			{
 				switch (options.DragActivationStyle)
 				{
-					case PlayerFollowCameraOptions.ActivateStyle.None:
+					case PlayerFollowCameraOptions.ActivateStyle.Disabled:
 						break;
 					case PlayerFollowCameraOptions.ActivateStyle.ClickAndHold:
 						if (isTargeting && comps.input.IsUsingGamepad)
@@ -279,7 +279,7 @@ namespace LansaLix
 							// also fire during plain stick movement.
 							if (rangeMode == RangeMode.RadialDistance
 							   || rangeMode == RangeMode.StraightLine
-							   || rangeMode == RangeMode.Trajectory) // need to check because this triggers on movement also
+							   || rangeMode == RangeMode.SkillShot) // need to check because this triggers on movement also
 							{
 								cameraState.dragInputActive = true;
 								totemDragActivated = true;
@@ -524,7 +524,7 @@ namespace LansaLix
 				PlayerFollowCameraOptions cameraOptions = comps.cameraState.playerCameraOptions;
 
 				//usr playerCameraOptions from the worldview if enabled
-				cameraState.playerCameraOptionsEnabled = cameraOptions.DragActivationStyle != PlayerFollowCameraOptions.ActivateStyle.None;
+				cameraState.playerCameraOptionsEnabled = cameraOptions.DragActivationStyle != PlayerFollowCameraOptions.ActivateStyle.Disabled;
 
 				if (cameraState.playerCameraOptionsEnabled)
 				{

@@ -355,7 +355,7 @@ public sealed class CardScreen : BaseScreen<CardScreenVisual, CardScreen.Compone
                         ownerEntHandle,
                         equipmentData,
                         itemEntHandle,
-                        itemEntHandle.IsValid ? DamagePreviewType.DeployedEquipmentDesc : DamagePreviewType.EquipmentDataDesc,
+                        itemEntHandle.IsValid ? DamagePreviewType.EquipmentState : DamagePreviewType.EquipmentData,
                         comps.worldStateRo,
                         comps.assetLibrary,
                         out EquipmentDataLocalizationContext locContext);

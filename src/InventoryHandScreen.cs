@@ -317,7 +317,7 @@ namespace LansaLix
             // transform stack origin.
             bool isEquipment = ev.EquipmentData != null;
 
-            SwapInteractionType swapInteractionType = isEquipment ? SwapInteractionType.SwappingVestige : SwapInteractionType.SwappingTransformStackOrigin;
+            SwapInteractionType swapInteractionType = isEquipment ? SwapInteractionType.ActivelySwapping : SwapInteractionType.SwappingOther;
             visual.SetSwapInteractionType(swapInteractionType, ev.EquipmentData);
 
             // Only the equipment swap unlocks here. The other swap type leaves any lock to its own
