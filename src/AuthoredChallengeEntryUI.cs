@@ -75,7 +75,7 @@ public sealed class AuthoredChallengeEntryUI : MonoBehaviour
 
         // The visual state and the Unity interactable flag are set together, so a locked row looks
         // disabled and also ignores clicks.
-        checkbox.Button.SetState(isLocked ? GameUIButton.StateType.Disabled : GameUIButton.StateType.Normal);
+        checkbox.Button.SetState(isLocked ? GameUIButton.StateType.Disabled : GameUIButton.StateType.Enabled);
         checkbox.Button.Button.interactable = !isLocked;
         innerCanvas.alpha = isLocked ? lockedOpacity : 1f;
 

@@ -204,10 +204,10 @@ namespace LansaLix
 				inputIconContainerX.gameObject.SetActive(onlyHintIfHoveredCheck && xYHintVestigeCheck && noInspectHintIfAnyElementSelectedCheck && gamepadHintFlags.HasFlag(GamepadHintFlags.ShowXHints) && HasAnyTooltips());
 				inputIconContainerY.gameObject.SetActive(onlyHintIfHoveredCheck && xYHintVestigeCheck && noInspectHintIfAnyElementSelectedCheck && gamepadHintFlags.HasFlag(GamepadHintFlags.ShowYHints) && HasAnyTooltips());
 
-				inputIconContainerB.SetState(gamepadHintFlags.HasFlag(GamepadHintFlags.BHintHide) ? InputIconContainerUI.State.Hide : InputIconContainerUI.State.Default);
+				inputIconContainerB.SetState(gamepadHintFlags.HasFlag(GamepadHintFlags.BHintHide) ? InputIconContainerUI.State.Hide : InputIconContainerUI.State.Return);
 				// A focused set icon always shows InspectSet; with sets but nothing focused it is
 				// also InspectSet, and once the card is focused it switches to NavigateSets.
-				InputIconContainerUI.State xYState = isVestigeSetFocused ? InputIconContainerUI.State.InspectSet : hasVestigeSets ? (isAnyElementSelected ? InputIconContainerUI.State.NavigateSets : InputIconContainerUI.State.InspectSet) : InputIconContainerUI.State.Inspect;
+				InputIconContainerUI.State xYState = isVestigeSetFocused ? InputIconContainerUI.State.InspectVestigeSet : hasVestigeSets ? (isAnyElementSelected ? InputIconContainerUI.State.NavigateSets : InputIconContainerUI.State.InspectVestigeSet) : InputIconContainerUI.State.Inspect;
 				inputIconContainerX.SetState(xYState);
 				inputIconContainerY.SetState(xYState);
 			}
@@ -576,7 +576,7 @@ namespace LansaLix
 		private void SetAffordable(bool isAffordable)
 		{
 			IsAffordable = isAffordable;
-			button.SetState(IsAffordable ? GameUIButton.StateType.Default : GameUIButton.StateType.Disabled, false);
+			button.SetState(IsAffordable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
 			this.Button.Button.spriteState = IsAffordable ? highlightSpriteState : highlightDisabledSpriteState;
 			// Cost colour follows affordability even when the cost area is hidden.
 			costLabel.color = IsAffordable ? currencyVisualData.KwillingsVisualEntry.Color : currencyVisualData.CostUnaffordableColor;

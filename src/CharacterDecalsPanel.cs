@@ -532,7 +532,7 @@ namespace LansaLix {
             
             foreach (var item in this.decalNavButtons)
             {
-                if (item.gameObject.activeSelf && item.Autoplay_MainButton.State == GameUIButton.ButtonState.Normal)
+                if (item.gameObject.activeSelf && item.Autoplay_MainButton.State == GameUIButton.StateType.Enabled)
                 {
                     gameUIButtons.Add(item.Autoplay_MainButton);
                 }
@@ -553,7 +553,7 @@ namespace LansaLix {
             
             foreach (var item in this.decalDesignButtons)
             {
-                if (item.gameObject.activeSelf && item.GetGameUIButton().State == GameUIButton.ButtonState.Normal)
+                if (item.gameObject.activeSelf && item.GetGameUIButton().State == GameUIButton.StateType.Enabled)
                 {
                     gameUIButtons.Add(item.GetGameUIButton());
                 }

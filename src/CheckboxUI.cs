@@ -44,7 +44,7 @@ public sealed class CheckboxUI : MonoBehaviour
     {
         // Visual state and the underlying button's interactable flag are both set so the look and
         // the input agree.
-        button.SetState( isInteractable ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled );
+        button.SetState( isInteractable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled );
         button.Button.interactable = isInteractable;
     }
 

@@ -109,7 +109,7 @@ namespace LansaLix
                     _currentScreenRegion = value;
                 }
 
-                inputIconContainer.SetState(_currentScreenRegion == ScreenRegion.Right ? InputIconContainerUI.State.Back : InputIconContainerUI.State.Inspect);
+                inputIconContainer.SetState(_currentScreenRegion == ScreenRegion.Right ? InputIconContainerUI.State.Return : InputIconContainerUI.State.Inspect);
             }
         }
 
