@@ -372,7 +372,7 @@ namespace LansaLix {
                     comps.assetLibrary, 
                     playerTypeIfNoDb:true);
                 // Gamepad icons are hidden while the class is unset or still the starter class.
-                bool gamepadIconsAvailable= characterClass != CharacterClassType.C00_Unset && characterClass != CharacterClassType.C06_StarterClass;
+                bool gamepadIconsAvailable= characterClass != CharacterClassType.NONE && characterClass != CharacterClassType.C06_StarterClass;
                 visual.SetGamepadIconAvailabilityFromCharacterClass(gamepadIconsAvailable);
             }
         }

@@ -75,7 +75,7 @@ namespace LansaLix
         /// </summary>
         public static void Track(IAnalyticsEvent analyticsEvent, AnalyticsIdentity.IReadonly identity)
         {
-            Log.Assert(LogGroups.Analytics, analyticsEvent.GetTrackedEventType() != AnalyticsEvent.TrackedEvent.None,
+            Log.Assert(LogGroups.Analytics, analyticsEvent.GetTrackedEventType() != AnalyticsEvent.TrackedEvent.Invalid,
                 "Tracked event type not set on event");
 
             IAnalyticsPendingEvent pendingEvent = analyticsEvent as IAnalyticsPendingEvent;

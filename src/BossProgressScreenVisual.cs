@@ -118,7 +118,7 @@ namespace LansaLix
                     // Source-only effects show only when the local player applied them; challenge
                     // buffs go to a separate list, and any other location is dropped.
                     bool showStatusEffect =
-                        visualizeInUILocationOn == VisualizeInUILocation.AllUnitOverheadDisplay ||
+                        visualizeInUILocationOn == VisualizeInUILocation.Default ||
                         (visualizeInUILocationOn == VisualizeInUILocation.VisibleForSourcePlayerOnly &&
                          statusState.sourceEntHandle == playerHandle);
                     bool challengeBuff = visualizeInUILocationOn == VisualizeInUILocation.EnemyChallengeBuff;

@@ -83,7 +83,7 @@ namespace LansaLix {
       foreach (EquipmentData equipment in comps.assetLibrary.GetDataList<EquipmentData>()) {
         // Only innate equipment is offered as a hairstyle, the same type picked out as the current
         // hair on load.
-        if (equipment.EquipmentType == EquipmentType.Innate) {
+        if (equipment.EquipmentType == EquipmentType.Hair) {
           hairs.Add(equipment);
         }
       }
@@ -189,7 +189,7 @@ namespace LansaLix {
         // left from before.
         visual.SetHair(null);
         foreach (EquipmentData equipment in innateEquipment) {
-          if (equipment.EquipmentType == EquipmentType.Innate) {
+          if (equipment.EquipmentType == EquipmentType.Hair) {
             visual.SetHair(equipment);
             break;
           }

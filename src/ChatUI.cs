@@ -109,7 +109,7 @@ namespace LansaLix
             label.alpha = 0f;
             startFadeTime = UnsetTime;
             ChatMode = ChatMode.None;
-            ChatSystemFilterType = ChatSystemFilterType.None;
+            ChatSystemFilterType = default;
             ChatUiEntry = null;
         }
 

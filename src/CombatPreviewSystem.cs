@@ -709,7 +709,7 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// Advances the copied world's turn phases from the current phase through to OBSTACLES and
+        /// Advances the copied world's turn phases from the current phase through to BoardEffects and
         /// then resolves the action stack. This shows what the coming enemy phase will do.
         /// </summary>
         private static void UpdateAdvanceTurnPhaseSimulation(Components comps, State combatPrediction,
@@ -725,7 +725,7 @@ namespace LansaLix {
                 comps.assetLibrary,
                 combatPrediction.turnPhaseSimulatedWorldStateChanges, turnPhaseStateMachine,
                 combatZoneEntityHandle,
-                TurnPhase.OBSTACLES);
+                TurnPhase.BoardEffects);
 
             // The action stack is resolved after the phase loop so queued actions from those
             // phases are reflected in the preview.
@@ -786,7 +786,7 @@ namespace LansaLix {
         private static void HandleEventOnTurnPhaseAdvanced(EventOnTurnPhaseAdvanced ev, bool wasQueued, Components comps) {
 
             var newPhase = ev.WorldStateChange.NewTurnPhase;
-            if (newPhase is TurnPhase.COMBAT or TurnPhase.STEP_UNITS) {
+            if (newPhase is TurnPhase.StartPlayerTurn or TurnPhase.PlayerTurn) {
                 comps.combatPrediction.EntitiesTargetingPlayer.Clear();
                 comps.combatPrediction.IsPlayerTurn = true;
             }
@@ -803,18 +803,18 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// A world sync sets both flags from the synced phase. TurnStart and FINAL count as outside
+        /// A world sync sets both flags from the synced phase. INITIAL and FINAL count as outside
         /// combat. Other non-player phases stay in combat but are not the player's turn.
         /// </summary>
         private static void HandleEventOnTurnPhaseWorldSync(EventOnTurnPhaseWorldSync ev, bool wasQueued,
             Components comps) {
             var newPhase = ev.WorldStateChange.NewTurnPhase;
             switch (newPhase) {
-                case TurnPhase.TurnStart or TurnPhase.FINAL:
+                case TurnPhase.INITIAL or TurnPhase.FINAL:
                     comps.combatPrediction.IsPlayerTurn = false;
                     comps.combatPrediction.IsInCombat = false;
                     break;
-                case TurnPhase.COMBAT or TurnPhase.STEP_UNITS:
+                case TurnPhase.StartPlayerTurn or TurnPhase.PlayerTurn:
                     comps.combatPrediction.IsPlayerTurn = true;
                     comps.combatPrediction.IsInCombat = true;
                     TriggerTurnPhaseUpdate(comps);

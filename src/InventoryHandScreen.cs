@@ -416,7 +416,7 @@ namespace LansaLix
                 CharacterClassType characterClass = CharacterClassDBHelper.GetCharacterClassType(comps.networkRo.LocalEntityHandleInWorld, comps.characterClassDbRo, comps.assetLibrary);
                 // Gamepad icons are enabled only when the player has a class that is neither None
                 // nor the starter class.
-                visual.SetGamepadIconAvailabilityFromCharacterClass(characterClass != CharacterClassType.None && characterClass != CharacterClassType.C06_StarterClass);
+                visual.SetGamepadIconAvailabilityFromCharacterClass(characterClass != CharacterClassType.NONE && characterClass != CharacterClassType.C06_StarterClass);
             }
         }
         
