@@ -59,13 +59,13 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 
 	/// <summary>
 	/// Precedence: the kicked-from-game dialog wins, then a caller-supplied dialog override, then
-	/// the default dialog. Missing error params give a RAW dialog whose button returns to the main
+	/// the default dialog. Missing error params give a NONE dialog whose button returns to the main
 	/// menu.
 	/// </summary>
 	protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
 	{
 		GameStateParamsError GSP_Error = comps.gameFsm.GetGameStateCur().gameStateParams as GameStateParamsError;
-		DialogType type = GSP_Error?.dialogType ?? DialogType.RAW;
+		DialogType type = GSP_Error?.dialogType ?? DialogType.NONE;
 		bool shouldExit = GSP_Error?.shouldExit ?? false;
 		GameStateParamsError gameStateParamsError = comps.gameFsm.GetGameStateCur().gameStateParams as GameStateParamsError;
 		bool showKickedFromGame = gameStateParamsError?.allowGoingDirectlyBackToGame ?? false;

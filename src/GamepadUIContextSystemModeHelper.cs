@@ -8,8 +8,8 @@ namespace LansaLix
         /// </summary>
         public static bool IsDefaultLayer(this GamepadUIContextSystem.Mode mode)
         {
-            // None and Gameplay both count as the default layer. Every other mode is an overlay.
-            return mode == GamepadUIContextSystem.Mode.None || mode == GamepadUIContextSystem.Mode.Gameplay;
+            // NoGamepad and Gameplay both count as the default layer. Every other mode is an overlay.
+            return mode == GamepadUIContextSystem.Mode.NoGamepad || mode == GamepadUIContextSystem.Mode.Gameplay;
         }
 
         /// <summary>

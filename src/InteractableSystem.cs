@@ -1021,7 +1021,7 @@ namespace LansaLix
         private HandlerResult HandleEventControllerFullyInitialized(EventControllerFullyInitialized ev, bool wasQueued, Components comps)
         {
             var entityHandle = ev.GetEntityHandle();
-            EntityType entityType = comps.entityDbRo.GetHasEntity(entityHandle) ? comps.entityDbRo.GetEntityType(entityHandle) : EntityType.Unassigned;
+            EntityType entityType = comps.entityDbRo.GetHasEntity(entityHandle) ? comps.entityDbRo.GetEntityType(entityHandle) : EntityType.None;
 
             if (entityType == EntityType.Interactable
                 && entityHandle == comps.iactState.entityInitiallyActivatedSummoner
@@ -1448,7 +1448,7 @@ namespace LansaLix
                                 {
                                     comps.events.AddEvent(EventOnInteractableTransitionFailed.Create(comps.localizationRo.Localize(globalGameData.GetCurrencyRequiredDescriptionFormatKey())));
                                 }
-                                else if (transitionFailureReason == InteractableHelper.TransitionFailureReason.DescriptionRequirementsNotMet || transitionFailureReason == InteractableHelper.TransitionFailureReason.ConditionFailed || transitionFailureReason == InteractableHelper.TransitionFailureReason.ReturnValueExpectationFailed)
+                                else if (transitionFailureReason == InteractableHelper.TransitionFailureReason.PlayerRecordCondition || transitionFailureReason == InteractableHelper.TransitionFailureReason.ItemRequirementCondition)
                                 {
                                     if (!interactable.RequirementsText.IsLocKeyNullOrEmpty())
                                     {
@@ -1644,7 +1644,7 @@ namespace LansaLix
                     // main quests tab otherwise.
                     int dailyChallengeOffset = DailyChallengeHelper.GetDayOffsetOfCurrentDailyChallenge(comps.worldStateRo, comps.assetLibrary);
                     comps.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, 
-                                            screenParam ? LogbookScreenVisual.Tab.DailyQuests : LogbookScreenVisual.Tab.QuestsAndLore, 
+                                            LogbookScreenVisual.Tab.Quests, 
                                             screenParam ? QuestType.Daily : QuestType.Main, null, 1, false, 
                                             dailyChallengeOffset));
                     break;
@@ -1932,8 +1932,8 @@ namespace LansaLix
             foreach (var interactableHandle in comps.interactableDbRo.GetInteractables())
             {
                 var trigger = interactableHandle == eventOnInteractableVoteFinished.WorldStateChange.InteractableVotedOn
-                    ? InteractionStateTransitionTrigger.GenericInteractableChoiceAccepted
-                    : InteractionStateTransitionTrigger.GenericInteractableChoiceUnavailable;
+                    ? InteractionStateTransitionTrigger.VoteChoiceGenericAccepted
+                    : InteractionStateTransitionTrigger.VoteChoiceGenericUnavailable;
 
                 if (InteractableHelper.TryGetInteractionStateTransition(interactableHandle,
                         comps.network.LocalEntityHandleInWorld, trigger, comps.interactableDbRo, comps.assetLibrary, out _,
