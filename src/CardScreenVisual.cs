@@ -191,10 +191,10 @@ namespace LansaLix
             switch (inputSignal.InputName)
             {
                 case GameInputName.MoveInDir:
-                case GameInputName.WindowNavLeft:
-                case GameInputName.WindowNavRight:
-                case GameInputName.WindowNavUp:
-                case GameInputName.WindowNavDown:
+                case GameInputName.DPadLeftGeneric:
+                case GameInputName.DPadRightGeneric:
+                case GameInputName.DPadUpGeneric:
+                case GameInputName.DPadDownGeneric:
                 case GameInputName.RightClick:
                     return false;
                 default:

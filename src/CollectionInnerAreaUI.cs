@@ -193,7 +193,7 @@ namespace LansaLix
             {
                 rarityFilterTypes.Add(rarityType);
                 var localizationKey = rarityVisualData.GetNameKey(rarityType)?.GetLocalizedString() ?? string.Empty;
-                if (rarityType == RarityType.NONE)
+                if (rarityType == RarityType.None)
                 {
                     localizationKey = allFilterLocString.GetLocalizedString();
                 }
@@ -637,7 +637,7 @@ namespace LansaLix
         private bool DoesVestigePassFilter(PlayerCollectionsWrapper.VestigeWrapper item, string searchTerm, RarityType rarityType, CharacterClassType characterClassType, bool onlyMastered)
         {
             var hasSearchTerm = string.IsNullOrEmpty(searchTerm) || searchCache.HasSearchTerm(item.equipmentData, searchTerm, localizationRo);
-            var passesRarity = rarityType ==  RarityType.NONE || item.equipmentData.Rarity == rarityType;
+            var passesRarity = rarityType ==  RarityType.None || item.equipmentData.Rarity == rarityType;
             // NoSelection matches only vestiges with an empty class list; NONE matches all of
             // them; any other class matches vestiges whose list contains it.
             var passesClass = characterClassType == CharacterClassType.NoSelection? item.equipmentData.CharacterClassFilter.Count == 0 : characterClassType == CharacterClassType.NONE || item.equipmentData.CharacterClassFilter.Contains(characterClassType);
@@ -675,7 +675,7 @@ namespace LansaLix
         private bool DoesConsumablePassFilter(PlayerCollectionsWrapper.ConsumableWrapper item, string searchTerm, RarityType rarityType)
         {
             var hasSearchTerm = string.IsNullOrEmpty(searchTerm) || searchCache.HasSearchTerm(item.consumableData, searchTerm, localizationRo);
-            var passesRarity = rarityType ==  RarityType.NONE || item.consumableData.Rarity == rarityType;
+            var passesRarity = rarityType ==  RarityType.None || item.consumableData.Rarity == rarityType;
             return hasSearchTerm && passesRarity;
         }
         

@@ -89,7 +89,7 @@ namespace LansaLix
                             // The end-turn request is deferred until Accept. Accept runs EndTurn
                             // through AddCallback again so it gets the components current at that
                             // time. Cancel and Escape do nothing and leave the turn running.
-                            comps.events.AddEvent(EventScreenOpen.Create(ScreenName.SimpleDialog, new SimpleDialogScreenVisual.OpenParams
+                            comps.events.AddEvent(EventScreenOpen.Create(ScreenName.GeneralDialog, new SimpleDialogScreenVisual.OpenParams
                             {
                                 titleDialogType = DialogType.EndTurnWithMana,
                                 button1Option = DialogOptionType.Accept,

@@ -676,7 +676,7 @@ namespace LansaLix {
             );
             ScreenName screenName = layerElement.GetActiveScreenName(comps.screens);
 
-            if (screenName == ScreenName.NONE) {
+            if (screenName == ScreenName.None) {
                 return false;
             }
 
@@ -703,7 +703,7 @@ namespace LansaLix {
             );
             ScreenName centerScreenName = defaultCenterLayerElement.GetActiveScreenName(comps.screens);
 
-            if (centerScreenName == ScreenName.NONE) {
+            if (centerScreenName == ScreenName.None) {
                 return false;
             }
 

@@ -122,8 +122,8 @@ namespace LansaLix
 
             private readonly HashSet<GameInputName> allowedInputDuringCutscene = new()
             {
-                GameInputName.Back,
-                GameInputName.Pause,
+                GameInputName.BGeneric,
+                GameInputName.EscapeScreen,
                 GameInputName.SkipCutscene
             };
 
