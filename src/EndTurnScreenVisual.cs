@@ -197,7 +197,7 @@ namespace LansaLix {
             isInPrologue = setIsInPrologue;
         }
 
-        public void Set(EndTurnScreenState setState, bool isOutOfMana)
+        public void Set(EndTurnScreenState setState, bool isOutOfMana = false)
         {
             state = setState;
             var isLocked = state == EndTurnScreenState.Locked;

@@ -193,7 +193,7 @@ namespace LansaLix
         /// Returns true when the signal is consumed. While the field is focused or selected, every
         /// mouse, keyboard or gamepad signal is consumed so nothing behind it reacts.
         /// </summary>
-        public bool ApplyScreenInput( InputSignal inputSignal, System.Action submitCallback )
+        public bool ApplyScreenInput( InputSignal inputSignal, System.Action submitCallback = null )
         {
             if( TryTriggerInputField(inputSignal) )
             {
