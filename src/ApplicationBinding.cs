@@ -30,10 +30,10 @@ namespace LansaLix
         /// </summary>
         public static ApplicationBinding FindApplicationBinding(this GameObject gameObjectSelf, bool expectToFind = true)
         {
-            ApplicationBinding applicationBinding = gameObjectSelf.GetRootGameObject().GetComponent<ApplicationBinding>();
+            ApplicationBinding applicationBinding = gameObjectSelf.transform.root.gameObject.GetComponent<ApplicationBinding>();
             if (applicationBinding == null && expectToFind)
             {
-                Log.Error(LogGroups.Engine, "FindApplicationBinding failed to find an ApplicationBinding component " + gameObjectSelf.GetPath() + ".  To fix this, add an ApplicationBinding component to the root of the scene.");
+                Log.Error(LogGroups.Engine, "FindApplicationBinding failed to find an ApplicationBinding component " + GameObjectUtil.GetPath(gameObjectSelf) + ".  To fix this, add an ApplicationBinding component to the root of the scene.");
             }
             return applicationBinding;
         }

@@ -1,3 +1,4 @@
+using LansaLix;
 using UnityEngine;
 
 public class AudioBiomeDataHolder : MonoBehaviour

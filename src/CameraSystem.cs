@@ -739,7 +739,7 @@ namespace LansaLix
 			{
 				if (followTargetProxy != null)
 				{
-					followTargetProxy.Destroy();
+					UnityObjectExtensions.Destroy(followTargetProxy);
 					followTargetProxy = null;
 				}
 

@@ -94,7 +94,7 @@ namespace LansaLix
 			if (playerController != null)
 			{
 				this.playerUnitController.DeinitializeController();
-				playerController.gameObject.Destroy();
+				UnityObjectExtensions.Destroy(playerController.gameObject);
 			}
 
 			this.renderTexture.ClearImageDest();

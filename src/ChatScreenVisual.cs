@@ -592,8 +592,8 @@ namespace LansaLix
         private string GetTabName(int tabIndex, LocalizationSystem.State.IReadonly localizationRo)
         {
             var chatConfigurationDataTabsRo = GetChatConfigurationData().GetDefaultTabsRo();
-            var chatConfigHasIndex = chatConfigurationDataTabsRo.HasIndex(tabIndex);
-            var tabUiListHasIndex = chatTabUIs.HasIndex(tabIndex);
+            var chatConfigHasIndex = IEnumerableUtility.HasIndex(chatConfigurationDataTabsRo, tabIndex);
+            var tabUiListHasIndex = IEnumerableUtility.HasIndex(chatTabUIs, tabIndex);
 
             // When either list lacks the index, this returns an empty name rather than throwing.
             Log.Assert(LogGroups.UI, chatConfigHasIndex && tabUiListHasIndex);

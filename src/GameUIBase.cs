@@ -53,7 +53,7 @@ namespace LansaLix
             }
             // InputState dereferences this binding, so it throws if no binding was found.
             _appBinding = gameObject.FindApplicationBinding();
-            Log.Assert(LogGroups.UI, _appBinding != null, gameObject.GetPath(), LogOptions.None, "Awake", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\UI\\GameUIComponents\\GameUIBase.cs", 56);
+            Log.Assert(LogGroups.UI, _appBinding != null, GameObjectUtil.GetPath(gameObject), LogOptions.None, "Awake", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\UI\\GameUIComponents\\GameUIBase.cs", 56);
         }
 
         /// <summary>

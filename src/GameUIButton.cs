@@ -221,7 +221,7 @@ namespace LansaLix
             if (_button == null)
             {
                 _button = GetComponent<IGameUIDriverButton>();
-                Log.Assert(LogGroups.UI, _button != null, gameObject.GetPath(), LogOptions.None, "SetDriver", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\UI\\GameUIComponents\\GameUIButton.cs", 204);
+                Log.Assert(LogGroups.UI, _button != null, GameObjectUtil.GetPath(gameObject), LogOptions.None, "SetDriver", "C:\\jenkins\\workspace\\LansaLix_artemis_production\\ArtemisClientUnity\\Assets\\Scripts\\UI\\GameUIComponents\\GameUIButton.cs", 204);
             }
         }
 

@@ -108,7 +108,7 @@ namespace LansaLix
 
 		public string GetCurrentOptionText()
 		{
-			if (!_entries.HasIndex(_currentOptionIndex))
+			if (!IEnumerableUtility.HasIndex(_entries, _currentOptionIndex))
 			{
 				return string.Empty;
 			}
@@ -121,7 +121,7 @@ namespace LansaLix
 			// entry.
 			index = Mathf.Max(index, 0);
 
-			if (_entries.HasIndex(index))
+			if (IEnumerableUtility.HasIndex(_entries, index))
 			{
 				_currentOptionIndex = index;
 				SetValue(_entries[index].content);
@@ -133,7 +133,7 @@ namespace LansaLix
 				// Falls back to index 0 even when the list is empty, so CurrentOptionIndex can be
 				// 0 with no entries.
 				_currentOptionIndex = 0;
-				var content = _entries.HasIndex(0) ? _entries[0].content : TextInLanguage.None;
+				var content = IEnumerableUtility.HasIndex(_entries, 0) ? _entries[0].content : TextInLanguage.None;
 				SetValue(content);
 			}
 

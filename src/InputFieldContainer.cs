@@ -59,7 +59,7 @@ namespace LansaLix
             // The application binding is looked up in Start, so activation and deactivation need
             // Start to have run first.
             _appBinding = gameObject.FindApplicationBinding(true);
-            Log.Assert(LogGroups.UI, _appBinding != null, gameObject.GetPath());
+            Log.Assert(LogGroups.UI, _appBinding != null, GameObjectUtil.GetPath(gameObject));
         }
 
         private void OnDestroy()
