@@ -263,7 +263,7 @@ namespace LansaLix
         public AbilityUI GetNextAbility(AbilityUI ui, int delta)
         {
             AbilityUI nextUi;
-            int index = handPileUI.AbilityUIs.IndexOf(ui);
+            int index = IEnumerableUtility.IndexOf(handPileUI.AbilityUIs, ui);
             int numAbilityUis = handPileUI.GetNumAbilityUIs();
             do
             {

@@ -640,7 +640,7 @@ namespace LansaLix {
 
                 using (GenericPools.GetList(out List<CosmeticData> attachedCosmetics)) {
                     playerAppearance.GetAttachedCosmetics(attachedCosmetics, desiredCharacterClass, inventoryDbRo, assetLibrary);
-                    activeEquipmentVisuals.AppendCast(attachedCosmetics);
+                    activeEquipmentVisuals.AddRange(attachedCosmetics);
 
                     if (ignoreDefaultCosmetics) {
                         activeEquipmentVisuals.Clear();
@@ -704,7 +704,7 @@ namespace LansaLix {
         private bool UpdateAttachedEquipment(List<IEquipmentVisual> activeEquipmentVisuals, List<EquipmentData> innateEquipmentItems) {
             using (new ProfilingUtils.Sample("CharacterPreviewUI.UpdateAttachedEquipment")) {
                 var success = playerModelEquipmentController.UpdateEquipment(activeEquipmentVisuals, innateEquipmentItems);
-                previewStaging.PlayerUnitController.gameObject.SetLayer(LayerMask.NameToLayer("CharacterPreview"), true);
+                GameObjectUtil.SetLayer(previewStaging.PlayerUnitController.gameObject, LayerMask.NameToLayer("CharacterPreview"));
                 return success;
             }
         }
@@ -1112,7 +1112,7 @@ namespace LansaLix {
 
         private static bool DoesCosmeticPassCharacterFilter(IEquipmentVisual equipmentVisual, CharacterClassType characterClassType) {
             var charFilter = equipmentVisual.CharacterClassFilter;
-            return charFilter.Count == 0 || charFilter.Contains(characterClassType);
+            return charFilter.Count == 0 || IEnumerableUtility.Contains(charFilter, characterClassType);
         }
 
         private static void FliterOutAttachments<T>(List<T> attachments, CharacterClassType characterClassType) where T : IEquipmentVisual {

@@ -369,7 +369,7 @@ namespace LansaLix {
             var stageMutatorDBRo = comps.worldStateRo.GetWorldGenerationDBRo();
             var currentMutators = stageMutatorDBRo.GetStageMutatorsGuids();
             // Stages with this mutator skip all preview updates.
-            if (currentMutators.Contains("3h18v2kY")) {
+            if (IEnumerableUtility.Contains(currentMutators, "3h18v2kY")) {
                 return;
             }
 

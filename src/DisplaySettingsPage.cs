@@ -47,7 +47,7 @@ public sealed class DisplaySettingsPage : BaseSettingsPage {
 		windowModeDropdown.SetOptions(fullscreenOptionsList.Select(e => comps.localizationRo.Localize(e.value.GetLocKey())));
 		// Dropdown options follow the order of fullscreenOptionsList, so the current option is
 		// found by index in that same list.
-		windowModeDropdown.SetCurrentOption(fullscreenOptionsList.IndexOf(e => e.value == windowSettings.FullscreenOption));
+		windowModeDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(fullscreenOptionsList, e => e.value == windowSettings.FullscreenOption));
 		windowModeDropdown.Close();
 
 		//resolution:
@@ -61,12 +61,12 @@ public sealed class DisplaySettingsPage : BaseSettingsPage {
 		frameratesList = graphicsSettings.TargetFramerates;
 		framerateDropdown.SetOptions(frameratesList.Select(e => e.ToString()));
 		// The selected framerate is matched against the value used when vsync count is 0.
-		framerateDropdown.SetCurrentOption(frameratesList.IndexOf(e => e == windowSettings.framerateForVsyncCount0));
+		framerateDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(frameratesList, e => e == windowSettings.framerateForVsyncCount0));
 		framerateDropdown.Close();
 
 		//msaa:
 		msaaDropdown.SetOptions(msaaOptionsList.Select(e => comps.localizationRo.Localize(e.value.GetLocKey())));
-		msaaDropdown.SetCurrentOption(msaaOptionsList.IndexOf(e => e.value == graphicsQuality.Msaa));
+		msaaDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(msaaOptionsList, e => e.value == graphicsQuality.Msaa));
 		msaaDropdown.Close();
 	}
 

@@ -534,7 +534,7 @@ namespace LansaLix
                 4
             };
 
-            if (validVSyncValues.IndexOf(settingsPref.vSyncCount) >= 0)
+            if (IEnumerableUtility.IndexOf(validVSyncValues, settingsPref.vSyncCount) >= 0)
             {
                 QualitySettings.vSyncCount = settingsPref.vSyncCount;
                 Log.Info(LogGroups.Engine, $"Setting VSync count to: {settingsPref.vSyncCount}");
