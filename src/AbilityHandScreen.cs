@@ -123,7 +123,7 @@ namespace LansaLix {
                     }
                     // Deactivation is always queued first, so selecting a new ability or
                     // deselecting the current one leaves at most one ability active.
-                    builderComp.events.AddEvent(EventAbilityDeactivate.Create());
+                    builderComp.events.AddEvent(EventAbilityDeactivate.Create(false));
                     // An activate follows only for a selection with a valid handle; a deselect or
                     // an invalid handle ends with nothing active.
                     if (isSelected && abilityHandle.IsValid) {

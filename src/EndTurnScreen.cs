@@ -71,7 +71,7 @@ namespace LansaLix
                     AbilityHandScreen abilityHandScreen = comps.screens.FindScreen(ScreenName.AbilityHand) as AbilityHandScreen;
                     if (abilityHandScreen != null && abilityHandScreen.IsTargeting())
                     {
-                        comps.events.AddEvent(EventAbilityDeactivate.Create());
+                        comps.events.AddEvent(EventAbilityDeactivate.Create(false));
                     }
 
                     if (state == EndTurnScreenVisual.EndTurnScreenState.Active)

@@ -517,7 +517,7 @@ namespace LansaLix
                         {
                             eventDB.AddEvent(EventGenericNotification.Create(
                                 modifyStatWorldStateChange.UnitEntityHandle,
-                                $"+{deltaValueFromStat} {localizationRo.Localize(statData.NameKey)}"
+                                $"+{deltaValueFromStat} {localizationRo.Localize(statData.NameKey)}", false
                             ));
                         }
                     }
@@ -757,7 +757,7 @@ namespace LansaLix
                     {
                         eventDB.AddEvent(EventGenericNotification.Create(
                             abilityUpgraded.SourceEntityHandle,
-                            $"+{localizationRo.Localize(abilityUpgraded.AbilityUpgradeData.NameKey)}"
+                            $"+{localizationRo.Localize(abilityUpgraded.AbilityUpgradeData.NameKey)}", false
                         ));
                     }
                     break;

@@ -623,7 +623,7 @@ namespace LansaLix {
                 // Any active ability targeting is cancelled before world ping starts, so the two
                 // never run together.
                 if (comps.targetingRo.GetIsTargeting()) {
-                    comps.events.AddEvent(EventAbilityDeactivate.Create());
+                    comps.events.AddEvent(EventAbilityDeactivate.Create(false));
                 }
 
                 comps.state.SetMode(Mode.WorldPing, comps);
@@ -641,7 +641,7 @@ namespace LansaLix {
         private static void Ping(Components comps, EntityHandle pingedEntityHandle, bool willExitPing = true) {
             if (pingedEntityHandle.IsValid) {
                 comps.events.AddEvent(
-                    EventInputPingTargetEntity.Create(comps.playerEntityHandle, pingedEntityHandle)
+                    EventInputPingTargetEntity.Create(comps.playerEntityHandle, pingedEntityHandle, true)
                 );
                 if (willExitPing) {
                     comps.events.AddEvent(
@@ -656,7 +656,7 @@ namespace LansaLix {
                 comps.events.AddEvent(EventInputPingWorldPosition.Create(
                     comps.playerEntityHandle,
                     comps.targetingRo.GetGamepadVirtualReticleWorldPosition()
-                        .ToFixVec2()
+                        .ToFixVec2(), true
                 ));
             }
         }

@@ -1493,7 +1493,7 @@ namespace LansaLix
                 }
                 else
                 {
-                    comps.events.AddEvent(EventGenericNotification.Create(entityInstigator, comps.localizationRo.Localize(globalGameData.NotInRangeNotifTextKey)));
+                    comps.events.AddEvent(EventGenericNotification.Create(entityInstigator, comps.localizationRo.Localize(globalGameData.NotInRangeNotifTextKey), false));
                 }
             }
 
