@@ -98,7 +98,7 @@ namespace LansaLix
 			foreach (InspectEntry inspectEntry in inspectEntries)
 			{
 				inspectEntry.selected = false;
-				var screenName = inspectEntry.screenName.SymbolHashToScreenName();
+				var screenName = inspectEntry.screenName.SymbolHashToScreenName(ScreenName.None);
 				var isOpen = screenName != ScreenName.None;
 				switch (screenName) 
 				{
@@ -246,7 +246,7 @@ namespace LansaLix
 				{
 					///Turn off inputs so the use doesn't mash around to many screens;
 					SetAllowInputs(false);
-					OnScreenSelected?.Invoke(entry.screenName.SymbolHashToScreenName(), entry.layerLocation);
+					OnScreenSelected?.Invoke(entry.screenName.SymbolHashToScreenName(ScreenName.None), entry.layerLocation);
 					return true;
 				}
 			}

@@ -84,7 +84,7 @@ namespace LansaLix
                     // Update keeps running and can show the icon again.
                     Color color = (flag ? Color.white : Color.clear);
                     image.color = color;
-                    image.sprite = inputIconVisualData.GetInputIcon(GameInputNameExtensions.SymbolHashToInputName(inputName), gamepadType);
+                    image.sprite = inputIconVisualData.GetInputIcon(GameInputNameExtensions.SymbolHashToInputName(inputName, GameInputName.None), gamepadType);
                     // With a mouse and canShowNonGamepad set, the left mouse sprite replaces the
                     // looked-up icon whatever input is configured, at its own size.
                     if (canShowNonGamepad && !inputSystemGameUIAccess.IsUsingGamepad)
@@ -122,7 +122,7 @@ namespace LansaLix
             // button is assigned.
             bool flag = onlyShowIfSelectableSelected == null || NavigationHelper.IsCurrentlySelectedInNavigation(onlyShowIfSelectableSelected);
             bool flag2 = onlyShowIfButtonEnabled == null || onlyShowIfButtonEnabled.State == GameUIButton.StateType.Enabled;
-            ScreenName screenName2 = ScreenNameExtensions.SymbolHashToScreenName(validScreen);
+            ScreenName screenName2 = ScreenNameExtensions.SymbolHashToScreenName(validScreen, ScreenName.None);
             return (isUsingGamepad || canShowNonGamepad) && (mode == validMode || validMode == GamepadUIContextSystem.Mode.ALL) && (gamepadUILayerLocation == validLocation || validLocation == GamepadUILayerLocation.NONE) && (screenName == screenName2 || screenName2 == ScreenName.None) && flag && flag2;
         }
     }

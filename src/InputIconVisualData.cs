@@ -64,7 +64,7 @@ namespace LansaLix
 
         public GameInputName GetInputName()
         {
-            return GameInputNameExtensions.SymbolHashToInputName(inputName);
+            return GameInputNameExtensions.SymbolHashToInputName(inputName, GameInputName.None);
         }
 
         public Sprite GetInputIcon(InputSystem.GamepadType gamepadType)
