@@ -140,7 +140,7 @@ namespace LansaLix {
                 AddCallback(d => {
                     // Marked as a local click ping so it can be told apart from pings raised by
                     // other input.
-                    d.events.AddEvent(EventInputPingAbilityHotbar.Create(d.networkRo.LocalEntityHandle, abilityHandle, isLocalClickPing:true));
+                    d.events.AddEvent(EventInputPingAbilityHotbar.Create(d.networkRo.LocalEntityHandle, abilityHandle, setWasInstigator:true));
                 });
             };
             visual.OnAbilityHovered = (abilityHandle, pos) => {
@@ -148,7 +148,7 @@ namespace LansaLix {
                     e.events.AddEvent(EventHoverUI.Create(
                         e.networkRo.LocalEntityHandleInWorld, 
                         abilityHandle, 
-                        abilitiesOnly:true, 
+                        showXHide:true, 
                         pos, 
                         pos, 
                         TooltipAnchor.MiddleBottom));
@@ -370,7 +370,7 @@ namespace LansaLix {
                     comps.networkRo.LocalEntityHandleInWorld, 
                     comps.characterClassDbRo, 
                     comps.assetLibrary, 
-                    playerTypeIfNoDb:true);
+                    expectToFind:true);
                 // Gamepad icons are hidden while the class is unset or still the starter class.
                 bool gamepadIconsAvailable= characterClass != CharacterClassType.NONE && characterClass != CharacterClassType.C06_StarterClass;
                 visual.SetGamepadIconAvailabilityFromCharacterClass(gamepadIconsAvailable);

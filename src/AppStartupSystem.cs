@@ -175,10 +175,10 @@ namespace LansaLix
 			// DeinitializeSystems tears the systems down.
 			appState.GameFsm.didTransitionInFail = false;
 			appState.GameFsm.gameStateCur = new GameStateAndParams(GameState.ShutDownTransitionIn, GameStateParamsNone.ImmutableInst);
-			appState.Systems.InvokeEnterStateMethods(appState.GameFsm.gameStateCur.gameState, appState);
+			appState.Systems.InvokeEnterStateMethods(appState.GameFsm.gameStateCur.gameState, appState, appState.GameFsm.didTransitionInFail);
 			appState.GameFsm.didTransitionInFail = false;
 			appState.GameFsm.gameStateCur = new GameStateAndParams(GameState.ShutDown, GameStateParamsNone.ImmutableInst);
-			appState.Systems.InvokeEnterStateMethods(appState.GameFsm.gameStateCur.gameState, appState);
+			appState.Systems.InvokeEnterStateMethods(appState.GameFsm.gameStateCur.gameState, appState, appState.GameFsm.didTransitionInFail);
 			appState.Systems.DeinitializeSystems(appState);
 		}
 		
