@@ -72,7 +72,7 @@ namespace LansaLix {
     }
 
     protected override void InitializeInternal(Components comps, IScreenOpenParams? screenParams = null) {
-      comps.events.Subscribe<EventOnCharacterCustomizationSet>(HandleEventOnCharacterCustomizationSet, true, loggingType: LogType.Debug);
+      EventHandlers.Subscribe<EventOnCharacterCustomizationSet>(comps.events, HandleEventOnCharacterCustomizationSet, true, logType: LogType.Debug);
       screenStateHelper.CheckCloseScreen();
       // Reset so a reopened screen reloads the player's saved look.
       isSet = false;

@@ -241,7 +241,7 @@ namespace LansaLix
                 }
                 else
                 {
-                    retVal = animationClipService.CrossFadeClipQueued(stateName, fadeTime);
+                    retVal = animationClipService.CrossFadeClipQueued(stateName, fadeTime, QueueMode.CompleteOthers);
                 }
 
                 isFirstAnimation = false;

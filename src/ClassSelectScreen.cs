@@ -280,7 +280,7 @@ namespace LansaLix
                         // queued, so the closing screen takes no further input.
                         screenStateHelper.Lock(visual);
                         _comps.events.AddEvent(EventCloseClassSelectScreen.Create());
-                        _comps.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, LogbookScreenVisual.Tab.Quests, null, questData));
+                        _comps.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, LogbookScreenVisual.Tab.Quests, null, questData, 1, false, 0));
                     }
                 });
             };

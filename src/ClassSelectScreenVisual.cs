@@ -169,7 +169,7 @@ namespace LansaLix
         {
             GlobalGameData globalGameData = setAssetLibrary.GetOrLoadGlobalGameData();
 
-            classTooltip.Initialize(setClientAssetDb, setEventDb, setLocalizationRo);
+            classTooltip.Initialize(setClientAssetDb, setEventDb, setLocalizationRo, null);
             classTooltip.Clear();
             bgSpriteHelper.Initialize(setClientAssetDb, setEventDb, setEntHandle);
             bannerSpriteHelper.Initialize(setClientAssetDb, setEventDb, setEntHandle);

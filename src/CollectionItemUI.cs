@@ -72,7 +72,7 @@ namespace LansaLix {
 		public void Set(PlayerCollectionsWrapper.VestigeWrapper vestigeWrapper) {
 			Log.Assert(LogGroups.UI, playerEntHandle.IsValid);
 			gameObject.SetActive(true);
-			inventoryItemUI.SetStatelessItem(playerEntHandle, vestigeWrapper.equipmentData);
+			inventoryItemUI.SetStatelessItem(playerEntHandle, vestigeWrapper.equipmentData, 1L);
 			rarityBg.gameObject.SetActive(true);
 			UpdateLockedState(vestigeWrapper.isLocked);
 			UpdateMasteredState(vestigeWrapper.isMastered);
@@ -91,7 +91,7 @@ namespace LansaLix {
 		public void Set(PlayerCollectionsWrapper.ConsumableWrapper consumableWrapper) {
 			Log.Assert(LogGroups.UI, playerEntHandle.IsValid);
 			gameObject.SetActive(true);
-			inventoryItemUI.SetStatelessItem(playerEntHandle, consumableWrapper.consumableData);
+			inventoryItemUI.SetStatelessItem(playerEntHandle, consumableWrapper.consumableData, 1L);
 			rarityBg.gameObject.SetActive(true);
 			UpdateLockedState(consumableWrapper.isLocked);
 			UpdateMasteredState(false);

@@ -105,13 +105,13 @@ namespace LansaLix
                         var dayOffset = DailyChallengeHelper.GetDayOffsetOfCurrentDailyChallenge(
                             a.worldStateRo, a.assetLibrary);
                         a.events.AddEvent(EventOpenLogbookScreen.Create(
-                            reason: LogbookScreen.OpenReason.EndRunFlow,
-                            focusTab: LogbookScreenVisual.Tab.Season,
-                            pendingQuestType: default(QuestType),
-                            pendingQuestData: null,
-                            partyMemberCount: a.partyRo.GetNumPartyMembers(),
-                            animateProgressOnOpen: true,
-                            dayOffset: dayOffset));
+                            openReason: LogbookScreen.OpenReason.EndRunFlow,
+                            initialTab: LogbookScreenVisual.Tab.Season,
+                            questType: default(QuestType),
+                            questData: null,
+                            leaderboardPlayerCountOption: a.partyRo.GetNumPartyMembers(),
+                            leaderboardFocusPlayerOnOpen: true,
+                            dailyChallengeOffset: dayOffset));
                     }
                     else
                     {
