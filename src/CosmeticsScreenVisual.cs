@@ -278,7 +278,7 @@ namespace LansaLix {
         private void UpdateDisplayItems() {
             // Rebuilds headers, highlight markers and the selection list for the current slot;
             // called after any slot or equip change.
-            var cosmeticSlotTypeLocString = cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(lastCosmeticSlotType);
+            var cosmeticSlotTypeLocString = cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(lastCosmeticSlotType, false);
             optionsLocStringEvent.StringReference = cosmeticSlotTypeLocString;
             
             var doesRequireDefaultAttached = CosmeticSlotTypeHelper.DoesRequireDefaultAttached(lastCosmeticSlotType);
@@ -445,7 +445,7 @@ namespace LansaLix {
                 // Selecting an emote header previews that emote looping; any other slot stops a
                 // running emote.
                 if (CosmeticSlotTypeHelper.IsEmoteSlot(newSelectedCosmeticSlotType) && ui.ItemData is CosmeticData cosmeticData) { 
-                    characterPreview.PlayEmote(cosmeticData, isLooping: true);
+                    characterPreview.PlayEmote(cosmeticData, setPlayEmoteLooping: true);
                 }
                 else {
                     characterPreview.StopPlayingEmote();
@@ -499,7 +499,7 @@ namespace LansaLix {
             characterPreview.SetCosmeticWrapperOverrides(cosmeticWrappers);
                 
             if (CosmeticSlotTypeHelper.IsEmoteSlot(lastCosmeticSlotType) && ui.ItemData is CosmeticData innerCosmeticData) { 
-                characterPreview.PlayEmote(innerCosmeticData, isLooping: true);
+                characterPreview.PlayEmote(innerCosmeticData, setPlayEmoteLooping: true);
             }
             else {
                 characterPreview.StopPlayingEmote();

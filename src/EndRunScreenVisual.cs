@@ -512,7 +512,7 @@ namespace LansaLix
         {
             if (TryGetPlayerUI(playerHandle, out var ui))
             {
-                ui.CharacterPreview.PlayEmote(cosmeticData, loop: false);
+                ui.CharacterPreview.PlayEmote(cosmeticData, setPlayEmoteLooping: false);
             }
         }
 

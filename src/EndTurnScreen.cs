@@ -137,7 +137,7 @@ namespace LansaLix
                         statusHandle,
                         pos, pos,
                         TooltipAnchor.MiddleBottom,
-                        interactable: true));
+                        showXHide: true));
                 });
             };
             visual.OnGeneralUnhovered = () =>

@@ -1094,7 +1094,7 @@ namespace LansaLix
             // to the pool here, before new signals are added.
             comps.input.RemoveAllInputSignals();
 
-            comps.input.eventHandlers.HandleEvents(comps.events, comps, wasQueued: false);
+            comps.input.eventHandlers.HandleEvents(comps.events, comps, queueEvents: false);
 
             // Runs after the event handlers, so callbacks queued during handling (such as saving
             // keybinds after a rebind) run in the same frame.
