@@ -107,7 +107,7 @@ public sealed class FeedbackScreenVisual : BaseScreenVisual
 
 	public void Clear()
 	{
-		replayCheckbox.Set(isChecked: false);
+		replayCheckbox.Set(setIsChecked: false);
 		inputFieldContainer.Text = string.Empty;
 	}
 

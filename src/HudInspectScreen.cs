@@ -147,7 +147,7 @@ namespace LansaLix
 				// gamepad buttons.
 				if(visual.IsVisible() && !comps.input.IsUsingGamepad)
 				{
-					comps.events.AddEvent(EventCloseHudInspectScreen.Create());	
+					comps.events.AddEvent(EventCloseHudInspectScreen.Create(null));	
 				}
 			}
 		}

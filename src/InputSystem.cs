@@ -487,7 +487,7 @@ namespace LansaLix
                         IGameUIComponent target = null;
                         if (GameInputNameExtensions.IsRemappableUIClick(inputName))
                         {
-                            target = RaycastUI.GetGameUIAtScreenPos<GameUIBase>(mousePos, allowObscured: true, searchParents: false);
+                            target = RaycastUI.GetGameUIAtScreenPos<GameUIBase>(mousePos, ignoreBlockers: true, inParents: false);
                         }
                         AddInputSignal(InputSignal.GetFromPool().Init(inputName, context.action, context.control, mousePos, context.valueType, target));
                     }
