@@ -55,6 +55,13 @@ namespace LansaLix
         public sealed partial class State : AutoplaySystem.State.IReadonly
         {
             /// <summary>
+            /// Read-only view handed out by ClientApplicationState; readers use no member of it yet.
+            /// </summary>
+            public interface IReadonly
+            {
+            }
+
+            /// <summary>
             /// Position in the chat sequence; starts at zero.
             /// </summary>
             public int chatIndex;

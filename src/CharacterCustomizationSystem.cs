@@ -259,6 +259,13 @@ namespace LansaLix
         public partial class State : State.IReadonly
         {
             /// <summary>
+            /// Read-only view handed out by ClientApplicationState; readers use no member of it yet.
+            /// </summary>
+            public interface IReadonly
+            {
+            }
+
+            /// <summary>
             /// Lets Update either handle events at once or hold them until the world is ready.
             /// </summary>
             public EventHandlers<Components> eventHandlers = new EventHandlers<Components>(SystemId.CharacterCustomizationSystem, true, LogGroups.Engine, nameof(CharacterCustomizationSystem));
