@@ -149,7 +149,7 @@ namespace LansaLix
                         case CharacterFaceDecalType.Standard:
 
                             // Create game object for decal
-                            if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out var decalInstance))
+                            if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out GameObject decalInstance))
                             {
                                 SetDecalTransformAndParent(decalInstance, normalizedPos, placement.RotationInDegrees,
                                     placement.NormalizedScale, placement.DecalTint, placement.IsMirrored);
@@ -175,8 +175,8 @@ namespace LansaLix
                                 // With no secondary asset, the same prefab is used for both eyes
                                 // and the right one is mirrored with negated rotation so the pair
                                 // matches.
-                                if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out var decalInstanceLeft) &&
-                                    clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out var decalInstanceRight))
+                                if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out GameObject decalInstanceLeft) &&
+                                    clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out GameObject decalInstanceRight))
                                 {
                                     SetDecalTransformAndParent(decalInstanceLeft, leftPos, placement.RotationInDegrees,
                                         placement.NormalizedScale, placement.DecalTint, false);
@@ -199,8 +199,8 @@ namespace LansaLix
                             }
                             else
                             {
-                                if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out var decalLeft) &&
-                                    clientAssetDb.TryInstantiate(unitHandle, faceDecal.SecondaryAssetName, out var decalRight))
+                                if (clientAssetDb.TryInstantiate(unitHandle, faceDecal.AssetName, out GameObject decalLeft) &&
+                                    clientAssetDb.TryInstantiate(unitHandle, faceDecal.SecondaryAssetName, out GameObject decalRight))
                                 {
                                     // IsMirrored swaps which asset goes on which side and which
                                     // side is flipped, keeping the rotation of each side

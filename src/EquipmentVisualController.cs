@@ -151,7 +151,7 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
                 if (!activeEquipment.ContainsKey(newEquipmentType))
                 {
                     // Empty slot: try the full asset, then fall back to the preview asset.
-                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out var obj) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out obj))
+                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out GameObject obj) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out obj))
                     {
                         AttachEquipment(newEquipmentData, newEquipmentType, obj);
                     }
@@ -171,7 +171,7 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
                 }
                 // The replacement is instantiated before the old item is detached, so a failed
                 // load leaves the old item visible.
-                if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out var equipment) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out equipment))
+                if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out GameObject equipment) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out equipment))
                 {
                     DetachEquipment(newEquipmentType, activeEquipmentGameObjects[newEquipmentType]);
                     AttachEquipment(newEquipmentData, newEquipmentType, equipment);
@@ -274,7 +274,7 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
                 if (!hasBackupAssetLoaded)
                 {
 
-                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetIdentifier(), out var obj) ||
+                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetIdentifier(), out GameObject obj) ||
                         clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetPreviewIdentifier(), out obj))
                     {
                         AttachEquipment(equipmentData, equipmentType, obj);
