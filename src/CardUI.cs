@@ -154,8 +154,8 @@ namespace LansaLix
 
 		private void UpdateScaleAndArt()
 		{
-			mainArtSpriteHelper.Update(mainArt, null);
-			abilityTypeSpriteHelper.Update(abilityTypeImage, null);
+			mainArtSpriteHelper.Update(mainArt, fallback: null);
+			abilityTypeSpriteHelper.Update(abilityTypeImage, fallback: null);
 			// Sold takes precedence over disabled; both banners are never left visible together.
 			if (soldBanner.activeSelf && disabledBanner.activeSelf)
 			{

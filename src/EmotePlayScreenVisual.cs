@@ -94,7 +94,7 @@ namespace LansaLix
             for (int i = 0; i < addressableSpriteHelpers.Count && i < buttons.Count; i++)
             {
                 ButtonImage buttonImage = buttons[i];
-                addressableSpriteHelpers[i].Update(buttonImage.image, null);
+                addressableSpriteHelpers[i].Update(buttonImage.image, fallback: null);
             }
 
             // The canvas being turned off (for example by the outro) is what hides the whole
