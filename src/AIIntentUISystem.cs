@@ -234,7 +234,7 @@ namespace LansaLix
             
             // Only enemies in the zone named by the event are refreshed; enemies in other combat
             // zones keep their current UI.
-            List<EntityHandle> enemies = comps.unitCombatDbRo.GetUnitsInCombatZone(ev.WorldStateChange.CombatZoneEntityHandle, Team.Enemy);
+            IEnumerable<EntityHandle> enemies = comps.unitCombatDbRo.GetUnitsInCombatZone(ev.WorldStateChange.CombatZoneEntityHandle, Team.Enemy);
 
             foreach (EntityHandle entityhandle in enemies)
             {

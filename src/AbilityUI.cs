@@ -222,7 +222,7 @@ namespace LansaLix
             if (appBinding != null)
             {
                 IGameUIAccess inputSystemGameUIAccess = appBinding.GetInputSystemGameUIAccess();
-                IReadonly localizationSystemRo = appBinding.GetLocalizationSystemRo();
+                LocalizationSystem.State.IReadonly localizationSystemRo = appBinding.GetLocalizationSystemRo();
                 hotkeyDesc = LocalizationSystemHelper.GetKeybindingDesc(
                     button.GetHotkey(),
                     localizationSystemRo,

@@ -1,5 +1,6 @@
 using LansaLix.Ares.Networking;
 using LansaLix.Ares;
+using LansaLix.Ares.WorldHandle;
 using LansaLix.EcsEventSystem;
 using static LansaLix.ReplaySystem.ReplayHelper;
 using Steamworks;

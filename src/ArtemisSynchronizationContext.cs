@@ -121,7 +121,7 @@ namespace LansaLix
             // These lines maybe need to be updated whenever the async method generation
             // changes (a change in C# version could cause this to break retrieving the state machine field).
             // This is used to create useful logging strings for these unexpected calls to Send and Post.
-            var stateMachine = (state as Action).GetClosureValue<object>("m_stateMachine");
+            var stateMachine = CoreUtilShared.GetClosureValue<object>(state as Action, "m_stateMachine");
             var csb = new StringBuilder();
             if (stateMachine == null) csb.Append("Closure object not found");
             else{
