@@ -38,8 +38,8 @@ namespace LansaLix
 				string aGuid = a.characterClassData.Guid;
 				string bGuid = b.characterClassData.Guid;
 				
-				int indexA = characterClassVisualSortOrder.IndexOf((e) => e.Guid == aGuid);
-				int indexB = characterClassVisualSortOrder.IndexOf((e) => e.Guid == bGuid);
+				int indexA = IEnumerableUtility.IndexOf(characterClassVisualSortOrder, (e) => e.Guid == aGuid);
+				int indexB = IEnumerableUtility.IndexOf(characterClassVisualSortOrder, (e) => e.Guid == bGuid);
 				return indexA.CompareTo(indexB);
 			});
 		}

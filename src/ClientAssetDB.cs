@@ -385,14 +385,14 @@ namespace LansaLix
 
         private bool TryGetLoadedAsset(IClientAssetOwnerId ownerId, string assetName, out Dictionary<string, ReplayAsyncOperationHandle<GameObject>> entityLoadedAssetMap, out ReplayAsyncOperationHandle<GameObject> loadedAsset)
         {
-            // Set to null first so the out parameter is defined when the owner lookup fails.
-            loadedAsset = null;
+            // Set to default first so the out parameter is defined when the owner lookup fails.
+            loadedAsset = default;
             return _resourceLoadState.TryGetValue(ownerId, out entityLoadedAssetMap) && entityLoadedAssetMap.TryGetValue(assetName, out loadedAsset);
         }
 
         private bool TryGetLoadedSprite(IClientAssetOwnerId ownerId, string assetName, out Dictionary<string, ReplayAsyncOperationHandle<Sprite>> entityLoadedAssetMap, out ReplayAsyncOperationHandle<Sprite> loadedAsset)
         {
-            loadedAsset = null;
+            loadedAsset = default;
             return _spriteLoadState.TryGetValue(ownerId, out entityLoadedAssetMap) && entityLoadedAssetMap.TryGetValue(assetName, out loadedAsset);
         }
 

@@ -146,7 +146,7 @@ namespace LansaLix
 
 		public void SetCurrentOption(string valueText)
 		{
-			var index = _entries.IndexOf(entry => entry.content.text == valueText);
+			var index = IEnumerableUtility.IndexOf(_entries, entry => entry.content.text == valueText);
 			if (index >= 0)
 			{
 				SetCurrentOption(index);

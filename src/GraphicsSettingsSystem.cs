@@ -179,7 +179,7 @@ namespace LansaLix
 
         static void RefreshResolutions(State graphics, IPlatformSystemStateReadonly platform)
         {
-            graphics.SystemResolution = ResolutionSetting.Create(Screen.mainWindowDisplayInfo.width, Screen.mainWindowDisplayInfo.height);
+            graphics.SystemResolution = ResolutionSetting.Create(Screen.mainWindowDisplayInfo.width, Screen.mainWindowDisplayInfo.height, true);
             int systemAspectRatio = graphics.SystemResolution.GetAspectRatio();
             int systemRefreshRate = (int)Screen.mainWindowDisplayInfo.refreshRate.value;
 
@@ -225,7 +225,7 @@ namespace LansaLix
                     {
                         // Passing -1 skips the aspect-ratio filter. A scaled size whose integer
                         // truncation changes the ratio is still accepted.
-                        AddSupportedResolution(ResolutionSetting.Create((int)(graphics.SupportedFullScreenMax.width * windowSizeMultiply), (int)(graphics.SupportedFullScreenMax.height * windowSizeMultiply)), graphics.GetRefreshRate(graphics.SupportedFullScreenMax, systemRefreshRate), graphics, -1, false);
+                        AddSupportedResolution(ResolutionSetting.Create((int)(graphics.SupportedFullScreenMax.width * windowSizeMultiply), (int)(graphics.SupportedFullScreenMax.height * windowSizeMultiply), false), graphics.GetRefreshRate(graphics.SupportedFullScreenMax, systemRefreshRate), graphics, -1, false);
                     }
                 }
 
