@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FMODUnity;
 using LansaLix.Ares;
@@ -494,7 +495,7 @@ namespace LansaLix
             }
             
             // Status Effects
-            var statusEffects = Array.Empty<ClientUnitState.ClientUnitStatusEffectStateData>();
+            IReadOnlyList<ClientUnitState.ClientUnitStatusEffectStateData> statusEffects = Array.Empty<ClientUnitState.ClientUnitStatusEffectStateData>();
             // If the client has no status effect data for the player, an empty array is passed
             // rather than null.
             if (comps.clientUnitStateRo.TryGetUnitStatusEffects(playerHandle, out var statusEffectStateData))

@@ -233,10 +233,10 @@ namespace LansaLix {
 
         public void SetTrinket(TrinketData trinketData, int optionalStackCount, EntityHandle playerEntityHandle)
         {
-            var newHash = new VerifyHash()
-                .Advance(trinketData?.Guid ?? string.Empty)
-                .Advance(optionalStackCount)
-                .hash;
+            var verifyHash = new VerifyHash();
+            verifyHash.Advance(trinketData?.Guid ?? string.Empty);
+            verifyHash.Advance(optionalStackCount);
+            var newHash = verifyHash.hash;
             
             if (lastTrinketHash != newHash)
             {
@@ -257,11 +257,11 @@ namespace LansaLix {
 
         public void SetPassiveStatusEffect(StatusEffectData passiveStatusEffectData, WorldHandle.Handle<WorldHandle.StatusEffect> passiveHandle, int optionalStackCount, EntityHandle entHandle)
         {
-            var newHash = new VerifyHash()
-                .Advance(passiveStatusEffectData?.Guid ?? string.Empty)
-                .Advance(passiveHandle)
-                .Advance(optionalStackCount)
-                .hash;
+            var verifyHash = new VerifyHash();
+            verifyHash.Advance(passiveStatusEffectData?.Guid ?? string.Empty);
+            verifyHash.Advance(passiveHandle);
+            verifyHash.Advance(optionalStackCount);
+            var newHash = verifyHash.hash;
             if (lastPassiveHash != newHash)
             {
                 lastPassiveHash = newHash;
