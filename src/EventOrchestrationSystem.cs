@@ -18,7 +18,7 @@ namespace LansaLix
     /// tracks the conditions that lock and unlock local player input, and it moves the game to
     /// EndRun once stage objectives are complete.
     /// </summary>
-    public sealed class EventOrchestrationSystem : EcsSystem<EventOrchestrationSystem.Components>
+    public sealed partial class EventOrchestrationSystem : EcsSystem<EventOrchestrationSystem.Components>
     {
         /// <summary>
         /// Upper limits in seconds for waiting on world changes, stage changes and the end of the
