@@ -14,7 +14,7 @@ namespace LansaLix
             var entityDb = worldStateRo.GetEntityDBRo();
             if (entityDb.GetHasEntity(viewerEntityHandle))
             {
-                var isDead = worldStateRo.IsDeadOrRemoved(viewerEntityHandle);
+                var isDead = EntityDBHelpers.IsDeadOrRemoved(worldStateRo, viewerEntityHandle);
                 if (isDead)
                 {
                     return false;
