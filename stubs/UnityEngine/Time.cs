@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 namespace UnityEngine
 {
-    public static class Time
+    public class Time
     {
         private static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         private static double s_LastFrameRealtime = -1;
