@@ -474,7 +474,7 @@ namespace UnityEngine.Localization.Settings
 
 namespace UnityEngine.Localization.Components
 {
-    public class LocalizeStringEvent : MonoBehaviour
+    public class LocalizeStringEvent : MonoBehaviour, LansaLix.ILocalizeFontHelper
     {
         [Serializable]
         public class StringUnityEvent : UnityEvent<string> { }
