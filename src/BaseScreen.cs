@@ -18,10 +18,14 @@ namespace LansaLix
             public EventSystemState                       events;
             public InputSystem.State                      input;
             public ScreenSystem.State                     screens;
-            public ScreenSystem.State.IReadonly           screensRo;
             public NetworkSystem.State.IReadonly          networkRo;
             public LocalizationSystem.State.IReadonly     localizationRo;
-            public ResourceRegistrySystem.State.IReadonly resourcesRo;
+            public ResourceRegistrySystem.State.IReadonly resources;
+            public OfflineModeSystem.State                offline;
+            public AudioSystem.State.IAudioRequest        audioRequest;
+            public GamepadUIContextSystem.State           gamepadUIContextSystem;
+            public CameraSystem.State.ICameraRequest       camera;
+            public AnalyticsIdentity                      analyticsIdentity;
 
             /// <summary>
             /// The shared fields are set before InitInternal, so a screen's own fields can be
@@ -29,13 +33,17 @@ namespace LansaLix
             /// </summary>
             public sealed override void Init(ClientApplicationState appState, GameState gameState)
             {
-                events         = appState.EventSystemState;
-                input          = appState.Input;
-                screens        = appState.Screens;
-                screensRo      = appState.Screens;
-                networkRo      = appState.GetNetworkRo();
-                localizationRo = appState.Localization;
-                resourcesRo    = appState.GetResourceRegistryRo();
+                events                 = appState.EventSystemState;
+                input                  = appState.Input;
+                screens                = appState.Screens;
+                networkRo              = appState.GetNetworkRo();
+                localizationRo         = appState.Localization;
+                resources              = appState.GetResourceRegistryRo();
+                offline                = appState.OfflineMode;
+                audioRequest           = appState.GetAudioSystemRequest();
+                gamepadUIContextSystem = appState.GamepadUIContextSystem;
+                camera                 = appState.GetCameraSystemRequest();
+                analyticsIdentity      = appState.AnalyticsIdentity;
 
                 InitInternal(appState, gameState);
             }

@@ -103,12 +103,12 @@ namespace LansaLix
         //---
         //IScreenVisual
 
-        public virtual void SetVisible(bool visible)
+        public virtual void SetVisible(bool isVisible)
         {
-            _isVisible = visible;
+            _isVisible = isVisible;
             if (_canvas != null)
             {
-                _canvas.enabled = visible;
+                _canvas.enabled = isVisible;
             }
         }
 

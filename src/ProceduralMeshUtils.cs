@@ -252,9 +252,9 @@ namespace LansaLix
         private static void SetMesh(Mesh mesh, List<Vector3> vertices, List<int> indices, List<Vector2> uvs)
         {
             mesh.Clear();
-            mesh.SetVertices(vertices);
-            mesh.SetUVs(0, uvs);
-            mesh.SetTriangles(indices, 0);
+            mesh.vertices = vertices.ToArray();
+            mesh.uv = uvs.ToArray();
+            mesh.triangles = indices.ToArray();
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Ares;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 namespace LansaLix

@@ -44,19 +44,19 @@ namespace LansaLix
 
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventLoadingFadeOutStart>(comps.events, HandleEventLoadingFadeOutStart);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventLoadingFadeOutComplete>(comps.events, HandleEventLoadingFadeOutComplete);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventLoadingFadeOutStart>(comps.events, HandleEventLoadingFadeOutStart);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventLoadingFadeOutComplete>(comps.events, HandleEventLoadingFadeOutComplete);
             // When a game state transition occurs cancel any queued notifications
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventOnStageChanged>(comps.events, HandleEventOnStageChanged);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventOnStageChanged>(comps.events, HandleEventOnStageChanged);
 
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedCosmeticDatas>(comps.events, HandleEventNotifyRedeemCosmeticDatas);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventGrantSeasonReward>(comps.events, HandleEventGrantSeasonReward);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedCosmeticDatas>(comps.events, HandleEventNotifyRedeemCosmeticDatas);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventGrantSeasonReward>(comps.events, HandleEventGrantSeasonReward);
 
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventObtainPremiumCurrency>(comps.events, HandleEventObtainPremiumCurrency);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventSpecialRewardGranted>(comps.events, HandleEventSpecialRewardGranted);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedPremiumPass>(comps.events, HandleEventNotifyObtainedPremiumPass);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventOnUnitGainedCurrency>(comps.events, HandleEventOnUnitGainedCurrency);
-            LansaLix.EcsEventSystem.EventHandlers<Components>.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedSupporterPack>(comps.events, HandleEventNotifyObtainedSupporterPack);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventObtainPremiumCurrency>(comps.events, HandleEventObtainPremiumCurrency);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventSpecialRewardGranted>(comps.events, HandleEventSpecialRewardGranted);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedPremiumPass>(comps.events, HandleEventNotifyObtainedPremiumPass);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventOnUnitGainedCurrency>(comps.events, HandleEventOnUnitGainedCurrency);
+            EventHandlers.Subscribe<LansaLix.EcsEventSystem.EventNotifyObtainedSupporterPack>(comps.events, HandleEventNotifyObtainedSupporterPack);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace LansaLix
         /// </summary>
         protected override void UpdateInternalWithVisual(UnlockNotificationScreenVisual visual, Components comps)
         {
-            LansaLix.EcsEventSystem.EventHandlers<Components>.HandleEvents(comps.events, comps);
+            EventHandlers.HandleEvents(comps.events, comps);
         }
 
         /// <summary>

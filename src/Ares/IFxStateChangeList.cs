@@ -35,7 +35,7 @@ namespace LansaLix.Ares
         void DeactivateAllFxStates();
         void BindEntityController(IDataViewerFxStateController viewerFxStateController, List<Renderer> renderersList, FxHandle handle);
         void UnbindEntityController();
-        void BindCamera(CinemachineBrain worldCameraBrain, CinemachineVirtualCamera worldVirtualCamera, CinemachineVirtualCamera optionalCinematicCamera);
+        void BindCamera(CinemachineBrain worldCameraBrain, CinemachineVirtualCamera worldVirtualCamera, CinemachineVirtualCamera optionalCinematicCamera = null);
         void UnbindCamera();
         bool TryGetFxStateDirector(FxState fxState, out PlayableDirector director);
         bool RollBackFxStateWithPredictionId(PredictionId rollBackId);

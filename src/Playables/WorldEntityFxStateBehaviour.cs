@@ -21,17 +21,17 @@ namespace LansaLix.Playables {
         [NonSerialized]
         public bool wasActivated;
 
-        private FxState fxState = FxState.NONE;
+        private FxState? fxState;
 
         /// <summary>
-        /// Parsed from fxStateName on first read; an unknown name reads as INVALID.
+        /// Parsed from fxStateName on first read; an empty or unknown name reads as INVALID.
         /// </summary>
         public FxState FxState {
             get {
-                if (fxState == FxState.NONE && !string.IsNullOrEmpty(fxStateName)) {
+                if (fxState == null) {
                     fxState = Enum.TryParse(fxStateName, out FxState parsed) ? parsed : FxState.INVALID;
                 }
-                return fxState;
+                return fxState.Value;
             }
         }
     }
