@@ -100,7 +100,7 @@ namespace LansaLix
 
         /// <summary>
         /// Scene holding the visual, loaded on Initialize when it isn't loaded yet. Null for visuals
-        /// that live in a scene loaded by someone else.
+        /// that live in a scene loaded by someone else (the World scene, persistent scenes).
         /// </summary>
         public virtual string GetVisualSceneToLoad()
         {
@@ -121,9 +121,12 @@ namespace LansaLix
             return _isOpen;
         }
 
+        /// <summary>
+        /// An open screen blocks the interactions of the screens below it and of the world.
+        /// </summary>
         public virtual bool DoesBlockInteractions()
         {
-            return true;
+            return IsOpen();
         }
 
         public virtual bool IsConsumingInputs()
@@ -178,16 +181,11 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Loads the visual's scene; the visual then registers itself and OnResourceRegistered
-        /// picks it up.
+        /// Runs as a coroutine once the visual's scene is requested. Nothing to do by default: the
+        /// visual registers itself when its scene is loaded, and OnResourceRegistered picks it up.
         /// </summary>
         protected virtual IEnumerator LoadVisualInternal(ClientApplicationState appState)
         {
-            string sceneName = GetVisualSceneToLoad();
-            if (!string.IsNullOrEmpty(sceneName) && !appState.GetScenesRo().HasScene(sceneName))
-            {
-                appState.EventSystemState.AddEvent(EventLoadScene.Create(sceneName));
-            }
             yield break;
         }
 
@@ -210,11 +208,16 @@ namespace LansaLix
             if (!string.IsNullOrEmpty(resourceName) && appState.GetResourceRegistryRo().HasResource(resourceName))
             {
                 OnResourceRegistered(resourceName);
+                return;
             }
-            else
+
+            // Screens sharing a scene load it once; it is unloaded by the screen that closes it.
+            string sceneName = GetVisualSceneToLoad();
+            if (!string.IsNullOrEmpty(sceneName) && !appState.GetScenesRo().HasScene(sceneName))
             {
-                GlobalMonoBehavior.Inst.StartCoroutine(LoadVisualInternal(appState));
+                appState.EventSystemState.AddEvent(EventLoadScene.Create(sceneName));
             }
+            GlobalMonoBehavior.Inst.StartCoroutine(LoadVisualInternal(appState));
         }
 
         public void Deinitialize(ClientApplicationState appState)
