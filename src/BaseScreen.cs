@@ -274,6 +274,17 @@ namespace LansaLix
 
                 UpdateInternal(comps);
 
+                // A visual can be registered before the screen knows its name (a dialog takes a
+                // pooled instance that stayed registered), so the registry is checked as well.
+                if (_visual == null)
+                {
+                    string resourceName = GetVisualResourceName();
+                    if (!string.IsNullOrEmpty(resourceName) && comps.resources.HasResource(resourceName))
+                    {
+                        OnResourceRegistered(resourceName);
+                    }
+                }
+
                 TVisual visual = GetVisualSpecific();
                 if (visual == null)
                 {

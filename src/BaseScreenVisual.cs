@@ -4,8 +4,9 @@ using UnityEngine.UI;
 namespace LansaLix
 {
     /// <summary>
-    /// Visual half of a screen. While enabled it is registered in the resource registry under
-    /// GetResourceName through the scene's ApplicationBinding, which is how its screen finds it.
+    /// Visual half of a screen. From its Start until it is destroyed it is registered in the
+    /// resource registry under GetResourceName through the scene's ApplicationBinding, which is
+    /// how its screen finds it.
     /// Visibility and sorting go through the Canvas on the same object, interactability through
     /// its CanvasGroup; either may be missing.
     /// </summary>
@@ -36,34 +37,45 @@ namespace LansaLix
         //---
         //Lifetime
 
-        private void Awake()
+        private Canvas SelfCanvas
         {
-            _canvas = GetComponent<Canvas>();
-            _canvasGroup = GetComponent<CanvasGroup>();
-            _appBinding = gameObject.FindApplicationBinding(true);
+            get
+            {
+                if (_canvas == null)
+                {
+                    _canvas = GetComponent<Canvas>();
+                }
+                return _canvas;
+            }
         }
 
+        private CanvasGroup SelfCanvasGroup
+        {
+            get
+            {
+                if (_canvasGroup == null)
+                {
+                    _canvasGroup = GetComponent<CanvasGroup>();
+                }
+                return _canvasGroup;
+            }
+        }
+
+        // No Awake here: several visuals have their own. Start and OnDestroy hand over to
+        // StartInternal and OnDestroyInternal.
+        /// <summary>
+        /// Registration waits for the binding, so the screen never sees a visual before the app
+        /// is bound. It happens on the first Start, after whoever spawned the visual has named it.
+        /// </summary>
         private void Start()
         {
             StartInternal();
-        }
 
-        /// <summary>
-        /// Registration waits for the binding, so the screen never sees a visual before the app
-        /// is bound. Disabling unregisters, so pooled visuals register anew each time they are
-        /// taken.
-        /// </summary>
-        private void OnEnable()
-        {
+            _appBinding = gameObject.FindApplicationBinding(true);
             if (_appBinding != null)
             {
                 _appBinding.NotifyWhenAppBound(RegisterToAppBinding);
             }
-        }
-
-        private void OnDisable()
-        {
-            UnRegisterFromAppBinding();
         }
 
         private void OnDestroy()
@@ -82,7 +94,7 @@ namespace LansaLix
 
         private void RegisterToAppBinding()
         {
-            if (_isRegistered || !isActiveAndEnabled)
+            if (_isRegistered)
             {
                 return;
             }
@@ -106,9 +118,9 @@ namespace LansaLix
         public virtual void SetVisible(bool isVisible)
         {
             _isVisible = isVisible;
-            if (_canvas != null)
+            if (SelfCanvas != null)
             {
-                _canvas.enabled = isVisible;
+                SelfCanvas.enabled = isVisible;
             }
         }
 
@@ -130,9 +142,9 @@ namespace LansaLix
         public void SetInteractable(bool interactable)
         {
             _isInteractable = interactable;
-            if (_canvasGroup != null)
+            if (SelfCanvasGroup != null)
             {
-                _canvasGroup.interactable = interactable;
+                SelfCanvasGroup.interactable = interactable;
             }
         }
 
@@ -144,9 +156,9 @@ namespace LansaLix
         public void SetSortingOrder(int sortingOrder)
         {
             _sortingOrder = sortingOrder;
-            if (_canvas != null)
+            if (SelfCanvas != null)
             {
-                _canvas.sortingOrder = sortingOrder;
+                SelfCanvas.sortingOrder = sortingOrder;
             }
         }
 
