@@ -31,8 +31,8 @@ namespace LansaLix
 
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            comps.events.Subscribe<EventOpenCodeRedeemScreen>(HandleEventOpenCodeRedeemScreen);
-            comps.events.Subscribe<EventCloseCodeRedeemScreen>(HandleEventCloseCodeRedeemScreen);
+            EventHandlers.Subscribe<EventOpenCodeRedeemScreen>(comps.events, HandleEventOpenCodeRedeemScreen);
+            EventHandlers.Subscribe<EventCloseCodeRedeemScreen>(comps.events, HandleEventCloseCodeRedeemScreen);
         }
 
         public sealed class Components : BaseScreen<CodeRedeemScreenVisual, Components>.Components

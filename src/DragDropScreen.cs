@@ -48,9 +48,9 @@ namespace LansaLix
         {
             // Queued drag events are accepted, so a drag that starts before the visual exists can
             // still be handled later.
-            comps.events.Subscribe<EventDragBeginUI>(HandleEventDragBeginUI, wasQueuedAllowed: true);
-            comps.events.Subscribe<EventDragCancelUI>(HandleEventDragCancelUI, wasQueuedAllowed: true);
-            comps.events.Subscribe<EventDragEndUI>(HandleEventDragEndUI, wasQueuedAllowed: true);
+            EventHandlers.Subscribe<EventDragBeginUI>(comps.events, HandleEventDragBeginUI, queueable: true);
+            EventHandlers.Subscribe<EventDragCancelUI>(comps.events, HandleEventDragCancelUI, queueable: true);
+            EventHandlers.Subscribe<EventDragEndUI>(comps.events, HandleEventDragEndUI, queueable: true);
         }
 
         protected override void UpdateInternalWithVisual(DragDropScreenVisual visual, Components comps)
@@ -62,7 +62,7 @@ namespace LansaLix
                 return;
             }
             
-            EventHandlers.HandleEvents(comps.events, comps, forceSyncCall: false);
+            EventHandlers.HandleEvents(comps.events, comps);
         }
 
         private void HandleEventDragBeginUI(EventDragBeginUI ev, bool wasQueued, Components comps)

@@ -52,8 +52,8 @@ namespace LansaLix
 
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            comps.events.Subscribe<EventOpenEmotePlayScreen>(HandleEventOpenEmotePlayScreen, wasQueuedAllowed: true);
-            comps.events.Subscribe<EventCloseEmotePlayScreen>(HandleEventCloseEmotePlayScreen, wasQueuedAllowed: true);
+            EventHandlers.Subscribe<EventOpenEmotePlayScreen>(comps.events, HandleEventOpenEmotePlayScreen, queueable: true);
+            EventHandlers.Subscribe<EventCloseEmotePlayScreen>(comps.events, HandleEventCloseEmotePlayScreen, queueable: true);
             
             // Starts marked as closed; it opens only when EventOpenEmotePlayScreen arrives.
             this.screenStateHelper.SetMustClose();

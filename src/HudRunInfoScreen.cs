@@ -36,13 +36,13 @@ namespace LansaLix
 
         protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
         {
-            comps.events.Subscribe<EventScreenWorldSync>(HandleEventScreenWorldSync);
-            comps.events.Subscribe<EventOnArtifactAdded>(HandleEventOnArtifactAdded);
-            comps.events.Subscribe<EventOnUnitStatusEffectStacksAdded>(HandleEventOnUnitStatusEffectStacksAdded);
-            comps.events.Subscribe<EventOnUnitStatusEffectStacksRemoved>(HandleEventOnUnitStatusEffectStacksRemoved);
-            comps.events.Subscribe<EventOnVillainVoteFinished>(HandleEventOnVillainVoteFinished);
-            comps.events.Subscribe<EventOnDailyRunScoreUpdated>(HandleEventOnDailyRunScoreUpdated);
-            comps.events.Subscribe<EventPartyRefreshed>(HandleEventPartyRefreshed);
+            EventHandlers.Subscribe<EventScreenWorldSync>(comps.events, HandleEventScreenWorldSync);
+            EventHandlers.Subscribe<EventOnArtifactAdded>(comps.events, HandleEventOnArtifactAdded);
+            EventHandlers.Subscribe<EventOnUnitStatusEffectStacksAdded>(comps.events, HandleEventOnUnitStatusEffectStacksAdded);
+            EventHandlers.Subscribe<EventOnUnitStatusEffectStacksRemoved>(comps.events, HandleEventOnUnitStatusEffectStacksRemoved);
+            EventHandlers.Subscribe<EventOnVillainVoteFinished>(comps.events, HandleEventOnVillainVoteFinished);
+            EventHandlers.Subscribe<EventOnDailyRunScoreUpdated>(comps.events, HandleEventOnDailyRunScoreUpdated);
+            EventHandlers.Subscribe<EventPartyRefreshed>(comps.events, HandleEventPartyRefreshed);
 
             // Run after all subscriptions so that a close check that triggers handlers does not
             // miss events.

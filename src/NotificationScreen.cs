@@ -52,7 +52,7 @@ namespace LansaLix
         {
             // Events are drained before the blocker state is computed, so banners queued this
             // frame are gated by this frame's screen state.
-            EventHandlers.HandleEvents(comps.events, comps, log: false);
+            EventHandlers.HandleEvents(comps.events, comps);
 
             bool isUpgradeDraftActive = comps.screens.IsScreenOpenAndVisible(ScreenName.UpgradeDraft, out _);
             bool isSeaBreachActive = comps.screens.IsScreenOpenAndVisible(ScreenName.SeaBreach, out _);

@@ -69,7 +69,7 @@ namespace LansaLix
 
 		protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
 		{
-			EventHandlers.Subscribe<EventLoadingFadeOutComplete>(comps.events, HandleEventLoadingFadeOutComplete, register: true, register_empty_queue_handler: false, LansaLix.Logging.LogType.Debug);
+			EventHandlers.Subscribe<EventLoadingFadeOutComplete>(comps.events, HandleEventLoadingFadeOutComplete, queueable: true, loggable: false, LansaLix.Logging.LogType.Debug);
 			isResumingRun = comps.worldClient.GetIsResumingRun();
 		}
 
