@@ -517,7 +517,7 @@ namespace LansaLix {
             }
         
             // Group buttons and their sub-set buttons form one vertical chain in pool order.
-            NavigationHelper.SetButtonNavigation(NavigationHelper.Axis.Vertical, setButtons, useNavigationDown: true);
+            NavigationHelper.SetButtonNavigation(NavigationHelper.Axis.Vertical, setButtons);
         }
         
         private void SelectQuest()

@@ -15,7 +15,6 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.Logging;
 using LansaLix.UI;
 using UnityEngine.InputSystem;
-using InputManager = LansaLix.InputManager;
 
 namespace LansaLix
 {
@@ -110,11 +109,11 @@ namespace LansaLix
             // FirstOrDefault yields null when no entry matches, and the calls below dereference
             // these entries without a check, so every one of these screen names needs an entry in
             // the list.
-            RadialMenuEntry LogbookEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName() == ScreenName.Logbook);
-            RadialMenuEntry CosmeticEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName() == ScreenName.Cosmetics);
-            RadialMenuEntry BattlePassEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName() == ScreenName.LevelPassStore);
-            RadialMenuEntry PartyEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName() == ScreenName.PartyDetails);
-            RadialMenuEntry ChatEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName() == ScreenName.Chat);
+            RadialMenuEntry LogbookEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName(ScreenName.None) == ScreenName.Logbook);
+            RadialMenuEntry CosmeticEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName(ScreenName.None) == ScreenName.Cosmetics);
+            RadialMenuEntry BattlePassEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName(ScreenName.None) == ScreenName.LevelPassStore);
+            RadialMenuEntry PartyEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName(ScreenName.None) == ScreenName.PartyDetails);
+            RadialMenuEntry ChatEntry = radialMenuEntries.FirstOrDefault(e => e.screenName.SymbolHashToScreenName(ScreenName.None) == ScreenName.Chat);
 
             // Takes effect on the next selection, when the label is chosen in SetSelectedEntry.
             PartyEntry.useAltLocString = inHub;
@@ -223,7 +222,7 @@ namespace LansaLix
                     if(entry.button.TryTrigger(inputSignal))
                     {
                         SetAllowInputs(false);
-                        OnScreenSelected?.Invoke(entry.screenName.SymbolHashToScreenName());
+                        OnScreenSelected?.Invoke(entry.screenName.SymbolHashToScreenName(ScreenName.None));
                         return true;
                     }
                 }

@@ -47,7 +47,7 @@ namespace LansaLix
 					// followed by an unregister in one frame still sends both events, in order.
 					deferredCallbacks.AddCallback(delegate(Components comps)
 					{
-						comps.events.AddEvent(LansaLix.EcsEventSystem.EventResourceRegistered.Create(resourceName, isRegistered: true));
+						comps.events.AddEvent(LansaLix.EcsEventSystem.EventResourceRegistered.Create(resourceName, register: true));
 					});
 				}
 			}
@@ -62,7 +62,7 @@ namespace LansaLix
 					_resources.Remove(resourceName);
 					deferredCallbacks.AddCallback(delegate(Components comps)
 					{
-						comps.events.AddEvent(LansaLix.EcsEventSystem.EventResourceRegistered.Create(resourceName, isRegistered: false));
+						comps.events.AddEvent(LansaLix.EcsEventSystem.EventResourceRegistered.Create(resourceName, register: false));
 					});
 				}
 			}

@@ -91,7 +91,7 @@ namespace LansaLix
             // Every icon is re-initialized and reset before new data goes in. A later run that
             // lacks a book, mutator or boss then shows an empty slot rather than the previous
             // run's item.
-            characterClassIcon.Initialize(InventoryLocation.None, clientAssetDb, eventDb, queuedUpdateCountdownOverride: 0.2f);
+            characterClassIcon.Initialize(InventoryLocation.None, clientAssetDb, eventDb, setHoldToPressMinimumButtonDuration: 0.2f);
 
             characterClassIcon.ResetItem();
 
@@ -99,7 +99,7 @@ namespace LansaLix
             bookIcon1.OnSelfNavEnter = InnerOnBookHovered;
             bookIcon1.OnSelfUnhovered = OnUnhovered;
             bookIcon1.OnSelfNavExit = OnUnhovered;
-            bookIcon1.Initialize(InventoryLocation.None, clientAssetDb, eventDb, queuedUpdateCountdownOverride: 0.2f);
+            bookIcon1.Initialize(InventoryLocation.None, clientAssetDb, eventDb, setHoldToPressMinimumButtonDuration: 0.2f);
 
             bookIcon1.ResetItem();
 
@@ -107,7 +107,7 @@ namespace LansaLix
             bookIcon2.OnSelfNavEnter = InnerOnBookHovered;
             bookIcon2.OnSelfUnhovered = OnUnhovered;
             bookIcon2.OnSelfNavExit = OnUnhovered;
-            bookIcon2.Initialize(InventoryLocation.None, clientAssetDb, eventDb, queuedUpdateCountdownOverride: 0.2f);
+            bookIcon2.Initialize(InventoryLocation.None, clientAssetDb, eventDb, setHoldToPressMinimumButtonDuration: 0.2f);
 
             bookIcon2.ResetItem();
 
@@ -127,14 +127,14 @@ namespace LansaLix
             bossIcon.OnSelfNavEnter = InnerOnVillainHovered;
             bossIcon.OnSelfUnhovered = OnUnhovered;
             bossIcon.OnSelfNavExit = OnUnhovered;
-            bossIcon.Initialize(InventoryLocation.None, clientAssetDb, eventDb, queuedUpdateCountdownOverride: 0.2f);
+            bossIcon.Initialize(InventoryLocation.None, clientAssetDb, eventDb, setHoldToPressMinimumButtonDuration: 0.2f);
 
             bossIcon.ResetItem();
 
             // Only these results get a panel. SaveGameWasOffline still shows, and is remembered so
             // the resume action can report it.
-            ShouldShow = resumeRunInfo.Result is ResumeRunInfo.ResultType.Success
-                          or ResumeRunInfo.ResultType.SectionCompleted
+            ShouldShow = resumeRunInfo.Result is ResumeRunInfo.ResultType.ResumeExisting
+                          or ResumeRunInfo.ResultType.ResumeSaveGame
                                 or ResumeRunInfo.ResultType.SaveGameWasOffline;
 
             wasSaveGameOffline = resumeRunInfo.Result is ResumeRunInfo.ResultType.SaveGameWasOffline;

@@ -955,7 +955,7 @@ namespace LansaLix
                         if (!UnitResourceDBHelper.CanPlayAbility(data, comps.runSim.SelectedAbilityHandle,
                                 comps.abilityDbRo, comps.unitResourceDbRo, comps.unitCombatDbRo, comps.network.LocalEntityHandleInWorld, out _))
                         {
-                            comps.events.AddEvent(EventAbilityDeactivate.Create());
+                            comps.events.AddEvent(EventAbilityDeactivate.Create(true));
                             comps.runSim.SelectedAbilityHandle = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
                         }
                     }
@@ -963,7 +963,7 @@ namespace LansaLix
                 else
                 {
                     Log.Warning(LogGroups.Gameplay, $"Ability in use not found in AbilityInUseDB. Deactivating.");
-                    comps.events.AddEvent(EventAbilityDeactivate.Create());
+                    comps.events.AddEvent(EventAbilityDeactivate.Create(true));
                     comps.runSim.SelectedAbilityHandle = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
                 }
             }

@@ -249,7 +249,7 @@ namespace LansaLix
                     return;
                 }
 
-                List<EquipmentData> equippedAccessories = InventoryDBHelper.GetEquippedAccessories(
+                IEnumerable<EquipmentData> equippedAccessories = InventoryDBHelper.GetEquippedAccessories(
                     playerHandle,
                     worldStateRo.GetInventoryDBRo(),
                     worldStateRo.GetEquipmentDBRo(),

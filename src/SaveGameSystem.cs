@@ -302,7 +302,7 @@ namespace LansaLix
                 return false;
 
             // we don't do save games in local mode unless you set a dev cheat
-            if (comps.clientConfigRo.GetServerType() == ClientConfig.ServerType.Local && !comps.offlineRo.IsOfflineMode() && !IsLocalModeSaveGamesEnabled())
+            if (comps.clientConfigRo.GetServerType() == ServerConfig.ServerType.Local && !comps.offlineRo.IsOfflineMode() && !IsLocalModeSaveGamesEnabled())
                 return false;
 
             // If player is in auto-play mode then do not create a save game

@@ -101,7 +101,7 @@ namespace LansaLix
 
             // The SceneState is registered after the load is requested but with no Scene yet,
             // which marks it as pending until OnSceneLoaded attaches the loaded Scene.
-            comps.scenes.AddScene(new SceneState(def));
+            comps.scenes.AddScene(new SceneState(def, null));
         }
 
         void UnloadScene(Components comps, Scene scene)
@@ -235,7 +235,7 @@ namespace LansaLix
                     var scene = SceneManager.GetSceneAt(i);
                     if (TryFindSceneDef(scene.name, out SceneDefinition def))
                     {
-                        AddScene(new SceneState(def));
+                        AddScene(new SceneState(def, null));
                         if (scene.isLoaded) 
                         {
                             OnSceneLoaded(scene, scene.name, eventDB);

@@ -87,7 +87,7 @@ namespace LansaLix {
             list.Add(hideFullyOwnedCosmeticPagesCheckbox.Button);
             // Class checkboxes and the hide-owned checkbox form one horizontal row that wraps at
             // both ends.
-            NavigationHelper.SetButtonNavigation(axis: NavigationHelper.Axis.Horizontal, list, wrapAround: true);
+            NavigationHelper.SetButtonNavigation(axis: NavigationHelper.Axis.Horizontal, list);
          }
       }
 
@@ -105,7 +105,7 @@ namespace LansaLix {
          // One set per page; an empty list still initializes paging and RefreshItems then returns
          // early.
          this.paginationHelper?.Initialize(1, this.CosmeticSetDatas.Count);
-         this.paginationHelper?.SetPage(0, force: true);
+         this.paginationHelper?.SetPage(0, forceRender: true);
       }
 
       public void SetPremiumCurrency(int currency, bool hasInitializedPremiumCurrency) {

@@ -114,7 +114,7 @@ namespace UnityEngine
         public bool sRGB { get; set; }
         public UnityEngine.Rendering.TextureDimension dimension { get; set; }
         public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0) { }
-        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits)
+        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits = 0)
         {
             this.width = width;
             this.height = height;
