@@ -427,7 +427,7 @@ namespace LansaLix
                         // matches at most one set data because of the break.
                         if (setBonusStatEntry.StatValue > 0 && setBonusStatEntry.StatDataGuid == setBonusData.SetBonusStatGuid)
                         {
-                            vestigeSetStates.Add(new VestigeSetState(setBonusData, setBonusStatEntry));
+                            vestigeSetStates.Add(new VestigeSetState(setBonusData, setBonusStatEntry.CopyTo(new StatEntryState())));
                             break;
                         }
                     }

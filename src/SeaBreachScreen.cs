@@ -78,9 +78,9 @@ namespace LansaLix
 					}
 
 					comps.worldClient.BufferWorldCommand(new WorldCommandSeaBreachEventTriggered(
-						initiatorEntityHandle: comps.networkRo.LocalEntityHandle,
-						seaBreachInteractableHandle: seaBreachInteractableHandle,
-						eventChoiceInteractableHandle: eventChoiceInteractableHandle
+						setPlayerUnitHandle: comps.networkRo.LocalEntityHandle,
+						setSeaBreachInteractableHandle: seaBreachInteractableHandle,
+						setEventChoiceInteractableHandle: eventChoiceInteractableHandle
 					));
 
 					// Analytics uses the interactable data stored at open time, not data from the
@@ -210,7 +210,7 @@ namespace LansaLix
 			// The pooled list is returned when the using block ends, so the visual must not keep a
 			// reference to it after Set.
 			using (GenericPools.GetList(out var eventChoiceStates, SeaBreachHelper.GetSeaBreachEventChoiceStates(
-				localPlayerUnitHandle: localPlayerUnitHandle,
+				playerUnitHandle: localPlayerUnitHandle,
 				seaBreachInteractableHandle: seaBreachInteractableHandle,
 				worldEngineRo: comps.worldClient.GetWorldEngineRo(),
 				worldStateRo: comps.worldStateRo,

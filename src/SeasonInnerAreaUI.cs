@@ -391,7 +391,7 @@ namespace LansaLix
 
                 foreach (var button in additionalButtons)
                 {
-                    if (button.State == GameUIButton.ButtonState.Inactive && button.gameObject.activeInHierarchy)
+                    if (button.State == GameUIButton.StateType.Enabled && button.gameObject.activeInHierarchy)
                     {
                         // override nav on return home button
                         returnHomeButton.SetOverrideNavigation(button.GetSelectable(), null, null, null);

@@ -122,7 +122,7 @@ namespace LansaLix
 							// Each entry carries the functional value from the combat database
 							// rather than the stored entry value.
 							int functionalStat = comps.unitCombatDbRo.GetFunctionalStat(comps.networkRo.LocalEntityHandleInWorld, statEntriesEnumerableRo.StatDataGuid);
-							result.Add(new StatEntryState(statEntriesEnumerableRo.StatDataGuid, functionalStat));
+							result.Add(new StatEntryState(statEntriesEnumerableRo.StatDataGuid, functionalStat, statEntriesEnumerableRo.IsPrimaryAttribute, statEntriesEnumerableRo.IsFixedAttribute));
 						}
 						visual.SetStats(result);
 					}
@@ -135,7 +135,7 @@ namespace LansaLix
 			StatDetailsScreenVisual visualSpecific = GetVisualSpecific();
 			if (visualSpecific != null)
 			{
-				visualSpecific.SetVisible(isVisible: true);
+				visualSpecific.SetVisible(visible: true);
 				// On gamepad the first stat is hovered at once so a tooltip is shown without
 				// pointer input.
 				if (comps.input.IsUsingGamepad)
@@ -153,7 +153,7 @@ namespace LansaLix
 			StatDetailsScreenVisual visualSpecific = GetVisualSpecific();
 			if (visualSpecific != null)
 			{
-				visualSpecific.SetVisible(isVisible: false);
+				visualSpecific.SetVisible(visible: false);
 			}
 			comps.events.AddEvent(EventGamepadUILayerRemoved.Create());
 		}

@@ -72,7 +72,7 @@ namespace LansaLix {
                     optionalStatNameLabelLocEvent,
                     statData.NameKey,
                     statData.GetType(),
-                    resolve: true
+                    refresh: true
                 );
             }
             

@@ -72,7 +72,7 @@ namespace LansaLix
 
         public void UpdateAssetLoad()
         {
-            addressableSpriteHelper.Update(imageObject, imageObject.gameObject, defaultSprite: null);
+            addressableSpriteHelper.Update(imageObject, imageObject.gameObject, fallback: null);
         }
 
         public void Initialize(ClientAssetDB setClientAssetDb, LansaLix.EcsEventSystem.EventDB setEventDb)

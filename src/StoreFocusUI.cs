@@ -114,7 +114,7 @@ namespace LansaLix
       var cosmeticTypeLocString = this.cosmeticSlotTypeVisualData.GetCosmeticBundleLocString();
       if (cosmeticSlotType != CosmeticSlotType.None)
       {
-        cosmeticTypeLocString = this.cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(cosmeticSlotType);
+        cosmeticTypeLocString = this.cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(cosmeticSlotType, false);
       }
       this.typeLocStringEvent.StringReference = cosmeticTypeLocString;
       // Called after ItemEntry and isOwned are set, which the cost and button state depend on.

@@ -106,7 +106,7 @@ namespace LansaLix {
                // up.
                case CosmeticSlotType.None: break;
                default:
-                  typeLocString = this.cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(cosmeticSlotType);
+                  typeLocString = this.cosmeticSlotTypeVisualData.GetCosmeticSlotTypeLocString(cosmeticSlotType, false);
                   break;
             }
          }
