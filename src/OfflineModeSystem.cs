@@ -463,7 +463,7 @@ namespace LansaLix
             comps.gameFsm.prolongingGameStateTransition.AddWait(new WaitForPredicate("WritingPlayerSave", (_) =>
             {
                 return !offline.savingCoroutine.IsRunning() || !offline.hasWriteFileStream;
-            }, 2, cbDone: (_, isTimeout, timeOutSecs) =>
+            }, 2, doneCallback: (_, isTimeout, timeOutSecs) =>
             {
                 // Give up if you can't save.
                 offline.StopSaving();
@@ -511,7 +511,7 @@ namespace LansaLix
             if (gameState == GameState.World && comps.offline.playerSaveWasOffline != null)
             {
                 comps.offline.playerSaveWasOffline = null;
-                comps.events.AddEvent(EventRefreshPremiumCurrency.Create(revalidatePremiumCurrencyConsume: true));
+                comps.events.AddEvent(EventRefreshPremiumCurrency.Create());
             }
 
             if (comps.network.MockDataControllerClientOffline != null)

@@ -104,7 +104,7 @@ namespace LansaLix
 			// Initialize still reach the checkboxes.
 			screenShakeCheckbox.OnToggled = this.OnScreenShakeChanged;
 			// The preference stores "disabled", so the checkbox shows its inverse.
-			screenShakeCheckbox.Set(isOn: !accessibilitySettings.isScreenShakeDisabled);
+			screenShakeCheckbox.Set(setIsChecked: !accessibilitySettings.isScreenShakeDisabled);
 			
 			var combatDetailsShowKeyReplacement = LocalizationSystemHelper.GetKeybindingDesc(GameInputName.DisplayFullInfo, comps.localizationRo, comps.input);
 			// Sub-label text embeds whatever key is currently bound to show full info, so it
@@ -137,7 +137,7 @@ namespace LansaLix
 			languageDropdown.SetOptions(languageOptions);
 			// Selected index is the current locale's position in AvailableLanguages, the same list
 			// that built the options, so indexes line up.
-			languageDropdown.SetCurrentOption(comps.localizationRo.AvailableLanguages.IndexOf(option => option == currentLocale));
+			languageDropdown.SetCurrentOption(IEnumerableUtility.IndexOf(comps.localizationRo.AvailableLanguages, option => option == currentLocale));
 			// Closed on every refresh so a dropdown left open is not shown with stale options.
 			languageDropdown.Close();
 		}

@@ -970,7 +970,7 @@ namespace LansaLix
             {
                 // Hover state is kept when the gamepad is in a UI mode other than these. This
                 // avoids dropping a selection the player is navigating.
-                if (comps.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.Gameplay || comps.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.None ||
+                if (comps.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.Gameplay || comps.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.NoGamepad ||
                     comps.gamepadUIContextSystem.Mode == GamepadUIContextSystem.Mode.WorldPing)
                 {
                     visual.SetAllUnhovered();

@@ -308,7 +308,7 @@ namespace LansaLix
                 
                 // VisibleForSourcePlayerOnly effects are shown only when the given player applied
                 // them. Challenge buffs go to their own list and are never part of the main list.
-                var isVisible = location == VisualizeInUILocation.Everywhere ||
+                var isVisible = location == VisualizeInUILocation.Default ||
                         (location == VisualizeInUILocation.VisibleForSourcePlayerOnly &&
                          statusEffect.sourceEntHandle == playerEntityHandle);
 

@@ -196,7 +196,7 @@ namespace LansaLix
 
                 ui.Initialize(new InventoryLocation(InventoryLocationType.Paperdoll, PaperdollLocationTypeHelper.ToLocationIndex(paperdollLocationType)), 
                     setClientAssetDb, setEventDb, 
-                    guidMultiplierFlagEmblem: 1f, guidMultiplierFlagStar: 0.2f);
+                    setHoldToPressButtonDuration: 1f, setHoldToPressMinimumButtonDuration: 0.2f);
             }
 
             foreach (VestigeIconUI ui in vestigeIconUIs)
@@ -356,7 +356,7 @@ namespace LansaLix
                         AbilityUI abilityUi = abilityUIs[uiIndex];
                         if (assetLibrary.TryGetData(abilityDb.GetAbilityInUseDataId(characterHandle, activeAbilityHandle), out AbilityData abilityData))
                         {
-                            abilityUi.SetAbility(characterHandle, activeAbilityHandle, uiIndex, false, abilityData, abilityDb, statusEffectDb, unitCombatDb);
+                            abilityUi.SetAbility(characterHandle, activeAbilityHandle, uiIndex, false, abilityData, abilityDb, statusEffectDb, unitCombatDb, true, false);
                         }
                     }
                 }
@@ -386,7 +386,7 @@ namespace LansaLix
                             vestigeMasteryFrame = InventoryDBHelper.IsVestigeMastered(ownerEntHandle, equipable, worldEngineRo, worldStateRo, assetLibrary);
                         }
                         
-                        inventoryItemUi.SetEquipment(virtualSceneInventoryHandles[i], -1, itemEntHandle, itemable);
+                        inventoryItemUi.SetEquipment(virtualSceneInventoryHandles[i], -1, itemEntHandle, itemable, false);
                         inventoryItemUi.SetHudMasteryFrame(vestigeMasteryFrame);
                     }
                 }
