@@ -718,7 +718,7 @@ namespace LansaLix
                     switch (info.NotificationType)
                     {
                         case NotificationType.LevelUp:
-                            videoPlayerHelperBurst.PlayVideoBare(levelUpBurstIntroClip);
+                            videoPlayerHelperBurst.PlayVideoBare(levelUpBurstIntroClip, false);
                             burstRt.localPosition = new Vector3(0f, levelUpBurstOffset);
                             burstRawImage.color = Color.white;
                             break;
@@ -726,7 +726,7 @@ namespace LansaLix
                         case NotificationType.CharacterClassUnlocked:
                         case NotificationType.VestigeUnlocked:
                         case NotificationType.EquipmentUnlocked:
-                            videoPlayerHelperBurst.PlayVideoBare(unlockBurstClip);
+                            videoPlayerHelperBurst.PlayVideoBare(unlockBurstClip, false);
                             burstRt.localPosition = new Vector3(0f, unlockBurstOffset);
                             // Burst tint and icon frame share the rarity colour, and Update then
                             // keeps only the frame's alpha in step with the icon.
@@ -753,7 +753,7 @@ namespace LansaLix
                     info.VideoPlayerHelper.PlayVideo(info.OutroClip, info.Animation, $"NotificationScreen_{info.NotificationType}_Outro", null);
                     if (info.NotificationType == NotificationType.LevelUp)
                     {
-                        videoPlayerHelperBurst.PlayVideoBare(levelUpBurstOutroClip);
+                        videoPlayerHelperBurst.PlayVideoBare(levelUpBurstOutroClip, false);
                     }
 
                     yield return null;

@@ -205,7 +205,7 @@ namespace LansaLix
                     }
                 }
 
-                Ares.NpcDialogueData.PortraitMode bodyPortraitMode = GetNpcDataPortraitMode(npcData, comps);
+                Ares.SharedSOs.NpcDialogueData.PortraitMode bodyPortraitMode = GetNpcDataPortraitMode(npcData, comps);
                 TryPlayDialogueBoxOpenSoundEffects(dialogueType, visual, comps);
                 visual.Set(dialogueType, npcData, ev.QuestData, localizationKey, comps.localizationRo,
                     false, bodyPortraitMode);
@@ -418,7 +418,7 @@ namespace LansaLix
                         comps.events.AddEvent(EventShowNpcDialogueInChat.Create(npcData, strippedText));
                     }
 
-                    Ares.NpcDialogueData.PortraitMode portraitMode = GetNpcDataPortraitMode(npcData, comps);
+                    Ares.SharedSOs.NpcDialogueData.PortraitMode portraitMode = GetNpcDataPortraitMode(npcData, comps);
                     visual.Set(dialogueType, npcData, null, localizationKey, comps.localizationRo, false, portraitMode);
                 }
             }
@@ -455,7 +455,7 @@ namespace LansaLix
         /// assets, or when the record variable cannot be loaded. Otherwise the bool variable for
         /// the local player picks one of the two record portraits.
         /// </summary>
-        private Ares.NpcDialogueData.PortraitMode GetNpcDataPortraitMode(NpcDialogueData NpcData, Components comps)
+        private Ares.SharedSOs.NpcDialogueData.PortraitMode GetNpcDataPortraitMode(NpcDialogueData NpcData, Components comps)
         {
             if (NpcData != null && NpcData.HasValidPlayerRecordAssets())
             {
@@ -467,16 +467,16 @@ namespace LansaLix
                     if (PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(playerHandle, prData,
                             comps.worldEngineRo, comps.worldStateRo, comps.assetLibrary))
                     {
-                        return Ares.NpcDialogueData.PortraitMode.PlayerRecordVarTrue;
+                        return Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarTrue;
                     }
                     else
                     {
-                        return Ares.NpcDialogueData.PortraitMode.PlayerRecordVarFalse;
+                        return Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarFalse;
                     }
                 }
             }
 
-            return Ares.NpcDialogueData.PortraitMode.Default;
+            return Ares.SharedSOs.NpcDialogueData.PortraitMode.Default;
         }
 
         /// <summary>

@@ -354,7 +354,7 @@ namespace LansaLix
         /// Sets the type and styling first, then the text, then starts the portrait load, and shows
         /// the screen last.
         /// </summary>
-        public void Set(NpcDialogueType dialogueType, Ares.SharedSOs.NpcDialogueData npcData, QuestData questData, string bodyTextKey, LocalizationSystem.State.IReadonly localizationRo, bool setIsDazzle = false, Ares.NpcDialogueData.PortraitMode protraitMode = Ares.NpcDialogueData.PortraitMode.Default)
+        public void Set(NpcDialogueType dialogueType, Ares.SharedSOs.NpcDialogueData npcData, QuestData questData, string bodyTextKey, LocalizationSystem.State.IReadonly localizationRo, bool setIsDazzle = false, Ares.SharedSOs.NpcDialogueData.PortraitMode protraitMode = Ares.SharedSOs.NpcDialogueData.PortraitMode.Default)
         {
             SetDialogueType(dialogueType, setIsDazzle);
 
@@ -406,15 +406,15 @@ namespace LansaLix
                 string portraitAssetAddress = string.Empty;
                 switch (protraitMode)
                 {
-                    case Ares.NpcDialogueData.PortraitMode.Default:
+                    case Ares.SharedSOs.NpcDialogueData.PortraitMode.Default:
                         portraitAssetAddress = npcData.PortraitSpriteAddress;
                         break;
-                    case Ares.NpcDialogueData.PortraitMode.PlayerRecordVarTrue:
+                    case Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarTrue:
                         // Player-record portraits are used only when the NPC has valid
                         // player-record assets; otherwise this falls back to the default portrait.
                         portraitAssetAddress = npcData.HasValidPlayerRecordAssets() ? npcData.PR_TruePortraitSpriteAddress : npcData.PortraitSpriteAddress;
                         break;
-                    case Ares.NpcDialogueData.PortraitMode.PlayerRecordVarFalse:
+                    case Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarFalse:
                         portraitAssetAddress = npcData.HasValidPlayerRecordAssets() ? npcData.PR_FalsePortraitSpriteAddress : npcData.PortraitSpriteAddress;
                         break;
                 }

@@ -308,7 +308,7 @@ namespace LansaLix
         {
             // Only player units matter; the new unit is the filter entity for the refresh.
             if (GetVisualSpecific() != null 
-                && comps.unitCombatDbRo.GetUnitIsPlayer(ev.WorldStateChange.EntityHandle))
+                && UnitCombatDBHelper.GetUnitIsPlayer(comps.unitCombatDbRo, ev.WorldStateChange.EntityHandle))
                 UpdatePartyInformation(comps, UpdateType.ALL, ev.WorldStateChange.EntityHandle);
         }
 

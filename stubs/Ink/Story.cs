@@ -30,6 +30,11 @@ namespace Ink.Runtime
 
     public class StoryState
     {
+        /// <summary>
+        /// Held only: the stand-in draws no random numbers for a story.
+        /// </summary>
+        public static Func<int> getTimeSeed;
+
         private string json;
 
         public Pointer currentPointer;
