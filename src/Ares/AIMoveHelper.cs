@@ -370,7 +370,7 @@ namespace LansaLix.Ares {
             // radius is given. Without a buffer, only the physics overlap decides whether the
             // destination is blocked.
             if (bufferRadius.HasValue && !collisionAtDestination && combatZoneHandle.IsValid) {
-                using (new UsingGenericPoolObject<List<EntityHandle>>(out var combatUnits, unitCombatDbRo.GetUnitsInCombatZone(combatZoneHandle))) {
+                using (GenericPools.GetList<EntityHandle>(out var combatUnits, unitCombatDbRo.GetUnitsInCombatZone(combatZoneHandle))) {
                     foreach (var possibleConflictEntity in combatUnits) {
                         // Unlike the overlap loop above, this check does not consult
                         // CanCollideWithEntity, and units without collision flags are still

@@ -89,7 +89,7 @@ namespace LansaLix.Ares
         {
             bool found = false;
             value = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
-            IReadOnlyCollection<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesInUse = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
+            IEnumerable<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesInUse = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
             foreach (WorldHandle.Handle<WorldHandle.AbilityInUse> abilityInUseHandle in abilitiesInUse)
             {
                 string abilityDataId = abilityDbRo.GetAbilityInUseDataId(playerUnitHandle, abilityInUseHandle);
@@ -167,7 +167,7 @@ namespace LansaLix.Ares
             AssetLibrary assetLibrary)
         {
             bool foundValidAbility = false;
-            IReadOnlyCollection<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesToConsiderForAscension = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
+            IEnumerable<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesToConsiderForAscension = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
             foreach (WorldHandle.Handle<WorldHandle.AbilityInUse> abilityHandle in abilitiesToConsiderForAscension)
             {
                 if (IsValidCandidateAbilityInUse(abilityHandle, playerUnitHandle, excludedPreviouslySeenBaseAbilityDataIds, previousDraftedAbilityInUseToAscend, abilityDbRo, assetLibrary))

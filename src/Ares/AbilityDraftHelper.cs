@@ -338,7 +338,7 @@ namespace LansaLix.Ares
                 return new(abilityUpgradeDraftData.BaseRerollCost.CurrencyType, CostForNoReroll);
             }
 
-            int currentCost = abilityUpgradeDraftData.BaseRerollCost.CurrencyCost;
+            int currentCost = (int)abilityUpgradeDraftData.BaseRerollCost.CurrencyCost;
             int lastCostIncrement = abilityUpgradeDraftData.CostIncrementsPerReroll[abilityUpgradeDraftData.CostIncrementsPerReroll.Count - 1];
             // CostIncrementsPerReroll is not empty here, so the last entry can be read safely; it
             // is repeated for every roll past the end of the list.
@@ -844,7 +844,7 @@ namespace LansaLix.Ares
                 return new(abilityDraftData.BaseRerollCost.CurrencyType, 0);
             }
 
-            int currentCost = abilityDraftData.BaseRerollCost.CurrencyCost;
+            int currentCost = (int)abilityDraftData.BaseRerollCost.CurrencyCost;
             int lastCostIncrement = abilityDraftData.CostIncrementsPerReroll[abilityDraftData.CostIncrementsPerReroll.Count - 1];
             for (int rollIndex = 1; rollIndex < numRolls; rollIndex++)
             {

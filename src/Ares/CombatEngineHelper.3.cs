@@ -321,7 +321,7 @@ namespace LansaLix.Ares
                 }
 
                 // StatusEffectState Stacks
-                if (procEffect.ProcType != ProcType.OnStatusInstanceRemoved && statusEffectState.GetEffectiveStacks(abilityDbReadonly, statusEffectData).LTE((Fix)0))
+                if (procEffect.ProcType != ProcType.OnStatusInstanceRemoved && statusEffectState.GetEffectiveStacks(abilityDbReadonly, statusEffectData) <= 0)
                 {
                     // Stacks are empty, dangling status effect
                     return false;
@@ -625,10 +625,10 @@ namespace LansaLix.Ares
             UnitCombatDB.IReadonly unitCombatDBReadonly = worldState.GetUnitCombatDBRo();
             AbilityDB abilityDB = worldState.GetAbilityDB();
 
-            ICollection<EntityHandle> playerUnitHandles = unitCombatDBReadonly.GetUnitsOnTeam(Team.Friendly);
+            IEnumerable<EntityHandle> playerUnitHandles = unitCombatDBReadonly.GetUnitsOnTeam(Team.Friendly);
             foreach (EntityHandle playerUnitHandle in playerUnitHandles)
             {
-                ICollection<Handle<AbilityInUse>> abilityInUseHandles = abilityDB.GetAllAbilitiesInUse(playerUnitHandle);
+                IEnumerable<Handle<AbilityInUse>> abilityInUseHandles = abilityDB.GetAllAbilitiesInUse(playerUnitHandle);
 
                 foreach (var abilityHandle in abilityInUseHandles)
                 {

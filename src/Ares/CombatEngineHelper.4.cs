@@ -557,7 +557,7 @@ namespace LansaLix.Ares
                     // add unit to occupied spaces so single tile units don't overlap
                     FixVec2 movedPosition = worldBoardDbRo.GetEntityPosition(entHandle);;
                     Fix movedSize = unitCombatDb.GetMovementRadius(entHandle); // use their movement radius
-                    uint movedId = unitData.Guid;                              // add the unit id to the unit as an occupied space
+                    string movedId = unitData.Guid;                              // add the unit id to the unit as an occupied space
                     UnitOccupiedSpace movedOccupiedSpace = new UnitOccupiedSpace(entHandle, movedPosition, movedSize, movedId);
                     // Later units in this phase read this list, so they avoid the tile this unit
                     // ended on.

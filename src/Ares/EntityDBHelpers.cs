@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using FixedPointy;
 using LansaLix.SharedDataLoader;
@@ -34,7 +35,7 @@ namespace LansaLix.Ares {
                 var unitCombatDB = worldState.GetUnitCombatDB();
                 var rng = worldState.GetRNG();
                 unitCombatDB.RegisterEntity(entHandle);
-                unitCombatDB.SetInitialStats(entHandle, unitData.StatEntries);
+                unitCombatDB.SetInitialStats(entHandle, unitData.StatEntries, true);
                 int healthToSet = UnitCombatDBHelper.GetUnitMaxHealth(entHandle, unitCombatDB);
                 unitCombatDB.SetStat(entHandle, "nJj1wHLS" /*StatIds.HealthCurrent*/, healthToSet);
                 unitCombatDB.SetTeam(entHandle, team);
@@ -60,7 +61,7 @@ namespace LansaLix.Ares {
                 // The starting combat zone is resolved against the fence radius at the spawn
                 // position, not the origin. A unit spawned outside any fence gets an invalid
                 // handle here, which also decides the InCombat collision flag below.
-                var initialCombatZone = atPosition.GetCombatZoneContainingPoint(combatZoneDbRO, worldBoardRo, CombatZone.CombatZoneRadius.FenceRadius);
+                var initialCombatZone = WorldEngineHelper.GetCombatZoneContainingPoint(atPosition, combatZoneDbRO, worldBoardRo, CombatZone.CombatZoneRadius.FenceRadius);
                 unitCombatDB.SetCombatZoneEntityHandle(entHandle, initialCombatZone);
 
                 // -1 is the turn count used when the unit starts outside a combat zone, or when
@@ -234,7 +235,7 @@ namespace LansaLix.Ares {
             totemDB.RegisterEntity(entHandle);
             // The combat zone is found from the placement position with the fence radius. It is
             // returned through the out parameter so the caller can use it without a second lookup.
-            combatZoneHandle = atPosition.GetCombatZoneContainingPoint(combatZoneDbRO, worldBoardDB, CombatZone.CombatZoneRadius.FenceRadius);
+            combatZoneHandle = WorldEngineHelper.GetCombatZoneContainingPoint(atPosition, combatZoneDbRO, worldBoardDB, CombatZone.CombatZoneRadius.FenceRadius);
             totemDB.SetTotemDataGuid(entHandle, scriptableObjectGuid);
             totemDB.SetCreatorUnitHandle(entHandle, creatorUnitHandle);
             totemDB.SetCombatZoneHandle(entHandle, combatZoneHandle);
@@ -305,7 +306,7 @@ namespace LansaLix.Ares {
                     case LansaLix.Ares.SharedSOs.InteractionStateMachine.SynchronizationMode.InstancedForLocalClient:
                         worldBoardDB.SetEntityCollisionIsFilteredPerUnit(entHandle, true);
                         
-                        var units = unitCombatDBRo.GetUnitsOnTeam(Team.Friendly);
+                        var units = unitCombatDBRo.GetUnitsOnTeam(Team.Friendly).ToList();
                         for (var unitIndex = 0; unitIndex < units.Count; ++unitIndex) {
                             var unitHandle = units[unitIndex];
 
@@ -403,7 +404,7 @@ namespace LansaLix.Ares {
             scriptableObjectDB.SetGuid(entHandle, scriptableObjectGuid);
             
             pickupDB.RegisterEntity(entHandle);
-            combatZoneHandle = atPosition.GetCombatZoneContainingPoint(combatZoneDbRO, worldBoardDB, CombatZone.CombatZoneRadius.FenceRadius);
+            combatZoneHandle = WorldEngineHelper.GetCombatZoneContainingPoint(atPosition, combatZoneDbRO, worldBoardDB, CombatZone.CombatZoneRadius.FenceRadius);
             pickupDB.SetPickupDataGuid(entHandle, scriptableObjectGuid);
             pickupDB.SetCreatorUnitHandle(entHandle, creatorUnitHandle);
             pickupDB.SetCombatZoneHandle(entHandle, combatZoneHandle);
