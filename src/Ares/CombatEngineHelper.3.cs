@@ -27,7 +27,7 @@ namespace LansaLix.Ares
                 EquipmentDB.IReadonly equipmentReadonly = worldState.GetEquipmentDBRo();
 
                 // Exits before any pooled list is taken or any status state is touched.
-                if (procType == ProcType.None)
+                if (procType == ProcType.NONE)
                 {
                     return;
                 }
@@ -117,7 +117,7 @@ namespace LansaLix.Ares
         {
             procDidTriggerActionCollapse = false;
 
-            if (procType == ProcType.None)
+            if (procType == ProcType.NONE)
             {
                 return;
             }
@@ -149,12 +149,12 @@ namespace LansaLix.Ares
                             // Handles a status on an enemy unit that makes the player gain cocoons or other records
                             foreach (EntityHandle friendlyUnitHandle in unitCombatDBRo.GetUnitsOnTeam(Team.Friendly))
                             {
-                                PlayerRecordHelper.UpdatePlayerRecord(friendlyUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, listenWrite: true);
+                                PlayerRecordHelper.UpdatePlayerRecord(friendlyUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, updateQuestProgress: true);
                             }
                         }
                         else if (unitCombatDBRo.GetTeam(attachedUnitHandle) == Team.Friendly)
                         {
-                            PlayerRecordHelper.UpdatePlayerRecord(attachedUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, listenWrite: true);
+                            PlayerRecordHelper.UpdatePlayerRecord(attachedUnitHandle, variableData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges, updateQuestProgress: true);
                         }
                     }
 
@@ -167,7 +167,7 @@ namespace LansaLix.Ares
                         // When suppressed, no action record is added, but the proc still counts
                         // toward its limits below.
                         WorldStateChangeUnitStatusEffectAction worldStateChangeUnitStatusEffectAction = new WorldStateChangeUnitStatusEffectAction(attachedUnitHandle, statusEffectState.ContextTargetUnitEntityHandle, statusEffect, procType, skipsPauseOnActionStatus, procEffect);
-                        worldStateChanges.Add(worldStateChangeUnitStatusEffectAction, associateWithUnitState: false);
+                        worldStateChanges.Add(worldStateChangeUnitStatusEffectAction, skipLogging: false);
                     }
 
                     // "OnHitting" type procs don't actually run until the end of the combat step after the ability hits
@@ -321,7 +321,7 @@ namespace LansaLix.Ares
                 }
 
                 // StatusEffectState Stacks
-                if (procEffect.ProcType != ProcType.OnStatusInstanceRemoved && statusEffectState.GetEffectiveStacks(abilityDbReadonly, statusEffectData).LTE((Fix)0))
+                if (procEffect.ProcType != ProcType.OnStatusInstanceRemoved && statusEffectState.GetEffectiveStacks(abilityDbReadonly, statusEffectData) <= 0)
                 {
                     // Stacks are empty, dangling status effect
                     return false;
@@ -625,14 +625,14 @@ namespace LansaLix.Ares
             UnitCombatDB.IReadonly unitCombatDBReadonly = worldState.GetUnitCombatDBRo();
             AbilityDB abilityDB = worldState.GetAbilityDB();
 
-            ICollection<EntityHandle> playerUnitHandles = unitCombatDBReadonly.GetUnitsOnTeam(Team.Friendly);
+            IEnumerable<EntityHandle> playerUnitHandles = unitCombatDBReadonly.GetUnitsOnTeam(Team.Friendly);
             foreach (EntityHandle playerUnitHandle in playerUnitHandles)
             {
-                ICollection<Handle<AbilityInUse>> abilityInUseHandles = abilityDB.GetAllAbilitiesInUse(playerUnitHandle);
+                IEnumerable<Handle<AbilityInUse>> abilityInUseHandles = abilityDB.GetAllAbilitiesInUse(playerUnitHandle);
 
                 foreach (var abilityHandle in abilityInUseHandles)
                 {
-                    AbilityDBHelper.RollCritForAbility(playerUnitHandle, abilityHandle, doPreviewOnly: false, worldEngine, worldState, assetLibrary, worldStateChanges);
+                    AbilityDBHelper.RollCritForAbility(playerUnitHandle, abilityHandle, guaranteeCrit: false, worldEngine, worldState, assetLibrary, worldStateChanges);
                 }
             }
         }
@@ -718,8 +718,8 @@ namespace LansaLix.Ares
             {
                 int entityHealAmount = unitCombatDB.GetFunctionalStat(entityHandle, "SgbJbG2n");
 
-                PlayerRecordUpdateParameters playerRecordUpdateParameters = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, listenWrite: true);
-                DamageHelper.ApplyHeal(DamageHelper.GetHeal(entityHealAmount, casterUnitHandle: null, healTargetUnitHandle: entityHandle, worldState), EntityHandle.InvalidEntity, entityHandle, null, null, null, null, null, playerRecordUpdateParameters, GameplayChangeContext.StartOfCombatTurn, worldEngine, worldState, assetLibrary, worldStateChanges, out _, false, false);
+                PlayerRecordUpdateParameters playerRecordUpdateParameters = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
+                DamageHelper.ApplyHeal(DamageHelper.GetHeal(entityHealAmount, casterEntityHandle: null, targetEntityHandle: entityHandle, worldState), EntityHandle.InvalidEntity, entityHandle, null, null, null, null, null, playerRecordUpdateParameters, GameplayChangeContext.StartOfCombatTurn, worldEngine, worldState, assetLibrary, worldStateChanges, out _, false, false);
             }
             int oldAliveUnitsCount = WorldEngineHelper.CountAliveUnitsInCombatZone(combatZoneEntityHandle, Team.Friendly, unitCombatDB, out _);
 
@@ -730,7 +730,7 @@ namespace LansaLix.Ares
 
             foreach (EntityHandle unitHandle in unitCombatDB.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Friendly))
             {
-                AbilityDBHelper.ReduceCooldownForAllAbilities(unitHandle, amount: 1, worldEngine, worldState, assetLibrary, worldStateChanges);
+                AbilityDBHelper.ReduceCooldownForAllAbilities(unitHandle, turnCountToReduce: 1, worldEngine, worldState, assetLibrary, worldStateChanges);
                 // Capture Total Turns
                 PlayerRecordHelper.IncrementPlayerRecord(unitHandle, "Rdo9OtzA", 1, worldEngine, worldState, assetLibrary, worldStateChanges);
             }
