@@ -250,9 +250,9 @@ namespace LansaLix
             {
                 Navigation externalNav = new Navigation
                 {
-                    selectOnUp = upNavTargets.GetValueInRange(i),
-                    selectOnDown = downNavTargets.GetValueInRange(i),
-                    selectOnLeft = leftNavTargets.GetValueInRange(i),
+                    selectOnUp = upNavTargets.GetValueOrDefault(i),
+                    selectOnDown = downNavTargets.GetValueOrDefault(i),
+                    selectOnLeft = leftNavTargets.GetValueOrDefault(i),
                     selectOnRight = rightNavTargets.GetValueOrDefault(i)
                 };
                 ApplyExternalNavTargets(list[i], externalNav);
