@@ -300,7 +300,7 @@ namespace LansaLix {
                 equipmentCanConsume = equipmentData.CanConsume;
                 // The discard prompt shows only when the equipment can be dropped, dropping is not
                 // forced off, and this slot allows the hold prompt.
-                inputIconContainerXHold.SetState((equipmentData.CanDrop && !ForceCannotDrop && canShowXHold) ? InputIconContainerUI.State.Discard : InputIconContainerUI.State.NONE);
+                inputIconContainerXHold.SetState((equipmentData.CanDrop && !ForceCannotDrop && canShowXHold) ? InputIconContainerUI.State.HoldToDrop : InputIconContainerUI.State.NONE);
                 statusCountObj.SetActive(optionalStackCount >= 0 && canShowStatusCount);
                 LocalizationHelper.SetIntVariable(statusCountLocEvent, "count", optionalStackCount);
             }

@@ -1,6 +1,7 @@
 using System;
 using LansaLix.Ares.Networking;
 using UnityEngine.Localization;
+using LansaLix.EcsEventSystem;
 
 namespace LansaLix
 {
@@ -56,7 +57,7 @@ namespace LansaLix
                     // online and vice versa.
                     var p = new SimpleDialogScreenVisual.OpenParams
                     {
-                        titleDialogType = e.offline.IsOfflineMode() ? DialogType.OnlineModal : DialogType.OfflineModal,
+                        titleDialogType = e.offline.IsOfflineMode() ? DialogType.MainMenu_SwitchToOnlineMode : DialogType.MainMenu_SwitchToOfflineMode,
                         button1Callback = () =>
                         {
                             // Mode is re-read when the button is pressed rather than captured, so

@@ -2,6 +2,7 @@ namespace LansaLix
 {
     using Ares;
     using EcsEventSystem;
+    using UI;
     using UnityEngine;
     using UnityEngine.Localization.Components;
 
