@@ -501,7 +501,7 @@ namespace LansaLix
         /// <summary>
         /// An external tag is checked before the story's own tags and wins over them. Among story
         /// tags, the first one that matches a cinematic decides, and unknown tags are skipped. The
-        /// out value is NONE whenever the method returns false.
+        /// out value is INVALID whenever the method returns false.
         /// </summary>
         private bool CurrentInkStoryLineHasCinematicTag(string externalTag, out FxState cinematicFxState)
         {
