@@ -135,7 +135,7 @@ namespace LansaLix
 			StatDetailsScreenVisual visualSpecific = GetVisualSpecific();
 			if (visualSpecific != null)
 			{
-				visualSpecific.SetVisible(visible: true);
+				visualSpecific.SetVisible(isVisible: true);
 				// On gamepad the first stat is hovered at once so a tooltip is shown without
 				// pointer input.
 				if (comps.input.IsUsingGamepad)
@@ -153,7 +153,7 @@ namespace LansaLix
 			StatDetailsScreenVisual visualSpecific = GetVisualSpecific();
 			if (visualSpecific != null)
 			{
-				visualSpecific.SetVisible(visible: false);
+				visualSpecific.SetVisible(isVisible: false);
 			}
 			comps.events.AddEvent(EventGamepadUILayerRemoved.Create());
 		}
