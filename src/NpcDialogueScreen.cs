@@ -205,7 +205,7 @@ namespace LansaLix
                     }
                 }
 
-                Ares.NpcDialogueData.PortraitMode bodyPortraitMode = GetNpcDataPortraitMode(npcData, comps);
+                Ares.SharedSOs.NpcDialogueData.PortraitMode bodyPortraitMode = GetNpcDataPortraitMode(npcData, comps);
                 TryPlayDialogueBoxOpenSoundEffects(dialogueType, visual, comps);
                 visual.Set(dialogueType, npcData, ev.QuestData, localizationKey, comps.localizationRo,
                     false, bodyPortraitMode);
@@ -418,7 +418,7 @@ namespace LansaLix
                         comps.events.AddEvent(EventShowNpcDialogueInChat.Create(npcData, strippedText));
                     }
 
-                    Ares.NpcDialogueData.PortraitMode portraitMode = GetNpcDataPortraitMode(npcData, comps);
+                    Ares.SharedSOs.NpcDialogueData.PortraitMode portraitMode = GetNpcDataPortraitMode(npcData, comps);
                     visual.Set(dialogueType, npcData, null, localizationKey, comps.localizationRo, false, portraitMode);
                 }
             }
@@ -455,7 +455,7 @@ namespace LansaLix
         /// assets, or when the record variable cannot be loaded. Otherwise the bool variable for
         /// the local player picks one of the two record portraits.
         /// </summary>
-        private Ares.NpcDialogueData.PortraitMode GetNpcDataPortraitMode(NpcDialogueData NpcData, Components comps)
+        private Ares.SharedSOs.NpcDialogueData.PortraitMode GetNpcDataPortraitMode(NpcDialogueData NpcData, Components comps)
         {
             if (NpcData != null && NpcData.HasValidPlayerRecordAssets())
             {
@@ -467,16 +467,16 @@ namespace LansaLix
                     if (PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(playerHandle, prData,
                             comps.worldEngineRo, comps.worldStateRo, comps.assetLibrary))
                     {
-                        return Ares.NpcDialogueData.PortraitMode.PlayerRecordVarTrue;
+                        return Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarTrue;
                     }
                     else
                     {
-                        return Ares.NpcDialogueData.PortraitMode.PlayerRecordVarFalse;
+                        return Ares.SharedSOs.NpcDialogueData.PortraitMode.PlayerRecordVarFalse;
                     }
                 }
             }
 
-            return Ares.NpcDialogueData.PortraitMode.Default;
+            return Ares.SharedSOs.NpcDialogueData.PortraitMode.Default;
         }
 
         /// <summary>
@@ -501,7 +501,7 @@ namespace LansaLix
         /// <summary>
         /// An external tag is checked before the story's own tags and wins over them. Among story
         /// tags, the first one that matches a cinematic decides, and unknown tags are skipped. The
-        /// out value is NONE whenever the method returns false.
+        /// out value is INVALID whenever the method returns false.
         /// </summary>
         private bool CurrentInkStoryLineHasCinematicTag(string externalTag, out FxState cinematicFxState)
         {
@@ -534,17 +534,17 @@ namespace LansaLix
                     case "cinematic12":
                         return FxState.Cinematic12;
                     default:
-                        return FxState.NONE;
+                        return FxState.INVALID;
                 }
             }
 
-            cinematicFxState = FxState.NONE;
+            cinematicFxState = FxState.INVALID;
             // A null or empty external tag falls through to the story tags. A non-empty tag that
             // is not a cinematic tag falls through as well.
             if (!string.IsNullOrEmpty(externalTag))
             {
                 cinematicFxState = GetCinematicTag(externalTag);
-                if (cinematicFxState != FxState.NONE)
+                if (cinematicFxState != FxState.INVALID)
                 {
                     return true;
                 }
@@ -555,7 +555,7 @@ namespace LansaLix
                 foreach (string currentTag in inkStory.currentTags)
                 {
                     cinematicFxState = GetCinematicTag(currentTag);
-                    if (cinematicFxState != FxState.NONE)
+                    if (cinematicFxState != FxState.INVALID)
                     {
                         return true;
                     }

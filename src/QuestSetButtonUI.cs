@@ -5,6 +5,7 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
+using SharedSOs = LansaLix.Ares.SharedSOs;
 
 namespace LansaLix {
 /// <summary>
@@ -103,7 +104,7 @@ public sealed class QuestSetButtonUI : MonoBehaviour {
             LocalizationHelper.AddArgument(titleLocEvent, localizationRo, true);
         }
 
-        var stateType = isLocked ? GameUIButton.StateType.Locked : GameUIButton.StateType.Interactable;
+        var stateType = isLocked ? GameUIButton.StateType.Locked : GameUIButton.StateType.Enabled;
         button.SetState(stateType, false);
         // The locked visual state and the Selectable's interactable flag are set together, so a
         // locked row both looks and behaves disabled.

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using LansaLix;
@@ -34,7 +35,7 @@ namespace LansaLix.Ares
 
             // Records the id of the ability being replaced, read before SwapAbility runs, because
             // after the swap the old handle no longer refers to it.
-            worldStateChanges.Add(new WorldStateChangeAbilityAscended(draftingUnitHandle, abilityDbRw.GetAbilityInUseDataId(draftingUnitHandle, abilityToReplace), ascendedAbilityData.Guid), isImpactful: false);
+            worldStateChanges.Add(new WorldStateChangeAbilityAscended(draftingUnitHandle, abilityDbRw.GetAbilityInUseDataId(draftingUnitHandle, abilityToReplace), ascendedAbilityData.Guid), skipLogging: false);
 
             WorldHandle.Handle<WorldHandle.AbilityInUse> newAscendedAbilityHandle = AbilityDBHelper.SwapAbility(
                 draftingUnitHandle,
@@ -88,7 +89,7 @@ namespace LansaLix.Ares
         {
             bool found = false;
             value = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
-            IReadOnlyCollection<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesInUse = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
+            IEnumerable<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesInUse = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
             foreach (WorldHandle.Handle<WorldHandle.AbilityInUse> abilityInUseHandle in abilitiesInUse)
             {
                 string abilityDataId = abilityDbRo.GetAbilityInUseDataId(playerUnitHandle, abilityInUseHandle);
@@ -166,7 +167,7 @@ namespace LansaLix.Ares
             AssetLibrary assetLibrary)
         {
             bool foundValidAbility = false;
-            IReadOnlyCollection<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesToConsiderForAscension = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
+            IEnumerable<WorldHandle.Handle<WorldHandle.AbilityInUse>> abilitiesToConsiderForAscension = abilityDbRo.GetAllAbilitiesInUse(playerUnitHandle);
             foreach (WorldHandle.Handle<WorldHandle.AbilityInUse> abilityHandle in abilitiesToConsiderForAscension)
             {
                 if (IsValidCandidateAbilityInUse(abilityHandle, playerUnitHandle, excludedPreviouslySeenBaseAbilityDataIds, previousDraftedAbilityInUseToAscend, abilityDbRo, assetLibrary))

@@ -150,7 +150,7 @@ namespace LansaLix.Ares
 
             if (gameObject != null && gameObject.layer != 0)
             {
-                gameObject.SetLayer(0, true);
+                GameObjectUtil.SetLayer(gameObject, 0);
             }
 
             base.Despawn(isVisible);
