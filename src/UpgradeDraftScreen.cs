@@ -2,6 +2,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using LansaLix.AnalyticsTracking;
 using LansaLix.EcsEventSystem;
@@ -34,6 +35,7 @@ namespace LansaLix
 			public LansaLix.SharedDataLoader.AssetLibrary assetLibrary;
 			public ClientAssetDB clientAssetDb;
 			public LansaLix.Ares.WorldClient worldClient;
+			public AnalyticsIdentity.IReadonly analyticsIdentity;
 
 			public override void InitInternal(ClientApplicationState appState, GameState gameState)
 			{
@@ -49,6 +51,7 @@ namespace LansaLix
 				this.assetLibrary = appState.AssetLibrary;
 				this.clientAssetDb = appState.ClientAssetDB;
 				this.worldClient = appState.WorldClient;
+				this.analyticsIdentity = appState.GetAnalyticsIdentityRo();
 			}
 
 			public override void DeinitInternal()
@@ -273,22 +276,22 @@ namespace LansaLix
 			comps.events.AddEvent(EventGamepadUILayerWaitForTransition.Create());
 			visual.Set
 			(
-				mode: ev.Mode,
-				playerHandle: ev.SourceEntityHandle,
-				interactableHandle: ev.InteractableHandle,
-				draftContextHandle: ev.DraftContextHandle,
-				abilityUpgradeDatas: ev.AbilityUpgradeDatas,
-				abilityDatas: ev.AbilityDatas,
-				itemDrafts: ev.ItemDraftDescs,
-				passiveStatusEffectDatas: ev.PassiveStatusEffectDatas,
-				passiveStatusEffectRarities: ev.PassiveStatusEffectRarities,
-				isRerollAllowed: ev.IsRerollAllowed,
-				rerollCost: (ev.RerollCostCurrencyType, ev.RerollCostAmount),
-				isPassAndHealAllowed: ev.IsPassAndHealAllowed,
-				healOnPassAmount: ev.HealOnPassAmount,
-				abilityUpgradeToInUseMap: ev.AbilityUpgradeToInUseMap,
-				abilityInUseToAscendHandle: ev.AbilityInUseToAscendHandle,
-				abilityToAscend: ev.AbilityToAscend,
+				setMode: ev.Mode,
+				setPlayerHandle: ev.SourceEntityHandle,
+				setInteractableHandle: ev.InteractableHandle,
+				setDraftContextHandle: ev.DraftContextHandle,
+				setAbilityUpgradeDatas: ev.AbilityUpgradeDatas,
+				setAbilityDatas: ev.AbilityDatas,
+				setItems: ev.ItemDraftDescs,
+				setPassiveStatusEffects: ev.PassiveStatusEffectDatas,
+				setPassiveRarities: ev.PassiveStatusEffectRarities,
+				setIsRerollAllowed: ev.IsRerollAllowed,
+				setRerollCost: (ev.RerollCostCurrencyType, ev.RerollCostAmount),
+				setIsPassAndHealAllowed: ev.IsPassAndHealAllowed,
+				setHealOnPassAmount: ev.HealOnPassAmount,
+				setUpgradeMap: ev.AbilityUpgradeToInUseMap,
+				setAbilityInUseToAscend: ev.AbilityInUseToAscendHandle,
+				setAbilityToAscend: ev.AbilityToAscend,
 				localizationRo: comps.localizationRo,
 				worldEngineRo: comps.worldClient.GetWorldEngineRo(),
 				worldStateRo: comps.worldStateRo,
@@ -663,13 +666,13 @@ namespace LansaLix
 			var visual = GetVisualSpecific();
 			if ( visual != null && visual.ItemDraftEntries != null )
 			{
-				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, logOnFailure: true);
+				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, expectToFind: true);
 
 				var data = new AnalyticsEvent.ItemDraftForRunEvent
 				{
 					isRanked = comps.worldGenerationDbRo.GetIsRankedRun(),
 					difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldGenerationDbRo.GetRunDifficultyLevel()),
-					runType = comps.worldGenerationDbRo.GetRunType().ToString(),
+					runType = WorldGenerationHelper.GetRunType(comps.worldGenerationDbRo).ToString(),
 					characterClassGuid = characterClassId,
 					option1 = visual.ItemDraftEntries.Count > 0 ? visual.ItemDraftEntries[0].ItemData.Guid : null,
 					option2 = visual.ItemDraftEntries.Count > 1 ? visual.ItemDraftEntries[1].ItemData.Guid : null,
@@ -677,7 +680,7 @@ namespace LansaLix
 				};
 				// selectedOption is set only for a valid handle whose item data resolves;
 				// otherwise the event is tracked without a selection.
-				if (itemHandle != EntityHandle.InvalidEntity && InventoryDBHelper.TryGetItemData(itemHandle, comps.worldStateRo, comps.assetLibrary, out var itemData, logOnFailure: true))
+				if (itemHandle != EntityHandle.InvalidEntity && InventoryDBHelper.TryGetItemData(itemHandle, comps.worldStateRo, comps.assetLibrary, out var itemData, expectToFind: true))
 				{
 					data.selectedOption = itemData.Guid;
 					Log.Info(LogGroups.Gameflow, $"Item draft {itemData.Guid}", LogOptions.Summary);
@@ -695,13 +698,13 @@ namespace LansaLix
 			var visual = GetVisualSpecific();
 			if (visual != null && visual.AbilityUpgradeDatas != null)
 			{
-				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, logOnFailure: true);
+				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, expectToFind: true);
 
 				var data = new AnalyticsEvent.AbilityUnlockUpgradeEvent
 				{
 					isRanked = comps.worldGenerationDbRo.GetIsRankedRun(),
 					difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldGenerationDbRo.GetRunDifficultyLevel()),
-					runType = comps.worldGenerationDbRo.GetRunType().ToString(),
+					runType = WorldGenerationHelper.GetRunType(comps.worldGenerationDbRo).ToString(),
 					characterClassGuid = characterClassId,
 					option1 = visual.AbilityUpgradeDatas.Count > 0 ? visual.AbilityUpgradeDatas[0].StatusEffect.Guid : null,
 					option2 = visual.AbilityUpgradeDatas.Count > 1 ? visual.AbilityUpgradeDatas[1].StatusEffect.Guid : null,
@@ -721,13 +724,13 @@ namespace LansaLix
 			var visual = GetVisualSpecific();
 			if(visual != null && visual.PassiveStatusEffects != null)
 			{
-				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, logOnFailure: true);
+				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, expectToFind: true);
 
 				var data = new AnalyticsEvent.AbilityUnlockPassiveEvent
 				{
 					isRanked = comps.worldGenerationDbRo.GetIsRankedRun(),
 					difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldGenerationDbRo.GetRunDifficultyLevel()),
-					runType = comps.worldGenerationDbRo.GetRunType().ToString(),
+					runType = WorldGenerationHelper.GetRunType(comps.worldGenerationDbRo).ToString(),
 					characterClassGuid = characterClassId,
 					option1 = visual.PassiveStatusEffects.Count > 0 ? visual.PassiveStatusEffects[0].Guid : null,
 					option2 = visual.PassiveStatusEffects.Count > 1 ? visual.PassiveStatusEffects[1].Guid : null,
@@ -749,13 +752,13 @@ namespace LansaLix
 			var visual = GetVisualSpecific();
 			if (visual != null && visual.AbilityDatas != null)
 			{
-				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, logOnFailure: true);
+				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, expectToFind: true);
 
 				var data = new AnalyticsEvent.AbilityUnlockForRunEvent
 				{
 					isRanked = comps.worldGenerationDbRo.GetIsRankedRun(),
 					difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldGenerationDbRo.GetRunDifficultyLevel()),
-					runType = comps.worldGenerationDbRo.GetRunType().ToString(),
+					runType = WorldGenerationHelper.GetRunType(comps.worldGenerationDbRo).ToString(),
 					characterClassGuid = characterClassId,
 					option1 = visual.AbilityDatas.Count > 0 ? visual.AbilityDatas[0].Guid : null,
 					option2 = visual.AbilityDatas.Count > 1 ? visual.AbilityDatas[1].Guid : null,
@@ -779,13 +782,13 @@ namespace LansaLix
 			var visual = GetVisualSpecific();
 			if (visual != null && visual.AbilityDatas != null)
 			{
-				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, logOnFailure: true);
+				comps.worldStateRo.GetCharacterClassDBRo().TryGetCharacterClassDataId(comps.networkRo.LocalEntityHandleInWorld, out string characterClassId, expectToFind: true);
 
 				var data = new AnalyticsEvent.AbilityAscensionEvent
 				{
 					isRanked = comps.worldGenerationDbRo.GetIsRankedRun(),
 					difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldGenerationDbRo.GetRunDifficultyLevel()),
-					runType = comps.worldGenerationDbRo.GetRunType().ToString(),
+					runType = WorldGenerationHelper.GetRunType(comps.worldGenerationDbRo).ToString(),
 					characterClassGuid = characterClassId,
 					option1 = visual.AbilityDatas.Count > 0 ? visual.AbilityDatas[0].Guid : null,
 					option2 = visual.AbilityDatas.Count > 1 ? visual.AbilityDatas[1].Guid : null,

@@ -492,7 +492,7 @@ namespace LansaLix
             LocalizationHelper.SetIntVariable(rerollCostTextLocEvent, "cost", setRerollCost.Item2);
             this.rerollCostText.color = isRerollAffordable ? currencyVisualData.GetCurrencyColor(setRerollCost.Item1) : currencyVisualData.CostUnaffordableColor;
 
-            this.rerollButton.SetState(isRerollAffordable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, directSet: false);
+            this.rerollButton.SetState(isRerollAffordable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, forceRefresh: false);
             this.rerollButton.Button.interactable = (this.rerollButton.State == GameUIButton.StateType.Enabled); // doing this so the button doesn't visibly flicker.
             // A negative reroll cost hides the reroll option entirely; a cost of 0 still shows it.
             this.rerollContainer.SetActive(setIsRerollAllowed && setRerollCost.Item2 >= 0 && hasSelection);

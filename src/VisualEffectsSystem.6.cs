@@ -674,11 +674,11 @@ namespace LansaLix
 							// A hidden kwill is scaled to 1% rather than disabled, so its instance
 							// stays active and is still found by this enumerator. Showing it
 							// restores scale 1.
-							iterator.Current.transform.SetScale( .01f, .01f, .01f );
+							GameObjectUtil.SetScale(iterator.Current.transform, .01f, .01f, .01f );
 						}
 						else
 						{
-							iterator.Current.transform.SetScale( 1f, 1f, 1f );
+							GameObjectUtil.SetScale(iterator.Current.transform, 1f, 1f, 1f );
 						}
 					}
 				}

@@ -529,7 +529,7 @@ namespace LansaLix
             // Any previous content is detached from the container before the new one is parented.
             // Detached children are not destroyed here.
             unitContentContainer.DetachChildren();
-            unitContentGameObject.transform.SetParentKeepLocalScale(unitContentContainer);
+            GameObjectUtil.SetParentKeepLocalScale(unitContentGameObject.transform, unitContentContainer, false);
             unitContent = unitContentGameObject;
             // The cached handle, targeted flag, move speed and animation states are pushed after
             // parenting. This way, state received before the art loaded takes effect on the new
