@@ -140,10 +140,10 @@ namespace LansaLix
                switch (argType)
                {
                   case MsgLocalizedTextArg.ArgType.Bool:
-                     locString.SetBoolVariable(textArg.name, textArg.GetBool());
+                     locString.SetBoolVariable(textArg.name, textArg.GetBool(false));
                      break;
                   case MsgLocalizedTextArg.ArgType.Int:
-                     locString.SetIntVariable(textArg.name, textArg.GetInt());
+                     locString.SetIntVariable(textArg.name, textArg.GetInt(0));
                      break;
                   case MsgLocalizedTextArg.ArgType.String:
                      locString.SetStringVariable(textArg.name, textArg.value);
@@ -346,7 +346,7 @@ namespace LansaLix
          locStringEvent.RefreshString();
       }
 
-      public static void AddArgument(this LocalizeStringEvent locStringEvent, object arg, bool refresh)
+      public static void AddArgument(this LocalizeStringEvent locStringEvent, object arg, bool refresh = true)
       {
          locStringEvent.ClearEmptyTextOverride(refreshString: false);
          locStringEvent.StringReference.AddArgument(arg);

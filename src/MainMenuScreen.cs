@@ -294,7 +294,7 @@ namespace LansaLix
             {
                 // A specific failure reason from token retrieval takes priority over the generic
                 // communication error.
-                if (comps.network.AuthTokenRetrievalFailedReason != DialogType.None)
+                if (comps.network.AuthTokenRetrievalFailedReason != DialogType.NONE)
                 {
                     this.DisplayErrorAndExit(comps, comps.network.AuthTokenRetrievalFailedReason);
                 }
@@ -609,7 +609,7 @@ namespace LansaLix
             {
                 // Both dialogs use the same dialog screen, so the first one has to close before
                 // the second can open.
-                await CoreUtilShared.WaitUntil(() => !comps.screens.IsScreenOpen(ScreenName.GeneralDialogAboveLoading)).RecPlayAwait(); // delay for last dialog to close
+                await CoreUtilShared.WaitUntil(() => !comps.screens.IsScreenOpen(ScreenName.GeneralDialogAboveLoading), 25).RecPlayAwait(); // delay for last dialog to close
                 TaskCompletionSource<bool> confirmationTcs = new TaskCompletionSource<bool>();
                 comps.events.AddEvent(EventScreenOpen.Create(ScreenName.GeneralDialogAboveLoading, new SimpleDialogScreenVisual.OpenParams()
                 {

@@ -4,6 +4,8 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix;
 using LansaLix.SharedDataLoader;
+using System.Linq;
+using LansaLix.Ares.Networking;
 
 namespace LansaLix
 {
