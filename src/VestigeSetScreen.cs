@@ -106,7 +106,7 @@ namespace LansaLix
             {
                 AddCallback((c) =>
                 {
-                    var showTooltipEvent = EventHoverUI.Create(c.networkRo.LocalEntityHandleInWorld, vestigeSetState, pos, pos, tooltipAnchor: TooltipAnchor.RightCenter);
+                    var showTooltipEvent = EventHoverUI.Create(c.networkRo.LocalEntityHandleInWorld, vestigeSetState, pos, pos, anchor: TooltipAnchor.RightCenter);
 
                     c.events.AddEvent(showTooltipEvent);
                 });

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using LansaLix.Analytics.Core;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
@@ -78,7 +77,7 @@ namespace LansaLix
                     // right, to keep it on screen.
                     Vector3 tooltipHotPoint = iLocal % rowCount > 4 ? leftPos : rightPos;
                     Vector3 tooltipAnchor = iLocal % rowCount > 4 ? rightPos : leftPos;
-                    TooltipAnchor tooltipSide = iLocal % rowCount > 4 ? TooltipAnchor.Left : TooltipAnchor.Right;
+                    TooltipAnchor tooltipSide = iLocal % rowCount > 4 ? TooltipAnchor.LeftCenter : TooltipAnchor.RightCenter;
                     
                     OnVictoryGridQuestHovered?.Invoke(data, tooltipHotPoint, tooltipAnchor, tooltipSide);
                 };
