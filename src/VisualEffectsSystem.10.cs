@@ -13,7 +13,7 @@ namespace LansaLix
     {
         // NO game logic here please - see Simulation or Commands for game logic
 
-        public partial class State : IReadonly, IFxRequest
+        public partial class State : State.IReadonly, State.IFxRequest
         {
             /// called once the player is able to start a combat, such as level load or on combat end after rewards
             public void CancelPlayingCinematic(WorldClient worldClient, EventSystemState events, AppViewersDB viewersDb, WorldBoardDB.IReadonly worldBoardDbRo, AudioSystem.State.IAudioRequest audioRequest)
@@ -167,14 +167,14 @@ namespace LansaLix
             public bool IsVfxSystemInitializing() => updateMode == UpdateMode.Initializing;
             /// <summary>
             /// Depends on the declaration order of UpdateMode. Every mode from Initializing through
-            /// LoadingTemporaryFx counts as loading, so reordering the enum changes all three
+            /// Loading counts as loading, so reordering the enum changes all three
             /// checks.
             /// </summary>
-            public bool IsVfxSystemLoading() => updateMode >= UpdateMode.Initializing && updateMode <= UpdateMode.LoadingTemporaryFx;
+            public bool IsVfxSystemLoading() => updateMode >= UpdateMode.Initializing && updateMode <= UpdateMode.Loading;
             /// <summary>
-            /// Any mode declared after Initialized also counts as initialized.
+            /// Gameplay and any mode declared after it count as initialized.
             /// </summary>
-            public bool IsVfxSystemInitialized() => updateMode >= UpdateMode.Initialized;
+            public bool IsVfxSystemInitialized() => updateMode >= UpdateMode.Gameplay;
 
             public void SetUnitWeaponVisible(RequestContext context, EntityHandle unitEntity, bool isVisible)
             {
@@ -358,7 +358,7 @@ namespace LansaLix
                 // Only occupied slots whose ability data is no longer valid are reset. The list
                 // never shrinks, so handles of other slots stay stable.
                 foreach (var abilityPlayed in this.abilityPlayedTrackingList)
-                    if (abilityPlayed.status != AbilityPlayedInfo.Status.Inactive && !abilityPlayed.HasValidAbilityData)
+                    if (abilityPlayed.status != AbilityPlayedInfo.Status.Unused && !abilityPlayed.HasValidAbilityData)
                         abilityPlayed.Clear();
             }
 
@@ -490,7 +490,7 @@ namespace LansaLix
             public int GetUnusedTrackedAbilitySlot(out AbilityPlayedInfo abilityPlayed)
             {
                 foreach (var unusedAbilityTracker in this.abilityPlayedTrackingList)
-                    if (unusedAbilityTracker.status == AbilityPlayedInfo.Status.Inactive)
+                    if (unusedAbilityTracker.status == AbilityPlayedInfo.Status.Unused)
                     {
                         abilityPlayed = unusedAbilityTracker;
                         return unusedAbilityTracker.trackerHandle;

@@ -4,7 +4,6 @@ using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
 using UnityEngine;
 using static UnityEngine.Object;
-using SDataSceneMetadata = LansaLix.Ares.SharedSOs.SceneMetadata;
 #if LANSALIX_DEBUG
 using static LansaLix.UnityUtil;
 #endif
@@ -229,7 +228,7 @@ namespace LansaLix
             catch (System.Exception e)
             {
                 Log.Error(LogGroups.Gameplay,
-                    CoreUtil.FormatExceptionString(nameof(VfxSystem), "Update FxControllers Error", e));
+                    CoreUtil.FormatExceptionString(nameof(VisualEffectsSystem), "Update FxControllers Error", e));
             }
         }
 
@@ -272,7 +271,7 @@ namespace LansaLix
             }
             catch (System.Exception e)
             {
-                Log.Error(LogGroups.Gameplay, CoreUtil.FormatExceptionString(nameof(VfxSystem), "Update FxStateControllers Error", e));
+                Log.Error(LogGroups.Gameplay, CoreUtil.FormatExceptionString(nameof(VisualEffectsSystem), "Update FxStateControllers Error", e));
             }
         }
 
@@ -518,7 +517,7 @@ namespace LansaLix
                                 addStatusEffectStacks.CasterUnitEntityHandle, addStatusEffectStacks.TargetUnitEntityHandle,
                                 null/*statusEffectData*/, addStatusEffectStacks.SourceAbilityGuid,
                                 0,
-                                AbilityPlayedInfo.TargetedUnitContext.AbilityStatusEffect
+                                AbilityPlayedInfo.STATUS_EFFECT
                             );
                             continue;
                         }
@@ -541,7 +540,7 @@ namespace LansaLix
                                 healUnit.SourceEntityHandle, healUnit.UnitEntityHandle,
                                 healUnit.StatusEffectData, healUnit.AbilityData?.Guid,
                                 healUnit.HealAmount,
-                                AbilityPlayedInfo.TargetedUnitContext.AbilityHeal
+                                AbilityPlayedInfo.HEAL
                             );
                             continue;
                         }
@@ -557,7 +556,7 @@ namespace LansaLix
                             }
 
                             lastTrackedAbility.AddTargetUnit(unitAdded.EntityHandle, unitAdded.WorldPosition,
-                                AbilityPlayedInfo.TargetedUnitContext.AbilitySummon);
+                                AbilityPlayedInfo.SPAWN);
                             continue;
                         }
 
@@ -604,7 +603,7 @@ namespace LansaLix
             EntityHandle sourceEntityHandle, EntityHandle targetEntityHandle,
             Ares.SharedSOs.StatusEffectData statusEffectData, string wscPlayedAbilityGuid,
             int amount = 0,
-            AbilityPlayedInfo.TargetedUnitContext context = AbilityPlayedInfo.TargetedUnitContext.FromWSC
+            int context = AbilityPlayedInfo.DAMAGE
         )
         {
             AbilityPlayedInfo trackedAbility = null;
