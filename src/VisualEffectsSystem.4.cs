@@ -523,7 +523,7 @@ namespace LansaLix
                 
                 // Dead or removed entities get CanSpawn = false and never reach the intro setup
                 // below.
-                if( comps.worldClient.GetWorldStateRo().IsDeadOrRemoved( entityHandle))
+                if( EntityDBHelpers.IsDeadOrRemoved(comps.worldClient.GetWorldStateRo(), entityHandle))
                 {
                     // If entity is dead or removed, disable spawning
                     // ...this is legacy code - not sure we can hit this condition since we process the queue in strict order across both EntSpawn & VFX

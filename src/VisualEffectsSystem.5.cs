@@ -73,7 +73,7 @@ namespace LansaLix
             // ====================================================
             // Common Logic (MUST BE PERFORMED BEFORE FX)
             // ====================================================
-            unitController.SetEntityVisible(visible: true);
+            unitController.SetEntityVisible(setVisible: true);
 
             WorldUnitFxStateController fxStateController = unitController.UnitFxStateController;
             if (fxStateController == null)
@@ -288,7 +288,7 @@ namespace LansaLix
             }
 
             if (components.inventoryDbRo.TryGetEquippedGuidInSlot(creatorUnitEntityHandle, CosmeticSlotType.TotemPrimary, out Guid128Handle cosmeticGuid)
-             && components.assetLibrary.TryGetData(cosmeticGuid.guidStr, out CosmeticData cosmeticData))
+             && components.assetLibrary.TryGetData(cosmeticGuid.AssetGuid, out CosmeticData cosmeticData))
             {
                 SetTotemVisuals(creatorUnitEntityHandle, totemController, cosmeticData, components);
             }
@@ -511,7 +511,7 @@ namespace LansaLix
                 if (UpdateHandler_TryAttachCustomOutroFx(viewerFxState, components, isDeathOutro))
                 {
                     // Requiring VF to despawn the rest of this FX player whilst its Outro FX finishes playing
-                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                     return;
                 }
 
@@ -529,7 +529,7 @@ namespace LansaLix
                             // Attempt default enemy + boss outro; if we trigger it, block the rest of the system's requests and let VF handle this entity from here until despawn or otherwise
                             if (UpdateHandler_TryAttachDefaultEnemyOutroFx(unitController, predictionId, components, isDeathOutro))
                             {
-                                components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                                components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                                 return;
                             }
                         }
@@ -543,7 +543,7 @@ namespace LansaLix
                         if (viewerTotem is WorldTotemController totemController && UpdateHandler_TryAttachDefaultTotemOutroFx(totemController, predictionId, components))
                         {
                             // Attempt default totem outro; if we trigger it, delay removal of this entity
-                            components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                            components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                         }
                     }
                 }
@@ -552,7 +552,7 @@ namespace LansaLix
                 if (customOutroState.IsOutroState() && viewerFxState.HasFxState(customOutroState))
                 {
                     viewerFxState.ActivateFxState(customOutroState, predictionId, FxStateOption.ExclusiveActivation);
-                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                     return;
                 }
 
@@ -560,7 +560,7 @@ namespace LansaLix
                 if (viewerFxState.HasFxState(FxState.Died))
                 {
                     viewerFxState.ActivateFxState(FxState.Died, predictionId, FxStateOption.ExclusiveActivation);
-                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                     return;
                 }
 
@@ -568,7 +568,7 @@ namespace LansaLix
                 if (viewerFxState.HasFxState(FxState.Outro))
                 {
                     viewerFxState.ActivateFxState(FxState.Outro, predictionId, FxStateOption.ExclusiveActivation);
-                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                     return;
                 }
 
@@ -576,7 +576,7 @@ namespace LansaLix
                 if (viewerFxState.HasFxState(FxState.PickedUp))
                 {
                     viewerFxState.ActivateFxState(FxState.PickedUp, predictionId, FxStateOption.ExclusiveActivation);
-                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, delay: true); // Will be removed, eventually, see handlers below
+                    components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, entityHandle, shouldDelay: true); // Will be removed, eventually, see handlers below
                     return;
                 }
 
@@ -593,7 +593,7 @@ namespace LansaLix
             // IMPORTANT: This is done here to prevent stuff competing for calling Despawn at the same time
             if (!viewer.IsWaitingToActivateOutro && !viewer.IsOutroStateActive)
             {
-                components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, viewer.EntityHandle, delay: false);
+                components.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, viewer.EntityHandle, shouldDelay: false);
                 viewer.Despawn();
             }
         }
@@ -631,7 +631,7 @@ namespace LansaLix
             UpdateHandler_RemoveAllInteractionFx(unitController.EntityHandle, comps);
 
             // Requesting VF to pause despawn of entity controller (and its spawned FX) until the Player.Death is provided (then requested to be removed elsewhere)
-            comps.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, unitController.EntityHandle, delay: true);
+            comps.ctrlRequestRemoval.SetDelayEntityControllerRemovalForSystem(SystemId.VisualEffects, unitController.EntityHandle, shouldDelay: true);
 
             if (UpdateHandler_TryAttachDefaultPlayerOutroFx(unitController, predictionId, playDelay, comps, isDeathOutro))
             {
@@ -773,7 +773,7 @@ namespace LansaLix
                         // If this is the boss, let the game know we are done processing the cinematic
                         if (woutObjectiveEnemy.IsValid && woutObjectiveEnemy == unitController.EntityHandle)
                         {
-                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(playing: false, cineTrigger, FxCinematicPlayerManagement.None));
+                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(isPlaying: false, cineTrigger, FxCinematicPlayerManagement.None));
                         }
                         return false;
                     }
@@ -783,7 +783,7 @@ namespace LansaLix
                         // If this is the boss, let the game know we are done processing the cinematic
                         if (woutObjectiveEnemy.IsValid && woutObjectiveEnemy == unitController.EntityHandle)
                         {
-                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(playing: false, cineTrigger, FxCinematicPlayerManagement.None));
+                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(isPlaying: false, cineTrigger, FxCinematicPlayerManagement.None));
                         }
                         return false;
                     }
@@ -793,7 +793,7 @@ namespace LansaLix
                         // If this is the boss, let the game know we are done processing the cinematic
                         if (woutObjectiveEnemy.IsValid && woutObjectiveEnemy == unitController.EntityHandle)
                         {
-                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(playing: false, cineTrigger, FxCinematicPlayerManagement.None));
+                            components.events.AddEvent(EcsEventSystem.EventCinematicPlaying.Create(isPlaying: false, cineTrigger, FxCinematicPlayerManagement.None));
                         }
                         return false;
                     }

@@ -229,7 +229,7 @@ namespace LansaLix
                 vfxState: vfxState, out var setWeaponVisible);
             if (viewerEquipment != null)
             {
-                viewerEquipment.SetEquipmentVisible(EquipmentType.Weapon, setWeaponVisible, startCosmeticFx: false);
+                viewerEquipment.SetEquipmentVisible(EquipmentType.Weapon, setWeaponVisible, allowInterpolation: false);
             }
         }
 
@@ -292,7 +292,7 @@ namespace LansaLix
                 }
                 if (viewerEquipment == null)
                     return;
-                viewerEquipment.SetEquipmentVisible(EquipmentType.Weapon, true, startCosmeticFx: false);
+                viewerEquipment.SetEquipmentVisible(EquipmentType.Weapon, true, allowInterpolation: false);
             }
         }
 
@@ -622,9 +622,9 @@ namespace LansaLix
                         return;
                 }
 
-                if (comps.vfxState.TrySpawnFx(category: FxAssetCategory.Damage,
-                        assetGuidFxAsset: assetGuidDamageFx,
-                        despawnMode: FxDespawnMode.AutoRelease,
+                if (comps.vfxState.TrySpawnFx(type: FxAssetCategory.Damage,
+                        assetGuidHandle: assetGuidDamageFx,
+                        mode: FxDespawnMode.AutoRelease,
                         predictionId: PredictionId.Invalid,
                         out var handle, out FxDamageVictim fxController))
                 {
