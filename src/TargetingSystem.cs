@@ -1319,7 +1319,7 @@ namespace LansaLix
             EntityHandle localEntityHandle = comps.networkRo.LocalEntityHandleInWorld;
             // A missing ability is an expected case here, so the lookup is told not to expect a
             // result. The target info may be a status-effect mutation of the default one.
-            if (abilityHandle.IsValid && comps.abilityDbRo.TryGetAbilityInUseDataId(localEntityHandle, abilityHandle, out var abilityDataId, expectFound: false) && comps.assetLibrary.TryGetData(abilityDataId, out AbilityData currentAbilityData))
+            if (abilityHandle.IsValid && comps.abilityDbRo.TryGetAbilityInUseDataId(localEntityHandle, abilityHandle, out var abilityDataId, expectToFind: false) && comps.assetLibrary.TryGetData(abilityDataId, out AbilityData currentAbilityData))
             {
                 abilityData = currentAbilityData;
                 targetInfo = AbilityDBHelper.GetTargetInfoDefaultOrMutation(abilityData, localEntityHandle, comps.statusEffectDbRo, out isMutated);

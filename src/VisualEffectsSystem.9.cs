@@ -48,9 +48,9 @@ namespace LansaLix
             {
                 foreach (PooledFxAssetList srcDataList in srcData.PooledFxAssetLists)
                 {
-                    // Lists tagged Invalid fall back to the Temporary category instead of being
+                    // Lists tagged UNKNOWN fall back to the Temporary category instead of being
                     // skipped.
-                    FxAssetCategory poolCategory = srcDataList.Category != FxAssetCategory.Invalid ? srcDataList.Category : FxAssetCategory.Temporary;
+                    FxAssetCategory poolCategory = srcDataList.Category != FxAssetCategory.UNKNOWN ? srcDataList.Category : FxAssetCategory.Temporary;
                     foreach (var srcDataItem in srcDataList.AssetList)
                     {
                         // The pool sizes are cast from int to uint, so a negative size in the data

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using LansaLix.Ares;
+using LansaLix;
 
 public class VisualEffectsSystemData : MonoBehaviour
 {

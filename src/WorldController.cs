@@ -1074,7 +1074,7 @@ namespace LansaLix
                                 // name key and the guid. The raw id is shown when the asset is not
                                 // found.
                                 string lootDataText = assetLibrary.TryGetData(itemDataId, out SharedSOs.ILootable lootData)
-                                    ? $"{lootData.GetType().Name}-{lootData.name} ({lootData.NameKey} {lootData.Guid})"
+                                    ? lootData.DebugName
                                     : itemDataId;
                                 DisplayTextInWorldSpace(lootDataText, viewportPosition, totalEntries, currentEntry++, lootDebugStyle);
                             }

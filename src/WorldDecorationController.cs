@@ -254,5 +254,9 @@ public class WorldDecorationController : MonoBehaviour, WorldDecorationControlle
         location = transform;
         return false;
     }
+
+    public interface IReadonly
+    {
+    }
 }
 }

@@ -97,7 +97,7 @@ namespace LansaLix
                 // Unparenting first takes the old visuals out of this hierarchy immediately,
                 // whenever the destroy itself takes effect.
                 visualsAttached.SetParent(null);
-                visualsAttached.gameObject.Destroy();
+                UnityObjectExtensions.Destroy(visualsAttached.gameObject);
                 visualsAttached = null;
             }
 

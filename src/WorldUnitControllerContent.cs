@@ -713,7 +713,7 @@ namespace LansaLix
             bool animationPlayed = false;
             // Only these animation types play a clip. Custom needs a non-empty tag, and any other
             // type returns false without touching the flags.
-            if (animationTypeTag.AnimationType == AbilityAnimationType.Melee ||
+            if (animationTypeTag.AnimationType == AbilityAnimationType.MeleeAttack ||
                 animationTypeTag.AnimationType == AbilityAnimationType.MeleeRandom ||
                 (animationTypeTag.AnimationType == AbilityAnimationType.Custom && !string.IsNullOrEmpty(animationTypeTag.CustomAnimationTypeTag)) ||
                 animationTypeTag.AnimationType == AbilityAnimationType.MeleeCharged ||
