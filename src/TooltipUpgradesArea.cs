@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using LansaLix.Ares;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
-using ITooltipArea = LansaLix.TooltipAreaHelpers.IArea<LansaLix.TooltipUpgradesArea, LansaLix.TooltipVestigeSetEntryArea, LansaLix.TooltipVestigeSetTitleArea, LansaLix.TooltipArea, LansaLix.TooltipUpgradesSocketsUnifiedArea, LansaLix.TooltipArea>;
+using ITooltipArea = LansaLix.ITooltipArea;
 
 namespace LansaLix
 {

@@ -3,7 +3,7 @@ using LansaLix.Ares.SharedSOs;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using ITooltipArea = LansaLix.TooltipAreaHelpers.IArea<LansaLix.TooltipUpgradesArea, LansaLix.TooltipVestigeSetEntryArea, LansaLix.TooltipVestigeSetTitleArea, LansaLix.TooltipArea, LansaLix.TooltipUpgradesSocketsUnifiedArea, LansaLix.TooltipArea>;
+using ITooltipArea = LansaLix.ITooltipArea;
 
 namespace LansaLix
 {

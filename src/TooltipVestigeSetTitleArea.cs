@@ -4,7 +4,7 @@ using LansaLix.EcsEventSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization.Components;
-using ITooltipArea = LansaLix.TooltipAreaHelpers.IArea<LansaLix.TooltipUpgradesArea, LansaLix.TooltipVestigeSetEntryArea, LansaLix.TooltipVestigeSetTitleArea, LansaLix.TooltipArea, LansaLix.TooltipUpgradesSocketsUnifiedArea, LansaLix.TooltipArea>;
+using ITooltipArea = LansaLix.ITooltipArea;
 
 namespace LansaLix
 {
