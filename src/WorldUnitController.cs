@@ -171,7 +171,7 @@ namespace LansaLix
             this.unitData = unitData;
         }
 
-        public bool IsUnitType(LansaLix.Ares.SharedSOs.UnitData unitData)
+        public bool IsUnitType(LansaLix.Ares.UnitData unitData)
         {
             // Returns false when no unit data is set. The argument must be non-null.
             return UnitData != null && UnitData.Guid == unitData.Guid;
