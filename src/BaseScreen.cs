@@ -18,10 +18,14 @@ namespace LansaLix
             public EventSystemState                       events;
             public InputSystem.State                      input;
             public ScreenSystem.State                     screens;
-            public ScreenSystem.State.IReadonly           screensRo;
             public NetworkSystem.State.IReadonly          networkRo;
             public LocalizationSystem.State.IReadonly     localizationRo;
-            public ResourceRegistrySystem.State.IReadonly resourcesRo;
+            public ResourceRegistrySystem.State.IReadonly resources;
+            public OfflineModeSystem.State                offline;
+            public AudioSystem.State.IAudioRequest        audioRequest;
+            public GamepadUIContextSystem.State           gamepadUIContextSystem;
+            public CameraSystem.State.ICameraRequest       camera;
+            public AnalyticsIdentity                      analyticsIdentity;
 
             /// <summary>
             /// The shared fields are set before InitInternal, so a screen's own fields can be
@@ -29,13 +33,17 @@ namespace LansaLix
             /// </summary>
             public sealed override void Init(ClientApplicationState appState, GameState gameState)
             {
-                events         = appState.EventSystemState;
-                input          = appState.Input;
-                screens        = appState.Screens;
-                screensRo      = appState.Screens;
-                networkRo      = appState.GetNetworkRo();
-                localizationRo = appState.Localization;
-                resourcesRo    = appState.GetResourceRegistryRo();
+                events                 = appState.EventSystemState;
+                input                  = appState.Input;
+                screens                = appState.Screens;
+                networkRo              = appState.GetNetworkRo();
+                localizationRo         = appState.Localization;
+                resources              = appState.GetResourceRegistryRo();
+                offline                = appState.OfflineMode;
+                audioRequest           = appState.GetAudioSystemRequest();
+                gamepadUIContextSystem = appState.GamepadUIContextSystem;
+                camera                 = appState.GetCameraSystemRequest();
+                analyticsIdentity      = appState.AnalyticsIdentity;
 
                 InitInternal(appState, gameState);
             }
@@ -92,7 +100,7 @@ namespace LansaLix
 
         /// <summary>
         /// Scene holding the visual, loaded on Initialize when it isn't loaded yet. Null for visuals
-        /// that live in a scene loaded by someone else.
+        /// that live in a scene loaded by someone else (the World scene, persistent scenes).
         /// </summary>
         public virtual string GetVisualSceneToLoad()
         {
@@ -113,9 +121,12 @@ namespace LansaLix
             return _isOpen;
         }
 
+        /// <summary>
+        /// An open screen blocks the interactions of the screens below it and of the world.
+        /// </summary>
         public virtual bool DoesBlockInteractions()
         {
-            return true;
+            return IsOpen();
         }
 
         public virtual bool IsConsumingInputs()
@@ -170,16 +181,11 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Loads the visual's scene; the visual then registers itself and OnResourceRegistered
-        /// picks it up.
+        /// Runs as a coroutine once the visual's scene is requested. Nothing to do by default: the
+        /// visual registers itself when its scene is loaded, and OnResourceRegistered picks it up.
         /// </summary>
         protected virtual IEnumerator LoadVisualInternal(ClientApplicationState appState)
         {
-            string sceneName = GetVisualSceneToLoad();
-            if (!string.IsNullOrEmpty(sceneName) && !appState.GetScenesRo().HasScene(sceneName))
-            {
-                appState.EventSystemState.AddEvent(EventLoadScene.Create(sceneName));
-            }
             yield break;
         }
 
@@ -202,11 +208,16 @@ namespace LansaLix
             if (!string.IsNullOrEmpty(resourceName) && appState.GetResourceRegistryRo().HasResource(resourceName))
             {
                 OnResourceRegistered(resourceName);
+                return;
             }
-            else
+
+            // Screens sharing a scene load it once; it is unloaded by the screen that closes it.
+            string sceneName = GetVisualSceneToLoad();
+            if (!string.IsNullOrEmpty(sceneName) && !appState.GetScenesRo().HasScene(sceneName))
             {
-                GlobalMonoBehavior.Inst.StartCoroutine(LoadVisualInternal(appState));
+                appState.EventSystemState.AddEvent(EventLoadScene.Create(sceneName));
             }
+            GlobalMonoBehavior.Inst.StartCoroutine(LoadVisualInternal(appState));
         }
 
         public void Deinitialize(ClientApplicationState appState)
@@ -262,6 +273,17 @@ namespace LansaLix
                 _deferredCallbacks.InvokeAll(comps);
 
                 UpdateInternal(comps);
+
+                // A visual can be registered before the screen knows its name (a dialog takes a
+                // pooled instance that stayed registered), so the registry is checked as well.
+                if (_visual == null)
+                {
+                    string resourceName = GetVisualResourceName();
+                    if (!string.IsNullOrEmpty(resourceName) && comps.resources.HasResource(resourceName))
+                    {
+                        OnResourceRegistered(resourceName);
+                    }
+                }
 
                 TVisual visual = GetVisualSpecific();
                 if (visual == null)
