@@ -388,7 +388,7 @@ namespace LansaLix
                     if( comps.viewersDb.TryGetViewer( pickupEntityHandle, out IDataViewerPickup pickupWorldController ) && !pickupWorldController.IsNullOrDestroyed())
                     {
                         outroState = pickupWorldController.WasPickedUp
-                            ? FxState.Outro_WasPickedUp
+                            ? FxState.PickedUp
                             : FxState.Outro;
                     }
 
