@@ -226,13 +226,13 @@ namespace LansaLix
                     }
                     
                     var playbackMode = iterator.Current.AbilityPlaybackMode;
-                    // No need to kill impacts since they will overlap
-                    if (playbackMode == Ares.FxAbilityCast.FxPlaybackMode.Impact)
+                    // No need to kill one-shot casts since they will overlap
+                    if (playbackMode == Ares.FxAbilityCast.FxPlaybackMode.OneShot)
                     {
                         continue;
                     }
                     
-                    // Only channeled casts are cut. Playing casts in any other mode besides Impact
+                    // Only channeled casts are cut. Playing casts in any other mode besides OneShot
                     // keep running alongside the new one.
                     if (playbackMode == Ares.FxAbilityCast.FxPlaybackMode.Channeled)
                     {
@@ -328,8 +328,8 @@ namespace LansaLix
             if (comps.vfxState.TrySpawnAbilityFx(fxGuid, PredictionId.Invalid, out Ares.FxHandle fxHandle, out Ares.FxAbilityCast abilityCastInstance))
             {
                 // A cast played from an action node never keeps fx whose trigger mode is
-                // OnNetworkEvent.
-                if (abilityPlayed.wasPlayedFromActionNode && abilityCastInstance.AbilityFxTriggerMode == Ares.FxAbilityCast.FxTriggerModes.OnNetworkEvent)
+                // PlayedByInstigatorUnitOnly.
+                if (abilityPlayed.wasPlayedFromActionNode && abilityCastInstance.AbilityFxTriggerMode == Ares.FxAbilityCast.FxTriggerMode.PlayedByInstigatorUnitOnly)
                 {
                     comps.vfxState.ReleaseFxInstance(abilityCastInstance);
                     return false;

@@ -310,11 +310,11 @@ namespace LansaLix
                 return false;
             }
 
-            // Status effect Fx spawn as InvalidEntityRelease. Only the Default playback mode
+            // Status effect Fx spawn as InvalidEntityRelease. Only the OneShot playback mode
             // switches to AutoRelease; every other mode keeps the entity-bound release.
             if (comps.vfxState.TrySpawnFx<FxStatusEffect>(FxAssetCategory.UnitStatusEffect, assetGuidHandle, FxDespawnMode.InvalidEntityRelease, predictionId, out FxHandle spawnedFxHandle, out fxInstance, true))
             {
-                if (fxInstance.StatusEffectPlaybackMode == StatusEffectPlaybackMode.Default)
+                if (fxInstance.StatusEffectPlaybackMode == FxStatusEffect.FxPlaybackMode.OneShot)
                 {
                     fxInstance.DespawnMode = FxDespawnMode.AutoRelease;
                 }
