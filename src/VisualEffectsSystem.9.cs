@@ -48,9 +48,9 @@ namespace LansaLix
             {
                 foreach (PooledFxAssetList srcDataList in srcData.PooledFxAssetLists)
                 {
-                    // Lists tagged Invalid fall back to the Temporary category instead of being
+                    // Lists tagged UNKNOWN fall back to the Temporary category instead of being
                     // skipped.
-                    FxAssetCategory poolCategory = srcDataList.Category != FxAssetCategory.Invalid ? srcDataList.Category : FxAssetCategory.Temporary;
+                    FxAssetCategory poolCategory = srcDataList.Category != FxAssetCategory.UNKNOWN ? srcDataList.Category : FxAssetCategory.Temporary;
                     foreach (var srcDataItem in srcDataList.AssetList)
                     {
                         // The pool sizes are cast from int to uint, so a negative size in the data
@@ -310,11 +310,11 @@ namespace LansaLix
                 return false;
             }
 
-            // Status effect Fx spawn as InvalidEntityRelease. Only the Default playback mode
+            // Status effect Fx spawn as InvalidEntityRelease. Only the OneShot playback mode
             // switches to AutoRelease; every other mode keeps the entity-bound release.
             if (comps.vfxState.TrySpawnFx<FxStatusEffect>(FxAssetCategory.UnitStatusEffect, assetGuidHandle, FxDespawnMode.InvalidEntityRelease, predictionId, out FxHandle spawnedFxHandle, out fxInstance, true))
             {
-                if (fxInstance.StatusEffectPlaybackMode == StatusEffectPlaybackMode.Default)
+                if (fxInstance.StatusEffectPlaybackMode == FxStatusEffect.FxPlaybackMode.OneShot)
                 {
                     fxInstance.DespawnMode = FxDespawnMode.AutoRelease;
                 }
