@@ -7,18 +7,5 @@ namespace LansaLix
     public interface IHasUnityObjectNullCheck
     {
     }
-
-    public static class HasUnityObjectNullCheckExtensions
-    {
-        public static bool IsNullOrDestroyed(this IHasUnityObjectNullCheck obj)
-        {
-            if (obj is UnityEngine.Object unityObject)
-            {
-                // Unity's == is false for a destroyed object.
-                return unityObject == null;
-            }
-
-            return obj == null;
-        }
-    }
 }
+

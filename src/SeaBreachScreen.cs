@@ -244,7 +244,7 @@ namespace LansaLix
 			{
 				isRanked = comps.worldStateRo.GetWorldGenerationDBRo().GetIsRankedRun(),
 				difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldStateRo.GetWorldGenerationDBRo().GetRunDifficultyLevel()),
-				runType = comps.worldStateRo.GetWorldGenerationDBRo().GetRunType().ToString(),
+				runType = WorldGenerationHelper.GetRunType(comps.worldStateRo.GetWorldGenerationDBRo()).ToString(),
 				characterClassGuid = characterClassGuid, 
 				encounterGuid = seaBreachInteractableData?.Guid ?? string.Empty,
 				selectedOption = seaBreachEventChoice.ChoiceInteractableReference.Guid

@@ -23,7 +23,7 @@ namespace LansaLix
         /// <summary>
         /// Destroy only works in play mode; outside it, DestroyImmediate is used.
         /// </summary>
-        public static void Destroy(UnityEngine.Object obj)
+        public static void Destroy(this UnityEngine.Object obj)
         {
             if (Application.isPlaying)
             {

@@ -30,7 +30,35 @@ public enum FxState {
     PickedUp,
     Died,
     
-    RUNTIME_HIT
+    RUNTIME_HIT,
+    
+    // States the controllers and cinematics activate; they follow the others so no stored value moves.
+    CinematicIntro,
+    CinematicOutro,
+    Hidden,
+    Activated,
+    TargetInRange,
+    TargetOutOfRange,
+    Aggro,
+    Available,
+    Arrived,
+    Opened,
+    Moving,
+    Damaged,
+    PlayedAbility,
+    Dying,
+    Cinematic01,
+    Cinematic02,
+    Cinematic03,
+    Cinematic04,
+    Cinematic05,
+    Cinematic06,
+    Cinematic07,
+    Cinematic08,
+    Cinematic09,
+    Cinematic10,
+    Cinematic11,
+    Cinematic12,
 }
 
 public static class FxStateExtensions {

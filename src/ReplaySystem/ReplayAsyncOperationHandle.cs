@@ -32,6 +32,11 @@ namespace LansaLix.ReplaySystem
             return handle.Task.RecPlayAwait();
         }
 
+        public T WaitForCompletion()
+        {
+            return handle.WaitForCompletion();
+        }
+
         public void AddressablesRelease()
         {
             Addressables.Release(handle);
