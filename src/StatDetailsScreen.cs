@@ -122,7 +122,7 @@ namespace LansaLix
 							// Each entry carries the functional value from the combat database
 							// rather than the stored entry value.
 							int functionalStat = comps.unitCombatDbRo.GetFunctionalStat(comps.networkRo.LocalEntityHandleInWorld, statEntriesEnumerableRo.StatDataGuid);
-							result.Add(new StatEntryState(statEntriesEnumerableRo.StatDataGuid, functionalStat));
+							result.Add(new StatEntryState(statEntriesEnumerableRo.StatDataGuid, functionalStat, statEntriesEnumerableRo.IsPrimaryAttribute, statEntriesEnumerableRo.IsFixedAttribute));
 						}
 						visual.SetStats(result);
 					}
