@@ -739,7 +739,7 @@ namespace LansaLix
 			{
 				if (followTargetProxy != null)
 				{
-					UnityObjectExtensions.Destroy(followTargetProxy);
+					followTargetProxy.Destroy();
 					followTargetProxy = null;
 				}
 

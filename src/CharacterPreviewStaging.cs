@@ -94,7 +94,7 @@ namespace LansaLix
 			if (playerController != null)
 			{
 				this.playerUnitController.DeinitializeController();
-				UnityObjectExtensions.Destroy(playerController.gameObject);
+				playerController.gameObject.Destroy();
 			}
 
 			this.renderTexture.ClearImageDest();

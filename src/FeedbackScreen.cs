@@ -308,6 +308,6 @@ public sealed class FeedbackScreen : BaseScreen<FeedbackScreenVisual, FeedbackSc
 		byte[] bytes = texture2D.EncodeToJPG();
 		File.WriteAllBytes(ScreenshotFilePathCompressed, bytes);
 		// Frees the texture right away so each submit does not leave one behind.
-		UnityObjectExtensions.Destroy(texture2D);
+		texture2D.Destroy();
 	}
 }
