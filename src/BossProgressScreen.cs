@@ -266,7 +266,7 @@ namespace LansaLix
         {
             // Any later cinematic event, or an intro that starts again, sets this back to false
             // and hides the updates again.
-            cinematicHasFinishedPlaying= ev.Type == FxState.Intro && !ev.IsPlaying;
+            cinematicHasFinishedPlaying= ev.Type == FxState.CinematicIntro && !ev.IsPlaying;
         }
     }
 }
