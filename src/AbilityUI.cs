@@ -10,6 +10,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
+using LansaLix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,5 @@
 using LansaLix.Ares.SharedSOs;
+using LansaLix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using LansaLix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -4,6 +4,7 @@ using System.Linq;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
+using LansaLix.UI;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

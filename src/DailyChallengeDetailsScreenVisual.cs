@@ -4,6 +4,7 @@ using System.Linq;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
+using LansaLix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization.Components;

@@ -5,6 +5,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
+using LansaLix.UI;
 using UnityEngine;
 using UnityEngine.Video;
 using UnityEngine.UI;

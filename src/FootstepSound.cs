@@ -1,3 +1,4 @@
+using LansaLix;
 using LansaLix.Ares;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using LansaLix.UI;
 using QFSW.QC;
 using LansaLix.EcsEventSystem;
 
