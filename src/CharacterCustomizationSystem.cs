@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;

@@ -1,4 +1,5 @@
 using LansaLix;
+using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;

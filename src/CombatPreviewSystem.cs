@@ -1,6 +1,7 @@
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem.SystemTime;
