@@ -10,7 +10,6 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 
 using static LansaLix.ResourceRegistrySystem;
-using QuestInstance = QuestInstanceHandleHelper.QuestInstance;
 
 namespace LansaLix
 {
