@@ -296,7 +296,7 @@ namespace LansaLix
                         string equipmentDataId = presetEquipment.dataId;
                         // Ids that are missing from the library are skipped silently.
                         if (assetLibrary.TryGetData(equipmentDataId, out EquipmentData data) &&
-                            data.EquipmentType == EquipmentTypes.AvatarHair)
+                            data.EquipmentType == EquipmentType.Hair)
                         {
                             presetHairData = data;
                             break;
