@@ -396,10 +396,10 @@ namespace LansaLix {
         }
 
         public static SpecialPositioning GetSpecialPositioningForCosmeticBundle(CosmeticBundleData cosmeticBundleData) {
-            if (cosmeticBundleData.IsBundleOnlyCosmeticType(CosmeticSlotType.Weapon)) {
+            if (CosmeticsHelper.IsBundleOnlyCosmeticType(cosmeticBundleData, CosmeticSlotType.Weapon)) {
                 return SpecialPositioning.FocusOnWeapon;
             }
-            if (cosmeticBundleData.IsBundleOnlyCosmeticType(CosmeticSlotType.FeetVfx)) {
+            if (CosmeticsHelper.IsBundleOnlyCosmeticType(cosmeticBundleData, CosmeticSlotType.FeetVfx)) {
                 return SpecialPositioning.ShowFootstepVfx;
             }
             return SpecialPositioning.None;
