@@ -3,6 +3,7 @@ using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
+using SetupNodes = LansaLix.Ares.SharedSOs.SetupNodes;
 
 namespace LansaLix
 {

@@ -279,7 +279,7 @@ namespace LansaLix
 
             if (comps.gameFsm.gameStateCur.gameState.IsTransition())
             {
-                comps.screens.LoadingWaits.AddWait(new WaitForGameStateDone(comps.gameFsm.gameStateCur.gameState));
+                comps.screens.LoadingWaits.AddWait(new WaitForGameStateDone(comps.gameFsm.gameStateCur.gameState, LoadingScreen.Tags.GameStateTransition));
             }
 
             Log.Info(LogGroups.Engine, $"New Game State: *** {comps.gameFsm.gameStateCur} ***, from: {gameStateOld},  target: {comps.gameFsm.gameStateTarget}", LogOptions.Summary);
@@ -319,7 +319,7 @@ namespace LansaLix
                 fsmComps = GenericPools.Get<StateMachineUtil.Components>()
                     .Init(appState.GameFsm.gameStateFsm, appState.EventSystemState, appState.Time);
                 events = appState.EventSystemState;
-                compsWait = appState.GetCompsFromPool<LoadingWaitList.Components>();
+                compsWait = ComponentsUtil.GetCompsFromPool<LoadingWaitList.Components>(appState);
                 screens = appState.Screens;
             }
 

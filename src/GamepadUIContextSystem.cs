@@ -786,7 +786,7 @@ namespace LansaLix {
                         !BottomHudLocationHelper.IsConsumable(nextLocation, out _) ||
                         swapType == SwapScreen.SwapScreenType.Consumable &&
                         BottomHudLocationHelper.IsConsumable(nextLocation, out _)) {
-                        WorldState.Readonly.Handle<WorldState.Inventory> inventoryHandle =
+                        WorldHandle.Handle<WorldHandle.Inventory> inventoryHandle =
                             comps.inventoryDbRo.GetInventoryStateAtLocation(
                                 comps.playerEntityHandle,
                                 new InventoryLocation(

@@ -158,7 +158,7 @@ namespace LansaLix
             
             visual.OnItemHovered = (itemData, itemHandle) => { AddCallback(i =>
             {
-                bool isGamepad = i.gamepadUIContextSystem.Mode != GamepadMode.None;
+                bool isGamepad = i.gamepadUIContextSystem.Mode != GamepadUIContextSystem.Mode.NoGamepad;
 
                 i.events.AddEvent(EventHoverVestige.Create(itemData, itemHandle, isGamepad));
             });};
