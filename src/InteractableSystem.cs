@@ -179,7 +179,7 @@ namespace LansaLix
             /// A null transition is sent as handle 0. This is the case for loot and pickup
             /// requests.
             /// </summary>
-            public InteractionStateTransitionHandle TransitionHandle => transition == null ? 0 : transition.GetTransitionHandle();
+            public InteractionStateTransitionHandle TransitionHandle => transition == null ? default : transition.GetTransitionHandle();
             public InteractionStateHandle StateHandleTo => transition == null ? InteractionStateHandle.StateHandleInvalid : transition.GetStateHandleTo();
 
             /// <summary>
@@ -793,7 +793,7 @@ namespace LansaLix
                 if (wlc != null && wlc.CanInteract && comps.viewers.TryGetViewer<IDataViewerSupportsInteraction>(loot, out var viewer) && viewer.CanInteract)
                 {
                     var lootItemId = comps.lootDB.GetItemDataId(loot);
-                    if (comps.assetLibrary.TryGetData<ILootable>(lootItemId, out _) && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(centerEntityHandle, loot, EntityType.Loot, comps.worldStateRo, comps.assetLibrary, out var distance))
+                    if (comps.assetLibrary.TryGetData<ILootable>(lootItemId, out ILootable lootable) && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(centerEntityHandle, loot, EntityType.Loot, comps.worldStateRo, comps.assetLibrary, out var distance))
                     {
                         if (distance < closestEntityDistance)
                         {
