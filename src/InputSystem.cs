@@ -13,7 +13,7 @@ using UnityEngine.InputSystem.LowLevel;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
 using Event = LansaLix.EcsEventSystem.Event;
-using VisualEffectsSystem = LansaLix.Ares.VisualEffectsSystem;
+using VisualEffectsSystem = LansaLix.VisualEffectsSystem;
 
 namespace LansaLix
 {

@@ -185,8 +185,10 @@ namespace UnityEngine.InputSystem
             activeControl = control;
             phase = InputActionPhase.Started;
             started?.Invoke(new CallbackContext(this, InputActionPhase.Started));
+            actionMap?.RaiseActionTriggered(new CallbackContext(this, InputActionPhase.Started));
             phase = InputActionPhase.Performed;
             performed?.Invoke(new CallbackContext(this, InputActionPhase.Performed));
+            actionMap?.RaiseActionTriggered(new CallbackContext(this, InputActionPhase.Performed));
         }
 
         /// <summary>Releases the action: canceled is sent to the listeners.</summary>
@@ -200,6 +202,7 @@ namespace UnityEngine.InputSystem
             m_Value = null;
             phase = InputActionPhase.Canceled;
             canceled?.Invoke(new CallbackContext(this, InputActionPhase.Canceled));
+            actionMap?.RaiseActionTriggered(new CallbackContext(this, InputActionPhase.Canceled));
             phase = InputActionPhase.Waiting;
         }
 
@@ -224,6 +227,14 @@ namespace UnityEngine.InputSystem
         public InputActionAsset asset { get; internal set; }
         public bool enabled { get; private set; }
         public IReadOnlyList<InputAction> actions { get { return m_Actions; } }
+
+        /// <summary>Sent for every started, performed and canceled callback of the map's actions.</summary>
+        public event Action<InputAction.CallbackContext> actionTriggered;
+
+        internal void RaiseActionTriggered(InputAction.CallbackContext context)
+        {
+            actionTriggered?.Invoke(context);
+        }
 
         public InputAction AddAction(string name, InputActionType type = default, string binding = null)
         {
