@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LansaLix.ReplaySystem;
 using UnityEngine;
 using FixedPointy;
 using UnityEngine.InputSystem;
