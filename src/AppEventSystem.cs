@@ -211,7 +211,7 @@ namespace LansaLix
                     comps.worldClient.BufferWorldCommand(new WorldCommandPlayCosmetic(
                         cosmeticEvent.UnitEntHandle,
                         cosmeticEvent.CosmeticDataId,
-                        cosmeticEvent.IsEquip,
+                        true,
                         cosmeticEvent.IsScheduled
                     ));
                 }
