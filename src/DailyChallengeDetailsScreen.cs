@@ -90,7 +90,7 @@ namespace LansaLix
                 AddCallback(components =>
                 {
                     components.events.AddEvent(EventCloseDailyChallengeDetailsScreen.Create());
-                    components.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, LogbookScreenVisual.Tab.Leaderboard, questType:null, questData: null, playerCountOptionIndex + 1));
+                    components.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, LogbookScreenVisual.Tab.Leaderboard, questType:null, questData: null, playerCountOptionIndex + 1, false, 0));
                 });
             };
 

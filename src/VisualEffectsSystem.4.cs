@@ -331,7 +331,7 @@ namespace LansaLix
             else
             {
                 // Disable Highlights / Outro Entity FX
-                UpdateHandler_TriggerEntityOutroFxState(unitEntityHandle, PredictionId.Invalid, comps, FxState.NONE, !worldStateChangeData.SkipDeathEffects);
+                UpdateHandler_TriggerEntityOutroFxState(unitEntityHandle, PredictionId.Invalid, comps, FxState.INVALID, !worldStateChangeData.SkipDeathEffects);
             }
         }
         
@@ -417,9 +417,9 @@ namespace LansaLix
                 case PredictionFlowType.Prediction:
                 case PredictionFlowType.RealAfterMisprediction:
                 {
-                    // FxState.NONE is passed here, the same value the non-player death path uses
+                    // FxState.INVALID is passed here, the same value the non-player death path uses
                     // for its outro state.
-                    UpdateHandler_TriggerEntityOutroFxState(entityHandle, ev.PredictionId, comps, FxState.NONE);
+                    UpdateHandler_TriggerEntityOutroFxState(entityHandle, ev.PredictionId, comps, FxState.INVALID);
                     break;
                 }
 

@@ -474,7 +474,7 @@ namespace LansaLix
         /// and finally a direct Despawn. Every path that starts an outro sets the VisualEffects
         /// removal hold. Nothing happens when the entity has no FX state viewer.
         /// </summary>
-        void UpdateHandler_TriggerEntityOutroFxState (EntityHandle entityHandle, PredictionId predictionId, Components components, FxState customOutroState = FxState.NONE, bool isDeathOutro = true)
+        void UpdateHandler_TriggerEntityOutroFxState (EntityHandle entityHandle, PredictionId predictionId, Components components, FxState customOutroState = FxState.INVALID, bool isDeathOutro = true)
         {
             if (components.viewersDb.TryGetViewer(entityHandle, out IDataViewerEntityGeneral viewer))
             {

@@ -174,15 +174,8 @@ namespace LansaLix
                             break;
                         }
 
-                        // Surge turns and battle intros load the same set as the player turn. Any
-                        // other phase, or a zone without combat state, leaves both flags false,
+                        // Any other phase, or a zone without combat state, leaves both flags false,
                         // and nothing is loaded.
-                        case TurnPhase.EnemySurgeTurn:
-                        case TurnPhase.BattleIntro:
-                        {
-                            isLoadingPlayerCombatTurnAi = true;
-                            break;
-                        }
                     }
                 }
                 

@@ -30,6 +30,28 @@ namespace LansaLix.Ares
 		Bounce_PlayerOnly = 22,
 		Spread_PlayerOnly = 23,
 		SecondarySkillshot = 24,
-		SecondaryStraightLine = 25
+		SecondaryStraightLine = 25,
+		// Modes the targeting effects and the targeting system name; after the stored values.
+		Radius = 26,
+		AnyInSingleLane = 27,
+		AnyInSingleRow = 28,
+		LineSlash = 29,
+		BackSlash = 30,
+		Star = 31,
+		XSlash = 32,
+		Orthogonal = 33,
+		Select_AnyXFacingUnits = 34,
+		Select_AnyYFacingUnits = 35,
+		Circle = 36,
+		Square = 37,
+		LinearLong = 38,
+		SquareBackCorner = 39,
+		RandomEnemy_InNextRow = 40,
+		RandomEnemy_InEitherNeighboringSlot = 41,
+		AllEnemy_ThisY = 42,
+		AllEnemy_ThisX = 43,
+		AllEnemy_NextX = 44,
+		ConeVariableRange = 45,
+		DenseArea = 46
 	}
 }

@@ -62,6 +62,18 @@ namespace UnityEngine
             m_Pixels[y * width + x] = color;
         }
 
+        public Color[] GetPixels()
+        {
+            Color[] pixels = new Color[m_Pixels.Length];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = m_Pixels[i];
+            return pixels;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i];
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
