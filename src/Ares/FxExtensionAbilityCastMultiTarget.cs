@@ -66,7 +66,7 @@ namespace LansaLix.Ares {
                         // Play alone may not restart movement on a reused projectile, so movement
                         // is started explicitly when it has stopped.
                         if (projectile.IsMoving == false) {
-                            projectile.StartMoving();
+                            projectile.StartMoving(projectile.GetTargetedFlightTime());
                         }
                     } else if (parentFxAbilityCast.ProjectileReturnOption == FxAbilityCast.FxProjectileReturnOptions.ReturnToCaster && projectile.CanReturnHome && !projectile.IsReturningHome) {
                         projectile.IsReturningHome = true;

@@ -162,7 +162,7 @@ namespace LansaLix.Ares
                     string localizedText = localizationRo.Localize(MsgLocKey.PlayerPings.GetKey(), (MsgLocArg.PlayerName.GetArgName(), sourceCharacterName), (MsgLocArg.AbilityName.GetArgName(), message ?? ""));
                     foreach(var viewer in notificationViewers)
                     {
-                        viewer.TriggerRawNotification(viewer.EntityHandle, BoundViewerFxStateController.RootTransform.position.ToFixVec3(), localizedText);
+                        viewer.TriggerRawNotification(viewer.EntityHandle, BoundViewerFxStateController.RootTransform.position.ToFixVec3(), localizedText, false);
                     }
                 }
             }

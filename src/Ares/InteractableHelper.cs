@@ -973,7 +973,7 @@ namespace LansaLix.Ares
                 long newAmount = prevAmount - currencyTypeToValue.Value;
 
                 inventoryDb.SetCurrencyAmount(unitHandle, currencyType, newAmount);
-                worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(unitHandle, currencyType, newAmount - prevAmount, newAmount));
+                worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(unitHandle, currencyType, newAmount - prevAmount, newAmount, playerRecordUpdateParams.WorldEngine.CreateWscId(typeof(WorldStateChangeAddCurrencyToUnit))));
                 PlayerRecordHelper.AddToPlayerRecordForCurrencyChange(unitHandle, false, -currencyTypeToValue.Value, currencyType, playerRecordUpdateParams, worldStateChanges);
 
                 //Run currency change needs to recalculate all active character's stat modifiers
@@ -998,7 +998,7 @@ namespace LansaLix.Ares
                 long newAmount = prevAmount + currencyTypeToValue.Value.ToInt();
 
                 inventoryDb.SetCurrencyAmount(unitHandle, currencyType, newAmount);
-                worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(unitHandle, currencyType, newAmount - prevAmount, newAmount));
+                worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(unitHandle, currencyType, newAmount - prevAmount, newAmount, playerRecordUpdateParams.WorldEngine.CreateWscId(typeof(WorldStateChangeAddCurrencyToUnit))));
                 PlayerRecordHelper.AddToPlayerRecordForCurrencyChange(unitHandle, false, currencyTypeToValue.Value.ToInt(), currencyType, playerRecordUpdateParams, worldStateChanges);
 
                 //Run currency change needs to recalculate all active character's stat modifiers

@@ -981,11 +981,11 @@ namespace LansaLix.Ares
             inventoryDB.SetCurrencyAmount(ownerEntHandle, currencyBeingLooted.CurrencyType, newCurrencyAmount);
 
             // The event carries both the amount gained and the new total.
-            worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(ownerEntHandle, currencyBeingLooted.CurrencyType, amountOfMoneyLooted, newCurrencyAmount, worldEngine.CreateWscId<WorldStateChangeAddCurrencyToUnit>()));
+            worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(ownerEntHandle, currencyBeingLooted.CurrencyType, amountOfMoneyLooted, newCurrencyAmount, worldEngine.CreateWscId(typeof(WorldStateChangeAddCurrencyToUnit))));
 
 
             /////////////////////PR Updates///////////////////////////////////
-            var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
             PlayerRecordHelper.AddToPlayerRecordForCurrencyChange(ownerEntHandle, false, amountOfMoneyLooted, 
                 currencyBeingLooted.CurrencyType, playerRecordParams, worldStateChanges);
           
@@ -1030,7 +1030,7 @@ namespace LansaLix.Ares
             inventoryDB.SetCurrencyAmount(ownerUnitHandle, currencyType, newCurrencyAmount);
 
             /////////////////////PR Updates///////////////////////////////////
-            var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
             PlayerRecordHelper.AddToPlayerRecordForCurrencyChange(ownerUnitHandle, false, valueDelta, currencyType, playerRecordParams, worldStateChanges);
             
             
@@ -1043,7 +1043,7 @@ namespace LansaLix.Ares
             }
             
             worldStateChanges.Add(new WorldStateChangeAddCurrencyToUnit(ownerUnitHandle, currencyType, newCurrencyAmount - currentCurrencyAmount, newCurrencyAmount,
-                worldEngine.CreateWscId<WorldStateChangeAddCurrencyToUnit>()));
+                worldEngine.CreateWscId(typeof(WorldStateChangeAddCurrencyToUnit))));
         }
 
         /// <summary>
@@ -1095,7 +1095,7 @@ namespace LansaLix.Ares
                 (int)((Fix)unitCombatDB.GetFunctionalStat(ownerEntHandle, statToHealBy.Guid) * healthPodData.PercentTotalHealthOrStatMultiplier) :
                 (int)((Fix)UnitCombatDBHelper.GetUnitMaxHealth(ownerEntHandle, unitCombatDB) * Fix.Ratio((int)healthPodData.PercentTotalHealthOrStatMultiplier, 100)), 1);
 
-            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
             DamageHelper.ApplyHeal(healAmount, instigatorEntityHandle, ownerEntHandle, null, null, null, healthPodData, null, playerRecordUpdateParams,
                 GameplayChangeContext.ActionNode, worldEngine, worldState, assetLibrary, worldStateChanges, out int actualHealAmount, false, false);
         }

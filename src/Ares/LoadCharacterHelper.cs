@@ -814,9 +814,9 @@ namespace LansaLix.Ares
             }
         }
 
-        private static void LoadPendingQuestRewards(EntityHandle unitHandle, PendingQuestReward[] pendingRewards, QuestDB questDb, AssetLibrary assetLibrary)
+        private static void LoadPendingQuestRewards(EntityHandle unitHandle, Networking.PendingQuestReward[] pendingRewards, QuestDB questDb, AssetLibrary assetLibrary)
         {
-            foreach (PendingQuestReward pendingQuestReward in pendingRewards)
+            foreach (Networking.PendingQuestReward pendingQuestReward in pendingRewards)
             {
                 // Only the cosmetic guid is checked here. A pending reward whose quest guid no
                 // longer resolves is still added.

@@ -27,7 +27,7 @@ namespace LansaLix.Ares
         /// find, then draws one. A null filter data, or a filter that is not one of the five
         /// rarities, skips pruning or returns None.
         /// </summary>
-        public static RarityType PickRarityForFiltering(LootFilterType lootFilter, LootFilterData lootFilterData, int magicFind, RNG rng, bool allowRarityUpgrade)
+        public static RarityType PickRarityForFiltering(LootFilterType lootFilter, LootFilterData lootFilterData, int magicFind, RNG rng, bool allowRarityUpgrade = true)
         {
             if (lootFilterData == null)
             {

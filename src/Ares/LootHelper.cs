@@ -33,7 +33,7 @@ namespace LansaLix.Ares
             Func<LootTicketData, int> getTickets = i => ShouldFilterOutLoot(i.GetLootData(), filterParams) ? 0 : i.GetTickets();
             Func<LootTicketData, LootData> getLootData = i => i.GetLootData();
 
-            return TicketedItemHelper.PickTicketedItem(desiredTicket, lootListData.LootTickets, getTickets, getLootData);
+            return TicketedItemHelper.PickTicketedItem(desiredTicket, lootListData.LootTickets, getTickets, getLootData, null);
         }
 
         /// <summary>
