@@ -143,6 +143,8 @@ namespace UnityEngine.Animations
             public RuntimeAnimatorController controller;
             public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
             public readonly HashSet<string> triggers = new HashSet<string>();
+            public readonly Dictionary<int, object> parametersById = new Dictionary<int, object>();
+            public readonly HashSet<int> triggersById = new HashSet<int>();
             public string stateName;
         }
 
@@ -179,6 +181,11 @@ namespace UnityEngine.Animations
             state.parameters[name] = value;
         }
 
+        public void SetBool(int id, bool value)
+        {
+            state.parametersById[id] = value;
+        }
+
         public float GetFloat(string name)
         {
             return state.parameters.TryGetValue(name, out object value) && value is float f ? f : 0f;
@@ -202,6 +209,11 @@ namespace UnityEngine.Animations
         public void SetTrigger(string name)
         {
             state.triggers.Add(name);
+        }
+
+        public void SetTrigger(int id)
+        {
+            state.triggersById.Add(id);
         }
 
         public void ResetTrigger(string name)
