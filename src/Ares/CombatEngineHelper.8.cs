@@ -6,7 +6,6 @@ using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
-using Status = LansaLix.Ares.WorldHandle.Status;
 using StatusEffect = LansaLix.Ares.WorldHandle.StatusEffect;
 
 namespace LansaLix.Ares {

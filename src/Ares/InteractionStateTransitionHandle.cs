@@ -26,13 +26,6 @@ namespace LansaLix.Ares
         /// Order matters: swapping stateFrom and stateTo gives a different handle, so A to B and B
         /// to A stay distinct.
         /// </summary>
-        public void Set(InteractionStateTransitionTrigger triggerSource, InteractionState stateFrom, InteractionState stateTo)
-        {
-            value = (uint)triggerSource;
-            value = CoreCRC.AppendCRC(value, stateFrom.GetStateName());
-            value = CoreCRC.AppendCRC(value, stateTo.GetStateName());
-        }
-
         public void Set(InteractionStateTransitionTrigger triggerSource, LansaLix.Ares.SharedSOs.InteractionState stateFrom, LansaLix.Ares.SharedSOs.InteractionState stateTo)
         {
             value = (uint)triggerSource;

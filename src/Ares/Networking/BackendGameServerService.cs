@@ -1,6 +1,6 @@
 using System;
 
-using GamePlacementWrapper = Assets.Scripts.Networking.Shared.Requests.GamePlacementWrapper;
+using GamePlacementWrapper = LansaLix.Ares.Networking.GamePlacementWrapper;
 using LansaLix.ReplaySystem;
 
 namespace LansaLix.Ares.Networking

@@ -25,7 +25,7 @@ namespace LansaLix.Ares.Networking
 
 		public T GetCur(IHasNetworkMode networkModeProvider)
 		{
-			return Get(networkModeProvider.GetValidatedCurrentNetworkMode());
+			return Get(networkModeProvider.CurrentNetworkMode);
 		}
 
 		public T Get(NetworkMode mode)
@@ -60,7 +60,7 @@ namespace LansaLix.Ares.Networking
 		
 		public T GetDefaultOrNull(IHasNetworkMode networkModeProvider)
 		{
-			return GetDefaultOrNull(networkModeProvider.GetValidatedCurrentNetworkMode());
+			return GetDefaultOrNull(networkModeProvider.CurrentNetworkMode);
 		}
 		
 		public T GetDefault(NetworkMode mode)
@@ -75,7 +75,7 @@ namespace LansaLix.Ares.Networking
 		
 		public T GetDefault(IHasNetworkMode networkModeProvider)
 		{
-			return GetDefault(networkModeProvider.GetValidatedCurrentNetworkMode());
+			return GetDefault(networkModeProvider.CurrentNetworkMode);
 		}
 	}
 }
