@@ -147,7 +147,7 @@ namespace LansaLix.Ares
                     if (false == blackboard.iBotFxStateController.IsNullOrDestroyed())
                     {
                         blackboard.iBotFxStateController.ActivateFxState(fxState : onEnterFxState, 
-                            predictionId : PredictionId.Invalid, fxStateOptions : FxStateOption.ExclusiveActivation);
+                            predictionId : PredictionId.Invalid, options : FxStateOption.ExclusiveActivation);
                     }
                 }
                 else 
@@ -155,7 +155,7 @@ namespace LansaLix.Ares
                     if (false == blackboard.iBotViewerFxStateController.IsNullOrDestroyed())
                     {
                         ((IFxStateController)blackboard.iBotViewerFxStateController).ActivateFxState(fxState : onEnterFxState, 
-                            predictionId : PredictionId.Invalid, fxStateOptions : FxStateOption.ExclusiveActivation);
+                            predictionId : PredictionId.Invalid, options : FxStateOption.ExclusiveActivation);
                     }
                 }
             }
@@ -184,7 +184,7 @@ namespace LansaLix.Ares
                     if (false == blackboard.iBotFxStateController.IsNullOrDestroyed())
                     {
                         blackboard.iBotFxStateController.ActivateFxState(fxState : onEnterFxState, 
-                            predictionId : PredictionId.Invalid, fxStateOptions : FxStateOption.ExclusiveActivation);
+                            predictionId : PredictionId.Invalid, options : FxStateOption.ExclusiveActivation);
                     }
                 }
                 else 
@@ -192,7 +192,7 @@ namespace LansaLix.Ares
                     if (false == blackboard.iBotViewerFxStateController.IsNullOrDestroyed())
                     {
                         ((IFxStateController)blackboard.iBotViewerFxStateController).ActivateFxState(fxState : onEnterFxState, 
-                            predictionId : PredictionId.Invalid, fxStateOptions : FxStateOption.ExclusiveActivation);
+                            predictionId : PredictionId.Invalid, options : FxStateOption.ExclusiveActivation);
                     }
                 }
             }

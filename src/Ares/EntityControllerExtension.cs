@@ -68,6 +68,6 @@ namespace LansaLix.Ares
 
 		public virtual void NotifyEcsEvent(LansaLix.EcsEventSystem.Event evt, WorldEngine.IReadonly worldEngineRo, WorldState.IReadonly worldStateRo, AssetLibrary assetLibrary){ }
 
-		public virtual void ViewsSystemUpdateController(Components comps, float deltaTime) { }
+		public virtual void ViewsSystemUpdateController(ViewsSystem.Components comps, float deltaTime) { }
 	}
 }

@@ -434,8 +434,8 @@ namespace LansaLix.Ares
                     inventoryDBRo, equipmentDBRo, assetLibrary));
             // Every innate slot is emptied; None is ignored as a filter and no slot is required to
             // be empty.
-            InventoryDBHelper.RemoveEquipmentFromLocation(playerUnitHandle, InventoryLocationType.Innate, emptyLocationFilter: new EquipmentType[0],
-                ignorelocationFilter: new[] {EquipmentType.NONE}, worldEngine, worldState, assetLibrary, worldStateChanges);
+            InventoryDBHelper.RemoveEquipmentFromLocation(playerUnitHandle, InventoryLocationType.Innate, removeOnlyEquipmentTypes: new EquipmentType[0],
+                doNotRemoveEquipmentTypes: new[] {EquipmentType.NONE}, worldEngine, worldState, assetLibrary, worldStateChanges);
             
             // NOTE: Populate new innate items, which will unequip, refresh and reequip
             InventoryDBHelper.PopulateInnateEquipment(playerUnitHandle, newClassType, worldEngine, worldState, assetLibrary, worldStateChanges);

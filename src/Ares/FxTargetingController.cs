@@ -95,7 +95,7 @@ namespace LansaLix.Ares
         }
 
         #region Binding
-        public override void BindEntityController(WorldUnitController unitController, in FxHandle handle)
+        public override void BindEntityController(WorldUnitController unitController, FxHandle handle)
         {
             BindEntityControllerInternal(unitController, handle);
             

@@ -396,7 +396,7 @@ namespace LansaLix.Ares
         
         #region VfxController
         
-        public override void VfxSystemInitController(VisualEffectsSystem.State.IFxRequest fxRequest = null, in VisualEffectsSystem.Components comps = null)
+        public override void VfxSystemInitController(VisualEffectsSystem.State.IFxRequest fxRequest = null, VisualEffectsSystem.Components comps = null)
         {
             if (!IsVfxInitialized)
             {
@@ -448,7 +448,7 @@ namespace LansaLix.Ares
             }
         }
 
-        public override void VfxSystemUpdateController(in VisualEffectsSystem.Components comps, float deltaTime)
+        public override void VfxSystemUpdateController(VisualEffectsSystem.Components comps, float deltaTime)
         {
             VfxSystemUpdateControllerInternal(comps, deltaTime);
 

@@ -59,7 +59,7 @@ namespace LansaLix.Ares
             gunkAnimatorUpdater.AnimatorControllerPlayable.SetBool(deathName, false);
         }
 
-        public override void VfxSystemUpdateController(in VisualEffectsSystem.Components comps, float deltaTime)
+        public override void VfxSystemUpdateController(VisualEffectsSystem.Components comps, float deltaTime)
         {
             VfxSystemUpdateControllerInternal(comps, deltaTime);
 

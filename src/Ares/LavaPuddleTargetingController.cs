@@ -130,7 +130,7 @@ namespace LansaLix.Ares {
 		public override bool HasOutroState => true;
 		public override bool IsOutroStateActive => this.isOutroStateActive;
 
-		public override bool ActivateFxState(FxState fxState, PredictionId predictionId, FxStateOption options = FxStateOption.ExclusiveActivation) {
+		public override bool ActivateFxState(FxState fxState, in PredictionId predictionId, FxStateOption options = FxStateOption.ExclusiveActivation) {
 			switch(fxState) {
 				case FxState.Outro:
 				case FxState.Hidden:
