@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Playables;
-using FxState = LansaLix.LansaLixPlayableGraphFxStateClip.FxState;
-using CosmeticSlotType = LansaLix.CosmeticSlotData.CosmeticSlotType;
+using FxState = LansaLix.Ares.FxState;
+using CosmeticSlotType = LansaLix.Ares.CosmeticSlotType;
 
 namespace LansaLix.Ares
 {
