@@ -2624,7 +2624,7 @@ namespace LansaLix.Ares
                 
             EntityDBHelpers.RemoveEntity(worldState, lootHandle);
 
-            worldStateChanges.Add(new WorldStateChangePickUpLootComplete(ownerUnitHandle, lootHandle, itemDataId, willNotifyAsDraftOnPickupValue, worldEngine.CreateWscId<WorldStateChangePickUpLootComplete>(lootHandle.ToString())));
+            worldStateChanges.Add(new WorldStateChangePickUpLootComplete(ownerUnitHandle, lootHandle, itemDataId, willNotifyAsDraftOnPickupValue, worldEngine.CreateWscId(typeof(WorldStateChangePickUpLootComplete), lootHandle.ToString())));
         }
 
         /// <summary>
