@@ -16,7 +16,7 @@ namespace LansaLix.Ares {
         /// target gets a projectile placed at its world position.
         /// </summary>
         protected override void PrepareCustomProjectiles(VisualEffectsSystem.AbilityPlayedInfo abilityPlayed) {
-            if (parentFxAbilityCast.ProjectileTriggerOption != FxAbilityCast.FxProjectileTriggerOptions.None) {
+            if (parentFxAbilityCast.ProjectileTriggerOption != FxAbilityCast.FxProjectileTriggerOption.None) {
                 for (var i = 0; i < abilityPlayed.targets.Count; i++) {
                     var info = abilityPlayed.targets[i];
                     var newProjectile = SpawnProjectile();

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace UnityEngine.Playables
 {
-    public class PlayableDirector : Behaviour
+    public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
         private readonly Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
         private PlayableGraph m_Graph;

@@ -1,7 +1,8 @@
 // Stand-in for Unity Timeline (UnityEngine.Timeline: TimelineAsset, TrackAsset, TimelineClip,
 // Marker, MarkerTrack, AnimationTrack, ControlTrack, ControlPlayableAsset, the clip caps,
-// notification flags and track attributes): the assets hold their tracks, clips and markers, and a
-// timeline's playable mixes its tracks' mixers. Nothing is animated.
+// notification flags and track attributes; UnityEngine's ExposedReference and IExposedPropertyTable):
+// the assets hold their tracks, clips and markers, and a timeline's playable mixes its tracks'
+// mixers. Nothing is animated. An exposed reference resolves to the default value it holds.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -210,6 +211,8 @@ namespace UnityEngine.Timeline
 
     public class ControlPlayableAsset : PlayableAsset
     {
+        public ExposedReference<GameObject> sourceGameObject;
+
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
         {
             return Playable.Create(graph);
@@ -287,6 +290,25 @@ namespace UnityEngine.Timeline
             }
             root.SetDuration(duration);
             return root;
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public interface IExposedPropertyTable
+    {
+    }
+
+    [Serializable]
+    public struct ExposedReference<T> where T : Object
+    {
+        public PropertyName exposedName;
+        public Object defaultValue;
+
+        public T Resolve(IExposedPropertyTable resolver)
+        {
+            return defaultValue as T;
         }
     }
 }
