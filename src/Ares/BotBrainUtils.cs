@@ -228,7 +228,7 @@ namespace LansaLix.Ares
 			InteractionStateTransition iactTransition;
 			// Only buffers the command; the state changes once the world client processes it.
 			if (InteractableHelper.TryGetInteractionStateTransition(iactEntity, instigatorEntity, trigger, interactableDBRo, comps.assetLibrary, out iactData, out iactSm, out iactTransition)) {
-				var intState = new WorldCommandEntityInteractionStateChange(instigatorEntity, iactEntity, iactTransition.GetTransitionHandle());
+				var intState = new WorldCommandEntityInteractionStateChange(instigatorEntity, iactEntity, iactTransition.GetTransitionHandle(), iactTransition.MustBeScheduled());
 				comps.worldClient.BufferWorldCommand(intState);
 				return true;
 			}

@@ -205,7 +205,7 @@ namespace LansaLix.Ares
             centerPip.gameObject.SetActive(false);
             directionPip.gameObject.SetActive(false);
 
-            yield return CoroutineHelper.WaitForSeconds(toggleDuration, useTimeScale: true);
+            yield return CoroutineHelper.WaitForSeconds(toggleDuration, recordInReplay: true);
 
             // Clears the handle so that the next UpdateIndicator call re-enables the elements.
             KillToggleCoroutine();
