@@ -251,8 +251,8 @@ namespace LansaLix.Ares
                                 EntityHandle itemEntityHandle = InventoryDBHelper.CreateEquipmentEntity(
                                     equipmentData.Guid, 
                                     itemLevel, 
-                                    existingEquipmentRolls: null,
-                                    existingEquipmentDynamicStats: null,
+                                    equipmentRollsLoaded: null,
+                                    equipmentDynamicStats: null,
                                     showNewBadge: false, 
                                     worldState : worldState, 
                                     assetLibrary: assetLibrary);
@@ -959,7 +959,7 @@ namespace LansaLix.Ares
                 if( freeSlot != PaperdollLocationType.NONE)
                 {
                     var inventoryLocation = new InventoryLocation(InventoryLocationType.Paperdoll, freeSlot.ToLocationIndex());
-                    var inventoryItemHandle = inventoryDb.CreateInventoryItem(ownerUnitHandle, inventoryLocation, itemEntHandle);
+                    var inventoryItemHandle = inventoryDb.CreateInventoryItem(ownerUnitHandle, inventoryLocation, itemEntHandle, 1);
                     
                     // This event is collected in the PostDraftSequence while the reward ceremony UI is up. The client receives
                     // the dirty notification for the inventory ents later on and the associated event later as well.
