@@ -463,7 +463,7 @@ namespace LansaLix
             comps.gameFsm.prolongingGameStateTransition.AddWait(new WaitForPredicate("WritingPlayerSave", (_) =>
             {
                 return !offline.savingCoroutine.IsRunning() || !offline.hasWriteFileStream;
-            }, 2, cbDone: (_, isTimeout, timeOutSecs) =>
+            }, 2, doneCallback: (_, isTimeout, timeOutSecs) =>
             {
                 // Give up if you can't save.
                 offline.StopSaving();
@@ -511,7 +511,7 @@ namespace LansaLix
             if (gameState == GameState.World && comps.offline.playerSaveWasOffline != null)
             {
                 comps.offline.playerSaveWasOffline = null;
-                comps.events.AddEvent(EventRefreshPremiumCurrency.Create(revalidatePremiumCurrencyConsume: true));
+                comps.events.AddEvent(EventRefreshPremiumCurrency.Create());
             }
 
             if (comps.network.MockDataControllerClientOffline != null)
@@ -1064,9 +1064,9 @@ namespace LansaLix
                     // This keeps at most maxNumBackupFiles - 1 (19) old files, so after the new
                     // write there are 20.
                     CoreUtilShared.DeleteExcessFilesInDir(
-                        directory: playerSaveFilePath,
-                        fileSearchPattern: "*.plr",
-                        maxFilesCount: State.maxNumBackupFiles - 1);
+                        dirPath: playerSaveFilePath,
+                        fileTypes: "*.plr",
+                        maxNumFiles: State.maxNumBackupFiles - 1);
                 }
                 OfflineModeSystemHelper.WritePlayerSaveToFile(
                     Path.Combine(playerSaveFilePath, string.Format(State.playerSaveBackupOfflineFileName, SystemTime.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"))),
@@ -1108,9 +1108,9 @@ namespace LansaLix
                 if (!ReplayHelper.Replay.IsPlaying())
                 {
                     CoreUtilShared.DeleteExcessFilesInDir(
-                        directory: playerSaveFilePath,
-                        fileSearchPattern: "*.plr",
-                        maxFilesCount: State.maxNumBackupFiles - 1);
+                        dirPath: playerSaveFilePath,
+                        fileTypes: "*.plr",
+                        maxNumFiles: State.maxNumBackupFiles - 1);
                 }
                 OfflineModeSystemHelper.WritePlayerSaveToFile(
                     Path.Combine(playerSaveFilePath, string.Format(State.playerSaveBackupOnlineFileName, SystemTime.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"))),

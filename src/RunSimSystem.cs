@@ -8,6 +8,7 @@ using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -954,7 +955,7 @@ namespace LansaLix
                         if (!UnitResourceDBHelper.CanPlayAbility(data, comps.runSim.SelectedAbilityHandle,
                                 comps.abilityDbRo, comps.unitResourceDbRo, comps.unitCombatDbRo, comps.network.LocalEntityHandleInWorld, out _))
                         {
-                            comps.events.AddEvent(EventAbilityDeactivate.Create());
+                            comps.events.AddEvent(EventAbilityDeactivate.Create(true));
                             comps.runSim.SelectedAbilityHandle = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
                         }
                     }
@@ -962,7 +963,7 @@ namespace LansaLix
                 else
                 {
                     Log.Warning(LogGroups.Gameplay, $"Ability in use not found in AbilityInUseDB. Deactivating.");
-                    comps.events.AddEvent(EventAbilityDeactivate.Create());
+                    comps.events.AddEvent(EventAbilityDeactivate.Create(true));
                     comps.runSim.SelectedAbilityHandle = WorldHandle.Handle<WorldHandle.AbilityInUse>.Invalid;
                 }
             }

@@ -50,11 +50,11 @@ namespace LansaLix
 		protected override void InitializeInternal(Components comps, IScreenOpenParams screenParams = null)
 		{
 			// Event Handlers
-			comps.events.Subscribe<EventOpenSeaBreachScreen>(HandleEventOpenSeaBreachScreen, true, false, LogType.Debug);
-			comps.events.Subscribe<EventCloseSeaBreachScreen>(HandleEventCloseSeaBreachScreen, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnEntityInteractionStateChange>(HandleEventOnEntityInteractionStateChange, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnPlayerRecordUpdated>(HandleEventOnPlayerRecordUpdated, true, false, LogType.Debug);
-			comps.events.Subscribe<EventOnSeaBreachFeedback>(HandleEventOnSeaBreachFeedback, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOpenSeaBreachScreen>(comps.events, HandleEventOpenSeaBreachScreen, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventCloseSeaBreachScreen>(comps.events, HandleEventCloseSeaBreachScreen, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnEntityInteractionStateChange>(comps.events, HandleEventOnEntityInteractionStateChange, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnPlayerRecordUpdated>(comps.events, HandleEventOnPlayerRecordUpdated, true, false, LogType.Debug);
+			EventHandlers.Subscribe<EventOnSeaBreachFeedback>(comps.events, HandleEventOnSeaBreachFeedback, true, false, LogType.Debug);
 
 			// Set during init so the screen is always marked as needing to close.
 			screenStateHelper.SetMustClose();
@@ -78,9 +78,9 @@ namespace LansaLix
 					}
 
 					comps.worldClient.BufferWorldCommand(new WorldCommandSeaBreachEventTriggered(
-						initiatorEntityHandle: comps.networkRo.LocalEntityHandle,
-						seaBreachInteractableHandle: seaBreachInteractableHandle,
-						eventChoiceInteractableHandle: eventChoiceInteractableHandle
+						setPlayerUnitHandle: comps.networkRo.LocalEntityHandle,
+						setSeaBreachInteractableHandle: seaBreachInteractableHandle,
+						setEventChoiceInteractableHandle: eventChoiceInteractableHandle
 					));
 
 					// Analytics uses the interactable data stored at open time, not data from the
@@ -210,7 +210,7 @@ namespace LansaLix
 			// The pooled list is returned when the using block ends, so the visual must not keep a
 			// reference to it after Set.
 			using (GenericPools.GetList(out var eventChoiceStates, SeaBreachHelper.GetSeaBreachEventChoiceStates(
-				localPlayerUnitHandle: localPlayerUnitHandle,
+				playerUnitHandle: localPlayerUnitHandle,
 				seaBreachInteractableHandle: seaBreachInteractableHandle,
 				worldEngineRo: comps.worldClient.GetWorldEngineRo(),
 				worldStateRo: comps.worldStateRo,
@@ -244,7 +244,7 @@ namespace LansaLix
 			{
 				isRanked = comps.worldStateRo.GetWorldGenerationDBRo().GetIsRankedRun(),
 				difficultyTier = DifficultyHelper.GetTierLevel(comps.assetLibrary.GetOrLoadGlobalGameData(), comps.worldStateRo.GetWorldGenerationDBRo().GetRunDifficultyLevel()),
-				runType = comps.worldStateRo.GetWorldGenerationDBRo().GetRunType().ToString(),
+				runType = WorldGenerationHelper.GetRunType(comps.worldStateRo.GetWorldGenerationDBRo()).ToString(),
 				characterClassGuid = characterClassGuid, 
 				encounterGuid = seaBreachInteractableData?.Guid ?? string.Empty,
 				selectedOption = seaBreachEventChoice.ChoiceInteractableReference.Guid

@@ -5,6 +5,7 @@ using LansaLix.Ares;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace LansaLix
 {

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using Sprite = UnityEngine.Sprite;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 
 namespace LansaLix
@@ -71,7 +72,7 @@ namespace LansaLix
 
         public void UpdateAssetLoad()
         {
-            addressableSpriteHelper.Update(imageObject, imageObject.gameObject, defaultSprite: null);
+            addressableSpriteHelper.Update(imageObject, imageObject.gameObject, fallback: null);
         }
 
         public void Initialize(ClientAssetDB setClientAssetDb, LansaLix.EcsEventSystem.EventDB setEventDb)

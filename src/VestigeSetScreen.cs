@@ -7,6 +7,7 @@ using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using LansaLix.Logging;
 using LansaLix.EcsEventSystem;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -105,7 +106,7 @@ namespace LansaLix
             {
                 AddCallback((c) =>
                 {
-                    var showTooltipEvent = EventHoverUI.Create(c.networkRo.LocalEntityHandleInWorld, vestigeSetState, pos, pos, tooltipAnchor: TooltipAnchor.RightCenter);
+                    var showTooltipEvent = EventHoverUI.Create(c.networkRo.LocalEntityHandleInWorld, vestigeSetState, pos, pos, anchor: TooltipAnchor.RightCenter);
 
                     c.events.AddEvent(showTooltipEvent);
                 });
