@@ -751,12 +751,12 @@ namespace LansaLix.Ares
                                 externalUnitActorInstance.UnitFxStateController.DeactivateAllFxStates();
                                 externalUnitActorInstance.UnitFxStateController.ActivateFxState(FxState.Idle, PredictionId.Invalid, FxStateOption.ExclusiveActivation);
 
-                                // Starts the animation at 0 and then samples at 0.2 normalized
-                                // time, so the pose appears right away instead of waiting a frame.
+                                // Starts the animation with no transition and then evaluates 0.2 s ahead,
+                                // so the pose appears right away instead of waiting a frame.
                                 if (postCinematicAnimation.IsValid())
                                 {
-                                    postCinematicAnimation.Play(externalUnitActorInstance.UnitFxStateController.FxStateAnimationService, normalizedTime: 0.0f);
-                                    externalUnitActorInstance.UnitFxStateController.FxStateAnimationService.SampleService(normalizedTime: 0.2f);
+                                    postCinematicAnimation.Play(externalUnitActorInstance.UnitFxStateController.FxStateAnimationService, transitionTime: 0.0f);
+                                    externalUnitActorInstance.UnitFxStateController.FxStateAnimationService.SampleService(deltaTime: 0.2f);
                                 }
                             }
 
