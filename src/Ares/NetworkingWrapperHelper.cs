@@ -23,7 +23,7 @@ namespace LansaLix.Ares
             // Seed 0 makes the starting equipment rolls the same for every new character of a
             // class. The innate picks later reseed this same generator, so they are not
             // repeatable.
-            var rng = new RNG();
+            var rng = new RNG(0);
             rng.Reset(0);
 
             int inventorySlotIndex = 0;
@@ -143,11 +143,11 @@ namespace LansaLix.Ares
             SelectAndAddInnateEquipment(globalGameData.GetInnateWeaponListData(), characterClassData.ClassType,
                 ref inventorySlotIndex, items, rng);
 
-            // Both wrappers are stamped with Version.CURRENT so the stored JSON records the format
+            // Both wrappers are stamped with PlayerSaveVersion.Version so the stored JSON records the format
             // it was written in.
-            var characterClassWrapper = new Networking.CharacterClassWrapper(Version.CURRENT, characterClassData.Guid);
+            var characterClassWrapper = new Networking.CharacterClassWrapper(Networking.PlayerSaveVersion.Version, characterClassData.Guid, string.Empty);
             var inventoryWrapper = new Networking.InventoryWrapper(
-                Version.CURRENT,
+                Networking.PlayerSaveVersion.Version,
                 items.ToArray(),
                 Array.Empty<Networking.CosmeticItem>(),
                 Array.Empty<Networking.ClassCosmeticItems>(),
@@ -157,7 +157,11 @@ namespace LansaLix.Ares
                 false,
                 bodyColor,
                 classHairColors,
-                faceDecalRaws);
+                faceDecalRaws,
+                0,
+                0,
+                false,
+                null);
 
             retval.characterClassJson = JsonSerializerShared.Serialize(characterClassWrapper);
             retval.inventoryJson = JsonSerializerShared.Serialize(inventoryWrapper);
