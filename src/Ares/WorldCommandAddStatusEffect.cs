@@ -2,6 +2,7 @@ using System;
 using FlatBuffers;
 using Newtonsoft.Json.Linq;
 using LansaLix;
+using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares
 {

@@ -69,7 +69,7 @@ namespace LansaLix.Ares
             // malformed input and the whole command is rejected.
             if (!entityDb.GetHasEntity(ownerEntHandle))
             {
-                Log.MaliciousBytesError(LogType.Error, "{0} does not have ownerEntHandle [DDI] {1}".FormatWithInvariantCulture(nameof(EntityDB), ownerEntHandle));
+                Log.MaliciousBytesError(LogType.Error, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} does not have ownerEntHandle [DDI] {1}", nameof(EntityDB), ownerEntHandle));
                 return false;
             }
             
@@ -82,7 +82,7 @@ namespace LansaLix.Ares
                 // Otherwise the command is rejected with a warning rather than an error.
                 if (!assetLibrary.TryGetData(lootDataId, out SharedSOs.ILootable canceledLoot))
                 {
-                    Log.Warning(LogGroups.Gameplay, "WorldCommandCancelLootPickup: loot not found for canceledLootHandle [DDI] {0}", canceledLootHandle);
+                    Log.Warning(LogGroups.Gameplay, string.Format("WorldCommandCancelLootPickup: loot not found for canceledLootHandle [DDI] {0}", canceledLootHandle));
                     return false;
                 }
             }
@@ -111,7 +111,7 @@ namespace LansaLix.Ares
         {
             // The trailing "OptionalInventoryToDropHandle" label is literal text with no matching
             // argument.
-            return "{0}-OwnerEntHandle:{1}-canceledLootHandle:{2}-OptionalInventoryToDropHandle".FormatWithInvariantCulture(nameof(WorldCommandCancelItemSwap), ownerEntHandle, canceledLootHandle);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}-OwnerEntHandle:{1}-canceledLootHandle:{2}-OptionalInventoryToDropHandle", nameof(WorldCommandCancelItemSwap), ownerEntHandle, canceledLootHandle);
         }
 
         public struct FbWorldCommandCancelItemSwap : IFlatbufferObject

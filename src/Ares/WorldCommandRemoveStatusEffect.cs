@@ -3,6 +3,7 @@ using FlatBuffers;
 using Newtonsoft.Json.Linq;
 using LansaLix;
 using LansaLix.Ares.WorldHandle;
+using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using XNode;
+using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

@@ -2,6 +2,7 @@ using System;
 using XNode;
 using UnityEngine;
 using LansaLix.Ares.WorldHandle;
+using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes
 {

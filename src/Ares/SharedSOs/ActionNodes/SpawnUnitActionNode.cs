@@ -7,8 +7,8 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
-using TrapHandle = EntityHandle;
-using UnitHandle = EntityHandle;
+using TrapHandle = LansaLix.Ares.EntityHandle;
+using UnitHandle = LansaLix.Ares.EntityHandle;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes {
 [Node.NodeTint("#00A0A0")]

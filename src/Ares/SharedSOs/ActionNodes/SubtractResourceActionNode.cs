@@ -2,8 +2,8 @@ using LansaLix.SharedDataLoader;
 using XNode;
 using UnityEngine;
 using UnityEngine.Serialization;
-using TrapHandle = EntityHandle;
-using UnitHandle = EntityHandle;
+using TrapHandle = LansaLix.Ares.EntityHandle;
+using UnitHandle = LansaLix.Ares.EntityHandle;
 
 namespace LansaLix.Ares.SharedSOs.ActionNodes {
 

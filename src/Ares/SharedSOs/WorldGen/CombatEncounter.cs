@@ -40,11 +40,11 @@ namespace LansaLix.Ares.SharedSOs.WorldGen
 
 		public System.Collections.Generic.List<LansaLix.Ares.SharedSOs.StageRecordUpdate> stageRecordUpdates = new System.Collections.Generic.List<LansaLix.Ares.SharedSOs.StageRecordUpdate>();
 
-		public System.Collections.Generic.List<LansaLix.Ares.SharedSOs.PlayerRecordVariableData> playerRecordUpdates = new System.Collections.Generic.List<LansaLix.Ares.SharedSOs.PlayerRecordVariableData>();
+		public System.Collections.Generic.List<LansaLix.Ares.PlayerRecordVariableData> playerRecordUpdates = new System.Collections.Generic.List<LansaLix.Ares.PlayerRecordVariableData>();
 		/// <summary>
 		/// Applied on loss, as opposed to playerRecordUpdates.
 		/// </summary>
-		public System.Collections.Generic.List<LansaLix.Ares.SharedSOs.PlayerRecordVariableData> playerRecordUpdatesOnLoss = new System.Collections.Generic.List<LansaLix.Ares.SharedSOs.PlayerRecordVariableData>();
+		public System.Collections.Generic.List<LansaLix.Ares.PlayerRecordVariableData> playerRecordUpdatesOnLoss = new System.Collections.Generic.List<LansaLix.Ares.PlayerRecordVariableData>();
 
 		public InteractableData interactableToSpawnOnVictory;
 
