@@ -107,7 +107,7 @@ namespace LansaLix.Ares
                     int o = __p.__offset(4);
                     // An offset of 0 means the field was not written; the getter then returns null
                     // rather than a default handle.
-                    return o != 0 ? (EntityHandle.FbEntityHandle?)(EntityHandle.FbEntityHandle.Identity.__assign(o + __p.bb_pos, __p.bb)) : null;
+                    return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb)) : null;
                 }
             }
             public string TrinketDataId

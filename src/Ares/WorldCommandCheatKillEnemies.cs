@@ -60,7 +60,7 @@ namespace LansaLix.Ares
                     worldState.GetUnitCombatDB().SetMostRecentAttackerHandle(enemy, entityHandle);
                     // HP is written directly rather than through damage, so no damage events or
                     // on-hit effects run for these units.
-                    worldState.GetUnitCombatDB().SetStat(enemy, StatHelper.Hp, 0);
+                    worldState.GetUnitCombatDB().SetStat(enemy, StatDataGuids.CurrentHp, 0);
                 }
                 
                 // Resolution runs once, after all enemies are at zero, so it sees the whole zone

@@ -66,7 +66,7 @@ namespace LansaLix.Ares
                         // Kill credit goes to the source unit before HP is zeroed, as in the
                         // kill-enemies cheat.
                         unitCombatDb.SetMostRecentAttackerHandle(targetUnitHandle, sourcePlayerUnitHandle);
-                        unitCombatDb.SetStat(targetUnitHandle, StatHelper.Hp, 0);
+                        unitCombatDb.SetStat(targetUnitHandle, StatDataGuids.CurrentHp, 0);
                         
                         // Resolution is checked only in the enemy branch. A friendly death is
                         // instead finished through EvalEndPlayerAction below.

@@ -90,7 +90,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(4);
-                    return o != 0 ? (EntityHandle.FbEntityHandle?)(EntityHandle.FbEntityHandle.Identity.__assign(o + __p.bb_pos, __p.bb)) : null;
+                    return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb)) : null;
                 }
             }
 

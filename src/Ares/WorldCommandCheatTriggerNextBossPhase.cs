@@ -67,7 +67,7 @@ namespace LansaLix.Ares
                             // The threshold + 1 keeps the boss just above the threshold. This goes
                             // through ModifyStatAbsolute with the Cheat context, unlike the kill
                             // cheats that write the stat directly.
-                            StatHelper.ModifyStatAbsolute(enemy, StatHelper.Hp, nextPhaseThreshold + 1, GameplayChangeContext.Cheat, worldEngine, worldState, assetLibrary, worldStateChanges);
+                            StatHelper.ModifyStatAbsolute(enemy, StatDataGuids.CurrentHp, nextPhaseThreshold + 1, GameplayChangeContext.Cheat, worldEngine, worldState, assetLibrary, worldStateChanges);
                         }
                     }
                 }

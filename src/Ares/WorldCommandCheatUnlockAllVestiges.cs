@@ -84,7 +84,7 @@ namespace LansaLix.Ares
             public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
             public FbWorldCommandCheatUnlockAllVestiges __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-            public EntityHandle.FbEntityHandle? PlayerHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(EntityHandle.FbEntityHandle.Identity.__assign(o + __p.bb_pos, __p.bb)) : null; } }
+            public EntityHandle.FbEntityHandle? PlayerHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb)) : null; } }
             /// <summary>
             /// A missing bool field reads as false, matching the default given to AddBool.
             /// </summary>
