@@ -227,7 +227,7 @@ namespace LansaLix.Ares
         }
         
         /// <summary>
-        /// Types other than NoContacts, HasContact and IsTrigger, and shapes other than Capsule or
+        /// Types other than Static, Dynamic and Trigger, and shapes other than Capsule or
         /// Box, are ignored without any change. For a capsule, Size.X is the radius and Size.Y is
         /// the height.
         /// </summary>
@@ -235,9 +235,9 @@ namespace LansaLix.Ares
         {
             switch (data.Type)
             {
-                case CollisionType.NoContacts:
-                case CollisionType.HasContact:
-                case CollisionType.IsTrigger:
+                case CollisionType.Static:
+                case CollisionType.Dynamic:
+                case CollisionType.Trigger:
                 {
                     switch (data.Shape)
                     {

@@ -8,7 +8,7 @@ namespace LansaLix.Ares.SharedSOs{
 	/// </summary>
 	[Serializable]
 	public struct CollisionData {
-		public static readonly CollisionData Empty = new CollisionData(CollisionType.None, CollisionShape.Sphere, default);
+		public static readonly CollisionData Empty = new CollisionData(CollisionType.None, CollisionShape.Capsule, default);
 		
 		[SerializeField]
 		private CollisionType   collisionType;

@@ -18,7 +18,7 @@ namespace LansaLix.Ares.SharedSOs
         /// A new decoration starts as a static circle with arguments 1, 1, so it has collision
         /// before anyone edits it.
         /// </summary>
-        [SerializeField] private CollisionData collisionData = new CollisionData(CollisionType.Static, CollisionShape.Circle,
+        [SerializeField] private CollisionData collisionData = new CollisionData(CollisionType.Static, CollisionShape.Capsule,
             1, 1);
         [SerializeField] private AssetReference assetAddress;
         [SerializeField] private DecorationTag decorationTag;

@@ -278,7 +278,7 @@ namespace LansaLix.Ares.SharedSOs
         /// These are the default loot collider values, a circle with 0.35 and 0.8 as its numeric
         /// parameters. Their meaning is defined by the CollisionData constructor.
         /// </summary>
-        [SerializeField] private CollisionData defaultLootCollisionData = new(CollisionType.Loot, CollisionShape.Circle, 0.35f, 0.8f);
+        [SerializeField] private CollisionData defaultLootCollisionData = new(CollisionType.Trigger, CollisionShape.Capsule, 0.35f, 0.8f);
 
         [Tooltip("This determines how far away interactables spawn from the combat center")] [SerializeField]
         private Range rewardSpawningRadiusMinMax = new(Fix.Zero, Fix.One);

@@ -74,7 +74,7 @@ namespace LansaLix.Ares.SharedSOs {
         /// By default this is a Relic-type circle with every size value set to 1.0.
         /// </summary>
         [SerializeField]
-        private CollisionData collisionData = new CollisionData(CollisionType.Relic, CollisionShape.Circle, 1.0f, 1.0f, 1.0f);
+        private CollisionData collisionData = new CollisionData(CollisionType.Static, CollisionShape.Capsule, 1.0f, 1.0f, 1.0f);
 
         [SerializeField]
         private InteractionStateMachine interactionStateMachine;

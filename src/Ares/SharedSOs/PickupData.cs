@@ -39,7 +39,7 @@ public sealed class PickupData : BaseData,
 
     [SerializeField]
     private CollisionData collisionData =
-        new CollisionData(CollisionType.Passable, CollisionShape.Circle, 0.5f, 1f);
+        new CollisionData(CollisionType.Trigger, CollisionShape.Capsule, 0.5f, 1f);
 
     [SerializeField]
     private bool showPickupTooltips = true;
