@@ -8,7 +8,7 @@ namespace LansaLix.Ares
 	/// Item state with no fields beyond the shared base, so copying and hashing are left to the
 	/// base.
 	/// </summary>
-	public class PlainItemState : BaseItemState<PlainItemState>, PlainItemState.IReadonly
+	public class PlainItemState : BaseItemState<PlainItemState>, BaseItemState<PlainItemState>.IReadonly
 	{
 		public void Setup(string itemDataId)
 		{
@@ -92,7 +92,7 @@ namespace LansaLix.Ares
 	/// <summary>
 	/// Store of PlainItemState entries keyed by entity through the base item store.
 	/// </summary>
-	public class PlainItemDB : BaseItemDB<PlainItemState>, PlainItemDB.IReadonly
+	public class PlainItemDB : BaseItemDB<PlainItemState>, BaseItemDB<PlainItemState>.IReadonly
 	{
 		public override Type GetItemDataType()
 		{

@@ -8,7 +8,7 @@ namespace LansaLix.Ares
 	/// <summary>
 	/// Player record loot-pack state: only an entity handle and a data id, with no loot level.
 	/// </summary>
-	public class PlayerRecordLootPackState : BaseItemState<PlayerRecordLootPackState>, PlayerRecordLootPackState.IReadonly
+	public class PlayerRecordLootPackState : BaseItemState<PlayerRecordLootPackState>, BaseItemState<PlayerRecordLootPackState>.IReadonly
 	{
         public void Setup(string itemDataId)
 		{
@@ -90,7 +90,7 @@ namespace LansaLix.Ares
 	/// <summary>
 	/// Store of player record loot-pack states, keyed by entity handle.
 	/// </summary>
-	public class PlayerRecordLootPackDB : BaseItemDB<PlayerRecordLootPackState>, PlayerRecordLootPackDB.IReadonly
+	public class PlayerRecordLootPackDB : BaseItemDB<PlayerRecordLootPackState>, BaseItemDB<PlayerRecordLootPackState>.IReadonly
 	{
         public override Type GetItemDataType()
         {
