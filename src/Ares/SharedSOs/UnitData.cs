@@ -71,10 +71,10 @@ namespace LansaLix.Ares.SharedSOs
         [SerializeField] private AIBehaviorType aiBehaviorType                  = AIBehaviorType.General;
 
         [Tooltip("If spawned by stage generation, will apply this offset angle combined with spawnOffsetDistance, to the spawn position")]
-        [SerializeField] private FixWrapper spawnOffsetArc                      = null;
+        [SerializeField] private FixWrapper spawnOffsetArc                      = default;
 
         [Tooltip("If spawned by stage generation, will apply this offset distance from center of combat zone, combined with spawnOffsetArc, to the spawn position")]
-        [SerializeField] private FixWrapper spawnOffsetDistance                 = null;
+        [SerializeField] private FixWrapper spawnOffsetDistance                 = default;
 
         [SerializeField] private GenericSerializedListData<StatusEffectEntryData>   defaultStatusEffects    = new();
 

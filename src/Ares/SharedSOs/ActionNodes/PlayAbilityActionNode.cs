@@ -68,8 +68,8 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             // ability, so the new ability stays linked to a valid ability in use.
             Handle<AbilityInUse> abilityInUseHandle = methodParams.abilityInUseHandle.IsValid ? methodParams.abilityInUseHandle : methodParams.parentAbilityInUseHandle;
 
-            // The returned success flag is not checked; control continues to exit either way.
-            bool success = AbilityDBHelper.PlayAbilityWithoutCost(sourceEntityHandle, sharedAbilityData, abilityInUseHandle, methodParams.statusEffectData, methodParams.lootableData, location, optionalTargetHandle, true, true, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
+            // Control continues to exit whether or not the ability played.
+            AbilityDBHelper.PlayAbilityWithoutCost(sourceEntityHandle, sharedAbilityData, abilityInUseHandle, methodParams.statusEffectData, methodParams.lootableData, location, optionalTargetHandle, true, true, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
 
             return GetExitNode();
         }

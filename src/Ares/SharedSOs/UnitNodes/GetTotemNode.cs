@@ -39,7 +39,7 @@ namespace LansaLix.Ares.SharedSOs.UnitNodes
                         return EntityHandle.InvalidEntity;
                     }
                     EntityHandle totemEntityHandle = EntityHandle.InvalidEntity;
-                    IReadOnlyList<EntityHandle> totems = totemDB.GetTotemsWithCreator(creatorUnitEntityHandle);
+                    IEnumerable<EntityHandle> totems = totemDB.GetTotemsWithCreator(creatorUnitEntityHandle);
                     // Only the first match is returned; if a creator owns several totems of the
                     // same type, the rest are ignored.
                     foreach (EntityHandle totemHandle in totems)
