@@ -72,11 +72,11 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                 using (GenericPools.GetList(out List<Handle<AbilityInUse>> abilitiesInUseHandles, abilityDb.GetAllAbilitiesInUse(ownerEntityHandle)))
                 using (GenericPools.GetList(out List<AbilityData> abilitiesInUse))
                 {
-                    foreach (var abilityInUseHandle in abilitiesInUseHandles)
+                    foreach (var candidateHandle in abilitiesInUseHandles)
                     {
                         // If any ability's data Guid or asset cannot be resolved, the whole node
                         // exits without rolling, rather than skipping that one ability.
-                        if (!abilityDb.TryGetAbilityInUseDataId(ownerEntityHandle, abilityInUseHandle, out string abilityGuid) ||
+                        if (!abilityDb.TryGetAbilityInUseDataId(ownerEntityHandle, candidateHandle, out string abilityGuid) ||
                             !methodParams.assetLibrary.TryGetData(abilityGuid, out AbilityData ability))
                         {
                             return GetExitNode();
@@ -96,14 +96,14 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                     {
                         abilitiesInUse.Clear();
                         abilitiesInUseHandles.Clear();
-                        foreach (var abilityInUseHandle in abilityDb.GetAllAbilitiesInUse(ownerEntityHandle))
+                        foreach (var candidateHandle in abilityDb.GetAllAbilitiesInUse(ownerEntityHandle))
                         {
-                            if (!abilityDb.TryGetAbilityInUseDataId(ownerEntityHandle, abilityInUseHandle, out string abilityGuid) ||
+                            if (!abilityDb.TryGetAbilityInUseDataId(ownerEntityHandle, candidateHandle, out string abilityGuid) ||
                                 !methodParams.assetLibrary.TryGetData(abilityGuid, out AbilityData ability))
                             {
                                 return GetExitNode();
                             }
-                            abilitiesInUseHandles.Add(abilityInUseHandle);
+                            abilitiesInUseHandles.Add(candidateHandle);
                             abilitiesInUse.Add(ability);
                         }
                         

@@ -56,7 +56,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             var assetLibrary = methodParams.assetLibrary;
             var worldEngine = methodParams.worldEngine;
 
-            var casterEntityHandle = GetPortEntityHandle(nameof(casterEntityHandle), methodParams);
+            var casterEntityHandle = GetPortEntityHandle(nameof(this.casterEntityHandle), methodParams);
 
             // The port takes a 1-based slot number, and 1..7 map to Accessory1..Accessory7. Any
             // other value falls through the switch and is used as a raw location index, offset by
@@ -111,7 +111,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             var chaDB = methodParams.worldStateRo.GetCharacterClassDBRo();
             var charClass = CharacterClassDBHelper.GetCharacterClassType(casterEntityHandle, chaDB, assetLibrary);
 
-            if (itemEntity != EntityHandle.InvalidEntity && itemEntity.TryGetItemData(methodParams.worldState, methodParams.assetLibrary, out IItemable item))
+            if (itemEntity != EntityHandle.InvalidEntity && InventoryDBHelper.TryGetItemData(itemEntity, methodParams.worldState, methodParams.assetLibrary, out IItemable item))
             {
                 // Example: with 5 usable rarities, an old rarity of 4 and an adjustment of +3
                 // gives 7, which is clamped to 5.
@@ -161,7 +161,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                                 newVestigesUpgradeLevel, null, null, false, worldState, assetLibrary);
                             // The new item goes back into the location the old item occupied. It
                             // is equipped only when that location counts as active equipment.
-                            var newEquipmentInventory = inventoryDB.CreateInventoryItem(casterEntityHandle, startingInventoryLocation, newEquipment);
+                            var newEquipmentInventory = inventoryDB.CreateInventoryItem(casterEntityHandle, startingInventoryLocation, newEquipment, 1);
                             if (InventoryLocationTypeHelper.IsActiveEquipmentLocation(inventoryDB.GetInventoryLocation(casterEntityHandle, newEquipmentInventory).Type))
                                 {
                                     InventoryDBHelper.EquipItem(casterEntityHandle, newEquipmentInventory, worldEngine, worldState, assetLibrary, worldStateChanges,true);
