@@ -59,8 +59,8 @@ namespace LansaLix.Ares {
 
         private Plane groundPlane = new Plane(Vector3.up, Vector3.zero);
 
-        private readonly List<RaycastResult>
-            raycastResults = new List<RaycastResult>();
+        private readonly List<UnityEngine.EventSystems.RaycastResult>
+            raycastResults = new List<UnityEngine.EventSystems.RaycastResult>();
 
         #endregion
 
@@ -114,7 +114,7 @@ namespace LansaLix.Ares {
                 eventSystem.RaycastAll(pointerData, raycastResults);
             }
 
-            foreach (RaycastResult result in raycastResults) {
+            foreach (UnityEngine.EventSystems.RaycastResult result in raycastResults) {
                 // Only hits on RectTransform objects count as UI; other raycast hits are skipped.
                 if (result.gameObject.GetComponent<RectTransform>() != null) {
                     // A hit under a screen visual that ignores this kind of pointer is skipped,
