@@ -112,7 +112,7 @@ namespace LansaLix.Ares.Networking
 		{
 			foreach (var server in _servers)
 			{
-				var maxPlayerCount = server.gameParameters.GetParameter(GameParameterKey.MaxPlayerCount).GetValueAsInt();
+				var maxPlayerCount = server.gameParameters.GetParameter(GameParameterKey.MaxPlayerCount).GetValueAsInt(0);
 				if (server.GetWorld().Equals(world, StringComparison.InvariantCultureIgnoreCase) && server.players.Count < maxPlayerCount)
 				{
 					return server;
@@ -130,11 +130,11 @@ namespace LansaLix.Ares.Networking
 			if (string.IsNullOrEmpty(partyId)) return null;
 			foreach (var server in _servers)
 			{
-				var saveGameId = server.gameParameters.GetParameter(GameParameterKey.SaveGameId).GetValueAsString();
-				var maxPlayerCount = server.gameParameters.GetParameter(GameParameterKey.MaxPlayerCount).GetValueAsInt();
+				var saveGameId = server.gameParameters.GetParameter(GameParameterKey.SaveGameId).GetValueAsString(string.Empty);
+				var maxPlayerCount = server.gameParameters.GetParameter(GameParameterKey.MaxPlayerCount).GetValueAsInt(0);
 				if (!string.IsNullOrEmpty(saveGameId) && maxPlayerCount > 1)
 				{
-					var serverPartyId = server.gameParameters.GetParameter(GameParameterKey.PartyId).GetValueAsString();
+					var serverPartyId = server.gameParameters.GetParameter(GameParameterKey.PartyId).GetValueAsString(string.Empty);
 					if (serverPartyId != partyId) continue;
 					return server;
 				}
@@ -535,7 +535,7 @@ namespace LansaLix.Ares.Networking
 			};
 
 			// Each daily challenge placement gets a new random RunId added to its parameters.
-			if (requestData.gameParameters?.GetParameter(GameParameterKey.IsDailyChallenge).GetValueAsBool() == true)
+			if (requestData.gameParameters?.GetParameter(GameParameterKey.IsDailyChallenge).GetValueAsBool(false) == true)
 			{
 				var runParameter = new GameParameter();
 				runParameter.name = GameParameterKey.RunId.GetName();
@@ -549,7 +549,7 @@ namespace LansaLix.Ares.Networking
 				{
 					var challengeGenerationData = _assetLibrary.GetOrLoadGlobalGameData().GetDailyChallengeGenerationData();
 					LansaLix.Ares.SharedSOs.StageMutatorData auditionedMutator = null;
-					var mutatorOverrideName = requestData.gameParameters?.GetParameter(GameParameterKey.MutatorOverride).GetValueAsString();
+					var mutatorOverrideName = requestData.gameParameters?.GetParameter(GameParameterKey.MutatorOverride).GetValueAsString(string.Empty);
 					if (mutatorOverrideName != null && _assetLibrary.TryGetData(mutatorOverrideName, out LansaLix.Ares.SharedSOs.StageMutatorData overrideMutatorData))
 					{
 						auditionedMutator = overrideMutatorData;
