@@ -1243,7 +1243,7 @@ namespace LansaLix.Ares
             // Check against Active vestiges for updating vestige completion record
             InventoryDB.IReadonly inventoryDbRo = worldState.GetInventoryDBRo();
             EquipmentDB.IReadonly equipmentDbRo = worldState.GetEquipmentDBRo();
-            List<EquipmentData>   accessoryList = InventoryDBHelper.GetEquippedAccessories(playerHandle, inventoryDbRo, equipmentDbRo, assetLibrary);
+            List<EquipmentData>   accessoryList = InventoryDBHelper.GetEquippedAccessories(playerHandle, inventoryDbRo, equipmentDbRo, assetLibrary).ToList();
             for (int i = 0; i < accessoryList.Count; i++)
             {
                 PlayerRecordVariableData currentMasteryPlayerRecord = accessoryList[i].MasteryPlayerRecord;
@@ -1610,7 +1610,7 @@ namespace LansaLix.Ares
                 {
                     Log.Info(LogGroups.Gameplay, "Applying patch to legacy vestige data.");
 
-                    List<SeasonItemUnlockRewardsForLevel> seasonItemUnlocks = assetLibrary.GetOrLoadGlobalGameData().GetItemUnlockRewardListData().ItemUnlockRewards;
+                    IReadOnlyList<SeasonItemUnlockRewardsForLevel> seasonItemUnlocks = assetLibrary.GetOrLoadGlobalGameData().GetItemUnlockRewardListData().ItemUnlockRewards;
 
                     foreach (SeasonItemUnlockRewardsForLevel unlockRewardsForLevel in seasonItemUnlocks)
                     {

@@ -940,7 +940,7 @@ namespace LansaLix.Ares
             {
                 allRewardSeasonProgress.AddRange(seasonsWrapper.season.allRewardSeasonsProgress);
 
-                List<SeasonData> allSeasonDatas = SeasonHelper.GetAllSeasonDatas(assetLibrary);
+                IReadOnlyList<SeasonData> allSeasonDatas = SeasonHelper.GetAllSeasonDatas(assetLibrary);
                 foreach (SeasonData seasonData in allSeasonDatas)
                 {
                     bool foundSeasonProgress = allRewardSeasonProgress.Find(s => s.progressForSeasonDataGuid == seasonData.Guid) != null;

@@ -2201,7 +2201,7 @@ namespace LansaLix.Ares
             {
                 // Cosmetics are only queued here. The UI claims them later and shows the new tag
                 // then.
-                questDB.AddPendingQuestReward(entityHandle, questDataGuid, cosmeticData.Guid);
+                questDB.AddPendingQuestReward(entityHandle, questDataGuid, cosmeticData.Guid, 0);
             }
 
             //Unlock any season rewards that are now unlocked
@@ -3552,7 +3552,7 @@ namespace LansaLix.Ares
 
                 foreach (string characterClassId in characterClassIds)
                 {
-                    if (questData.RunQuestCharacterClassRequirement.Contains(i => i.Guid == characterClassId))
+                    if (IEnumerableUtility.Contains(questData.RunQuestCharacterClassRequirement, i => i.Guid == characterClassId))
                     {
                         return true;
                     }
@@ -3560,7 +3560,7 @@ namespace LansaLix.Ares
 
                 foreach (string trinketId in trinketClassIds)
                 {
-                    if (questData.RunQuestTrinketRequirement.Contains(i => i.Guid == trinketId))
+                    if (IEnumerableUtility.Contains(questData.RunQuestTrinketRequirement, i => i.Guid == trinketId))
                     {
                         return true;
                     }

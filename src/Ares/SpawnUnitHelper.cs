@@ -365,7 +365,7 @@ namespace LansaLix.Ares
                 FixVec2 combatZonePosition = worldBoardDb.GetEntityPosition(combatZoneEntityHandle);
                 Fix fenceRadius = combatZoneDb.GetFenceRadius(combatZoneEntityHandle);
                 
-                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out var occupiedSpaces);
+                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out List<UnitOccupiedSpace> occupiedSpaces);
                 // Occupied spaces are gathered into a pooled list, which is returned to the pool
                 // at the end of this block.
                 CombatEngineHelper.GetOccupiedSpaces(combatZoneEntityHandle, occupiedSpaces, worldState, assetLibrary);
@@ -779,7 +779,7 @@ namespace LansaLix.Ares
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit affix boss {unitHandle} rolled num bonuses: {numBonusesToApply} using boss bonus rate {balanceData.GetBossBonusRate()}");
                         if (bossBonuses.Count > 0)
                         {
-                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out var usedRolls);
+                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out List<int> usedRolls);
                             for (int i = 0; i < numBonusesToApply; i++)
                             {
                                 int bonusRoll = StatusEffectHelper.RollRandomSuffix(bossBonuses.Count, usedRolls, rng);
@@ -873,7 +873,7 @@ namespace LansaLix.Ares
             WorldGenerationDB.IReadonly worldGenDbRo = worldStateRo.GetWorldGenerationDBRo();
             
             using UsingGenericPoolObject<List<StatusEffectEntryData>> _ =
-                GenericPools.GetList(out var validChallengeBuffs);
+                GenericPools.GetList(out List<StatusEffectEntryData> validChallengeBuffs);
             
             GetApplicableChallengeBuffs(unitData, challengeBuffs, ref validChallengeBuffs);
 

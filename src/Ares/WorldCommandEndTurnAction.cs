@@ -95,7 +95,7 @@ namespace LansaLix.Ares
                 return;
             }
 
-            ushort playerCount = worldGenerationDbRo.GetMaxPlayerCount();
+            int playerCount = worldGenerationDbRo.GetMaxPlayerCount();
             // The waypoint cosmetic plays only in sessions allowing more than one player, and only
             // if one is equipped.
             if (playerCount > 1

@@ -198,9 +198,9 @@ namespace LansaLix.Ares.Networking
 			// The flag byte goes first so the reader knows the width of each variable-size value
 			// before reading it.
 			MinByte1 minByte1 = (MinByte1)0;
-			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(worldStateFrames.Count, (byte)MinByte1.WorldStateFramesCountSize1, (byte)MinByte1.WorldStateFramesCountSize2, false);
+			minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(worldStateFrames.Count, (byte)MinByte1.WorldStateFramesCountSize1, (byte)MinByte1.WorldStateFramesCountSize2, false);
 			// Buffer size -1 becomes 0 and 5 becomes 6, so the value stays unsigned.
-			minByte1 |= BytePackUtil.GetUIntMinSizeAsBits(currentCommandFrameBufferSize + 1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize2, false);
+			minByte1 |= (MinByte1)BytePackUtil.GetUIntMinSizeAsBits(currentCommandFrameBufferSize + 1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize1, (byte)MinByte1.CurrentCommandFrameBufferSizeSize2, false);
 
 			writer.Write((byte)minByte1);
 			BytePackUtil.WriteUIntValueMinimized(writer, worldStateFrames.Count);
