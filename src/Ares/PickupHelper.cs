@@ -100,7 +100,7 @@ namespace LansaLix.Ares
                 //ensure the position is within walkable space
                 if (navigationRo.GetClosestPointOnNavMesh(potentialPos, Fix.Zero, out _))
                 {
-                    var foundCombatZone = WorldEngineHelper.GetCombatZoneContainingPoint(potentialPos, combatZoneDbRo, worldBoardDbRo);
+                    var foundCombatZone = WorldEngineHelper.GetCombatZoneContainingPoint(potentialPos, combatZoneDbRo, worldBoardDbRo, CombatZone.CombatZoneRadius.FenceRadius);
 
                     // Points on the navmesh that fall in another zone, or in none, are rejected.
                     if (combatZoneHandle == foundCombatZone)

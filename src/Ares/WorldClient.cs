@@ -443,7 +443,7 @@ namespace LansaLix.Ares
                 if (predictionEnabled)
                 {
                     worldEngine.ProcessCommandFrame(commandFrame, predictedWorldState, localEntHandle,
-                        predictedCommandFrame.GetLatestWorldStateChanges(), true, false, false);
+                        predictedCommandFrame.GetLatestWorldStateChanges(), true, false, false, null);
                 }
 
                 predictedCommandFrames.PushBack(predictedCommandFrame);
@@ -595,7 +595,7 @@ namespace LansaLix.Ares
                         var commandOwnerEntityHandle = serverCommandFrame.GetCommandOwnerEntityHandle();
                         // Server frames are replayed on the authoritative state as their owning
                         // entity, not as the local player.
-                        worldEngine.ProcessCommandFrame(serverCommandFrame, mostRecentProcessedServerWorldState, commandOwnerEntityHandle, latestServerWorldStateChanges, false, false, false);
+                        worldEngine.ProcessCommandFrame(serverCommandFrame, mostRecentProcessedServerWorldState, commandOwnerEntityHandle, latestServerWorldStateChanges, false, false, false, null);
 
                         // An invalid owner marks a server-issued frame. Predicted copies of its
                         // world commands are then removed from later local frames, so they are not
@@ -719,7 +719,7 @@ namespace LansaLix.Ares
                 predictedCommandFrame.GetLatestWorldStateChanges().Clear();
 
                 worldEngine.ProcessCommandFrame(predictedCommandFrame.GetCommandFrame(), predictedWorldState, localEntHandle,
-                    predictedCommandFrame.GetLatestWorldStateChanges(), true, isResentPredictedFrame, false);
+                    predictedCommandFrame.GetLatestWorldStateChanges(), true, isResentPredictedFrame, false, null);
 
                 // Taking the snapshot at the second-to-last frame keeps the previous state exactly
                 // one frame behind the final predicted state. With a single frame, it stays the

@@ -926,7 +926,7 @@ namespace LansaLix.Ares
             {
                 using (GenericPools.GetList(out List<QuestData> allQuestDataForCurrentQuests))
                 {
-                    QuestHelper.GetQuestDataForAllActiveQuests(instigatorUnitHandle, worldState.GetQuestDBRo(), worldEngine, worldState, assetLibrary, allQuestDataForCurrentQuests);
+                    QuestHelper.GetQuestDataForAllActiveQuests(instigatorUnitHandle, worldState.GetQuestDBRo(), worldEngine, worldState, assetLibrary, allQuestDataForCurrentQuests, null, false);
                     foreach (QuestData questData in allQuestDataForCurrentQuests)
                     {
                         // The list comes from a pool and is released at the end of the using

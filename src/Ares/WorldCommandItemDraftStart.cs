@@ -52,7 +52,7 @@ namespace LansaLix.Ares
             // null, the command silently does nothing.
             if (assetLibrary.TryGetData(itemDraftDataGuid, out ItemDraftData itemDraftData))
             {
-                ItemDraftHelper.BeginItemDraft(playerHandle, draftContextHandle, itemDraftData, worldEngine, worldState, assetLibrary, worldStateChanges);
+                ItemDraftHelper.BeginItemDraft(playerHandle, draftContextHandle, itemDraftData, worldEngine, worldState, assetLibrary, worldStateChanges, false);
             }
         }
 

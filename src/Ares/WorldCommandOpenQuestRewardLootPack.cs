@@ -151,7 +151,7 @@ namespace LansaLix.Ares
 			{
 				if (lootFilter != LootFilterType.None)
 				{
-					rarity = LootFilterHelper.PickRarityForFiltering(lootFilter, lootFilterData, luck, rng);
+					rarity = LootFilterHelper.PickRarityForFiltering(lootFilter, lootFilterData, luck, rng, true);
 				}
 			}
 

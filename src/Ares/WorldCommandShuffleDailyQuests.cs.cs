@@ -121,7 +121,7 @@ namespace LansaLix.Ares
             {
                 // The active quests are gathered into a pooled list first, so removing quests does
                 // not modify the source while looping.
-                QuestHelper.GetQuestDataForAllActiveQuests(playerHandle, questDB, worldEngine, worldState, assetLibrary, currentActiveQuests);
+                QuestHelper.GetQuestDataForAllActiveQuests(playerHandle, questDB, worldEngine, worldState, assetLibrary, currentActiveQuests, null, false);
                 foreach (QuestData quest in currentActiveQuests)
                 {
                     if (quest.Daily)

@@ -51,7 +51,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             {
                 //remove player applied status effects from unit
                 StatusEffectHelper.RemovePlayerAppliedStatusEffects(unitHandle, methodParams.assetLibrary, 
-                    methodParams.worldEngine, methodParams.worldState, worldStateChanges);
+                    methodParams.worldEngine, methodParams.worldState, worldStateChanges, false);
                 
                 // Called a second time with the extra true flag, so both variants of
                 // player-applied effects are cleared before the heal.
