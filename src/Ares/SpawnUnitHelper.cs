@@ -324,7 +324,9 @@ namespace LansaLix.Ares
                     hairTints,
                     characterFaceDecalPlacements,
                     isInitialWave,
-                    prespawn);
+                    prespawn,
+                    false,
+                    false);
                 
                 worldStateChanges.Add(unitAddedChange);
             }

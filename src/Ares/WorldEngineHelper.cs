@@ -686,7 +686,7 @@ namespace LansaLix.Ares
                 // Post-combat healing also wipes the energy shield stat.
                 unitCombatDb.SetStat(entHandle, "A3xbQ1as", 0);
                 worldStateChanges.Add(new WorldStateChangeHealUnit(EntityType.Unit, EntityHandle.InvalidEntity, entHandle, Team.Friendly, false, healthOnCombatEnd
-                    , new HpEnergyShield { hp = newHp, energyShield = 0, maxHp = maxHp }));
+                    , new HpEnergyShield { hp = newHp, energyShield = 0, maxHp = maxHp }, null, null, null, null, null, GameplayChangeContext.Default, worldEngine.CreateWscId(typeof(WorldStateChangeHealUnit))));
             }
 
             // Remove status effects that are set to be removed after combat

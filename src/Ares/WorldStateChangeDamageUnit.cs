@@ -45,7 +45,7 @@ namespace LansaLix.Ares
             StatusEffectData setStatusEffectData,
             ILootable setLootableData,
             GameplayChangeContext setContext)
-            : base(setTargetEntityHandle, setTargetTeam, setIsTargetInActiveCombat, setDamageAmount, setHpEnergyShield, setContext)
+            : base(setTargetEntityHandle, setTargetTeam, setIsTargetInActiveCombat, setDamageAmount, setHpEnergyShield, setContext, WorldStateChangeId.Invalid)
         {
             // Only the source handle is asserted; ability, status effect and lootable data may be
             // null, and ToString prints "(none)" for them.
