@@ -233,7 +233,7 @@ namespace LansaLix.Ares
 
             var characterPivotRotation = Quaternion.LookRotation(-targetElementInfo.toTargetPosDir, Vector3.up);
             targetFiligrees.SetRadialFiligreeRotations(characterPivotRotation);
-            targetFiligrees.SetRadialFiligreePositions(targetElementInfo.positionDestination, targetElementInfo.toTargetPosDir);
+            targetFiligrees.SetRadialFiligreePositions(targetElementInfo.positionDestination, targetElementInfo.toTargetPosDir, 1.0f);
 
             // This rotation maps a vector onto itself, so it is the identity rotation.
             var zeroZRotation = Quaternion.FromToRotation(-Vector3.forward, -Vector3.forward);

@@ -123,7 +123,7 @@ namespace LansaLix.Ares
                 }
                 else
                 {
-                    animationPlayed = animationClipService.CrossFadeClipQueued(stateName, fadeTime);
+                    animationPlayed = animationClipService.CrossFadeClipQueued(stateName, fadeTime, UnityEngine.QueueMode.CompleteOthers);
                 }
 
                 isFirstAnimation = false;

@@ -1189,7 +1189,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                     }
 
                     int maxTickets = TicketedItemHelper.DetermineMaxTickets(weightedList, i => i.weight);
-                    var reward = TicketedItemHelper.PickTicketedItem(rng.Next(0, maxTickets), weightedList, i => i.weight, i => i.rewardData);
+                    var reward = TicketedItemHelper.PickTicketedItem(rng.Next(0, maxTickets), weightedList, i => i.weight, i => i.rewardData, null);
                     // If no reward is picked, this draw adds nothing and is not retried.
                     if (reward != null)
                     {
