@@ -150,7 +150,7 @@ namespace LansaLix.Ares
                 {
                     foreach (string tierEffectGuid in newSetBonusTier.TierStatusEffectsGuids)
                     {
-                        StatusEffectHelper.AddStatusEffect(entityHandle, entityHandle, 1, tierEffectGuid, worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
+                        StatusEffectHelper.AddStatusEffect(entityHandle, entityHandle, 1, tierEffectGuid, sourceActionDataId: null, worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                     }
                 }
             }

@@ -85,7 +85,7 @@ namespace LansaLix.Ares
                         // The play-ability change is built before resolving and passed in, so the
                         // stack resolution can record it for this cast.
                         WorldStateChangeUnitPlayAbility worldStateChangeUnitPlayAbility = new WorldStateChangeUnitPlayAbility(targetUnitHandle, killLocalPlayerAbilityData, false, false, 
-                            FixVec2.Zero, FixVec2.Zero, FixVec2.Zero, Team.Friendly, null);
+                            FixVec2.Zero, FixVec2.Zero, FixVec2.Zero, Team.Friendly);
                         // The target unit is the caster of its own kill ability, with invalid
                         // ability-in-use handles since no ability is in progress.
                         CombatEngineHelper.AddAbilityToActionStackAndResolve(targetUnitHandle, targetPos, targetPos, FixVec2.Zero, emptyTargetInfo, true, false,

@@ -255,9 +255,9 @@ namespace LansaLix.Ares
                     EquipmentData equipmentData;
                     if (assetLibrary.TryGetData<EquipmentData>(hairGuid, out equipmentData, true))
                     {
-                        // Hairstyles are Helm-type equipment; any other category is logged and
+                        // Hairstyles are Hair-type equipment; any other category is logged and
                         // ignored.
-                        if(equipmentData.EquipmentType == EquipmentCategoryType.Helm)
+                        if(equipmentData.EquipmentType == EquipmentType.Hair)
                         {
                             InventoryDBHelper.ReplaceHairstyle(playerUnitHandle, equipmentData, worldEngine, worldState, assetLibrary, worldStateChanges);
                         }
