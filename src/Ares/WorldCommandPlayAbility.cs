@@ -148,7 +148,8 @@ namespace LansaLix.Ares
                 worldStateChanges.Add(new WorldStateChangeUnitPlayAbilityFailed(entityHandle, abilityId, globalGameData.RequiresTargetNotifKey));
                 AbilityDBHelper.ClearAbilityBeingExecuted(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 return;
-            } else if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
+            }
+            if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
                 unitCombatDB, entityHandle, out IEnumerable<AbilityAdjustedResourceCost> abilityCostAdjustments))
             {
                 Log.Warning(LogGroups.Gameplay, $"Not enough resources to play ability {AbilityInUseHandle}");
