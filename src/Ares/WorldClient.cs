@@ -88,7 +88,7 @@ namespace LansaLix.Ares
             public long timeSent;
         }
         private CircularBuffer<ClientLatencyTrackingTime> clientLatencyTrackingBuffer = new CircularBuffer<ClientLatencyTrackingTime>(NumLatencyTrackingTimes);
-        private RunningAverage estimatedRTT { get; } = new(40, minValue: 0f, maxValue: 3000f);
+        private RunningAverage estimatedRTT { get; } = new(40, setRangeMin: 0f, setRangeMax: 3000f);
         private float udpClientEstimatedRtt = 30;
 
         private long mostRecentRTT = 0;

@@ -74,10 +74,10 @@ namespace LansaLix.Ares {
           // The delta is the count read before reducing, not amountReduced, so both must agree for
           // the recorded change to match the DB.
           worldStateChanges.Add(new WorldStateChangeModifyAbilityCooldowns(
-            target: entityHandle,
-            sourceAbility: currAbilityHandle,
-            cooldownTurnCountDelta: abilityCurrentCooldownCount),
-            broadcast: false);
+            unitEntityHandle: entityHandle,
+            abilityInUseHandle: currAbilityHandle,
+            amount: abilityCurrentCooldownCount),
+            skipLogging: false);
 
         }
 

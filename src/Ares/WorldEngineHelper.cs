@@ -1743,7 +1743,7 @@ namespace LansaLix.Ares
             }
             
             worldStateChanges.Add(new WorldStateChangeCombatFinishedDefeatUIStart());
-            worldStateChanges.Add(new WorldStateChangeRunEnd(won: false));
+            worldStateChanges.Add(new WorldStateChangeRunEnd(didWin: false));
             runTrackingDb.SetAllDefeat();
             
             worldStateChanges.Add(new WorldStateChangePlayersDead(lostCombatZoneEntHandle));
@@ -1898,7 +1898,7 @@ namespace LansaLix.Ares
                     SeasonHelper.ClaimUnclaimedSeasonRewardsForAllPlayersInRun(worldEngine, worldState, assetLibrary, worldStateChanges);
                     AnalyticsHelper.TrackStageOutcome(true, worldState, worldEngine, worldStateChanges, assetLibrary, EntityHandle.InvalidEntity);
 
-                    worldStateChanges.Add(new WorldStateChangeRunEnd(won: true));
+                    worldStateChanges.Add(new WorldStateChangeRunEnd(didWin: true));
                 }
                 else
                 {
@@ -1974,7 +1974,7 @@ namespace LansaLix.Ares
         {
             var physics = worldStateRo.GetPhysicsRo();
             var interactionDist =
-                InteractableHelper.GetInteractionDistance(worldStateRo: worldStateRo, queryFor: entityHandleInteractable,
+                InteractableHelper.GetInteractionDistance(worldStateRo: worldStateRo, interactableHandle: entityHandleInteractable,
                     entityType: entityType, isForProximityInteract: isForProximityInteract, assetLibrary: assetLibrary);
             
             return IsEntityWithinDistanceFromPosition(entityHandleInstigator, entityHandleInteractable, interactionDist, queryPosition, false, physics);
