@@ -433,9 +433,9 @@ namespace LansaLix.Ares
                         if (equipmentEntityHandle.IsValid)
                         {
                             StatusEffectHelper.AddStatusEffectForEquipment(
-                                entityToApplyTo: entUnitHandle,
-                                sourceEntityHandle: entUnitHandle,
-                                equipmentEntityHandle: equipmentEntityHandle,
+                                setCasterEntityHandle: entUnitHandle,
+                                setTargetAttachedUnitHandle: entUnitHandle,
+                                sourceEquipmentHandle: equipmentEntityHandle,
                                 removedStatusEffectToRespawn.stacksRemoved,
                                 -1,
                                 EntityHandle.InvalidEntity,
