@@ -32,7 +32,7 @@ namespace LansaLix.Ares
 		public FxAnimData animData;
 		public PlayableDirector timelineDirector;
 
-		private FxState fxState = FxState.NONE;
+		private FxState fxState = FxState.INVALID;
 		public FxState FxState
 		{
 			get
@@ -40,7 +40,7 @@ namespace LansaLix.Ares
 				// Parsed lazily once. NONE doubles as the not-yet-parsed marker, so an empty name
 				// stays NONE and is re-checked on every read. A bad name is cached as INVALID and
 				// logged only once.
-				if(fxState == FxState.NONE)
+				if(fxState == FxState.INVALID)
 				{
 					try
 					{
@@ -106,7 +106,7 @@ namespace LansaLix.Ares
 		{
 			// Unlike the FxState property this throws on an invalid name; CheckFxStateIntegrity
 			// relies on that to log it.
-			return string.IsNullOrEmpty(fxStateName) ? FxState.NONE : (FxState)Enum.Parse(typeof(FxState), fxStateName);
+			return string.IsNullOrEmpty(fxStateName) ? FxState.INVALID : (FxState)Enum.Parse(typeof(FxState), fxStateName);
 		}
 
 		public float GetParticleSystemDuration()
