@@ -1062,7 +1062,7 @@ namespace LansaLix.Ares
             // Resuming an active draft shows the stored choices again without rolling or charging.
             // This keeps choices fixed when the draft is reopened.
             if (abilityDraftDB.TryGetHasActiveDraft(draftingUnitHandle, interactableHandle, out var hasActiveDraft) && hasActiveDraft &&
-                abilityDraftDB.TryGetChoices(draftingUnitHandle, interactableHandle, out var existingDraftIdsAndRarities))
+                abilityDraftDB.TryGetChoices(draftingUnitHandle, interactableHandle, out IEnumerable<ActivePassiveUpgradeDraftChoice.IReadonly> existingDraftIdsAndRarities))
             {
                 // populate the choices stored based on data in abilityDraftDb
                 using var statusEffectDataPooledObject = GenericPools.GetList<StatusEffectData>(out var choicesToDraft);

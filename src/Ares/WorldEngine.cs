@@ -540,7 +540,7 @@ namespace LansaLix.Ares
                     // and when the caller asks for it.
                     if (turnPhase == TurnPhase.PlayerTurn && procStatusEffects) {
                         // On*Encounter StatusEffects for this unit triggers once per turn, regardless if it joins mid encounter
-                        CombatEngineHelper.ProcAllStatusEffects(unitEntityHandle, unitEntityHandle, ProcType.OnFirstTurnInCombat, 0, null,true, worldEngine, worldState, assetLibrary, worldStateChanges);
+                        CombatEngineHelper.ProcAllStatusEffects(unitEntityHandle, unitEntityHandle, ProcType.OnFirstTurnInCombat, 0, (IReadOnlyList<ActionTagData>)null,true, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
                 }
             }
