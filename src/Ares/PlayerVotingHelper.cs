@@ -310,7 +310,7 @@ namespace LansaLix.Ares
                 WorldEngineHelper.RemoveChunkCombatZoneAndEntities( worldEngine, worldState, assetLibrary, worldStateChanges );
 
                 string btag = null;
-                if (AnalyticsTracking.Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.StageChoice, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
+                if (Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.StageChoice, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
                 {
                     // Analytics are only resolved when both a pending StageChoice event and a
                     // matching pending chunk choice exist. Otherwise the event stays queued.
@@ -318,7 +318,7 @@ namespace LansaLix.Ares
                     {
                         btag = pendingChunkChoice.GetGameplayTag();
                         pendingEvent.Resolve(btag, "");
-                        AnalyticsTracking.Analytics.Track(pendingEvent, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server);
+                        Analytics.Track(pendingEvent, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server);
                     }
                 }
 
@@ -352,13 +352,13 @@ namespace LansaLix.Ares
 
                 SetPreviousAgreedVoteHandleForParty(interactableHandle, worldState );
                 worldStateChanges.Add( new WorldStateChangePartyVoteAgreedOnInteractable( interactableHandle ) );
-                if (AnalyticsTracking.Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.BookChoiceTriggered, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
+                if (Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.BookChoiceTriggered, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
                 {
                     // The mutator guid is only reported for ranked runs. Other runs send an empty
                     // string.
                     var trackedMutatorGuid = worldState.GetWorldGenerationDBRo().GetIsRankedRun() ? agreedStageResult.mutatorGuid : "";
                     pendingEvent.Resolve(agreedStageResult.stageGuid, trackedMutatorGuid);
-                    AnalyticsTracking.Analytics.Track(pendingEvent, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server);
+                    Analytics.Track(pendingEvent, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server);
                 }
 
                 var changeStageState = new WorldCommandChangeStage( agreedStageResult.stageGuid, agreedStageResult.mutatorGuid, true );

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using Description = LansaLix.DescriptionAttribute;
+using Description = DescriptionAttribute;
 
 namespace LansaLix.Ares.SharedSOs
 {
