@@ -12,7 +12,7 @@ namespace LansaLix.Ares.WorldEditor
         /// Stores the content asset as a guid string rather than a direct reference;
         /// FormerlySerializedAs keeps data saved under the old field name.
         /// </summary>
-        [ScriptableObjectToGuid("Socket Content", typeof(LansaLix.Ares.WorldGen.SocketContent))]
+        [ScriptableObjectToGuid("Socket Content", typeof(LansaLix.Ares.SharedSOs.WorldGen.SocketContent))]
         [FormerlySerializedAs("pointOfInterestGuid")]
         public string socketContentGuid;
 
