@@ -132,7 +132,7 @@ namespace LansaLix.Ares {
             // The end marker sits filigreeOffset short of the line end. With a length of 6.5 and
             // an offset of 1, it is 5.5 along the line.
             var filigreeMesh = new Mesh();
-            filigreeMesh.CreatePlane(
+            ProceduralMeshUtils.CreatePlane(filigreeMesh,
                 -filigreeSize.x, filigreeSize.y, 1, 1,
                 new Vector2(0, targetElementInfo.distanceToTargetPos - filigreeOffset));
             this.filigreeAsset.SetMesh(filigreeMesh, abilityId);

@@ -174,7 +174,7 @@ namespace LansaLix.Ares {
             Mesh filigreeMesh = new Mesh();
             // The arrow plane is built once at arrowFiligreeOffset; its transform is moved along
             // the line on each update.
-            filigreeMesh.CreatePlane(-arrowFiligreeSize.x, arrowFiligreeSize.y, 1, 1, new Vector2(0, this.arrowFiligreeOffset));
+            ProceduralMeshUtils.CreatePlane(filigreeMesh, -arrowFiligreeSize.x, arrowFiligreeSize.y, 1, 1, new Vector2(0, this.arrowFiligreeOffset));
             this.arrowFiligreeAsset.SetMesh(filigreeMesh, abilityId);
 
             if (targetElementInfo.hasSecondaryTargetAbility)

@@ -124,12 +124,12 @@ namespace LansaLix.Ares {
             Mesh ringMesh = new Mesh();
             // The ring is a thin band lineWidth wide, inside the radius. For example, 5.17 to 5.2
             // for a radius of 5.2.
-            ringMesh.CreateRing(this.maxRange - this.lineWidth, this.maxRange, _segmentFidelity, _segmentFidelity, 0, Mathf.PI * 2f);
+            ProceduralMeshUtils.CreateRing(ringMesh, this.maxRange - this.lineWidth, this.maxRange, _segmentFidelity, _segmentFidelity, 0, Mathf.PI * 2f);
             this.ring.SetMesh(ringMesh, abilityId);
 
             Mesh gradientMesh = new Mesh();
             // The gradient is a full disc from the centre out to the radius.
-            gradientMesh.CreateRing(0.00f, this.maxRange, _segmentFidelity, _segmentFidelity, 0, Mathf.PI * 2f);
+            ProceduralMeshUtils.CreateRing(gradientMesh, 0.00f, this.maxRange, _segmentFidelity, _segmentFidelity, 0, Mathf.PI * 2f);
             this.gradient.SetMesh(gradientMesh, abilityId);
         }
     }

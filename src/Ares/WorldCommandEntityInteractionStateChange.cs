@@ -180,7 +180,7 @@ namespace LansaLix.Ares
                 {
                     // Per-client machines update only the instigator's record. Shared machines add
                     // to every player in the run. Any other mode updates no record.
-                    if (stateMachine.GetSynchronizationMode() == InteractionStateMachine.SynchronizationMode.PredictedForEachClient)
+                    if (stateMachine.GetSynchronizationMode() == InteractionStateMachine.SynchronizationMode.InstancedForLocalClient)
                     {
                         PlayerRecordHelper.UpdatePlayerRecord(entityInstigator, playerRecordData.Guid, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
