@@ -2257,7 +2257,7 @@ namespace LansaLix.Ares.Networking
             // gives page 0.
             if (!string.IsNullOrWhiteSpace(targetPlayerId))
             {
-                int targetPlayerIndex = leaderboard[partySize - 1].IndexOf(e => e.partyMemberPlayerIds.Contains(targetPlayerId));
+                int targetPlayerIndex = leaderboard[partySize - 1].FindIndex(e => e.partyMemberPlayerIds.Contains(targetPlayerId));
                 if (targetPlayerIndex != -1)
                 {
                     page = targetPlayerIndex / limit;
