@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using Description = DescriptionAttribute;
 
 namespace LansaLix.Ares.SharedSOs
 {
