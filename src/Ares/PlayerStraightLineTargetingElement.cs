@@ -145,7 +145,7 @@ namespace LansaLix.Ares {
                 if (isTotemAura) {
                     this.totemRadialAsset.CreateTargetingAssets(
                         abilityId: abilityId,
-                        range: secondaryRange
+                        setMaxRange: secondaryRange
                    );
                 } else {
                     // 360 degrees places the filigrees around the full circle.

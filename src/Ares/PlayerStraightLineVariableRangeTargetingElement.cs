@@ -108,9 +108,9 @@ namespace LansaLix.Ares {
             // there is nothing to resize, so this step is skipped.
             if (this.outlineAsset.SharedMesh != null) {
                 slicedOutlineMesh.AdjustSize(
-                    existingMesh: this.outlineAsset.SharedMesh,
+                    mesh: this.outlineAsset.SharedMesh,
                     width: width,
-                    targetingDistance: distanceToTargetPos);
+                    length: distanceToTargetPos);
             }
             // The outline starts startOffset ahead of the origin, matching the primary parent.
             _outlineAssetTransform.position = targetElementInfo.positionOrigin + this.startOffset * targetElementInfo.toTargetPosDir;
@@ -185,7 +185,7 @@ namespace LansaLix.Ares {
                 if (isTotemAura) {
                     this.totemRadialAsset.CreateTargetingAssets(
                         abilityId: abilityId,
-                        range: secondaryRange
+                        setMaxRange: secondaryRange
                    );
                 }
                 else {

@@ -54,7 +54,7 @@ namespace LansaLix.Ares
             for (var attempts = 0; attempts < 30; attempts++) // Attempt to find a random position until we find an appropriate one.
             {
                 FixVec2 outClosestValidPosition;
-                if (!navigationRo.GetClosestPointOnNavMesh(randomPosition, bounds: Fix.Zero, out outClosestValidPosition))
+                if (!navigationRo.GetClosestPointOnNavMesh(randomPosition, extent: Fix.Zero, out outClosestValidPosition))
                 {
                     randomPosition = GetNewRandomPosition();
                     continue;
