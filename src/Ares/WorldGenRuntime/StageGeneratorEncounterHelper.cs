@@ -877,7 +877,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                                                     combat.triggerRadius,
                                                     combat.fenceRadius,
                                                     combat.enemyValueWinCondition,
-                                                    enemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
+                                                    setEnemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
                                                     combat.stageRecordUpdates,
                                                     combat.playerRecordUpdates.ConvertAll<string>(i => i.Guid),
                                                     combat.playerRecordUpdatesOnLoss.ConvertAll<string>(i => i.Guid),
