@@ -774,7 +774,7 @@ namespace LansaLix.Ares
                 worldStateChanges);
                 
             CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnStart, 0,
-                probCanProc: true,
+                matchingTags: null, resolveStack: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
         }
@@ -787,7 +787,7 @@ namespace LansaLix.Ares
             HealthOrbHelper.TriggerSpawnAnyQueuedHealthOrbs(worldState, assetLibrary, worldEngine, worldStateChanges);
             
             CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnEnd, 0,
-                probCanProc: true,
+                matchingTags: null, resolveStack: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
             
@@ -979,7 +979,7 @@ namespace LansaLix.Ares
                     {
                         // Proc killed vs. target
                         CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.OnKill,
-                            0, tags: actionTags,
+                            0, matchingTags: actionTags, resolveStack: false,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -995,7 +995,7 @@ namespace LansaLix.Ares
                     {
                         // Proc killed 
                         CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.OnDeath, 0, 
-                            tags: actionTags,
+                            matchingTags: actionTags, resolveStack: false,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -1014,7 +1014,7 @@ namespace LansaLix.Ares
                             }
 
                             CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnAllyDied,
-                                0, tags: actionTags,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1048,7 +1048,7 @@ namespace LansaLix.Ares
                             }
 
                             CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnEnemyDied,
-                                0, tags: actionTags,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1060,7 +1060,7 @@ namespace LansaLix.Ares
                         foreach (var unitHandle in unitCombatDb.GetUnits())
                         {
                             CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyUnitDied,
-                                0, tags: actionTags,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1080,8 +1080,8 @@ namespace LansaLix.Ares
                         }
                         
                         CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnStatusEffectOwnerDied,
-                            0, tags: (IReadOnlyList<ActionTagData>)null,
-                            probCanProc: true,
+                            0, matchingTags: (IReadOnlyList<ActionTagData>)null,
+                            resolveStack: true,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -1473,8 +1473,8 @@ namespace LansaLix.Ares
                 foreach (var unitDeadCombatEnd in unitsThatRespawned)
                 {
                     CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.OnAllyRevived,
-                        0, tags: (IReadOnlyList<string>)null,
-                        probCanProc: false,
+                        0, actionTagIds: (IReadOnlyList<string>)null,
+                        resolveStack: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }
             }
@@ -1487,8 +1487,8 @@ namespace LansaLix.Ares
                 // not trigger real status effects.
                 if (!worldEngine.IsDoingCombatPreview)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnCombatComplete, 0, tags: (IReadOnlyList<string>)null,
-                        probCanProc: false,
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnCombatComplete, 0, actionTagIds: (IReadOnlyList<string>)null,
+                        resolveStack: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }
             }
