@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.Ares.WorldHandle;
@@ -294,7 +295,7 @@ namespace LansaLix.Ares
             QuestDB questDbRw = worldState.GetQuestDB();
             QuestHelper.UpdateQuestProgressForPlayerRecordUpdate(entityHandle, playerRecordVariable, questDbRw, worldEngine, worldState, worldStateChanges, assetLibrary, updateAmount);
             InteractableHelper.HandlePlayerRecordUpdateTrigger(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnPlayerRecordChanged, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, playerRecordVariable);
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnPlayerRecordUpdated, 0, null, false, worldEngine, worldState, assetLibrary, worldStateChanges, playerRecordVariable);
             worldStateChanges.Add(new WorldStateChangePlayerRecordUpdated(entityHandle, playerRecordVariable.Guid));
         }
 
@@ -454,7 +455,7 @@ namespace LansaLix.Ares
                 string abilityBeingExecutedDataId   = worldState.GetAbilityDBRo().GetHasEntity(entityHandle) ? worldState.GetAbilityDBRo().GetAbilityBeingExecuted(entityHandle) : string.Empty;
                 AbilityData                  abilityBeingExecutedData      = null;
                 bool                         hasAbilityBeingExecutedData   = !string.IsNullOrEmpty(abilityBeingExecutedDataId) && assetLibrary.TryGetData(abilityBeingExecutedDataId, out abilityBeingExecutedData);
-                PlayerRecordUpdateParameters playerRecordUpdateParameters  = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParameters  = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
                 // The context is built once before the loop, so every iteration shares the same
                 // target data and player count. The target is invalid here, so the player count is
                 // 0.
@@ -1014,7 +1015,7 @@ namespace LansaLix.Ares
                 return;
             }
 
-            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
             if (DoesEntityHavePlayerRecord(playerHandle, playerRecordUpdateParams))
             {
@@ -1048,7 +1049,7 @@ namespace LansaLix.Ares
                     PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
                 }
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
                 FilteredPlayerRecordUpdateList globalFilteredPlayerUpdates = assetLibrary.GetOrLoadGlobalGameData().GetFilteredPlayerRecordUpdates().FilteredPlayerRecordUpdateList;
 
                 foreach (EntityHandle entityHandle in playerEntityHandles)
@@ -1075,7 +1076,7 @@ namespace LansaLix.Ares
                 return;
             }
             
-            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+            PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
             FilteredPlayerRecordUpdateList globalFilteredPlayerUpdates = assetLibrary.GetOrLoadGlobalGameData().GetFilteredPlayerRecordUpdates().FilteredPlayerRecordUpdateList;
 
             if (DoesEntityHavePlayerRecord(playerHandle, playerRecordUpdateParams))
@@ -1116,7 +1117,7 @@ namespace LansaLix.Ares
                 // Increment the run finished records for all players in the party.
                 PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
                 // Don't increment run counter in intro stage or lobby
                 if (ShouldIncrementRunCounterPlayerRecords(worldGenDbRo, globalGameData))
@@ -1242,7 +1243,7 @@ namespace LansaLix.Ares
             // Check against Active vestiges for updating vestige completion record
             InventoryDB.IReadonly inventoryDbRo = worldState.GetInventoryDBRo();
             EquipmentDB.IReadonly equipmentDbRo = worldState.GetEquipmentDBRo();
-            List<EquipmentData>   accessoryList = InventoryDBHelper.GetEquippedAccessories(playerHandle, inventoryDbRo, equipmentDbRo, assetLibrary);
+            List<EquipmentData>   accessoryList = InventoryDBHelper.GetEquippedAccessories(playerHandle, inventoryDbRo, equipmentDbRo, assetLibrary).ToList();
             for (int i = 0; i < accessoryList.Count; i++)
             {
                 PlayerRecordVariableData currentMasteryPlayerRecord = accessoryList[i].MasteryPlayerRecord;
@@ -1310,7 +1311,7 @@ namespace LansaLix.Ares
                 // Increment the run finished records for all players in the party.
                 PlayerRecordHelper.FindEntityHandlesForPlayersInRun(worldState.GetUnitCombatDBRo(), playerEntityHandles);
 
-                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary);
+                PlayerRecordUpdateParameters playerRecordUpdateParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, true);
 
                 // Don't increment run counter in intro stage
                 if (ShouldIncrementRunCounterPlayerRecords(worldGenDbRo, globalGameData))
@@ -1609,7 +1610,7 @@ namespace LansaLix.Ares
                 {
                     Log.Info(LogGroups.Gameplay, "Applying patch to legacy vestige data.");
 
-                    List<SeasonItemUnlockRewardsForLevel> seasonItemUnlocks = assetLibrary.GetOrLoadGlobalGameData().GetItemUnlockRewardListData().ItemUnlockRewards;
+                    IReadOnlyList<SeasonItemUnlockRewardsForLevel> seasonItemUnlocks = assetLibrary.GetOrLoadGlobalGameData().GetItemUnlockRewardListData().ItemUnlockRewards;
 
                     foreach (SeasonItemUnlockRewardsForLevel unlockRewardsForLevel in seasonItemUnlocks)
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.WorldHandle;
@@ -204,10 +205,10 @@ namespace LansaLix.Ares
                 
                 // Both procs run only when stacks were actually added. The first runs on the
                 // target and the second on the caster, with the roles swapped.
-                CombatEngineHelper.ProcAllStatusEffects(setTargetAttachedUnitHandle, setCasterEntityHandle, ProcType.OnHealingChange, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
+                CombatEngineHelper.ProcAllStatusEffects(setTargetAttachedUnitHandle, setCasterEntityHandle, ProcType.OnOtherStatusEffectAdded, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
                     worldEngine, worldState, assetLibrary, worldStateChanges);
                 
-                CombatEngineHelper.ProcAllStatusEffects(setCasterEntityHandle, setTargetAttachedUnitHandle, ProcType.OnBuffOrDebuff, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
+                CombatEngineHelper.ProcAllStatusEffects(setCasterEntityHandle, setTargetAttachedUnitHandle, ProcType.OnAttachedAddsStatusEffect, 0, null, FixVec2.Zero, FixVec2.Zero, null, statusData, null, null, false,
                     worldEngine, worldState, assetLibrary, worldStateChanges);
             }
 
@@ -479,7 +480,7 @@ namespace LansaLix.Ares
                             out var removedStatusEffectData))
                         {
                             // remove the status effect
-                            var removedStatusEffectInfo = statusEffectDB.RemoveStatusEffect(affectedUnitEntityHandle, statusEffectState.Stacks, statusEffectState.InstanceHandle, sourceFilter: playerUnitHandle);
+                            var removedStatusEffectInfo = statusEffectDB.RemoveStatusEffect(affectedUnitEntityHandle, statusEffectState.Stacks, statusEffectState.InstanceHandle, optionalSourceFilter: playerUnitHandle);
                             var actualRemovedStatusEffectState = removedStatusEffectInfo.statusEffectState;
                             Log.Assert(LogGroups.Gameplay, actualRemovedStatusEffectState != null, "Expected removed status effect's state value to never be null");
                             if (actualRemovedStatusEffectState != null && removedStatusEffectInfo.stacksRemoved > 0)
@@ -517,7 +518,7 @@ namespace LansaLix.Ares
                     {
                         // This removes all instances of the type regardless of source, including
                         // ones from non-friendly sources of the same type.
-                        var removedStatusEffectsForAllInstances = statusEffectDB.RemoveAllStatusEffectInstances(attachedUnitHandle, removedStatusEffectData.Guid,sourceFilter: null);
+                        var removedStatusEffectsForAllInstances = statusEffectDB.RemoveAllStatusEffectInstances(attachedUnitHandle, removedStatusEffectData.Guid,optionalSourceHandle: null);
                         foreach (var removedStatusEffectInfo in removedStatusEffectsForAllInstances)
                         {
                             var removedStatusEffect = removedStatusEffectInfo.statusEffectState;
@@ -1061,7 +1062,7 @@ namespace LansaLix.Ares
             // Resuming an active draft shows the stored choices again without rolling or charging.
             // This keeps choices fixed when the draft is reopened.
             if (abilityDraftDB.TryGetHasActiveDraft(draftingUnitHandle, interactableHandle, out var hasActiveDraft) && hasActiveDraft &&
-                abilityDraftDB.TryGetChoices(draftingUnitHandle, interactableHandle, out var existingDraftIdsAndRarities))
+                abilityDraftDB.TryGetChoices(draftingUnitHandle, interactableHandle, out IEnumerable<ActivePassiveUpgradeDraftChoice.IReadonly> existingDraftIdsAndRarities))
             {
                 // populate the choices stored based on data in abilityDraftDb
                 using var statusEffectDataPooledObject = GenericPools.GetList<StatusEffectData>(out var choicesToDraft);
@@ -1469,14 +1470,14 @@ namespace LansaLix.Ares
                 {
                     //next check if the class type restriction is valid
                     var requiredClassType = validRoll.RequiredCharacterClassType;
-                    if (requiredClassType != CharacterClassType.Any)
+                    if (requiredClassType != CharacterClassType.NONE)
                     {
                         var currentValidClassType = false;
                         // An unknown class or class data counts as no match, so a restricted list
                         // is skipped.
                         if (characterClassDbRo.TryGetCharacterClassDataId(draftingUnitHandle, out var characterClassDataGuid
-                                , skipDebugLog: true)
-                            && assetLibrary.TryGetData<CharacterClassData>(characterClassDataGuid, out var characterClassData, skipDebugLog:true))
+                                , expectToFind: false)
+                            && assetLibrary.TryGetData<CharacterClassData>(characterClassDataGuid, out var characterClassData, expectToFind: false))
                         {
                             currentValidClassType = requiredClassType == characterClassData.ClassType;
                         }

@@ -148,7 +148,8 @@ namespace LansaLix.Ares
                 worldStateChanges.Add(new WorldStateChangeUnitPlayAbilityFailed(entityHandle, abilityId, globalGameData.RequiresTargetNotifKey));
                 AbilityDBHelper.ClearAbilityBeingExecuted(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 return;
-            } else if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
+            }
+            if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
                 unitCombatDB, entityHandle, out IEnumerable<AbilityAdjustedResourceCost> abilityCostAdjustments))
             {
                 Log.Warning(LogGroups.Gameplay, $"Not enough resources to play ability {AbilityInUseHandle}");
@@ -194,16 +195,16 @@ namespace LansaLix.Ares
             // stays as it was.
             StatHelper.ModifyStatDelta(entityHandle, "kvrYgaKv", -amountOfMoveBetweenFullAttacks, GameplayChangeContext.Movement, worldEngine, worldState, assetLibrary, worldStateChanges);
 
-            // OnMove procs and the movement record fire only when at least one tenth of a unit was
+            // OnMoved procs and the movement record fire only when at least one tenth of a unit was
             // moved since the last combat position.
             if (amountOfMoveBetweenFullAttacks > 0)
             {
                 CombatEngineHelper.ProcAllStatusEffects(entityHandle,
                                              entityHandle,
-                                             ProcType.OnMove,
+                                             ProcType.OnMoved,
                                              amountOfMoveBetweenFullAttacks,
                                              abilityData.GetActionTags(),
-                                             updateLocationRecord: false,
+                                             resolveStack: false,
                                              worldEngine, worldState, assetLibrary, worldStateChanges, null);
             }
 
@@ -234,22 +235,22 @@ namespace LansaLix.Ares
                 Log.Warning(LogGroups.Gameplay, $"Unit was not in combat DB when trying to resolve play ability command: {entityHandle}");
             }
 
-            // Totem auras in the unit's combat zone are applied before OnActionResolvedStart
+            // Totem auras in the unit's combat zone are applied before OnActionStart
             // procs, so those procs see the auras.
             TotemHelper.ApplyTotemAurasInCombatZone(cmbZone, worldEngine, worldState, assetLibrary, worldStateChanges);
 
             CombatEngineHelper.ProcAllStatusEffects(entityHandle,
                 entityHandle,
-                ProcType.OnActionResolvedStart,
+                ProcType.OnActionStart,
                 0,
                 abilityData.GetActionTags(),
-                startWorldPosition: lastWorldPositionInCombat,
-                endWorldPosition: currWorldPosition,
-                workingAbilityData: abilityData,
-                workingStatusData: null,
-                workingChunk: null,
-                workingStageBook: null,
-                updateLocationRecord: false,
+                casterUnitPositionPrevious: lastWorldPositionInCombat,
+                casterUnitPositionNew: currWorldPosition,
+                triggeredByAbility: abilityData,
+                triggeredByStatusEffect: null,
+                triggeredByChunkUnlock: null,
+                triggeredByBookSelected: null,
+                resolveStack: false,
                 worldEngine: worldEngine,
                 worldState: worldState,
                 assetLibrary: assetLibrary,

@@ -64,7 +64,7 @@ namespace LansaLix.Ares
 
                 // Startup is allowed so players can position themselves before the first turn
                 // begins. Outside a zone, or without a combat state, turn phase imposes no limit.
-                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.Startup)
+                if (currTurnPhase != TurnPhase.PlayerTurn && currTurnPhase != TurnPhase.INITIAL)
                 {
                     return false; // can't move when it's not the player's turn
                 }
@@ -109,7 +109,7 @@ namespace LansaLix.Ares
 
             // Exception: Unrestrict movement at combat start, before first player input
             if (worldState.GetCombatZoneDBRo().TryGetCombatStateRo(combatZoneEntityHandle, out var combatState) && 
-                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.Startup)
+                combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() == TurnPhase.INITIAL)
             {
                 return endPos;
             }
@@ -674,7 +674,7 @@ namespace LansaLix.Ares
             
             if (healthOnCombatEnd > 0)
             {
-                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                 // The recorded heal excludes overheal. For example, 30 HP missing with a heal
                 // value of 50 records 30, while the change event still reports 50 with HP capped
                 // at max.
@@ -686,7 +686,7 @@ namespace LansaLix.Ares
                 // Post-combat healing also wipes the energy shield stat.
                 unitCombatDb.SetStat(entHandle, "A3xbQ1as", 0);
                 worldStateChanges.Add(new WorldStateChangeHealUnit(EntityType.Unit, EntityHandle.InvalidEntity, entHandle, Team.Friendly, false, healthOnCombatEnd
-                    , new HpEnergyShield { hp = newHp, energyShield = 0, maxHp = maxHp }));
+                    , new HpEnergyShield { hp = newHp, energyShield = 0, maxHp = maxHp }, null, null, null, null, null, GameplayChangeContext.Default, worldEngine.CreateWscId(typeof(WorldStateChangeHealUnit))));
             }
 
             // Remove status effects that are set to be removed after combat
@@ -773,8 +773,8 @@ namespace LansaLix.Ares
             StatusEffectHelper.ApplyAllPendingStatuses(entityHandle, worldEngine, worldState, assetLibrary,
                 worldStateChanges);
                 
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnStarted, 0,
-                probCanProc: true,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnStart, 0,
+                matchingTags: null, resolveStack: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
         }
@@ -786,8 +786,8 @@ namespace LansaLix.Ares
             // Do this before the turn transitions so static targeting retains the victim
             HealthOrbHelper.TriggerSpawnAnyQueuedHealthOrbs(worldState, assetLibrary, worldEngine, worldStateChanges);
             
-            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.TurnEnded, 0,
-                probCanProc: true,
+            CombatEngineHelper.ProcAllStatusEffects(entityHandle, entityHandle, ProcType.OnTurnEnd, 0,
+                matchingTags: null, resolveStack: true,
                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                 worldStateChanges: worldStateChanges);
             
@@ -978,8 +978,8 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup && ownerEnt.IsValid)
                     {
                         // Proc killed vs. target
-                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.KilledTarget,
-                            0, tags: actionTags,
+                        CombatEngineHelper.ProcAllStatusEffects(ownerEnt, localDeadUnitOfInterest, ProcType.OnKill,
+                            0, matchingTags: actionTags, resolveStack: false,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -987,15 +987,15 @@ namespace LansaLix.Ares
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Kill counter
-                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, playerCountForWorldStageRatedDifficultyOverride: true);
+                        var playerRecordParams = new PlayerRecordUpdateParameters(worldEngine, worldState, assetLibrary, setShouldUpdateRecord: true);
                         PlayerRecordHelper.AddToPlayerRecordForUnitDeathImmediate(localDeadUnitOfInterest, playerRecordParams, worldStateChanges);
                     }
 
                     if (!isTriggeredFromCombatCleanup)
                     {
                         // Proc killed 
-                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.KilledByAttacker, 0, 
-                            tags: actionTags,
+                        CombatEngineHelper.ProcAllStatusEffects(localDeadUnitOfInterest, ownerEnt, ProcType.OnDeath, 0, 
+                            matchingTags: actionTags, resolveStack: false,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -1013,8 +1013,8 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AllyDefeated,
-                                0, tags: actionTags,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnAllyDied,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1047,8 +1047,8 @@ namespace LansaLix.Ares
                                 continue;
                             }
 
-                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyAllyKilled,
-                                0, tags: actionTags,
+                            CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnEnemyDied,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1060,7 +1060,7 @@ namespace LansaLix.Ares
                         foreach (var unitHandle in unitCombatDb.GetUnits())
                         {
                             CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyUnitDied,
-                                0, tags: actionTags,
+                                0, matchingTags: actionTags, resolveStack: false,
                                 worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                                 worldStateChanges: worldStateChanges);
                         }
@@ -1079,9 +1079,9 @@ namespace LansaLix.Ares
                             continue;
                         }
                         
-                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.AnyUnitMuerta,
-                            0, tags: (IReadOnlyList<ActionTagData>)null,
-                            probCanProc: true,
+                        CombatEngineHelper.ProcAllStatusEffects(unitHandle, localDeadUnitOfInterest, ProcType.OnStatusEffectOwnerDied,
+                            0, matchingTags: (IReadOnlyList<ActionTagData>)null,
+                            resolveStack: true,
                             worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary,
                             worldStateChanges: worldStateChanges);
                     }
@@ -1469,12 +1469,12 @@ namespace LansaLix.Ares
             foreach (var unitAliveCombatEnd in livingUnits)
             {
                 // This is a cross product. With 3 survivors and 2 respawned allies, the
-                // AllyResurrected proc fires 6 times, once per survivor and respawned pair.
+                // OnAllyRevived proc fires 6 times, once per survivor and respawned pair.
                 foreach (var unitDeadCombatEnd in unitsThatRespawned)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.AllyResurrected,
-                        0, tags: (IReadOnlyList<string>)null,
-                        probCanProc: false,
+                    CombatEngineHelper.ProcAllStatusEffects(unitAliveCombatEnd, unitDeadCombatEnd, ProcType.OnAllyRevived,
+                        0, actionTagIds: (IReadOnlyList<string>)null,
+                        resolveStack: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }
             }
@@ -1487,8 +1487,8 @@ namespace LansaLix.Ares
                 // not trigger real status effects.
                 if (!worldEngine.IsDoingCombatPreview)
                 {
-                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.CombatVictory, 0, tags: (IReadOnlyList<string>)null,
-                        probCanProc: false,
+                    CombatEngineHelper.ProcAllStatusEffects(unitHandle, unitHandle, ProcType.OnCombatComplete, 0, actionTagIds: (IReadOnlyList<string>)null,
+                        resolveStack: false,
                         worldEngine: worldEngine, worldState: worldState, assetLibrary: assetLibrary, worldStateChanges: worldStateChanges);
                 }
             }
@@ -1743,7 +1743,7 @@ namespace LansaLix.Ares
             }
             
             worldStateChanges.Add(new WorldStateChangeCombatFinishedDefeatUIStart());
-            worldStateChanges.Add(new WorldStateChangeRunEnd(won: false));
+            worldStateChanges.Add(new WorldStateChangeRunEnd(didWin: false));
             runTrackingDb.SetAllDefeat();
             
             worldStateChanges.Add(new WorldStateChangePlayersDead(lostCombatZoneEntHandle));
@@ -1898,7 +1898,7 @@ namespace LansaLix.Ares
                     SeasonHelper.ClaimUnclaimedSeasonRewardsForAllPlayersInRun(worldEngine, worldState, assetLibrary, worldStateChanges);
                     AnalyticsHelper.TrackStageOutcome(true, worldState, worldEngine, worldStateChanges, assetLibrary, EntityHandle.InvalidEntity);
 
-                    worldStateChanges.Add(new WorldStateChangeRunEnd(won: true));
+                    worldStateChanges.Add(new WorldStateChangeRunEnd(didWin: true));
                 }
                 else
                 {
@@ -1974,7 +1974,7 @@ namespace LansaLix.Ares
         {
             var physics = worldStateRo.GetPhysicsRo();
             var interactionDist =
-                InteractableHelper.GetInteractionDistance(worldStateRo: worldStateRo, queryFor: entityHandleInteractable,
+                InteractableHelper.GetInteractionDistance(worldStateRo: worldStateRo, interactableHandle: entityHandleInteractable,
                     entityType: entityType, isForProximityInteract: isForProximityInteract, assetLibrary: assetLibrary);
             
             return IsEntityWithinDistanceFromPosition(entityHandleInstigator, entityHandleInteractable, interactionDist, queryPosition, false, physics);

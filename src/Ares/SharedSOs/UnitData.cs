@@ -21,7 +21,7 @@ namespace LansaLix.Ares.SharedSOs
         /// Defaults to an enemy sphere of radius 0.5, so an asset left untouched still collides as
         /// an enemy.
         /// </summary>
-        [SerializeField] private CollisionData      collisionData       = new(CollisionType.Enemy, CollisionShape.Sphere, 0.5f);
+        [SerializeField] private CollisionData      collisionData       = new(CollisionType.Dynamic, CollisionShape.Capsule, 0.5f);
 
         [Tooltip("Allows overriding the collision shape used for raycast selection of this unit")]
         [SerializeField] private bool               useSelectionShapeOverride;
@@ -68,13 +68,13 @@ namespace LansaLix.Ares.SharedSOs
 
         [AssertNotNull]
         [SerializeField] private AIBehaviorData aiBehaviorData                  = null;
-        [SerializeField] private AIBehaviorType aiBehaviorType                  = AIBehaviorType.Default;
+        [SerializeField] private AIBehaviorType aiBehaviorType                  = AIBehaviorType.General;
 
         [Tooltip("If spawned by stage generation, will apply this offset angle combined with spawnOffsetDistance, to the spawn position")]
-        [SerializeField] private FixWrapper spawnOffsetArc                      = null;
+        [SerializeField] private FixWrapper spawnOffsetArc                      = default;
 
         [Tooltip("If spawned by stage generation, will apply this offset distance from center of combat zone, combined with spawnOffsetArc, to the spawn position")]
-        [SerializeField] private FixWrapper spawnOffsetDistance                 = null;
+        [SerializeField] private FixWrapper spawnOffsetDistance                 = default;
 
         [SerializeField] private GenericSerializedListData<StatusEffectEntryData>   defaultStatusEffects    = new();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
@@ -876,7 +877,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                                                     combat.triggerRadius,
                                                     combat.fenceRadius,
                                                     combat.enemyValueWinCondition,
-                                                    enemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
+                                                    setEnemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
                                                     combat.stageRecordUpdates,
                                                     combat.playerRecordUpdates.ConvertAll<string>(i => i.Guid),
                                                     combat.playerRecordUpdatesOnLoss.ConvertAll<string>(i => i.Guid),
