@@ -78,7 +78,7 @@ namespace LansaLix.Ares
             }
 
             base.SetTargetingIsInRange(setIsInRange, forceUpdate);
-            radialFiligrees.SetInRange(setIsInRange);
+            radialFiligrees.SetInRange(setIsInRange, maxRange);
             UpdateCombatCenter();
         }
 
