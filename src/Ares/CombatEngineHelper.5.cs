@@ -53,7 +53,7 @@ namespace LansaLix.Ares
             worldBoardDb.SetEntityCollisionFilterFlag(entityHandle, CollisionFilterFlags.Disabled, !isInteractable);
 
             // A change record is always added, even when the state was already the same.
-            worldStateChanges.Add(new WorldStateChangeUnitInteractabilityStateChanged(entityHandle));
+            worldStateChanges.Add(new WorldStateChangeUnitInteractabilityStateChanged(entityHandle, !isInteractable, !isInteractable, !isInteractable));
         }
 
         /// <summary>
