@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 
@@ -920,7 +921,7 @@ namespace LansaLix.Ares
                 List<CharacterClassData> specificCharacterClasses = subObjectiveData.CharacterClassData.SpecificCharacterClasses;
 
                 //check for our player to ask for any class, or their class is a match for whatever the quest requires them to use.
-                if (requiredClassType != CharacterClassType.ANY &&
+                if (requiredClassType != CharacterClassType.NONE &&
                        requiredClassType != currentCharacterClassData.ClassType)
                 {
                     return false;
@@ -2200,7 +2201,7 @@ namespace LansaLix.Ares
             {
                 // Cosmetics are only queued here. The UI claims them later and shows the new tag
                 // then.
-                questDB.AddPendingQuestReward(entityHandle, questDataGuid, cosmeticData.Guid);
+                questDB.AddPendingQuestReward(entityHandle, questDataGuid, cosmeticData.Guid, 0);
             }
 
             //Unlock any season rewards that are now unlocked
@@ -2677,7 +2678,7 @@ namespace LansaLix.Ares
         /// </summary>
         public static void ClearIncompleteQuestProgressWithLifetime(EntityHandle entityHandle, QuestSubObjectiveProgressLifetime lifetime, WorldEngine worldEngine, WorldState worldState, SharedDataLoader.AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
-            if (lifetime == QuestSubObjectiveProgressLifetime.Quest)
+            if (lifetime == QuestSubObjectiveProgressLifetime.Always)
             {
                 Log.Error(LogGroups.Gameplay, $"Trying to reset sub-objective progress for most quests. This is never the right thing to do.");
                 return;
@@ -2755,7 +2756,7 @@ namespace LansaLix.Ares
                         {
                             foreach (var subObjective in currentObjective.SubObjectives)
                             {
-                                if (subObjective.ProgressLifetime != QuestSubObjectiveProgressLifetime.Quest)
+                                if (subObjective.ProgressLifetime != QuestSubObjectiveProgressLifetime.Always)
                                 {
                                     int currentSubObjectiveProgress = questDb.FindQuestSubObjectiveProgress(entityHandle, checkingQuestData.Guid, subObjective.Id);
                                     int subObjectiveProgressNeeded = subObjective.GetRequiredProgressForPlayerCount(maxPlayerCount);
@@ -3372,7 +3373,7 @@ namespace LansaLix.Ares
             {
                 foreach (QuestSubObjectiveData subObjectiveData in objective.SubObjectives)
                 {
-                    if (subObjectiveData.PlayerRecord.Lifetime == PlayerRecordVariableLifetime.Persistent)
+                    if (subObjectiveData.PlayerRecord.Lifetime == PlayerRecordVariableLifetime.Perpetual)
                     {
                         PlayerRecordHelper.UpdatePlayerRecord(playerHandle, subObjectiveData.PlayerRecord.Guid, worldEngine, worldState, assetLibrary, worldStateChanges);
                     }
@@ -3551,7 +3552,7 @@ namespace LansaLix.Ares
 
                 foreach (string characterClassId in characterClassIds)
                 {
-                    if (questData.RunQuestCharacterClassRequirement.Contains(i => i.Guid == characterClassId))
+                    if (IEnumerableUtility.Contains(questData.RunQuestCharacterClassRequirement, i => i.Guid == characterClassId))
                     {
                         return true;
                     }
@@ -3559,7 +3560,7 @@ namespace LansaLix.Ares
 
                 foreach (string trinketId in trinketClassIds)
                 {
-                    if (questData.RunQuestTrinketRequirement.Contains(i => i.Guid == trinketId))
+                    if (IEnumerableUtility.Contains(questData.RunQuestTrinketRequirement, i => i.Guid == trinketId))
                     {
                         return true;
                     }

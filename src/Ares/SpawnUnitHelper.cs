@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FixedPointy;
 using LansaLix.Ares.Navigation;
 using LansaLix.Ares.SharedSOs;
@@ -323,7 +324,9 @@ namespace LansaLix.Ares
                     hairTints,
                     characterFaceDecalPlacements,
                     isInitialWave,
-                    prespawn);
+                    prespawn,
+                    false,
+                    false);
                 
                 worldStateChanges.Add(unitAddedChange);
             }
@@ -337,7 +340,7 @@ namespace LansaLix.Ares
                 switch (turnPhase)
                 {
                     case TurnPhase.PlayerTurn:
-                    case TurnPhase.PlayerBrawlTurn:
+                    case TurnPhase.StartPlayerTurn:
                     {
                         break;
                     }
@@ -364,7 +367,7 @@ namespace LansaLix.Ares
                 FixVec2 combatZonePosition = worldBoardDb.GetEntityPosition(combatZoneEntityHandle);
                 Fix fenceRadius = combatZoneDb.GetFenceRadius(combatZoneEntityHandle);
                 
-                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out var occupiedSpaces);
+                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out List<UnitOccupiedSpace> occupiedSpaces);
                 // Occupied spaces are gathered into a pooled list, which is returned to the pool
                 // at the end of this block.
                 CombatEngineHelper.GetOccupiedSpaces(combatZoneEntityHandle, occupiedSpaces, worldState, assetLibrary);
@@ -430,9 +433,9 @@ namespace LansaLix.Ares
                         if (equipmentEntityHandle.IsValid)
                         {
                             StatusEffectHelper.AddStatusEffectForEquipment(
-                                entityToApplyTo: entUnitHandle,
-                                sourceEntityHandle: entUnitHandle,
-                                equipmentEntityHandle: equipmentEntityHandle,
+                                setCasterEntityHandle: entUnitHandle,
+                                setTargetAttachedUnitHandle: entUnitHandle,
+                                sourceEquipmentHandle: equipmentEntityHandle,
                                 removedStatusEffectToRespawn.stacksRemoved,
                                 -1,
                                 EntityHandle.InvalidEntity,
@@ -744,8 +747,8 @@ namespace LansaLix.Ares
                     
                     // A negative index means no suffix and is allowed. The assert only fires for a
                     // non-negative index that is out of range.
-                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || suffixes.HasIndex(groupSuffixIndex));
-                    if (suffixes.HasIndex(groupSuffixIndex))
+                    Log.Assert(LogGroups.Gameplay, groupSuffixIndex < 0 || IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex));
+                    if (IEnumerableUtility.HasIndex(suffixes, groupSuffixIndex))
                     {
                         StatusEffectEntryData groupSuffix = suffixes[groupSuffixIndex];
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit {unitHandle}: groupSuffixIndex {groupSuffixIndex} ({groupSuffix.StatusEffectData.name})");
@@ -778,7 +781,7 @@ namespace LansaLix.Ares
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit affix boss {unitHandle} rolled num bonuses: {numBonusesToApply} using boss bonus rate {balanceData.GetBossBonusRate()}");
                         if (bossBonuses.Count > 0)
                         {
-                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out var usedRolls);
+                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out List<int> usedRolls);
                             for (int i = 0; i < numBonusesToApply; i++)
                             {
                                 int bonusRoll = StatusEffectHelper.RollRandomSuffix(bossBonuses.Count, usedRolls, rng);
@@ -872,7 +875,7 @@ namespace LansaLix.Ares
             WorldGenerationDB.IReadonly worldGenDbRo = worldStateRo.GetWorldGenerationDBRo();
             
             using UsingGenericPoolObject<List<StatusEffectEntryData>> _ =
-                GenericPools.GetList(out var validChallengeBuffs);
+                GenericPools.GetList(out List<StatusEffectEntryData> validChallengeBuffs);
             
             GetApplicableChallengeBuffs(unitData, challengeBuffs, ref validChallengeBuffs);
 
