@@ -140,7 +140,7 @@ namespace LansaLix.Ares
                 return;
             }
 
-            appBinding = gameObject.FindApplicationBinding(registerAlso: true);
+            appBinding = gameObject.FindApplicationBinding(expectToFind: true);
             if (appBinding != null)
             {
                 // Viewer registration is deferred until the application is bound. It may therefore

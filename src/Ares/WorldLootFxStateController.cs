@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using LansaLix.UI;
 
 namespace LansaLix.Ares
 {
