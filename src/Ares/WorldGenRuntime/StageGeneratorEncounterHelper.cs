@@ -884,7 +884,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                                                     combat.interactablesToSpawnOnVictory.ConvertAll<string>(i => i.Guid), 
                                                     combat.lootToSpawnOnVictory != null ? combat.lootToSpawnOnVictory.Guid : string.Empty,
                                                     combat.blightData != null ? combat.blightData.Guid : string.Empty,
-                                                    spawnRingType: combat.combatZoneRingType
+                                                    setCombatZoneRingType: combat.combatZoneRingType
                                                 );
                 
                 results.Add(zone);
