@@ -2,6 +2,7 @@ using System;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 namespace LansaLix
 {
 public sealed class InventoryHandScreenVisual : BaseScreenVisual
@@ -229,7 +230,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 	{
 		// Details, drags and drops are ignored during any swap or action mode, so they cannot
 		// interfere with a pending choice.
-		if (item.ItemEntityHandle.IsValid && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemEntityHandle.IsValid && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemDetailsRequested?.Invoke(item);
 		}
@@ -256,7 +257,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemDragStarted(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemDragStarted?.Invoke(item);
 		}
@@ -264,7 +265,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemGamepadDropped(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			OnItemGamepadDropped?.Invoke(item);
 		}
@@ -272,7 +273,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 
 	private void ItemDragEnded(InventoryItemUI item)
 	{
-		if (item.ItemData != null && swapInteractionType == SwapInteractionType.None)
+		if (item.ItemData != null && swapInteractionType == SwapInteractionType.Default)
 		{
 			// The flag is true only for the two consumable slots, so listeners can tell consumable
 			// drops from charm drops.
@@ -331,7 +332,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 			}
 			// ForceCannotDrop is read for this slot and stored on it, and the swap and action
 			// filters later depend on it.
-			inventoryItemUI.SetEquipment(inventoryHandle, setStacks, itemEntHandle, itemData, worldStateRo.GetInventoryDBRo().GetForceCannotDrop(ownerEntHandle, inventoryHandle, forHand: true));
+			inventoryItemUI.SetEquipment(inventoryHandle, setStacks, itemEntHandle, itemData, worldStateRo.GetInventoryDBRo().GetForceCannotDrop(ownerEntHandle, inventoryHandle));
 			inventoryItemUI.SetGamepadHighlighted(setGamepadHighlighted);
 			inventoryItemUI.SetHudMasteryFrame(setMasteryHighlight);
 		}
@@ -375,8 +376,8 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		SetHighlightedIfFilterPasses(accessoryItem5, minRarity, maxRarity, allowUntouchable);
 		SetHighlightedIfFilterPasses(accessoryItem6, minRarity, maxRarity, allowUntouchable);
 		SetHighlightedIfFilterPasses(accessoryItem7, minRarity, maxRarity, allowUntouchable);
-		worldItem1.SetSwapHighlighted(setHighlighted: false);
-		worldItem2.SetSwapHighlighted(setHighlighted: false);
+		worldItem1.SetSwapHighlighted(setSwapHighlighted: false);
+		worldItem2.SetSwapHighlighted(setSwapHighlighted: false);
 		// Clicks use this handle later to route the action; an invalid handle makes every click
 		// report a failed filter.
 		actionInteractableHandle = setActionInteractableHandle;
@@ -392,7 +393,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		}
 		else
 		{
-			item.SetSwapHighlighted(setHighlighted: false);
+			item.SetSwapHighlighted(setSwapHighlighted: false);
 		}
 	}
 
@@ -403,7 +404,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 			RarityType rarity = equipmentData.Rarity;
 			// A bound of NONE leaves that side of the range open; both bounds are inclusive, so
 			// min = max keeps exactly one rarity.
-			bool flag = (minRarity == RarityType.NONE || rarity >= minRarity) && (maxRarity == RarityType.NONE || rarity <= maxRarity);
+			bool flag = (minRarity == RarityType.None || rarity >= minRarity) && (maxRarity == RarityType.None || rarity <= maxRarity);
 			// allowUntouchable lets items flagged CanDrop = false through, but a slot-level
 			// ForceCannotDrop still excludes the item.
 			bool flag2 = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
@@ -411,7 +412,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		}
 		else
 		{
-			item.SetSwapHighlighted(setHighlighted: false);
+			item.SetSwapHighlighted(setSwapHighlighted: false);
 		}
 	}
 

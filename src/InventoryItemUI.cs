@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using LansaLix.UI;
 
 namespace LansaLix {
     /// <summary>
@@ -151,7 +152,7 @@ namespace LansaLix {
 
             // The hover effect stays off while the button is disabled or pressed, so it shows only
             // in the Normal state.
-            var shouldShowHoverEffect = (IsHovered && (button.State == GameUIButton.StateType.Normal) && useHoverEffect);
+            var shouldShowHoverEffect = (IsHovered && (button.State == GameUIButton.StateType.Enabled) && useHoverEffect);
             hoverEffect.gameObject.SetActive(shouldShowHoverEffect);
         }
         
@@ -221,7 +222,7 @@ namespace LansaLix {
         }
 
         public void SetButtonState(bool interactable) {
-            button.SetState(interactable ? GameUIButton.StateType.Normal : GameUIButton.StateType.Disabled, false);
+            button.SetState(interactable ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
             button.Button.interactable = interactable;
         }
 
@@ -299,7 +300,7 @@ namespace LansaLix {
                 equipmentCanConsume = equipmentData.CanConsume;
                 // The discard prompt shows only when the equipment can be dropped, dropping is not
                 // forced off, and this slot allows the hold prompt.
-                inputIconContainerXHold.SetState((equipmentData.CanDrop && !ForceCannotDrop && canShowXHold) ? InputIconContainerUI.State.Discard : InputIconContainerUI.State.NONE);
+                inputIconContainerXHold.SetState((equipmentData.CanDrop && !ForceCannotDrop && canShowXHold) ? InputIconContainerUI.State.HoldToDrop : InputIconContainerUI.State.NONE);
                 statusCountObj.SetActive(optionalStackCount >= 0 && canShowStatusCount);
                 LocalizationHelper.SetIntVariable(statusCountLocEvent, "count", optionalStackCount);
             }

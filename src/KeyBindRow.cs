@@ -121,7 +121,7 @@ namespace LansaLix
 				localizedText.StringReference = locStr;
 			}
 
-			remapButton.SetState(isClicktoRemap ? GameUIButton.StateType.Default : GameUIButton.StateType.Active);
+			remapButton.SetState(isClicktoRemap ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Activated);
 
 			currentMappingLabel.SetText(isClicktoRemap ? lastKeybindStr : remappingRemapLocString.GetLocalizedString());
 			// Row name and mapping text share one color, so the active row stands out as a whole.
@@ -176,7 +176,7 @@ namespace LansaLix
 				{
 					if (resetButton.transform is RectTransform rectTransform)
 					{
-						scrollRect.FrameElementInViewportForGamepad(rectTransform, updateTimeCap: 0f);
+						scrollRect.FrameElementInViewportForGamepad(rectTransform, yPositionOffset: 0f);
 						return true;
 					}
 				}
@@ -187,7 +187,7 @@ namespace LansaLix
 				{
 					if (remapButton.transform is RectTransform rectTransform)
 					{
-						scrollRect.FrameElementInViewportForGamepad(rectTransform, updateTimeCap: 0f);
+						scrollRect.FrameElementInViewportForGamepad(rectTransform, yPositionOffset: 0f);
 						return true;
 					}
 				}

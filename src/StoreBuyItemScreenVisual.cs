@@ -1,6 +1,7 @@
 namespace LansaLix
 {
   using UI;
+  using SharedDataLoader;
   using UnityEngine.UI;
 
   public sealed class StoreBuyItemScreenVisual : BaseScreenVisual

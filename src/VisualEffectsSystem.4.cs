@@ -331,7 +331,7 @@ namespace LansaLix
             else
             {
                 // Disable Highlights / Outro Entity FX
-                UpdateHandler_TriggerEntityOutroFxState(unitEntityHandle, PredictionId.Invalid, comps, FxState.NONE, !worldStateChangeData.SkipDeathEffects);
+                UpdateHandler_TriggerEntityOutroFxState(unitEntityHandle, PredictionId.Invalid, comps, FxState.INVALID, !worldStateChangeData.SkipDeathEffects);
             }
         }
         
@@ -388,7 +388,7 @@ namespace LansaLix
                     if( comps.viewersDb.TryGetViewer( pickupEntityHandle, out IDataViewerPickup pickupWorldController ) && !pickupWorldController.IsNullOrDestroyed())
                     {
                         outroState = pickupWorldController.WasPickedUp
-                            ? FxState.Outro_WasPickedUp
+                            ? FxState.PickedUp
                             : FxState.Outro;
                     }
 
@@ -417,9 +417,9 @@ namespace LansaLix
                 case PredictionFlowType.Prediction:
                 case PredictionFlowType.RealAfterMisprediction:
                 {
-                    // FxState.NONE is passed here, the same value the non-player death path uses
+                    // FxState.INVALID is passed here, the same value the non-player death path uses
                     // for its outro state.
-                    UpdateHandler_TriggerEntityOutroFxState(entityHandle, ev.PredictionId, comps, FxState.NONE);
+                    UpdateHandler_TriggerEntityOutroFxState(entityHandle, ev.PredictionId, comps, FxState.INVALID);
                     break;
                 }
 
@@ -523,7 +523,7 @@ namespace LansaLix
                 
                 // Dead or removed entities get CanSpawn = false and never reach the intro setup
                 // below.
-                if( comps.worldClient.GetWorldStateRo().IsDeadOrRemoved( entityHandle))
+                if( EntityDBHelpers.IsDeadOrRemoved(comps.worldClient.GetWorldStateRo(), entityHandle))
                 {
                     // If entity is dead or removed, disable spawning
                     // ...this is legacy code - not sure we can hit this condition since we process the queue in strict order across both EntSpawn & VFX

@@ -62,6 +62,18 @@ namespace UnityEngine
             m_Pixels[y * width + x] = color;
         }
 
+        public Color[] GetPixels()
+        {
+            Color[] pixels = new Color[m_Pixels.Length];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = m_Pixels[i];
+            return pixels;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i];
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -114,7 +126,7 @@ namespace UnityEngine
         public bool sRGB { get; set; }
         public UnityEngine.Rendering.TextureDimension dimension { get; set; }
         public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0) { }
-        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits)
+        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits = 0)
         {
             this.width = width;
             this.height = height;
