@@ -123,7 +123,7 @@ namespace LansaLix {
                     }
                     // Deactivation is always queued first, so selecting a new ability or
                     // deselecting the current one leaves at most one ability active.
-                    builderComp.events.AddEvent(EventAbilityDeactivate.Create());
+                    builderComp.events.AddEvent(EventAbilityDeactivate.Create(false));
                     // An activate follows only for a selection with a valid handle; a deselect or
                     // an invalid handle ends with nothing active.
                     if (isSelected && abilityHandle.IsValid) {
@@ -140,7 +140,7 @@ namespace LansaLix {
                 AddCallback(d => {
                     // Marked as a local click ping so it can be told apart from pings raised by
                     // other input.
-                    d.events.AddEvent(EventInputPingAbilityHotbar.Create(d.networkRo.LocalEntityHandle, abilityHandle, isLocalClickPing:true));
+                    d.events.AddEvent(EventInputPingAbilityHotbar.Create(d.networkRo.LocalEntityHandle, abilityHandle, setWasInstigator:true));
                 });
             };
             visual.OnAbilityHovered = (abilityHandle, pos) => {
@@ -148,7 +148,7 @@ namespace LansaLix {
                     e.events.AddEvent(EventHoverUI.Create(
                         e.networkRo.LocalEntityHandleInWorld, 
                         abilityHandle, 
-                        abilitiesOnly:true, 
+                        showXHide:true, 
                         pos, 
                         pos, 
                         TooltipAnchor.MiddleBottom));
@@ -302,7 +302,7 @@ namespace LansaLix {
             }
             
             var isOpenForNewAbility= ev.AbilityData != null;
-            var swapType = isOpenForNewAbility ? SwapInteractionType.AddAbility : SwapInteractionType.Default;
+            var swapType = isOpenForNewAbility ? SwapInteractionType.ActivelySwapping : SwapInteractionType.Default;
             visual.SetSwapInteractionType(swapType);
 
             // When the swap screen opens to add a new ability (AbilityData is set), the hand may
@@ -370,9 +370,9 @@ namespace LansaLix {
                     comps.networkRo.LocalEntityHandleInWorld, 
                     comps.characterClassDbRo, 
                     comps.assetLibrary, 
-                    playerTypeIfNoDb:true);
+                    expectToFind:true);
                 // Gamepad icons are hidden while the class is unset or still the starter class.
-                bool gamepadIconsAvailable= characterClass != CharacterClassType.C00_Unset && characterClass != CharacterClassType.C06_StarterClass;
+                bool gamepadIconsAvailable= characterClass != CharacterClassType.NONE && characterClass != CharacterClassType.C06_StarterClass;
                 visual.SetGamepadIconAvailabilityFromCharacterClass(gamepadIconsAvailable);
             }
         }

@@ -10,6 +10,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.ReplaySystem;
+using LansaLix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -222,7 +223,7 @@ namespace LansaLix
             if (appBinding != null)
             {
                 IGameUIAccess inputSystemGameUIAccess = appBinding.GetInputSystemGameUIAccess();
-                IReadonly localizationSystemRo = appBinding.GetLocalizationSystemRo();
+                LocalizationSystem.State.IReadonly localizationSystemRo = appBinding.GetLocalizationSystemRo();
                 hotkeyDesc = LocalizationSystemHelper.GetKeybindingDesc(
                     button.GetHotkey(),
                     localizationSystemRo,

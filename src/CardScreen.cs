@@ -3,6 +3,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix;
 
@@ -354,7 +355,7 @@ public sealed class CardScreen : BaseScreen<CardScreenVisual, CardScreen.Compone
                         ownerEntHandle,
                         equipmentData,
                         itemEntHandle,
-                        itemEntHandle.IsValid ? DamagePreviewType.DeployedEquipmentDesc : DamagePreviewType.EquipmentDataDesc,
+                        itemEntHandle.IsValid ? DamagePreviewType.EquipmentState : DamagePreviewType.EquipmentData,
                         comps.worldStateRo,
                         comps.assetLibrary,
                         out EquipmentDataLocalizationContext locContext);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
@@ -16,11 +17,11 @@ namespace LansaLix
         /// </summary>
         public override void Initialize(Components comps)
         {
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitRemoved>(comps.events, HandleEventOnUnitRemoved, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterBodyTintSet>(comps.events, HandleEventOnCharacterBodyTintSet, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterHairTintSet>(comps.events, HandleEventOnCharacterHairTintSet, subscribeLogSpam: true);
-            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterFaceDecalsSet>(comps.events, HandleEventOnCharacterFaceDecalsSet, subscribeLogSpam: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitAdded>(comps.events, HandleEventOnUnitAdded, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnUnitRemoved>(comps.events, HandleEventOnUnitRemoved, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterBodyTintSet>(comps.events, HandleEventOnCharacterBodyTintSet, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterHairTintSet>(comps.events, HandleEventOnCharacterHairTintSet, loggable: true);
+            comps.characterCustomization.eventHandlers.Subscribe<EventOnCharacterFaceDecalsSet>(comps.events, HandleEventOnCharacterFaceDecalsSet, loggable: true);
         }
 
         public override void Deinitialize(Components comps)
@@ -258,6 +259,13 @@ namespace LansaLix
 
         public partial class State : State.IReadonly
         {
+            /// <summary>
+            /// Read-only view handed out by ClientApplicationState; readers use no member of it yet.
+            /// </summary>
+            public interface IReadonly
+            {
+            }
+
             /// <summary>
             /// Lets Update either handle events at once or hold them until the world is ready.
             /// </summary>

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -108,7 +109,7 @@ namespace LansaLix
                     _currentScreenRegion = value;
                 }
 
-                inputIconContainer.SetState(_currentScreenRegion == ScreenRegion.Right ? InputIconContainerUI.State.Back : InputIconContainerUI.State.Inspect);
+                inputIconContainer.SetState(_currentScreenRegion == ScreenRegion.Right ? InputIconContainerUI.State.Return : InputIconContainerUI.State.Inspect);
             }
         }
 
@@ -168,7 +169,7 @@ namespace LansaLix
         {
             GlobalGameData globalGameData = setAssetLibrary.GetOrLoadGlobalGameData();
 
-            classTooltip.Initialize(setClientAssetDb, setEventDb, setLocalizationRo);
+            classTooltip.Initialize(setClientAssetDb, setEventDb, setLocalizationRo, null);
             classTooltip.Clear();
             bgSpriteHelper.Initialize(setClientAssetDb, setEventDb, setEntHandle);
             bannerSpriteHelper.Initialize(setClientAssetDb, setEventDb, setEntHandle);

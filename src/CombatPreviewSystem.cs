@@ -1,6 +1,7 @@
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.Logging;
 using LansaLix.ReplaySystem.SystemTime;
@@ -8,6 +9,7 @@ using LansaLix.ReplaySystem.UnityPlayerPrefs;
 using LansaLix.SharedDataLoader;
 using System;
 using System.Collections.Generic;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     public class CombatPreviewSystem : EcsSystem<CombatPreviewSystem.Components> {
@@ -368,7 +370,7 @@ namespace LansaLix {
             var stageMutatorDBRo = comps.worldStateRo.GetWorldGenerationDBRo();
             var currentMutators = stageMutatorDBRo.GetStageMutatorsGuids();
             // Stages with this mutator skip all preview updates.
-            if (currentMutators.Contains("3h18v2kY")) {
+            if (IEnumerableUtility.Contains(currentMutators, "3h18v2kY")) {
                 return;
             }
 
@@ -708,7 +710,7 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// Advances the copied world's turn phases from the current phase through to OBSTACLES and
+        /// Advances the copied world's turn phases from the current phase through to BoardEffects and
         /// then resolves the action stack. This shows what the coming enemy phase will do.
         /// </summary>
         private static void UpdateAdvanceTurnPhaseSimulation(Components comps, State combatPrediction,
@@ -724,7 +726,7 @@ namespace LansaLix {
                 comps.assetLibrary,
                 combatPrediction.turnPhaseSimulatedWorldStateChanges, turnPhaseStateMachine,
                 combatZoneEntityHandle,
-                TurnPhase.OBSTACLES);
+                TurnPhase.BoardEffects);
 
             // The action stack is resolved after the phase loop so queued actions from those
             // phases are reflected in the preview.
@@ -785,7 +787,7 @@ namespace LansaLix {
         private static void HandleEventOnTurnPhaseAdvanced(EventOnTurnPhaseAdvanced ev, bool wasQueued, Components comps) {
 
             var newPhase = ev.WorldStateChange.NewTurnPhase;
-            if (newPhase is TurnPhase.COMBAT or TurnPhase.STEP_UNITS) {
+            if (newPhase is TurnPhase.StartPlayerTurn or TurnPhase.PlayerTurn) {
                 comps.combatPrediction.EntitiesTargetingPlayer.Clear();
                 comps.combatPrediction.IsPlayerTurn = true;
             }
@@ -802,18 +804,18 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// A world sync sets both flags from the synced phase. TurnStart and FINAL count as outside
+        /// A world sync sets both flags from the synced phase. INITIAL and FINAL count as outside
         /// combat. Other non-player phases stay in combat but are not the player's turn.
         /// </summary>
         private static void HandleEventOnTurnPhaseWorldSync(EventOnTurnPhaseWorldSync ev, bool wasQueued,
             Components comps) {
             var newPhase = ev.WorldStateChange.NewTurnPhase;
             switch (newPhase) {
-                case TurnPhase.TurnStart or TurnPhase.FINAL:
+                case TurnPhase.INITIAL or TurnPhase.FINAL:
                     comps.combatPrediction.IsPlayerTurn = false;
                     comps.combatPrediction.IsInCombat = false;
                     break;
-                case TurnPhase.COMBAT or TurnPhase.STEP_UNITS:
+                case TurnPhase.StartPlayerTurn or TurnPhase.PlayerTurn:
                     comps.combatPrediction.IsPlayerTurn = true;
                     comps.combatPrediction.IsInCombat = true;
                     TriggerTurnPhaseUpdate(comps);

@@ -5,6 +5,7 @@ using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
+using LansaLix.UI;
 using UnityEngine;
 using UnityEngine.Video;
 using UnityEngine.UI;
@@ -94,7 +95,7 @@ namespace LansaLix
             for (int i = 0; i < addressableSpriteHelpers.Count && i < buttons.Count; i++)
             {
                 ButtonImage buttonImage = buttons[i];
-                addressableSpriteHelpers[i].Update(buttonImage.image, null);
+                addressableSpriteHelpers[i].Update(buttonImage.image, fallback: null);
             }
 
             // The canvas being turned off (for example by the outro) is what hides the whole

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FMODUnity;
 using LansaLix.Ares;
@@ -8,6 +9,7 @@ using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.EcsEventSystem;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -37,9 +39,9 @@ namespace LansaLix
         {
             // The cosmetic handler is subscribed with true, unlike the two emote screen handlers;
             // the other two use the default.
-            comps.events.Subscribe<EventOnCosmeticPlayStateChanged>(HandleEventOnCosmeticPlayStateChanged, true);
-            comps.events.Subscribe<EventOpenEmotePlayScreen>(HandleEventOpenEmotePlayScreen);
-            comps.events.Subscribe<EventCloseEmotePlayScreen>(HandleEventCloseEmotePlayScreen);
+            EventHandlers.Subscribe<EventOnCosmeticPlayStateChanged>(comps.events, HandleEventOnCosmeticPlayStateChanged, true);
+            EventHandlers.Subscribe<EventOpenEmotePlayScreen>(comps.events, HandleEventOpenEmotePlayScreen);
+            EventHandlers.Subscribe<EventCloseEmotePlayScreen>(comps.events, HandleEventCloseEmotePlayScreen);
 
             // Open side screens
             comps.events.AddEvent(EventScreenOpen.Create(ScreenName.EmotePlay));
@@ -104,13 +106,13 @@ namespace LansaLix
                         var dayOffset = DailyChallengeHelper.GetDayOffsetOfCurrentDailyChallenge(
                             a.worldStateRo, a.assetLibrary);
                         a.events.AddEvent(EventOpenLogbookScreen.Create(
-                            reason: LogbookScreen.OpenReason.EndRunFlow,
-                            focusTab: LogbookScreenVisual.Tab.Season,
-                            pendingQuestType: default(QuestType),
-                            pendingQuestData: null,
-                            partyMemberCount: a.partyRo.GetNumPartyMembers(),
-                            animateProgressOnOpen: true,
-                            dayOffset: dayOffset));
+                            openReason: LogbookScreen.OpenReason.EndRunFlow,
+                            initialTab: LogbookScreenVisual.Tab.Season,
+                            questType: default(QuestType),
+                            questData: null,
+                            leaderboardPlayerCountOption: a.partyRo.GetNumPartyMembers(),
+                            leaderboardFocusPlayerOnOpen: true,
+                            dailyChallengeOffset: dayOffset));
                     }
                     else
                     {
@@ -493,7 +495,7 @@ namespace LansaLix
             }
             
             // Status Effects
-            var statusEffects = Array.Empty<ClientUnitState.ClientUnitStatusEffectStateData>();
+            IReadOnlyList<ClientUnitState.ClientUnitStatusEffectStateData> statusEffects = Array.Empty<ClientUnitState.ClientUnitStatusEffectStateData>();
             // If the client has no status effect data for the player, an empty array is passed
             // rather than null.
             if (comps.clientUnitStateRo.TryGetUnitStatusEffects(playerHandle, out var statusEffectStateData))

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -511,7 +512,7 @@ namespace LansaLix
         {
             if (TryGetPlayerUI(playerHandle, out var ui))
             {
-                ui.CharacterPreview.PlayEmote(cosmeticData, loop: false);
+                ui.CharacterPreview.PlayEmote(cosmeticData, setPlayEmoteLooping: false);
             }
         }
 

@@ -7,6 +7,7 @@ using FixedPointy;
 using LansaLix.Logging;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     public sealed class EndTurnScreenVisual : BaseScreenVisual
@@ -196,7 +197,7 @@ namespace LansaLix {
             isInPrologue = setIsInPrologue;
         }
 
-        public void Set(EndTurnScreenState setState, bool isOutOfMana)
+        public void Set(EndTurnScreenState setState, bool isOutOfMana = false)
         {
             state = setState;
             var isLocked = state == EndTurnScreenState.Locked;
@@ -232,10 +233,10 @@ namespace LansaLix {
 
         public void SetTrinket(TrinketData trinketData, int optionalStackCount, EntityHandle playerEntityHandle)
         {
-            var newHash = new VerifyHash()
-                .Advance(trinketData?.Guid ?? string.Empty)
-                .Advance(optionalStackCount)
-                .hash;
+            var verifyHash = new VerifyHash();
+            verifyHash.Advance(trinketData?.Guid ?? string.Empty);
+            verifyHash.Advance(optionalStackCount);
+            var newHash = verifyHash.hash;
             
             if (lastTrinketHash != newHash)
             {
@@ -256,11 +257,11 @@ namespace LansaLix {
 
         public void SetPassiveStatusEffect(StatusEffectData passiveStatusEffectData, WorldHandle.Handle<WorldHandle.StatusEffect> passiveHandle, int optionalStackCount, EntityHandle entHandle)
         {
-            var newHash = new VerifyHash()
-                .Advance(passiveStatusEffectData?.Guid ?? string.Empty)
-                .Advance(passiveHandle)
-                .Advance(optionalStackCount)
-                .hash;
+            var verifyHash = new VerifyHash();
+            verifyHash.Advance(passiveStatusEffectData?.Guid ?? string.Empty);
+            verifyHash.Advance(passiveHandle);
+            verifyHash.Advance(optionalStackCount);
+            var newHash = verifyHash.hash;
             if (lastPassiveHash != newHash)
             {
                 lastPassiveHash = newHash;

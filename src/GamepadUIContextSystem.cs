@@ -8,6 +8,7 @@ using LansaLix.Logging;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using UnityEngine.UI;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix {
     /// <summary>
@@ -622,7 +623,7 @@ namespace LansaLix {
                 // Any active ability targeting is cancelled before world ping starts, so the two
                 // never run together.
                 if (comps.targetingRo.GetIsTargeting()) {
-                    comps.events.AddEvent(EventAbilityDeactivate.Create());
+                    comps.events.AddEvent(EventAbilityDeactivate.Create(false));
                 }
 
                 comps.state.SetMode(Mode.WorldPing, comps);
@@ -640,7 +641,7 @@ namespace LansaLix {
         private static void Ping(Components comps, EntityHandle pingedEntityHandle, bool willExitPing = true) {
             if (pingedEntityHandle.IsValid) {
                 comps.events.AddEvent(
-                    EventInputPingTargetEntity.Create(comps.playerEntityHandle, pingedEntityHandle)
+                    EventInputPingTargetEntity.Create(comps.playerEntityHandle, pingedEntityHandle, true)
                 );
                 if (willExitPing) {
                     comps.events.AddEvent(
@@ -655,7 +656,7 @@ namespace LansaLix {
                 comps.events.AddEvent(EventInputPingWorldPosition.Create(
                     comps.playerEntityHandle,
                     comps.targetingRo.GetGamepadVirtualReticleWorldPosition()
-                        .ToFixVec2()
+                        .ToFixVec2(), true
                 ));
             }
         }
@@ -675,7 +676,7 @@ namespace LansaLix {
             );
             ScreenName screenName = layerElement.GetActiveScreenName(comps.screens);
 
-            if (screenName == ScreenName.NONE) {
+            if (screenName == ScreenName.None) {
                 return false;
             }
 
@@ -702,7 +703,7 @@ namespace LansaLix {
             );
             ScreenName centerScreenName = defaultCenterLayerElement.GetActiveScreenName(comps.screens);
 
-            if (centerScreenName == ScreenName.NONE) {
+            if (centerScreenName == ScreenName.None) {
                 return false;
             }
 
@@ -785,7 +786,7 @@ namespace LansaLix {
                         !BottomHudLocationHelper.IsConsumable(nextLocation, out _) ||
                         swapType == SwapScreen.SwapScreenType.Consumable &&
                         BottomHudLocationHelper.IsConsumable(nextLocation, out _)) {
-                        WorldState.Readonly.Handle<WorldState.Inventory> inventoryHandle =
+                        WorldHandle.Handle<WorldHandle.Inventory> inventoryHandle =
                             comps.inventoryDbRo.GetInventoryStateAtLocation(
                                 comps.playerEntityHandle,
                                 new InventoryLocation(

@@ -59,7 +59,7 @@ namespace LansaLix
             // The application binding is looked up in Start, so activation and deactivation need
             // Start to have run first.
             _appBinding = gameObject.FindApplicationBinding(true);
-            Log.Assert(LogGroups.UI, _appBinding != null, gameObject.GetPath());
+            Log.Assert(LogGroups.UI, _appBinding != null, GameObjectUtil.GetPath(gameObject));
         }
 
         private void OnDestroy()
@@ -193,7 +193,7 @@ namespace LansaLix
         /// Returns true when the signal is consumed. While the field is focused or selected, every
         /// mouse, keyboard or gamepad signal is consumed so nothing behind it reacts.
         /// </summary>
-        public bool ApplyScreenInput( InputSignal inputSignal, System.Action submitCallback )
+        public bool ApplyScreenInput( InputSignal inputSignal, System.Action submitCallback = null )
         {
             if( TryTriggerInputField(inputSignal) )
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LansaLix.ReplaySystem;
 using UnityEngine;
 using FixedPointy;
 using UnityEngine.InputSystem;
@@ -13,7 +14,7 @@ using UnityEngine.InputSystem.LowLevel;
 using System.Threading.Tasks;
 using LansaLix.EcsEventSystem;
 using Event = LansaLix.EcsEventSystem.Event;
-using VisualEffectsSystem = LansaLix.Ares.VisualEffectsSystem;
+using VisualEffectsSystem = LansaLix.VisualEffectsSystem;
 
 namespace LansaLix
 {
@@ -122,8 +123,8 @@ namespace LansaLix
 
             private readonly HashSet<GameInputName> allowedInputDuringCutscene = new()
             {
-                GameInputName.Back,
-                GameInputName.Pause,
+                GameInputName.BGeneric,
+                GameInputName.EscapeScreen,
                 GameInputName.SkipCutscene
             };
 
@@ -487,7 +488,7 @@ namespace LansaLix
                         IGameUIComponent target = null;
                         if (GameInputNameExtensions.IsRemappableUIClick(inputName))
                         {
-                            target = RaycastUI.GetGameUIAtScreenPos<GameUIBase>(mousePos, allowObscured: true, searchParents: false);
+                            target = RaycastUI.GetGameUIAtScreenPos<GameUIBase>(mousePos, ignoreBlockers: true, inParents: false);
                         }
                         AddInputSignal(InputSignal.GetFromPool().Init(inputName, context.action, context.control, mousePos, context.valueType, target));
                     }
@@ -1094,7 +1095,7 @@ namespace LansaLix
             // to the pool here, before new signals are added.
             comps.input.RemoveAllInputSignals();
 
-            comps.input.eventHandlers.HandleEvents(comps.events, comps, wasQueued: false);
+            comps.input.eventHandlers.HandleEvents(comps.events, comps, queueEvents: false);
 
             // Runs after the event handlers, so callbacks queued during handling (such as saving
             // keybinds after a rebind) run in the same frame.

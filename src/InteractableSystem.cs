@@ -17,6 +17,7 @@ using UnityEngine.UI;
 using AssetLibrary = LansaLix.SharedDataLoader.AssetLibrary;
 using Event = LansaLix.EcsEventSystem.Event;
 using SharedSOs = LansaLix.Ares.SharedSOs;
+using WorldHandle = LansaLix.Ares.WorldHandle;
 
 namespace LansaLix
 {
@@ -178,7 +179,7 @@ namespace LansaLix
             /// A null transition is sent as handle 0. This is the case for loot and pickup
             /// requests.
             /// </summary>
-            public InteractionStateTransitionHandle TransitionHandle => transition == null ? 0 : transition.GetTransitionHandle();
+            public InteractionStateTransitionHandle TransitionHandle => transition == null ? default : transition.GetTransitionHandle();
             public InteractionStateHandle StateHandleTo => transition == null ? InteractionStateHandle.StateHandleInvalid : transition.GetStateHandleTo();
 
             /// <summary>
@@ -792,7 +793,7 @@ namespace LansaLix
                 if (wlc != null && wlc.CanInteract && comps.viewers.TryGetViewer<IDataViewerSupportsInteraction>(loot, out var viewer) && viewer.CanInteract)
                 {
                     var lootItemId = comps.lootDB.GetItemDataId(loot);
-                    if (comps.assetLibrary.TryGetData<ILootable>(lootItemId, out _) && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(centerEntityHandle, loot, EntityType.Loot, comps.worldStateRo, comps.assetLibrary, out var distance))
+                    if (comps.assetLibrary.TryGetData<ILootable>(lootItemId, out ILootable lootable) && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(centerEntityHandle, loot, EntityType.Loot, comps.worldStateRo, comps.assetLibrary, out var distance))
                     {
                         if (distance < closestEntityDistance)
                         {
@@ -1020,7 +1021,7 @@ namespace LansaLix
         private HandlerResult HandleEventControllerFullyInitialized(EventControllerFullyInitialized ev, bool wasQueued, Components comps)
         {
             var entityHandle = ev.GetEntityHandle();
-            EntityType entityType = comps.entityDbRo.GetHasEntity(entityHandle) ? comps.entityDbRo.GetEntityType(entityHandle) : EntityType.Unassigned;
+            EntityType entityType = comps.entityDbRo.GetHasEntity(entityHandle) ? comps.entityDbRo.GetEntityType(entityHandle) : EntityType.None;
 
             if (entityType == EntityType.Interactable
                 && entityHandle == comps.iactState.entityInitiallyActivatedSummoner
@@ -1447,7 +1448,7 @@ namespace LansaLix
                                 {
                                     comps.events.AddEvent(EventOnInteractableTransitionFailed.Create(comps.localizationRo.Localize(globalGameData.GetCurrencyRequiredDescriptionFormatKey())));
                                 }
-                                else if (transitionFailureReason == InteractableHelper.TransitionFailureReason.DescriptionRequirementsNotMet || transitionFailureReason == InteractableHelper.TransitionFailureReason.ConditionFailed || transitionFailureReason == InteractableHelper.TransitionFailureReason.ReturnValueExpectationFailed)
+                                else if (transitionFailureReason == InteractableHelper.TransitionFailureReason.PlayerRecordCondition || transitionFailureReason == InteractableHelper.TransitionFailureReason.ItemRequirementCondition)
                                 {
                                     if (!interactable.RequirementsText.IsLocKeyNullOrEmpty())
                                     {
@@ -1492,7 +1493,7 @@ namespace LansaLix
                 }
                 else
                 {
-                    comps.events.AddEvent(EventGenericNotification.Create(entityInstigator, comps.localizationRo.Localize(globalGameData.NotInRangeNotifTextKey)));
+                    comps.events.AddEvent(EventGenericNotification.Create(entityInstigator, comps.localizationRo.Localize(globalGameData.NotInRangeNotifTextKey), false));
                 }
             }
 
@@ -1643,7 +1644,7 @@ namespace LansaLix
                     // main quests tab otherwise.
                     int dailyChallengeOffset = DailyChallengeHelper.GetDayOffsetOfCurrentDailyChallenge(comps.worldStateRo, comps.assetLibrary);
                     comps.events.AddEvent(EventOpenLogbookScreen.Create(LogbookScreen.OpenReason.PlayerInput, 
-                                            screenParam ? LogbookScreenVisual.Tab.DailyQuests : LogbookScreenVisual.Tab.QuestsAndLore, 
+                                            LogbookScreenVisual.Tab.Quests, 
                                             screenParam ? QuestType.Daily : QuestType.Main, null, 1, false, 
                                             dailyChallengeOffset));
                     break;
@@ -1931,8 +1932,8 @@ namespace LansaLix
             foreach (var interactableHandle in comps.interactableDbRo.GetInteractables())
             {
                 var trigger = interactableHandle == eventOnInteractableVoteFinished.WorldStateChange.InteractableVotedOn
-                    ? InteractionStateTransitionTrigger.GenericInteractableChoiceAccepted
-                    : InteractionStateTransitionTrigger.GenericInteractableChoiceUnavailable;
+                    ? InteractionStateTransitionTrigger.VoteChoiceGenericAccepted
+                    : InteractionStateTransitionTrigger.VoteChoiceGenericUnavailable;
 
                 if (InteractableHelper.TryGetInteractionStateTransition(interactableHandle,
                         comps.network.LocalEntityHandleInWorld, trigger, comps.interactableDbRo, comps.assetLibrary, out _,

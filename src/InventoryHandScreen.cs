@@ -158,7 +158,7 @@ namespace LansaLix
             
             visual.OnItemHovered = (itemData, itemHandle) => { AddCallback(i =>
             {
-                bool isGamepad = i.gamepadUIContextSystem.Mode != GamepadMode.None;
+                bool isGamepad = i.gamepadUIContextSystem.Mode != GamepadUIContextSystem.Mode.NoGamepad;
 
                 i.events.AddEvent(EventHoverVestige.Create(itemData, itemHandle, isGamepad));
             });};
@@ -317,7 +317,7 @@ namespace LansaLix
             // transform stack origin.
             bool isEquipment = ev.EquipmentData != null;
 
-            SwapInteractionType swapInteractionType = isEquipment ? SwapInteractionType.SwappingVestige : SwapInteractionType.SwappingTransformStackOrigin;
+            SwapInteractionType swapInteractionType = isEquipment ? SwapInteractionType.ActivelySwapping : SwapInteractionType.SwappingOther;
             visual.SetSwapInteractionType(swapInteractionType, ev.EquipmentData);
 
             // Only the equipment swap unlocks here. The other swap type leaves any lock to its own
@@ -416,7 +416,7 @@ namespace LansaLix
                 CharacterClassType characterClass = CharacterClassDBHelper.GetCharacterClassType(comps.networkRo.LocalEntityHandleInWorld, comps.characterClassDbRo, comps.assetLibrary);
                 // Gamepad icons are enabled only when the player has a class that is neither None
                 // nor the starter class.
-                visual.SetGamepadIconAvailabilityFromCharacterClass(characterClass != CharacterClassType.None && characterClass != CharacterClassType.C06_StarterClass);
+                visual.SetGamepadIconAvailabilityFromCharacterClass(characterClass != CharacterClassType.NONE && characterClass != CharacterClassType.C06_StarterClass);
             }
         }
         
