@@ -324,7 +324,9 @@ namespace LansaLix.Ares
                     hairTints,
                     characterFaceDecalPlacements,
                     isInitialWave,
-                    prespawn);
+                    prespawn,
+                    false,
+                    false);
                 
                 worldStateChanges.Add(unitAddedChange);
             }
@@ -365,7 +367,7 @@ namespace LansaLix.Ares
                 FixVec2 combatZonePosition = worldBoardDb.GetEntityPosition(combatZoneEntityHandle);
                 Fix fenceRadius = combatZoneDb.GetFenceRadius(combatZoneEntityHandle);
                 
-                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out var occupiedSpaces);
+                using UsingGenericPoolObject<List<UnitOccupiedSpace>> _ = GenericPools.GetList(out List<UnitOccupiedSpace> occupiedSpaces);
                 // Occupied spaces are gathered into a pooled list, which is returned to the pool
                 // at the end of this block.
                 CombatEngineHelper.GetOccupiedSpaces(combatZoneEntityHandle, occupiedSpaces, worldState, assetLibrary);
@@ -431,9 +433,9 @@ namespace LansaLix.Ares
                         if (equipmentEntityHandle.IsValid)
                         {
                             StatusEffectHelper.AddStatusEffectForEquipment(
-                                entityToApplyTo: entUnitHandle,
-                                sourceEntityHandle: entUnitHandle,
-                                equipmentEntityHandle: equipmentEntityHandle,
+                                setCasterEntityHandle: entUnitHandle,
+                                setTargetAttachedUnitHandle: entUnitHandle,
+                                sourceEquipmentHandle: equipmentEntityHandle,
                                 removedStatusEffectToRespawn.stacksRemoved,
                                 -1,
                                 EntityHandle.InvalidEntity,
@@ -779,7 +781,7 @@ namespace LansaLix.Ares
                         Log.Info(LogGroups.GameData, $"WorldCommandSpawnUnit affix boss {unitHandle} rolled num bonuses: {numBonusesToApply} using boss bonus rate {balanceData.GetBossBonusRate()}");
                         if (bossBonuses.Count > 0)
                         {
-                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out var usedRolls);
+                            using UsingGenericPoolObject<List<int>> _ = GenericPools.GetList(out List<int> usedRolls);
                             for (int i = 0; i < numBonusesToApply; i++)
                             {
                                 int bonusRoll = StatusEffectHelper.RollRandomSuffix(bossBonuses.Count, usedRolls, rng);
@@ -873,7 +875,7 @@ namespace LansaLix.Ares
             WorldGenerationDB.IReadonly worldGenDbRo = worldStateRo.GetWorldGenerationDBRo();
             
             using UsingGenericPoolObject<List<StatusEffectEntryData>> _ =
-                GenericPools.GetList(out var validChallengeBuffs);
+                GenericPools.GetList(out List<StatusEffectEntryData> validChallengeBuffs);
             
             GetApplicableChallengeBuffs(unitData, challengeBuffs, ref validChallengeBuffs);
 

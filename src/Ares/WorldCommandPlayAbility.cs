@@ -148,7 +148,8 @@ namespace LansaLix.Ares
                 worldStateChanges.Add(new WorldStateChangeUnitPlayAbilityFailed(entityHandle, abilityId, globalGameData.RequiresTargetNotifKey));
                 AbilityDBHelper.ClearAbilityBeingExecuted(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 return;
-            } else if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
+            }
+            if (!UnitResourceDBHelper.CanPlayAbility(abilityData, AbilityInUseHandle, abilityDB, unitResourceDB, 
                 unitCombatDB, entityHandle, out IEnumerable<AbilityAdjustedResourceCost> abilityCostAdjustments))
             {
                 Log.Warning(LogGroups.Gameplay, $"Not enough resources to play ability {AbilityInUseHandle}");
@@ -203,7 +204,7 @@ namespace LansaLix.Ares
                                              ProcType.OnMoved,
                                              amountOfMoveBetweenFullAttacks,
                                              abilityData.GetActionTags(),
-                                             updateLocationRecord: false,
+                                             resolveStack: false,
                                              worldEngine, worldState, assetLibrary, worldStateChanges, null);
             }
 
@@ -243,13 +244,13 @@ namespace LansaLix.Ares
                 ProcType.OnActionStart,
                 0,
                 abilityData.GetActionTags(),
-                startWorldPosition: lastWorldPositionInCombat,
-                endWorldPosition: currWorldPosition,
-                workingAbilityData: abilityData,
-                workingStatusData: null,
-                workingChunk: null,
-                workingStageBook: null,
-                updateLocationRecord: false,
+                casterUnitPositionPrevious: lastWorldPositionInCombat,
+                casterUnitPositionNew: currWorldPosition,
+                triggeredByAbility: abilityData,
+                triggeredByStatusEffect: null,
+                triggeredByChunkUnlock: null,
+                triggeredByBookSelected: null,
+                resolveStack: false,
                 worldEngine: worldEngine,
                 worldState: worldState,
                 assetLibrary: assetLibrary,

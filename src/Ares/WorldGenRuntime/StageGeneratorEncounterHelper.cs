@@ -877,14 +877,14 @@ namespace LansaLix.Ares.WorldGenRuntime
                                                     combat.triggerRadius,
                                                     combat.fenceRadius,
                                                     combat.enemyValueWinCondition,
-                                                    enemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
+                                                    setEnemyWaves: GenerateEnemyWaves(combat.enemyWaves, assetLibrary),
                                                     combat.stageRecordUpdates,
                                                     combat.playerRecordUpdates.ConvertAll<string>(i => i.Guid),
                                                     combat.playerRecordUpdatesOnLoss.ConvertAll<string>(i => i.Guid),
                                                     combat.interactablesToSpawnOnVictory.ConvertAll<string>(i => i.Guid), 
                                                     combat.lootToSpawnOnVictory != null ? combat.lootToSpawnOnVictory.Guid : string.Empty,
                                                     combat.blightData != null ? combat.blightData.Guid : string.Empty,
-                                                    spawnRingType: combat.combatZoneRingType
+                                                    setCombatZoneRingType: combat.combatZoneRingType
                                                 );
                 
                 results.Add(zone);
