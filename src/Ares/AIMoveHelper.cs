@@ -401,7 +401,7 @@ namespace LansaLix.Ares {
             // When ignoreCollision is set, a blocked destination is kept as is. Navmesh checks
             // still apply afterwards.
             if (!ignoreCollision && collisionAtDestination) {
-                var units = unitCombatDbRo.GetUnitsInCombatZone(combatZoneHandle, includeConsumed: true);
+                var units = unitCombatDbRo.GetUnitsInCombatZone(combatZoneHandle, includingDead: true);
                 var numValidityChecks = 0;
                 // moveToPosition is replaced by the separated position, and the returned flag is
                 // not used.

@@ -1086,7 +1086,7 @@ namespace LansaLix.Ares
                 return false;
             }
             
-            if (ability.CharacterClassType != characterClassData.ClassType && ability.CharacterClassType != CharacterClassType.All)
+            if (ability.CharacterClassType != characterClassData.ClassType && ability.CharacterClassType != CharacterClassType.NONE)
             {
                 return false;
             }
@@ -1385,7 +1385,7 @@ namespace LansaLix.Ares
                             return ability.CharacterClassType != classData.ClassType;
                         case AbilityDraftFilterType.NonClassAbilities:
                             // Keeps only abilities shared by all classes.
-                            return ability.CharacterClassType != CharacterClassType.All;
+                            return ability.CharacterClassType != CharacterClassType.NONE;
                         default:
                             return false;
                     }

@@ -170,8 +170,7 @@ namespace LansaLix.Ares
                                 worldEngine,
                                 worldState,
                                 assetLibrary,
-                                worldStateChanges,
-                                isStatusEffectFromEnemy: true);
+                                worldStateChanges);
                         }
                     }
 

@@ -50,10 +50,11 @@ namespace LansaLix.Ares
             bool isOffline,
             out int boostedXpBonus)
         {
-            // True only online and only for Combat or RunQuestComplete XP; every other source gets
-            // no bonus.
+            // True only online and only for combat (EnemyKilled, BattleVictory) or RunQuestComplete
+            // XP; every other source gets no bonus.
             bool alreadyRedeemed = !isOffline
-                                   && (experienceSource == LevelingHelper.GrantXpReason.Combat
+                                   && (experienceSource == LevelingHelper.GrantXpReason.EnemyKilled
+                                       || experienceSource == LevelingHelper.GrantXpReason.BattleVictory
                                        || experienceSource == LevelingHelper.GrantXpReason.RunQuestComplete);
 
             boostedXpBonus = 0;

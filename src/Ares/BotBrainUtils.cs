@@ -247,7 +247,7 @@ namespace LansaLix.Ares
 
             // Just Teleport if we shouldnt be gradually modifying the Bot Position ...
 			if (!allowInterpolation && blackboard.BotEntityType == EntityType.Cosmetic && !blackboard.iBotFxStateController.IsNullOrDestroyed()) {
-				blackboard.iBotFxStateController.SetFxPosition(targetPos_Next);
+				(blackboard.iBotFxStateController as FxController)?.SetFxPosition(targetPos_Next);
             }
 		}
 

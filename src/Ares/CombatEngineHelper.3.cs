@@ -665,7 +665,7 @@ namespace LansaLix.Ares
 
                     // A combat that ends on this check skips the start-of-turn healing, cooldowns
                     // and refresh.
-                    bool combatFinished = WorldEngineHelper.CheckForCombatResolution(worldEngine, worldState, assetLibrary, worldStateChanges, immediateResolutionNotNextStack: true);
+                    bool combatFinished = WorldEngineHelper.CheckForCombatResolution(worldEngine, worldState, assetLibrary, worldStateChanges, checkWaves: false);
 
                     if (!combatFinished)
                     {

@@ -221,9 +221,9 @@ namespace LansaLix.Ares
             // Perform AI actions for all units on this team
             using var pooledAlphaSortedUnitEntHandles = GenericPools.GetList(out List<EntityHandle> alphaSortedUnitEntHandles, unitCombatDb.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Enemy, false, true));
             using UsingGenericPoolObject<HashSet<EntityHandle>> pooledBossPhaseUnitEnts = GenericPools.GetHashSet<EntityHandle>(out var bossPhaseUnitEnts);
-            // Sorting with Comparison gives a fixed unit order, so the same world state always
+            // Sorting by EntityHandle gives a fixed unit order, so the same world state always
             // produces the same sequence of changes.
-            alphaSortedUnitEntHandles.Sort(Comparison);
+            alphaSortedUnitEntHandles.Sort();
             foreach (EntityHandle unitEntHandle in alphaSortedUnitEntHandles)
             {
                 // Units already gone or dead are skipped before any subphase begin is recorded for
@@ -330,7 +330,7 @@ namespace LansaLix.Ares
 #region DIRECT ATTACK INTENTS
                 // DIRECT ATTACK INTENTS
                 // This check is for the unlikely situation where an ability can kill the casting unit.
-                if (!isDead && aiActionIntentDb.TryGetDirectAttackIntent(unitEntHandle, out AIActionIntentType _, out string abilityGuid, out TeamAlignment _, out TargetFilterMode _, out bool _, out effectIsSourcedFromOwner, out Fix maxRange, out Fix minRange, out FixVec2 intentPosition, out Fix _, out bool moveToTargetRange, out string transitionNewStateName, out bool _))
+                if (!isDead && aiActionIntentDb.TryGetDirectAttackIntent(unitEntHandle, out AIActionIntentType _, out string abilityGuid, out TeamAlignment _, out TargetFilterMode _, out bool _, out effectIsSourcedFromOwner, out Fix maxRange, out Fix minRange, out Fix preferredDistance, out Fix _, out bool moveToTargetRange, out string transitionNewStateName, out bool _))
                 {
                     // Removed up front, so a missing ability or target still consumes the direct
                     // attack intent.
@@ -354,7 +354,7 @@ namespace LansaLix.Ares
                             if (moveToTargetRange && isFurtherThanBasicAttackMinRange)
                             {
                                 AIMovementBehavior behavior = unitData.GetAIMovementBehavior(unitEntHandle, worldState, globalGameData);
-                                if (GetHighestScoringMovePosition(unitEntHandle, behavior, casterPosition, movementRadius, targetAttackPosition, maximumMoveDistance, combatPlayerPosition, combatZoneRadius, intentPosition, existingUnitOccupiedSpaces, existingThreatOccupiedSpaces, completedMovementOccupiedSpaces, nextSimulatePath, minimumTargetingRadiusFromBlight, worldEngine, worldState, assetLibrary, null))
+                                if (GetHighestScoringMovePosition(unitEntHandle, behavior, casterPosition, movementRadius, targetAttackPosition, maximumMoveDistance, combatPlayerPosition, combatZoneRadius, preferredDistance, existingUnitOccupiedSpaces, existingThreatOccupiedSpaces, completedMovementOccupiedSpaces, nextSimulatePath, minimumTargetingRadiusFromBlight, worldEngine, worldState, assetLibrary, null))
                                 {
                                     AIMoveHelper.MovePath(unitEntHandle, nextSimulatePath, worldEngine, worldState, assetLibrary, worldStateChanges, false, null, false);
                                 }
@@ -423,7 +423,7 @@ namespace LansaLix.Ares
             worldStateChanges.Add(new WorldStateChangeEnemyTeamTurnSubphaseBegin(combatZoneEntityHandle));
 
             // When combat has already been won or lost, the second pass never runs.
-            if (WorldEngineHelper.CheckForCombatResolution(worldEngine, worldState, assetLibrary, worldStateChanges))
+            if (WorldEngineHelper.CheckForCombatResolution(worldEngine, worldState, assetLibrary, worldStateChanges, checkWaves: false))
             {
                 return;
             }
@@ -432,9 +432,9 @@ namespace LansaLix.Ares
             alphaSortedUnitEntHandles.Clear();
             using UsingGenericPoolObject<List<EntityHandle>> pooledSecondBlockAlphaSortedUnitEntHandles = GenericPools.GetList(out alphaSortedUnitEntHandles, unitCombatDb.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Enemy, false, true));
             using UsingGenericPoolObject<HashSet<EntityHandle>> pooledFirstPhaseExecutedUnits = GenericPools.GetHashSet(out var firstPhaseExecutedUnits, unitCombatDb.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Enemy, false, true));
-            // Uses the same Comparison as the first pass so both passes see units in the same
+            // Uses the same order as the first pass so both passes see units in the same
             // order.
-            alphaSortedUnitEntHandles.Sort(Comparison);
+            alphaSortedUnitEntHandles.Sort();
 
             foreach (EntityHandle unitEntHandle in alphaSortedUnitEntHandles)
             {
@@ -470,7 +470,7 @@ namespace LansaLix.Ares
 
             alphaSortedUnitEntHandles.Clear();
             using UsingGenericPoolObject<List<EntityHandle>> pooledRemainingAlphaSortedUnitEntHandles = GenericPools.GetList(out alphaSortedUnitEntHandles, unitCombatDb.GetUnitsInCombatZone(combatZoneEntityHandle, Team.Enemy, false, true));
-            alphaSortedUnitEntHandles.Sort(Comparison);
+            alphaSortedUnitEntHandles.Sort();
 
             foreach (EntityHandle unitEntHandle in alphaSortedUnitEntHandles)
             {

@@ -321,8 +321,8 @@ namespace LansaLix.Ares {
 
         /// <summary>
         /// The loop stops once the requested phase is reached, when combat ends, when the zone
-        /// entity is gone, or at a phase waiting on the player, the start-of-combat non-player
-        /// action, or FINAL.
+        /// entity is gone, or at a phase waiting on the player, INITIAL (before combat starts), or
+        /// FINAL.
         /// </summary>
         private static bool NextAIStateTransitionTurnPhaseContext_ShouldContinueNextAIStateTransitionLoop(
             ref NextAIStateTransitionTurnPhaseContext context
@@ -335,7 +335,7 @@ namespace LansaLix.Ares {
 
             return !context.combatHasCompleted &&
                    currentTurnPhase != TurnPhase.PlayerTurn &&
-                   currentTurnPhase != TurnPhase.START_OF_COMBAT_NONPLAYER_ACTION &&
+                   currentTurnPhase != TurnPhase.INITIAL &&
                    currentTurnPhase != TurnPhase.FINAL &&
                    context.combatZoneDbRo.GetHasEntity(context.combatZoneEntityHandle);
         }

@@ -563,9 +563,9 @@ namespace LansaLix.Ares
 			if (aiActionIntentDBRo.TryGetDirectAttackIntent(enemyUnitEntityHandle, out _, out string abilityDataGuid, out TeamAlignment teamAlignment, out TargetFilterMode targetFilterMode, out bool inIntentFlag, out bool _, out Fix inDistance, out Fix inMinRange, out Fix inWidthAcross, out Fix inDepthAcross, out bool inTargetSelfOnly, out string sourceActionNameForLogging, out bool isUserTriggered)
 			    && assetLibrary.TryGetData(abilityDataGuid, out AbilityData abilityData, true))
 			{
-				// The new target is chosen as if from the start of the intent, against the player
-				// team, from the unit's current position.
-				PickAbilityTarget(enemyUnitEntityHandle, teamAlignment, targetFilterMode, abilityData, inIntentFlag, AIActionTimingType.Start, combatZoneEntityHandle, Team.Friendly, position, inTargetSelfOnly, worldEngine, assetLibrary, worldState, worldStateChanges, out _, out _, out _);
+				// The new target is chosen with the direct-attack timing the intent was made with,
+				// against the player team, from the unit's current position.
+				PickAbilityTarget(enemyUnitEntityHandle, teamAlignment, targetFilterMode, abilityData, inIntentFlag, AIActionTimingType.OnNextTurnDirectAttack, combatZoneEntityHandle, Team.Friendly, position, inTargetSelfOnly, worldEngine, assetLibrary, worldState, worldStateChanges, out _, out _, out _);
 			}
 		}
 	}

@@ -156,7 +156,7 @@ namespace LansaLix.Ares
         }
 
         /// <summary>
-        /// No objective is reported during DRAFT, even if the zone already has an objective enemy.
+        /// No objective is reported during INITIAL, before the first turn, even if the zone already has an objective enemy.
         /// </summary>
         public static bool TryGetObjectiveUnitEntityHandle(EntityHandle playerHandle, UnitCombatDB.IReadonly unitCombatDbRo, CombatZoneDB.IReadonly combatZoneDbRo, out EntityHandle objectiveUnitHandle)
         {
@@ -164,7 +164,7 @@ namespace LansaLix.Ares
             EntityHandle combatZoneHandle = GetCombatZoneHandle(playerHandle, unitCombatDbRo);
             return combatZoneHandle.IsValid
                 && combatZoneDbRo.TryGetCombatStateRo(combatZoneHandle, out CombatState.IReadonly combatStateRo)
-                && combatStateRo.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() != TurnPhase.DRAFT
+                && combatStateRo.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() != TurnPhase.INITIAL
                 && WorldEngineHelper.TryGetObjectiveEnemy(combatZoneHandle, unitCombatDbRo, out objectiveUnitHandle);
         }
 

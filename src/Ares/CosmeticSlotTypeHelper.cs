@@ -11,10 +11,10 @@ namespace LansaLix.Ares
 		/// </summary>
 		private static readonly List<CosmeticSlotType> VfxSlots = new List<CosmeticSlotType>
 		{
-			CosmeticSlotType.Projectile,
-			CosmeticSlotType.Impact,
-			CosmeticSlotType.Trail,
-			CosmeticSlotType.Attach,
+			CosmeticSlotType.Kwill,
+			CosmeticSlotType.BackVfx,
+			CosmeticSlotType.HeadVfx,
+			CosmeticSlotType.FeetVfx,
 			CosmeticSlotType.Emote1,
 			CosmeticSlotType.Emote2,
 			CosmeticSlotType.Emote3,
@@ -23,9 +23,9 @@ namespace LansaLix.Ares
 			CosmeticSlotType.Emote6,
 			CosmeticSlotType.Emote7,
 			CosmeticSlotType.Emote8,
-			CosmeticSlotType.Emote9,
-			CosmeticSlotType.Emote10,
-			CosmeticSlotType.Emote11
+			CosmeticSlotType.EmoteVictory,
+			CosmeticSlotType.EmoteDefeat,
+			CosmeticSlotType.EmoteEndTurn
 		};
 
 		private static readonly List<CosmeticSlotType> EmoteSlots = new List<CosmeticSlotType>
@@ -38,9 +38,9 @@ namespace LansaLix.Ares
 			CosmeticSlotType.Emote6,
 			CosmeticSlotType.Emote7,
 			CosmeticSlotType.Emote8,
-			CosmeticSlotType.Emote9,
-			CosmeticSlotType.Emote10,
-			CosmeticSlotType.Emote11
+			CosmeticSlotType.EmoteVictory,
+			CosmeticSlotType.EmoteDefeat,
+			CosmeticSlotType.EmoteEndTurn
 		};
 
 		/// <summary>

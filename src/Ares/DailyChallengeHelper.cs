@@ -483,14 +483,14 @@ namespace LansaLix.Ares
                 TurnPhaseStateMachine.IReadonly turnStateRo = combatStateRo.GetTurnPhaseStateMachineRo();;
                 turns = turnStateRo.GetCurrentTurn();
 
-                // Before the unit-turn phase, the current turn has not actually been played yet,
+                // Before the player-turn phase, the current turn has not actually been played yet,
                 // so it does not count.
-                if (turnStateRo.GetCurrentTurnPhase() < TurnPhaseType.UnitTurn)
+                if (turnStateRo.GetCurrentTurnPhase() < TurnPhase.PlayerTurn)
                 {
                     turns--;
                 }
             }
-            // This clamp keeps a first turn that is still in a pre-unit phase from reporting -1.
+            // This clamp keeps a first turn that is still before its player phase from reporting -1.
             return Math.Max(turns, 0);
         }
 
