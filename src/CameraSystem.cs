@@ -805,7 +805,7 @@ namespace LansaLix
 						}
 						else
 						{
-							followNpcController.SetCameraToFollowTransform( npcShoulderCamera, useTransformRotation: true );
+							followNpcController.SetCameraToFollowTransform( npcShoulderCamera, setLookAt: true );
 						}
 
 						npcShoulderCamera.Priority = ActiveNpcCameraPriority;
