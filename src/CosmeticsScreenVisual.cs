@@ -191,7 +191,7 @@ namespace LansaLix {
         }
 
         private void InitializeInventoryItem(InventoryItemUI inventoryItemUi, ClientAssetDB clientAssetDb, EventDB eventDb, bool isItemDefinition) {
-            inventoryItemUi.Initialize(InventoryLocation.None, clientAssetDb, eventDb, iconScale: 1f, labelLerpScaleAdjustAmount: 0.2f);
+            inventoryItemUi.Initialize(InventoryLocation.None, clientAssetDb, eventDb, setHoldToPressButtonDuration: 1f, setHoldToPressMinimumButtonDuration: 0.2f);
             // Headers and list entries share the item type but route clicks and hovers to
             // different handlers.
             inventoryItemUi.OnSelfSelected = isItemDefinition ? ItemDefinitionSelected : ItemSelected;
