@@ -91,7 +91,7 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 					{
 						// The result arrives asynchronously, so the branch on it is queued again
 						// to run with current components.
-						LoadWorldSystemHelper.RefreshResumeRunInfo(refreshComps.loadWorldState, refreshComps.network, refreshComps.playerAccount, refreshComps.saveGame, refreshComps.offline, refreshComps.clientConfig, 4, refreshComps.offline.AllowOldPlayerSave, skipItemLoss: false, delegate(ResumeRunInfo resumeRunInfo)
+						LoadWorldSystemHelper.RefreshResumeRunInfo(refreshComps.loadWorldState, refreshComps.network, refreshComps.playerAccount, refreshComps.saveGame, refreshComps.offline, refreshComps.clientConfig, 4, refreshComps.offline.AllowOldPlayerSave, hasConfirmedOverwritingOnlinePlayer: false, delegate(ResumeRunInfo resumeRunInfo)
 						{
 							AddCallback(delegate(Components resumeComps)
 							{

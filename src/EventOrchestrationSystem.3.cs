@@ -579,7 +579,7 @@ namespace LansaLix
                         addStatusEffectStacks.StatusEffectData,
                         addStatusEffectStacks.StacksAdded,
                         numerator, denominator,
-                        ignorePopups: true
+                        expectToFind: true
                     );
                     break;
 

@@ -24,7 +24,7 @@ namespace LansaLix
         public void AddDataToCache(byte[] payload)
         {
             // A fresh GUID name means a write never overwrites an earlier payload.
-            string guid = GuidProvider.Runtime.CreateGuid(persistTest: false);
+            string guid = GuidProvider.Runtime.CreateGuid(isDoingStaticInit: false);
             File.WriteAllBytes(Path.Combine(CachePath, guid + ".cache"), payload);
         }
 

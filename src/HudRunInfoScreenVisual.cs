@@ -41,8 +41,8 @@ namespace LansaLix
         [SerializeField] private GameObject dailyChallengeContainer;
         [SerializeField, AssertNotNull] private TextMeshProUGUI dailyChallengeScoreText;
         [SerializeField, AssertNotNull] private LocalizeStringEvent dailyChallengeScoreTextLocEvent;
-        [SerializeField, Localize(IsSharedString: false)] private string dailyTitleKey = string.Empty;
-        [SerializeField, Localize(IsSharedString: false)] private string dailyDescriptionKey = string.Empty;
+        [SerializeField, Localize(showKeyField: false)] private string dailyTitleKey = string.Empty;
+        [SerializeField, Localize(showKeyField: false)] private string dailyDescriptionKey = string.Empty;
 
         [Header("Combiner Key Elements")]
         [SerializeField] List<StatusEffectUI> combinerButtons = new List<StatusEffectUI>();
