@@ -488,7 +488,7 @@ namespace LansaLix
             cardUI.gameObject.SetActive(true);
             loreFullContainer.SetActive(false);
             loreButton.gameObject.SetActive(false);
-            cardUI.Set(equipmentData, itemEntHandle, equipmentData.GetEquipmentAttributeStatEntries(), isMastered, -1, showRarity: true, isPreview:false, playerEntHandle: playerEntHandle, localizationContext: localizationContext);
+            cardUI.Set(equipmentData, itemEntHandle, equipmentData.GetEquipmentAttributeStatEntries(), isMastered, -1, isAffordable: true, isPurchased: false, ownerEntHandle: playerEntHandle, unitCombatDbRo: null, localizationContext: localizationContext);
             cardUI.SetGamepadHints(CardUI.GamepadHintFlags.ShowBHints | CardUI.GamepadHintFlags.ShowXHints);
             // Lore text is only offered for mastered items; otherwise the lore button is hidden.
             if (isMastered)
