@@ -107,7 +107,7 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 								}
 								else if (resumeRunInfo.Result == ResumeRunInfo.ResultType.EnterHub)
 								{
-									LoadWorldSystemHelper.JoinHubWithCharacter(resumeRunInfo.Character.CharacterId, resumeRunInfo.Character.CharacterIdentityRo.DisplayName, resumeRunInfo.Character.PartyId, skipOnboarding: false, resumeComps.playerAccount, resumeComps.preferences, resumeComps.party, resumeComps.events);
+									LoadWorldSystemHelper.JoinHubWithCharacter(resumeRunInfo.Character.CharacterId, resumeRunInfo.Character.CharacterIdentityRo.DisplayName, resumeRunInfo.Character.PartyId, isAbandonSavedRun: false, resumeComps.playerAccount, resumeComps.preferences, resumeComps.party, resumeComps.events);
 								}
 								else
 								{
