@@ -24,11 +24,7 @@ namespace LansaLix.Host
                 frames = int.Parse(args[framesArg + 1]);
             }
 
-            Assembly product = Assembly.Load("Assembly-CSharp");
-            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.BeforeSceneLoad);
-            BuildStartupScene(product);
-            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.AfterSceneLoad);
-
+            Start();
             while (!EngineLoop.QuitRequested && (frames < 0 || Time.frameCount < frames))
             {
                 EngineLoop.RunFrame();
@@ -43,6 +39,17 @@ namespace LansaLix.Host
                 }
             }
             return EngineLoop.QuitRequested ? Application.ExitCode : 1;
+        }
+
+        /// <summary>
+        /// What Unity does before the first frame: the load-time methods and the startup scene.
+        /// </summary>
+        public static void Start()
+        {
+            Assembly product = Assembly.Load("Assembly-CSharp");
+            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.BeforeSceneLoad);
+            BuildStartupScene(product);
+            RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
         private static void RunInitializeOnLoadMethods(Assembly product, RuntimeInitializeLoadType loadType)
