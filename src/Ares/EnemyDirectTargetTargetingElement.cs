@@ -106,8 +106,8 @@ namespace LansaLix.Ares
             }
             targetElementInfo.directTargetHandle = newTarget;
             // In range only when the local player is the direct target, is within the ability's
-            // distance at Post_TELEGRAPH timing, and is alive.
-            targetElementInfo.isInRange = newTarget == comps.networkSystemRo.LocalEntityHandle && HasTargetInRange(comps, ownerEntityHandle, comps.networkSystemRo.LocalEntityHandle, AIActionTimingType.Post_TELEGRAPH, targetElementInfo.maxAbilityDistance) && !comps.unitCombatDbRo.GetIsDead(targetElementInfo.localPlayerEntityHandle);
+            // distance at OnNextTurnDirectAttack timing, and is alive.
+            targetElementInfo.isInRange = newTarget == comps.networkSystemRo.LocalEntityHandle && HasTargetInRange(comps, ownerEntityHandle, comps.networkSystemRo.LocalEntityHandle, AIActionTimingType.OnNextTurnDirectAttack, targetElementInfo.maxAbilityDistance) && !comps.unitCombatDbRo.GetIsDead(targetElementInfo.localPlayerEntityHandle);
             
             var worldUnitController = comps.entitiesSystem.GetWorldUnitController(newTarget);
             if (worldUnitController != null)

@@ -580,8 +580,8 @@ namespace LansaLix.Ares
                 {
                     switch (targetedePositioning)
                     {
-                        case FxAbilityImpact.PositioningOption.AtDamageVictims:
-                        case FxAbilityImpact.PositioningOption.AtDamageVictimsDynamic:
+                        case FxAbilityImpact.PositioningOption.AtTargetedUnitPosition:
+                        case FxAbilityImpact.PositioningOption.AtTargetedUnitConstraintLocator:
                             {
                                 for (int idx = 1; idx < abilityPlayedInfo.targets.Count; idx++)
                                 {
@@ -1048,7 +1048,7 @@ namespace LansaLix.Ares
             if (targetUnitController != null && TrackedStatusEffectStackCount > 0)
             {
                 if (abilityPlayedInfo.HasValidAbilityData && !abilityPlayedInfo.HasTarget(targetUnitController))
-                    abilityPlayedInfo.AddTargetUnit(targetUnitController);
+                    abilityPlayedInfo.AddTargetUnit(targetUnitController, VisualEffectsSystem.AbilityPlayedInfo.STATUS_EFFECT);
 
                 // Targets are rebound and the projectile is prepared before Play, so the new
                 // target is aimed at.
