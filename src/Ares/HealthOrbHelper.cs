@@ -38,7 +38,7 @@ namespace LansaLix.Ares {
             }
             
             // Attacker's Health Orb spawn chance
-            var attackerHealthOrbSpawnChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatHelper.HashHealthOrbSpawnChance);
+            var attackerHealthOrbSpawnChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatDataGuids.ChanceSpawnHealthOrbOnEnemyHit);
             // Rolls a whole number from rng.Range(0, 100) and compares it with the chance stat, so
             // a stat of 100 or more always passes and 0 never does.
             if (Fix.Ratio(rng.Range(0, 100), 1) < attackerHealthOrbSpawnChance) {
@@ -105,7 +105,7 @@ namespace LansaLix.Ares {
                 }
 
                 // Attacker's Health Orb spawn trigger point chance
-                var attackerHealthOrbTriggerChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatHelper.HashHealthOrbSpawnTriggerPointChance);
+                var attackerHealthOrbTriggerChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatDataGuids.ChanceSpawnHealthOrbOnEnemyTriggerPoint);
                 if (Fix.Ratio(rng.Range(0, 100), 1) < attackerHealthOrbTriggerChance) {
                     // We want to return true only if the spawn actually worked.
                     return QueueSpawn(
@@ -136,7 +136,7 @@ namespace LansaLix.Ares {
                 return;
             }
 
-            var adjacentSpawnPointChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatHelper.HashHealthOrbAdjacentSpawnPointChance);
+            var adjacentSpawnPointChance = unitCombatDbRo.GetFunctionalStat(attackerUnitHandle, StatDataGuids.ChanceSpawnHealthOrbOnEnemyKilled);
             if (Fix.Ratio(rng.Range(0, 100), 1) < adjacentSpawnPointChance) {
                 QueueSpawn(
                     targetUnitHandle, 
