@@ -599,7 +599,7 @@ namespace LansaLix.Ares
 
             // Dropped loot lands exactly at the target with no scatter, unlike SpawnLootItem.
             FixVec2 droppedLootResultPosition = targetPosition;
-            EntityHandle lootEntHandle = EntityDBHelpers.AddDroppedLoot(worldState, gameData, lootGenData, ownerUnitHandle, targetPosition, droppedLootResultPosition, lootableData, equipmentHandle, existingItemLevel, existingEquipmentRolls, existingEquipmentDynamicStats);
+            EntityHandle lootEntHandle = EntityDBHelpers.AddDroppedLoot(worldState, gameData, lootGenData, ownerUnitHandle, targetPosition, droppedLootResultPosition, lootableData, equipmentHandle, existingItemLevel, existingEquipmentRolls, existingEquipmentDynamicStats, false, true);
             if (lootEntHandle.IsValid)
             {
                 worldStateChanges.Add(new WorldStateChangeLootAdded(lootEntHandle, targetPosition, droppedLootResultPosition), false);
