@@ -253,7 +253,7 @@ namespace LansaLix.Ares
                                     itemLevel, 
                                     equipmentRollsLoaded: null,
                                     equipmentDynamicStats: null,
-                                    showNewBadge: false, 
+                                    wasPreviouslyEquipped: false, 
                                     worldState : worldState, 
                                     assetLibrary: assetLibrary);
                                 
@@ -963,7 +963,7 @@ namespace LansaLix.Ares
                     
                     // This event is collected in the PostDraftSequence while the reward ceremony UI is up. The client receives
                     // the dirty notification for the inventory ents later on and the associated event later as well.
-                    InventoryDBHelper.EquipItem(ownerUnitHandle, inventoryItemHandle, worldEngine, worldState, assetLibrary, worldStateChanges, log: true);
+                    InventoryDBHelper.EquipItem(ownerUnitHandle, inventoryItemHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                     worldStateChanges.Add(new WorldStateChangeItemDrafted(ownerUnitHandle, equipmentData));
                 }
                 else
@@ -984,7 +984,7 @@ namespace LansaLix.Ares
             else
             {
                 // no specific handling for the item type we just got, just yeet it into our bag
-                var newEntityHandle = InventoryDBHelper.CreateOneItemAndAddToBag(ownerUnitHandle, lootableData as IItemable, 1, showNewBadge: false, 
+                var newEntityHandle = InventoryDBHelper.CreateOneItemAndAddToBag(ownerUnitHandle, lootableData as IItemable, 1, allowPartialAdd: false, 
                     () => itemEntHandle, worldEngine, worldState, assetLibrary, worldStateChanges, out _);
 
                 // The ground copy is created from data with an invalid handle, so it does not
@@ -1007,8 +1007,8 @@ namespace LansaLix.Ares
             WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
         {
             // Spawns the loot at the owner's position and sends it to a random navigable point
-            // within the configured ring. Last-resort placement is off, so the spawn point comes
-            // only from the normal search.
+            // within the configured ring. If the search finds no point, the owner's position is
+            // used.
             RNG rng = worldState.GetRNG();
             WorldBoardDB.IReadonly worldBoardDbRo = worldState.GetWorldBoardDBRo();
             WorldStatePhysics.IReadonly worldStatePhysicsRo = worldState.GetPhysicsRo();
@@ -1030,8 +1030,7 @@ namespace LansaLix.Ares
                 collisionRadius: spawningCollisionRadius, 
                 rng: rng,  
                 physicsRo: worldStatePhysicsRo, 
-                navigationRo: worldStateNavigationRo, 
-                allowLastResort: false);
+                navigationRo: worldStateNavigationRo);
             
             // Make a new loot spawned at ownerPosition which will path to lootSpawningPoint
             EntityHandle newLootHandle = EntityDBHelpers.AddDroppedLoot(worldState, globalGameData,
