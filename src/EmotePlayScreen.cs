@@ -77,9 +77,9 @@ namespace LansaLix
                 
                 this.AddCallback((comps) =>
                 {
-                    // An INVALID slot still leads to closing through the close event below; only
+                    // A None slot still leads to closing through the close event below; only
                     // this early return skips it.
-                    if (cosmeticSlot == CosmeticSlotType.INVALID)
+                    if (cosmeticSlot == CosmeticSlotType.None)
                     {
                         return;
                     }
@@ -101,7 +101,7 @@ namespace LansaLix
             {
                 this.AddCallback((comps) =>
                 {
-                    if (cosmeticSlot == CosmeticSlotType.INVALID)
+                    if (cosmeticSlot == CosmeticSlotType.None)
                     {
                         return;
                     }

@@ -305,14 +305,14 @@ namespace LansaLix
                     var runsCompletedOffline = offlinePlayerData.StatsRo.EnumerateStatsRo().Where(stat => stat.StatDataGuid == "ggntvzpF").Select(stat => stat.Value).FirstOrDefault();
                     var newPlayerRunsCompletedOffline = offlinePlayerData.StatsRo.EnumerateStatsRo().Where(stat => stat.StatDataGuid == "RPXu6D7I").Select(stat => stat.Value).FirstOrDefault();
                     return OnRefreshComplete(ResumeRunInfo.CreateOfflineOutOfDate(new ResumeRunInfo.OfflineOutOfDateInfo(
-                        onlineCharacterLastPlayingUtc: (DateTimeOffset)characterBackend.LastPlayingDateTimeUtc,
-                        onlineCurrentSeasonGuid: playerData.Seasons.GetCurrentSeasonGuid(),
-                        onlineRunsCompleted: runsCompletedOnline,
-                        onlineNewPlayerRunsCompleted: newPlayerRunsCompletedOnline,
-                        offlineCharacterLastPlayingUtc: (DateTimeOffset)offlineCharacterSheet.LastPlayingDateTimeUtc,
-                        offlineCurrentSeasonGuid: offlinePlayerData.SeasonsRo.GetCurrentSeasonGuid(),
-                        offlineRunsCompleted: runsCompletedOffline,
-                        offlineNewPlayerRunsCompleted: newPlayerRunsCompletedOffline)));
+                        onlineTimeStamp: (DateTimeOffset)characterBackend.LastPlayingDateTimeUtc,
+                        onlineSeasonGuid: playerData.Seasons.GetCurrentSeasonGuid(),
+                        onlineLevel: runsCompletedOnline,
+                        onlineXp: newPlayerRunsCompletedOnline,
+                        offlineTimeStamp: (DateTimeOffset)offlineCharacterSheet.LastPlayingDateTimeUtc,
+                        offlineSeasonGuid: offlinePlayerData.SeasonsRo.GetCurrentSeasonGuid(),
+                        offlineLevel: runsCompletedOffline,
+                        offlineXp: newPlayerRunsCompletedOffline)));
                 }
             }
 

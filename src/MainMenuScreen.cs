@@ -58,8 +58,7 @@ namespace LansaLix
             /// </summary>
             public Components Copy()
             {
-                Components c = new Components();
-                CopyTo(c);
+                Components c = (Components)MemberwiseClone();
                 return c;
             }
         }
@@ -644,9 +643,9 @@ namespace LansaLix
 
             if (comps.offline.playerSaveLastOnline != null)
             {
-                // Online player data is deleted and the player logged out before the new character
-                // is created. If deletion fails, no character is created.
-                bool success = await NetworkSystemHelper.DeletePlayerData(inDevMode: false, logoutPlayer: true, comps.network, comps.gameFsmRo, comps.party, comps.playerAccount, comps.messaging, comps.saveGame, comps.offline, comps.assetLibrary);
+                // All online player data is deleted, keeping the offline save, before the new
+                // character is created. If deletion fails, no character is created.
+                bool success = await NetworkSystemHelper.DeletePlayerData(clearOfflinePlayerSave: false, deleteAll: true, comps.network, comps.gameFsmRo, comps.party, comps.playerAccount, comps.messaging, comps.saveGame, comps.offline, comps.assetLibrary);
                 if (!success)
                 {
                     comps.events.AddEvent(EventScreenOpen.Create(ScreenName.ErrorDialog, new SimpleDialogScreenVisual.OpenParams(DialogType.MainMenu_CannotDeletePlayer)));

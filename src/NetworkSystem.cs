@@ -844,11 +844,11 @@ namespace LansaLix
                                             currentAiState, hpEnergyShieldStats,
                                             characterBodyTint, characterHairTints,
                                             characterFaceDecals,
-                                            isInInventory: false,
-                                            isPreview: false,
+                                            isInitialWave: false,
+                                            isPreSpawning: false,
                                             isDead: unitCombatDbRo.GetIsDead(
                                                 entityHandle2),
-                                            isPreSpawned: true)));
+                                            isResumingRun: true)));
                             }
                             else
                             {

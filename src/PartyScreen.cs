@@ -630,7 +630,7 @@ namespace LansaLix
 
                 if (updateType.HasFlag(UpdateType.Customization))
                 {
-                    if (CosmeticsHelper.TryGetCosmeticInSlot(entityHandle, CosmeticSlotType.Collectible, inventoryDb, characterClassDb, comps.assetLibrary, out CosmeticData collectible))
+                    if (CosmeticsHelper.TryGetCosmeticInSlot(entityHandle, CosmeticSlotType.Nameplate, inventoryDb, characterClassDb, comps.assetLibrary, out CosmeticData collectible))
                         toProcessPartyMemberDatum.addressableNameplate = collectible.AssetAddressNameplate;
                     else
                         toProcessPartyMemberDatum.addressableNameplate = string.Empty;

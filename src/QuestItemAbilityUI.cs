@@ -119,7 +119,7 @@ namespace LansaLix
 					}
 
 					// Rewards
-					rewardsUI.SetRewards(entityHandle, ascensionQuestInfo.QuestData, upgradeQuestInfo.QuestData);
+					rewardsUI.SetRewards(entityHandle, new[] { ascensionQuestInfo.QuestData, upgradeQuestInfo.QuestData });
 
 					// This variant never shows the tracking stamp.
 					stampGleam.SetActive(false);

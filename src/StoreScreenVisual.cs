@@ -164,7 +164,7 @@ namespace LansaLix {
             }
          }
          // Tiles are laid out in two columns, filled row by row.
-         NavigationHelper.SetGridButtonNavigationRowFirst(this.storeItems.Select(i => i.Button).ToList(), columnCount: 2);
+         NavigationHelper.SetGridButtonNavigationRowFirst(this.storeItems.Select(i => i.Button).ToList(), numRows: this.storeItems.Count / 2);
          // Focus is only moved while the gamepad owns the UI, to avoid stealing mouse focus.
          if (gamepadContextSystemRo.Mode == GamepadUIContextSystem.Mode.UI) {
             NavigationHelper.SetNavigationSelectable(this.FirstGamepadSelectable);

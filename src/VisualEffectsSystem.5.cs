@@ -181,7 +181,7 @@ namespace LansaLix
                 {
                     return;
                 }
-                fxStateController.ActivateFxState(FxState.Aggro);
+                fxStateController.ActivateFxState(FxState.Aggro, PredictionId.Invalid);
                 if (UpdateHandler_TryAttachCustomIntroFx(fxStateController, components))
                 {
                     return;
@@ -287,8 +287,7 @@ namespace LansaLix
                 return;
             }
 
-            if (components.inventoryDbRo.TryGetEquippedGuidInSlot(creatorUnitEntityHandle, CosmeticSlotType.TotemPrimary, out Guid128Handle cosmeticGuid)
-             && components.assetLibrary.TryGetData(cosmeticGuid.AssetGuid, out CosmeticData cosmeticData))
+            if (CosmeticsHelper.TryGetCosmeticInSlot(creatorUnitEntityHandle, CosmeticSlotType.TotemPrimary, components.inventoryDbRo, components.characterClassDbRo, components.assetLibrary, out CosmeticData cosmeticData))
             {
                 SetTotemVisuals(creatorUnitEntityHandle, totemController, cosmeticData, components);
             }
@@ -314,12 +313,11 @@ namespace LansaLix
                     }
                 }
 
-                // Only the first active clairvoyant coordinator on the creator tracks this totem,
-                // because of the break.
-                foreach (FxAbilityCoordinatorClairvoyant coordinator in components.vfxState.GetActiveFxInstancesEnumerator<FxAbilityCoordinatorClairvoyant>(creatorUnitEntityHandle))
+                // Only the first active clairvoyant coordinator on the creator tracks this totem.
+                using State.FxControllerEnumerator<FxAbilityCoordinatorClairvoyant> coordinators = components.vfxState.GetActiveFxInstancesEnumerator<FxAbilityCoordinatorClairvoyant>();
+                if (coordinators.MoveNext(creatorUnitEntityHandle))
                 {
-                    coordinator.TrackTotemController(totemController);
-                    break;
+                    coordinators.Current.TrackTotemController(totemController);
                 }
             }
         }

@@ -143,7 +143,7 @@ namespace LansaLix
                 return;
             }
             
-            var hasEmoteCosmetic = (Ares.CosmeticsHelper.TryGetCosmeticInSlot(comps.networkSystemRo.LocalEntityHandleInWorld, Ares.CosmeticSlotType.Emote, comps.inventoryDbRo, comps.characterClassDbRo, comps.assetLibrary, out Ares.SharedSOs.CosmeticData emoteCosmeticData));
+            var hasEmoteCosmetic = (Ares.CosmeticsHelper.TryGetCosmeticInSlot(comps.networkSystemRo.LocalEntityHandleInWorld, Ares.CosmeticSlotType.EmoteEndTurn, comps.inventoryDbRo, comps.characterClassDbRo, comps.assetLibrary, out Ares.SharedSOs.CosmeticData emoteCosmeticData));
             if (hasEmoteCosmetic)
             {
                 var currentlyPlayingCosmeticId = comps.inventoryDbRo.GetCosmeticDataIdPlaying(playerHandle);

@@ -20,7 +20,7 @@ namespace LansaLix
     /// fixed-point values and are converted to floats here. Unit content may be set later, so state
     /// received before it is cached and replayed in SetUnitContent.
     /// </summary>
-    public abstract class WorldUnitController : MonoBehaviour, WorldUnitController.IReadonly, IDataViewerEntityGeneral, IDataViewerEntityTransform, IDataViewerUnitGeneral, IDataViewerTargeting, IDataViewerAIIntentUI, IDataViewerChanneledStatusEffectUI, IDataViewerHasAttachedCosmeticFx
+    public abstract class WorldUnitController : MonoBehaviour, WorldUnitController.IReadonly, IDataViewerEntityGeneral, IDataViewerEntityTransform, IDataViewerUnitGeneral, IDataViewerTargeting, IDataViewerAIIntentUI, IDataViewerChanneledStatusEffectUI, IDataViewerHasAttachedCosmeticFx, IEntityController
     {
         [SerializeField] Transform unitContentContainer;
         protected ApplicationBinding appBinding = null;
@@ -171,14 +171,9 @@ namespace LansaLix
             this.unitData = unitData;
         }
 
-        public bool IsUnitType(LansaLix.Ares.UnitData unitData)
-        {
-            // Returns false when no unit data is set. The argument must be non-null.
-            return UnitData != null && UnitData.Guid == unitData.Guid;
-        }
-
         public bool IsUnitType(LansaLix.Ares.SharedSOs.UnitData unitData)
         {
+            // Returns false when no unit data is set. The argument must be non-null.
             return UnitData != null && UnitData.Guid == unitData.Guid;
         }
 

@@ -14,7 +14,7 @@ namespace LansaLix.Ares
 /// maximum ability range, or inside the range of a bound targeting effect.
 /// </summary>
 [AddComponentMenu("World Unit FxState Controller")]
-[AssertNotNull]
+[AssertNotNullCustom]
 public class WorldUnitFxStateController : WorldEntityFxStateController
 {
    [SerializeField][Space] private UnitAnimsData optionalAnims = null!;
@@ -209,7 +209,7 @@ public class WorldUnitFxStateController : WorldEntityFxStateController
          string victimFxGuid = assetVictimInRangeFx?.AssetGUID;
          // The effect uses manual release, so it persists until TryReleaseVictimInRangeFx despawns
          // or kills it.
-         bool spawnResult = VfxRequest.TrySpawnFx(FxAssetCategory.FxStateController, victimFxGuid != null ? (Guid128Handle)victimFxGuid : Guid128Handle.Invalid, 
+         bool spawnResult = VfxRequest.TrySpawnFx(FxAssetCategory.Temporary, victimFxGuid != null ? (Guid128Handle)victimFxGuid : Guid128Handle.Invalid, 
             FxDespawnMode.ManualRelease, PredictionId.Invalid, out handleVictimFx, out FxController fxController, true);
       
          if (spawnResult)
