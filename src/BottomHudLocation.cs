@@ -25,6 +25,11 @@ namespace LansaLix
         Vestige6,
         Vestige7,
         /// <summary>
+        DamageDone,
+        DamageReceived,
+        EndTurnStats_HealingDone,
+        EndTurnStats_DamageMitigated,
+        EndTurnStats_EffectsReceived,
         /// COUNT must stay last so it keeps matching the number of slots.
         /// </summary>
         COUNT,

@@ -24,7 +24,9 @@ namespace LansaLix
             HoldToDrop,
             HoldToSkip,
             HudInspect,
-            ToPing
+            ToPing,
+            NavigateSets,
+            Navigation
         }
 
         [SerializeField]

@@ -11,5 +11,8 @@ namespace LansaLix.Ares
 		SpellCastUp = 2,
 		SpellCastDown = 6,
 		Custom = 4,
+		MeleeRandom = 7,
+		MeleeCharged = 8,
+		Projectile = 9
 	}
 }

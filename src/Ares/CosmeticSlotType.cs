@@ -24,6 +24,10 @@ namespace LansaLix.Ares
         Emote8 = 17,
         EmoteVictory = 18,
         EmoteDefeat = 19,
-        EmoteEndTurn = 20
+        EmoteEndTurn = 20,
+        HandL = 21,
+        HandR = 22,
+        Attach = 23,
+        TotemPrimary = 24
     }
 }

@@ -23,5 +23,7 @@ namespace LansaLix.Ares
         Pickup,
         Totem,
         DraftContext,
+        WorldGeneration = 18,
+        WorldDynamic = 19
     }
 }

@@ -15,5 +15,6 @@ namespace LansaLix.Ares
         Usable = 6,
         WorldItem = 7,
         Inspiration = 8,
+        Model = 9
     }
 }

@@ -59,6 +59,10 @@ public enum FxState {
     Cinematic10,
     Cinematic11,
     Cinematic12,
+    Small,
+    Medium,
+    Large,
+    ExtraLarge
 }
 
 public static class FxStateExtensions {

@@ -12,6 +12,7 @@ namespace LansaLix.Ares {
         Bool = 0,
         Integer = 1,
         Byte = 2,
-        DateTime = 3
+        DateTime = 3,
+        Float = 4
     }
 }

@@ -67,5 +67,9 @@ namespace LansaLix.Ares
 		OnPlayerMoved = 51,
 		OnEnemyPlayAbilityEndPerUnit = 52,
 		OnRunGoldModified = 53,
+		OnLastSkillUsedDuringPreviousTurn = 54,
+		OnBecomingIdle = 55,
+		OnUnitSpawnedFromAbility = 56,
+		AnyUnitDied = 57
 	}
 }

@@ -54,6 +54,8 @@ namespace LansaLix.Ares
 		ForAllClients_OpenChest,
 		ForAllClients_ApplyStatusEffect,
 		ForAllClients_IncrementStageObjective,
+		ForInstigatorClient_ChooseCampaignMap,
+		ForInstigatorClient_ResumeCampaignMap
 
     }
 }

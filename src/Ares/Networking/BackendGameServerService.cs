@@ -39,6 +39,23 @@ namespace LansaLix.Ares.Networking
             public string characterId = "";
             public string characterDisplayName = "";
             public string[] partyMemberPlayerIds = new string[] { };
+
+            /// <summary>
+            /// A resumed save travels as the SaveGameId game parameter; with more than one party member it is a
+            /// multiplayer resume.
+            /// </summary>
+            public bool IsResumeMpSaveGame()
+            {
+                return gameParameters.GetParameter(GameParameterKey.SaveGameId) != null && partyMemberPlayerIds.Length > 1;
+            }
+
+            /// <summary>
+            /// No request field asks for random daily challenges, so the mock keeps its fixed list.
+            /// </summary>
+            public bool IsRandomDailyChallengeRequestCheat()
+            {
+                return false;
+            }
         }
 
         public void CreateGameWithPlacement(GamePlacementRequestData requestData, System.Action<RequestResult, GamePlacementWrapper> onComplete)

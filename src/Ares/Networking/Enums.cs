@@ -514,6 +514,7 @@ namespace LansaLix.Ares.Navigation {
 public enum DtArea : System.Byte {
     NotWalkable = 0x00,
     Walkable = 63,
+    MostLikelyWalkable = 1,
 }
 }
 
