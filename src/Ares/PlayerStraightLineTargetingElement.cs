@@ -150,10 +150,10 @@ namespace LansaLix.Ares {
                 } else {
                     // 360 degrees places the filigrees around the full circle.
                     this.secondarySelectionAssets.CreateRadialFiligrees(
-                        abilityTargetingId: abilityId,
-                        degreeDistance: 360f,
-                        degreeOffset: 0f,
-                        radialDistance: this.secondaryRange);
+                        abilityId: abilityId,
+                        arc: 360f,
+                        minRange: 0f,
+                        setMaxRange: this.secondaryRange);
                 }
             }
         }

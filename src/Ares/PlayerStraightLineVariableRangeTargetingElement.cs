@@ -190,10 +190,10 @@ namespace LansaLix.Ares {
                 }
                 else {
                     this.secondarySelectionAssets.CreateRadialFiligrees(
-                        abilityTargetingId: abilityId,
-                        degreeDistance: 360f,
-                        degreeOffset: 0f,
-                        radialDistance: this.secondaryRange);
+                        abilityId: abilityId,
+                        arc: 360f,
+                        minRange: 0f,
+                        setMaxRange: this.secondaryRange);
                 }
             }
         }

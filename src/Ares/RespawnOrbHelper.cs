@@ -26,24 +26,23 @@ namespace LansaLix.Ares
 
 			// The orb is spawned on the enemy team at the given position with a zero facing.
 			EntityHandle respawnOrbEntityHandle = SpawnUnitHelper.SpawnUnit(
-				justTeleportHere: spawnPos,
-				spawnPosition: spawnPos,
-				spawnFacing: Fix.Zero,
+				worldPositionOrigin: spawnPos,
+				worldPosition: spawnPos,
+				rotation: Fix.Zero,
 				team: Team.Enemy,
-				unitGuid: respawnOrbUnitData.Guid,
-				canTakeNonDamageActions: true,
-				enemyScalingModel: SharedSOs.WorldGen.CombatEncounterEnemyScalingModel.GeneralEnemy,
-				encounterTier: -1,
-				modLevelWithinTier: -1, // Default
-				skipApplyingStatusEffects: false, // Immediately apply statuses
-				disableDrops: false,
-				keepCorpseAfterDeath: false,
-				showDeathVFX: true,
+				scriptableObjectGuid: respawnOrbUnitData.Guid,
+				isSpawningInBattle: false, // keeps the zero facing
+				scalingModel: SharedSOs.WorldGen.CombatEncounterEnemyScalingModel.GeneralEnemy,
+				chunkLayerOfUnit: -1,
+				groupSuffixIndex: -1, // Default
+				isInitialWave: false,
+				prespawn: false,
+				findValidSpawnPosition: false,
+				executeSpawnAIBlock: false,
 				worldEngine: worldEngine,
 				worldState: worldState,
 				assetLibrary: assetLibrary,
-				worldStateChanges: worldStateChanges,
-				isDraftableMechanicEnemy: false
+				worldStateChanges: worldStateChanges
 			);
 
 			RespawnOrbDB respawnOrbDB = worldState.GetRespawnOrbDB();

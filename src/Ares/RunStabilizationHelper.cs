@@ -161,8 +161,8 @@ namespace LansaLix.Ares
             // in. If either player lacks a class, the two are compared by handle.
             otherPlayerEntityHandles.Sort((playerHandleA, playerHandleB) =>
             {
-                if (!characterClassDbRo.TryGetCharacterClassDataId(playerHandleA, out var characterDataIdA, filterMultiClassToSingleClassRush: true) ||
-                    !characterClassDbRo.TryGetCharacterClassDataId(playerHandleB, out var characterDataIdB, filterMultiClassToSingleClassRush: true))
+                if (!characterClassDbRo.TryGetCharacterClassDataId(playerHandleA, out var characterDataIdA) ||
+                    !characterClassDbRo.TryGetCharacterClassDataId(playerHandleB, out var characterDataIdB))
                 {
                     return playerHandleA.CompareTo(playerHandleB);
                 }

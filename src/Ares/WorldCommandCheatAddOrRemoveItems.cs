@@ -51,10 +51,10 @@ namespace LansaLix.Ares
         {
             if( !remove )
             {
-                // Basic validation is turned off here, so the item is created from the data id as
+                // The item is created from the data id as
                 // given. If an item is already on the paper doll, the new one may be swapped with
                 // it rather than stacked in the inventory.
-                InventoryDBHelper.CreateItemAndAddToInventoryOrSwapWithPaperDollItem( entityHandle, EntityHandle.InvalidEntity, itemDataId, stackCount, lootLevel, null, null, worldEngine, worldState, assetLibrary, worldStateChanges, false, false, validateBasics: false );
+                InventoryDBHelper.CreateItemAndAddToInventoryOrSwapWithPaperDollItem( entityHandle, EntityHandle.InvalidEntity, itemDataId, stackCount, lootLevel, null, null, worldEngine, worldState, assetLibrary, worldStateChanges, false, false );
             }
             else
             {

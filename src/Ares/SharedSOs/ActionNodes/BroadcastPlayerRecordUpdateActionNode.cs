@@ -46,9 +46,9 @@ public sealed class BroadcastPlayerRecordUpdateActionNode : ActionNodeBase
 			var unitCombatDbRo = methodParams.worldStateRo.GetUnitCombatDBRo();
 			foreach (var unitHandle in unitCombatDbRo.GetUnitsOnTeam(Team.Friendly))
 			{
-				// With addValuesIntoExisting set, each call adds to the stored value rather than
+				// Each call adds to the stored value rather than
 				// replacing it. Running the node twice therefore counts twice.
-				PlayerRecordHelper.UpdatePlayerRecord(unitHandle, playerRecordVariableData.Guid, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, addValuesIntoExisting: true);
+				PlayerRecordHelper.UpdatePlayerRecord(unitHandle, playerRecordVariableData.Guid, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
 			}
 		}
 

@@ -49,11 +49,11 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             // inventory is left alone and the node just exits.
             if(InventoryLocationTypeHelper.IsActiveEquipmentLocation(location.Type))
             {
-                // The kwilling reward and the consume effects are turned off here, whatever the
+                // No kwilling reward is given and no consume effects are played here, whatever the
                 // description says.
                 InventoryDBHelper.RemoveInventoryItem(casterEntityHandle, inventoryHandle, 
                     methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary,
-                    worldStateChanges, giveKwillingReward: false, playVestigeConsumeVfxSfx: false);
+                    worldStateChanges);
             }
             return GetExitNode();
         }

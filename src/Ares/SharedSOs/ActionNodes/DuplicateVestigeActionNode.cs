@@ -64,10 +64,9 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                     EquipmentDynamicStats equippableDynamicStatsCopy = new EquipmentDynamicStats();
                     equipmentState.CopyEquipmentDynamicStats(equippableDynamicStatsCopy);
                     // Creates exactly one copy of the same item data id. It goes into the
-                    // inventory or is swapped with the paper-doll item, with no holster fallback,
-                    // and the player is notified.
+                    // inventory or is swapped with the paper-doll item.
                     InventoryDBHelper.CreateItemAndAddToInventoryOrSwapWithPaperDollItem(casterEntityHandle, EntityHandle.InvalidEntity, equipmentState.GetItemDataId(), 1,
-                        0, equippableRollsCopy, equippableDynamicStatsCopy, worldEngine, worldState, assetLibrary, worldStateChanges, fallbackToHolster:false, showNotification:true);
+                        0, equippableRollsCopy, equippableDynamicStatsCopy, worldEngine, worldState, assetLibrary, worldStateChanges);
                 }
             }
             return GetExitNode();

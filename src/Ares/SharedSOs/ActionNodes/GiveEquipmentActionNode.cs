@@ -89,12 +89,11 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             }
 
             // The item is created with a quantity of 1 and an invalid entity handle in place of a
-            // source. It is flagged as not from the player, and stat change events are left on.
+            // source.
             // Following the helper's name, it goes into the inventory or is swapped with the item
             // in the paper doll slot.
             InventoryDBHelper.CreateItemAndAddToInventoryOrSwapWithPaperDollItem(ownerUnitHandle, EntityHandle.InvalidEntity, equipmentData.Guid, 1, 0, null,
-                null, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges,
-                fromPlayer: false, skipStatChangesEvents: false, fastSpawn: false);
+                null, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
             return GetExitNode();
         }
     }

@@ -72,7 +72,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                             methodParams.worldState, 
                             methodParams.assetLibrary, 
                             worldStateChanges, 
-                            shouldTrackModifiedValue: true);
+                            updateQuestProgress: true);
                     }
                 }
                 else
