@@ -927,7 +927,7 @@ namespace LansaLix.Ares
                 {
                     return spawnPositionInitialTry; // Just try to spawn at initial requested position 
                 },
-                withRadiusCheck: true, ignoreUnitsMoving: true, ignoreUnitRadius: false, spawningEntityHandle))
+                mustBeAbleToPathToPoint: true, mustNotCollideWithAnyPhysics: true, respectMaxDistanceFromCombatCenter: false, spawningEntityHandle))
             {
                 return validSpawnPosition;
             }
@@ -945,7 +945,7 @@ namespace LansaLix.Ares
                     Fix amount = rng.NextFix() * nearbyDist;
                     return spawnPositionInitialTry + direction * amount;
                 },
-                withRadiusCheck: true, ignoreUnitsMoving: true, ignoreUnitRadius: true, spawningEntityHandle))
+                mustBeAbleToPathToPoint: true, mustNotCollideWithAnyPhysics: true, respectMaxDistanceFromCombatCenter: true, spawningEntityHandle))
             {
                 Log.Info(LogGroups.Gameplay, $"FindValidSpawnPosition: {spawnPositionInitialTry} {unitDataId} found a spawn position nearby ({validSpawnPosition})");
                 return validSpawnPosition;
@@ -962,7 +962,7 @@ namespace LansaLix.Ares
                     Fix amount = rng.NextFix() * maxDistanceFromCenter;
                     return combatZoneCenter + direction * amount;
                 },
-                withRadiusCheck: true, ignoreUnitsMoving: true, ignoreUnitRadius: true, spawningEntityHandle))
+                mustBeAbleToPathToPoint: true, mustNotCollideWithAnyPhysics: true, respectMaxDistanceFromCombatCenter: true, spawningEntityHandle))
             {
                 Log.Info(LogGroups.Gameplay, $"FindValidSpawnPosition: {spawnPositionInitialTry} {unitDataId} found a spawn position in the combat zone within the max spawn distance radius ({validSpawnPosition})");
                 return validSpawnPosition;
@@ -976,7 +976,7 @@ namespace LansaLix.Ares
                     Fix amount = rng.NextFix() * combatZoneRadius;
                     return combatZoneCenter + direction * amount;
                 },
-                withRadiusCheck: true, ignoreUnitsMoving: true, ignoreUnitRadius: false, spawningEntityHandle))
+                mustBeAbleToPathToPoint: true, mustNotCollideWithAnyPhysics: true, respectMaxDistanceFromCombatCenter: false, spawningEntityHandle))
             {
                 Log.Info(LogGroups.Gameplay, $"FindValidSpawnPosition: {spawnPositionInitialTry} {unitDataId} found a spawn position in the combat zone ({validSpawnPosition})");
                 return validSpawnPosition;

@@ -211,7 +211,7 @@ namespace LansaLix.Ares {
             FixVec2 originTeleportPosition = worldBoardDb.GetEntityPosition(totemHandle);
             
             targetWorldPosition = AIMoveHelper.Teleport_CheckMoveToPosition(totemHandle, navigationRo, worldState, assetLibrary, originTeleportPosition, targetWorldPosition, 
-                                                                            fixClosest: true, setTrueIgnoringOpenTiles: true, setPos: true);
+                                                                            ignorePickups: true, checkPath: true);
 
             worldBoardDb.SetEntityPosition(totemHandle, targetWorldPosition);
             

@@ -96,10 +96,10 @@ namespace LansaLix.Ares
             }
 
             int playerCount = worldGenerationDbRo.GetMaxPlayerCount();
-            // The waypoint cosmetic plays only in sessions allowing more than one player, and only
+            // The end-turn emote plays only in sessions allowing more than one player, and only
             // if one is equipped.
             if (playerCount > 1
-                && CosmeticsHelper.TryGetCosmeticInSlot(entityHandle, CosmeticSlotType.UnitSelectWaypoint, inventoryDbRo, characterClassDbRo, assetLibrary, out SharedSOs.CosmeticData waypointCosmeticData))
+                && CosmeticsHelper.TryGetCosmeticInSlot(entityHandle, CosmeticSlotType.EmoteEndTurn, inventoryDbRo, characterClassDbRo, assetLibrary, out SharedSOs.CosmeticData waypointCosmeticData))
             {
                 WorldCommand wc = new WorldCommandPlayCosmetic(entityHandle, waypointCosmeticData.Guid);
                 // Resolved as a nested command so its state changes land in the same batch, ahead

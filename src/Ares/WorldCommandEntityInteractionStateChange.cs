@@ -448,9 +448,9 @@ namespace LansaLix.Ares
                                         if (string.IsNullOrEmpty(partyId))
                                         {
                                             // A player with no party id cannot be placed, so
-                                            // channeling ends as a placement failure that requires
-                                            // a full party.
-                                            PlayerVotingHelper.EndChannelingForGamePlacementFailure(entityInstigator, partyId, fullPartyRequired: true, localOnly: false, string.Empty, worldState, worldStateChanges);
+                                            // channeling ends as a placement failure for an
+                                            // invalid party id.
+                                            PlayerVotingHelper.EndChannelingForGamePlacementFailure(entityInstigator, partyId, partyIdIsInvalid: true, partyMembersMissing: false, string.Empty, worldState, worldStateChanges);
                                         }
                                         else
                                         {
@@ -459,7 +459,7 @@ namespace LansaLix.Ares
                                                 // A partial party fails run creation and notifies
                                                 // about party composition. The return then skips any
                                                 // further events and the sea breach reset.
-                                                worldEngine.ResolveWorldCommand(new WorldCommandRunCreationFailed(entityInstigator, partyId, teleportRejectorToVoteScreen: false, showPartyCompositionNotification: true, string.Empty), worldState, worldStateChanges);
+                                                worldEngine.ResolveWorldCommand(new WorldCommandRunCreationFailed(entityInstigator, partyId, setFailedForEntireParty: false, setPartyMembersMissing: true, string.Empty), worldState, worldStateChanges);
                                                 Log.Info(LogGroups.Voting, $"WorldCommandEntityInteractionStateChange => rejecting vote (vote target: {entityInteractable}) (instigator: {entityInstigator}) because full party is not present");
                                                 return;
                                             }
@@ -827,7 +827,7 @@ namespace LansaLix.Ares
                     FixVec2 entityPos = worldBoardDB.GetEntityPosition(instigatorUnitHandle);
                     // Roll-failure actions are resolved at the instigator's position, not the
                     // interactable's.
-                    CombatEngineHelper.AddPassiveActionsToActionStackAndResolve(instigatorUnitHandle, worldState, entityPos, interactableData.GetActionTargetInfo(), interactableData.GetActionDataWrappersForRollFailure(), inputDirection: null, interactableData, worldEngine, worldStateChanges);            
+                    CombatEngineHelper.AddPassiveActionsToActionStackAndResolve(instigatorUnitHandle, worldState, entityPos, interactableData.GetActionTargetInfo(), interactableData.GetActionDataWrappersForRollFailure(), lootableData: null, interactableData, worldEngine, worldStateChanges);            
                 }
             }
             

@@ -120,9 +120,9 @@ namespace LansaLix.Ares
                 TargetSelector.TryGetMovesToTargetOverride(entityHandle, Team.Friendly, targetInfo, targetPosition, worldState, out FixVec2 movesToTargetOverride))
             {
                 movesToPosition = movesToTargetOverride;
-                // The position is adjusted with persistPosition false, so nothing moves yet; the
+                // The position is only adjusted here, without a path check, so nothing moves yet; the
                 // real translation happens after the action stack has resolved.
-                movesToPosition = AIMoveHelper.GetTranslateUnitModifiedPosition(entityHandle, movesToPosition, persistPosition: false, worldEngine, worldState, assetLibrary, worldStateChanges, ignoreCollision: abilityData.MovesToTargetIgnoreCollision);
+                movesToPosition = AIMoveHelper.GetTranslateUnitModifiedPosition(entityHandle, movesToPosition, checkPath: false, worldEngine, worldState, assetLibrary, worldStateChanges, ignoreCollision: abilityData.MovesToTargetIgnoreCollision);
             }
             // Once this is set, every failure return below must clear it again, as they do.
             AbilityDBHelper.SetAbilityBeingExecuted(entityHandle, abilityId, targetPosition, movesToPosition, worldEngine, worldState, assetLibrary, worldStateChanges);
@@ -171,8 +171,8 @@ namespace LansaLix.Ares
                 {
                     hasZeroManaCosts = true;
                 }
-                // Only mana may go below zero; every other resource is clamped to 0 when paid.
-                UnitResourceDBHelper.SubtractResource(unitResourceDB, unitCombatDB, entityHandle, abilityCostAdjustment.ResourceType, abilityCostAdjustment.Amount, changeContext: GameplayChangeContext.AbilityPlayed, worldStateChanges: worldStateChanges, clampTo0: abilityCostAdjustment.ResourceType != ResourceType.ManaPoints);
+                // Every resource is clamped to 0 when paid; only mana is not capped at its max stat.
+                UnitResourceDBHelper.SubtractResource(unitResourceDB, unitCombatDB, entityHandle, abilityCostAdjustment.ResourceType, abilityCostAdjustment.Amount, clampUpperBound: abilityCostAdjustment.ResourceType != ResourceType.ManaPoints, context: GameplayChangeContext.AbilityPlayed, worldStateChanges: worldStateChanges);
             }
 
             abilityDB.ClearManaCostAdjustment(entityHandle, AbilityInUseHandle);

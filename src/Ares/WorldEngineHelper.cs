@@ -1437,7 +1437,7 @@ namespace LansaLix.Ares
                 {
                     var position = worldBoardDbRo.GetEntityPosition(unitHandle);
                     UnitCombatDBHelper.TryToRespawnUnit(
-                        unitHandle, position, triggeredByAbility: false,
+                        unitHandle, position, checkLifePoints: false,
                         worldEngine, worldState, assetLibrary, worldStateChanges);
 
                     // After respawning, HP is set to exactly 1. Post-combat healing in

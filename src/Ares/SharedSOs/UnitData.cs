@@ -21,7 +21,7 @@ namespace LansaLix.Ares.SharedSOs
         /// Defaults to an enemy sphere of radius 0.5, so an asset left untouched still collides as
         /// an enemy.
         /// </summary>
-        [SerializeField] private CollisionData      collisionData       = new(CollisionType.Dynamic, CollisionShape.Capsule, 0.5f);
+        [SerializeField] private CollisionData      collisionData       = new(CollisionType.Dynamic, CollisionShape.Capsule, 0.5f, 1f);
 
         [Tooltip("Allows overriding the collision shape used for raycast selection of this unit")]
         [SerializeField] private bool               useSelectionShapeOverride;

@@ -116,8 +116,8 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                     teleportLocation = currentCombatZoneCenterPos + (directionToZoneCenter * (currentCombatZoneFenceRadius - Fix.Ratio(1, 10))); // somewhere near the fence
                 }
 
-                // Stomping is allowed, so the destination is not adjusted to avoid other units.
-                AIMoveHelper.Teleport(targetEntityHandle, teleportLocation, preventStomping: false, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, movementSpeed);
+                // The path to the destination is not checked, so the push is not cut short on the way.
+                AIMoveHelper.Teleport(targetEntityHandle, teleportLocation, checkPath: false, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, movementSpeed);
 
                 // translate the ai intent to update the movement progress as well
                 FixVec2 newPos = worldBoardDBRo.GetEntityPosition(targetEntityHandle);

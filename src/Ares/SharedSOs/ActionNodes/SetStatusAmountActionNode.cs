@@ -77,7 +77,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                     {
                         //decrement
                         StatusEffectHelper.RemoveStatusEffect(targetEntityHandle, -difference, statusId, status.InstanceHandle,
-                            methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, overrideCaster: EntityHandle.InvalidEntity, consumeAllInstances: statusInstanceHandle.IsInvalid);
+                            methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges, applyToAllInstances: statusInstanceHandle.IsInvalid);
                     }
 
                 }
