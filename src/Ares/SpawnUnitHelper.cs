@@ -552,7 +552,7 @@ namespace LansaLix.Ares
                     entUnitHandle,
                     ProcType.OnUnitSpawnedFromAbility,
                     0,
-                    null,
+                    (IReadOnlyList<ActionTagData>)null,
                     true,
                     worldEngine,
                     worldState,
