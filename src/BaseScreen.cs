@@ -81,7 +81,11 @@ namespace LansaLix
 
         private ClientApplicationState _appState;
         private TVisual _visual;
-        private bool _isOpen;
+        /// <summary>
+        /// Whether the screen counts as open; a screen may clear it in OpenInternal and set it later,
+        /// then call RefreshVisualVisible.
+        /// </summary>
+        protected bool _open;
         private bool _isInteractable;
         private int _sortingOrder;
         private bool _inputDetected;
@@ -118,7 +122,7 @@ namespace LansaLix
 
         public virtual bool IsOpen()
         {
-            return _isOpen;
+            return _open;
         }
 
         /// <summary>
@@ -229,37 +233,31 @@ namespace LansaLix
             }
 
             _deferredCallbacks.Clear();
-            _isOpen = false;
+            _open = false;
             _visual = null;
             _appState = null;
         }
 
         public void Open(ClientApplicationState appState, IScreenOpenParams screenParams = null)
         {
-            _isOpen = true;
+            _open = true;
             using (ComponentsUtil.GetCompsFromPool(appState, out TComps comps))
             {
                 OpenInternal(comps, screenParams);
             }
 
-            if (_visual != null)
-            {
-                _visual.SetVisible(true);
-            }
+            RefreshVisualVisible();
         }
 
         public void Close(ClientApplicationState appState)
         {
-            _isOpen = false;
+            _open = false;
             using (ComponentsUtil.GetCompsFromPool(appState, out TComps comps))
             {
                 CloseInternal(comps);
             }
 
-            if (_visual != null)
-            {
-                _visual.SetVisible(false);
-            }
+            RefreshVisualVisible();
         }
 
         /// <summary>
@@ -433,6 +431,18 @@ namespace LansaLix
             {
                 AddCallback(onFadedCallback);
             }));
+        }
+
+        /// <summary>
+        /// Shows the visual while _open is set, hides it otherwise (IsOpen may depend on the
+        /// visual itself).
+        /// </summary>
+        protected void RefreshVisualVisible()
+        {
+            if (_visual != null)
+            {
+                _visual.SetVisible(_open);
+            }
         }
 
         /// <summary>
