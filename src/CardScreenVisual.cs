@@ -145,7 +145,7 @@ namespace LansaLix
             lastHash = hash;
 
             card.transform.position = rtLeft.transform.position;
-            card.Set(ability, playerEntHandle, loadImageAsync: false, loadTitleAsync: false, localizationContext, visualStateOverride: visualStateOverride);
+            card.Set(ability, playerEntHandle, isAscension: false, isNecessaryToCompleteQuest: false, localizationContext, visualStateOverride: visualStateOverride);
             return true;
         }
 

@@ -474,7 +474,7 @@ namespace LansaLix
 								// default; if several match, the last one wins.
 								if (setBonusStatEntry.StatValue > 0 && setBonusStatEntry.StatDataGuid == vestigeSetData.SetBonusStatGuid)
 								{
-									vestigeSetState = new VestigeSetState(vestigeSetData, setBonusStatEntry);
+									vestigeSetState = new VestigeSetState(vestigeSetData, setBonusStatEntry.CopyTo(new StatEntryState()));
 								}
 							}
 						}
@@ -604,8 +604,8 @@ namespace LansaLix
 
 			// description
 			string descriptionKey = visualOverride != null ? visualOverride.DescriptionKey : data.DescriptionKey ?? string.Empty;
-			// Drafts are excluded only outside ascension.
-			string description = this.localizationRo.ReplaceNoDraftForKey(descriptionKey, !this.IsAscension, localizationContext: localizationContext);
+			// The [oa]/[ca] format codes are stripped only outside ascension; nodraft text is left out.
+			string description = this.localizationRo.ReplaceNoDraftForKey(descriptionKey, !this.IsAscension, false, localizationContext: localizationContext);
 			descriptionLabel.SetText(description);
 			descriptionRt.sizeDelta = new Vector2(descriptionRt.sizeDelta.x, descriptionHeightDefault);
 
@@ -655,7 +655,7 @@ namespace LansaLix
 
 				if (additonalHelperDatas.Count > 0)
 				{
-					return EventHoverUI.Create(this.OwnerEntHandle, additonalHelperDatas, Array.Empty<StatData>(), this.leftTooltipPos.position, this.rightTooltipPos.position);
+					return EventHoverUI.Create(this.OwnerEntHandle, additonalHelperDatas, Array.Empty<StatData>(), this.leftTooltipPos.position, this.rightTooltipPos.position, TooltipAnchor.RightTop);
 				}
 			}
 			else if (this.AbilityData != null)
@@ -663,7 +663,7 @@ namespace LansaLix
 				StatusEffectHelper.PopulateAdditionalHelperDatasFromAbilityData(this.AbilityData, ownerEntHandle, statusEffectDbRo, this.hoverHelperDatas);
 				if (this.hoverHelperDatas.Count > 0)
 				{
-					return EventHoverUI.Create(this.OwnerEntHandle, this.hoverHelperDatas, Array.Empty<StatData>(), this.leftTooltipPos.position, this.rightTooltipPos.position);
+					return EventHoverUI.Create(this.OwnerEntHandle, this.hoverHelperDatas, Array.Empty<StatData>(), this.leftTooltipPos.position, this.rightTooltipPos.position, TooltipAnchor.RightTop);
 				}
 			}
 			else if (this.ItemData != null)
@@ -673,14 +673,14 @@ namespace LansaLix
 				// Items open a tooltip if they have either hover stats or extra helper data.
 				if (hoverStatDatas.Count + additonalHelperDatas.Count > 0)
 				{
-					return EventHoverUI.Create(this.OwnerEntHandle, additonalHelperDatas, hoverStatDatas, this.leftTooltipPos.position, this.rightTooltipPos.position);
+					return EventHoverUI.Create(this.OwnerEntHandle, additonalHelperDatas, hoverStatDatas, this.leftTooltipPos.position, this.rightTooltipPos.position, TooltipAnchor.RightTop);
 				}
 			}
 			else if (this.TrinketData != null)
 			{
 				if (this.TrinketData.AdditionalHelperDatas.Count > 0)
 				{
-					return EventHoverUI.Create(this.OwnerEntHandle, this.TrinketData, false, this.leftTooltipPos.position, this.rightTooltipPos.position);
+					return EventHoverUI.Create(this.OwnerEntHandle, this.TrinketData, false, this.leftTooltipPos.position, this.rightTooltipPos.position, TooltipAnchor.RightTop);
 				}
 			}
 			return null;
