@@ -330,18 +330,18 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// When the local unit handle is invalid, only driver events are processed. This lets
-        /// events such as EventSetGameState still reset the preview.
+        /// When the local unit handle is invalid, events are still handled (without simulating).
+        /// This lets events such as EventSetGameState still reset the preview.
         /// </summary>
         public override void Update(Components comps, GameState gameState) {
             if (comps.networkRo.LocalEntityHandleInWorld.IsInvalid) {
                 // Need to have local player handle some events (e.g. EventSetGameState) to properly clean up simulations
-                comps.combatPrediction.eventHandlers.HandleEvents(comps.events, comps, handleDriverEventsOnly: true);
+                comps.combatPrediction.eventHandlers.HandleEvents(comps.events, comps);
                 return;
             }
 
             var predictionState = comps.combatPrediction;
-            predictionState.eventHandlers.HandleEvents(comps.events, comps, handleDriverEventsOnly: false);
+            predictionState.eventHandlers.HandleEvents(comps.events, comps);
 
             if (predictionState.SimulationIsEnabled == false) {
                 return;
