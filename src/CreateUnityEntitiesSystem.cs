@@ -579,10 +579,8 @@ namespace LansaLix
             
             switch (gameState)
             {
-                case GameState.WinScreen:
-                case GameState.LoseScreen:
-                case GameState.RunIntermission:
                 case GameState.EndRun:
+                case GameState.EndRunTransitionOut:
                     // In these states incoming events are discarded, not queued, so nothing
                     // created after a run ends shows up when the next run starts.
                     comps.entities.eventHandlers.DiscardEvents(comps.events);

@@ -395,7 +395,7 @@ namespace LansaLix
         {
             switch (gameState)
             {
-                case GameState.Locale:
+                case GameState.World:
                 case GameState.WorldTransitionIn:
                     // Until the initial world state has been processed, events are only queued.
                     // The one exception is the initial-world-state event itself.
@@ -433,7 +433,7 @@ namespace LansaLix
                     break;
 
                 default:
-                    // Outside Locale and WorldTransitionIn, events for this system are dropped,
+                    // Outside World and WorldTransitionIn, events for this system are dropped,
                     // not queued.
                     comps.iactState.eventHandlers.DiscardEvents(comps.events);
                     break;
