@@ -193,11 +193,6 @@ namespace LansaLix {
     /// </summary>
     public interface IDataViewerUnitGeneral : IDataViewerEntityTransform, IDataViewer {
         SharedSOs.UnitData UnitData { get; }
-        /// <summary>
-        /// Has overloads for both UnitData and SharedSOs.UnitData, since two distinct data types
-        /// name a unit kind.
-        /// </summary>
-        bool IsUnitType( UnitData unitData );
         bool IsUnitType( SharedSOs.UnitData unitData );
         WorldUnitFxStateController UnitFxStateController { get; }
         void SetUnitWorldPositionWithMoveAnimation( FixVec2 setWorldPosition );
