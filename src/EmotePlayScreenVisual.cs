@@ -71,16 +71,16 @@ namespace LansaLix
         private readonly List<CosmeticSlotType> SlotTypeIndexMap = new List<CosmeticSlotType>()
         {
             CosmeticSlotType.Emote1,
-            CosmeticSlotType.EmoteSelect,
-            CosmeticSlotType.MemberWiggle01,
-            CosmeticSlotType.MemberWiggle02,
-            CosmeticSlotType.MemberCheer01,
-            CosmeticSlotType.MemberCheer02,
-            CosmeticSlotType.MemberWave01,
-            CosmeticSlotType.MemberWave02,
-            CosmeticSlotType.MemberPester01,
-            CosmeticSlotType.MemberPester02,
-            CosmeticSlotType.MemberClaw,
+            CosmeticSlotType.Emote2,
+            CosmeticSlotType.Emote3,
+            CosmeticSlotType.Emote4,
+            CosmeticSlotType.Emote5,
+            CosmeticSlotType.Emote6,
+            CosmeticSlotType.Emote7,
+            CosmeticSlotType.Emote8,
+            CosmeticSlotType.EmoteVictory,
+            CosmeticSlotType.EmoteDefeat,
+            CosmeticSlotType.EmoteEndTurn,
         };
 
         public override string GetResourceName()
