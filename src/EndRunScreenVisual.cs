@@ -311,9 +311,9 @@ namespace LansaLix
             // after return.
             using var usingGenericPoolObject = GenericPools.GetList<GameUIButton>(out var buttons);
             partyDetailEntryUI.AppendButtonsToListForGridNavigation(ref buttons);
-            NavigationHelper.SetButtonNavigation(NavigationHelper.Axis.Horizontal, buttons, wrap: true);
+            NavigationHelper.SetButtonNavigation(NavigationHelper.Axis.Horizontal, buttons);
             // Moving up or down from any party detail button goes to the hub button. Left and
-            // right follow the wrapped horizontal row.
+            // right follow the horizontal row (it does not wrap).
             buttons.ForEach(button =>
             {
                 if (button != null)
