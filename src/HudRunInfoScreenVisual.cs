@@ -314,8 +314,9 @@ namespace LansaLix
                 (Handle<StatusEffect> statusEffectHandle, StatusEffectData statusEffectData) = statusEffects[i];
                 StatusEffectUI ui = combinerButtons[i];
                 ui.gameObject.SetActive(true);
-                // The same entity handle is passed for both entity arguments.
-                ui.SetStatusEffect(entHandle, entHandle, statusEffectHandle, statusEffectData);
+                // The same entity handle is passed for both entity arguments; a combiner effect shows as one
+                // stack with no fraction.
+                ui.SetStatusEffect(entHandle, entHandle, statusEffectHandle, statusEffectData, 1, null, null);
             }
             RedoNavigation();
 
