@@ -142,7 +142,7 @@ namespace LansaLix
             {
                 // When canDrop is true the inventory cannot drop the item; when it is false the
                 // action would leave the slot empty. The two cases show different messages.
-                var key = canDrop ? MsgLocKey.ImpossibleVestigeAction_InventoryCannotDrop : MsgLocKey.ImpossibleVestigeAction_SlotWouldBeEmpty;
+                var key = canDrop ? MsgLocKey.CannotBeDropped : MsgLocKey.ImpossibleVestigeAction_SlotWouldBeEmpty;
                 g.events.AddEvent(EventGenericNotification.Create(g.networkRo.LocalEntityHandleInWorld, g.localizationRo.Localize(key.GetKey()), true));
             });};
             
