@@ -127,5 +127,6 @@ namespace LansaLix
         RateLimited                     = 93,
         ChooseValidRarity               = 94,
         InventoryFull                   = 95,
+        ImpossibleVestigeAction_SlotWouldBeEmpty = 96
     }
 }
