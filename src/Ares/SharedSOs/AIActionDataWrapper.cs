@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 #if LANSALIX_LOGGING_ENABLED
-using static LansaLix.Logging;
+using LansaLix.Logging;
 #else
 using Log_Guard = System.Diagnostics.ConditionalAttribute;
 #endif
