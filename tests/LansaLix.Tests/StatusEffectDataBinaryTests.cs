@@ -15,18 +15,40 @@ namespace LansaLix.Tests
         const long MainObjectFileID = 11400000;
         const string AssetFileGuid = "0b8e5ad2c43f4b0d9a6f3e1c7d2b4a91";
 
+        const string BurningYaml =
+            "--- !u!114 &11400000\n" +
+            "MonoBehaviour:\n" +
+            "  m_ObjectHideFlags: 0\n" +
+            "  m_Script: {fileID: 11500000, guid: 5f1c3b7e9a2d4c6e8b0a1f3d5c7e9b2a, type: 3}\n" +
+            "  m_Name: Burning\n" +
+            "  id: Burn0001\n" +
+            "  statusEffectName: StatusEffect-Burning-Name\n" +
+            "  description: StatusEffect-Burning-Description\n" +
+            "  assetAddressIcon:\n" +
+            "    m_AssetGUID: 7d3e0f2a9c8b4e1d6a5f4c3b2e1d0a9f\n" +
+            "    m_SubObjectName: \n" +
+            "  visualizeInUILocation: 4\n" +
+            "  maxStacks: 5\n" +
+            "  isChanneled: 1\n" +
+            "  overwritesStatuses:\n" +
+            "  - Chill0001\n" +
+            "  - Wet00001\n" +
+            "  isEffectCountdown: 1\n" +
+            "  effectCountdownCount: 3\n" +
+            "  statAdjustmentMode: 1\n";
+
         /// <summary>
-        /// An asset library over one status effect asset, served as the binary bytes the
-        /// serializer wrote, the way the standalone client serves its binary asset bundle.
+        /// An asset library over one status effect asset, served either as its YAML text (writing
+        /// the binary through the serializer while parsing, as the editor library does) or as the
+        /// binary bytes written then, as the standalone client serves its bundle.
         /// </summary>
         sealed class OneAssetLibrary : AssetLibrary
         {
-            readonly string dataId;
             readonly byte[] binary;
+            public byte[] writtenBinary;
 
-            public OneAssetLibrary(string setDataId, byte[] setBinary) : base(false)
+            public OneAssetLibrary(byte[] setBinary) : base(false)
             {
-                dataId = setDataId;
                 binary = setBinary;
             }
 
@@ -39,142 +61,76 @@ namespace LansaLix.Tests
                     name = "StatusEffects/Burning",
                     className = typeof(StatusEffectData).FullName,
                     classType = typeof(StatusEffectData),
-                    dataId = dataId,
+                    dataId = "Burn0001",
                 });
                 return manifest;
             }
 
             protected override YamlTextResult LoadYamlTextOrBinary(AssetLibraryManifest.Entry entry)
             {
-                return new YamlTextResult(new MemoryStream(binary));
+                return binary != null ? new YamlTextResult(new MemoryStream(binary)) : new YamlTextResult(BurningYaml, CoreCRC.GenerateCRC(BurningYaml));
+            }
+
+            protected override bool ShouldWriteBinary()
+            {
+                return true;
+            }
+
+            protected override void WriteBinaryToCacheFile(SoBinarySerializer binarySerializer, AssetLibraryManifest.Entry entry)
+            {
+                Assert.False(binarySerializer.HadError());
+                writtenBinary = binarySerializer.GetSerializedBytes();
             }
         }
 
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        static StatusEffectData Load(OneAssetLibrary assetLibrary)
         {
-            // Stops at UnityAsset: its file id and guid are the asset's own address, which the library
-            // sets from the manifest rather than reading it from the data.
-            for (Type t = type; t != null && t != typeof(LansaLix.SharedDataLoader.UnityEngine.UnityAsset); t = t.BaseType)
-            {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.IsNotSerialized || field.Name.Contains("<"))
-                    {
-                        continue;
-                    }
-
-                    Type fieldType = field.FieldType;
-                    if (fieldType.IsPrimitive || fieldType == typeof(string) || fieldType.IsEnum || fieldType == typeof(List<string>))
-                    {
-                        yield return field;
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Writes the asset's own primitive, string, enum and string list fields, in the token
-        /// layout the deserializer reads.
-        /// </summary>
-        static byte[] Write(StatusEffectData data)
-        {
-            var serializer = new SoBinarySerializer();
-            serializer.Open(0x5eed1234u);
-            serializer.SerializeObjectBegin(typeof(StatusEffectData));
-            int numFields = 0;
-            foreach (FieldInfo field in SerializedFields(typeof(StatusEffectData)))
-            {
-                object value = field.GetValue(data);
-                serializer.SerializeObjectFieldBegin(field.Name);
-                if (value == null)
-                {
-                    serializer.SerializeNull();
-                }
-                else if (field.FieldType.IsEnum)
-                {
-                    serializer.SerializeEnum(field.FieldType, value);
-                }
-                else if (value is List<string> list)
-                {
-                    serializer.SerializeListBegin(typeof(string));
-                    foreach (string item in list)
-                    {
-                        serializer.SerializePrimitive(TypeCode.String, item);
-                    }
-                    serializer.SerializeListEnd(list.Count);
-                }
-                else
-                {
-                    serializer.SerializePrimitive(Type.GetTypeCode(field.FieldType), value);
-                }
-                serializer.SerializeObjectFieldEnd();
-                numFields++;
-            }
-            serializer.SerializeObjectEnd(numFields);
-            serializer.Close();
-            Assert.False(serializer.HadError());
-            return serializer.GetSerializedBytes();
-        }
-
-        static void Set(StatusEffectData data, string fieldName, object value)
-        {
-            FieldInfo field = null;
-            for (Type t = data.GetType(); field == null && t != null; t = t.BaseType)
-            {
-                field = t.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            }
-            Assert.NotNull(field);
-            field.SetValue(data, value);
+            assetLibrary.Initialize();
+            Assert.True(assetLibrary.TryGetData("Burn0001", out StatusEffectData data));
+            return data;
         }
 
         [Fact]
-        public void StatusEffectDataReadsBackEqualThroughTheAssetLibrary()
+        public void StatusEffectDataWrittenWhileParsingYamlReadsBackEqualFromBinary()
         {
-            var written = (StatusEffectData)Activator.CreateInstance(typeof(StatusEffectData));
-            Set(written, "id", "Burn0001");
-            Set(written, "statusEffectName", "StatusEffect-Burning-Name");
-            Set(written, "description", "StatusEffect-Burning-Description");
-            Set(written, "maxStacks", 5);
-            Set(written, "isChanneled", true);
-            Set(written, "isEffectCountdown", true);
-            Set(written, "effectCountdownCount", 3);
-            Set(written, "visualizeInUILocation", VisualizeInUILocation.VisibleForSourcePlayerOnly);
-            Set(written, "statAdjustmentMode", StatusEffectStatAdjustmentMode.PerStatusEffect);
-            Set(written, "overwritesStatuses", new List<string> { "Chill0001", "Wet00001" });
+            var yamlLibrary = new OneAssetLibrary(null);
+            StatusEffectData fromYaml = Load(yamlLibrary);
+            Assert.NotNull(yamlLibrary.writtenBinary);
 
-            byte[] binary = Write(written);
+            var binaryLibrary = new OneAssetLibrary(yamlLibrary.writtenBinary);
+            StatusEffectData read = Load(binaryLibrary);
 
-            var assetLibrary = new OneAssetLibrary(written.Guid, binary);
-            assetLibrary.Initialize();
-            Assert.True(assetLibrary.TryGetData("Burn0001", out StatusEffectData read));
-
-            Assert.NotSame(written, read);
+            Assert.NotSame(fromYaml, read);
             Assert.True(read.IsLoaded);
             Assert.Equal(AssetFileGuid, read.GetGuid());
             Assert.Equal(MainObjectFileID, read.GetFileID());
-            foreach (FieldInfo field in SerializedFields(typeof(StatusEffectData)))
+            for (Type t = typeof(StatusEffectData); t != typeof(LansaLix.SharedDataLoader.UnityEngine.UnityAsset); t = t.BaseType)
             {
-                object expected = field.GetValue(written);
-                object actual = field.GetValue(read);
-                if (expected is IEnumerable expectedItems && !(expected is string))
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    Assert.Equal(expectedItems, (IEnumerable)actual);
-                }
-                else
-                {
-                    Assert.Equal(expected, actual);
+                    object expected = field.GetValue(fromYaml);
+                    object actual = field.GetValue(read);
+                    if (expected is string || expected == null || expected.GetType().IsPrimitive || expected.GetType().IsEnum)
+                    {
+                        Assert.Equal(expected, actual);
+                    }
+                    else if (expected is IEnumerable expectedItems)
+                    {
+                        Assert.Equal(expectedItems, (IEnumerable)actual);
+                    }
                 }
             }
 
             Assert.Equal("Burn0001", read.Guid);
             Assert.Equal("StatusEffect-Burning-Name", read.NameKey);
+            Assert.Equal("7d3e0f2a9c8b4e1d6a5f4c3b2e1d0a9f", read.AssetAddressIcon);
             Assert.Equal(5, read.MaxStacks);
             Assert.True(read.IsChanneled);
             Assert.Equal(StatusEffectStatAdjustmentMode.PerStatusEffect, read.GetStatAdjustmentMode());
             Assert.Equal(new[] { "Chill0001", "Wet00001" }, read.OverwritesStatuses);
 
             // A second lookup gives the same loaded instance.
-            Assert.True(assetLibrary.TryGetData("Burn0001", out StatusEffectData again));
+            Assert.True(binaryLibrary.TryGetData("Burn0001", out StatusEffectData again));
             Assert.Same(read, again);
         }
     }
