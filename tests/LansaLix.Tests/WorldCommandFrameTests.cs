@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using FlatBuffers;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using Xunit;
@@ -9,22 +8,30 @@ namespace LansaLix.Tests
 {
     public class WorldCommandFrameTests
     {
+        /// <summary>
+        /// Server world commands go into a command frame, the frame into a world state frame and a
+        /// package, which the server minimizes to send and the client reads back.
+        /// </summary>
         [Fact]
-        public void WorldCommandsPackedIntoACommandFrameUnpackEqualThroughWorldCommand()
+        public void ServerWorldCommandsInACommandFrameUnpackEqualFromTheMinimizedPackage()
         {
             var playCosmetic = new WorldCommandPlayCosmetic(new EntityHandle(5), "cosmeticGuid", false, true);
             var addStageMutator = new WorldCommandCheatAddStageMutator("stageMutatorGuid");
             var frame = new CommandFrame(42, null);
             frame.AddServerWorldCommand(playCosmetic);
             frame.AddServerWorldCommand(addStageMutator);
+            var package = new WorldStateFramePackage(new EntityHandle(7), 40, 2);
+            package.AddWorldStateFrame(new WorldStateFrame(42, new List<CommandFrame> { frame }, 1234, null));
 
-            var builder = new FlatBufferBuilder(1024);
-            builder.Finish(CommandFrame.FbCommandFrame.Pack(builder, frame, null).Value);
-            byte[] bytes = builder.DataBuffer.ToSizedArray();
-            CommandFrame unpacked = CommandFrame.FbCommandFrame.GetRootAsFbCommandFrame(new ByteBuffer(bytes)).UnPack();
+            WorldStateFramePackageMinimized minimized = package.ConvertToMinimized(null);
+            WorldStateFramePackage unpacked = WorldStateFramePackage.ConvertFromMinimized(minimized, null);
 
-            Assert.Equal(42, unpacked.GetFrame());
-            IReadOnlyList<WorldCommand> commands = unpacked.GetWorldCommands();
+            WorldStateFrame worldStateFrame = Assert.Single(unpacked.GetWorldStateFrames());
+            Assert.Equal(42, worldStateFrame.GetFrame());
+            Assert.Equal(1234, worldStateFrame.GetExpectedVerifyHash());
+            CommandFrame unpackedFrame = Assert.Single(worldStateFrame.GetCommandFrames());
+            Assert.Equal(42, unpackedFrame.GetFrame());
+            IReadOnlyList<WorldCommand> commands = unpackedFrame.GetWorldCommands();
             Assert.Equal(2, commands.Count);
             AssertSameFields(playCosmetic, Assert.IsType<WorldCommandPlayCosmetic>(commands[0]));
             AssertSameFields(addStageMutator, Assert.IsType<WorldCommandCheatAddStageMutator>(commands[1]));
