@@ -13,7 +13,8 @@ namespace LansaLix.Tests
     public class StatusEffectDataBinaryTests
     {
         const long MainObjectFileID = 11400000;
-        const string AssetFileGuid = "0b8e5ad2c43f4b0d9a6f3e1c7d2b4a91";
+        const string BurningGuid = "0b8e5ad2c43f4b0d9a6f3e1c7d2b4a91";
+        const string HelperGuid = "3c9a1e7b5d2f4a6c8e0b1d3f5a7c9e2b";
 
         const string BurningYaml =
             "--- !u!114 &11400000\n" +
@@ -27,6 +28,7 @@ namespace LansaLix.Tests
             "  assetAddressIcon:\n" +
             "    m_AssetGUID: 7d3e0f2a9c8b4e1d6a5f4c3b2e1d0a9f\n" +
             "    m_SubObjectName: \n" +
+            "  helperData: {fileID: 11400000, guid: " + HelperGuid + ", type: 2}\n" +
             "  visualizeInUILocation: 4\n" +
             "  maxStacks: 5\n" +
             "  isChanneled: 1\n" +
@@ -37,38 +39,56 @@ namespace LansaLix.Tests
             "  effectCountdownCount: 3\n" +
             "  statAdjustmentMode: 1\n";
 
-        /// <summary>
-        /// An asset library over one status effect asset, served either as its YAML text (writing
-        /// the binary through the serializer while parsing, as the editor library does) or as the
-        /// binary bytes written then, as the standalone client serves its bundle.
-        /// </summary>
-        sealed class OneAssetLibrary : AssetLibrary
-        {
-            readonly byte[] binary;
-            public byte[] writtenBinary;
+        const string HelperYaml =
+            "--- !u!114 &11400000\n" +
+            "MonoBehaviour:\n" +
+            "  m_Name: BurningHelper\n" +
+            "  id: Help0001\n" +
+            "  titleKey: Helper-Burning-Title\n";
 
-            public OneAssetLibrary(byte[] setBinary) : base(false)
+        /// <summary>
+        /// An asset library over a status effect and the helper it references, each served either
+        /// as its YAML text (writing the binary through the serializer while parsing, as the editor
+        /// library does) or as binary bytes, as the standalone client serves its bundle.
+        /// </summary>
+        sealed class TestAssetLibrary : AssetLibrary
+        {
+            readonly Dictionary<string, byte[]> binaries;
+            public readonly Dictionary<string, byte[]> writtenBinaries = new Dictionary<string, byte[]>();
+
+            public TestAssetLibrary(Dictionary<string, byte[]> setBinaries) : base(false)
             {
-                binary = setBinary;
+                binaries = setBinaries;
             }
 
             protected override AssetLibraryManifest CreateManifest()
             {
                 var manifest = new AssetLibraryManifest();
-                manifest.entries.Add(new AssetLibraryManifest.Entry
-                {
-                    assetID = new AssetID(MainObjectFileID, AssetFileGuid),
-                    name = "StatusEffects/Burning",
-                    className = typeof(StatusEffectData).FullName,
-                    classType = typeof(StatusEffectData),
-                    dataId = "Burn0001",
-                });
+                manifest.entries.Add(Entry(BurningGuid, "StatusEffects/Burning", typeof(StatusEffectData), "Burn0001"));
+                manifest.entries.Add(Entry(HelperGuid, "Helpers/BurningHelper", typeof(HelperData), "Help0001"));
                 return manifest;
+            }
+
+            static AssetLibraryManifest.Entry Entry(string guid, string name, Type classType, string dataId)
+            {
+                return new AssetLibraryManifest.Entry
+                {
+                    assetID = new AssetID(MainObjectFileID, guid),
+                    name = name,
+                    className = classType.FullName,
+                    classType = classType,
+                    dataId = dataId,
+                };
             }
 
             protected override YamlTextResult LoadYamlTextOrBinary(AssetLibraryManifest.Entry entry)
             {
-                return binary != null ? new YamlTextResult(new MemoryStream(binary)) : new YamlTextResult(BurningYaml, CoreCRC.GenerateCRC(BurningYaml));
+                if (binaries != null)
+                {
+                    return new YamlTextResult(new MemoryStream(binaries[entry.assetID._guid]));
+                }
+                string yaml = entry.assetID._guid == BurningGuid ? BurningYaml : HelperYaml;
+                return new YamlTextResult(yaml, CoreCRC.GenerateCRC(yaml));
             }
 
             protected override bool ShouldWriteBinary()
@@ -79,11 +99,11 @@ namespace LansaLix.Tests
             protected override void WriteBinaryToCacheFile(SoBinarySerializer binarySerializer, AssetLibraryManifest.Entry entry)
             {
                 Assert.False(binarySerializer.HadError());
-                writtenBinary = binarySerializer.GetSerializedBytes();
+                writtenBinaries.Add(entry.assetID._guid, binarySerializer.GetSerializedBytes());
             }
         }
 
-        static StatusEffectData Load(OneAssetLibrary assetLibrary)
+        static StatusEffectData LoadBurning(TestAssetLibrary assetLibrary)
         {
             assetLibrary.Initialize();
             Assert.True(assetLibrary.TryGetData("Burn0001", out StatusEffectData data));
@@ -93,16 +113,17 @@ namespace LansaLix.Tests
         [Fact]
         public void StatusEffectDataWrittenWhileParsingYamlReadsBackEqualFromBinary()
         {
-            var yamlLibrary = new OneAssetLibrary(null);
-            StatusEffectData fromYaml = Load(yamlLibrary);
-            Assert.NotNull(yamlLibrary.writtenBinary);
+            var yamlLibrary = new TestAssetLibrary(null);
+            StatusEffectData fromYaml = LoadBurning(yamlLibrary);
 
-            var binaryLibrary = new OneAssetLibrary(yamlLibrary.writtenBinary);
-            StatusEffectData read = Load(binaryLibrary);
+            // Loading the status effect loaded the helper it references too, and wrote both.
+            Assert.Equal(2, yamlLibrary.writtenBinaries.Count);
+            var binaryLibrary = new TestAssetLibrary(yamlLibrary.writtenBinaries);
+            StatusEffectData read = LoadBurning(binaryLibrary);
 
             Assert.NotSame(fromYaml, read);
             Assert.True(read.IsLoaded);
-            Assert.Equal(AssetFileGuid, read.GetGuid());
+            Assert.Equal(BurningGuid, read.GetGuid());
             Assert.Equal(MainObjectFileID, read.GetFileID());
             for (Type t = typeof(StatusEffectData); t != typeof(LansaLix.SharedDataLoader.UnityEngine.UnityAsset); t = t.BaseType)
             {
@@ -129,9 +150,44 @@ namespace LansaLix.Tests
             Assert.Equal(StatusEffectStatAdjustmentMode.PerStatusEffect, read.GetStatAdjustmentMode());
             Assert.Equal(new[] { "Chill0001", "Wet00001" }, read.OverwritesStatuses);
 
+            // The reference resolves to the library's one loaded helper.
+            Assert.True(binaryLibrary.TryGetData("Help0001", out HelperData helper));
+            Assert.Same(helper, read.HelperData);
+            Assert.True(helper.IsLoaded);
+            Assert.Equal("Helper-Burning-Title", helper.NameKey);
+
             // A second lookup gives the same loaded instance.
             Assert.True(binaryLibrary.TryGetData("Burn0001", out StatusEffectData again));
             Assert.Same(read, again);
+        }
+
+        /// <summary>
+        /// Binary written before a field was removed from the type still loads: the reader skips
+        /// the unknown field by its recorded size and reads the fields after it.
+        /// </summary>
+        [Fact]
+        public void BinaryFieldTheTypeNoLongerHasIsSkipped()
+        {
+            var serializer = new SoBinarySerializer();
+            serializer.Open(1);
+            serializer.SerializeObjectBegin(typeof(StatusEffectData));
+            serializer.SerializeObjectFieldBegin("retiredStatuses");
+            serializer.SerializeListBegin(typeof(string));
+            serializer.SerializePrimitive(TypeCode.String, "Old00001");
+            serializer.SerializeListEnd(1);
+            serializer.SerializeObjectFieldEnd();
+            serializer.SerializeObjectFieldBegin("maxStacks");
+            serializer.SerializePrimitive(TypeCode.Int32, 5);
+            serializer.SerializeObjectFieldEnd();
+            serializer.SerializeObjectEnd(2);
+            serializer.Close();
+            Assert.False(serializer.HadError());
+
+            var binaryLibrary = new TestAssetLibrary(new Dictionary<string, byte[]> { { BurningGuid, serializer.GetSerializedBytes() } });
+            StatusEffectData read = LoadBurning(binaryLibrary);
+
+            Assert.True(read.IsLoaded);
+            Assert.Equal(5, read.MaxStacks);
         }
     }
 }

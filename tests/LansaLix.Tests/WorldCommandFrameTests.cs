@@ -38,6 +38,33 @@ namespace LansaLix.Tests
             Assert.Equal(FbWorldCommandType.FbWorldCommandPlayCosmetic, commands[0].GetFbType());
         }
 
+        /// <summary>
+        /// A client's package: its commands keep their ids, a run of missing frames is sent as one
+        /// entry and rebuilt, and bytes cut short inside the commands are refused, not thrown.
+        /// </summary>
+        [Fact]
+        public void ClientCommandFramePackageRebuildsMissingFramesAndRefusesCutBytes()
+        {
+            var player = new EntityHandle(7);
+            var first = new CommandFrame(41, null);
+            first.AddClientWorldCommand(new WorldCommandPlayCosmetic(player, "cosmeticGuid", true, false), player);
+            var last = new CommandFrame(44, null);
+            last.AddClientWorldCommand(new WorldCommandCheatAddStageMutator("stageMutatorGuid"), player);
+            var package = new CommandFramePackage(40, new[] { first, CommandFrame.CreateMissingCommandFrame(42), CommandFrame.CreateMissingCommandFrame(43), last });
+
+            CommandFramePackageMinimized minimized = package.ConvertToMinimized(InputStateAtFrame.Invalid);
+            Assert.True(CommandFramePackage.TryToConvertFromMinimized(minimized, InputStateAtFrame.Invalid, out CommandFramePackage unpacked));
+
+            List<CommandFrame> frames = unpacked.GetCommandFrames();
+            Assert.Equal(new[] { 41, 42, 43, 44 }, frames.ConvertAll(f => f.GetFrame()));
+            Assert.True(frames[1].IsMissing() && frames[2].IsMissing());
+            AssertSameFields(first.GetWorldCommands()[0], Assert.Single(frames[0].GetWorldCommands()));
+            AssertSameFields(last.GetWorldCommands()[0], Assert.Single(frames[3].GetWorldCommands()));
+
+            var cut = new CommandFramePackageMinimized(minimized.bytes[..^4]);
+            Assert.False(CommandFramePackage.TryToConvertFromMinimized(cut, InputStateAtFrame.Invalid, out _));
+        }
+
         private static void AssertSameFields(object expected, object actual)
         {
             for (System.Type type = expected.GetType(); type != null && type != typeof(object); type = type.BaseType)
