@@ -37,7 +37,11 @@ namespace LansaLix.Tests
             "  - Wet00001\n" +
             "  isEffectCountdown: 1\n" +
             "  effectCountdownCount: 3\n" +
-            "  statAdjustmentMode: 1\n";
+            "  statAdjustmentMode: 1\n" +
+            "  statEntries:\n" +
+            "  - entryStatData: {fileID: 0}\n" +
+            "    entryValue: 3\n" +
+            "    sourceHasStatusEffect: {fileID: 0}\n";
 
         const string HelperYaml =
             "--- !u!114 &11400000\n" +
@@ -135,7 +139,7 @@ namespace LansaLix.Tests
                     {
                         Assert.Equal(expected, actual);
                     }
-                    else if (expected is IEnumerable expectedItems)
+                    else if (expected is List<string> expectedItems)
                     {
                         Assert.Equal(expectedItems, (IEnumerable)actual);
                     }
@@ -150,7 +154,11 @@ namespace LansaLix.Tests
             Assert.Equal(StatusEffectStatAdjustmentMode.PerStatusEffect, read.GetStatAdjustmentMode());
             Assert.Equal(new[] { "Chill0001", "Wet00001" }, read.OverwritesStatuses);
 
-            // The reference resolves to the library's one loaded helper.
+            // A file id of 0 reads as no reference; another asset's resolves to the library's one
+            // loaded helper.
+            StatEntryData statEntry = Assert.Single(read.StatEntries);
+            Assert.Equal(3, statEntry.Value);
+            Assert.Null(statEntry.StatData);
             Assert.True(binaryLibrary.TryGetData("Help0001", out HelperData helper));
             Assert.Same(helper, read.HelperData);
             Assert.True(helper.IsLoaded);
