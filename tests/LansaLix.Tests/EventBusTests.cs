@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix.EcsEventSystem;
+using UnityEngine;
 using Xunit;
 
 namespace LansaLix.Tests
 {
+    [Collection("EngineLoop")]
     public class EventBusTests
     {
         /// <summary>
@@ -73,6 +75,53 @@ namespace LansaLix.Tests
             handlers.HandleEvents(events);
 
             Assert.Equal(new[] { ("Run", false), ("Run", true) }, calls);
+        }
+
+        /// <summary>
+        /// An event that a subscriber never handles is dropped by the per-frame cleanup (called as
+        /// ClientApp calls it, with Time.frameCount) once it is older than the frame limit.
+        /// </summary>
+        [Fact]
+        public void UnhandledEventIsDroppedOnceItOutlivesTheFrameLimit()
+        {
+            EngineLoop.Reset();
+            var events = new EventSystemState();
+            events.Subscribe<EventSceneLoaded>(SystemId.ClientGameStateFsm);
+            EngineLoop.RunFrame();
+            events.AddEvent(EventSceneLoaded.Create("Hub"));
+
+            for (var i = 0; i < 2; i++)
+            {
+                EngineLoop.RunFrame();
+                EventSystemUtil.CleanupEvents(events, Time.frameCount);
+                Assert.Equal(1, events.GetEventDB().GetNumEvents());
+            }
+
+            EngineLoop.RunFrame();
+            EventSystemUtil.CleanupEvents(events, Time.frameCount);
+            Assert.Equal(0, events.GetEventDB().GetNumEvents());
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// A dropped event goes back to its pool; when the pool hands it out again it carries no
+        /// handled marks from its last use, so subscribers receive it.
+        /// </summary>
+        [Fact]
+        public void RecycledEventIsDeliveredAgain()
+        {
+            var events = new EventSystemState();
+            events.Subscribe<EventSceneLoaded>(SystemId.BindAppToScene);
+            var first = EventSceneLoaded.Create("Hub");
+            events.AddEvent(first);
+            first.SetHandledBy(SystemId.BindAppToScene);
+            EventSystemUtil.CleanupEvents(events, 0);
+
+            var second = EventSceneLoaded.Create("Run");
+            Assert.Same(first, second);
+            events.AddEvent(second);
+            var delivered = Assert.Single(events.GetEventDB().GetUnhandledEventsForSystem(SystemId.BindAppToScene, events));
+            Assert.Equal("Run", ((EventSceneLoaded) delivered).GetSceneName());
         }
     }
 }

@@ -120,5 +120,47 @@ namespace LansaLix.Tests
             replay.RecPlaySeed(ref playedSeed);
             Assert.Equal(99, playedSeed);
         }
+
+        /// <summary>
+        /// When the application asks for another value than the recording holds next, playback
+        /// is out of step: the live value stays and the recorded entry waits for its own request.
+        /// </summary>
+        [Fact]
+        public void OutOfStepRequestKeepsTheLiveValueAndConsumesNothing()
+        {
+            var path = Record();
+
+            var replay = new Replay();
+            replay.StartPlaying(path, Replay.ClientReplayType.None, 0, false, false, false, false, false, null);
+            var seed = 1;
+            replay.RecPlaySeed(ref seed);
+            Assert.Equal(1, seed);
+            var buildNumber = "live";
+            replay.RecPlayBuildNumber(ref buildNumber);
+            Assert.Equal("1.2.3", buildNumber);
+            replay.RecPlaySeed(ref seed);
+            Assert.Equal(12345, seed);
+            Assert.True(replay.IsPlaying());
+        }
+
+        /// <summary>
+        /// A recording stops once its file would pass the size limit, and a replay file is not
+        /// taken as compressed when it is not.
+        /// </summary>
+        [Fact]
+        public void RecordingStopsAtItsSizeLimit()
+        {
+            var path = Path.Combine(dir, "limited.rec");
+            var replay = new Replay();
+            replay.StartRecording(path, new ReplayHeader(Replay.CurrentVersion, ReplayAppType.WinDesktopServer), 64);
+            var seed = 5;
+            replay.RecPlaySeed(ref seed);
+            Assert.Equal(Replay.Mode.Recording, replay.GetMode());
+
+            var buildNumber = new string('x', 100);
+            replay.RecPlayBuildNumber(ref buildNumber);
+            Assert.Equal(Replay.Mode.Off, replay.GetMode());
+            Assert.False(ReplayHelper.IsReplayCompressed(path));
+        }
     }
 }
