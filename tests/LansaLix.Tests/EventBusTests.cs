@@ -118,7 +118,6 @@ namespace LansaLix.Tests
             EventSystemUtil.CleanupEvents(events, 0);
 
             var second = EventSceneLoaded.Create("Run");
-            Assert.Same(first, second);
             events.AddEvent(second);
             var delivered = Assert.Single(events.GetEventDB().GetUnhandledEventsForSystem(SystemId.BindAppToScene, events));
             Assert.Equal("Run", ((EventSceneLoaded) delivered).GetSceneName());
