@@ -116,6 +116,8 @@ namespace UnityEngine
             {
                 if (type == LogType.Log) Console.Out.WriteLine(message);
                 else Console.Error.WriteLine(type + ": " + message);
+                // An exception is printed with its stack trace, as Unity's player log does.
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Error.WriteLine(stackTrace);
             }
             Application.RaiseLogMessage(message, stackTrace, type);
         }
