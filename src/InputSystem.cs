@@ -107,6 +107,40 @@ namespace LansaLix
                 void DeselectedEventSystemGameObject();
             }
 
+            /// <summary>
+            /// Builds the input actions and everything looked up from them: the enum lookups, the
+            /// remappable rows and the polled actions (every Gameplay action, as the started and
+            /// canceled handlers are registered on each). The trace records or replays this frame's
+            /// input events.
+            /// </summary>
+            public State()
+            {
+                gameInputs = new GameInputs();
+                _enumToActionDict = new Dictionary<GameInputName, InputAction>();
+                _actionToEnumDict = new Dictionary<InputAction, GameInputName>();
+                CreateEnumLookups();
+                RemappableInputs = CreateListOfRemappableInputs();
+
+                List<PolledAction> polled = new List<PolledAction>();
+                foreach (InputAction action in gameInputs.Gameplay.Get().actions)
+                {
+                    polled.Add(new PolledAction(action));
+                }
+                polledActions = polled;
+
+                inputSignals = new List<InputSignal>();
+                inputSignalsForNextFrame = new List<InputSignal>();
+                CurrentInputDevices = new HashSet<InputDevice>();
+                eventHandlers = new LansaLix.EcsEventSystem.EventHandlers<InputSystem.Components>(SystemId.InputSystem, true, LogGroups.Inputs, nameof(InputSystem));
+                DeferredCallbacks = new DeferredCallbacks<InputSystem.Components>();
+
+                InputEventTrace inputEventTrace = new InputEventTrace();
+                trace = new InputEventTraceWrapper(inputEventTrace, inputEventTrace.Replay());
+
+                RegisterActionHandlers();
+                gameInputs.Enable();
+            }
+
             public void ManuallyChangeToKeyboardSchema()
             {
                 SetKeyboardSchema();
