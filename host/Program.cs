@@ -80,6 +80,42 @@ namespace LansaLix.Host
             Component gameStartup = startupObject.AddComponent(gameStartupType);
             SetField(gameStartup, "appManager", appManager);
             SetField(gameStartup, "loadingScreenImage", loadingScreenImage.transform);
+
+            BuildLoadingScreenPlaceholder(product);
+        }
+
+        /// <summary>
+        /// The loading screen's scene (its canvases, art and spinners) is engine content that is missing here. Every
+        /// game state change waits for the loading screen's visual, so a blank placeholder stands in for that scene:
+        /// a root with the scene's ApplicationBinding and the visual, holding empty objects for the parts its fields
+        /// name. It draws nothing.
+        /// </summary>
+        private static void BuildLoadingScreenPlaceholder(Assembly product)
+        {
+            GameObject root = new GameObject("LoadingScreen");
+            root.AddComponent(product.GetType("LansaLix.ApplicationBinding", true));
+
+            GameObject visualObject = new GameObject("LoadingScreenVisual");
+            visualObject.SetActive(false);
+            visualObject.transform.SetParent(root.transform);
+            Component visual = visualObject.AddComponent(product.GetType("LansaLix.LoadingScreenVisual", true));
+
+            GameObject fullScreen = new GameObject("FullScreen");
+            fullScreen.transform.SetParent(visualObject.transform);
+            SetField(visual, "fullScreenCanvasGroup", fullScreen.AddComponent<CanvasGroup>());
+            GameObject fullScreenArt = new GameObject("FullScreenArt");
+            fullScreenArt.transform.SetParent(fullScreen.transform);
+            SetField(visual, "fullScreenArt", fullScreenArt);
+            foreach (string spinnerField in new[] { "spinnerForeground", "spinnerBackground", "spinnerFullScreen" })
+            {
+                GameObject spinnerObject = new GameObject(spinnerField);
+                spinnerObject.SetActive(false);
+                spinnerObject.transform.SetParent(visualObject.transform);
+                Component spinner = spinnerObject.AddComponent(product.GetType("LansaLix.Spinner", true));
+                SetField(spinner, "image", spinnerObject.AddComponent<UnityEngine.UI.Image>());
+                SetField(visual, spinnerField, spinner);
+            }
+            visualObject.SetActive(true);
         }
 
         private static void SetField(object target, string name, object value)
