@@ -82,6 +82,36 @@ namespace LansaLix.Host
             SetField(gameStartup, "loadingScreenImage", loadingScreenImage.transform);
 
             BuildLoadingScreenPlaceholder(product);
+            BuildFallbackCameraPlaceholder(product);
+            LoadLocalizationSettings();
+        }
+
+        /// <summary>
+        /// The project's localization settings are engine content too: their locales ship as
+        /// StreamingAssets/Locales.txt, one locale code a line, the first being the project locale.
+        /// </summary>
+        private static void LoadLocalizationSettings()
+        {
+            string localesPath = System.IO.Path.Combine(Application.streamingAssetsPath, "Locales.txt");
+            foreach (string code in System.IO.File.ReadAllLines(localesPath).Select(l => l.Trim()).Where(l => l.Length > 0))
+            {
+                UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.AddLocale(UnityEngine.Localization.Locale.CreateLocale(code));
+            }
+        }
+
+        /// <summary>
+        /// The camera that shows while no world camera does is engine content of the start too: a blank placeholder
+        /// camera under a root with an ApplicationBinding, through which it registers itself.
+        /// </summary>
+        private static void BuildFallbackCameraPlaceholder(Assembly product)
+        {
+            GameObject root = new GameObject("FallbackCameraRoot");
+            root.AddComponent(product.GetType("LansaLix.ApplicationBinding", true));
+
+            GameObject cameraObject = new GameObject("FallbackCamera");
+            cameraObject.transform.SetParent(root.transform);
+            Component fallbackCamera = cameraObject.AddComponent(product.GetType("LansaLix.FallbackCamera", true));
+            SetField(fallbackCamera, "fallbackCamera", cameraObject.AddComponent<Camera>());
         }
 
         /// <summary>
