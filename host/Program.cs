@@ -47,6 +47,9 @@ namespace LansaLix.Host
         public static void Start()
         {
             Assembly product = Assembly.Load("Assembly-CSharp");
+            // The player's console log: the client logs to its own file, so its lines are passed on to the console
+            // too, as a player started with "-logFile -" prints them.
+            LansaLix.Log.AddProvider(new ConsoleLogProvider());
             RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.BeforeSceneLoad);
             BuildStartupScene(product);
             RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.AfterSceneLoad);
@@ -146,6 +149,27 @@ namespace LansaLix.Host
                 SetField(visual, spinnerField, spinner);
             }
             visualObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Prints the client's log lines: info and warnings to standard output, errors (their first line; the rest,
+        /// such as a stack trace, stays in the client's log file) to standard error. Verbose and debug lines stay in
+        /// the file.
+        /// </summary>
+        private sealed class ConsoleLogProvider : LansaLix.Logging.ILogProvider
+        {
+            public void Verbose(string log, LansaLix.LogOptions options) { }
+            public void Debug(string log, LansaLix.LogOptions options) { }
+            public void Info(string log, LansaLix.LogOptions options) => Console.Out.WriteLine(log);
+            public void Warning(string log, LansaLix.LogOptions options) => Console.Out.WriteLine("Warning: " + FirstLine(log));
+            public void Error(string log, LansaLix.LogOptions options) => Console.Error.WriteLine("Error: " + FirstLine(log));
+            public void CloseLog() => Console.Out.Flush();
+
+            private static string FirstLine(string log)
+            {
+                int end = log.IndexOf('\n');
+                return end < 0 ? log : log.Substring(0, end).TrimEnd('\r');
+            }
         }
 
         private static void SetField(object target, string name, object value)
