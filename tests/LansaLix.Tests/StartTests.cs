@@ -45,6 +45,11 @@ namespace LansaLix.Tests
                 messagingServer = StartMessagingServer(repoRoot, port);
 
                 EngineLoop.Reset();
+                // The host is started with host/client-config.json (offline: the mock backend and the in-process
+                // server), which only the command line names; in this process the player's own preference to start
+                // offline leads to the same offline mode.
+                PlayerPrefs.SetInt("StartOffline", 1);
+                PlayerPrefs.Save();
                 LansaLix.Host.Program.Start();
                 for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested && GetGameState() != GameState.MainMenu; frame++)
                 {
@@ -52,6 +57,7 @@ namespace LansaLix.Tests
                 }
 
                 Assert.Equal(GameState.MainMenu, GetGameState());
+                Assert.True(OfflineModeSystemHelper.IsPlayerPreferenceToStartInOfflineMode());
             }
             finally
             {
