@@ -46,6 +46,12 @@ namespace LansaLix.Host
         /// </summary>
         public static void Start()
         {
+            // The client names its log and replay folders from %AppData%, which Windows sets; elsewhere it is set here,
+            // under the persistent data folder, so that they don't land in the working folder.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AppData")))
+            {
+                Environment.SetEnvironmentVariable("AppData", System.IO.Path.Combine(Application.persistentDataPath, "AppData"));
+            }
             Assembly product = Assembly.Load("Assembly-CSharp");
             // The player's console log: the client logs to its own file, so its lines are passed on to the console
             // too, as a player started with "-logFile -" prints them.
