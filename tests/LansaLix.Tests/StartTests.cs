@@ -58,6 +58,19 @@ namespace LansaLix.Tests
 
                 Assert.Equal(GameState.MainMenu, GetGameState());
                 Assert.True(OfflineModeSystemHelper.IsPlayerPreferenceToStartInOfflineMode());
+
+                // Asked to quit, the client goes through ShutDown (which stops its in-process servers) and lets
+                // the quit go through.
+                // The quit then destroys every object, so the last state is read before each frame.
+                Application.Quit();
+                GameState lastGameState = GetGameState();
+                for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested; frame++)
+                {
+                    lastGameState = GetGameState();
+                    EngineLoop.RunFrame(1f / 60f);
+                }
+                Assert.True(EngineLoop.QuitRequested);
+                Assert.Equal(GameState.ShutDown, lastGameState);
             }
             finally
             {
