@@ -20,19 +20,26 @@ namespace LansaLix.Tests
         /// <summary>
         /// An L of three 10 x 10 squares: (0..10, 0..10), (10..20, 0..10), (10..20, 10..20).
         /// </summary>
-        static NavMesh CreateLShapedNavMesh()
+        static readonly DtBoundingBox LBounds = new DtBoundingBox(V(0, 0), new FixVec3(20, 1, 20));
+
+        static NavMeshBuilder BuildLShape()
         {
             FixVec3[] verts = { V(0, 0), V(10, 0), V(10, 10), V(0, 10), V(20, 0), V(20, 10), V(20, 20), V(10, 20) };
             int[] indices = { 0, 1, 2, 0, 2, 3, 1, 4, 5, 1, 5, 2, 2, 5, 6, 2, 6, 7 };
-            DtBoundingBox bounds = new DtBoundingBox(V(0, 0), new FixVec3(20, 1, 20));
 
             NavMeshBuilder builder = new NavMeshBuilder(NavMeshBuildSettings.Default(), NavAgentSettings.Default());
-            using (NavMeshInputDataBuilder input = new NavMeshInputDataBuilder(new NavMeshTileBounds(int2.zero, bounds)))
+            using (NavMeshInputDataBuilder input = new NavMeshInputDataBuilder(new NavMeshTileBounds(int2.zero, LBounds)))
             {
                 input.Append(verts, indices, DtArea.Walkable);
                 Assert.True(builder.BuildFromSingleInput(input.ToBuildInputData()));
             }
+            return builder;
+        }
 
+        static NavMesh CreateLShapedNavMesh()
+        {
+            DtBoundingBox bounds = LBounds;
+            NavMeshBuilder builder = BuildLShape();
             NavMesh navMesh = new NavMesh(DtNavMeshParams.Default(), DtTileCacheParams.Default(), bounds, "test-chunk", new EntityHandle(7), true);
             foreach (NavMeshCachedTile tile in builder.CachedTileSet.Values)
             {
@@ -106,6 +113,34 @@ namespace LansaLix.Tests
             {
                 Assert.True(query.GetRandomPosition(out FixVec3 point));
                 Assert.Equal(first[i], point);
+            }
+        }
+        [Fact]
+        public void BakedNavMeshLoadsAtItsChunkPositionAndAnswersThere()
+        {
+            // Saved as the editor bakes it, loaded as world generation loads a chunk's navmesh: shifted to the chunk.
+            NavMeshBuilder builder = BuildLShape();
+            builder.CachedTileSet.geomBounds = LBounds;
+            string guid = "nav-test-" + System.Guid.NewGuid().ToString("N");
+            System.IO.Directory.CreateDirectory(WorldStateNavigation.NavDataRootPath);
+            Assert.True(WorldStateNavigation.SaveNavMeshCachedTileSet(guid, builder.CachedTileSet));
+            try
+            {
+                using WorldStateNavigation navigation = new WorldStateNavigation(new Handle<WorldNav>(3));
+                EntityHandle chunk = new EntityHandle(9);
+                Assert.True(navigation.LoadNavMeshAsset(guid, chunk, V(100, 50), true));
+
+                Assert.True(navigation.TryGetNavMeshInstanceWithPointInBounds(new FixVec2(102, 55), out EntityHandle found));
+                Assert.Equal(chunk, found);
+                List<FixVec2> path = new List<FixVec2>();
+                Assert.True(navigation.TryFindPath(new FixVec2(102, 55), new FixVec2(115, 68), path));
+                Assert.Equal(new FixVec2(102, 55), path[0]);
+                Assert.Equal(new FixVec2(115, 68), path[path.Count - 1]);
+                Assert.False(navigation.TryFindPath(chunk, new FixVec2(2, 5), new FixVec2(15, 18), path));
+            }
+            finally
+            {
+                System.IO.File.Delete(WorldStateNavigation.GetNavMeshAssetFilePath(guid));
             }
         }
     }
