@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
+using LansaLix.Ares.Networking;
 using LansaLix.SharedDataLoader;
 using Xunit;
 
@@ -107,6 +108,31 @@ namespace LansaLix.Tests
 
             // A new entity after the round trip gets a new handle, never the loaded chunk's.
             Assert.NotEqual(chunkHandle, roundTrip.GetEntityDB().AddEntity(EntityType.Decoration));
+        }
+        [Fact]
+        public void CommandFramesRunOnlyTheCommandsTheirPassAllows()
+        {
+            WorldEngine worldEngine = CreateEngine();
+            WorldState worldState = new WorldState();
+            WorldStateChanges changes = new WorldStateChanges();
+            EntityHandle chunkHandle = LoadChunk(worldEngine, worldState, changes);
+            EntityHandle player = worldState.GetEntityDB().AddEntity(EntityType.Unit);
+            FixVec2 target = new FixVec2(5, 6);
+
+            // A server-only command sent by a client is dropped from its frame, unresolved.
+            CommandFrame fromClient = new CommandFrame(1, null);
+            fromClient.AddClientWorldCommand(new WorldCommandTeleportInteractable(chunkHandle, target, Fix.Zero), player);
+            worldEngine.ProcessCommandFrame(fromClient, worldState, player, changes, false, false, true, null);
+            Assert.Empty(fromClient.GetWorldCommands());
+            Assert.Equal(FixVec2.Zero, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
+
+            // Prediction skips a command that isn't predicted; the authoritative pass resolves it.
+            CommandFrame fromServer = new CommandFrame(2, null);
+            fromServer.AddServerWorldCommand(new WorldCommandTeleportInteractable(chunkHandle, target, Fix.Zero));
+            worldEngine.ProcessCommandFrame(fromServer, worldState, player, changes, true, false, false, null);
+            Assert.Equal(FixVec2.Zero, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
+            worldEngine.ProcessCommandFrame(fromServer, worldState, player, changes, false, false, false, null);
+            Assert.Equal(target, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
         }
     }
 }
