@@ -17,20 +17,20 @@ namespace LansaLix.Tests
     {
         static FixVec3 V(int x, int z) => new FixVec3(x, 0, z);
 
+        static readonly DtBoundingBox LBounds = new DtBoundingBox(V(0, 0), new FixVec3(20, 1, 20));
+
         /// <summary>
         /// An L of three 10 x 10 squares: (0..10, 0..10), (10..20, 0..10), (10..20, 10..20).
         /// </summary>
-        static readonly DtBoundingBox LBounds = new DtBoundingBox(V(0, 0), new FixVec3(20, 1, 20));
-
         static NavMeshBuilder BuildLShape()
         {
-            FixVec3[] verts = { V(0, 0), V(10, 0), V(10, 10), V(0, 10), V(20, 0), V(20, 10), V(20, 20), V(10, 20) };
-            int[] indices = { 0, 1, 2, 0, 2, 3, 1, 4, 5, 1, 5, 2, 2, 5, 6, 2, 6, 7 };
-
             NavMeshBuilder builder = new NavMeshBuilder(NavMeshBuildSettings.Default(), NavAgentSettings.Default());
             using (NavMeshInputDataBuilder input = new NavMeshInputDataBuilder(new NavMeshTileBounds(int2.zero, LBounds)))
             {
-                input.Append(verts, indices, DtArea.Walkable);
+                // Two geometry sources, as the editor collects them: the first square, then the other two.
+                input.Append(new[] { V(0, 0), V(10, 0), V(10, 10), V(0, 10) }, new[] { 0, 1, 2, 0, 2, 3 }, DtArea.Walkable);
+                input.Append(new[] { V(10, 0), V(20, 0), V(20, 10), V(10, 10), V(20, 20), V(10, 20) },
+                    new[] { 0, 1, 2, 0, 2, 3, 3, 2, 4, 3, 4, 5 }, DtArea.Walkable);
                 Assert.True(builder.BuildFromSingleInput(input.ToBuildInputData()));
             }
             return builder;
