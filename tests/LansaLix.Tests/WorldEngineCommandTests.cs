@@ -86,6 +86,13 @@ namespace LansaLix.Tests
 
             Assert.Equal(target, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
             Assert.Contains(changes.WorldStateChangesListRo, change => change is WorldStateChangeTeleportInteractable);
+
+            // An entity that isn't on the board stays off it, and no change is reported for it.
+            EntityHandle offBoard = worldState.GetEntityDB().AddEntity(EntityType.Decoration);
+            int changeCount = changes.WorldStateChangesListRo.Count;
+            worldEngine.ResolveWorldCommand(new WorldCommandTeleportInteractable(offBoard, target, Fix.Zero), worldState, changes);
+            Assert.False(worldState.GetWorldBoardDBRo().GetHasEntity(offBoard));
+            Assert.Equal(changeCount, changes.WorldStateChangesListRo.Count);
         }
 
         [Fact]
