@@ -13,6 +13,8 @@ namespace LansaLix.Tests
     /// Builds a cached navmesh tile from walkable triangles, loads it into a NavMesh as
     /// WorldStateNavigation does, and queries it through NavigationQuery.
     /// </summary>
+    // Not beside other simulation tests: the navmesh engine's random state is static.
+    [Collection("EngineLoop")]
     public class NavigationQueryTests
     {
         static FixVec3 V(int x, int z) => new FixVec3(x, 0, z);

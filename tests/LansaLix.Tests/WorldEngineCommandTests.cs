@@ -14,6 +14,8 @@ namespace LansaLix.Tests
     /// changed: an entity created and placed, then moved, and the state surviving a FlatBuffers
     /// round trip with the same verify hash.
     /// </summary>
+    // Not beside other simulation tests: the engine's pools and prediction flag are static.
+    [Collection("EngineLoop")]
     public class WorldEngineCommandTests
     {
         /// <summary>
