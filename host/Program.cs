@@ -46,7 +46,16 @@ namespace LansaLix.Host
         /// </summary>
         public static void Start()
         {
+            // The client names its log and replay folders from %AppData%, which Windows sets; elsewhere it is set here,
+            // under the persistent data folder, so that they don't land in the working folder.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("AppData")))
+            {
+                Environment.SetEnvironmentVariable("AppData", System.IO.Path.Combine(Application.persistentDataPath, "AppData"));
+            }
             Assembly product = Assembly.Load("Assembly-CSharp");
+            // The player's console log: the client logs to its own file, so its lines are passed on to the console
+            // too, as a player started with "-logFile -" prints them.
+            LansaLix.Log.AddProvider(new ConsoleLogProvider());
             RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.BeforeSceneLoad);
             BuildStartupScene(product);
             RunInitializeOnLoadMethods(product, RuntimeInitializeLoadType.AfterSceneLoad);
@@ -80,6 +89,93 @@ namespace LansaLix.Host
             Component gameStartup = startupObject.AddComponent(gameStartupType);
             SetField(gameStartup, "appManager", appManager);
             SetField(gameStartup, "loadingScreenImage", loadingScreenImage.transform);
+
+            BuildLoadingScreenPlaceholder(product);
+            BuildFallbackCameraPlaceholder(product);
+            LoadLocalizationSettings();
+        }
+
+        /// <summary>
+        /// The project's localization settings are engine content too: their locales ship as
+        /// StreamingAssets/Locales.txt, one locale code a line, the first being the project locale.
+        /// </summary>
+        private static void LoadLocalizationSettings()
+        {
+            string localesPath = System.IO.Path.Combine(Application.streamingAssetsPath, "Locales.txt");
+            foreach (string code in System.IO.File.ReadAllLines(localesPath).Select(l => l.Trim()).Where(l => l.Length > 0))
+            {
+                UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.AddLocale(UnityEngine.Localization.Locale.CreateLocale(code));
+            }
+        }
+
+        /// <summary>
+        /// The camera that shows while no world camera does is engine content of the start too: a blank placeholder
+        /// camera under a root with an ApplicationBinding, through which it registers itself.
+        /// </summary>
+        private static void BuildFallbackCameraPlaceholder(Assembly product)
+        {
+            GameObject root = new GameObject("FallbackCameraRoot");
+            root.AddComponent(product.GetType("LansaLix.ApplicationBinding", true));
+
+            GameObject cameraObject = new GameObject("FallbackCamera");
+            cameraObject.transform.SetParent(root.transform);
+            Component fallbackCamera = cameraObject.AddComponent(product.GetType("LansaLix.FallbackCamera", true));
+            SetField(fallbackCamera, "fallbackCamera", cameraObject.AddComponent<Camera>());
+        }
+
+        /// <summary>
+        /// The loading screen's scene (its canvases, art and spinners) is engine content that is missing here. Every
+        /// game state change waits for the loading screen's visual, so a blank placeholder stands in for that scene:
+        /// a root with the scene's ApplicationBinding and the visual, holding empty objects for the parts its fields
+        /// name. It draws nothing.
+        /// </summary>
+        private static void BuildLoadingScreenPlaceholder(Assembly product)
+        {
+            GameObject root = new GameObject("LoadingScreen");
+            root.AddComponent(product.GetType("LansaLix.ApplicationBinding", true));
+
+            GameObject visualObject = new GameObject("LoadingScreenVisual");
+            visualObject.SetActive(false);
+            visualObject.transform.SetParent(root.transform);
+            Component visual = visualObject.AddComponent(product.GetType("LansaLix.LoadingScreenVisual", true));
+
+            GameObject fullScreen = new GameObject("FullScreen");
+            fullScreen.transform.SetParent(visualObject.transform);
+            SetField(visual, "fullScreenCanvasGroup", fullScreen.AddComponent<CanvasGroup>());
+            GameObject fullScreenArt = new GameObject("FullScreenArt");
+            fullScreenArt.transform.SetParent(fullScreen.transform);
+            SetField(visual, "fullScreenArt", fullScreenArt);
+            foreach (string spinnerField in new[] { "spinnerForeground", "spinnerBackground", "spinnerFullScreen" })
+            {
+                GameObject spinnerObject = new GameObject(spinnerField);
+                spinnerObject.SetActive(false);
+                spinnerObject.transform.SetParent(visualObject.transform);
+                Component spinner = spinnerObject.AddComponent(product.GetType("LansaLix.Spinner", true));
+                SetField(spinner, "image", spinnerObject.AddComponent<UnityEngine.UI.Image>());
+                SetField(visual, spinnerField, spinner);
+            }
+            visualObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// Prints the client's log lines: info and warnings to standard output, errors (their first line; the rest,
+        /// such as a stack trace, stays in the client's log file) to standard error. Verbose and debug lines stay in
+        /// the file.
+        /// </summary>
+        private sealed class ConsoleLogProvider : LansaLix.Logging.ILogProvider
+        {
+            public void Verbose(string log, LansaLix.LogOptions options) { }
+            public void Debug(string log, LansaLix.LogOptions options) { }
+            public void Info(string log, LansaLix.LogOptions options) => Console.Out.WriteLine(log);
+            public void Warning(string log, LansaLix.LogOptions options) => Console.Out.WriteLine("Warning: " + FirstLine(log));
+            public void Error(string log, LansaLix.LogOptions options) => Console.Error.WriteLine("Error: " + FirstLine(log));
+            public void CloseLog() => Console.Out.Flush();
+
+            private static string FirstLine(string log)
+            {
+                int end = log.IndexOf('\n');
+                return end < 0 ? log : log.Substring(0, end).TrimEnd('\r');
+            }
         }
 
         private static void SetField(object target, string name, object value)
