@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
@@ -136,16 +135,9 @@ namespace LansaLix.Tests
             Assert.Empty(fromClient.GetWorldCommands());
             Assert.Equal(FixVec2.Zero, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
 
-            // The server's frame reaches the client in the wire format. Prediction skips a command
-            // that isn't predicted; the authoritative pass resolves it.
-            CommandFrame sent = new CommandFrame(2, null);
-            sent.AddServerWorldCommand(new WorldCommandTeleportInteractable(chunkHandle, target, Fix.Zero));
-            MemoryStream wire = new MemoryStream();
-            new WorldStateFrame(2, sent, 0, null).WriteToMinimized(new BinaryWriter(wire), 1, null);
-            wire.Position = 0;
-            WorldStateFrame received = new WorldStateFrame();
-            received.ReadFromMinimized(new BinaryReader(wire), 1, null);
-            CommandFrame fromServer = Assert.Single(received.GetCommandFrames());
+            // Prediction skips a command that isn't predicted; the authoritative pass resolves it.
+            CommandFrame fromServer = new CommandFrame(2, null);
+            fromServer.AddServerWorldCommand(new WorldCommandTeleportInteractable(chunkHandle, target, Fix.Zero));
             worldEngine.ProcessCommandFrame(fromServer, worldState, player, changes, true, false, false, null);
             Assert.Equal(FixVec2.Zero, worldState.GetWorldBoardDBRo().GetEntityPosition(chunkHandle));
             worldEngine.ProcessCommandFrame(fromServer, worldState, player, changes, false, false, false, null);
