@@ -40,9 +40,8 @@ namespace LansaLix.Tests
 
         static NavMesh CreateLShapedNavMesh()
         {
-            DtBoundingBox bounds = LBounds;
             NavMeshBuilder builder = BuildLShape();
-            NavMesh navMesh = new NavMesh(DtNavMeshParams.Default(), DtTileCacheParams.Default(), bounds, "test-chunk", new EntityHandle(7), true);
+            NavMesh navMesh = new NavMesh(DtNavMeshParams.Default(), DtTileCacheParams.Default(), LBounds, "test-chunk", new EntityHandle(7), true);
             foreach (NavMeshCachedTile tile in builder.CachedTileSet.Values)
             {
                 Assert.True(navMesh.AddOrReplaceCachedTile(tile));

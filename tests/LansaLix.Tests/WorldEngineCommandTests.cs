@@ -118,6 +118,7 @@ namespace LansaLix.Tests
             // A new entity after the round trip gets a new handle, never the loaded chunk's.
             Assert.NotEqual(chunkHandle, roundTrip.GetEntityDB().AddEntity(EntityType.Decoration));
         }
+
         [Fact]
         public void CommandFramesRunOnlyTheCommandsTheirPassAllows()
         {
