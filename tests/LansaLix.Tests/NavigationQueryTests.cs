@@ -119,7 +119,8 @@ namespace LansaLix.Tests
         [Fact]
         public void BakedNavMeshLoadsAtItsChunkPositionAndAnswersThere()
         {
-            // Saved as the editor bakes it, loaded as world generation loads a chunk's navmesh: shifted to the chunk.
+            // Saved as the editor bakes it, loaded as world generation loads a chunk's navmesh: shifted to
+            // the chunk, disabled, then enabled.
             NavMeshBuilder builder = BuildLShape();
             builder.CachedTileSet.geomBounds = LBounds;
             string guid = "nav-test-" + System.Guid.NewGuid().ToString("N");
@@ -129,7 +130,10 @@ namespace LansaLix.Tests
             {
                 using WorldStateNavigation navigation = new WorldStateNavigation(new Handle<WorldNav>(3));
                 EntityHandle chunk = new EntityHandle(9);
-                Assert.True(navigation.LoadNavMeshAsset(guid, chunk, V(100, 50), true));
+                Assert.True(navigation.LoadNavMeshAsset(guid, chunk, V(100, 50), false));
+                // Loaded disabled, it answers no bounds lookup until its chunk enables it.
+                Assert.False(navigation.TryGetNavMeshInstanceWithPointInBounds(new FixVec2(102, 55), out _));
+                Assert.True(navigation.EnableNavMeshInstance(chunk, true));
 
                 Assert.True(navigation.TryGetNavMeshInstanceWithPointInBounds(new FixVec2(102, 55), out EntityHandle found));
                 Assert.Equal(chunk, found);
@@ -137,6 +141,7 @@ namespace LansaLix.Tests
                 Assert.True(navigation.TryFindPath(new FixVec2(102, 55), new FixVec2(115, 68), path));
                 Assert.Equal(new FixVec2(102, 55), path[0]);
                 Assert.Equal(new FixVec2(115, 68), path[path.Count - 1]);
+                // The baked, unshifted place is no longer on it.
                 Assert.False(navigation.TryFindPath(chunk, new FixVec2(2, 5), new FixVec2(15, 18), path));
             }
             finally
