@@ -13,6 +13,7 @@ namespace LansaLix.Tests
     /// <summary>
     /// The start, as the host runs it: the startup scene, then frames until the client reaches the main menu.
     /// </summary>
+    [Collection("EngineLoop")]
     public class StartTests
     {
         private const int MaxFrames = 600;
