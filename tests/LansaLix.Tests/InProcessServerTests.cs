@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
+using LansaLix.SharedDataLoader;
+using UnityEngine;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    // Starts the in-process backend and game server the way NetworkSystem does for an offline solo
+    // run, connects a client through UdpClientLocal, and checks that the server sends it an initial
+    // world sync and then applies a command frame the client sends.
+    [Collection("EngineLoop")]
+    public class InProcessServerTests
+    {
+        private const string PlayerId = "test-player";
+        private const string CharacterId = "test-character";
+        private const int MaxFrames = 3000;
+
+        private readonly List<FbMessageTypeUnion> inbox = new List<FbMessageTypeUnion>();
+
+        [Fact]
+        public void ServerSendsInitialWorldSyncThenAppliesACommandFrame()
+        {
+            EngineLoop.Reset();
+            AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
+            assetLibrary.Initialize();
+            assetLibrary.LoadAll();
+
+            // The solo-run backend of NetworkSystem, on its own ports.
+            var mockNetworkPorts = new MockNetworkPorts();
+            BackendGameLiftConfig backendConfig = BackendGameLiftConfig.CreateDefaultLocal();
+            var mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
+            var characterSheet = new CharacterSheetWrapper { playerId = PlayerId, characterId = CharacterId };
+            mockDataController.Initialize(new PlayerSaveFile(
+                new PlayerSaveFileHeader(PlayerId, CharacterId, OfflineType.None, 0, DateTimeOffset.MinValue, 0),
+                new PlayerDataWrapper(), characterSheet, new OfflineProgressReport()));
+            var backend = new BackendDeployServersLocal(mockNetworkPorts, EnvironmentConfig.CreateLocalhost(backendConfig.port), backendConfig,
+                ServerConfig.CreateDefaultLocal(), DeployServerLocal.DefaultBuildNumber, new LocalHttpRequest(mockNetworkPorts, backendConfig.port),
+                mockDataController.SetPartyId, mockDataController, assetLibrary);
+            backend.SetServerPlayerIdOverride(PlayerId);
+
+            // A run placement launches the in-process server.
+            var gameServerService = new BackendGameServerService(new LocalHttpRequest(mockNetworkPorts, backendConfig.port));
+            GamePlacementWrapper placement = null;
+            gameServerService.CreateGameWithPlacement(new BackendGameServerService.GamePlacementRequestData
+            {
+                playerId = PlayerId,
+                characterId = CharacterId,
+                reservePlayerSessions = true,
+                gameParameters = new[]
+                {
+                    new GameParameter(GameParameterKey.World, GameParameters.RunWorldParameter),
+                    new GameParameter(GameParameterKey.MaxPlayerCount, "1"),
+                }
+            }, (result, gamePlacement) => placement = gamePlacement ?? new GamePlacementWrapper());
+            RunFramesUntil(() => placement != null);
+            Assert.True(placement.port >= 0, "no server was placed");
+
+            // The client connects and answers the props request.
+            var udpClient = new UdpClientLocal(mockNetworkPorts);
+            udpClient.Start(placement.ip, placement.port);
+            TakeMessage(udpClient, FbMessageType.FbClientPropsRequest);
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientProps(placement.playerSessionId, PlayerId, "Player", CharacterId, "Character",
+                DeployServerLocal.DefaultBuildNumber, Array.Empty<byte>(), false, Array.Empty<byte>(), DateTimeOffset.UtcNow)), true);
+
+            // The server tells the client its unit, then sends the initial world sync.
+            ClientConnection connection = TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection;
+            var localEntHandle = new EntityHandle(connection.GetEntityId());
+            Assert.True(localEntHandle.IsValid);
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+            Assert.Equal(PlayerId, initialWorldSync.GetPlayerId());
+            Assert.NotNull(initialWorldSync.GetWorldState());
+
+            // One command frame with input, a few frames ahead as the client jumps ahead.
+            int syncFrame = initialWorldSync.GetFrame();
+            int commandFrameNumber = syncFrame + 10;
+            var commandFrames = new List<CommandFrame>();
+            for (int frame = syncFrame + 1; frame < commandFrameNumber; ++frame)
+            {
+                commandFrames.Add(CommandFrame.CreateMissingCommandFrame(frame, false));
+            }
+            commandFrames.Add(new CommandFrame(commandFrameNumber, new InputState(InputState.Default)));
+            var commandFramePackage = new CommandFramePackage(syncFrame, commandFrames);
+            udpClient.Send(commandFramePackage.ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+
+            // The server acknowledges the frame and sends it back as this client's frame.
+            WorldStateFrame worldStateFramePrev = null;
+            CommandFrame appliedCommandFrame = null;
+            int mostRecentAck = 0;
+            for (int i = 0; i < MaxFrames && (appliedCommandFrame == null || mostRecentAck < commandFrameNumber); ++i)
+            {
+                var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
+                WorldStateFramePackage package = WorldStateFramePackage.ConvertFromMinimized(minimized, worldStateFramePrev);
+                mostRecentAck = Math.Max(mostRecentAck, package.GetMostRecentAckClientCommandFrameByServer());
+                foreach (WorldStateFrame worldStateFrame in package.GetWorldStateFrames())
+                {
+                    Assert.True(worldStateFrame.GetFrame() > syncFrame);
+                    worldStateFramePrev = worldStateFrame;
+                    if (worldStateFrame.GetFrame() == commandFrameNumber)
+                    {
+                        appliedCommandFrame = worldStateFrame.FindCommandFrameWithOwner(localEntHandle);
+                    }
+                }
+            }
+
+            Assert.NotNull(appliedCommandFrame);
+            Assert.NotNull(appliedCommandFrame.GetInputState());
+            Assert.True(mostRecentAck >= commandFrameNumber);
+
+            udpClient.Stop(DisconnectReason.Clean);
+        }
+
+        private static void RunFramesUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < MaxFrames && !condition(); ++i)
+            {
+                EngineLoop.RunFrame(0.01f);
+                Thread.Sleep(5);
+            }
+        }
+
+        // Runs frames until a message of the type has arrived; earlier messages of other types wait
+        // in the inbox.
+        private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        {
+            FbMessageTypeUnion found = null;
+            RunFramesUntil(() =>
+            {
+                byte[] bytes;
+                while ((bytes = udpClient.Receive()) != null)
+                {
+                    inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
+                }
+                found = inbox.Find(message => message.Type == messageType);
+                return found != null;
+            });
+            Assert.True(found != null, $"no {messageType} received");
+            inbox.Remove(found);
+            return found;
+        }
+    }
+}
