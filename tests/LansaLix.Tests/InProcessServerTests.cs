@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using FlatBuffers;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.SharedDataLoader;
@@ -25,6 +26,16 @@ namespace LansaLix.Tests
         public void ServerSendsInitialWorldSyncThenAppliesACommandFrame()
         {
             EngineLoop.Reset();
+            // As in the program: this thread runs the engine's frames under the engine's
+            // synchronization context, and the client code on it, marked as the main thread, under
+            // the client's own context (ClientApp.Initialize and Update).
+            SynchronizationContext.SetSynchronizationContext(null);
+            EngineLoop.RunFrame(0f);
+            engineContext = SynchronizationContext.Current;
+            ThreadUtil.SetMainThread();
+            ThreadUtil.SetUnityContext();
+            SynchronizationContext.SetSynchronizationContext(ThreadUtil.ArtemisContext);
+            GameData.WriteBundle();
             AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
             assetLibrary.Initialize();
             assetLibrary.LoadAll();
@@ -113,11 +124,18 @@ namespace LansaLix.Tests
             udpClient.Stop(DisconnectReason.Clean);
         }
 
+        private static SynchronizationContext engineContext;
+
         private static void RunFramesUntil(Func<bool> condition)
         {
             for (int i = 0; i < MaxFrames && !condition(); ++i)
             {
-                EngineLoop.RunFrame(0.01f);
+                using (new ThreadUtil.Context(engineContext))
+                {
+                    EngineLoop.RunFrame(0.01f);
+                }
+                // ClientApp.Update first runs the continuations of the client's awaits.
+                ThreadUtil.InvokeContinuationActions();
                 Thread.Sleep(5);
             }
         }
@@ -140,6 +158,79 @@ namespace LansaLix.Tests
             Assert.True(found != null, $"no {messageType} received");
             inbox.Remove(found);
             return found;
+        }
+    }
+
+    // The smallest shared data a solo run needs, written by the product's own YAML-to-binary path into
+    // the bundle that the standalone client's asset library reads from the streaming assets folder.
+    internal static class GameData
+    {
+        private const long MainFileID = 11400000;
+
+        private static readonly (string name, string className, string guid, string yaml)[] Assets =
+        {
+            ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", "00000000000000000000000000000001",
+                "--- !u!114 &11400000\nMonoBehaviour:\n  m_Name: GlobalGameData\n"),
+        };
+
+        public static void WriteBundle()
+        {
+            var library = new YamlAssetLibrary();
+            library.Initialize();
+            library.LoadAll();
+
+            var bundle = new FbAssetBundleT { Assets = new List<FbAssetT>() };
+            bundle.Assets.Add(new FbAssetT
+            {
+                Name = AssetLibraryServerDesktop.ManifestFileName,
+                Asset = new FbAssetTypeUnion { Type = FbAssetType.FbTextAsset, Value = new FbTextAssetT { Text = JsonSerializerShared.Serialize(library.Manifest) } }
+            });
+            foreach (AssetLibraryManifest.Entry entry in library.Manifest.entries)
+            {
+                bundle.Assets.Add(new FbAssetT
+                {
+                    Name = entry.GetFbAssetName(),
+                    Asset = new FbAssetTypeUnion { Type = FbAssetType.FbBytesAsset, Value = new FbBytesAssetT { Bytes = new List<byte>(library.Binaries[entry]) } }
+                });
+            }
+            // The bundle finds its assets by a binary search on the name.
+            bundle.Assets.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
+
+            var builder = new FlatBufferBuilder(1024);
+            FbAssetBundle.FinishFbAssetBundleBuffer(builder, FbAssetBundle.Pack(builder, bundle, null));
+            string path = System.IO.Path.Combine(Application.streamingAssetsPath, AssetLibraryServerDesktop.BundleDir, AssetLibraryServerDesktop.BundleFileName);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            System.IO.File.WriteAllBytes(path, builder.SizedByteArray());
+        }
+
+        // Reads the assets as YAML text and keeps the binary the library writes of each.
+        private sealed class YamlAssetLibrary : AssetLibrary
+        {
+            public readonly AssetLibraryManifest Manifest = new AssetLibraryManifest();
+            public readonly Dictionary<AssetLibraryManifest.Entry, byte[]> Binaries = new Dictionary<AssetLibraryManifest.Entry, byte[]>();
+            private readonly Dictionary<AssetLibraryManifest.Entry, string> yamlTexts = new Dictionary<AssetLibraryManifest.Entry, string>();
+
+            public YamlAssetLibrary() : base(false)
+            {
+                foreach ((string name, string className, string guid, string yaml) in Assets)
+                {
+                    var entry = new AssetLibraryManifest.Entry { assetID = new AssetID(MainFileID, guid), name = name, className = className, dataId = guid };
+                    Manifest.entries.Add(entry);
+                    yamlTexts[entry] = yaml;
+                }
+                AssetLibraryServerDesktop.SetManifestClassTypes(Manifest, "Assembly-CSharp");
+            }
+
+            protected override AssetLibraryManifest CreateManifest() => Manifest;
+
+            protected override YamlTextResult LoadYamlTextOrBinary(AssetLibraryManifest.Entry entry) => new YamlTextResult(yamlTexts[entry], 1);
+
+            protected override bool ShouldWriteBinary() => true;
+
+            protected override void WriteBinaryToCacheFile(SoBinarySerializer binarySerializer, AssetLibraryManifest.Entry entry)
+            {
+                Binaries[entry] = binarySerializer.GetSerializedBytes();
+            }
         }
     }
 }
