@@ -167,11 +167,44 @@ namespace LansaLix.Tests
     {
         private const long MainFileID = 11400000;
 
+        private const string GlobalGameDataGuid = "00000000000000000000000000000001";
+        private const string RunConfigurationGuid = "00000000000000000000000000000002";
+        private const string StageGuid = "00000000000000000000000000000003";
+        private const string SpawnChunkSetGuid = "00000000000000000000000000000004";
+        private const string SpawnChunkGuid = "00000000000000000000000000000005";
+        private const string RandomUnitSpawnGuid = "00000000000000000000000000000006";
+
         private static readonly (string name, string className, string guid, string yaml)[] Assets =
         {
-            ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", "00000000000000000000000000000001",
-                "--- !u!114 &11400000\nMonoBehaviour:\n  m_Name: GlobalGameData\n"),
+            ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", GlobalGameDataGuid, Yaml(
+                "standardRunConfigurationData: " + Ref(RunConfigurationGuid),
+                "worldGenFirstRunStage: " + Ref(StageGuid))),
+            ("RunConfiguration", "LansaLix.Ares.SharedSOs.RunConfigurationData", RunConfigurationGuid, Yaml(
+                "initialStage: " + Ref(StageGuid),
+                "difficultyScalingDataFallback:",
+                "    encounterRandomUnitSpawnData: " + Ref(RandomUnitSpawnGuid))),
+            ("RandomUnitSpawn", "LansaLix.Ares.SharedSOs.CombatEncounterRandomUnitSpawnData", RandomUnitSpawnGuid, Yaml()),
+            ("Stage", "LansaLix.Ares.SharedSOs.WorldGen.Stage", StageGuid, Yaml(
+                "_spawnChunkSet: " + Ref(SpawnChunkSetGuid))),
+            ("SpawnChunkSet", "LansaLix.Ares.SharedSOs.WorldGen.ChunkSet", SpawnChunkSetGuid, Yaml(
+                "_chunks:",
+                "  - " + Ref(SpawnChunkGuid))),
+            ("SpawnChunk", "LansaLix.Ares.SharedSOs.WorldGen.Chunk", SpawnChunkGuid, Yaml(
+                "sockets: []",
+                "combatSockets: []",
+                "entities: []",
+                "spawnPoints: []",
+                "exitPortalPositions: []",
+                "stitches: []",
+                "gameplayTags: []",
+                "onChunkUnlockProcTags: []",
+                "requiredPlayerRecordConditions: []",
+                "playerRecordUpdatesOnUnlock: []")),
         };
+
+        private static string Ref(string guid) => "{fileID: " + MainFileID + ", guid: " + guid + ", type: 2}";
+
+        private static string Yaml(params string[] fields) => string.Concat(Array.ConvertAll(fields, field => "  " + field + "\n"));
 
         public static void WriteBundle()
         {
@@ -216,7 +249,8 @@ namespace LansaLix.Tests
                 {
                     var entry = new AssetLibraryManifest.Entry { assetID = new AssetID(MainFileID, guid), name = name, className = className, dataId = guid };
                     Manifest.entries.Add(entry);
-                    yamlTexts[entry] = yaml;
+                    // An asset file's main object; the data classes keep their guid as their id.
+                    yamlTexts[entry] = "--- !u!114 &" + MainFileID + "\nMonoBehaviour:\n  m_Name: " + name + "\n  id: " + guid + "\n" + yaml;
                 }
                 AssetLibraryServerDesktop.SetManifestClassTypes(Manifest, "Assembly-CSharp");
             }
