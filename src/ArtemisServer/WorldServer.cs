@@ -474,7 +474,7 @@ namespace LansaLix.ArtemisServer
         {
             foreach (ClientInfo clientInfo in clients)
             {
-                if (clientInfo.state == ClientInfo.State.Connecting && clientInfo.IsConnecting())
+                if (clientInfo.IsConnecting())
                 {
                     return clientInfo;
                 }

@@ -173,12 +173,53 @@ namespace LansaLix.Tests
         private const string SpawnChunkSetGuid = "00000000000000000000000000000004";
         private const string SpawnChunkGuid = "00000000000000000000000000000005";
         private const string RandomUnitSpawnGuid = "00000000000000000000000000000006";
+        private const string SeasonGuid = "00000000000000000000000000000007";
+        private const string BoostedXpGuid = "00000000000000000000000000000008";
+        private const string PartySpawnPositionsGuid = "00000000000000000000000000000009";
+        private const string PlayerUnitGuid = "0000000000000000000000000000000a";
+        private const string PlayerAIGuid = "0000000000000000000000000000000b";
+        private const string DifficultyGuid = "0000000000000000000000000000000c";
+        private const string DifficultyTierGuid = "0000000000000000000000000000000d";
+        private const string PlayerRecordPatchGuid = "0000000000000000000000000000000e";
+        private const string PlayerLevelBalanceGuid = "0000000000000000000000000000000f";
+        private const string SeasonPremiumPassGuid = "00000000000000000000000000000010";
+        private const string VillainKillRankListGuid = "00000000000000000000000000000011";
+        private const string NpcListGuid = "00000000000000000000000000000012";
+        private const string InitialQuestGuid = "00000000000000000000000000000013";
 
         private static readonly (string name, string className, string guid, string yaml)[] Assets =
         {
             ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", GlobalGameDataGuid, Yaml(
                 "standardRunConfigurationData: " + Ref(RunConfigurationGuid),
-                "worldGenFirstRunStage: " + Ref(StageGuid))),
+                "worldGenFirstRunStage: " + Ref(StageGuid),
+                "currentSeasonData: " + Ref(SeasonGuid),
+                "boostedXpBalanceData: " + Ref(BoostedXpGuid),
+                "partySpawnPositionsData: " + Ref(PartySpawnPositionsGuid),
+                "playerUnitData: " + Ref(PlayerUnitGuid),
+                "rankedDifficultyData: " + Ref(DifficultyGuid),
+                "playerRecordPatchData: " + Ref(PlayerRecordPatchGuid),
+                "playerLevelBalanceData: " + Ref(PlayerLevelBalanceGuid),
+                "villainKillRankListData: " + Ref(VillainKillRankListGuid),
+                "npcListData: " + Ref(NpcListGuid),
+                "initialQuest: " + Ref(InitialQuestGuid))),
+            ("InitialQuest", "LansaLix.Ares.SharedSOs.QuestData", InitialQuestGuid, Yaml()),
+            ("NpcList", "LansaLix.Ares.SharedSOs.NpcDialogueDataListData", NpcListGuid, Yaml(
+                "npcs: []")),
+            ("VillainKillRankList", "LansaLix.Ares.SharedSOs.VillainKillRankListData", VillainKillRankListGuid, Yaml()),
+            ("PlayerLevelBalance", "LansaLix.Ares.SharedSOs.PlayerLevelBalanceData", PlayerLevelBalanceGuid, Yaml()),
+            ("PlayerRecordPatch", "LansaLix.Ares.SharedSOs.PlayerRecordPatchData", PlayerRecordPatchGuid, Yaml()),
+            ("Difficulty", "LansaLix.Ares.SharedSOs.DifficultyData", DifficultyGuid, Yaml(
+                "difficultyLevelData:",
+                "  - " + Ref(DifficultyTierGuid))),
+            ("DifficultyTier", "LansaLix.Ares.SharedSOs.DifficultyTierData", DifficultyTierGuid, Yaml()),
+            ("PartySpawnPositions", "LansaLix.Ares.SharedSOs.PartySpawnPositionsData", PartySpawnPositionsGuid, Yaml()),
+            ("PlayerUnit", "LansaLix.Ares.SharedSOs.UnitData", PlayerUnitGuid, Yaml(
+                "aiBehaviorData: " + Ref(PlayerAIGuid))),
+            ("PlayerAI", "LansaLix.Ares.SharedSOs.AIBehaviorData", PlayerAIGuid, Yaml()),
+            ("Season", "LansaLix.Ares.SharedSOs.SeasonData", SeasonGuid, Yaml(
+                "seasonPremiumPassData: " + Ref(SeasonPremiumPassGuid))),
+            ("SeasonPremiumPass", "LansaLix.Ares.SharedSOs.SeasonPremiumPassData", SeasonPremiumPassGuid, Yaml()),
+            ("BoostedXp", "LansaLix.Ares.SharedSOs.BoostedXpBalanceData", BoostedXpGuid, Yaml()),
             ("RunConfiguration", "LansaLix.Ares.SharedSOs.RunConfigurationData", RunConfigurationGuid, Yaml(
                 "initialStage: " + Ref(StageGuid),
                 "difficultyScalingDataFallback:",
