@@ -35,6 +35,8 @@ namespace LansaLix.Tests
             ThreadUtil.SetMainThread();
             ThreadUtil.SetUnityContext();
             SynchronizationContext.SetSynchronizationContext(ThreadUtil.ArtemisContext);
+
+            // The client's asset library reads the game data the test writes.
             GameData.WriteBundle();
             AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
             assetLibrary.Initialize();
