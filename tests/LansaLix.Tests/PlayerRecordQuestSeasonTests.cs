@@ -22,13 +22,27 @@ namespace LansaLix.Tests
         private const string PatchGuid = "10000000000000000000000000000005";
         private const string PerpetualRecordGuid = "10000000000000000000000000000006";
         private const string QuestOnlyRecordGuid = "10000000000000000000000000000007";
+        private const string SideQuestGuid = "10000000000000000000000000000008";
+        private const string OtherSideQuestGuid = "10000000000000000000000000000009";
+        private const string TaskQuestGuid = "1000000000000000000000000000000a";
+        private const string RunQuestGuid = "1000000000000000000000000000000b";
+        private const string OtherRunQuestGuid = "1000000000000000000000000000000c";
+        private const string UntrackableQuestGuid = "1000000000000000000000000000000d";
         private const int CurrentPatchVersion = 3;
 
         private static readonly (string name, string className, string guid, string yaml)[] Assets =
         {
             ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", GlobalGameDataGuid, Yaml(
                 "currentSeasonData: " + Ref(SeasonGuid),
-                "playerRecordPatchData: " + Ref(PatchGuid))),
+                "playerRecordPatchData: " + Ref(PatchGuid),
+                "maxTrackedQuests: 1")),
+            // Repeatable quests: never finished, so they can be tracked.
+            Quest("SideQuest", SideQuestGuid, QuestType.Side),
+            Quest("OtherSideQuest", OtherSideQuestGuid, QuestType.Side),
+            Quest("TaskQuest", TaskQuestGuid, QuestType.Task),
+            Quest("RunQuest", RunQuestGuid, QuestType.RunOnly),
+            Quest("OtherRunQuest", OtherRunQuestGuid, QuestType.RunOnly),
+            Quest("UntrackableQuest", UntrackableQuestGuid, QuestType.Side, "untrackable: 1"),
             // Rewards at levels 1 and 3: the season's max level is 3.
             ("Season", "LansaLix.Ares.SharedSOs.SeasonData", SeasonGuid, Yaml(
                 "seasonRewardListData: " + Ref(RewardListGuid))),
@@ -51,6 +65,9 @@ namespace LansaLix.Tests
                 "dataType: " + (int)PlayerRecordVariableDataType.Integer,
                 "lifetime: " + (int)PlayerRecordVariableLifetime.QuestObjectiveOnly)),
         };
+
+        private static (string, string, string, string) Quest(string name, string guid, QuestType questType, params string[] fields) =>
+            (name, "LansaLix.Ares.SharedSOs.QuestData", guid, Yaml("questType: " + (int)questType, "repeatable: 1") + Yaml(fields));
 
         private static string Ref(string guid) => "{fileID: " + MainFileID + ", guid: " + guid + ", type: 2}";
 
@@ -181,6 +198,44 @@ namespace LansaLix.Tests
             int changeCount = changes.WorldStateChangesListRo.Count;
             PlayerRecordHelper.PatchPlayerRecord(oldPlayer, CurrentPatchVersion, worldEngine, worldState, assetLibrary, changes);
             Assert.Equal(changeCount, changes.WorldStateChangesListRo.Count);
+        }
+    
+        [Fact]
+        public void TrackingIsLimitedExceptForRunQuestsAndRefusesUntrackableQuests()
+        {
+            (WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary) = CreateWorld();
+            var changes = new WorldStateChanges();
+            EntityHandle player = worldState.GetEntityDB().AddEntity(EntityType.Unit);
+            QuestDB questDb = worldState.GetQuestDB();
+            questDb.RegisterEntity(player);
+
+            bool Track(string questGuid, bool track)
+            {
+                QuestHelper.ChangeQuestTracking(player, questGuid, track, worldEngine, worldState, assetLibrary, changes);
+                // A change is sent even when the limit refuses, so the client can undo what it showed.
+                var change = Assert.IsType<WorldStateChangeQuestTrackingChanged>(changes.WorldStateChangesListRo[changes.WorldStateChangesListRo.Count - 1]);
+                Assert.Equal(questGuid, change.QuestDataGuid);
+                Assert.Equal(questDb.GetIsQuestTracked(player, questGuid), change.IsTracked);
+                return change.IsTracked;
+            }
+
+            // The quests that aren't run quests share one limit (here 1).
+            Assert.True(Track(SideQuestGuid, true));
+            Assert.False(Track(OtherSideQuestGuid, true));
+            Assert.False(Track(TaskQuestGuid, true));
+            // Run quests are tracked whatever the limit.
+            Assert.True(Track(RunQuestGuid, true));
+            Assert.True(Track(OtherRunQuestGuid, true));
+
+            // An untrackable quest is turned away before the limit is looked at: not tracked, no change.
+            int changeCount = changes.WorldStateChangesListRo.Count;
+            QuestHelper.ChangeQuestTracking(player, UntrackableQuestGuid, true, worldEngine, worldState, assetLibrary, changes);
+            Assert.False(questDb.GetIsQuestTracked(player, UntrackableQuestGuid));
+            Assert.Equal(changeCount, changes.WorldStateChangesListRo.Count);
+
+            // Untracking frees the side quests' place.
+            Assert.False(Track(SideQuestGuid, false));
+            Assert.True(Track(OtherSideQuestGuid, true));
         }
     }
 }
