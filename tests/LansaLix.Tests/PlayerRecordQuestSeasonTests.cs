@@ -8,7 +8,7 @@ using Xunit;
 namespace LansaLix.Tests
 {
     /// <summary>
-    /// The rules of player records and seasons, through the helpers the world commands call, on a
+    /// The rules of player records, quests and seasons, through the helpers the world commands call, on a
     /// fresh WorldState and a small asset library of YAML assets written here.
     /// </summary>
     [Collection("EngineLoop")]
