@@ -21,6 +21,7 @@ namespace LansaLix.Tests
         const string Hp = "nJj1wHLS";
         const string EnergyShield = "A3xbQ1as";
         const string HealthBase = "VOj3zfre";
+        const string HpBeforeHit = "qgVhjeco";
 
         const long MainFileID = 11400000;
         const string GlobalGameDataGuid = "00000000000000000000000000000001";
@@ -141,6 +142,8 @@ namespace LansaLix.Tests
             Damage(attacker, enemy, 5);
             Assert.Equal(hits, changes.WorldStateChangesListRo.OfType<WorldStateChangeDamageUnit>().Count());
             Assert.Equal(0, Stat(enemy, Hp));
+            // The HP before the last hit taken is still the killing hit's 15.
+            Assert.Equal(15, Stat(enemy, HpBeforeHit));
         }
 
         [Fact]
