@@ -1,9 +1,15 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LansaLix
 {
     public static class IEnumerableExtensions
     {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> sequence)
+        {
+            return sequence == null || !sequence.Any();
+        }
+
         /// <summary>
         /// True when the sequence holds at least one of the values.
         /// </summary>

@@ -8,11 +8,6 @@ namespace LansaLix
 	/// </summary>
 	public static class ListExtensions
 	{
-		public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
-		{
-			return collection == null || collection.Count == 0;
-		}
-
 		public static void ForEach<T>(this IEnumerable<T> sequence, Action<T> action)
 		{
 			foreach (var elem in sequence)
