@@ -3,13 +3,14 @@
 // navigation mesh generator: a mesh is the walkable triangles of the input as they are (written as
 // tile data by Build), dynamic obstacles take out the triangles whose centre they cover, and queries
 // answer from those triangles on the xz plane: nearest and random points, paths as straight segments
-// inside the mesh, rays along the ground. All arithmetic is on raw Fix values in integers, so every
-// peer gets the same answers. Like native code it reads the binding's structs from memory, through
-// layouts of its own in StubLayouts.cs.
+// inside the mesh, rays along the ground, and the triangles themselves for display. All arithmetic
+// is on raw Fix values in integers, so every peer gets the same answers. Like native code it reads
+// the binding's structs from memory, through layouts of its own in StubLayouts.cs.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using FixedPointy;
+using LansaLix.Ares.Navigation.Collections;
 using Unity.Mathematics;
 
 namespace LansaLix.Ares.Navigation
@@ -239,6 +240,29 @@ namespace LansaLix.Ares.Navigation
                 if (upToDate != IntPtr.Zero)
                 {
                     *(int*)upToDate = 1;
+                }
+                return (int)DtError.Success;
+            }
+
+            /// <summary>
+            /// Appends the mesh's walkable triangles, at the mesh origin and without what obstacles
+            /// cover, three vertices each.
+            /// </summary>
+            public static int GetTileSetGeometry(IntPtr navMesh, NavNativeList<FixVec3> vertices, NavNativeList<int> indices)
+            {
+                StubNavMesh mesh = Find(navMesh);
+                if (mesh == null)
+                {
+                    return (int)DtError.Failure;
+                }
+                for (int i = 0; i < mesh.TriangleCount; i++)
+                {
+                    StubTriangle triangle = mesh.Triangle(i);
+                    for (int corner = 0; corner < 3; corner++)
+                    {
+                        indices.Add(vertices.Length);
+                        vertices.Add(new FixVec3(Fix.FromRaw((int)triangle.X(corner)), Fix.FromRaw((int)triangle.Y(corner)), Fix.FromRaw((int)triangle.Z(corner))));
+                    }
                 }
                 return (int)DtError.Success;
             }

@@ -3,6 +3,7 @@ namespace LansaLix.Ares.Navigation
     using System;
     using FixedPointy;
     using System.Collections.Generic;
+    using LansaLix.Ares.Navigation.Collections;
     using Unity.Mathematics;
 
     /// <summary>
@@ -328,6 +329,15 @@ namespace LansaLix.Ares.Navigation
         public bool HasObstacle(EntityHandle entityHandle)
         {
             return Obstacles.ContainsKey(entityHandle);
+        }
+
+        /// <summary>
+        /// Appends the walkable triangles the native mesh holds now, across all its tiles and with
+        /// its obstacles cut out, as three vertices each. False when the native mesh is gone.
+        /// </summary>
+        public bool GetUnmanagedTileSetGeometry(NavNativeList<FixVec3> vertices, NavNativeList<int> indices)
+        {
+            return NavMeshEngine.NavMesh.GetTileSetGeometry(DtNavMesh, vertices, indices) == (int)DtError.Success;
         }
     }
 }

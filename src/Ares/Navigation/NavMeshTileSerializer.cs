@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using FixedPointy;
+using LansaLix.Ares.Navigation.Collections;
 using Unity.Mathematics;
 using UnityEngine;
 
@@ -226,6 +228,40 @@ namespace LansaLix.Ares.Navigation
                 {
                     Log.Info(LogGroups.GameData, $"[NavMeshTileSet]         : " +
                                                  $"Vert {i} = {tileVerts[i]}");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Appends the tile's vertices, and its polygons as triangles fanned from each polygon's
+        /// first corner, with indices counted from this tile's first vertex.
+        /// </summary>
+        public unsafe void GetTileGeometry(NavNativeList<FixVec3> vertices, NavNativeList<int> indices)
+        {
+            if (Data == null || Data.Length == 0) return;
+            fixed (byte* headerPtr = Data)
+            {
+                DtTileHeader* header = (DtTileHeader*)(headerPtr);
+                if (header->vertCount == 0) return;
+                // Vertices are raw Fix values here, the engine's fixed point form.
+                int headerSize = NavMeshEngine.DtAlign4(sizeof(DtTileHeader));
+                int vertsSize = NavMeshEngine.DtAlign4(3 * sizeof(int) * header->vertCount);
+                int* tileVerts = (int*)(headerPtr + headerSize);
+                DtPoly* tilePolys = (DtPoly*)(headerPtr + headerSize + vertsSize);
+
+                for (int i = 0; i < header->vertCount; ++i)
+                {
+                    vertices.Add(new FixVec3(Fix.FromRaw(tileVerts[i * 3]), Fix.FromRaw(tileVerts[i * 3 + 1]), Fix.FromRaw(tileVerts[i * 3 + 2])));
+                }
+                for (int i = 0; i < header->polyCount; ++i)
+                {
+                    DtPoly poly = tilePolys[i];
+                    for (int corner = 2; corner < poly.VertCount; ++corner)
+                    {
+                        indices.Add(poly.Verts[0]);
+                        indices.Add(poly.Verts[corner - 1]);
+                        indices.Add(poly.Verts[corner]);
+                    }
                 }
             }
         }

@@ -158,6 +158,21 @@ namespace LansaLix.Ares.Navigation
             var sources = new List<NavMeshBuildSource>();
             var markups = new List<NavMeshBuildMarkup>();
 
+            if (m_CollectObjects == CollectObjects.All)
+            {
+                UnityEngine.AI.NavMeshBuilder.CollectSources(null, m_LayerMask, m_UseGeometry, (int)m_DefaultArea, markups, sources);
+            }
+            else if (m_CollectObjects == CollectObjects.Children)
+            {
+                UnityEngine.AI.NavMeshBuilder.CollectSources(transform, m_LayerMask, m_UseGeometry, (int)m_DefaultArea, markups, sources);
+            }
+            else if (m_CollectObjects == CollectObjects.Volume)
+            {
+                Matrix4x4 localToWorld = Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
+                var worldBounds = GetWorldBounds(localToWorld, new Bounds(Center, Abs(Size)));
+                UnityEngine.AI.NavMeshBuilder.CollectSources(worldBounds, m_LayerMask, m_UseGeometry, (int)m_DefaultArea, markups, sources);
+            }
+
             return sources;
         }
 

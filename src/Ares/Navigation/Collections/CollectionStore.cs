@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using UnityEngine;
 
 namespace LansaLix.Ares.Navigation.Collections
 {
@@ -130,6 +131,40 @@ namespace LansaLix.Ares.Navigation.Collections
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Arrays to and from their bytes, as the navigation tools store geometry in serialized data.
+    /// </summary>
+    public static class ArrayByteExtensions
+    {
+        public static unsafe byte[] ToByteArray<T>(this T[] source) where T : unmanaged
+        {
+            var bytes = new byte[source.Length * sizeof(T)];
+            MemoryCopy.Copy(source, bytes);
+            return bytes;
+        }
+
+        /// <summary>
+        /// Vertices are stored as FixVec3, the form the navigation reads them back in.
+        /// </summary>
+        public static byte[] ToByteArray(this Vector3[] source)
+        {
+            return Array.ConvertAll(source, v => v.ToFixVec3()).ToByteArray();
+        }
+
+        /// <summary>
+        /// Reads the bytes back as T; trailing bytes short of a whole T are dropped.
+        /// </summary>
+        public static unsafe T[] ToArray<T>(this byte[] source) where T : unmanaged
+        {
+            var array = new T[source.Length / sizeof(T)];
+            fixed (byte* src = source)
+            {
+                MemoryCopy.Copy(src, array, array.Length * sizeof(T));
+            }
+            return array;
         }
     }
 }

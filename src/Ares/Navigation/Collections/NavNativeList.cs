@@ -57,6 +57,15 @@ namespace LansaLix.Ares.Navigation.Collections {
             return m_ListData->GetUnsafePtr();
         }
 
+        /// <summary>
+        /// The elements' bytes read as U, as byte[].ToArray&lt;U&gt;() reads them; U is most often T.
+        /// </summary>
+        public unsafe U[] ToArray<U>() where U : unmanaged {
+            var array = new U[Length * sizeof(T) / sizeof(U)];
+            MemoryCopy.Copy(m_ListData->Ptr, array, array.Length * sizeof(U));
+            return array;
+        }
+
         public unsafe void Dispose() {
             UnsafeListData.Destroy(m_ListData);
         }
