@@ -73,6 +73,8 @@ namespace LansaLix.ArtemisServer
         private readonly Queue<SpecialMessage> specialMessages = new Queue<SpecialMessage>();
         // connected clients get frame packages only once their initial world sync is taken
         private readonly HashSet<ClientInfo> clientsAwaitingInitialWorldSync = new HashSet<ClientInfo>();
+        // what was last saved of each player's character, so that a save sends only what changed
+        private readonly PlayerSaveEntries playerSaveEntries = new PlayerSaveEntries();
 
         private int currentSimFrame;
         private float timeSinceLastSimFrame;
@@ -524,6 +526,9 @@ namespace LansaLix.ArtemisServer
                 case FbMessageType.FbClientMessageSetLatestSaveGame:
                     HandleSetLatestSaveGame(flatMessage.message.AsFbClientMessageSetLatestSaveGame(), clientId);
                     break;
+                case FbMessageType.FbClientMessageRequestFullSave:
+                    HandleRequestFullSave(flatMessage.message.AsFbClientMessageRequestFullSave(), clientId);
+                    break;
                 case FbMessageType.FbClientRttPing:
                     // the transport measures the round trip; nothing to answer
                     break;
@@ -694,6 +699,11 @@ namespace LansaLix.ArtemisServer
             }
             clientInfo.desyncCommandFrame = desync.GetFrameDesync();
             Log.Error(LogGroups.Networking, $"Client {clientInfo.playerId} desynced at frame {desync.GetFrameDesync()}, expected hash {desync.GetExpectedVerifyHash()} [DDI]");
+
+            // The report traces where the client's world state first differs from the server's.
+            string title = $"Desync of {clientInfo.playerId} at frame {desync.GetFrameDesync()}, server world state at frame {currentSimFrame}";
+            bool isEqual = VerifyDebug.TestWorldStatesEqual(worldState, desync.GetWorldStateDesync(), false, true, out string desyncReport, title);
+            QueueSpecialMessage(clientId, new ServerMessage(new ServerMessageDesyncReply(desync.GetFrameDesync(), isEqual ? title + ": no difference" : desyncReport)));
         }
 
         private void HandleCheat(ClientMessageCheat cheat, uint clientId)
@@ -771,6 +781,15 @@ namespace LansaLix.ArtemisServer
                 if (party != null && clientInfo.entHandle.IsValid)
                 {
                     QueueSetPlayerParty(clientInfo.entHandle, party);
+                    // the party's players on this server read the party again
+                    foreach (PartyMember member in party.members)
+                    {
+                        ClientInfo memberClientInfo = GetClientInfoFromPlayerId(member.playerId);
+                        if (memberClientInfo != null)
+                        {
+                            QueueSpecialMessage(memberClientInfo.clientId, new ServerMessage(new ServerMessagePartyRefresh()));
+                        }
+                    }
                 }
             });
         }
@@ -814,6 +833,27 @@ namespace LansaLix.ArtemisServer
                 clientInfo.hasSavedFirstSaveGame = true;
                 QueueSpecialMessage(clientInfo.clientId, new ServerMessage(new ServerMessageSetLatestSaveGameReply(latestSaveGameId, result.Success ? "" : result.Error.ErrorKey)));
             });
+        }
+
+        // A client leaving the world asks for its character to be saved first: the save is made
+        // from this world state (all of it the first time), then the client is told the result.
+        private async void HandleRequestFullSave(ClientMessageRequestFullSave requestFullSave, uint clientId)
+        {
+            ClientInfo clientInfo = GetClientInfoFromClientId(clientId, ClientInfo.StateFlag.Connected);
+            if (requestFullSave == null || clientInfo == null || clientInfo.entHandle.IsInvalid || !clientInfo.playerId.Equals(requestFullSave.GetPlayerId(), StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+            if (!playerSaveEntries.GetEntries().ContainsKey(clientInfo.playerId))
+            {
+                PlayerSaveHashes playerSaveHashes = PlayerSaveHashes.CreateEmpty(clientInfo.entHandle);
+                playerSaveHashes.ClearSaveHashes(SaveComponentHelper.saveComponentsAll);
+                playerSaveEntries.AddEntry(clientInfo.playerId, clientInfo.characterId, playerSaveHashes);
+            }
+
+            bool success = await CreatePlayerSaveDataHelper.SaveCharacterSheet(playerSaveEntries.GetEntries()[clientInfo.playerId], playerService, worldState, assetLibrary);
+            Log.Info(LogGroups.Save, $"WorldServer saved the character of {clientInfo.playerId} (success: {success})");
+            QueueSpecialMessage(clientInfo.clientId, new ServerMessage(new ServerMessageAcknowledgeFullSave(success)));
         }
 
         //
@@ -893,6 +933,7 @@ namespace LansaLix.ArtemisServer
                 QueueServerWorldCommand(new WorldCommandRemoveUnit(clientInfo.entHandle, true));
             }
             clients.Remove(clientInfo);
+            playerSaveEntries.RemoveEntry(clientInfo.playerId);
             deployServer.RemovePlayer(clientInfo.playerSessionId);
             playerActivityService.ClearPlayerActivity(new BackendPlayerService.PlayerRequestData { playerId = clientInfo.playerId }, serverInstanceId,
                 HttpRequestBase.ServerClearPlayerActivityMaxAttempts);
