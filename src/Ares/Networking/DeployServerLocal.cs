@@ -67,6 +67,7 @@ namespace LansaLix.Ares.Networking {
 
 		public override bool Initialize(string location, string serverInstanceId, string worldType, string apiKey, AssetLibrary assetLibraryOverride) {
 			_serverInstanceId = serverInstanceId;
+			_worldType = worldType;
 
 			Log.Info(LogGroups.Networking, "DeployServerLocal.Initialize");
 

@@ -14,6 +14,8 @@ namespace LansaLix.Ares.Networking {
 		protected readonly ServerConfig _config;
 		protected readonly AnalyticsIdentity _analyticsIdentity = new AnalyticsIdentity();
 		private bool _isProcessTerminating;
+		// the world the deploy was started for, given to Initialize
+		protected string _worldType = "";
 
 		protected DeployServerNonCloud(ServerConfig config) {
 			_config = config;
@@ -24,12 +26,8 @@ namespace LansaLix.Ares.Networking {
 		public abstract string GetGameSessionId();
 		public abstract EnvironmentConfig GetEnvironmentConfig();
 
-		/// <summary>
-		/// A non-cloud server is no dedicated hub fleet: it serves whichever world its game session
-		/// names, and it is never asked to host hubs only.
-		/// </summary>
 		public bool IsHub() {
-			return false;
+			return string.Equals(_worldType, GameParameters.HubWorldParameter, System.StringComparison.OrdinalIgnoreCase);
 		}
 
 		public string GetHostInstanceId() {
