@@ -159,6 +159,12 @@ namespace LansaLix
             _names.Remove(name);
         }
 
+        // Returns the args as one command line, each name followed by its value when it has one
+        public override string ToString()
+        {
+            return string.Join(" ", _names.Select(name => string.IsNullOrEmpty(_args[name]) ? name : name + " " + _args[name]));
+        }
+
         public void WriteToReplay(BinaryWriter writer)
         {
             // The recording is the ToString form, which ReadFromReplay parses back with Init,
