@@ -89,6 +89,7 @@ namespace LansaLix.ReplaySystem
 
         private readonly ReplayAsyncMethodIdProvider asyncMethodIdProvider = new ReplayAsyncMethodIdProvider();
         private int nextFxControllerId = 1;
+        private int udpClientEstimatedRttPrev;
         private readonly object threadLock = new object();
 
         public Replay()
@@ -276,6 +277,7 @@ namespace LansaLix.ReplaySystem
             maxRecordingSize = setMaxRecordingSize;
             metadata = new ReplayMetadata { Header = header };
             recordClientReplayType = ClientReplayType.Full;
+            udpClientEstimatedRttPrev = 0;
             mode = Mode.Recording;
         }
 
@@ -326,6 +328,7 @@ namespace LansaLix.ReplaySystem
             skipIdle = setSkipIdle;
             progressBar = setProgressBar;
             numMismatches = 0;
+            udpClientEstimatedRttPrev = 0;
             mode = Mode.Playing;
 
             if (!isTool && !headerOnly)
@@ -733,6 +736,31 @@ namespace LansaLix.ReplaySystem
                     }
 
                     value = prev;
+                }
+            }
+        }
+
+        /// <summary>
+        /// For a value polled every frame that is new only now and then (a received packet, a
+        /// changed estimate): only a new value is written, and a poll plays the next entry only
+        /// when it is the next one of the stream, else it gets noValue. So polls need not fall on
+        /// the same frames as when recording, only in the same order as the other entries.
+        /// </summary>
+        private void RecPlayPolled<T>(ReplayEntryType type, ref T value, bool isNew, T noValue)
+        {
+            lock (threadLock)
+            {
+                if (CanRecord(type))
+                {
+                    if (isNew)
+                    {
+                        WriteValue(BeginEntry(), typeof(T), value);
+                        EndEntry(type);
+                    }
+                }
+                else if (CanPlay(type))
+                {
+                    value = PeekEntry(type) && TryPlayEntry(type) ? (T)ReadValue(reader, typeof(T), value) : noValue;
                 }
             }
         }
@@ -1324,8 +1352,13 @@ namespace LansaLix.ReplaySystem
         public void RecPlayWebSocketIsConnecting(ref bool value) => RecPlay(ReplayEntryType.WebSocketIsConnecting, ref value);
         public void RecPlayUdpClientNextSequence(ref int sequence) => RecPlay(ReplayEntryType.UdpClientNextSequence, ref sequence);
         public void RecPlayUdpClientIsConnected(ref bool isConnected) => RecPlay(ReplayEntryType.UdpClientIsConnected, ref isConnected);
-        public void RecPlayUdpClientEstimatedRtt(ref int rttMs) => RecPlay(ReplayEntryType.UdpClientEstimatedRtt, ref rttMs);
-        public void RecPlayUdpClientReceive(ref byte[] bytes) => RecPlay(ReplayEntryType.UdpClientReceive, ref bytes);
+        public void RecPlayUdpClientEstimatedRtt(ref int rttMs)
+        {
+            RecPlayPolled(ReplayEntryType.UdpClientEstimatedRtt, ref rttMs, rttMs != udpClientEstimatedRttPrev, udpClientEstimatedRttPrev);
+            udpClientEstimatedRttPrev = rttMs;
+        }
+
+        public void RecPlayUdpClientReceive(ref byte[] bytes) => RecPlayPolled(ReplayEntryType.UdpClientReceive, ref bytes, bytes != null && bytes.Length > 0, null);
         public void RecPlayUdpServerPort(ref int port) => RecPlay(ReplayEntryType.UdpServerPort, ref port);
         public void RecPlayUdpServerCreate(ref bool created) => RecPlay(ReplayEntryType.UdpServerCreate, ref created);
         public void RecPlayUdpServerClientIp(ref string ip) => RecPlay(ReplayEntryType.UdpServerClientIp, ref ip);
