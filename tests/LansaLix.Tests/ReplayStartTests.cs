@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using LansaLix.ReplaySystem;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -24,31 +20,17 @@ namespace LansaLix.Tests
         [Fact]
         public void RecordedStartPlaysBackThroughTheSameStates()
         {
-            string repoRoot = FindRepoRoot();
-            string dataPath = Path.Combine(Path.GetTempPath(), "lansalix-replay-start-" + Guid.NewGuid().ToString("N"));
-            int port = GetFreeLoopbackPort();
-            string previousDataPath = Environment.GetEnvironmentVariable(Application.DataPathVariable);
-            string previousAppData = Environment.GetEnvironmentVariable("AppData");
             ErrorLog errors = new ErrorLog();
-            Process messagingServer = null;
+            using ClientStart clientStart = new ClientStart();
             try
             {
-                CopyFolder(Path.Combine(repoRoot, "host", "StreamingAssets"), Path.Combine(dataPath, "StreamingAssets"));
-                CopyFolder(Path.Combine(repoRoot, "host", "Resources"), Path.Combine(dataPath, "Resources"));
-                string environmentConfigPath = Path.Combine(dataPath, "StreamingAssets", "EnvironmentConfig.json");
-                JObject environmentConfig = JObject.Parse(File.ReadAllText(environmentConfigPath));
-                environmentConfig["webSocketConnectionUrl"] = $"ws://127.0.0.1:{port}/";
-                File.WriteAllText(environmentConfigPath, environmentConfig.ToString());
-                Environment.SetEnvironmentVariable(Application.DataPathVariable, dataPath);
-                Environment.SetEnvironmentVariable("AppData", Path.Combine(dataPath, "AppData"));
-                messagingServer = StartMessagingServer(repoRoot, port);
                 PlayerPrefs.SetInt("StartOffline", 1);
                 PlayerPrefs.Save();
 
                 // The client records each start from its first look at the replay; this one is recorded to a known file,
                 // after a start that runs what the client runs once a process (static constructors), as both the
                 // recorded process and the playing one ran it.
-                string replayPath = Path.Combine(dataPath, "start.rec");
+                string replayPath = Path.Combine(clientStart.DataPath, "start.rec");
                 Replay replay = ReplayHelper.Replay;
                 replay.Stop();
                 RunStartAndQuit(1f / 60f);
@@ -71,19 +53,6 @@ namespace LansaLix.Tests
             {
                 Log.RemoveProvider(errors);
                 ReplayHelper.Replay.Stop();
-                if (messagingServer != null)
-                {
-                    StopProcess(messagingServer);
-                }
-                Environment.SetEnvironmentVariable(Application.DataPathVariable, previousDataPath);
-                Environment.SetEnvironmentVariable("AppData", previousAppData);
-                try
-                {
-                    Directory.Delete(dataPath, true);
-                }
-                catch (IOException)
-                {
-                }
             }
         }
 
@@ -130,7 +99,7 @@ namespace LansaLix.Tests
             LansaLix.Host.Program.Start();
             for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested; frame++)
             {
-                ClientApplicationState appState = GetAppState();
+                ClientApplicationState appState = ClientStart.GetAppState();
                 if (appState != null)
                 {
                     string state = appState.GameFsm.gameStateCur.gameState.ToString();
@@ -152,21 +121,6 @@ namespace LansaLix.Tests
             return states;
         }
 
-        private static ClientApplicationState GetAppState()
-        {
-            AppManager appManager = AppManager.Inst;
-            if (appManager == null)
-            {
-                return null;
-            }
-            object clientApp = typeof(AppManager).GetField("_clientApp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(appManager);
-            if (clientApp == null)
-            {
-                return null;
-            }
-            return (ClientApplicationState)typeof(ClientApp).GetField("_applicationState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(clientApp);
-        }
-
         private sealed class ErrorLog : LansaLix.Logging.ILogProvider
         {
             public readonly List<string> Lines = new List<string>();
@@ -176,75 +130,6 @@ namespace LansaLix.Tests
             public void Warning(string log, LogOptions options) { }
             public void Error(string log, LogOptions options) { lock (Lines) { Lines.Add(log); } }
             public void CloseLog() { }
-        }
-
-        private static Process StartMessagingServer(string repoRoot, int port)
-        {
-            string prefix = $"http://127.0.0.1:{port}/";
-            ProcessStartInfo startInfo = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            foreach (string arg in new[] { "run", "--project", Path.Combine(repoRoot, "stubs", "MessagingServer"), "--", prefix })
-            {
-                startInfo.ArgumentList.Add(arg);
-            }
-            Process process = Process.Start(startInfo);
-            process.ErrorDataReceived += (sender, e) => { };
-            process.BeginErrorReadLine();
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null)
-            {
-                if (line.Contains("Listening on"))
-                {
-                    process.StandardOutput.ReadToEndAsync();
-                    return process;
-                }
-            }
-            StopProcess(process);
-            throw new InvalidOperationException($"The messaging server did not start on {prefix}");
-        }
-
-        private static void StopProcess(Process process)
-        {
-            if (!process.HasExited)
-            {
-                process.Kill(true);
-                process.WaitForExit(10000);
-            }
-            process.Dispose();
-        }
-
-        private static int GetFreeLoopbackPort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static string FindRepoRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "host", "Host.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            Assert.NotNull(dir);
-            return dir.FullName;
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
         }
     }
 }

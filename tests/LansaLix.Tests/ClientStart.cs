@@ -1,0 +1,176 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// What a test of the start sets up around the host, as a player's machine has it: the data the start reads (the
+    /// host's StreamingAssets and Resources, in a folder of the test's own) and the messaging service, on a free
+    /// loopback port that the environment config is pointed at. Disposed, it stops the service and puts the
+    /// environment back.
+    /// </summary>
+    internal sealed class ClientStart : IDisposable
+    {
+        private static readonly TimeSpan MessagingServerStartTimeout = TimeSpan.FromSeconds(120);
+
+        public readonly string RepoRoot;
+        public readonly string DataPath;
+        private readonly string previousDataPath;
+        private readonly string previousAppData;
+        private readonly Process messagingServer;
+
+        public ClientStart()
+        {
+            RepoRoot = FindRepoRoot();
+            DataPath = Path.Combine(Path.GetTempPath(), "lansalix-start-" + Guid.NewGuid().ToString("N"));
+            int port = GetFreeLoopbackPort();
+            previousDataPath = Environment.GetEnvironmentVariable(Application.DataPathVariable);
+            previousAppData = Environment.GetEnvironmentVariable("AppData");
+
+            CopyFolder(Path.Combine(RepoRoot, "host", "StreamingAssets"), Path.Combine(DataPath, "StreamingAssets"));
+            CopyFolder(Path.Combine(RepoRoot, "host", "Resources"), Path.Combine(DataPath, "Resources"));
+            string environmentConfigPath = Path.Combine(DataPath, "StreamingAssets", "EnvironmentConfig.json");
+            JObject environmentConfig = JObject.Parse(File.ReadAllText(environmentConfigPath));
+            environmentConfig["webSocketConnectionUrl"] = $"ws://127.0.0.1:{port}/";
+            File.WriteAllText(environmentConfigPath, environmentConfig.ToString());
+
+            Environment.SetEnvironmentVariable(Application.DataPathVariable, DataPath);
+            // The client's log and replay folders are named from %AppData%: they go under the temp folder too.
+            Environment.SetEnvironmentVariable("AppData", Path.Combine(DataPath, "AppData"));
+
+            messagingServer = StartMessagingServer(RepoRoot, port);
+        }
+
+        public void Dispose()
+        {
+            StopProcess(messagingServer);
+            Environment.SetEnvironmentVariable(Application.DataPathVariable, previousDataPath);
+            Environment.SetEnvironmentVariable("AppData", previousAppData);
+            try
+            {
+                Directory.Delete(DataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// The client's own state: AppManager.Inst -> its ClientApp -> the ClientApplicationState; null before the
+        /// client is woken.
+        /// </summary>
+        public static ClientApplicationState GetAppState()
+        {
+            AppManager appManager = AppManager.Inst;
+            if (appManager == null)
+            {
+                return null;
+            }
+            object clientApp = typeof(AppManager).GetField("_clientApp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(appManager);
+            if (clientApp == null)
+            {
+                return null;
+            }
+            return (ClientApplicationState)typeof(ClientApp).GetField("_applicationState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(clientApp);
+        }
+
+        /// <summary>The current game state, or None before the client is woken.</summary>
+        public static GameState GetGameState()
+        {
+            ClientApplicationState appState = GetAppState();
+            return appState == null ? GameState.None : appState.GameFsm.gameStateCur.gameState;
+        }
+
+        private static Process StartMessagingServer(string repoRoot, int port)
+        {
+            string prefix = $"http://127.0.0.1:{port}/";
+            ProcessStartInfo startInfo = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            startInfo.ArgumentList.Add("run");
+            startInfo.ArgumentList.Add("--project");
+            startInfo.ArgumentList.Add(Path.Combine(repoRoot, "stubs", "MessagingServer"));
+            startInfo.ArgumentList.Add("--");
+            startInfo.ArgumentList.Add(prefix);
+            Process process = Process.Start(startInfo);
+            process.ErrorDataReceived += (sender, e) => { };
+            process.BeginErrorReadLine();
+
+            // It says so once it listens.
+            Stopwatch waited = Stopwatch.StartNew();
+            while (waited.Elapsed < MessagingServerStartTimeout)
+            {
+                var line = process.StandardOutput.ReadLineAsync();
+                if (!line.Wait(MessagingServerStartTimeout - waited.Elapsed) || line.Result == null)
+                {
+                    break;
+                }
+                if (line.Result.Contains("Listening on"))
+                {
+                    // What it logs later is read and dropped, so that it never waits on a full pipe.
+                    process.StandardOutput.ReadToEndAsync();
+                    return process;
+                }
+            }
+            StopProcess(process);
+            throw new InvalidOperationException($"The messaging server did not start on {prefix}");
+        }
+
+        private static void StopProcess(Process process)
+        {
+            try
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill(true);
+                    process.WaitForExit(10000);
+                }
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            process.Dispose();
+        }
+
+        private static int GetFreeLoopbackPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string FindRepoRoot()
+        {
+            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "host", "Host.csproj")))
+            {
+                dir = dir.Parent;
+            }
+            Assert.NotNull(dir);
+            return dir.FullName;
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+    }
+}
