@@ -85,7 +85,7 @@ namespace LansaLix {
          
          // Currency and query state are hashed together so labels update both when the amount
          // changes and when the first successful query arrives with an unchanged amount.
-         VerifyHash hashValue = new VerifyHash();
+         VerifyHash hashValue = new VerifyHash(null);
          hashValue.Advance(comps.networkRo.PremiumCurrency);
          hashValue.Advance(comps.networkRo.HasSuccessfullyQueriedPremiumCurrency ? 1 : 0);
          int currentHash = hashValue.hash;
