@@ -136,6 +136,7 @@ namespace LansaLix
             try
             {
                 byte[] saveBytes = WritePlayerSaveToBytes(playerSaveFile);
+                ReplaySystem.IO.Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 File.WriteAllBytesAndFlush(filePath, saveBytes, backup: false);
             }
             catch (Exception e)
