@@ -16,6 +16,11 @@ namespace LansaLix
     {
         private static readonly string[] UIActionNames = { "Submit", "Cancel", "Click", "MiddleClick", "RightClick", "Navigate" };
 
+        /// <summary>
+        /// The actions that read a direction; every other action is a button.
+        /// </summary>
+        private static readonly string[] Vector2ActionNames = { "Navigate", "MoveInDir", "LeftStickGeneric", "RightStickGeneric" };
+
         public InputActionAsset asset { get; }
 
         private readonly InputActionMap m_UI;
@@ -35,7 +40,7 @@ namespace LansaLix
             m_UI = asset.AddActionMap("UI");
             foreach (string actionName in UIActionNames)
             {
-                m_UI.AddAction(actionName);
+                AddAction(m_UI, actionName);
             }
             m_UI_Submit = m_UI.FindAction("Submit", throwIfNotFound: true);
             m_UI_Cancel = m_UI.FindAction("Cancel", throwIfNotFound: true);
@@ -49,9 +54,15 @@ namespace LansaLix
             {
                 if (inputName != nameof(GameInputName.None) && Array.IndexOf(UIActionNames, inputName) < 0)
                 {
-                    m_Gameplay.AddAction(inputName);
+                    AddAction(m_Gameplay, inputName);
                 }
             }
+        }
+
+        private static void AddAction(InputActionMap map, string actionName)
+        {
+            bool isVector2 = Array.IndexOf(Vector2ActionNames, actionName) >= 0;
+            map.AddAction(actionName, isVector2 ? InputActionType.Value : InputActionType.Button, expectedControlType: isVector2 ? "Vector2" : "Button");
         }
 
         public void Dispose()

@@ -124,7 +124,7 @@ namespace LansaLix
                 List<PolledAction> polled = new List<PolledAction>();
                 foreach (InputAction action in gameInputs.Gameplay.Get().actions)
                 {
-                    polled.Add(new PolledAction(action));
+                    polled.Add(new PolledAction(action, action.expectedControlType == nameof(Vector2) ? typeof(Vector2) : typeof(float)));
                 }
                 polledActions = polled;
 

@@ -122,6 +122,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
+        public string expectedControlType { get; set; }
         public Guid id { get; internal set; }
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
@@ -236,9 +237,9 @@ namespace UnityEngine.InputSystem
             actionTriggered?.Invoke(context);
         }
 
-        public InputAction AddAction(string name, InputActionType type = default, string binding = null)
+        public InputAction AddAction(string name, InputActionType type = default, string binding = null, string expectedControlType = null)
         {
-            InputAction action = new InputAction(name, type, binding) { actionMap = this };
+            InputAction action = new InputAction(name, type, binding) { actionMap = this, expectedControlType = expectedControlType };
             m_Actions.Add(action);
             return action;
         }
