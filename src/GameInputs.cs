@@ -9,8 +9,8 @@ namespace LansaLix
     /// <summary>
     /// The game's input actions, laid out as the Input System's generated wrapper: a "UI" map with
     /// the pointer and navigation actions, and a "Gameplay" map with one action per
-    /// GameInputName (InputSystem looks each name up in the asset). Bindings come from the
-    /// binding overrides the player saves.
+    /// GameInputName (InputSystem looks each name up in the asset). The asset holds the default
+    /// keyboard and mouse bindings; the binding overrides the player saves go over them.
     /// </summary>
     public sealed class GameInputs : IInputActionCollection2, IDisposable
     {
@@ -20,6 +20,53 @@ namespace LansaLix
         /// The actions that read a direction; every other action is a button.
         /// </summary>
         private static readonly string[] Vector2ActionNames = { "Navigate", "MoveInDir", "LeftStickGeneric", "RightStickGeneric" };
+
+        /// <summary>
+        /// One keyboard or mouse binding per action, unnamed, as the key bindings list looks them
+        /// up. MoveInDir's WASD composite is added apart, after the gamepad stick, so that its
+        /// up/down/left/right parts are bindings 2 to 5.
+        /// </summary>
+        private static readonly (string ActionName, string Path)[] DefaultBindings =
+        {
+            ("Submit", "<Keyboard>/space"),
+            ("Cancel", "<Keyboard>/escape"),
+            ("Click", "<Mouse>/leftButton"),
+            ("MiddleClick", "<Mouse>/middleButton"),
+            ("RightClick", "<Mouse>/rightButton"),
+            ("WorldClickHeld", "<Mouse>/leftButton"),
+            ("WorldClickDown", "<Mouse>/leftButton"),
+            ("CancelTargetingHeld", "<Mouse>/rightButton"),
+            ("ResetPosition", "<Keyboard>/r"),
+            ("InteractClosest", "<Keyboard>/f"),
+            ("KeyboardCycleInteractables", "<Keyboard>/tab"),
+            ("Ability1", "<Keyboard>/1"),
+            ("Ability2", "<Keyboard>/2"),
+            ("Ability3", "<Keyboard>/3"),
+            ("Ability4", "<Keyboard>/4"),
+            ("Ability5", "<Keyboard>/5"),
+            ("EndTurn", "<Keyboard>/e"),
+            ("DisplayFullInfo", "<Keyboard>/leftAlt"),
+            ("CameraDragHeld", "<Mouse>/middleButton"),
+            ("CameraDragClick", "<Mouse>/middleButton"),
+            ("PingClickDown", "<Keyboard>/g"),
+            ("Info", "<Keyboard>/leftShift"),
+            ("AdvanceDialogue", "<Keyboard>/space"),
+            ("StatDetailsScreen", "<Keyboard>/c"),
+            ("LogbookScreen", "<Keyboard>/l"),
+            ("CosmeticsScreen", "<Keyboard>/k"),
+            ("LevelPassStoreScreen", "<Keyboard>/p"),
+            ("EmotePlayScreen", "<Keyboard>/x"),
+            ("Feedback", "<Keyboard>/f8"),
+            ("EscapeScreen", "<Keyboard>/escape"),
+            ("PartyInviteScreen", "<Keyboard>/o"),
+            ("PartyDetailsScreen", "<Keyboard>/y"),
+            ("ChatPageUp", "<Keyboard>/pageUp"),
+            ("ChatPageDown", "<Keyboard>/pageDown"),
+            ("ChatTabSettings", "<Keyboard>/f6"),
+            ("Chat", "<Keyboard>/enter"),
+            ("ChatSlash", "<Keyboard>/slash"),
+            ("DebugConsole", "<Keyboard>/backquote"),
+        };
 
         public InputActionAsset asset { get; }
 
@@ -57,6 +104,18 @@ namespace LansaLix
                     AddAction(m_Gameplay, inputName);
                 }
             }
+
+            foreach ((string actionName, string path) in DefaultBindings)
+            {
+                asset.FindAction(actionName, throwIfNotFound: true).AddBinding(path);
+            }
+            InputAction moveInDir = m_Gameplay.FindAction(nameof(GameInputName.MoveInDir), throwIfNotFound: true);
+            moveInDir.AddBinding("<Gamepad>/leftStick", groups: "Gamepad");
+            moveInDir.AddCompositeBinding("2DVector")
+                .With("up", "<Keyboard>/w")
+                .With("down", "<Keyboard>/s")
+                .With("left", "<Keyboard>/a")
+                .With("right", "<Keyboard>/d");
         }
 
         private static void AddAction(InputActionMap map, string actionName)

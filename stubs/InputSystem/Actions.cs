@@ -1,8 +1,8 @@
 // Stand-in for Unity's Input System actions (UnityEngine.InputSystem: InputAction,
-// InputActionMap, InputActionAsset, InputBinding, IInputActionCollection2, the rebinding
-// extensions): actions hold their bindings and overrides and read as not pressed unless a test or
-// the start program triggers them. An interactive rebind waits for input that never comes here,
-// until it is cancelled.
+// InputActionMap, InputActionAsset, InputBinding, IInputActionCollection2, the setup and
+// rebinding extensions): actions hold their bindings and overrides and read as not pressed unless
+// a test or the start program triggers them. An interactive rebind waits for input that never
+// comes here, until it is cancelled.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -453,6 +453,33 @@ namespace UnityEngine.InputSystem
         private static string GetString(JsonElement element, string property)
         {
             return element.TryGetProperty(property, out JsonElement value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
+        }
+    }
+
+    public static class InputActionSetupExtensions
+    {
+        public struct CompositeSyntax
+        {
+            private readonly InputAction m_Action;
+
+            internal CompositeSyntax(InputAction action)
+            {
+                m_Action = action;
+            }
+
+            /// <summary>Adds a part of the composite: a binding named for the part.</summary>
+            public CompositeSyntax With(string name, string binding, string groups = null)
+            {
+                m_Action.bindingList.Add(new InputBinding(binding, m_Action.name, groups) { name = name, isPartOfComposite = true });
+                return this;
+            }
+        }
+
+        /// <summary>Adds the composite's head, named for the composite; its parts follow it.</summary>
+        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
+        {
+            action.bindingList.Add(new InputBinding(composite, action.name) { name = composite, isComposite = true });
+            return new CompositeSyntax(action);
         }
     }
 
