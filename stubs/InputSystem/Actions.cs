@@ -1,8 +1,8 @@
 // Stand-in for Unity's Input System actions (UnityEngine.InputSystem: InputAction,
 // InputActionMap, InputActionAsset, InputBinding, IInputActionCollection2, the setup and
 // rebinding extensions): actions hold their bindings and overrides and read as not pressed unless
-// a test or the start program triggers them. An interactive rebind waits for input that never
-// comes here, until it is cancelled.
+// a test or the start program triggers them. An interactive rebind takes the next button pressed
+// on a device, unless it is cancelled first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -487,6 +487,7 @@ namespace UnityEngine.InputSystem
     {
         public sealed class RebindingOperation : IDisposable
         {
+            private static readonly List<RebindingOperation> s_Started = new List<RebindingOperation>();
             private readonly List<string> m_ExcludedPaths = new List<string>();
             private Action<RebindingOperation> m_OnComplete;
             private Action<RebindingOperation> m_OnCancel;
@@ -529,11 +530,21 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            /// <summary>Waits for a control to be actuated; no device sends any here.</summary>
+            /// <summary>Waits for a control to be actuated: a button a test or the start program presses.</summary>
             public RebindingOperation Start()
             {
                 started = true;
+                s_Started.Add(this);
                 return this;
+            }
+
+            /// <summary>A pressed button is offered to every started rebind, by its path.</summary>
+            internal static void OnButtonPressed(InputControl control)
+            {
+                foreach (RebindingOperation operation in s_Started.ToArray())
+                {
+                    operation.Complete(control.path);
+                }
             }
 
             /// <summary>Binds the control's path, unless it is excluded; the cancel path cancels.</summary>
@@ -570,6 +581,7 @@ namespace UnityEngine.InputSystem
             public void Dispose()
             {
                 started = false;
+                s_Started.Remove(this);
             }
         }
 

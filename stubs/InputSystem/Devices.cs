@@ -86,7 +86,8 @@ namespace UnityEngine.InputSystem
             {
                 if (!m_Keys.TryGetValue(key, out KeyControl control))
                 {
-                    control = new KeyControl { keyCode = key, name = key.ToString(), device = this };
+                    string keyName = key.ToString();
+                    control = new KeyControl { keyCode = key, name = keyName, path = "<Keyboard>/" + char.ToLowerInvariant(keyName[0]) + keyName.Substring(1), device = this };
                     m_Keys.Add(key, control);
                 }
                 return control;
@@ -184,6 +185,7 @@ namespace UnityEngine.InputSystem.Controls
             if (pressed)
             {
                 m_PressedUpdate = s_UpdateCount;
+                InputActionRebindingExtensions.RebindingOperation.OnButtonPressed(this);
             }
         }
     }
