@@ -104,7 +104,7 @@ namespace LansaLix
 
         /// <summary>
         /// Scene holding the visual, loaded on Initialize when it isn't loaded yet. Null for visuals
-        /// that live in a scene loaded by someone else (the World scene, persistent scenes).
+        /// that live in a scene loaded by someone else (persistent scenes, the World scene's HUD).
         /// </summary>
         public virtual string GetVisualSceneToLoad()
         {

@@ -5,9 +5,10 @@ using LansaLix.EcsEventSystem;
 namespace LansaLix
 {
     /// <summary>
-    /// Root screen of the World scene, opened once the scene is loaded and the local player is in
-    /// the world. It opens the world's HUD screens, whose visuals sit under WorldScreenVisual, and
-    /// destroys them again when it is destroyed on leaving the world.
+    /// Root screen of the World scene, opened once the local player is in the world; it asks for
+    /// the World scene, which the World transition waits for. It opens the world's HUD screens,
+    /// whose visuals sit under WorldScreenVisual, and destroys them again when it is destroyed on
+    /// leaving the world.
     /// </summary>
     [ScreenName(ScreenName.World)]
     public sealed class WorldScreen : BaseScreen<WorldScreenVisual, WorldScreen.Components>
@@ -109,6 +110,11 @@ namespace LansaLix
         public override string GetVisualResourceName()
         {
             return WorldScreenVisual.ResourceName;
+        }
+
+        public override string GetVisualSceneToLoad()
+        {
+            return WorldScreenVisual.SceneName;
         }
 
         public override bool DoesBlockInteractions()
