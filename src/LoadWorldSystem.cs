@@ -491,6 +491,15 @@ namespace LansaLix {
 
                                         // Update clientside UI
                                         e.messaging.MockSendPartyRunCreate(e.party.PartyId, e.party.Members, e.clientConfig.GetServerType());
+
+                                        // No backend sends the placement notification here: a placement that already holds
+                                        // the player's session (the hub) is notified locally, and a pending one (a run) is
+                                        // joined by its game session id.
+                                        if (!string.IsNullOrEmpty(gamePlacement.playerSessionId)) {
+                                            GenerateLocalPlacementNotification(e, gamePlacement);
+                                        } else {
+                                            JoinGameWithGameSessionId(e, gamePlacement.gameSessionId, false);
+                                        }
                                     }
                                 }
                             }
