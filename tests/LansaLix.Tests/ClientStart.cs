@@ -88,6 +88,24 @@ namespace LansaLix.Tests
             return appState == null ? GameState.None : appState.GameFsm.gameStateCur.gameState;
         }
 
+        /// <summary>
+        /// Starts the host offline (host/client-config.json chooses offline play on the command line; in this process
+        /// the player's own preference to start offline leads to the same mode) and runs frames until the main menu.
+        /// </summary>
+        public static ClientApplicationState StartToMainMenu(int maxFrames = 600)
+        {
+            EngineLoop.Reset();
+            PlayerPrefs.SetInt("StartOffline", 1);
+            PlayerPrefs.Save();
+            LansaLix.Host.Program.Start();
+            for (int frame = 0; frame < maxFrames && !EngineLoop.QuitRequested && GetGameState() != GameState.MainMenu; frame++)
+            {
+                EngineLoop.RunFrame(1f / 60f);
+            }
+            Assert.Equal(GameState.MainMenu, GetGameState());
+            return GetAppState();
+        }
+
         private static Process StartMessagingServer(string repoRoot, int port)
         {
             string prefix = $"http://127.0.0.1:{port}/";

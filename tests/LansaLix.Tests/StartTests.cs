@@ -16,19 +16,7 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                EngineLoop.Reset();
-                // The host is started with host/client-config.json (offline: the mock backend and the in-process
-                // server), which only the command line names; in this process the player's own preference to start
-                // offline leads to the same offline mode.
-                PlayerPrefs.SetInt("StartOffline", 1);
-                PlayerPrefs.Save();
-                LansaLix.Host.Program.Start();
-                for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested && ClientStart.GetGameState() != GameState.MainMenu; frame++)
-                {
-                    EngineLoop.RunFrame(1f / 60f);
-                }
-
-                Assert.Equal(GameState.MainMenu, ClientStart.GetGameState());
+                ClientStart.StartToMainMenu(MaxFrames);
                 Assert.True(OfflineModeSystemHelper.IsPlayerPreferenceToStartInOfflineMode());
 
                 // Asked to quit, the client goes through ShutDown (which stops its in-process servers) and lets
