@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using FlatBuffers;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.SharedDataLoader;
