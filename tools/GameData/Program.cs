@@ -1,15 +1,22 @@
 // Builds the game data bundle, StreamingAssets/SharedScriptableObjects/SharedScriptableObjects.fb, from its source: the
 // manifest (SharedSoManifest.json) and the YAML asset files under Data/SharedData, read as the product's editor library
 // reads them (AssetLibraryEditor), each written to binary by the same pass (SoBinarySerializer), as the client's
-// library reads them from the bundle. The folder given (default: host) stands for the Unity project's data folder.
+// library reads them from the bundle. It also bakes each chunk's navigation mesh, StreamingAssets/Navigation/
+// <chunk id>_NavMeshTiles.bytes, with the product's navigation tool (NavigationSurfaceController) from the chunk's
+// walkable area (its aabbMin to aabbMax). The folder given (default: host) stands for the Unity project's data folder.
+// The bake is an editor tool: calls to it are kept only where UNITY_EDITOR is defined.
+#define UNITY_EDITOR
 using System;
 using System.Collections.Generic;
 using System.IO;
 using FlatBuffers;
 using LansaLix.Ares;
+using LansaLix.Ares.Navigation;
 using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
+using UnityEngine.AI;
 
 namespace LansaLix.GameData
 {
@@ -48,7 +55,41 @@ namespace LansaLix.GameData
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, builder.SizedByteArray());
             Console.WriteLine($"{path}: {library.Manifest.entries.Count} assets");
+
+            // The engine stand-in always reports itself playing, so the bake's editor-only asserts are only logged.
+            Log.SetErrorThrowsException(false);
+            Directory.CreateDirectory(WorldStateNavigation.NavDataRootPath);
+            WorldStateNavigation.CreateClientInstance();
+            foreach (Chunk chunk in library.GetDataList<Chunk>())
+            {
+                BakeNavigation(chunk);
+            }
             return 0;
+        }
+
+        // The chunk's walkable area as one ground rectangle under the navigation tool, baked into the chunk's tile file.
+        private static void BakeNavigation(Chunk chunk)
+        {
+            Vector2 min = new Vector2((float)chunk.aabbMin.fixedX, (float)chunk.aabbMin.fixedY);
+            Vector2 max = new Vector2((float)chunk.aabbMax.fixedX, (float)chunk.aabbMax.fixedY);
+            GameObject chunkObject = new GameObject(chunk.name);
+            NavigationSurfaceController surface = chunkObject.AddComponent<NavigationSurfaceController>();
+            surface.UseGeometry = NavMeshCollectGeometry.RenderMeshes;
+            GameObject ground = new GameObject("Ground");
+            ground.transform.SetParent(chunkObject.transform);
+            Mesh mesh = new Mesh
+            {
+                vertices = new[] { new Vector3(min.x, 0, min.y), new Vector3(max.x, 0, min.y), new Vector3(max.x, 0, max.y), new Vector3(min.x, 0, max.y) },
+                triangles = new[] { 0, 1, 2, 0, 2, 3 }
+            };
+            mesh.RecalculateBounds();
+            ground.AddComponent<MeshFilter>().sharedMesh = mesh;
+
+            string navigationPath = WorldStateNavigation.GetNavMeshAssetFilePath(chunk.Guid);
+            File.Delete(navigationPath);
+            surface.BuildNavigationAsset(chunk.Guid);
+            UnityEngine.Object.DestroyImmediate(chunkObject);
+            Console.WriteLine($"{navigationPath}: {chunk.name}");
         }
 
         // The editor library, reading the YAML text only, keeps the binary it writes of each asset instead of caching it.
