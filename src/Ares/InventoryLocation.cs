@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using FlatBuffers;
+using Newtonsoft.Json;
 using LansaLix.Ares.Networking;
 
 namespace LansaLix.Ares
@@ -24,7 +25,9 @@ namespace LansaLix.Ares
 
 		public static InventoryLocation None { get { return none; } }
 
+		[JsonProperty]
 		InventoryLocationType type;
+		[JsonProperty]
 		int index;
 
 		public InventoryLocation(InventoryLocationType setType, int setIndex)
