@@ -71,7 +71,6 @@ namespace LansaLix.Tests
             ThreadUtil.SetUnityContext();
             SynchronizationContext.SetSynchronizationContext(ThreadUtil.ArtemisContext);
 
-            GameData.WriteBundle();
             AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
             assetLibrary.Initialize();
             assetLibrary.LoadAll();

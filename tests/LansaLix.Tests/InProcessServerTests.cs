@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -10,21 +12,24 @@ using Xunit;
 namespace LansaLix.Tests
 {
     // Starts the in-process backend and game server the way NetworkSystem does for an offline solo
-    // run, connects a client through UdpClientLocal, and checks that the server sends it an initial
-    // world sync and then applies a command frame the client sends.
+    // run, creates the player's character as the main menu asks for it, connects a client through
+    // UdpClientLocal, and checks that the server sends it an initial world sync and then applies a
+    // command frame the client sends; and that the shipped data gives the run and the hub what they
+    // need.
     [Collection("EngineLoop")]
     public class InProcessServerTests
     {
         private const string PlayerId = "test-player";
-        private const string CharacterId = "test-character";
         private const int MaxFrames = 3000;
 
         private readonly Dictionary<UdpClientLocal, List<FbMessageTypeUnion>> inboxes = new Dictionary<UdpClientLocal, List<FbMessageTypeUnion>>();
+        private AssetLibrary assetLibrary;
+        private string characterId;
 
         [Fact]
         public void ServerSendsInitialWorldSyncThenAppliesACommandFrame()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer();
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
             UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
 
             // The server tells the client its unit, then sends the initial world sync.
@@ -77,7 +82,7 @@ namespace LansaLix.Tests
         [Fact]
         public void ServerKicksAPlayersOldConnectionAndRefusesAPlayerOverTheLimit()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer();
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
             UdpClientLocal first = Connect(mockNetworkPorts, placement, PlayerId);
             DisconnectReason? firstReason = null;
             first.Disconnected += (_, reason) => firstReason = reason;
@@ -98,8 +103,109 @@ namespace LansaLix.Tests
             Assert.True(second.IsConnected());
         }
 
-        // Starts the solo-run backend and, through a run placement, the in-process server.
-        private static (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer()
+        [Fact]
+        public void NewCharacterEntersTheRunWithTheDefaultClassAndItsStarterAbilities()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+
+            // The character loads once the backend has answered the server.
+            WorldState.IReadonly worldState = FollowServer(udpClient, initialWorldSync,
+                world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out _, false));
+            GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
+            Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
+            CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
+            Assert.Equal(defaultClass.Guid, classId);
+            Assert.NotEmpty(defaultClass.StarterAbilities);
+            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
+        [Fact]
+        public void FirstStagesExitTakesTheRunToTheNextStage()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+            WorldState worldState = initialWorldSync.GetWorldState();
+
+            // The player uses the stage's exit, as the interact input sends it.
+            EntityHandle exit = FindInteractable(worldState, data => data.StageToTransitionTo != null, out InteractableData exitData);
+            Assert.True(exit.IsValid, "the first stage has no exit");
+            Assert.True(exitData.TryGetInteractionStateMachine(out InteractionStateMachine stateMachine));
+            Assert.True(stateMachine.TryGetDefaultInteractionStateHandle(out InteractionStateHandle stateHandle));
+            Assert.True(stateMachine.TryGetInteractionStateTransition(InteractionStateTransitionTrigger.PlayerInput, stateHandle, out InteractionStateTransition transition));
+            var commandFrame = new CommandFrame(initialWorldSync.GetFrame() + 10, new InputState(InputState.Default));
+            commandFrame.AddClientWorldCommand(new WorldCommandEntityInteractionStateChange(localEntHandle, exit, transition.GetTransitionHandle(), transition.MustBeScheduled()), localEntHandle);
+            udpClient.Send(new CommandFramePackage(initialWorldSync.GetFrame(), new List<CommandFrame> { commandFrame }).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+
+            string nextStageGuid = exitData.StageToTransitionTo.Guid;
+            WorldState.IReadonly worldStateAfter = FollowServer(udpClient, initialWorldSync, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
+            Assert.Equal(nextStageGuid, worldStateAfter.GetWorldGenerationDBRo().GetStageGuid());
+        }
+
+        [Fact]
+        public void HubHasClassSelectCustomizationAndTheRunStart()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            WorldState worldState = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync().GetWorldState();
+
+            Assert.Equal(StageGuids.Hub, worldState.GetWorldGenerationDBRo().GetStageGuid());
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.ClassSelect)), out _).IsValid);
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.CharacterCustomization)), out _).IsValid);
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame)), out _).IsValid);
+        }
+
+        // Follows the server's frames from the initial world sync as the client's WorldClient does,
+        // until the condition holds for the server's world.
+        private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, InitialWorldSync initialWorldSync, Func<WorldState.IReadonly, bool> condition)
+        {
+            var worldClient = new WorldClient();
+            worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
+            worldClient.SetInitialWorldSync(initialWorldSync);
+            WorldStateFrame worldStateFramePrev = null;
+            for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
+            {
+                var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
+                WorldStateFramePackage package = WorldStateFramePackage.ConvertFromMinimized(minimized, worldStateFramePrev);
+                worldClient.ProcessWorldStateFramePackage(package);
+                worldStateFramePrev = package.GetWorldStateFrames().LastOrDefault() ?? worldStateFramePrev;
+            }
+            return worldClient.GetWorldStateRo();
+        }
+
+        private EntityHandle FindInteractable(WorldState.IReadonly worldState, Func<InteractableData, bool> match, out InteractableData interactableData)
+        {
+            foreach (EntityHandle interactable in worldState.GetInteractableDBRo().GetInteractables())
+            {
+                if (assetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(interactable), out interactableData, false) && match(interactableData))
+                {
+                    return interactable;
+                }
+            }
+            interactableData = null;
+            return EntityHandle.InvalidEntity;
+        }
+
+        // What the interact input does from the interactable's first state.
+        private static bool HasPlayerInputEvent(InteractableData interactableData, SequencingEventCommand command, string param)
+        {
+            return interactableData.TryGetInteractionStateMachine(out InteractionStateMachine stateMachine, false)
+                && stateMachine.TryGetDefaultInteractionStateHandle(out InteractionStateHandle stateHandle)
+                && stateMachine.TryGetInteractionStateTransition(InteractionStateTransitionTrigger.PlayerInput, stateHandle, out InteractionStateTransition transition, false)
+                && transition.GetSequencingEvents().Any(sequencingEvent => sequencingEvent.GetCommand() == command && sequencingEvent.GetParamString1() == param);
+        }
+
+        // Starts the solo-run backend, creates the player's character of the default class as the
+        // main menu does, and through a placement for the world starts the in-process server.
+        private (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer(string world)
         {
             EngineLoop.Reset();
             // As in the program: this thread runs the engine's frames under the engine's
@@ -113,7 +219,7 @@ namespace LansaLix.Tests
             SynchronizationContext.SetSynchronizationContext(ThreadUtil.ArtemisContext);
 
             // The client's asset library reads the shipped game data.
-            AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
+            assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
             assetLibrary.Initialize();
             assetLibrary.LoadAll();
 
@@ -121,14 +227,18 @@ namespace LansaLix.Tests
             var mockNetworkPorts = new MockNetworkPorts();
             BackendGameLiftConfig backendConfig = BackendGameLiftConfig.CreateDefaultLocal();
             var mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
-            var characterSheet = new CharacterSheetWrapper { playerId = PlayerId, characterId = CharacterId };
-            mockDataController.Initialize(new PlayerSaveFile(
-                new PlayerSaveFileHeader(PlayerId, CharacterId, OfflineType.None, 0, DateTimeOffset.MinValue, 0),
-                new PlayerDataWrapper(), characterSheet, new OfflineProgressReport()));
             var backend = new BackendDeployServersLocal(mockNetworkPorts, EnvironmentConfig.CreateLocalhost(backendConfig.port), backendConfig,
                 ServerConfig.CreateDefaultLocal(), DeployServerLocal.DefaultBuildNumber, new LocalHttpRequest(mockNetworkPorts, backendConfig.port),
                 mockDataController.SetPartyId, mockDataController, assetLibrary);
             backend.SetServerPlayerIdOverride(PlayerId);
+
+            var playerService = new BackendPlayerService(new LocalHttpRequest(mockNetworkPorts, backendConfig.port));
+            CharacterSheetWrapper createdCharacter = null;
+            playerService.CreateCharacterSheet(new BackendPlayerService.PlayerRequestData { playerId = PlayerId, characterClassId = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid },
+                "Player", (result, characterSheet) => createdCharacter = characterSheet ?? new CharacterSheetWrapper());
+            RunFramesUntil(() => createdCharacter != null);
+            characterId = createdCharacter.characterId;
+            Assert.False(string.IsNullOrEmpty(characterId), "no character was created");
 
             // A run placement launches the in-process server.
             var gameServerService = new BackendGameServerService(new LocalHttpRequest(mockNetworkPorts, backendConfig.port));
@@ -136,11 +246,11 @@ namespace LansaLix.Tests
             gameServerService.CreateGameWithPlacement(new BackendGameServerService.GamePlacementRequestData
             {
                 playerId = PlayerId,
-                characterId = CharacterId,
+                characterId = characterId,
                 reservePlayerSessions = true,
                 gameParameters = new[]
                 {
-                    new GameParameter(GameParameterKey.World, GameParameters.RunWorldParameter),
+                    new GameParameter(GameParameterKey.World, world),
                     new GameParameter(GameParameterKey.MaxPlayerCount, "1"),
                 }
             }, (result, gamePlacement) => placement = gamePlacement ?? new GamePlacementWrapper());
@@ -155,7 +265,7 @@ namespace LansaLix.Tests
             var udpClient = new UdpClientLocal(mockNetworkPorts);
             udpClient.Start(placement.ip, placement.port);
             TakeMessage(udpClient, FbMessageType.FbClientPropsRequest);
-            udpClient.Send(FlatBufferMessage.GetBytes(new ClientProps(placement.playerSessionId, playerId, "Player", CharacterId, "Character",
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientProps(placement.playerSessionId, playerId, "Player", characterId, "Character",
                 DeployServerLocal.DefaultBuildNumber, Array.Empty<byte>(), false, Array.Empty<byte>(), DateTimeOffset.UtcNow)), true);
             return udpClient;
         }
