@@ -112,8 +112,7 @@ namespace LansaLix.Tests
             InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
 
             // The character loads once the backend has answered the server.
-            WorldState.IReadonly worldState = FollowServer(udpClient, initialWorldSync,
-                world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out _, false));
+            WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
             CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
@@ -132,8 +131,8 @@ namespace LansaLix.Tests
             (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
             UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
             var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
-            WorldState worldState = initialWorldSync.GetWorldState();
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
 
             // The player uses the stage's exit, as the interact input sends it.
             EntityHandle exit = FindInteractable(worldState, data => data.StageToTransitionTo != null, out InteractableData exitData);
@@ -141,12 +140,10 @@ namespace LansaLix.Tests
             Assert.True(exitData.TryGetInteractionStateMachine(out InteractionStateMachine stateMachine));
             Assert.True(stateMachine.TryGetDefaultInteractionStateHandle(out InteractionStateHandle stateHandle));
             Assert.True(stateMachine.TryGetInteractionStateTransition(InteractionStateTransitionTrigger.PlayerInput, stateHandle, out InteractionStateTransition transition));
-            var commandFrame = new CommandFrame(initialWorldSync.GetFrame() + 10, new InputState(InputState.Default));
-            commandFrame.AddClientWorldCommand(new WorldCommandEntityInteractionStateChange(localEntHandle, exit, transition.GetTransitionHandle(), transition.MustBeScheduled()), localEntHandle);
-            udpClient.Send(new CommandFramePackage(initialWorldSync.GetFrame(), new List<CommandFrame> { commandFrame }).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(localEntHandle, exit, transition.GetTransitionHandle(), transition.MustBeScheduled()), localEntHandle);
 
             string nextStageGuid = exitData.StageToTransitionTo.Guid;
-            WorldState.IReadonly worldStateAfter = FollowServer(udpClient, initialWorldSync, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
+            WorldState.IReadonly worldStateAfter = FollowServer(udpClient, worldClient, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
             Assert.Equal(nextStageGuid, worldStateAfter.GetWorldGenerationDBRo().GetStageGuid());
         }
 
@@ -163,22 +160,67 @@ namespace LansaLix.Tests
             Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame)), out _).IsValid);
         }
 
-        // Follows the server's frames from the initial world sync as the client's WorldClient does,
-        // until the condition holds for the server's world.
-        private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, InitialWorldSync initialWorldSync, Func<WorldState.IReadonly, bool> condition)
+        [Fact]
+        public void ClassChangeInTheHubGivesTheOtherClassAndItsStarterAbilities()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The class select screen asks for the class the player picked.
+            CharacterClassData defaultClass = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData();
+            CharacterClassData otherClass = assetLibrary.GetDataList<CharacterClassData>().First(characterClass => characterClass != defaultClass);
+            SendCommand(udpClient, worldClient, new WorldCommandSetPlayerClass(localEntHandle, otherClass.Guid), localEntHandle);
+
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient,
+                world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && classId == otherClass.Guid);
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string changedClassId, false));
+            Assert.Equal(otherClass.Guid, changedClassId);
+            foreach (AbilityData starterAbility in otherClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
+            {
+                Assert.False(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
+        private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
+        {
+            return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
+        }
+
+        // The client's copy of the server's world, from the initial world sync.
+        private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
         {
             var worldClient = new WorldClient();
             worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
             worldClient.SetInitialWorldSync(initialWorldSync);
-            WorldStateFrame worldStateFramePrev = null;
+            return worldClient;
+        }
+
+        // Follows the server's frames as the client's WorldClient does, until the condition holds
+        // for the server's world.
+        private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, WorldClient worldClient, Func<WorldState.IReadonly, bool> condition)
+        {
             for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
             {
                 var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
-                WorldStateFramePackage package = WorldStateFramePackage.ConvertFromMinimized(minimized, worldStateFramePrev);
-                worldClient.ProcessWorldStateFramePackage(package);
-                worldStateFramePrev = package.GetWorldStateFrames().LastOrDefault() ?? worldStateFramePrev;
+                worldClient.ProcessWorldStateFramePackage(WorldStateFramePackage.ConvertFromMinimized(minimized, worldClient.GetMostRecentWorldStateFrameAckByClient()));
             }
             return worldClient.GetWorldStateRo();
+        }
+
+        // Sends one command frame a few frames ahead of the server, as the client's input does.
+        private static void SendCommand(UdpClientLocal udpClient, WorldClient worldClient, WorldCommand worldCommand, EntityHandle localEntHandle)
+        {
+            int frame = worldClient.GetMostRecentServerWorldStateFrameAckByClient();
+            var commandFrame = new CommandFrame(frame + 10, new InputState(InputState.Default));
+            commandFrame.AddClientWorldCommand(worldCommand, localEntHandle);
+            udpClient.Send(new CommandFramePackage(frame, new List<CommandFrame> { commandFrame }).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
         }
 
         private EntityHandle FindInteractable(WorldState.IReadonly worldState, Func<InteractableData, bool> match, out InteractableData interactableData)
