@@ -19,6 +19,8 @@ namespace LansaLix.Tests
     internal sealed class ClientStart : IDisposable
     {
         private static readonly TimeSpan MessagingServerStartTimeout = TimeSpan.FromSeconds(120);
+        // The client waits on real I/O (the messaging service, in-process servers), so a frame loop is bounded by time.
+        private static readonly TimeSpan FrameLoopTimeout = TimeSpan.FromSeconds(60);
 
         public readonly string RepoRoot;
         public readonly string DataPath;
@@ -92,18 +94,25 @@ namespace LansaLix.Tests
         /// Starts the host offline (host/client-config.json chooses offline play on the command line; in this process
         /// the player's own preference to start offline leads to the same mode) and runs frames until the main menu.
         /// </summary>
-        public static ClientApplicationState StartToMainMenu(int maxFrames = 600)
+        public static ClientApplicationState StartToMainMenu()
         {
             EngineLoop.Reset();
             PlayerPrefs.SetInt("StartOffline", 1);
             PlayerPrefs.Save();
             LansaLix.Host.Program.Start();
-            for (int frame = 0; frame < maxFrames && !EngineLoop.QuitRequested && GetGameState() != GameState.MainMenu; frame++)
-            {
-                EngineLoop.RunFrame(1f / 60f);
-            }
+            RunFramesUntil(() => EngineLoop.QuitRequested || GetGameState() == GameState.MainMenu);
             Assert.Equal(GameState.MainMenu, GetGameState());
             return GetAppState();
+        }
+
+        /// <summary>Runs frames of the given delta time until the condition holds, checked before each frame.</summary>
+        public static void RunFramesUntil(Func<bool> condition, float deltaTime = 1f / 60f)
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (!condition() && waited.Elapsed < FrameLoopTimeout)
+            {
+                EngineLoop.RunFrame(deltaTime);
+            }
         }
 
         private static Process StartMessagingServer(string repoRoot, int port)

@@ -15,8 +15,6 @@ namespace LansaLix.Tests
     [Collection("EngineLoop")]
     public class KeyBindingsTests
     {
-        private const int MaxFrames = 600;
-
         [Fact]
         public void TheKeyBindingsListShowsEachKeyAndARebindingIsKeptAcrossARestart()
         {
@@ -37,10 +35,7 @@ namespace LansaLix.Tests
                 RunFrames(5);
                 keyboard[Key.Tab].SetPressed(true);
                 keyboard[Key.Tab].SetPressed(false);
-                for (int frame = 0; frame < MaxFrames && string.IsNullOrEmpty(appState.Preferences.KeybindingsJson); frame++)
-                {
-                    EngineLoop.RunFrame(1f / 60f);
-                }
+                ClientStart.RunFramesUntil(() => !string.IsNullOrEmpty(appState.Preferences.KeybindingsJson));
                 Assert.Equal("tab", KeyDesc(appState, ability1));
                 JToken keptBinding = Assert.Single(JObject.Parse(appState.Preferences.KeybindingsJson)["bindings"]);
                 Assert.Equal("Gameplay/Ability1", (string)keptBinding["action"]);
@@ -48,10 +43,7 @@ namespace LansaLix.Tests
 
                 // Quitting saves the preferences; the next start loads the rebinding from them.
                 Application.Quit();
-                for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested; frame++)
-                {
-                    EngineLoop.RunFrame(1f / 60f);
-                }
+                ClientStart.RunFramesUntil(() => EngineLoop.QuitRequested);
                 Assert.True(EngineLoop.QuitRequested);
 
                 appState = ClientStart.StartToMainMenu();

@@ -15,8 +15,6 @@ namespace LansaLix.Tests
     [Collection("EngineLoop")]
     public class ReplayStartTests
     {
-        private const int MaxFrames = 600;
-
         [Fact]
         public void RecordedStartPlaysBackThroughTheSameStates()
         {
@@ -97,8 +95,12 @@ namespace LansaLix.Tests
             typeof(LansaLix.Ares.RNG).GetField("seedGenRNG", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             EngineLoop.Reset();
             LansaLix.Host.Program.Start();
-            for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested; frame++)
+            ClientStart.RunFramesUntil(() =>
             {
+                if (EngineLoop.QuitRequested)
+                {
+                    return true;
+                }
                 ClientApplicationState appState = ClientStart.GetAppState();
                 if (appState != null)
                 {
@@ -114,8 +116,8 @@ namespace LansaLix.Tests
                         Application.Quit();
                     }
                 }
-                EngineLoop.RunFrame(deltaTime);
-            }
+                return false;
+            }, deltaTime);
             Assert.True(EngineLoop.QuitRequested);
             states.RemoveAll(s => s == "Quit");
             return states;

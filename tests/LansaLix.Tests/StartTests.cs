@@ -9,14 +9,12 @@ namespace LansaLix.Tests
     [Collection("EngineLoop")]
     public class StartTests
     {
-        private const int MaxFrames = 600;
-
         [Fact]
         public void StartReachesTheMainMenu()
         {
             using (new ClientStart())
             {
-                ClientStart.StartToMainMenu(MaxFrames);
+                ClientStart.StartToMainMenu();
                 Assert.True(OfflineModeSystemHelper.IsPlayerPreferenceToStartInOfflineMode());
 
                 // Asked to quit, the client goes through ShutDown (which stops its in-process servers) and lets
@@ -24,11 +22,11 @@ namespace LansaLix.Tests
                 // The quit then destroys every object, so the last state is read before each frame.
                 Application.Quit();
                 GameState lastGameState = ClientStart.GetGameState();
-                for (int frame = 0; frame < MaxFrames && !EngineLoop.QuitRequested; frame++)
+                ClientStart.RunFramesUntil(() =>
                 {
-                    lastGameState = ClientStart.GetGameState();
-                    EngineLoop.RunFrame(1f / 60f);
-                }
+                    lastGameState = EngineLoop.QuitRequested ? lastGameState : ClientStart.GetGameState();
+                    return EngineLoop.QuitRequested;
+                });
                 Assert.True(EngineLoop.QuitRequested);
                 Assert.Equal(GameState.ShutDown, lastGameState);
             }
