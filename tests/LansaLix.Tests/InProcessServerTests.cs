@@ -14,8 +14,8 @@ namespace LansaLix.Tests
     // Starts the in-process backend and game server the way NetworkSystem does for an offline solo
     // run, creates the player's character as the main menu asks for it, connects a client through
     // UdpClientLocal, and checks that the server sends it an initial world sync and then applies a
-    // command frame the client sends; and that the shipped data gives the run and the hub what they
-    // need.
+    // command frame the client sends; that it answers the full save and a desync report; and that
+    // the shipped data gives the run and the hub what they need.
     [Collection("EngineLoop")]
     public class InProcessServerTests
     {
@@ -24,6 +24,7 @@ namespace LansaLix.Tests
 
         private readonly Dictionary<UdpClientLocal, List<FbMessageTypeUnion>> inboxes = new Dictionary<UdpClientLocal, List<FbMessageTypeUnion>>();
         private AssetLibrary assetLibrary;
+        private MockDataControllerClientOfflineSoloRun mockDataController;
         private string characterId;
 
         [Fact]
@@ -188,6 +189,48 @@ namespace LansaLix.Tests
             }
         }
 
+        // What a client asks of the server before it leaves the world: the full save, which lands
+        // in the offline save.
+        [Fact]
+        public void ServerSavesTheCharacterToTheOfflineSaveThenAcknowledgesTheFullSave()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            TakeMessage(udpClient, FbMessageType.FbInitialWorldSync);
+            // What the offline save holds of the character now is dropped: the save refills it.
+            mockDataController.PlayerSaveFile.CharacterSheet.inventoryJson = null;
+            mockDataController.PlayerSaveFile.CharacterSheet.statsJson = null;
+
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientMessageRequestFullSave(PlayerId)), true);
+
+            var acknowledge = TakeServerMessage<ServerMessageAcknowledgeFullSave>(udpClient, FbServerMessageType.FbServerMessageAcknowledgeFullSave);
+            Assert.True(acknowledge.GetSuccess());
+            // The save came from the server's world state, through the backend, into the offline save.
+            CharacterSheetWrapper savedCharacterSheet = mockDataController.PlayerSaveFile.CharacterSheet;
+            Assert.False(string.IsNullOrEmpty(savedCharacterSheet.inventoryJson));
+            Assert.False(string.IsNullOrEmpty(savedCharacterSheet.statsJson));
+        }
+
+        [Fact]
+        public void ServerRepliesToADesyncWithItsReportForThatFrame()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+
+            // The client's world state has an entity the server's has not.
+            WorldState worldStateDesync = initialWorldSync.GetWorldState().CopyTo(new WorldState(), WorldState.CopyOptions.None);
+            worldStateDesync.GetEntityDB().AddEntity(EntityType.None);
+            int frame = initialWorldSync.GetFrame();
+            int desyncVerifyHash = worldStateDesync.GetVerifyHash(new VerifyHash(null));
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientMessageDesync(frame, initialWorldSync.GetWorldState().GetVerifyHash(new VerifyHash(null)),
+                desyncVerifyHash, worldStateDesync)), true);
+
+            var reply = TakeServerMessage<ServerMessageDesyncReply>(udpClient, FbServerMessageType.FbServerMessageDesyncReply);
+            Assert.Equal(frame, reply.GetDesyncFrame());
+            Assert.Contains("Difference at", reply.GetDesyncReport());
+        }
+
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
         {
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
@@ -268,7 +311,7 @@ namespace LansaLix.Tests
             // The solo-run backend of NetworkSystem, on its own ports.
             var mockNetworkPorts = new MockNetworkPorts();
             BackendGameLiftConfig backendConfig = BackendGameLiftConfig.CreateDefaultLocal();
-            var mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
+            mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
             var backend = new BackendDeployServersLocal(mockNetworkPorts, EnvironmentConfig.CreateLocalhost(backendConfig.port), backendConfig,
                 ServerConfig.CreateDefaultLocal(), DeployServerLocal.DefaultBuildNumber, new LocalHttpRequest(mockNetworkPorts, backendConfig.port),
                 mockDataController.SetPartyId, mockDataController, assetLibrary);
@@ -330,7 +373,7 @@ namespace LansaLix.Tests
 
         // Runs frames until a message of the type has arrived; earlier messages of other types wait
         // in the client's inbox.
-        private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType, Predicate<FbMessageTypeUnion> match = null)
         {
             if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
             {
@@ -344,12 +387,18 @@ namespace LansaLix.Tests
                 {
                     inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
                 }
-                found = inbox.Find(message => message.Type == messageType);
+                found = inbox.Find(message => message.Type == messageType && (match == null || match(message)));
                 return found != null;
             });
             Assert.True(found != null, $"no {messageType} received");
             inbox.Remove(found);
             return found;
+        }
+
+        private T TakeServerMessage<T>(UdpClientLocal udpClient, FbServerMessageType serverMessageType) where T : class, IServerMessage
+        {
+            return TakeMessage(udpClient, FbMessageType.FbServerMessage, message => message.AsFbServerMessage().GetServerMessageType() == serverMessageType)
+                .AsFbServerMessage().GetMessage<T>();
         }
     }
 }
