@@ -178,7 +178,7 @@ namespace LansaLix.Tests
             return port;
         }
 
-        private static string FindRepoRoot()
+        public static string FindRepoRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "host", "Host.csproj")))

@@ -18,7 +18,7 @@ namespace LansaLix.Tests
         [Fact]
         public void ShippedDataIsWhatTheBuilderMakesOfTheSource()
         {
-            string repoRoot = FindRepoRoot();
+            string repoRoot = ClientStart.FindRepoRoot();
             string dataPath = Path.Combine(Path.GetTempPath(), "lansalix-gamedata-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
             try
@@ -56,17 +56,6 @@ namespace LansaLix.Tests
         private static string[] FileNames(string folder)
         {
             return Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToArray();
-        }
-
-        private static string FindRepoRoot()
-        {
-            DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "host", "Host.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            Assert.NotNull(dir);
-            return dir.FullName;
         }
     }
 }
