@@ -55,7 +55,7 @@ namespace LansaLix.SharedDataLoader
                 long fileID = long.Parse(match.Groups[1].Value);
                 
                 Type type = _assetLibrary.GetClassTypeByGuid(_parentAssetGuid, fileID);
-                binarySerializer.SerializeExpectedTypeHint(_parentAssetGuid, fileID);
+                binarySerializer?.SerializeExpectedTypeHint(_parentAssetGuid, fileID);
                 // nestedObjectDeserializer re-enters this class with the concrete type, which runs
                 // PostObjectDeserialization once.
                 value = nestedObjectDeserializer(reader, type, binarySerializer);

@@ -1,6 +1,7 @@
 // Stand-in for xNode's Node: a node of a NodeGraph whose ports are built, by reflection, from its fields marked
 // [Input]/[Output], and whose connections (kept on the ports) are walked through GetPort -> GetConnection -> node.
-// Serialized fields use xNode's names (graph, ports) so that loaded graph data fills them.
+// Serialized fields use xNode's names (graph, ports) so that loaded graph data fills them. Nodes and graphs are assets of
+// the product's loader (its LansaLix.SharedDataLoader.XNode), so this stand-in is built into the product's assembly.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +9,7 @@ using UnityEngine;
 namespace XNode
 {
     [Serializable]
-    public abstract class Node : ScriptableObject
+    public abstract class Node : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         /// <summary>Whether a port's value is shown (and used) when it is not connected.</summary>
         public enum ShowBackingValue

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace XNode
 {
     [Serializable]
-    public abstract class NodeGraph : ScriptableObject
+    public abstract class NodeGraph : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         [SerializeField] public List<Node> nodes = new List<Node>();
 
