@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.ConstantNodes;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
+using LansaLix.Ares.SharedSOs.ActionNodes;
 using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
@@ -17,7 +19,8 @@ namespace LansaLix.Tests
     /// A run's combat on the in-process server with the shipped data, as a client plays it: the
     /// first stage's encounter waits with its enemies, the combat-start vote starts the battle in
     /// the player's turn, and once the player ends the turn each enemy bites for its ability
-    /// graph's damage before the player's next turn.
+    /// graph's damage before the player's next turn, in which the player's mend heals for its
+    /// graph's amount.
     /// </summary>
     [Collection("EngineLoop")]
     public class CombatTests
@@ -70,9 +73,26 @@ namespace LansaLix.Tests
                 state => Phase(state, zone) == TurnPhase.PlayerTurn && Turn(state, zone) == 1);
             Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
             Assert.True(enemyUnitData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData biteAbility));
-            ActionGraph bite = biteAbility.GetAbility().GetActionDataWrappers().Single().GetAction().GetActionGraph();
-            int biteDamage = bite.nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
-            Assert.Equal(playerHp - enemies.Count * biteDamage, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+            playerHp -= enemies.Count * Amount(Graph(biteAbility.GetAbility()));
+            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+            // In the new turn the player mends, healing for the constant its graph heals.
+            AbilityData mend = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
+                .Single(ability => Graph(ability)?.nodes.Any(node => node is HealFlatAmountActionNode) == true);
+            SendCommand(udpClient, worldClient, new WorldCommandPlayAbility(player, world.GetAbilityDBRo().FindAbilityInUseByDataId(player, mend.Guid, false),
+                world.GetWorldBoardDBRo().GetEntityPosition(player), Fix.Zero), player);
+            world = FollowServer(udpClient, worldClient, state => state.GetUnitCombatDBRo().GetFunctionalStat(player, Hp) != playerHp);
+            Assert.Equal(playerHp + Amount(Graph(mend)), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+        }
+
+        private static ActionGraph Graph(AbilityData ability)
+        {
+            return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
+        }
+
+        private static int Amount(ActionGraph graph)
+        {
+            return graph.nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
         }
 
         private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
