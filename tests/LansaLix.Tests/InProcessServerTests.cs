@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using FixedPointy;
 using LansaLix.Ares;
+using LansaLix.Ares.ConstantNodes;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
+using LansaLix.Ares.SharedSOs.ActionNodes;
+using LansaLix.Ares.SharedSOs.WorldGen;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -15,12 +19,13 @@ namespace LansaLix.Tests
     // run, creates the player's character as the main menu asks for it, connects a client through
     // UdpClientLocal, and checks that the server sends it an initial world sync and then applies a
     // command frame the client sends; that it answers the full save and a desync report; and that
-    // the shipped data gives the run and the hub what they need.
+    // the shipped data gives the run, its combat and the hub what they need.
     [Collection("EngineLoop")]
     public class InProcessServerTests
     {
         private const string PlayerId = "test-player";
         private const int MaxFrames = 3000;
+        private const string Hp = "nJj1wHLS";
 
         private readonly Dictionary<UdpClientLocal, List<FbMessageTypeUnion>> inboxes = new Dictionary<UdpClientLocal, List<FbMessageTypeUnion>>();
         private AssetLibrary assetLibrary;
@@ -229,6 +234,78 @@ namespace LansaLix.Tests
             var reply = TakeServerMessage<ServerMessageDesyncReply>(udpClient, FbServerMessageType.FbServerMessageDesyncReply);
             Assert.Equal(frame, reply.GetDesyncFrame());
             Assert.Contains("Difference at", reply.GetDesyncReport());
+        }
+
+        // A run's combat with the shipped data: the first stage's encounter waits with its enemies,
+        // the combat-start vote starts the battle in the player's turn, and once the player ends the
+        // turn each enemy bites for its ability graph's damage before the player's next turn, in which
+        // the player's mend heals for its graph's amount.
+        [Fact]
+        public void CombatStartVoteStartsThePlayersTurnAndTheEnemiesBiteInTheirs()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player));
+
+            // The stage's encounter: its zone, the vote beside it, and its enemies waiting in it.
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            Assert.True(assetLibrary.TryGetData(world.GetCombatZoneDBRo().GetEncounterGuid(zone), out CombatEncounter encounter));
+            CombatEncounterEnemyData enemyData = encounter.enemies.Single().potentialEnemies.Single();
+            Assert.True(assetLibrary.TryGetData(enemyData.enemyUnitDataId, out UnitData enemyUnitData));
+            List<EntityHandle> enemies = world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy, includingPreSpawned: true).ToList();
+            Assert.Equal(enemyData.enemyCount, enemies.Count);
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
+            int playerHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+
+            // The player takes the vote, as the interact input sends it.
+            Assert.True(InteractableHelper.TryGetInteractionStateTransition(vote, player, InteractionStateTransitionTrigger.PlayerInput, world.GetInteractableDBRo(), assetLibrary,
+                out _, out _, out InteractionStateTransition transition));
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(player, vote, transition.GetTransitionHandle(), transition.MustBeScheduled()), player);
+            world = FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.PlayerTurn);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
+            Assert.Equal(zone, world.GetUnitCombatDBRo().GetCombatZoneEntityHandle(player));
+            Assert.Equal(0, Turn(world, zone));
+            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+            // The player ends the turn; each enemy bites in the enemy turn, for the constant its bite's graph deals.
+            SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
+            world = FollowServer(udpClient, worldClient,
+                state => Phase(state, zone) == TurnPhase.PlayerTurn && Turn(state, zone) == 1);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
+            Assert.True(enemyUnitData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData biteAbility));
+            playerHp -= enemies.Count * Amount(Graph(biteAbility.GetAbility()));
+            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+            // In the new turn the player mends, healing for the constant its graph heals.
+            AbilityData mend = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
+                .Single(ability => Graph(ability)?.nodes.Any(node => node is HealFlatAmountActionNode) == true);
+            SendCommand(udpClient, worldClient, new WorldCommandPlayAbility(player, world.GetAbilityDBRo().FindAbilityInUseByDataId(player, mend.Guid, false),
+                world.GetWorldBoardDBRo().GetEntityPosition(player), Fix.Zero), player);
+            world = FollowServer(udpClient, worldClient, state => state.GetUnitCombatDBRo().GetFunctionalStat(player, Hp) != playerHp);
+            Assert.Equal(playerHp + Amount(Graph(mend)), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+        }
+
+        private static ActionGraph Graph(AbilityData ability)
+        {
+            return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
+        }
+
+        private static int Amount(ActionGraph graph)
+        {
+            return graph.nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
+        }
+
+        private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+        }
+
+        private static int Turn(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
         }
 
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
