@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
+using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -148,6 +150,32 @@ namespace LansaLix.Tests
         }
 
         [Fact]
+        public void PlayerMovesAcrossTheStageWithTheMoveInput()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FixVec2 start = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle)).GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+
+            // Once the stage's chunks are loaded the client lifts the stage change's movement lock,
+            // then the move input is held forward.
+            int frame = worldClient.GetMostRecentServerWorldStateFrameAckByClient();
+            var commandFrames = new List<CommandFrame>();
+            for (int i = 1; i <= 30; ++i)
+            {
+                commandFrames.Add(new CommandFrame(frame + 10 + i, new InputState(new FixVec2(Fix.Zero, Fix.One), Fix.One, false, false, false, FixVec2.Zero, false,
+                    EntityHandle.InvalidEntity, FixVec2.Zero, true, Handle<AbilityInUse>.Invalid, false, false, 0)));
+            }
+            commandFrames[0].AddClientWorldCommand(new WorldCommandClearUnitMovementLock(localEntHandle, UnitMovementLock.StageChanging), localEntHandle);
+            udpClient.Send(new CommandFramePackage(frame, commandFrames).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+
+            FixVec2 moved = FollowServer(udpClient, worldClient, world => world.GetWorldBoardDBRo().GetEntityPosition(localEntHandle).Y > start.Y + Fix.One)
+                .GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+            Assert.True(moved.Y > start.Y + Fix.One, $"the player did not move from {start}");
+        }
+
+        [Fact]
         public void HubHasClassSelectCustomizationAndTheRunStart()
         {
             (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
@@ -193,20 +221,31 @@ namespace LansaLix.Tests
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
         }
 
-        // The client's copy of the server's world, from the initial world sync.
+        // The client's copy of the server's world, from the initial world sync, with the navigation
+        // meshes of the unlocked chunks as the client's network system loads them.
         private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
         {
             var worldClient = new WorldClient();
             worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
             worldClient.SetInitialWorldSync(initialWorldSync);
+            WorldState worldState = initialWorldSync.GetWorldState();
+            worldClient.GetNavigation().UnloadNavMeshAssetAll();
+            foreach (EntityHandle chunk in worldState.GetWorldGenerationDBRo().GetActiveStageChunks())
+            {
+                FixVec2 position = worldState.GetWorldBoardDBRo().GetEntityPosition(chunk);
+                if (worldState.GetWorldGenerationDBRo().GetChunkIsUnlocked(chunk) && worldState.GetScriptableObjectDBRo().TryGetGuid(chunk, out string chunkGuid))
+                {
+                    worldClient.GetNavigation().LoadNavMeshAsset(chunkGuid, chunk, new FixVec3(position.X, Fix.Zero, position.Y), true);
+                }
+            }
             return worldClient;
         }
 
         // Follows the server's frames as the client's WorldClient does, until the condition holds
-        // for the server's world.
+        // for the server's world and the frames that have arrived are all taken.
         private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, WorldClient worldClient, Func<WorldState.IReadonly, bool> condition)
         {
-            for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
+            for (int i = 0; i < MaxFrames && (!condition(worldClient.GetWorldStateRo()) || HasMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized)); ++i)
             {
                 var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
                 worldClient.ProcessWorldStateFramePackage(WorldStateFramePackage.ConvertFromMinimized(minimized, worldClient.GetMostRecentWorldStateFrameAckByClient()));
@@ -332,24 +371,37 @@ namespace LansaLix.Tests
         // in the client's inbox.
         private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType)
         {
-            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
-            {
-                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
-            }
+            List<FbMessageTypeUnion> inbox = null;
             FbMessageTypeUnion found = null;
             RunFramesUntil(() =>
             {
-                byte[] bytes;
-                while ((bytes = udpClient.Receive()) != null)
-                {
-                    inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
-                }
+                inbox = Receive(udpClient);
                 found = inbox.Find(message => message.Type == messageType);
                 return found != null;
             });
             Assert.True(found != null, $"no {messageType} received");
             inbox.Remove(found);
             return found;
+        }
+
+        private bool HasMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        {
+            return Receive(udpClient).Exists(message => message.Type == messageType);
+        }
+
+        // What has arrived joins the client's inbox.
+        private List<FbMessageTypeUnion> Receive(UdpClientLocal udpClient)
+        {
+            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
+            {
+                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
+            }
+            byte[] bytes;
+            while ((bytes = udpClient.Receive()) != null)
+            {
+                inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
+            }
+            return inbox;
         }
     }
 }
