@@ -118,14 +118,7 @@ namespace LansaLix.Tests
             WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
-            CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
-            Assert.Equal(defaultClass.Guid, classId);
-            Assert.NotEmpty(defaultClass.StarterAbilities);
-            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, globalGameData.GetDefaultCharacterClassData());
         }
 
         [Fact]
@@ -205,12 +198,7 @@ namespace LansaLix.Tests
 
             WorldState.IReadonly worldState = FollowServer(udpClient, worldClient,
                 world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && classId == otherClass.Guid);
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string changedClassId, false));
-            Assert.Equal(otherClass.Guid, changedClassId);
-            foreach (AbilityData starterAbility in otherClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, otherClass);
             foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
             {
                 Assert.False(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
@@ -257,6 +245,18 @@ namespace LansaLix.Tests
             var reply = TakeServerMessage<ServerMessageDesyncReply>(udpClient, FbServerMessageType.FbServerMessageDesyncReply);
             Assert.Equal(frame, reply.GetDesyncFrame());
             Assert.Contains("Difference at", reply.GetDesyncReport());
+        }
+
+        // The player's class, with each of its starter abilities in use.
+        private static void AssertHasClass(WorldState.IReadonly worldState, EntityHandle localEntHandle, CharacterClassData characterClass)
+        {
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
+            Assert.Equal(characterClass.Guid, classId);
+            Assert.NotEmpty(characterClass.StarterAbilities);
+            foreach (AbilityData starterAbility in characterClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
         }
 
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
