@@ -247,6 +247,31 @@ namespace LansaLix.Tests
             Assert.Contains("Difference at", reply.GetDesyncReport());
         }
 
+        [Fact]
+        public void CustomizationInTheHubSetsTheHairstyleAndSkinTone()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The customization screen sends the look the player picked: a hairstyle the data offers and a skin tone.
+            EquipmentData hairstyle = assetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
+            var skinTone = new FixColor3(Fix.Half, Fix.Quarter, Fix.One);
+            SendCommand(udpClient, worldClient, new WorldCommandSetPlayerCustomization(localEntHandle, skinTone, hairstyle.Guid), localEntHandle);
+
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => HasInnateEquipment(world, localEntHandle, hairstyle.Guid));
+            Assert.True(HasInnateEquipment(worldState, localEntHandle, hairstyle.Guid));
+            Assert.Equal(skinTone, CharacterAppearanceHelper.GetCharacterBodyTint(localEntHandle, worldState.GetInventoryDBRo(), assetLibrary.GetOrLoadGlobalGameData()));
+        }
+
+        private static bool HasInnateEquipment(WorldState.IReadonly worldState, EntityHandle localEntHandle, string equipmentGuid)
+        {
+            return worldState.GetInventoryDBRo().GetInventoryStates(localEntHandle, InventoryLocationType.Innate).Any(inventory =>
+                worldState.GetEquipmentDBRo().GetEquipmentDataId(worldState.GetInventoryDBRo().GetItemEntityHandle(localEntHandle, inventory)) == equipmentGuid);
+        }
+
         // The player's class, with each of its starter abilities in use.
         private static void AssertHasClass(WorldState.IReadonly worldState, EntityHandle localEntHandle, CharacterClassData characterClass)
         {
