@@ -9,6 +9,7 @@ using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.ActionNodes;
 using LansaLix.Ares.SharedSOs.WorldGen;
+using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -121,14 +122,7 @@ namespace LansaLix.Tests
             WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
-            CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
-            Assert.Equal(defaultClass.Guid, classId);
-            Assert.NotEmpty(defaultClass.StarterAbilities);
-            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, globalGameData.GetDefaultCharacterClassData());
         }
 
         [Fact]
@@ -151,6 +145,32 @@ namespace LansaLix.Tests
             string nextStageGuid = exitData.StageToTransitionTo.Guid;
             WorldState.IReadonly worldStateAfter = FollowServer(udpClient, worldClient, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
             Assert.Equal(nextStageGuid, worldStateAfter.GetWorldGenerationDBRo().GetStageGuid());
+        }
+
+        [Fact]
+        public void PlayerMovesAcrossTheStageWithTheMoveInput()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FixVec2 start = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle)).GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+
+            // Once the stage's chunks are loaded the client lifts the stage change's movement lock,
+            // then the move input is held forward.
+            int frame = worldClient.GetMostRecentServerWorldStateFrameAckByClient();
+            var commandFrames = new List<CommandFrame>();
+            for (int i = 1; i <= 30; ++i)
+            {
+                commandFrames.Add(new CommandFrame(frame + 10 + i, new InputState(new FixVec2(Fix.Zero, Fix.One), Fix.One, false, false, false, FixVec2.Zero, false,
+                    EntityHandle.InvalidEntity, FixVec2.Zero, true, Handle<AbilityInUse>.Invalid, false, false, 0)));
+            }
+            commandFrames[0].AddClientWorldCommand(new WorldCommandClearUnitMovementLock(localEntHandle, UnitMovementLock.StageChanging), localEntHandle);
+            udpClient.Send(new CommandFramePackage(frame, commandFrames).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+
+            FixVec2 moved = FollowServer(udpClient, worldClient, world => world.GetWorldBoardDBRo().GetEntityPosition(localEntHandle).Y > start.Y + Fix.One)
+                .GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+            Assert.True(moved.Y > start.Y + Fix.One, $"the player did not move from {start}");
         }
 
         [Fact]
@@ -182,12 +202,7 @@ namespace LansaLix.Tests
 
             WorldState.IReadonly worldState = FollowServer(udpClient, worldClient,
                 world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && classId == otherClass.Guid);
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string changedClassId, false));
-            Assert.Equal(otherClass.Guid, changedClassId);
-            foreach (AbilityData starterAbility in otherClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, otherClass);
             foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
             {
                 Assert.False(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
@@ -308,25 +323,73 @@ namespace LansaLix.Tests
             return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
         }
 
+        [Fact]
+        public void CustomizationInTheHubSetsTheHairstyleAndSkinTone()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The customization screen sends the look the player picked: a hairstyle the data offers and a skin tone.
+            EquipmentData hairstyle = assetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
+            var skinTone = new FixColor3(Fix.Half, Fix.Quarter, Fix.One);
+            SendCommand(udpClient, worldClient, new WorldCommandSetPlayerCustomization(localEntHandle, skinTone, hairstyle.Guid), localEntHandle);
+
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => HasInnateEquipment(world, localEntHandle, hairstyle.Guid));
+            Assert.True(HasInnateEquipment(worldState, localEntHandle, hairstyle.Guid));
+            Assert.Equal(skinTone, CharacterAppearanceHelper.GetCharacterBodyTint(localEntHandle, worldState.GetInventoryDBRo(), assetLibrary.GetOrLoadGlobalGameData()));
+        }
+
+        private static bool HasInnateEquipment(WorldState.IReadonly worldState, EntityHandle localEntHandle, string equipmentGuid)
+        {
+            return worldState.GetInventoryDBRo().GetInventoryStates(localEntHandle, InventoryLocationType.Innate).Any(inventory =>
+                worldState.GetEquipmentDBRo().GetEquipmentDataId(worldState.GetInventoryDBRo().GetItemEntityHandle(localEntHandle, inventory)) == equipmentGuid);
+        }
+
+        // The player's class, with each of its starter abilities in use.
+        private static void AssertHasClass(WorldState.IReadonly worldState, EntityHandle localEntHandle, CharacterClassData characterClass)
+        {
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
+            Assert.Equal(characterClass.Guid, classId);
+            Assert.NotEmpty(characterClass.StarterAbilities);
+            foreach (AbilityData starterAbility in characterClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
         {
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
         }
 
-        // The client's copy of the server's world, from the initial world sync.
+        // The client's copy of the server's world, from the initial world sync, with the navigation
+        // meshes of the unlocked chunks as the client's network system loads them.
         private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
         {
             var worldClient = new WorldClient();
             worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
             worldClient.SetInitialWorldSync(initialWorldSync);
+            WorldState worldState = initialWorldSync.GetWorldState();
+            worldClient.GetNavigation().UnloadNavMeshAssetAll();
+            foreach (EntityHandle chunk in worldState.GetWorldGenerationDBRo().GetActiveStageChunks())
+            {
+                FixVec2 position = worldState.GetWorldBoardDBRo().GetEntityPosition(chunk);
+                if (worldState.GetWorldGenerationDBRo().GetChunkIsUnlocked(chunk) && worldState.GetScriptableObjectDBRo().TryGetGuid(chunk, out string chunkGuid))
+                {
+                    worldClient.GetNavigation().LoadNavMeshAsset(chunkGuid, chunk, new FixVec3(position.X, Fix.Zero, position.Y), true);
+                }
+            }
             return worldClient;
         }
 
         // Follows the server's frames as the client's WorldClient does, until the condition holds
-        // for the server's world.
+        // for the server's world and the frames that have arrived are all taken.
         private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, WorldClient worldClient, Func<WorldState.IReadonly, bool> condition)
         {
-            for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
+            for (int i = 0; i < MaxFrames && (!condition(worldClient.GetWorldStateRo()) || HasMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized)); ++i)
             {
                 var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
                 worldClient.ProcessWorldStateFramePackage(WorldStateFramePackage.ConvertFromMinimized(minimized, worldClient.GetMostRecentWorldStateFrameAckByClient()));
@@ -452,18 +515,11 @@ namespace LansaLix.Tests
         // in the client's inbox.
         private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType, Predicate<FbMessageTypeUnion> match = null)
         {
-            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
-            {
-                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
-            }
+            List<FbMessageTypeUnion> inbox = null;
             FbMessageTypeUnion found = null;
             RunFramesUntil(() =>
             {
-                byte[] bytes;
-                while ((bytes = udpClient.Receive()) != null)
-                {
-                    inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
-                }
+                inbox = Receive(udpClient);
                 found = inbox.Find(message => message.Type == messageType && (match == null || match(message)));
                 return found != null;
             });
@@ -476,6 +532,26 @@ namespace LansaLix.Tests
         {
             return TakeMessage(udpClient, FbMessageType.FbServerMessage, message => message.AsFbServerMessage().GetServerMessageType() == serverMessageType)
                 .AsFbServerMessage().GetMessage<T>();
+        }
+
+        private bool HasMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        {
+            return Receive(udpClient).Exists(message => message.Type == messageType);
+        }
+
+        // What has arrived joins the client's inbox.
+        private List<FbMessageTypeUnion> Receive(UdpClientLocal udpClient)
+        {
+            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
+            {
+                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
+            }
+            byte[] bytes;
+            while ((bytes = udpClient.Receive()) != null)
+            {
+                inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
+            }
+            return inbox;
         }
     }
 }
