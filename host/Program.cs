@@ -1,8 +1,9 @@
 // The start. Unity is the host that would load this client; it can't be had here, so this program does the engine's
 // part and no more: it runs the [RuntimeInitializeOnLoadMethod] methods, builds the startup scene's objects (an
-// AppManager object held inactive and the GameStartup that wakes it), and runs the Unity stand-in's frame loop until
-// Application.Quit, or for the number of frames given with -frames N, after which it asks the client to quit. The
-// rest of the command line reaches the client as Environment.GetCommandLineArgs, as Unity passes it on.
+// AppManager object held inactive and the GameStartup that wakes it), gives the window's focus to the client once it
+// is woken, and runs the Unity stand-in's frame loop (paced as the player paces it) until Application.Quit, or for
+// the number of frames given with -frames N, after which it asks the client to quit. The rest of the command line
+// reaches the client as Environment.GetCommandLineArgs, as Unity passes it on.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -93,6 +94,26 @@ namespace LansaLix.Host
             BuildLoadingScreenPlaceholder(product);
             BuildFallbackCameraPlaceholder(product);
             LoadLocalizationSettings();
+            startupObject.AddComponent<WindowFocus>().appManagerObject = appManagerObject;
+        }
+
+        /// <summary>
+        /// The player's window gains the focus once it shows the started client, and Unity then sends
+        /// OnApplicationFocus(true): here at the end of the frame in which GameStartup woke the AppManager.
+        /// </summary>
+        private sealed class WindowFocus : MonoBehaviour
+        {
+            internal GameObject appManagerObject;
+
+            private void LateUpdate()
+            {
+                if (!appManagerObject.activeInHierarchy)
+                {
+                    return;
+                }
+                Application.SetFocus(true);
+                Destroy(this);
+            }
         }
 
         /// <summary>

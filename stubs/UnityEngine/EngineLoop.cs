@@ -41,8 +41,35 @@ namespace UnityEngine
         /// <summary>The number of frames run so far.</summary>
         public static int FrameCount => Time.frameCount;
 
-        /// <summary>Runs one frame, with the real time since the last frame as its delta time.</summary>
-        public static void RunFrame() => RunFrame(-1f);
+        /// <summary>
+        /// Runs one frame, with the real time since the last frame as its delta time, paced as Unity paces its player:
+        /// with QualitySettings.vSyncCount set, one frame every vSyncCount refreshes of the screen; else at
+        /// Application.targetFrameRate when one is set; else as fast as the frames run.
+        /// </summary>
+        public static void RunFrame()
+        {
+            WaitForNextFrame();
+            RunFrame(-1f);
+        }
+
+        private static readonly System.Diagnostics.Stopwatch s_PaceClock = System.Diagnostics.Stopwatch.StartNew();
+        private static double s_NextFrameAt;
+
+        private static void WaitForNextFrame()
+        {
+            double interval = 0.0;
+            if (QualitySettings.vSyncCount > 0) interval = QualitySettings.vSyncCount / Screen.currentResolution.refreshRateRatio.value;
+            else if (Application.targetFrameRate > 0) interval = 1.0 / Application.targetFrameRate;
+            double now = s_PaceClock.Elapsed.TotalSeconds;
+            if (now < s_NextFrameAt)
+            {
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(s_NextFrameAt - now));
+                now = s_PaceClock.Elapsed.TotalSeconds;
+            }
+            s_NextFrameAt += interval;
+            // A frame that starts late counts the next interval from its own start.
+            if (s_NextFrameAt <= now) s_NextFrameAt = now + interval;
+        }
 
         /// <summary>
         /// Runs one frame. A deltaTime of zero or more is used as the frame's unscaled delta time (the tests drive
