@@ -74,13 +74,15 @@ namespace LansaLix.Host
 
         /// <summary>
         /// The startup scene: its art (the loading image, the cross-scene prefabs) is missing here, so those stay
-        /// blank placeholders.
+        /// blank placeholders (see Placeholders, which also builds the scenes loaded later).
         /// </summary>
         private static void BuildStartupScene(Assembly product)
         {
+            Placeholders.Install(product);
             GameObject appManagerObject = new GameObject("AppManager");
             appManagerObject.SetActive(false);
             Component appManager = appManagerObject.AddComponent(product.GetType("LansaLix.AppManager", true));
+            SetField(appManager, "_crossScenePrefabs", Placeholders.BuildCrossScenePrefabList());
 
             GameObject loadingScreenImage = new GameObject("LoadingScreenImage");
             loadingScreenImage.SetActive(false);

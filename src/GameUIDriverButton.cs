@@ -1,3 +1,4 @@
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace LansaLix
@@ -21,6 +22,22 @@ namespace LansaLix
         public static bool SelectableIsActive(Selectable selectable)
         {
             return selectable != null && selectable.IsActive() && selectable.IsInteractable();
+        }
+
+        /// <summary>
+        /// A click or submit goes to the GameUI button on the same object first, which turns it into the client's UI
+        /// input, then to the uGUI button.
+        /// </summary>
+        public override void OnPointerClick(PointerEventData eventData)
+        {
+            GetComponent<GameUIButton>()?.OnPointerClick(eventData);
+            base.OnPointerClick(eventData);
+        }
+
+        public override void OnSubmit(BaseEventData eventData)
+        {
+            GetComponent<GameUIButton>()?.OnSubmit(eventData);
+            base.OnSubmit(eventData);
         }
 
         protected override void DoStateTransition(SelectionState state, bool instant)

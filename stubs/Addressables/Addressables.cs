@@ -1,7 +1,8 @@
 // Stand-in for Unity Addressables (UnityEngine.AddressableAssets: Addressables, AssetReference,
 // AssetReferenceT<T>, AssetReferenceSprite, AssetReferenceGameObject, AssetLabelReference): a
 // reference keeps its AssetGUID; there is no content catalog, so a load completes at once with a
-// blank placeholder object of the asked type (missing art is a blank placeholder).
+// blank placeholder object of the asked type (missing art is a blank placeholder). A GameObject placeholder is marked
+// GameObject.isPlaceholder: asked for a component it lacks (GetComponent<T>()), it and its copies give a blank one.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -84,11 +85,11 @@ namespace UnityEngine.AddressableAssets
             Object placeholder;
             if (type == typeof(GameObject) || type == typeof(Object))
             {
-                placeholder = new GameObject(name);
+                placeholder = new GameObject(name) { isPlaceholder = true };
             }
             else if (typeof(Component).IsAssignableFrom(type))
             {
-                placeholder = new GameObject(name).AddComponent(type);
+                placeholder = new GameObject(name) { isPlaceholder = true }.GetComponent(type);
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type))
             {

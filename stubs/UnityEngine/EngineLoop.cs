@@ -288,7 +288,7 @@ namespace UnityEngine
                 return ReplaceTransform(go, componentType);
             }
 
-            if (componentType.GetCustomAttributes(typeof(DisallowMultipleComponent), true).Length > 0 && go.GetComponent(componentType) != null)
+            if (componentType.GetCustomAttributes(typeof(DisallowMultipleComponent), true).Length > 0 && go.FindComponent(componentType) != null)
             {
                 Debug.LogWarning("Can't add component '" + componentType.Name + "' to " + go.name + " because such a component is already added.");
                 return null;
@@ -297,7 +297,7 @@ namespace UnityEngine
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null && !t.IsAbstract) AddComponent(go, t);
+                    if (t != null && go.FindComponent(t) == null && !t.IsAbstract) AddComponent(go, t);
             }
 
             Component c = (Component)Activator.CreateInstance(componentType, true);

@@ -109,14 +109,34 @@ namespace UnityEngine
         {
             foreach (Component c in m_Components)
                 if (c is T t && !c.m_Destroyed) return t;
-            return default;
+            return AddToPlaceholder(typeof(T)) is T added ? added : default;
         }
 
-        public Component GetComponent(Type type)
+        public Component GetComponent(Type type) => FindComponent(type) ?? AddToPlaceholder(type);
+
+        internal Component FindComponent(Type type)
         {
             foreach (Component c in m_Components)
                 if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
+        }
+
+        /// <summary>
+        /// Not Unity's: marks a blank object that stands in for a prefab whose content can't be had (the Addressables
+        /// stand-in's loads, the host's prefab placeholders). Asked by GetComponent, GetComponentInChildren or
+        /// TryGetComponent for a component it lacks, such an object gets a blank one of that type (a concrete
+        /// Component type), made by placeholderComponentMaker when set. Copies made by Instantiate keep the mark.
+        /// </summary>
+        public bool isPlaceholder { get; set; }
+
+        /// <summary>Not Unity's: makes the component that a placeholder (isPlaceholder) gets when asked for it.</summary>
+        public static Func<GameObject, Type, Component> placeholderComponentMaker;
+
+        private Component AddToPlaceholder(Type type)
+        {
+            if (!isPlaceholder || m_Destroyed || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type))
+                return null;
+            return placeholderComponentMaker != null ? placeholderComponentMaker(this, type) : AddComponent(type);
         }
 
         public Component GetComponent(string type)

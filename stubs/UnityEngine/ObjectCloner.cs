@@ -82,6 +82,7 @@ namespace UnityEngine
         {
             GameObject clone = new GameObject(source.name, false);
             clone.m_ActiveSelf = source.m_ActiveSelf;
+            clone.isPlaceholder = source.isPlaceholder;
             clone.layer = source.layer;
             clone.tag = source.tag;
             clone.isStatic = source.isStatic;

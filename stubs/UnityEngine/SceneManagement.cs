@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.SceneManagement (the engine can't be had here). There are no scene files: a
-// loaded scene starts empty. LoadScene finishes at the start of the next frame, LoadSceneAsync's operation finishes
+// loaded scene starts empty, or holds what the host builds for it (sceneContentLoading). LoadScene finishes at the start of the next frame, LoadSceneAsync's operation finishes
 // there too; Single mode destroys the objects of the scenes it replaces (not those kept by DontDestroyOnLoad), and
 // sceneLoaded fires.
 using System;
@@ -95,6 +95,12 @@ namespace UnityEngine.SceneManagement
         private static int s_ActiveHandle;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        /// <summary>
+        /// Not Unity's: where Unity reads a loaded scene's objects from its scene file, the host builds them (placeholders
+        /// of the engine content). Raised once the scene is loaded, before sceneLoaded.
+        /// </summary>
+        public static Action<Scene> sceneContentLoading;
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
@@ -155,6 +161,15 @@ namespace UnityEngine.SceneManagement
             foreach (int h in s_LoadOrder)
                 if (s_Scenes[h].buildIndex == buildIndex) return new Scene(h);
             return default;
+        }
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go.transform.m_Parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
+            if (Data(scene.handle) == null || !Data(scene.handle).loaded) throw new ArgumentException("Scene is invalid or not loaded");
+            go.m_SceneHandle = scene.handle;
+            foreach (Transform child in go.GetComponentsInChildren<Transform>(true))
+                child.gameObject.m_SceneHandle = scene.handle;
         }
 
         public static Scene CreateScene(string sceneName) => CreateScene(sceneName, default);
@@ -268,6 +283,7 @@ namespace UnityEngine.SceneManagement
                     Time.OnSceneLoaded();
                     activeSceneChanged?.Invoke(previous, scene);
                 }
+                sceneContentLoading?.Invoke(scene);
                 sceneLoaded?.Invoke(scene, pending.mode);
                 pending.op.Complete();
             }

@@ -1,0 +1,470 @@
+// Engine content as blank placeholders. Unity would read the client's scenes and prefabs from its content; that content
+// (art, layout) can't be had here, so the host builds, from the names the code holds, blank objects carrying what the
+// code looks up, and nothing that draws:
+// - a loaded scene gets a root with an ApplicationBinding holding, each on a child, the visual of every screen whose
+//   GetVisualSceneToLoad() names the scene and every component whose const SceneName does; the World scene also the
+//   WorldController and the visuals of the world's HUD screens (WorldScreen's screen list); the DialogScreens scene's
+//   DialogScreensLookup one inactive instance of each dialog visual. A scene that nothing names is a chunk scene: its
+//   root is a ChunkView.
+// - the visuals of the other screens that have no scene (Settings, OfflineModal, ...) are the startup scene's
+//   cross-scene prefabs, which AppManager instantiates.
+// - a placeholder component's serialized fields (public or [SerializeField], declared by the product) are filled as
+//   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
+//   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
+//   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
+//   abstract type one concrete subclass; a list of entries that hold an abstract part one entry a concrete kind (tab
+//   entries, one a page); a component whose code looks up a component on its object (GetComponent<T>()) gets a blank
+//   T there, and one that looks among its children (GetComponent(s)InChildren<T>()) one blank T child, the template
+//   it clones further ones from. uGUI controls get what they draw with (a selectable its
+//   target graphic, a GameUI control its driver).
+// - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
+//   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace LansaLix.Host
+{
+    internal static class Placeholders
+    {
+        // How many levels of parts a placeholder gets below the object it stands for.
+        private const int MaxDepth = 4;
+        private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        private static Assembly s_Product;
+        private static Type[] s_Types;
+        private static GameObject s_Prefabs;
+        private static readonly Dictionary<string, List<Type>> s_SceneContent = new Dictionary<string, List<Type>>();
+        private static readonly List<Type> s_CrossSceneVisuals = new List<Type>();
+        private static readonly Dictionary<Type, (Type, FieldInfo, bool)[]> s_LookedUpParts = new Dictionary<Type, (Type, FieldInfo, bool)[]>();
+
+        /// <summary>
+        /// Learns what each scene holds and hooks the scene loads and the prefab placeholders.
+        /// </summary>
+        public static void Install(Assembly product)
+        {
+            s_Product = product;
+            s_Types = product.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).Where(t => typeof(Object).IsAssignableFrom(t)).OrderBy(t => t.FullName).ToArray();
+            s_Prefabs = new GameObject("PrefabPlaceholders");
+            s_Prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(s_Prefabs);
+            s_SceneContent.Clear();
+            s_CrossSceneVisuals.Clear();
+            CollectSceneContent();
+            SceneManager.sceneContentLoading = BuildSceneContent;
+            GameObject.placeholderComponentMaker = AddToPlaceholder;
+        }
+
+        private static Type ProductType(string name) => s_Product.GetType(name, true);
+
+        /// <summary>
+        /// The component a prefab placeholder gives when asked for it, with its parts: as when Unity loads a prefab, they
+        /// are all there before its Awake.
+        /// </summary>
+        private static Component AddToPlaceholder(GameObject placeholder, Type type)
+        {
+            bool active = placeholder.activeSelf;
+            placeholder.SetActive(false);
+            Component component = placeholder.AddComponent(type);
+            if (component != null)
+            {
+                Fill(component, MaxDepth);
+            }
+            placeholder.SetActive(active);
+            return component;
+        }
+
+        private static void CollectSceneContent()
+        {
+            Type worldScreen = ProductType("LansaLix.WorldScreen");
+            HashSet<string> worldScreenNames = new HashSet<string>(((IEnumerable)worldScreen.GetField("WorldScreens", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Cast<object>().Select(n => n.ToString()));
+            string worldScene = (string)ProductType("LansaLix.WorldScreenVisual").GetField("SceneName").GetValue(null);
+            Type dialogVisual = ProductType("LansaLix.BaseDialogScreenVisual");
+            Type screenNameAttribute = ProductType("LansaLix.ScreenNameAttribute");
+            AddToScene(worldScene, ProductType("LansaLix.WorldController"));
+
+            foreach (Type type in s_Product.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition))
+            {
+                FieldInfo sceneName = type.GetField("SceneName", BindingFlags.Static | BindingFlags.Public);
+                if (typeof(MonoBehaviour).IsAssignableFrom(type) && sceneName != null && sceneName.IsLiteral)
+                {
+                    AddToScene((string)sceneName.GetValue(null), type);
+                }
+
+                Type visual = ScreenVisualType(type);
+                if (visual == null || visual.IsAbstract || dialogVisual.IsAssignableFrom(visual))
+                {
+                    continue;
+                }
+                string scene = (string)type.GetMethod("GetVisualSceneToLoad").Invoke(Activator.CreateInstance(type), null);
+                Attribute screenName = type.GetCustomAttribute(screenNameAttribute, false);
+                if (!string.IsNullOrEmpty(scene))
+                {
+                    AddToScene(scene, visual);
+                }
+                else if (type == worldScreen || (screenName != null && worldScreenNames.Contains(screenNameAttribute.GetProperty("ScreenName").GetValue(screenName).ToString())))
+                {
+                    AddToScene(worldScene, visual);
+                }
+                else if (!s_CrossSceneVisuals.Contains(visual))
+                {
+                    s_CrossSceneVisuals.Add(visual);
+                }
+            }
+        }
+
+        /// <summary>The TVisual of a screen type (BaseScreen&lt;TVisual, TComps&gt;), or null for other types.</summary>
+        private static Type ScreenVisualType(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition().FullName == "LansaLix.BaseScreen`2")
+                {
+                    return t.GetGenericArguments()[0];
+                }
+            }
+            return null;
+        }
+
+        private static void AddToScene(string scene, Type type)
+        {
+            if (!s_SceneContent.TryGetValue(scene, out List<Type> types))
+            {
+                s_SceneContent[scene] = types = new List<Type>();
+            }
+            if (!types.Contains(type))
+            {
+                types.Add(type);
+            }
+        }
+
+        /// <summary>
+        /// The startup scene's cross-scene prefabs: a list of blank prefabs, each a root with an ApplicationBinding and
+        /// one of the visuals that no scene holds.
+        /// </summary>
+        public static ScriptableObject BuildCrossScenePrefabList()
+        {
+            Type listType = ProductType("LansaLix.CrossScenePrefabList");
+            Type itemType = listType.GetNestedType("PrefabItem");
+            IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(itemType));
+            foreach (Type visual in s_CrossSceneVisuals)
+            {
+                GameObject prefab = BuildRoot(visual.Name, new[] { visual });
+                prefab.transform.SetParent(s_Prefabs.transform);
+                prefab.SetActive(true);
+                object item = Activator.CreateInstance(itemType);
+                itemType.GetField("prefab").SetValue(item, prefab);
+                items.Add(item);
+            }
+            ScriptableObject list = ScriptableObject.CreateInstance(listType);
+            listType.GetField("_crossScenePrefabList", FieldFlags).SetValue(list, items);
+            return list;
+        }
+
+        private static void BuildSceneContent(Scene scene)
+        {
+            GameObject root;
+            if (s_SceneContent.TryGetValue(scene.name, out List<Type> types))
+            {
+                root = BuildRoot(scene.name, types);
+            }
+            else
+            {
+                root = new GameObject(scene.name);
+                root.SetActive(false);
+                Fill(root.AddComponent(ProductType("LansaLix.Ares.WorldEditor.ChunkView")), MaxDepth);
+            }
+            SceneManager.MoveGameObjectToScene(root, scene);
+            root.SetActive(true);
+        }
+
+        /// <summary>An inactive root with an ApplicationBinding and a child for each of the given components.</summary>
+        private static GameObject BuildRoot(string name, IEnumerable<Type> types)
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            root.AddComponent(ProductType("LansaLix.ApplicationBinding"));
+            foreach (Type type in types)
+            {
+                Component component = NewChild(root, type.Name).AddComponent(type);
+                Fill(component, MaxDepth);
+                if (type.FullName == "LansaLix.DialogScreensLookup")
+                {
+                    BuildDialogInstances(component.gameObject);
+                }
+            }
+            return root;
+        }
+
+        /// <summary>Under the lookup, an instance root per dialog kind, holding one inactive instance of its visual.</summary>
+        private static void BuildDialogInstances(GameObject lookup)
+        {
+            Type dialogVisual = ProductType("LansaLix.BaseDialogScreenVisual");
+            foreach (Type visual in s_Types.Where(t => dialogVisual.IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                GameObject instance = NewChild(NewChild(lookup, visual.Name + "Root"), visual.Name);
+                instance.SetActive(false);
+                Fill(instance.AddComponent(visual), MaxDepth);
+            }
+        }
+
+        private static GameObject NewChild(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        /// <summary>A blank prefab for a field that names one: held by an inactive holder, as a prefab asset is not in a scene.</summary>
+        private static GameObject NewPrefab(string name)
+        {
+            GameObject prefab = NewChild(s_Prefabs, name);
+            prefab.isPlaceholder = true;
+            return prefab;
+        }
+
+        /// <summary>Gives a placeholder component its parts (see the top of this file).</summary>
+        private static void Fill(Component component, int depth)
+        {
+            GiveDrawParts(component);
+            FillFields(component, component.gameObject, depth);
+            foreach ((Type part, FieldInfo receiver, bool onChild) in LookedUpParts(component.GetType()))
+            {
+                object value = receiver == null ? component : receiver.GetValue(component);
+                GameObject target = value as GameObject ?? (value as Component)?.gameObject;
+                if (target == null || (target != component.gameObject && target.activeSelf && target.activeInHierarchy))
+                {
+                    continue;
+                }
+                if (!onChild && target.GetComponents(part).Length == 0 && target.AddComponent(part) is Component added)
+                {
+                    Fill(added, depth - 1);
+                }
+                else if (onChild && depth > 0 && target.GetComponentInChildren(part, true) == null)
+                {
+                    Fill(NewChild(target, part.Name).AddComponent(part), depth - 1);
+                }
+            }
+        }
+
+        private static void GiveDrawParts(Component component)
+        {
+            MethodInfo driverType = component.GetType().GetMethod("GetDriverType", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (driverType != null && component.GetComponent((Type)driverType.Invoke(component, null)) == null)
+            {
+                component.gameObject.AddComponent((Type)driverType.Invoke(component, null));
+            }
+            foreach (UnityEngine.UI.Selectable selectable in component.GetComponents<UnityEngine.UI.Selectable>())
+            {
+                if (selectable.targetGraphic == null)
+                {
+                    selectable.targetGraphic = component.GetComponent<UnityEngine.UI.Graphic>() ?? component.gameObject.AddComponent<UnityEngine.UI.Image>();
+                }
+            }
+        }
+
+        private static void FillFields(object target, GameObject owner, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type.Assembly == s_Product; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(FieldFlags))
+                {
+                    if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute), false)
+                        || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(target);
+                    object blank = Blank(field.FieldType, field.Name, value, owner, depth);
+                    if (!ReferenceEquals(blank, value))
+                    {
+                        field.SetValue(target, blank);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The value a serialized field gets; the value it has when there is nothing to give.</summary>
+        private static object Blank(Type type, string name, object value, GameObject owner, int depth)
+        {
+            bool isPrefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (type == typeof(string))
+            {
+                return value ?? string.Empty;
+            }
+            if (type == typeof(GameObject))
+            {
+                if (value != null || owner == null || depth <= 0)
+                {
+                    return value;
+                }
+                return isPrefab ? NewPrefab(name) : NewChild(owner, name);
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                Type concrete = Concrete(type);
+                if (value != null || owner == null || depth <= 0 || concrete == null)
+                {
+                    return value;
+                }
+                GameObject child = isPrefab ? NewPrefab(name) : NewChild(owner, name);
+                if (typeof(Transform).IsAssignableFrom(concrete))
+                {
+                    return concrete == typeof(Transform) ? child.transform : child.AddComponent(concrete);
+                }
+                Component part = child.AddComponent(concrete);
+                Fill(part, depth - 1);
+                return part;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                Type concrete = Concrete(type);
+                if (value != null || concrete == null)
+                {
+                    return value;
+                }
+                ScriptableObject instance = ScriptableObject.CreateInstance(concrete);
+                FillFields(instance, null, depth - 1);
+                return instance;
+            }
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (element != null)
+            {
+                IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
+                if (list.Count == 0 && !type.IsArray && owner != null && depth > 0)
+                {
+                    AddEntryPerKind(list, element, owner, depth);
+                }
+                return list;
+            }
+            if (IsSerializableClass(type))
+            {
+                object instance = value ?? Activator.CreateInstance(type, true);
+                FillFields(instance, owner, depth - 1);
+                return instance;
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// A list of [Serializable] entries holding a part of an abstract component type (a tab's button and page) gets
+        /// one entry for each concrete kind of that part.
+        /// </summary>
+        private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth)
+        {
+            if (!IsSerializableClass(entryType))
+            {
+                return;
+            }
+            FieldInfo kindField = entryType.GetFields(FieldFlags).FirstOrDefault(f => f.FieldType.IsAbstract && typeof(Component).IsAssignableFrom(f.FieldType));
+            if (kindField == null)
+            {
+                return;
+            }
+            foreach (Type kind in s_Types.Where(t => kindField.FieldType.IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                object entry = Activator.CreateInstance(entryType, true);
+                GameObject holder = NewChild(owner, kind.Name);
+                Component part = holder.AddComponent(kind);
+                Fill(part, depth - 1);
+                kindField.SetValue(entry, part);
+                FillFields(entry, holder, depth - 1);
+                list.Add(entry);
+            }
+        }
+
+        private static bool IsSerializableClass(Type type)
+        {
+            return type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
+                && !typeof(Object).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+        }
+
+        /// <summary>The type itself, or for an abstract type its first concrete subclass (by name).</summary>
+        private static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract)
+            {
+                return type;
+            }
+            return s_Types.FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
+        }
+
+        /// <summary>
+        /// The component types that a type's own code looks up (GetComponent&lt;T&gt;(), TryGetComponent) on its object or
+        /// on the object of one of its fields, or among their children (GetComponent(s)InChildren&lt;T&gt;()), read from
+        /// its methods' calls: the field (null for its own object), and whether among the children.
+        /// </summary>
+        private static (Type part, FieldInfo receiver, bool onChild)[] LookedUpParts(Type type)
+        {
+            if (type.Assembly != s_Product)
+            {
+                return Array.Empty<(Type, FieldInfo, bool)>();
+            }
+            if (s_LookedUpParts.TryGetValue(type, out (Type, FieldInfo, bool)[] found))
+            {
+                return found;
+            }
+            List<(Type, FieldInfo, bool)> parts = new List<(Type, FieldInfo, bool)>();
+            for (Type t = type; t != null && t.Assembly == s_Product; t = t.BaseType)
+            {
+                foreach (MethodBase method in t.GetMethods(FieldFlags))
+                {
+                    byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 1; il != null && i + 4 < il.Length; i++)
+                    {
+                        // call or callvirt of a generic method instance (a MethodSpec token)
+                        if ((il[i] != 0x28 && il[i] != 0x6F) || il[i + 4] != 0x2B)
+                        {
+                            continue;
+                        }
+                        MethodInfo called = Resolve(t.Module, il, i + 1) as MethodInfo;
+                        Type part = called != null && called.IsGenericMethod && called.DeclaringType.Assembly == typeof(Object).Assembly ? called.GetGenericArguments()[0] : null;
+                        if (part == null || !typeof(Component).IsAssignableFrom(part) || part.IsAbstract || typeof(Transform).IsAssignableFrom(part))
+                        {
+                            continue;
+                        }
+                        bool onChild = called.Name == "GetComponentInChildren" || called.Name == "GetComponentsInChildren";
+                        if (!onChild && called.Name != "GetComponent" && called.Name != "TryGetComponent" || onChild && part.Assembly != s_Product)
+                        {
+                            continue;
+                        }
+                        // The receiver, before an includeInactive argument (ldc.i4.0 or ldc.i4.1): this (ldarg.0, or
+                        // this.gameObject / this.transform), or a field of this (ldfld).
+                        int at = il[i - 1] == 0x16 || il[i - 1] == 0x17 ? i - 1 : i;
+                        if (il[at - 1] == 0x02)
+                        {
+                            parts.Add((part, null, onChild));
+                        }
+                        else if (at >= 6 && (il[at - 5] == 0x28 || il[at - 5] == 0x6F) && il[at - 6] == 0x02 && Resolve(t.Module, il, at - 4) is MethodBase getter && (getter.Name == "get_gameObject" || getter.Name == "get_transform"))
+                        {
+                            parts.Add((part, null, onChild));
+                        }
+                        else if (at >= 5 && il[at - 5] == 0x7B && Resolve(t.Module, il, at - 4) is FieldInfo field && field.DeclaringType.IsAssignableFrom(type) && (typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(GameObject)))
+                        {
+                            parts.Add((part, field, onChild));
+                        }
+                    }
+                }
+            }
+            return s_LookedUpParts[type] = parts.Distinct().ToArray();
+        }
+
+        private static MemberInfo Resolve(Module module, byte[] il, int tokenAt)
+        {
+            try
+            {
+                return module.ResolveMember(BitConverter.ToInt32(il, tokenAt));
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+    }
+}
