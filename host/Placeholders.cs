@@ -12,10 +12,10 @@
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
-//   abstract type one concrete subclass; a list of entries that hold an abstract part one entry a concrete kind (tab
-//   entries, one a page); a component whose code looks up a component on its object (GetComponent<T>()) gets a blank
-//   T there, and one that looks among its children (GetComponent(s)InChildren<T>()) one blank T child, the template
-//   it clones further ones from. uGUI controls get what they draw with (a selectable its
+//   abstract type one concrete subclass; a list of the product's components one (the first, which the code reads); a
+//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page); a component whose code looks up a component on its object (GetComponent<T>()) gets a blank
+//   T there (or on the field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
+//   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI controls get what they draw with (a selectable its
 //   target graphic, a GameUI control its driver).
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
@@ -191,7 +191,7 @@ namespace LansaLix.Host
             root.AddComponent(ProductType("LansaLix.ApplicationBinding"));
             foreach (Type type in types)
             {
-                Component component = NewChild(root, type.Name).AddComponent(type);
+                Component component = NewChild(root, type.Name, IsUI(type)).AddComponent(type);
                 Fill(component, MaxDepth);
                 if (type.FullName == "LansaLix.DialogScreensLookup")
                 {
@@ -201,29 +201,42 @@ namespace LansaLix.Host
             return root;
         }
 
+        private static bool IsUI(Type type)
+        {
+            return typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) || type.Namespace == "LansaLix" && (ProductType("LansaLix.BaseScreenVisual").IsAssignableFrom(type) || type.Name == "DialogScreensLookup");
+        }
+
         /// <summary>Under the lookup, an instance root per dialog kind, holding one inactive instance of its visual.</summary>
         private static void BuildDialogInstances(GameObject lookup)
         {
             Type dialogVisual = ProductType("LansaLix.BaseDialogScreenVisual");
             foreach (Type visual in s_Types.Where(t => dialogVisual.IsAssignableFrom(t) && !t.IsAbstract))
             {
-                GameObject instance = NewChild(NewChild(lookup, visual.Name + "Root"), visual.Name);
+                GameObject instance = NewChild(NewChild(lookup, visual.Name + "Root", true), visual.Name);
                 instance.SetActive(false);
                 Fill(instance.AddComponent(visual), MaxDepth);
             }
         }
 
-        private static GameObject NewChild(GameObject parent, string name)
+        /// <summary>A child object; under a UI object (with a RectTransform), or when asked, a UI object itself.</summary>
+        private static GameObject NewChild(GameObject parent, string name, bool ui = false)
         {
             GameObject child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
+            if (ui || parent.transform is RectTransform)
+            {
+                child.AddComponent<RectTransform>();
+            }
             return child;
         }
 
-        /// <summary>A blank prefab for a field that names one: held by an inactive holder, as a prefab asset is not in a scene.</summary>
-        private static GameObject NewPrefab(string name)
+        /// <summary>
+        /// A blank prefab for a field that names one: held by an inactive holder, as a prefab asset is not in a scene; a UI
+        /// object when its owner is one.
+        /// </summary>
+        private static GameObject NewPrefab(string name, GameObject owner)
         {
-            GameObject prefab = NewChild(s_Prefabs, name);
+            GameObject prefab = NewChild(s_Prefabs, name, owner.transform is RectTransform);
             prefab.isPlaceholder = true;
             return prefab;
         }
@@ -303,7 +316,7 @@ namespace LansaLix.Host
                 {
                     return value;
                 }
-                return isPrefab ? NewPrefab(name) : NewChild(owner, name);
+                return isPrefab ? NewPrefab(name, owner) : NewChild(owner, name);
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
@@ -312,10 +325,10 @@ namespace LansaLix.Host
                 {
                     return value;
                 }
-                GameObject child = isPrefab ? NewPrefab(name) : NewChild(owner, name);
+                GameObject child = isPrefab ? NewPrefab(name, owner) : NewChild(owner, name);
                 if (typeof(Transform).IsAssignableFrom(concrete))
                 {
-                    return concrete == typeof(Transform) ? child.transform : child.AddComponent(concrete);
+                    return child.GetComponent(concrete) ?? child.AddComponent(concrete);
                 }
                 Component part = child.AddComponent(concrete);
                 Fill(part, depth - 1);
@@ -352,11 +365,19 @@ namespace LansaLix.Host
         }
 
         /// <summary>
-        /// A list of [Serializable] entries holding a part of an abstract component type (a tab's button and page) gets
-        /// one entry for each concrete kind of that part.
+        /// A list of the product's components gets one, as the scene holds at least the first that the code reads; a
+        /// list of [Serializable] entries holding a part of an abstract component type (a tab's button and page) one
+        /// entry for each concrete kind of that part.
         /// </summary>
         private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth)
         {
+            if (typeof(Component).IsAssignableFrom(entryType) && entryType.Assembly == s_Product && Concrete(entryType) is Type part)
+            {
+                Component element = NewChild(owner, part.Name).AddComponent(part);
+                Fill(element, depth - 1);
+                list.Add(element);
+                return;
+            }
             if (!IsSerializableClass(entryType))
             {
                 return;
@@ -370,9 +391,9 @@ namespace LansaLix.Host
             {
                 object entry = Activator.CreateInstance(entryType, true);
                 GameObject holder = NewChild(owner, kind.Name);
-                Component part = holder.AddComponent(kind);
-                Fill(part, depth - 1);
-                kindField.SetValue(entry, part);
+                Component kindPart = holder.AddComponent(kind);
+                Fill(kindPart, depth - 1);
+                kindField.SetValue(entry, kindPart);
                 FillFields(entry, holder, depth - 1);
                 list.Add(entry);
             }
@@ -424,6 +445,11 @@ namespace LansaLix.Host
                             continue;
                         }
                         MethodInfo called = Resolve(t.Module, il, i + 1) as MethodInfo;
+                        if (called != null && called.IsGenericMethod && called.DeclaringType.Assembly == s_Product && ViewListPart(t, il, i, called) is (Type view, FieldInfo parent))
+                        {
+                            parts.Add((view, parent, true));
+                            continue;
+                        }
                         Type part = called != null && called.IsGenericMethod && called.DeclaringType.Assembly == typeof(Object).Assembly ? called.GetGenericArguments()[0] : null;
                         if (part == null || !typeof(Component).IsAssignableFrom(part) || part.IsAbstract || typeof(Transform).IsAssignableFrom(part))
                         {
@@ -453,6 +479,25 @@ namespace LansaLix.Host
                 }
             }
             return s_LookedUpParts[type] = parts.Distinct().ToArray();
+        }
+
+        /// <summary>
+        /// A call that hands a field's object (or its transform) to one of the product's methods over a view type (a
+        /// list of views filled by cloning the first child, GameObjectUtil.PopulateViewList&lt;TData, TView&gt;): the view
+        /// type and the field, found among the few instructions before the call.
+        /// </summary>
+        private static (Type, FieldInfo)? ViewListPart(Type type, byte[] il, int call, MethodInfo called)
+        {
+            Type view = called.GetGenericArguments().LastOrDefault(a => typeof(Component).IsAssignableFrom(a) && !a.IsAbstract && a.Assembly == s_Product);
+            for (int back = 5; view != null && back <= 16 && call - back >= 0; back++)
+            {
+                if (il[call - back] == 0x7B && Resolve(type.Module, il, call - back + 1) is FieldInfo field && field.DeclaringType.IsAssignableFrom(type)
+                    && (typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(GameObject)))
+                {
+                    return (view, field);
+                }
+            }
+            return null;
         }
 
         private static MemberInfo Resolve(Module module, byte[] il, int tokenAt)
