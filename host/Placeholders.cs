@@ -12,11 +12,14 @@
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
-//   abstract type one concrete subclass; a list of the product's components one (the first, which the code reads); a
-//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page); a component whose code looks up a component on its object (GetComponent<T>()) gets a blank
-//   T there (or on the field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
-//   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI controls get what they draw with (a selectable its
-//   target graphic, a GameUI control its driver).
+//   abstract type the concrete subclass that the field's name names, else the first by name; a list of the product's
+//   components, or of entries holding one, one (the first, which the code reads); a list of entries that hold an
+//   abstract part one entry a concrete kind (tab entries, one a page).
+// - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
+//   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
+//   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
+//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver); objects under a
+//   UI object are UI objects (RectTransform).
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
 using System;
@@ -33,7 +36,7 @@ namespace LansaLix.Host
     internal static class Placeholders
     {
         // How many levels of parts a placeholder gets below the object it stands for.
-        private const int MaxDepth = 4;
+        private const int MaxDepth = 6;
         private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private static Assembly s_Product;
@@ -68,9 +71,14 @@ namespace LansaLix.Host
         /// </summary>
         private static Component AddToPlaceholder(GameObject placeholder, Type type)
         {
+            Type concrete = Concrete(type, placeholder.name);
+            if (concrete == null)
+            {
+                return null;
+            }
             bool active = placeholder.activeSelf;
             placeholder.SetActive(false);
-            Component component = placeholder.AddComponent(type);
+            Component component = placeholder.AddComponent(concrete);
             if (component != null)
             {
                 Fill(component, MaxDepth);
@@ -320,7 +328,7 @@ namespace LansaLix.Host
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                Type concrete = Concrete(type);
+                Type concrete = Concrete(type, name);
                 if (value != null || owner == null || depth <= 0 || concrete == null)
                 {
                     return value;
@@ -365,9 +373,9 @@ namespace LansaLix.Host
         }
 
         /// <summary>
-        /// A list of the product's components gets one, as the scene holds at least the first that the code reads; a
-        /// list of [Serializable] entries holding a part of an abstract component type (a tab's button and page) one
-        /// entry for each concrete kind of that part.
+        /// A list of the product's components gets one, as the scene holds at least the first that the code reads, and so
+        /// does a list of [Serializable] entries holding one; a list of entries holding a part of an abstract component
+        /// type (a tab's button and page) one entry for each concrete kind of that part.
         /// </summary>
         private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth)
         {
@@ -385,6 +393,12 @@ namespace LansaLix.Host
             FieldInfo kindField = entryType.GetFields(FieldFlags).FirstOrDefault(f => f.FieldType.IsAbstract && typeof(Component).IsAssignableFrom(f.FieldType));
             if (kindField == null)
             {
+                if (entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
+                {
+                    object entry = Activator.CreateInstance(entryType, true);
+                    FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
+                    list.Add(entry);
+                }
                 return;
             }
             foreach (Type kind in s_Types.Where(t => kindField.FieldType.IsAssignableFrom(t) && !t.IsAbstract))
@@ -406,14 +420,18 @@ namespace LansaLix.Host
                 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
         }
 
-        /// <summary>The type itself, or for an abstract type its first concrete subclass (by name).</summary>
-        private static Type Concrete(Type type)
+        /// <summary>
+        /// The type itself, or for an abstract type the concrete subclass that the object's name names (a field
+        /// worldAIUnitControllerContainerPrefab: WorldAIUnitController), else its first concrete subclass by name.
+        /// </summary>
+        private static Type Concrete(Type type, string name = "")
         {
             if (!type.IsAbstract)
             {
                 return type;
             }
-            return s_Types.FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
+            Type[] concrete = s_Types.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).ToArray();
+            return concrete.FirstOrDefault(t => name.IndexOf(t.Name, StringComparison.OrdinalIgnoreCase) >= 0) ?? concrete.FirstOrDefault();
         }
 
         /// <summary>

@@ -124,8 +124,9 @@ namespace UnityEngine
         /// <summary>
         /// Not Unity's: marks a blank object that stands in for a prefab whose content can't be had (the Addressables
         /// stand-in's loads, the host's prefab placeholders). Asked by GetComponent, GetComponentInChildren or
-        /// TryGetComponent for a component it lacks, such an object gets a blank one of that type (a concrete
-        /// Component type), made by placeholderComponentMaker when set. Copies made by Instantiate keep the mark.
+        /// TryGetComponent for a component it lacks, such an object gets a blank one of that type, made by
+        /// placeholderComponentMaker when set (which may choose a subclass of an abstract type), else when the type is
+        /// concrete. Copies made by Instantiate keep the mark.
         /// </summary>
         public bool isPlaceholder { get; set; }
 
@@ -134,9 +135,10 @@ namespace UnityEngine
 
         private Component AddToPlaceholder(Type type)
         {
-            if (!isPlaceholder || m_Destroyed || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type))
+            if (!isPlaceholder || m_Destroyed || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type))
                 return null;
-            return placeholderComponentMaker != null ? placeholderComponentMaker(this, type) : AddComponent(type);
+            if (placeholderComponentMaker != null) return placeholderComponentMaker(this, type);
+            return type.IsAbstract ? null : AddComponent(type);
         }
 
         public Component GetComponent(string type)
