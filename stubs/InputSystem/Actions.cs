@@ -1,8 +1,8 @@
 // Stand-in for Unity's Input System actions (UnityEngine.InputSystem: InputAction,
-// InputActionMap, InputActionAsset, InputBinding, IInputActionCollection2, the rebinding
-// extensions): actions hold their bindings and overrides and read as not pressed unless a test or
-// the start program triggers them. An interactive rebind waits for input that never comes here,
-// until it is cancelled.
+// InputActionMap, InputActionAsset, InputBinding, IInputActionCollection2, the setup and
+// rebinding extensions): actions hold their bindings and overrides and read as not pressed unless
+// a test or the start program triggers them. An interactive rebind takes the next button pressed
+// on a device, unless it is cancelled first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,6 +122,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
+        public string expectedControlType { get; set; }
         public Guid id { get; internal set; }
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
@@ -236,9 +237,9 @@ namespace UnityEngine.InputSystem
             actionTriggered?.Invoke(context);
         }
 
-        public InputAction AddAction(string name, InputActionType type = default, string binding = null)
+        public InputAction AddAction(string name, InputActionType type = default, string binding = null, string expectedControlType = null)
         {
-            InputAction action = new InputAction(name, type, binding) { actionMap = this };
+            InputAction action = new InputAction(name, type, binding) { actionMap = this, expectedControlType = expectedControlType };
             m_Actions.Add(action);
             return action;
         }
@@ -455,10 +456,38 @@ namespace UnityEngine.InputSystem
         }
     }
 
+    public static class InputActionSetupExtensions
+    {
+        public struct CompositeSyntax
+        {
+            private readonly InputAction m_Action;
+
+            internal CompositeSyntax(InputAction action)
+            {
+                m_Action = action;
+            }
+
+            /// <summary>Adds a part of the composite: a binding named for the part.</summary>
+            public CompositeSyntax With(string name, string binding, string groups = null)
+            {
+                m_Action.bindingList.Add(new InputBinding(binding, m_Action.name, groups) { name = name, isPartOfComposite = true });
+                return this;
+            }
+        }
+
+        /// <summary>Adds the composite's head, named for the composite; its parts follow it.</summary>
+        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
+        {
+            action.bindingList.Add(new InputBinding(composite, action.name) { name = composite, isComposite = true });
+            return new CompositeSyntax(action);
+        }
+    }
+
     public static class InputActionRebindingExtensions
     {
         public sealed class RebindingOperation : IDisposable
         {
+            private static readonly List<RebindingOperation> s_Started = new List<RebindingOperation>();
             private readonly List<string> m_ExcludedPaths = new List<string>();
             private Action<RebindingOperation> m_OnComplete;
             private Action<RebindingOperation> m_OnCancel;
@@ -501,11 +530,21 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            /// <summary>Waits for a control to be actuated; no device sends any here.</summary>
+            /// <summary>Waits for a control to be actuated: a button a test or the start program presses.</summary>
             public RebindingOperation Start()
             {
                 started = true;
+                s_Started.Add(this);
                 return this;
+            }
+
+            /// <summary>A pressed button is offered to every started rebind, by its path.</summary>
+            internal static void OnButtonPressed(InputControl control)
+            {
+                foreach (RebindingOperation operation in s_Started.ToArray())
+                {
+                    operation.Complete(control.path);
+                }
             }
 
             /// <summary>Binds the control's path, unless it is excluded; the cancel path cancels.</summary>
@@ -542,6 +581,7 @@ namespace UnityEngine.InputSystem
             public void Dispose()
             {
                 started = false;
+                s_Started.Remove(this);
             }
         }
 

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
-using FlatBuffers;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -11,21 +12,25 @@ using Xunit;
 namespace LansaLix.Tests
 {
     // Starts the in-process backend and game server the way NetworkSystem does for an offline solo
-    // run, connects a client through UdpClientLocal, and checks that the server sends it an initial
-    // world sync and then applies a command frame the client sends.
+    // run, creates the player's character as the main menu asks for it, connects a client through
+    // UdpClientLocal, and checks that the server sends it an initial world sync and then applies a
+    // command frame the client sends; that it answers the full save and a desync report; and that
+    // the shipped data gives the run and the hub what they need.
     [Collection("EngineLoop")]
     public class InProcessServerTests
     {
         private const string PlayerId = "test-player";
-        private const string CharacterId = "test-character";
         private const int MaxFrames = 3000;
 
         private readonly Dictionary<UdpClientLocal, List<FbMessageTypeUnion>> inboxes = new Dictionary<UdpClientLocal, List<FbMessageTypeUnion>>();
+        private AssetLibrary assetLibrary;
+        private MockDataControllerClientOfflineSoloRun mockDataController;
+        private string characterId;
 
         [Fact]
         public void ServerSendsInitialWorldSyncThenAppliesACommandFrame()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer();
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
             UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
 
             // The server tells the client its unit, then sends the initial world sync.
@@ -78,7 +83,7 @@ namespace LansaLix.Tests
         [Fact]
         public void ServerKicksAPlayersOldConnectionAndRefusesAPlayerOverTheLimit()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer();
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
             UdpClientLocal first = Connect(mockNetworkPorts, placement, PlayerId);
             DisconnectReason? firstReason = null;
             first.Disconnected += (_, reason) => firstReason = reason;
@@ -99,8 +104,193 @@ namespace LansaLix.Tests
             Assert.True(second.IsConnected());
         }
 
-        // Starts the solo-run backend and, through a run placement, the in-process server.
-        private static (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer()
+        [Fact]
+        public void NewCharacterEntersTheRunWithTheDefaultClassAndItsStarterAbilities()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+
+            // The character loads once the backend has answered the server.
+            WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
+            GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
+            Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
+            CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
+            Assert.Equal(defaultClass.Guid, classId);
+            Assert.NotEmpty(defaultClass.StarterAbilities);
+            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
+        [Fact]
+        public void FirstStagesExitTakesTheRunToTheNextStage()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The player uses the stage's exit, as the interact input sends it.
+            EntityHandle exit = FindInteractable(worldState, data => data.StageToTransitionTo != null, out InteractableData exitData);
+            Assert.True(exit.IsValid, "the first stage has no exit");
+            Assert.True(exitData.TryGetInteractionStateMachine(out InteractionStateMachine stateMachine));
+            Assert.True(stateMachine.TryGetDefaultInteractionStateHandle(out InteractionStateHandle stateHandle));
+            Assert.True(stateMachine.TryGetInteractionStateTransition(InteractionStateTransitionTrigger.PlayerInput, stateHandle, out InteractionStateTransition transition));
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(localEntHandle, exit, transition.GetTransitionHandle(), transition.MustBeScheduled()), localEntHandle);
+
+            string nextStageGuid = exitData.StageToTransitionTo.Guid;
+            WorldState.IReadonly worldStateAfter = FollowServer(udpClient, worldClient, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
+            Assert.Equal(nextStageGuid, worldStateAfter.GetWorldGenerationDBRo().GetStageGuid());
+        }
+
+        [Fact]
+        public void HubHasClassSelectCustomizationAndTheRunStart()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            WorldState worldState = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync().GetWorldState();
+
+            Assert.Equal(StageGuids.Hub, worldState.GetWorldGenerationDBRo().GetStageGuid());
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.ClassSelect)), out _).IsValid);
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.CharacterCustomization)), out _).IsValid);
+            Assert.True(FindInteractable(worldState, data => HasPlayerInputEvent(data, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame)), out _).IsValid);
+        }
+
+        [Fact]
+        public void ClassChangeInTheHubGivesTheOtherClassAndItsStarterAbilities()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The class select screen asks for the class the player picked.
+            CharacterClassData defaultClass = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData();
+            CharacterClassData otherClass = assetLibrary.GetDataList<CharacterClassData>().First(characterClass => characterClass != defaultClass);
+            SendCommand(udpClient, worldClient, new WorldCommandSetPlayerClass(localEntHandle, otherClass.Guid), localEntHandle);
+
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient,
+                world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && classId == otherClass.Guid);
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string changedClassId, false));
+            Assert.Equal(otherClass.Guid, changedClassId);
+            foreach (AbilityData starterAbility in otherClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
+            {
+                Assert.False(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
+        // What a client asks of the server before it leaves the world: the full save, which lands
+        // in the offline save.
+        [Fact]
+        public void ServerSavesTheCharacterToTheOfflineSaveThenAcknowledgesTheFullSave()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            TakeMessage(udpClient, FbMessageType.FbInitialWorldSync);
+            // What the offline save holds of the character now is dropped: the save refills it.
+            mockDataController.PlayerSaveFile.CharacterSheet.inventoryJson = null;
+            mockDataController.PlayerSaveFile.CharacterSheet.statsJson = null;
+
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientMessageRequestFullSave(PlayerId)), true);
+
+            var acknowledge = TakeServerMessage<ServerMessageAcknowledgeFullSave>(udpClient, FbServerMessageType.FbServerMessageAcknowledgeFullSave);
+            Assert.True(acknowledge.GetSuccess());
+            // The save came from the server's world state, through the backend, into the offline save.
+            CharacterSheetWrapper savedCharacterSheet = mockDataController.PlayerSaveFile.CharacterSheet;
+            Assert.False(string.IsNullOrEmpty(savedCharacterSheet.inventoryJson));
+            Assert.False(string.IsNullOrEmpty(savedCharacterSheet.statsJson));
+        }
+
+        [Fact]
+        public void ServerRepliesToADesyncWithItsReportForThatFrame()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
+
+            // The client's world state has an entity the server's has not.
+            WorldState worldStateDesync = initialWorldSync.GetWorldState().CopyTo(new WorldState(), WorldState.CopyOptions.None);
+            worldStateDesync.GetEntityDB().AddEntity(EntityType.None);
+            int frame = initialWorldSync.GetFrame();
+            int desyncVerifyHash = worldStateDesync.GetVerifyHash(new VerifyHash(null));
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientMessageDesync(frame, initialWorldSync.GetWorldState().GetVerifyHash(new VerifyHash(null)),
+                desyncVerifyHash, worldStateDesync)), true);
+
+            var reply = TakeServerMessage<ServerMessageDesyncReply>(udpClient, FbServerMessageType.FbServerMessageDesyncReply);
+            Assert.Equal(frame, reply.GetDesyncFrame());
+            Assert.Contains("Difference at", reply.GetDesyncReport());
+        }
+
+        private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
+        {
+            return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
+        }
+
+        // The client's copy of the server's world, from the initial world sync.
+        private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
+        {
+            var worldClient = new WorldClient();
+            worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
+            worldClient.SetInitialWorldSync(initialWorldSync);
+            return worldClient;
+        }
+
+        // Follows the server's frames as the client's WorldClient does, until the condition holds
+        // for the server's world.
+        private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, WorldClient worldClient, Func<WorldState.IReadonly, bool> condition)
+        {
+            for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
+            {
+                var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
+                worldClient.ProcessWorldStateFramePackage(WorldStateFramePackage.ConvertFromMinimized(minimized, worldClient.GetMostRecentWorldStateFrameAckByClient()));
+            }
+            return worldClient.GetWorldStateRo();
+        }
+
+        // Sends one command frame a few frames ahead of the server, as the client's input does.
+        private static void SendCommand(UdpClientLocal udpClient, WorldClient worldClient, WorldCommand worldCommand, EntityHandle localEntHandle)
+        {
+            int frame = worldClient.GetMostRecentServerWorldStateFrameAckByClient();
+            var commandFrame = new CommandFrame(frame + 10, new InputState(InputState.Default));
+            commandFrame.AddClientWorldCommand(worldCommand, localEntHandle);
+            udpClient.Send(new CommandFramePackage(frame, new List<CommandFrame> { commandFrame }).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+        }
+
+        private EntityHandle FindInteractable(WorldState.IReadonly worldState, Func<InteractableData, bool> match, out InteractableData interactableData)
+        {
+            foreach (EntityHandle interactable in worldState.GetInteractableDBRo().GetInteractables())
+            {
+                if (assetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(interactable), out interactableData, false) && match(interactableData))
+                {
+                    return interactable;
+                }
+            }
+            interactableData = null;
+            return EntityHandle.InvalidEntity;
+        }
+
+        // What the interact input does from the interactable's first state.
+        private static bool HasPlayerInputEvent(InteractableData interactableData, SequencingEventCommand command, string param)
+        {
+            return interactableData.TryGetInteractionStateMachine(out InteractionStateMachine stateMachine, false)
+                && stateMachine.TryGetDefaultInteractionStateHandle(out InteractionStateHandle stateHandle)
+                && stateMachine.TryGetInteractionStateTransition(InteractionStateTransitionTrigger.PlayerInput, stateHandle, out InteractionStateTransition transition, false)
+                && transition.GetSequencingEvents().Any(sequencingEvent => sequencingEvent.GetCommand() == command && sequencingEvent.GetParamString1() == param);
+        }
+
+        // Starts the solo-run backend, creates the player's character of the default class as the
+        // main menu does, and through a placement for the world starts the in-process server.
+        private (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer(string world)
         {
             EngineLoop.Reset();
             // As in the program: this thread runs the engine's frames under the engine's
@@ -113,24 +303,27 @@ namespace LansaLix.Tests
             ThreadUtil.SetUnityContext();
             SynchronizationContext.SetSynchronizationContext(ThreadUtil.ArtemisContext);
 
-            // The client's asset library reads the game data the test writes.
-            GameData.WriteBundle();
-            AssetLibrary assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
+            // The client's asset library reads the shipped game data.
+            assetLibrary = AppStartupSystem.CreateClientAssetLibrary();
             assetLibrary.Initialize();
             assetLibrary.LoadAll();
 
             // The solo-run backend of NetworkSystem, on its own ports.
             var mockNetworkPorts = new MockNetworkPorts();
             BackendGameLiftConfig backendConfig = BackendGameLiftConfig.CreateDefaultLocal();
-            var mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
-            var characterSheet = new CharacterSheetWrapper { playerId = PlayerId, characterId = CharacterId };
-            mockDataController.Initialize(new PlayerSaveFile(
-                new PlayerSaveFileHeader(PlayerId, CharacterId, OfflineType.None, 0, DateTimeOffset.MinValue, 0),
-                new PlayerDataWrapper(), characterSheet, new OfflineProgressReport()));
+            mockDataController = new MockDataControllerClientOfflineSoloRun(new MessagingSystem.State(), assetLibrary);
             var backend = new BackendDeployServersLocal(mockNetworkPorts, EnvironmentConfig.CreateLocalhost(backendConfig.port), backendConfig,
                 ServerConfig.CreateDefaultLocal(), DeployServerLocal.DefaultBuildNumber, new LocalHttpRequest(mockNetworkPorts, backendConfig.port),
                 mockDataController.SetPartyId, mockDataController, assetLibrary);
             backend.SetServerPlayerIdOverride(PlayerId);
+
+            var playerService = new BackendPlayerService(new LocalHttpRequest(mockNetworkPorts, backendConfig.port));
+            CharacterSheetWrapper createdCharacter = null;
+            playerService.CreateCharacterSheet(new BackendPlayerService.PlayerRequestData { playerId = PlayerId, characterClassId = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid },
+                "Player", (result, characterSheet) => createdCharacter = characterSheet ?? new CharacterSheetWrapper());
+            RunFramesUntil(() => createdCharacter != null);
+            characterId = createdCharacter.characterId;
+            Assert.False(string.IsNullOrEmpty(characterId), "no character was created");
 
             // A run placement launches the in-process server.
             var gameServerService = new BackendGameServerService(new LocalHttpRequest(mockNetworkPorts, backendConfig.port));
@@ -138,11 +331,11 @@ namespace LansaLix.Tests
             gameServerService.CreateGameWithPlacement(new BackendGameServerService.GamePlacementRequestData
             {
                 playerId = PlayerId,
-                characterId = CharacterId,
+                characterId = characterId,
                 reservePlayerSessions = true,
                 gameParameters = new[]
                 {
-                    new GameParameter(GameParameterKey.World, GameParameters.RunWorldParameter),
+                    new GameParameter(GameParameterKey.World, world),
                     new GameParameter(GameParameterKey.MaxPlayerCount, "1"),
                 }
             }, (result, gamePlacement) => placement = gamePlacement ?? new GamePlacementWrapper());
@@ -157,7 +350,7 @@ namespace LansaLix.Tests
             var udpClient = new UdpClientLocal(mockNetworkPorts);
             udpClient.Start(placement.ip, placement.port);
             TakeMessage(udpClient, FbMessageType.FbClientPropsRequest);
-            udpClient.Send(FlatBufferMessage.GetBytes(new ClientProps(placement.playerSessionId, playerId, "Player", CharacterId, "Character",
+            udpClient.Send(FlatBufferMessage.GetBytes(new ClientProps(placement.playerSessionId, playerId, "Player", characterId, "Character",
                 DeployServerLocal.DefaultBuildNumber, Array.Empty<byte>(), false, Array.Empty<byte>(), DateTimeOffset.UtcNow)), true);
             return udpClient;
         }
@@ -180,7 +373,7 @@ namespace LansaLix.Tests
 
         // Runs frames until a message of the type has arrived; earlier messages of other types wait
         // in the client's inbox.
-        private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType, Predicate<FbMessageTypeUnion> match = null)
         {
             if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
             {
@@ -194,160 +387,18 @@ namespace LansaLix.Tests
                 {
                     inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
                 }
-                found = inbox.Find(message => message.Type == messageType);
+                found = inbox.Find(message => message.Type == messageType && (match == null || match(message)));
                 return found != null;
             });
             Assert.True(found != null, $"no {messageType} received");
             inbox.Remove(found);
             return found;
         }
-    }
 
-    // The smallest shared data a solo run needs, written by the product's own YAML-to-binary path into
-    // the bundle that the standalone client's asset library reads from the streaming assets folder.
-    internal static class GameData
-    {
-        private const long MainFileID = 11400000;
-
-        private const string GlobalGameDataGuid = "00000000000000000000000000000001";
-        private const string RunConfigurationGuid = "00000000000000000000000000000002";
-        private const string StageGuid = "00000000000000000000000000000003";
-        private const string SpawnChunkSetGuid = "00000000000000000000000000000004";
-        private const string SpawnChunkGuid = "00000000000000000000000000000005";
-        private const string RandomUnitSpawnGuid = "00000000000000000000000000000006";
-        private const string SeasonGuid = "00000000000000000000000000000007";
-        private const string BoostedXpGuid = "00000000000000000000000000000008";
-        private const string PartySpawnPositionsGuid = "00000000000000000000000000000009";
-        private const string PlayerUnitGuid = "0000000000000000000000000000000a";
-        private const string PlayerAIGuid = "0000000000000000000000000000000b";
-        private const string DifficultyGuid = "0000000000000000000000000000000c";
-        private const string DifficultyTierGuid = "0000000000000000000000000000000d";
-        private const string PlayerRecordPatchGuid = "0000000000000000000000000000000e";
-        private const string PlayerLevelBalanceGuid = "0000000000000000000000000000000f";
-        private const string SeasonPremiumPassGuid = "00000000000000000000000000000010";
-        private const string VillainKillRankListGuid = "00000000000000000000000000000011";
-        private const string NpcListGuid = "00000000000000000000000000000012";
-        private const string InitialQuestGuid = "00000000000000000000000000000013";
-
-        private static readonly (string name, string className, string guid, string yaml)[] Assets =
+        private T TakeServerMessage<T>(UdpClientLocal udpClient, FbServerMessageType serverMessageType) where T : class, IServerMessage
         {
-            ("GlobalTuning/GlobalGameData", "LansaLix.Ares.SharedSOs.GlobalGameData", GlobalGameDataGuid, Yaml(
-                "standardRunConfigurationData: " + Ref(RunConfigurationGuid),
-                "worldGenFirstRunStage: " + Ref(StageGuid),
-                "currentSeasonData: " + Ref(SeasonGuid),
-                "boostedXpBalanceData: " + Ref(BoostedXpGuid),
-                "partySpawnPositionsData: " + Ref(PartySpawnPositionsGuid),
-                "playerUnitData: " + Ref(PlayerUnitGuid),
-                "rankedDifficultyData: " + Ref(DifficultyGuid),
-                "playerRecordPatchData: " + Ref(PlayerRecordPatchGuid),
-                "playerLevelBalanceData: " + Ref(PlayerLevelBalanceGuid),
-                "villainKillRankListData: " + Ref(VillainKillRankListGuid),
-                "npcListData: " + Ref(NpcListGuid),
-                "initialQuest: " + Ref(InitialQuestGuid))),
-            ("InitialQuest", "LansaLix.Ares.SharedSOs.QuestData", InitialQuestGuid, Yaml()),
-            ("NpcList", "LansaLix.Ares.SharedSOs.NpcDialogueDataListData", NpcListGuid, Yaml(
-                "npcs: []")),
-            ("VillainKillRankList", "LansaLix.Ares.SharedSOs.VillainKillRankListData", VillainKillRankListGuid, Yaml()),
-            ("PlayerLevelBalance", "LansaLix.Ares.SharedSOs.PlayerLevelBalanceData", PlayerLevelBalanceGuid, Yaml()),
-            ("PlayerRecordPatch", "LansaLix.Ares.SharedSOs.PlayerRecordPatchData", PlayerRecordPatchGuid, Yaml()),
-            ("Difficulty", "LansaLix.Ares.SharedSOs.DifficultyData", DifficultyGuid, Yaml(
-                "difficultyLevelData:",
-                "  - " + Ref(DifficultyTierGuid))),
-            ("DifficultyTier", "LansaLix.Ares.SharedSOs.DifficultyTierData", DifficultyTierGuid, Yaml()),
-            ("PartySpawnPositions", "LansaLix.Ares.SharedSOs.PartySpawnPositionsData", PartySpawnPositionsGuid, Yaml()),
-            ("PlayerUnit", "LansaLix.Ares.SharedSOs.UnitData", PlayerUnitGuid, Yaml(
-                "aiBehaviorData: " + Ref(PlayerAIGuid))),
-            ("PlayerAI", "LansaLix.Ares.SharedSOs.AIBehaviorData", PlayerAIGuid, Yaml()),
-            ("Season", "LansaLix.Ares.SharedSOs.SeasonData", SeasonGuid, Yaml(
-                "seasonPremiumPassData: " + Ref(SeasonPremiumPassGuid))),
-            ("SeasonPremiumPass", "LansaLix.Ares.SharedSOs.SeasonPremiumPassData", SeasonPremiumPassGuid, Yaml()),
-            ("BoostedXp", "LansaLix.Ares.SharedSOs.BoostedXpBalanceData", BoostedXpGuid, Yaml()),
-            ("RunConfiguration", "LansaLix.Ares.SharedSOs.RunConfigurationData", RunConfigurationGuid, Yaml(
-                "initialStage: " + Ref(StageGuid),
-                "difficultyScalingDataFallback:",
-                "    encounterRandomUnitSpawnData: " + Ref(RandomUnitSpawnGuid))),
-            ("RandomUnitSpawn", "LansaLix.Ares.SharedSOs.CombatEncounterRandomUnitSpawnData", RandomUnitSpawnGuid, Yaml()),
-            ("Stage", "LansaLix.Ares.SharedSOs.WorldGen.Stage", StageGuid, Yaml(
-                "_spawnChunkSet: " + Ref(SpawnChunkSetGuid))),
-            ("SpawnChunkSet", "LansaLix.Ares.SharedSOs.WorldGen.ChunkSet", SpawnChunkSetGuid, Yaml(
-                "_chunks:",
-                "  - " + Ref(SpawnChunkGuid))),
-            ("SpawnChunk", "LansaLix.Ares.SharedSOs.WorldGen.Chunk", SpawnChunkGuid, Yaml(
-                "sockets: []",
-                "combatSockets: []",
-                "entities: []",
-                "spawnPoints: []",
-                "exitPortalPositions: []",
-                "stitches: []",
-                "gameplayTags: []",
-                "onChunkUnlockProcTags: []",
-                "requiredPlayerRecordConditions: []",
-                "playerRecordUpdatesOnUnlock: []")),
-        };
-
-        private static string Ref(string guid) => "{fileID: " + MainFileID + ", guid: " + guid + ", type: 2}";
-
-        private static string Yaml(params string[] fields) => string.Concat(Array.ConvertAll(fields, field => "  " + field + "\n"));
-
-        public static void WriteBundle()
-        {
-            var library = new YamlAssetLibrary();
-            library.Initialize();
-            library.LoadAll();
-
-            var bundle = new FbAssetBundleT { Assets = new List<FbAssetT>() };
-            bundle.Assets.Add(new FbAssetT
-            {
-                Name = AssetLibraryServerDesktop.ManifestFileName,
-                Asset = new FbAssetTypeUnion { Type = FbAssetType.FbTextAsset, Value = new FbTextAssetT { Text = JsonSerializerShared.Serialize(library.Manifest) } }
-            });
-            foreach (AssetLibraryManifest.Entry entry in library.Manifest.entries)
-            {
-                bundle.Assets.Add(new FbAssetT
-                {
-                    Name = entry.GetFbAssetName(),
-                    Asset = new FbAssetTypeUnion { Type = FbAssetType.FbBytesAsset, Value = new FbBytesAssetT { Bytes = new List<byte>(library.Binaries[entry]) } }
-                });
-            }
-            // The bundle finds its assets by a binary search on the name.
-            bundle.Assets.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
-
-            var builder = new FlatBufferBuilder(1024);
-            FbAssetBundle.FinishFbAssetBundleBuffer(builder, FbAssetBundle.Pack(builder, bundle, null));
-            string path = System.IO.Path.Combine(Application.streamingAssetsPath, AssetLibraryServerDesktop.BundleDir, AssetLibraryServerDesktop.BundleFileName);
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-            System.IO.File.WriteAllBytes(path, builder.SizedByteArray());
-        }
-
-        // Reads the assets as YAML text and keeps the binary the library writes of each.
-        private sealed class YamlAssetLibrary : AssetLibrary
-        {
-            public readonly AssetLibraryManifest Manifest = new AssetLibraryManifest();
-            public readonly Dictionary<AssetLibraryManifest.Entry, byte[]> Binaries = new Dictionary<AssetLibraryManifest.Entry, byte[]>();
-            private readonly Dictionary<AssetLibraryManifest.Entry, string> yamlTexts = new Dictionary<AssetLibraryManifest.Entry, string>();
-
-            public YamlAssetLibrary() : base(false)
-            {
-                foreach ((string name, string className, string guid, string yaml) in Assets)
-                {
-                    var entry = new AssetLibraryManifest.Entry { assetID = new AssetID(MainFileID, guid), name = name, className = className, dataId = guid };
-                    Manifest.entries.Add(entry);
-                    // An asset file's main object; the data classes keep their guid as their id.
-                    yamlTexts[entry] = "--- !u!114 &" + MainFileID + "\nMonoBehaviour:\n  m_Name: " + name + "\n  id: " + guid + "\n" + yaml;
-                }
-                AssetLibraryServerDesktop.SetManifestClassTypes(Manifest, "Assembly-CSharp");
-            }
-
-            protected override AssetLibraryManifest CreateManifest() => Manifest;
-
-            protected override YamlTextResult LoadYamlTextOrBinary(AssetLibraryManifest.Entry entry) => new YamlTextResult(yamlTexts[entry], 1);
-
-            protected override bool ShouldWriteBinary() => true;
-
-            protected override void WriteBinaryToCacheFile(SoBinarySerializer binarySerializer, AssetLibraryManifest.Entry entry)
-            {
-                Binaries[entry] = binarySerializer.GetSerializedBytes();
-            }
+            return TakeMessage(udpClient, FbMessageType.FbServerMessage, message => message.AsFbServerMessage().GetServerMessageType() == serverMessageType)
+                .AsFbServerMessage().GetMessage<T>();
         }
     }
 }
