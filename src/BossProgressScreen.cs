@@ -206,7 +206,7 @@ namespace LansaLix
             }
 
             // Hash Verification
-            VerifyHash verifyHash = new VerifyHash();
+            VerifyHash verifyHash = new VerifyHash(null);
             verifyHash.Advance(playerHandle);
             verifyHash.Advance(bossHandle);
             verifyHash.AdvanceStruct(uiHpEnergyShield);

@@ -134,7 +134,7 @@ namespace LansaLix
                 }
             }
 
-            VerifyHash verifyHash = new VerifyHash();
+            VerifyHash verifyHash = new VerifyHash(null);
             verifyHash.AdvanceList(filteredStatusEffects);
             verifyHash.AdvanceList(filteredChallengeBuffs);
             int hash = verifyHash.hash;

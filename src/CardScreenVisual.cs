@@ -89,7 +89,7 @@ namespace LansaLix
             // The hash covers the item guid, entity handle, every static and dynamic stat value
             // and the owner, in that order; any change in a stat amount forces a redraw even when
             // the item is the same.
-            VerifyHash vh = new VerifyHash();
+            VerifyHash vh = new VerifyHash(null);
             vh.Advance(itemable.Guid, nameof(Set));
             vh.Advance(itemEntHandle, nameof(Set));
             foreach (var statEntryData in statEntries)
@@ -135,7 +135,7 @@ namespace LansaLix
         {
             // Ability and trinket hashes use only the guid and player handle, so stat changes for
             // the same ability or trinket do not trigger a redraw.
-            VerifyHash vh = new VerifyHash();
+            VerifyHash vh = new VerifyHash(null);
             vh.Advance(ability.Guid, nameof(Set));
             vh.Advance(playerEntHandle, nameof(Set));
             int hash = vh.hash;
@@ -151,7 +151,7 @@ namespace LansaLix
 
         public bool Set(TrinketData trinket, EntityHandle playerEntHandle, ILocalizationParameterContext localizationContext)
         {
-            VerifyHash vh = new VerifyHash();
+            VerifyHash vh = new VerifyHash(null);
             vh.Advance(trinket.Guid, nameof(Set));
             vh.Advance(playerEntHandle, nameof(Set));
             int hash = vh.hash;

@@ -184,7 +184,7 @@ namespace LansaLix
 			// Hint visibility only changes when one of these inputs changes, so the container
 			// updates and HasAnyTooltips, which builds and releases a hover event, run only on
 			// change rather than every frame.
-			VerifyHash verifyHash = new VerifyHash();
+			VerifyHash verifyHash = new VerifyHash(null);
 			verifyHash.Advance((int)gamepadHintFlags);
 			verifyHash.Advance(usingGamepad);
 			verifyHash.Advance(hasVestigeSets);

@@ -443,7 +443,7 @@ namespace LansaLix
         /// </summary>
         public int GetVerifyHash()
         {
-            VerifyHash verifyHash = new VerifyHash();
+            VerifyHash verifyHash = new VerifyHash(null);
 
             verifyHash.AdvanceStruct(ColorHelper.ToFixColor3(GetSkinColor()));
             verifyHash.AdvanceStruct(ColorHelper.ToFixColor3(GetHairMainColor()));

@@ -275,7 +275,7 @@ namespace LansaLix {
             
             // Hashes every slot, not only the current one, so a reorder or a load into any slot is
             // also picked up as a change.
-            var changeHash = new VerifyHash();
+            var changeHash = new VerifyHash(null);
             foreach (var setting in this.decalSettings) {
                 changeHash.Advance(setting);
             }

@@ -237,7 +237,7 @@ namespace LansaLix
                 }
 
                 // Detect changes using VerifyHash
-                var hash = new VerifyHash();
+                var hash = new VerifyHash(null);
                 // A default state object stands in for "no passive", so losing the passive still
                 // changes the hash and the icon is cleared.
                 hash.Advance(classPassiveState ?? new ClientUnitState.ClientUnitStatusEffectStateData());

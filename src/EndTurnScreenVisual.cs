@@ -233,7 +233,7 @@ namespace LansaLix {
 
         public void SetTrinket(TrinketData trinketData, int optionalStackCount, EntityHandle playerEntityHandle)
         {
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.Advance(trinketData?.Guid ?? string.Empty);
             verifyHash.Advance(optionalStackCount);
             var newHash = verifyHash.hash;
@@ -257,7 +257,7 @@ namespace LansaLix {
 
         public void SetPassiveStatusEffect(StatusEffectData passiveStatusEffectData, WorldHandle.Handle<WorldHandle.StatusEffect> passiveHandle, int optionalStackCount, EntityHandle entHandle)
         {
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.Advance(passiveStatusEffectData?.Guid ?? string.Empty);
             verifyHash.Advance(passiveHandle);
             verifyHash.Advance(optionalStackCount);

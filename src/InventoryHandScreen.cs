@@ -350,7 +350,7 @@ namespace LansaLix
             // The hash combines the gamepad bottom-HUD focus, the player's inventory context and
             // the player's status-effect context. A change in any of them rebuilds the area; if
             // none changed, the rebuild is skipped every frame.
-            VerifyHash hash = new VerifyHash();
+            VerifyHash hash = new VerifyHash(null);
             // The method name is mixed in with the focus location, so the hash differs from a hash
             // of the same location value alone.
             hash.Advance( (int)bottomHudLocation, nameof(UpdateInventoryArea));

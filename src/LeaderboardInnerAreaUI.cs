@@ -279,7 +279,7 @@ namespace LansaLix
 
         private int GetFilterHash()
         {
-            VerifyHash hashObj = new VerifyHash();
+            VerifyHash hashObj = new VerifyHash(null);
             hashObj.Advance(playerCountDropdown.CurrentOptionIndex);
             hashObj.Advance(timeFilterDropdown.CurrentOptionIndex);
             hashObj.Advance(onlySteamFriendsCheckbox.IsChecked);
@@ -293,7 +293,7 @@ namespace LansaLix
         {
             int filterHash = GetFilterHash();
 
-            VerifyHash hashObj = new VerifyHash();
+            VerifyHash hashObj = new VerifyHash(null);
             hashObj.Advance(filterHash);
             hashObj.Advance(currentPage);
 

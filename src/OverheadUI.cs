@@ -326,7 +326,7 @@ namespace LansaLix
 
             // The hash is cumulative over both lists in order. Moving an effect between lists, or
             // reordering them, counts as a change.
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.AdvanceList(filteredStatusEffects);
             verifyHash.AdvanceList(filteredChallengeBuffs);
             var currentHash = verifyHash.hash;

@@ -144,7 +144,7 @@ namespace LansaLix
             // The hash covers only the member count, so the parties area updates only when that
             // count changes unless forced.
             var numPartyMembers = comps.party.GetNumPartyMembers();
-            VerifyHash verifyHash = new VerifyHash();
+            VerifyHash verifyHash = new VerifyHash(null);
             verifyHash.Advance(numPartyMembers);
             var hash = verifyHash.hash;
             if (lastPartyHash != hash || isForceUpdate)

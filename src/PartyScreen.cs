@@ -205,7 +205,7 @@ namespace LansaLix
 
             // Everything passed to the visual that can change must be folded in here. A value left
             // out would not trigger a redraw on its own.
-            VerifyHash hash = new VerifyHash();
+            VerifyHash hash = new VerifyHash(null);
             hash.AdvanceList(toProcessPartyMemberData);
             hash.Advance(isHub);
             hash.Advance(isInParty);

@@ -754,11 +754,11 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
 
         // Hashing tier and guid together skips the backend call when neither changes. A different
         // challenge guid at the same tier still counts as a change.
-        var currentVerifyHash = new VerifyHash();
+        var currentVerifyHash = new VerifyHash(null);
         currentVerifyHash.Advance(currentPartyDifficultyTierNumber);
         currentVerifyHash.Advance(comps.party.OptionalChallengeRunDataGuid);
 
-        var newVerifyHash = new VerifyHash();
+        var newVerifyHash = new VerifyHash(null);
         newVerifyHash.Advance(partyMinDifficultyLevel);
         newVerifyHash.Advance(optionalChallengeRunData?.Guid ?? String.Empty);
         

@@ -99,7 +99,7 @@ namespace LansaLix
                 predictedHpEnergyShield = previewHpEnergyShield;
             }
             
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.AdvanceStruct(currHpEnergyShield);
             verifyHash.AdvanceStruct(predictedHpEnergyShield);
             verifyHash.Advance(isPlayerTurn);

@@ -110,7 +110,7 @@ namespace LansaLix
 
                 // The hash covers the filtered list only, so the visual is rebuilt only when that
                 // list changes and not on every frame.
-                VerifyHash hashGen = new VerifyHash();
+                VerifyHash hashGen = new VerifyHash(null);
                 hashGen.AdvanceList(filteredStatusEffects);
                 int currentHash = hashGen.hash;
                 if (lastHash != currentHash)

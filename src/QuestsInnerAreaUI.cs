@@ -160,7 +160,7 @@ namespace LansaLix {
                 return;
             }
 
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.Advance(playerQuestsWrapper);
 
             if (lastHash == verifyHash.hash) {

@@ -129,7 +129,7 @@ namespace LansaLix.Ares
         public int GetVerifyHash(EntityHandle entHandle)
         {
             var context = FindAbilityContext(entHandle);
-            return context?.GetVerifyHash(new VerifyHash()) ?? 0;
+            return context?.GetVerifyHash(new VerifyHash(null)) ?? 0;
         }
 
         public Handle<AbilityInUse> AddAbilityInUse(EntityHandle entHandle, AbilityData abilityData, int reservedSlotIndex)

@@ -366,7 +366,7 @@ namespace LansaLix.Ares
 
             // A fresh VerifyHash is used, so the result covers just this one owner's context and
             // does not depend on any running hash.
-            return context.GetVerifyHash(new VerifyHash());
+            return context.GetVerifyHash(new VerifyHash(null));
         }
 
         public IEnumerable<Handle<Inventory>> GetInventoryStates(EntityHandle entHandle)

@@ -469,7 +469,7 @@ namespace LansaLix.Ares
 		/// </summary>
 		public int GetRecordHash()
 		{
-			VerifyHash hash = new VerifyHash();
+			VerifyHash hash = new VerifyHash(null);
 			hash.AdvanceList(questContexts);
 			return hash.hash;
 		}

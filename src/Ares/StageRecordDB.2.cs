@@ -99,7 +99,7 @@ namespace LansaLix.Ares
         /// </summary>
         public int GetRecordHash()
         {
-            var hash = new VerifyHash();
+            var hash = new VerifyHash(null);
             hash.AdvanceList(entries);
             return hash.hash;
         }

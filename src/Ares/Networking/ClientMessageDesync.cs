@@ -20,13 +20,13 @@ namespace LansaLix.Ares.Networking {
       this.desyncVerifyHash = desyncVerifyHash;
       // Checks the caller's hash claim against the source state before copying; Log.Assert reports
       // rather than stops, so a mismatch still builds the message.
-      Log.Assert(LogGroups.Engine, worldStateDesync.GetVerifyHash(new VerifyHash()) == desyncVerifyHash);
+      Log.Assert(LogGroups.Engine, worldStateDesync.GetVerifyHash(new VerifyHash(null)) == desyncVerifyHash);
       // Copies into the owned instance instead of keeping the reference, so later changes to the
       // caller's world state cannot alter the reported snapshot.
       worldStateDesync.CopyTo(this.worldStateDesync);
       // Rechecks after the copy so a CopyTo that drops hashed state shows up as a hash mismatch
       // here.
-      Log.Assert(LogGroups.Engine, this.worldStateDesync.GetVerifyHash(new VerifyHash()) == desyncVerifyHash);
+      Log.Assert(LogGroups.Engine, this.worldStateDesync.GetVerifyHash(new VerifyHash(null)) == desyncVerifyHash);
     }
 
     public FbMessageType GetFbMessageType() {
