@@ -608,10 +608,19 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Forgets every object, behaviour, coroutine and pending call (tests start each case from an empty world).
+        /// Forgets every object, behaviour, coroutine and pending call (tests start each case from an empty world). The
+        /// forgotten objects count as destroyed, so that a reference kept to one (a singleton) compares equal to null.
         /// </summary>
         public static void Reset()
         {
+            foreach (GameObject go in s_GameObjects)
+            {
+                foreach (Component c in go.m_Components)
+                    c.m_Destroyed = true;
+                go.m_Destroyed = true;
+            }
+            foreach (ScriptableObject so in s_ScriptableObjects)
+                so.m_Destroyed = true;
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_ScriptableObjects.Clear();

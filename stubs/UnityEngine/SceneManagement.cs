@@ -111,6 +111,10 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
+            // The handlers of a world that was forgotten without quitting (EngineLoop.Reset) go with it.
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
             s_Scenes.Clear();
             s_LoadOrder.Clear();
             s_Pending.Clear();
