@@ -2,9 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using FixedPointy;
 using LansaLix.Ares;
+using LansaLix.Ares.ConstantNodes;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
+using LansaLix.Ares.SharedSOs.ActionNodes;
+using LansaLix.Ares.SharedSOs.WorldGen;
+using LansaLix.Ares.WorldHandle;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -15,12 +20,13 @@ namespace LansaLix.Tests
     // run, creates the player's character as the main menu asks for it, connects a client through
     // UdpClientLocal, and checks that the server sends it an initial world sync and then applies a
     // command frame the client sends; that it answers the full save and a desync report; and that
-    // the shipped data gives the run and the hub what they need.
+    // the shipped data gives the run, its combat and the hub what they need.
     [Collection("EngineLoop")]
     public class InProcessServerTests
     {
         private const string PlayerId = "test-player";
         private const int MaxFrames = 3000;
+        private const string Hp = "nJj1wHLS";
 
         private readonly Dictionary<UdpClientLocal, List<FbMessageTypeUnion>> inboxes = new Dictionary<UdpClientLocal, List<FbMessageTypeUnion>>();
         private AssetLibrary assetLibrary;
@@ -116,14 +122,7 @@ namespace LansaLix.Tests
             WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
-            CharacterClassData defaultClass = globalGameData.GetDefaultCharacterClassData();
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
-            Assert.Equal(defaultClass.Guid, classId);
-            Assert.NotEmpty(defaultClass.StarterAbilities);
-            foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, globalGameData.GetDefaultCharacterClassData());
         }
 
         [Fact]
@@ -146,6 +145,32 @@ namespace LansaLix.Tests
             string nextStageGuid = exitData.StageToTransitionTo.Guid;
             WorldState.IReadonly worldStateAfter = FollowServer(udpClient, worldClient, world => world.GetWorldGenerationDBRo().GetStageGuid() == nextStageGuid);
             Assert.Equal(nextStageGuid, worldStateAfter.GetWorldGenerationDBRo().GetStageGuid());
+        }
+
+        [Fact]
+        public void PlayerMovesAcrossTheStageWithTheMoveInput()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FixVec2 start = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle)).GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+
+            // Once the stage's chunks are loaded the client lifts the stage change's movement lock,
+            // then the move input is held forward.
+            int frame = worldClient.GetMostRecentServerWorldStateFrameAckByClient();
+            var commandFrames = new List<CommandFrame>();
+            for (int i = 1; i <= 30; ++i)
+            {
+                commandFrames.Add(new CommandFrame(frame + 10 + i, new InputState(new FixVec2(Fix.Zero, Fix.One), Fix.One, false, false, false, FixVec2.Zero, false,
+                    EntityHandle.InvalidEntity, FixVec2.Zero, true, Handle<AbilityInUse>.Invalid, false, false, 0)));
+            }
+            commandFrames[0].AddClientWorldCommand(new WorldCommandClearUnitMovementLock(localEntHandle, UnitMovementLock.StageChanging), localEntHandle);
+            udpClient.Send(new CommandFramePackage(frame, commandFrames).ConvertToMinimized(InputStateAtFrame.Invalid).bytes, true);
+
+            FixVec2 moved = FollowServer(udpClient, worldClient, world => world.GetWorldBoardDBRo().GetEntityPosition(localEntHandle).Y > start.Y + Fix.One)
+                .GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+            Assert.True(moved.Y > start.Y + Fix.One, $"the player did not move from {start}");
         }
 
         [Fact]
@@ -177,12 +202,7 @@ namespace LansaLix.Tests
 
             WorldState.IReadonly worldState = FollowServer(udpClient, worldClient,
                 world => world.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && classId == otherClass.Guid);
-            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string changedClassId, false));
-            Assert.Equal(otherClass.Guid, changedClassId);
-            foreach (AbilityData starterAbility in otherClass.StarterAbilities)
-            {
-                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
-            }
+            AssertHasClass(worldState, localEntHandle, otherClass);
             foreach (AbilityData starterAbility in defaultClass.StarterAbilities)
             {
                 Assert.False(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
@@ -231,25 +251,145 @@ namespace LansaLix.Tests
             Assert.Contains("Difference at", reply.GetDesyncReport());
         }
 
+        // A run's combat with the shipped data: the first stage's encounter waits with its enemies,
+        // the combat-start vote starts the battle in the player's turn, and once the player ends the
+        // turn each enemy bites for its ability graph's damage before the player's next turn, in which
+        // the player's mend heals for its graph's amount.
+        [Fact]
+        public void CombatStartVoteStartsThePlayersTurnAndTheEnemiesBiteInTheirs()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player));
+
+            // The stage's encounter: its zone, the vote beside it, and its enemies waiting in it.
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            Assert.True(assetLibrary.TryGetData(world.GetCombatZoneDBRo().GetEncounterGuid(zone), out CombatEncounter encounter));
+            CombatEncounterEnemyData enemyData = encounter.enemies.Single().potentialEnemies.Single();
+            Assert.True(assetLibrary.TryGetData(enemyData.enemyUnitDataId, out UnitData enemyUnitData));
+            List<EntityHandle> enemies = world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy, includingPreSpawned: true).ToList();
+            Assert.Equal(enemyData.enemyCount, enemies.Count);
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
+            int playerHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+
+            // The player takes the vote, as the interact input sends it.
+            Assert.True(InteractableHelper.TryGetInteractionStateTransition(vote, player, InteractionStateTransitionTrigger.PlayerInput, world.GetInteractableDBRo(), assetLibrary,
+                out _, out _, out InteractionStateTransition transition));
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(player, vote, transition.GetTransitionHandle(), transition.MustBeScheduled()), player);
+            world = FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.PlayerTurn);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
+            Assert.Equal(zone, world.GetUnitCombatDBRo().GetCombatZoneEntityHandle(player));
+            Assert.Equal(0, Turn(world, zone));
+            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+            // The player ends the turn; each enemy bites in the enemy turn, for the constant its bite's graph deals.
+            SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
+            world = FollowServer(udpClient, worldClient,
+                state => Phase(state, zone) == TurnPhase.PlayerTurn && Turn(state, zone) == 1);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
+            Assert.True(enemyUnitData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData biteAbility));
+            playerHp -= enemies.Count * Amount(Graph(biteAbility.GetAbility()));
+            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+            // In the new turn the player mends, healing for the constant its graph heals.
+            AbilityData mend = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
+                .Single(ability => Graph(ability)?.nodes.Any(node => node is HealFlatAmountActionNode) == true);
+            SendCommand(udpClient, worldClient, new WorldCommandPlayAbility(player, world.GetAbilityDBRo().FindAbilityInUseByDataId(player, mend.Guid, false),
+                world.GetWorldBoardDBRo().GetEntityPosition(player), Fix.Zero), player);
+            world = FollowServer(udpClient, worldClient, state => state.GetUnitCombatDBRo().GetFunctionalStat(player, Hp) != playerHp);
+            Assert.Equal(playerHp + Amount(Graph(mend)), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+        }
+
+        private static ActionGraph Graph(AbilityData ability)
+        {
+            return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
+        }
+
+        private static int Amount(ActionGraph graph)
+        {
+            return graph.nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
+        }
+
+        private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+        }
+
+        private static int Turn(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
+        }
+
+        [Fact]
+        public void CustomizationInTheHubSetsTheHairstyleAndSkinTone()
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+
+            // The customization screen sends the look the player picked: a hairstyle the data offers and a skin tone.
+            EquipmentData hairstyle = assetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
+            var skinTone = new FixColor3(Fix.Half, Fix.Quarter, Fix.One);
+            SendCommand(udpClient, worldClient, new WorldCommandSetPlayerCustomization(localEntHandle, skinTone, hairstyle.Guid), localEntHandle);
+
+            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => HasInnateEquipment(world, localEntHandle, hairstyle.Guid));
+            Assert.True(HasInnateEquipment(worldState, localEntHandle, hairstyle.Guid));
+            Assert.Equal(skinTone, CharacterAppearanceHelper.GetCharacterBodyTint(localEntHandle, worldState.GetInventoryDBRo(), assetLibrary.GetOrLoadGlobalGameData()));
+        }
+
+        private static bool HasInnateEquipment(WorldState.IReadonly worldState, EntityHandle localEntHandle, string equipmentGuid)
+        {
+            return worldState.GetInventoryDBRo().GetInventoryStates(localEntHandle, InventoryLocationType.Innate).Any(inventory =>
+                worldState.GetEquipmentDBRo().GetEquipmentDataId(worldState.GetInventoryDBRo().GetItemEntityHandle(localEntHandle, inventory)) == equipmentGuid);
+        }
+
+        // The player's class, with each of its starter abilities in use.
+        private static void AssertHasClass(WorldState.IReadonly worldState, EntityHandle localEntHandle, CharacterClassData characterClass)
+        {
+            Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false));
+            Assert.Equal(characterClass.Guid, classId);
+            Assert.NotEmpty(characterClass.StarterAbilities);
+            foreach (AbilityData starterAbility in characterClass.StarterAbilities)
+            {
+                Assert.True(worldState.GetAbilityDBRo().FindAbilityInUseByDataId(localEntHandle, starterAbility.Guid, false).IsValid);
+            }
+        }
+
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
         {
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
         }
 
-        // The client's copy of the server's world, from the initial world sync.
+        // The client's copy of the server's world, from the initial world sync, with the navigation
+        // meshes of the unlocked chunks as the client's network system loads them.
         private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
         {
             var worldClient = new WorldClient();
             worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
             worldClient.SetInitialWorldSync(initialWorldSync);
+            WorldState worldState = initialWorldSync.GetWorldState();
+            worldClient.GetNavigation().UnloadNavMeshAssetAll();
+            foreach (EntityHandle chunk in worldState.GetWorldGenerationDBRo().GetActiveStageChunks())
+            {
+                FixVec2 position = worldState.GetWorldBoardDBRo().GetEntityPosition(chunk);
+                if (worldState.GetWorldGenerationDBRo().GetChunkIsUnlocked(chunk) && worldState.GetScriptableObjectDBRo().TryGetGuid(chunk, out string chunkGuid))
+                {
+                    worldClient.GetNavigation().LoadNavMeshAsset(chunkGuid, chunk, new FixVec3(position.X, Fix.Zero, position.Y), true);
+                }
+            }
             return worldClient;
         }
 
         // Follows the server's frames as the client's WorldClient does, until the condition holds
-        // for the server's world.
+        // for the server's world and the frames that have arrived are all taken.
         private WorldState.IReadonly FollowServer(UdpClientLocal udpClient, WorldClient worldClient, Func<WorldState.IReadonly, bool> condition)
         {
-            for (int i = 0; i < MaxFrames && !condition(worldClient.GetWorldStateRo()); ++i)
+            for (int i = 0; i < MaxFrames && (!condition(worldClient.GetWorldStateRo()) || HasMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized)); ++i)
             {
                 var minimized = TakeMessage(udpClient, FbMessageType.FbWorldStateFramePackageMinimized).Value as WorldStateFramePackageMinimized;
                 worldClient.ProcessWorldStateFramePackage(WorldStateFramePackage.ConvertFromMinimized(minimized, worldClient.GetMostRecentWorldStateFrameAckByClient()));
@@ -375,18 +515,11 @@ namespace LansaLix.Tests
         // in the client's inbox.
         private FbMessageTypeUnion TakeMessage(UdpClientLocal udpClient, FbMessageType messageType, Predicate<FbMessageTypeUnion> match = null)
         {
-            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
-            {
-                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
-            }
+            List<FbMessageTypeUnion> inbox = null;
             FbMessageTypeUnion found = null;
             RunFramesUntil(() =>
             {
-                byte[] bytes;
-                while ((bytes = udpClient.Receive()) != null)
-                {
-                    inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
-                }
+                inbox = Receive(udpClient);
                 found = inbox.Find(message => message.Type == messageType && (match == null || match(message)));
                 return found != null;
             });
@@ -399,6 +532,26 @@ namespace LansaLix.Tests
         {
             return TakeMessage(udpClient, FbMessageType.FbServerMessage, message => message.AsFbServerMessage().GetServerMessageType() == serverMessageType)
                 .AsFbServerMessage().GetMessage<T>();
+        }
+
+        private bool HasMessage(UdpClientLocal udpClient, FbMessageType messageType)
+        {
+            return Receive(udpClient).Exists(message => message.Type == messageType);
+        }
+
+        // What has arrived joins the client's inbox.
+        private List<FbMessageTypeUnion> Receive(UdpClientLocal udpClient)
+        {
+            if (!inboxes.TryGetValue(udpClient, out List<FbMessageTypeUnion> inbox))
+            {
+                inboxes[udpClient] = inbox = new List<FbMessageTypeUnion>();
+            }
+            byte[] bytes;
+            while ((bytes = udpClient.Receive()) != null)
+            {
+                inbox.Add(UdpMessage.DeserializeFromBinary(bytes).message);
+            }
+            return inbox;
         }
     }
 }
