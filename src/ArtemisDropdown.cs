@@ -33,7 +33,7 @@ namespace LansaLix
 		/// </summary>
 		private void Update()
 		{
-			var hash = new VerifyHash();
+			var hash = new VerifyHash(null);
 			hash.Advance(Open);
 			hash.Advance((int)State);
 			if (lastHash != hash.hash)
