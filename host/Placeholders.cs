@@ -12,9 +12,10 @@
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
-//   abstract type the concrete subclass that the field's name names, else the first by name; a list of the product's
-//   components, or of entries holding one, one (the first, which the code reads); a list of entries that hold an
-//   abstract part one entry a concrete kind (tab entries, one a page).
+//   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
+//   list whose first element the code reads (list[0]) of the product's components, or of entries holding one, gets
+//   one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) one entry a value; and a
+//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page).
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -45,6 +46,7 @@ namespace LansaLix.Host
         private static readonly Dictionary<string, List<Type>> s_SceneContent = new Dictionary<string, List<Type>>();
         private static readonly List<Type> s_CrossSceneVisuals = new List<Type>();
         private static readonly Dictionary<Type, (Type, FieldInfo, bool)[]> s_LookedUpParts = new Dictionary<Type, (Type, FieldInfo, bool)[]>();
+        private static readonly Dictionary<Type, HashSet<FieldInfo>> s_FirstReadLists = new Dictionary<Type, HashSet<FieldInfo>>();
 
         /// <summary>
         /// Learns what each scene holds and hooks the scene loads and the prefab placeholders.
@@ -291,6 +293,7 @@ namespace LansaLix.Host
 
         private static void FillFields(object target, GameObject owner, int depth)
         {
+            HashSet<FieldInfo> firstRead = FirstReadLists(target.GetType());
             for (Type type = target.GetType(); type != null && type.Assembly == s_Product; type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(FieldFlags))
@@ -301,7 +304,7 @@ namespace LansaLix.Host
                         continue;
                     }
                     object value = field.GetValue(target);
-                    object blank = Blank(field.FieldType, field.Name, value, owner, depth);
+                    object blank = Blank(field.FieldType, field.Name, value, owner, depth, firstRead.Contains(field));
                     if (!ReferenceEquals(blank, value))
                     {
                         field.SetValue(target, blank);
@@ -311,7 +314,7 @@ namespace LansaLix.Host
         }
 
         /// <summary>The value a serialized field gets; the value it has when there is nothing to give.</summary>
-        private static object Blank(Type type, string name, object value, GameObject owner, int depth)
+        private static object Blank(Type type, string name, object value, GameObject owner, int depth, bool readsFirst)
         {
             bool isPrefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(string))
@@ -359,7 +362,7 @@ namespace LansaLix.Host
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
                 if (list.Count == 0 && !type.IsArray && owner != null && depth > 0)
                 {
-                    AddEntryPerKind(list, element, owner, depth);
+                    AddEntryPerKind(list, element, owner, depth, readsFirst);
                 }
                 return list;
             }
@@ -373,13 +376,14 @@ namespace LansaLix.Host
         }
 
         /// <summary>
-        /// A list of the product's components gets one, as the scene holds at least the first that the code reads, and so
-        /// does a list of [Serializable] entries holding one; a list of entries holding a part of an abstract component
-        /// type (a tab's button and page) one entry for each concrete kind of that part.
+        /// A list whose first element the code reads (list[0]) gets one when it holds the product's components, or
+        /// [Serializable] entries holding one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum]) one entry a
+        /// value; a list of entries holding a part of an abstract component type (a tab's button and page) one entry for
+        /// each concrete kind of that part.
         /// </summary>
-        private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth)
+        private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth, bool readsFirst)
         {
-            if (typeof(Component).IsAssignableFrom(entryType) && entryType.Assembly == s_Product && Concrete(entryType) is Type part)
+            if (readsFirst && typeof(Component).IsAssignableFrom(entryType) && entryType.Assembly == s_Product && Concrete(entryType) is Type part)
             {
                 Component element = NewChild(owner, part.Name).AddComponent(part);
                 Fill(element, depth - 1);
@@ -390,10 +394,26 @@ namespace LansaLix.Host
             {
                 return;
             }
+            FieldInfo keyField = entryType.GetFields(FieldFlags).FirstOrDefault(f => f.FieldType == typeof(int) && f.GetCustomAttributes().Any(a => a.GetType().Name == "CoreSymbolEnumAttribute"));
+            if (keyField != null)
+            {
+                // Entries keyed by a symbol of an enum (a menu's screen): one entry a value, holding the value's symbol.
+                Attribute symbol = keyField.GetCustomAttributes().First(a => a.GetType().Name == "CoreSymbolEnumAttribute");
+                Type enumType = (Type)symbol.GetType().GetProperty("EnumType").GetValue(symbol);
+                MethodInfo hash = ((Type)symbol.GetType().GetProperty("ExtensionsType").GetValue(symbol)).GetMethod("GetSymbolHashInt", new[] { enumType });
+                foreach (object key in Enum.GetValues(enumType))
+                {
+                    object entry = Activator.CreateInstance(entryType, true);
+                    keyField.SetValue(entry, hash.Invoke(null, new[] { key }));
+                    FillFields(entry, NewChild(owner, key.ToString()), depth - 1);
+                    list.Add(entry);
+                }
+                return;
+            }
             FieldInfo kindField = entryType.GetFields(FieldFlags).FirstOrDefault(f => f.FieldType.IsAbstract && typeof(Component).IsAssignableFrom(f.FieldType));
             if (kindField == null)
             {
-                if (entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
+                if (readsFirst && entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
                 {
                     object entry = Activator.CreateInstance(entryType, true);
                     FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
@@ -497,6 +517,32 @@ namespace LansaLix.Host
                 }
             }
             return s_LookedUpParts[type] = parts.Distinct().ToArray();
+        }
+
+        /// <summary>The list fields whose first element a type's own code reads (ldfld, ldc.i4.0, get_Item).</summary>
+        private static HashSet<FieldInfo> FirstReadLists(Type type)
+        {
+            if (s_FirstReadLists.TryGetValue(type, out HashSet<FieldInfo> found))
+            {
+                return found;
+            }
+            HashSet<FieldInfo> fields = new HashSet<FieldInfo>();
+            for (Type t = type; t != null && t.Assembly == s_Product; t = t.BaseType)
+            {
+                foreach (MethodBase method in t.GetMethods(FieldFlags))
+                {
+                    byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 0; il != null && i + 10 < il.Length; i++)
+                    {
+                        if (il[i] == 0x7B && il[i + 5] == 0x16 && (il[i + 6] == 0x28 || il[i + 6] == 0x6F)
+                            && Resolve(t.Module, il, i + 7) is MethodInfo getter && getter.Name == "get_Item" && Resolve(t.Module, il, i + 1) is FieldInfo field)
+                        {
+                            fields.Add(field);
+                        }
+                    }
+                }
+            }
+            return s_FirstReadLists[type] = fields;
         }
 
         /// <summary>
