@@ -108,6 +108,7 @@ namespace LansaLix.Ares {
 
             // handle pre-spawned units
             worldEngine.ResolveActionStack(ActionStackResolutionTrigger.SpawnEnemyWave, worldState, worldStateChanges);
+            SpawnUnitHelper.EndPreSpawningInCombatZone(combatZoneHandle, worldState, worldStateChanges);
 
             // increment num enemy waves spawned
             combatZoneDB.IncrNumEnemyWavesSpawned(combatZoneHandle);

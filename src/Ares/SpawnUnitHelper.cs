@@ -988,6 +988,24 @@ namespace LansaLix.Ares
        }
 
         /// <summary>
+        /// Ends the pre-spawning of the zone's pre-spawned enemies: they take part in the combat
+        /// from here on, and the client plays their spawn with the status effects they got while
+        /// pre-spawned.
+        /// </summary>
+        public static void EndPreSpawningInCombatZone(EntityHandle combatZoneHandle, WorldState worldState, WorldStateChanges worldStateChanges)
+        {
+            UnitCombatDB unitCombatDb = worldState.GetUnitCombatDB();
+            using var _ = GenericPools.GetList(out List<EntityHandle> unitHandles, unitCombatDb.GetUnitsInCombatZone(combatZoneHandle, Team.Enemy, false, true));
+            foreach (EntityHandle unitHandle in unitHandles.Where(unitCombatDb.IsPreSpawned))
+            {
+                unitCombatDb.SetIsPreSpawned(unitHandle, false);
+                worldState.GetWorldBoardDB().SetEntityCollisionFilterFlag(unitHandle, CollisionFilterFlags.Disabled, false);
+                List<Handle<StatusEffect>> prespawnAppliedStatusEffects = worldState.GetStatusEffectDBRo().GetStatusEffects(unitHandle).Select(statusEffect => statusEffect.InstanceHandle).ToList();
+                worldStateChanges.Add(new WorldStateChangeUnitPreSpawningDone(unitHandle, prespawnAppliedStatusEffects));
+            }
+        }
+
+        /// <summary>
         /// Does nothing for a unit that no longer exists. The combat zone handle is read before
         /// RemoveEntity, because the unit's row is gone afterwards.
         /// </summary>

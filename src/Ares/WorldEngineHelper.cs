@@ -605,6 +605,8 @@ namespace LansaLix.Ares
                 unitCombatDb.SetHasEndedTurnState(playerUnitEntHandle, false);
             }
 
+            SpawnUnitHelper.EndPreSpawningInCombatZone(combatZoneHandle, worldState, worldStateChanges);
+
             // Face the enemies toward a random live player
             foreach (var enemyUnitEntHandle in unitCombatDb.GetUnitsInCombatZone(combatZoneHandle, Team.Enemy, false, true))
             {
