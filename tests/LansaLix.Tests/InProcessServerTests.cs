@@ -9,6 +9,8 @@ using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.ActionNodes;
 using LansaLix.Ares.SharedSOs.WorldGen;
+using LansaLix.Ares.WorldHandle;
+using LansaLix.AnalyticsTracking;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using Xunit;
@@ -236,39 +238,29 @@ namespace LansaLix.Tests
             Assert.Contains("Difference at", reply.GetDesyncReport());
         }
 
-        // A run's combat with the shipped data: the first stage's encounter waits with its enemies,
-        // the combat-start vote starts the battle in the player's turn, and once the player ends the
-        // turn each enemy bites for its ability graph's damage before the player's next turn, in which
-        // the player's mend heals for its graph's amount.
+        // A run's combat with the shipped data: the first stage's encounter waits with its enemies
+        // pre-spawned, the combat-start vote starts the battle in the player's turn with the enemies
+        // spawned into it, and once the player ends the turn each enemy bites for its ability
+        // graph's damage before the player's next turn, in which the player's mend heals for its
+        // graph's amount.
         [Fact]
         public void CombatStartVoteStartsThePlayersTurnAndTheEnemiesBiteInTheirs()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player));
+            List<EntityHandle> waiting = null;
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat((before, combatZone) =>
+                waiting = before.GetUnitCombatDBRo().GetUnitsInCombatZone(combatZone, Team.Enemy, includingPreSpawned: true).Where(before.GetUnitCombatDBRo().IsPreSpawned).ToList());
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
 
-            // The stage's encounter: its zone, the vote beside it, and its enemies waiting in it.
-            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            // The stage's encounter: its enemies waited in its zone, pre-spawned, and now fight.
             Assert.True(assetLibrary.TryGetData(world.GetCombatZoneDBRo().GetEncounterGuid(zone), out CombatEncounter encounter));
             CombatEncounterEnemyData enemyData = encounter.enemies.Single().potentialEnemies.Single();
             Assert.True(assetLibrary.TryGetData(enemyData.enemyUnitDataId, out UnitData enemyUnitData));
-            List<EntityHandle> enemies = world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy, includingPreSpawned: true).ToList();
-            Assert.Equal(enemyData.enemyCount, enemies.Count);
-            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
-            Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
-            int playerHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
-
-            // The player takes the vote, as the interact input sends it.
-            Assert.True(InteractableHelper.TryGetInteractionStateTransition(vote, player, InteractionStateTransitionTrigger.PlayerInput, world.GetInteractableDBRo(), assetLibrary,
-                out _, out _, out InteractionStateTransition transition));
-            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(player, vote, transition.GetTransitionHandle(), transition.MustBeScheduled()), player);
-            world = FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.PlayerTurn);
-            Assert.Equal(TurnPhase.PlayerTurn, Phase(world, zone));
+            Assert.Equal(enemyData.enemyCount, waiting.Count);
+            List<EntityHandle> enemies = world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).ToList();
+            Assert.Equal(waiting, enemies);
             Assert.Equal(zone, world.GetUnitCombatDBRo().GetCombatZoneEntityHandle(player));
             Assert.Equal(0, Turn(world, zone));
-            Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+            int playerHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
 
             // The player ends the turn; each enemy bites in the enemy turn, for the constant its bite's graph deals.
             SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
@@ -286,6 +278,105 @@ namespace LansaLix.Tests
                 world.GetWorldBoardDBRo().GetEntityPosition(player), Fix.Zero), player);
             world = FollowServer(udpClient, worldClient, state => state.GetUnitCombatDBRo().GetFunctionalStat(player, Hp) != playerHp);
             Assert.Equal(playerHp + Amount(Graph(mend)), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+        }
+
+        // The player's Strike takes its graph's damage off an enemy; struck down turn by turn, the
+        // enemies die, and the victory drops the encounter's loot around the zone and spawns its
+        // vestige draft there.
+        [Fact]
+        public void StrikesKillTheEnemiesAndTheVictoryDropsTheEncountersLoot()
+        {
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat();
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
+            Assert.True(assetLibrary.TryGetData(world.GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
+            string draftGuid = Assert.Single(world.GetCombatZoneDBRo().GetInteractablesToSpawnOnVictory(zone));
+            EntityHandle enemy = world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First();
+            int enemyHp = world.GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
+
+            world = Strike(udpClient, worldClient, player, enemy);
+            Assert.Equal(enemyHp - Amount(Graph(StrikeAbility())), world.GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp));
+
+            world = WinCombat(udpClient, worldClient, player, zone);
+            Assert.Equal(TurnPhase.FINAL, Phase(world, zone));
+            Assert.Empty(world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
+            FixVec2 zonePosition = world.GetWorldBoardDBRo().GetEntityPosition(zone);
+            Ares.Range lootRadius = assetLibrary.GetOrLoadGlobalGameData().GetLootSpawningRadiusMinMax();
+            var droppedLoot = new List<string>();
+            foreach (EntityHandle loot in world.GetLootDBRo().GetLootContexts())
+            {
+                droppedLoot.Add(world.GetLootDBRo().GetItemDataId(loot));
+                Fix distance = (world.GetWorldBoardDBRo().GetEntityPosition(loot) - zonePosition).GetMagnitude();
+                Assert.InRange(distance, lootRadius.minRange.ToFix(), lootRadius.maxRange.ToFix());
+            }
+            Assert.Equal(victoryLoot.GetExplicitLootItems().Select(LootGuid).OrderBy(guid => guid), droppedLoot.OrderBy(guid => guid));
+            Assert.True(FindInteractable(world, data => data.Guid == draftGuid, out _).IsValid);
+        }
+
+        // After the victory the player picks each loot up, as touching it sends: the equipment
+        // goes onto the player's paperdoll, equipped, and the currency into the player's purse.
+        [Fact]
+        public void PickedUpLootEquipsItsItemAndFillsThePurse()
+        {
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat();
+            WorldState.IReadonly world = WinCombat(udpClient, worldClient, player, zone);
+            List<EntityHandle> loot = world.GetLootDBRo().GetLootContexts().ToList();
+            List<string> lootGuids = loot.Select(lootHandle => world.GetLootDBRo().GetItemDataId(lootHandle)).ToList();
+            Assert.True(assetLibrary.TryGetData(lootGuids.Single(guid => assetLibrary.TryGetData(guid, out EquipmentData _, false)), out EquipmentData equipment));
+            Assert.True(assetLibrary.TryGetData(lootGuids.Single(guid => assetLibrary.TryGetData(guid, out CurrencyData _, false)), out CurrencyData currency));
+            long purse = world.GetInventoryDBRo().GetCurrencyAmount(player, currency.CurrencyType);
+
+            foreach (EntityHandle lootHandle in loot)
+            {
+                SendCommand(udpClient, worldClient, new WorldCommandPickUpAndDropLoot(player, lootHandle, Handle<Inventory>.Invalid), player);
+                world = FollowServer(udpClient, worldClient, state => !state.GetLootDBRo().GetHasEntity(lootHandle));
+            }
+            Assert.Empty(world.GetLootDBRo().GetLootContexts());
+            Assert.Single(world.GetInventoryDBRo().GetInventoryStates(player, InventoryLocationType.Paperdoll), inventoryHandle =>
+                InventoryDBHelper.TryGetItemData(world.GetInventoryDBRo().GetItemEntityHandle(player, inventoryHandle, false), world, assetLibrary, out IItemable itemData, false) && itemData.Guid == equipment.Guid);
+            Assert.Equal(purse + currency.BaseAmountBeforeMultipliers, world.GetInventoryDBRo().GetCurrencyAmount(player, currency.CurrencyType));
+        }
+
+        private AbilityData StrikeAbility()
+        {
+            return assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
+                .Single(ability => Graph(ability)?.nodes.Any(node => node is DamageFlatAmountActionNode) == true);
+        }
+
+        // The player strikes at the enemy's position, as the ability's targeting sends it.
+        private WorldState.IReadonly Strike(UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle enemy)
+        {
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
+            int enemyHp = world.GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
+            SendCommand(udpClient, worldClient, new WorldCommandPlayAbility(player, world.GetAbilityDBRo().FindAbilityInUseByDataId(player, StrikeAbility().Guid, false),
+                world.GetWorldBoardDBRo().GetEntityPosition(enemy), Fix.Zero), player);
+            return FollowServer(udpClient, worldClient, state => !state.GetUnitCombatDBRo().GetHasEntity(enemy) || state.GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
+        }
+
+        // The player strikes the enemies down, ending the turn whenever Strike's cost can't be
+        // paid, until the combat is over.
+        private WorldState.IReadonly WinCombat(UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone)
+        {
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
+            ResourceCost cost = StrikeAbility().GetResourceCosts().Single();
+            for (int i = 0; i < 20 && Phase(world, zone) == TurnPhase.PlayerTurn; ++i)
+            {
+                if (world.GetUnitResourceDBRo().GetResourceCount(player, cost.ResourceType) < cost.Amount)
+                {
+                    int turn = Turn(world, zone);
+                    SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
+                    world = FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.PlayerTurn && Turn(state, zone) > turn);
+                    continue;
+                }
+                world = Strike(udpClient, worldClient, player, world.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
+                world = FollowServer(udpClient, worldClient, state => Phase(state, zone) != TurnPhase.PlayerTurn || state.GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).Any());
+            }
+            return world;
+        }
+
+        private static string LootGuid(LootData lootData)
+        {
+            Assert.True(lootData.TryGetLoot(out IItemable item, out _));
+            return item.Guid;
         }
 
         private static ActionGraph Graph(AbilityData ability)
@@ -313,12 +404,43 @@ namespace LansaLix.Tests
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
         }
 
+        // Connects the player to a run on the in-process server and takes the first stage's
+        // combat-start vote, as the interact input sends it; returns once the player's turn began.
+        private (UdpClientLocal, WorldClient, EntityHandle, EntityHandle) StartCombat(Action<WorldState.IReadonly, EntityHandle> beforeVote = null)
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player));
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
+            beforeVote?.Invoke(world, zone);
+            Assert.True(InteractableHelper.TryGetInteractionStateTransition(vote, player, InteractionStateTransitionTrigger.PlayerInput, world.GetInteractableDBRo(), assetLibrary,
+                out _, out _, out InteractionStateTransition transition));
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(player, vote, transition.GetTransitionHandle(), transition.MustBeScheduled()), player);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.PlayerTurn), zone));
+            return (udpClient, worldClient, player, zone);
+        }
+
         // The client's copy of the server's world, from the initial world sync.
         private WorldClient CreateWorldClient(InitialWorldSync initialWorldSync)
         {
+            // The player's analytics identity, as PlayerAccountSystem sets it at sign-in.
+            var analyticsIdentity = new AnalyticsIdentity();
+            analyticsIdentity.SetCommonProperties(new AnalyticsEvent.CommonProperties { producerType = AnalyticsEvent.ProducerType.Client, buildNumber = DeployServerLocal.DefaultBuildNumber, producerId = PlayerId });
             var worldClient = new WorldClient();
-            worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, new AnalyticsIdentity(), assetLibrary);
+            worldClient.Setup(ServerConfig.ServerType.Local, OfflineType.OfflineSoloRun, analyticsIdentity, assetLibrary);
             worldClient.SetInitialWorldSync(initialWorldSync);
+            // With the nav meshes of the unlocked chunks, as NetworkSystem loads them on the sync.
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
+            foreach (EntityHandle stageChunk in world.GetWorldGenerationDBRo().GetActiveStageChunks().Where(world.GetWorldGenerationDBRo().GetChunkIsUnlocked))
+            {
+                Assert.True(world.GetScriptableObjectDBRo().TryGetGuid(stageChunk, out string chunkGuid));
+                FixVec2 position = world.GetWorldBoardDBRo().GetEntityPosition(stageChunk);
+                Assert.True(worldClient.GetNavigation().LoadNavMeshAsset(chunkGuid, stageChunk, new FixVec3(position.X, Fix.Zero, position.Y), true));
+            }
             return worldClient;
         }
 
