@@ -336,6 +336,39 @@ namespace LansaLix.Tests
             Assert.Equal(purse + currency.BaseAmountBeforeMultipliers, world.GetInventoryDBRo().GetCurrencyAmount(player, currency.CurrencyType));
         }
 
+        // The player abandons the run from the pause screen in the middle of the combat: the run
+        // ends in defeat and its stage is lost.
+        [Fact]
+        public void AbandoningTheRunInCombatEndsItInDefeat()
+        {
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat();
+            Assert.NotEqual(RunEndType.Defeat, worldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
+
+            SendCommand(udpClient, worldClient, new WorldCommandAbandonRunParty(player), player);
+            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => state.GetRunTrackingDBRo().GetRunEndType() == RunEndType.Defeat);
+            Assert.Equal(RunEndType.Defeat, world.GetRunTrackingDBRo().GetRunEndType());
+            Assert.True(world.GetStageRecordDBRo().GetStageLost());
+        }
+
+        // The player only ends turns, and the enemies bite until the player dies: the combat is
+        // over and the run is lost.
+        [Fact]
+        public void TheRunIsLostWhenTheEnemiesKillThePlayer()
+        {
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat();
+            WorldState.IReadonly world = worldClient.GetWorldStateRo();
+            for (int i = 0; i < 50 && Phase(world, zone) == TurnPhase.PlayerTurn; ++i)
+            {
+                int turn = Turn(world, zone);
+                SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
+                world = FollowServer(udpClient, worldClient, state => Phase(state, zone) == TurnPhase.FINAL || (Phase(state, zone) == TurnPhase.PlayerTurn && Turn(state, zone) > turn));
+            }
+            Assert.Equal(TurnPhase.FINAL, Phase(world, zone));
+            Assert.True(world.GetUnitCombatDBRo().IsPermanentlyDead(player));
+            Assert.Equal(RunEndType.Defeat, world.GetRunTrackingDBRo().GetRunEndType());
+            Assert.True(world.GetStageRecordDBRo().GetStageLost());
+        }
+
         private AbilityData StrikeAbility()
         {
             return assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
