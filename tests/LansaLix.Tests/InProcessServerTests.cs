@@ -336,6 +336,35 @@ namespace LansaLix.Tests
             Assert.Equal(purse + currency.BaseAmountBeforeMultipliers, world.GetInventoryDBRo().GetCurrencyAmount(player, currency.CurrencyType));
         }
 
+        // After the victory the player takes the vestige draft, as the interact input sends it: it
+        // offers the vestige of its choice's loot list, and the drafted vestige is equipped.
+        [Fact]
+        public void VictorysVestigeDraftOffersItsVestigeAndEquipsTheDraftedOne()
+        {
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, EntityHandle zone) = StartCombat();
+            WorldState.IReadonly world = WinCombat(udpClient, worldClient, player, zone);
+            string draftGuid = Assert.Single(world.GetCombatZoneDBRo().GetInteractablesToSpawnOnVictory(zone));
+            EntityHandle draft = FindInteractable(world, data => data.Guid == draftGuid, out InteractableData draftData);
+            Assert.True(InteractableHelper.TryGetInteractionStateTransition(draft, player, InteractionStateTransitionTrigger.PlayerInput, world.GetInteractableDBRo(), assetLibrary,
+                out _, out _, out InteractionStateTransition transition));
+            SendCommand(udpClient, worldClient, new WorldCommandEntityInteractionStateChange(player, draft, transition.GetTransitionHandle(), transition.MustBeScheduled()), player);
+            world = FollowServer(udpClient, worldClient, state => state.GetItemDraftDBRo().GetContextHandlesForActiveDrafts(player).Any());
+
+            EntityHandle context = Assert.Single(world.GetItemDraftDBRo().GetContextHandlesForActiveDrafts(player));
+            var offered = new List<EntityHandle>();
+            var offeredGuids = new List<string>();
+            Assert.True(world.GetItemDraftDBRo().TryGetDraftableItemsForActiveDraft(player, context, offered, offeredGuids));
+            LootTicketData vestigeTicket = Assert.Single(Assert.Single(draftData.ItemDraftData.Choices).LootList.LootTickets);
+            Assert.Equal(LootGuid(vestigeTicket.GetLootData()), Assert.Single(offeredGuids));
+
+            // The player picks it on the draft screen.
+            SendCommand(udpClient, worldClient, new WorldCommandItemDraftEnd(player, context, offered.Single()), player);
+            world = FollowServer(udpClient, worldClient, state => state.GetInventoryDBRo().GetInventoryStates(player, InventoryLocationType.Paperdoll)
+                .Any(inventoryHandle => state.GetInventoryDBRo().GetItemEntityHandle(player, inventoryHandle, false) == offered.Single()));
+            Assert.Single(world.GetInventoryDBRo().GetInventoryStates(player, InventoryLocationType.Paperdoll),
+                inventoryHandle => world.GetInventoryDBRo().GetItemEntityHandle(player, inventoryHandle, false) == offered.Single());
+        }
+
         // The player abandons the run from the pause screen in the middle of the combat: the run
         // ends in defeat and its stage is lost.
         [Fact]
