@@ -1,13 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using LansaLix.Ares.Networking;
 using LansaLix.EcsEventSystem;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -28,7 +22,7 @@ namespace LansaLix.Tests
         [Fact]
         public void APromoCodeIsRedeemedOnceThenRefusedAndItsRewardIsKeptAcrossARestart()
         {
-            RunFromTheStart("promo", () =>
+            using (new ClientStart())
             {
                 ClientApplicationState appState = StartWithACharacter();
                 (RequestResult first, PromoCodeCampaign campaign) = ClaimPromoCode(appState, "HELM");
@@ -39,19 +33,20 @@ namespace LansaLix.Tests
                 Assert.False(second.Success);
                 Assert.Equal("PROMO_CODE_CAMPAIGN_CODE_ALREADY_CLAIMED", second.Error.ErrorKey);
 
-                Restart();
-                appState = StartToMainMenu();
+                Quit();
+                appState = ClientStart.StartToMainMenu();
                 PlayerDataWrapper playerData = GetPlayerData(appState);
                 Assert.Contains(PromoHelmetId, playerData.cosmeticItemIds);
                 Assert.Contains(PromoBodyId, playerData.cosmeticItemIds);
                 Assert.False(ClaimPromoCode(appState, "HELM").Item1.Success);
-            });
+                Quit();
+            }
         }
 
         [Fact]
         public void BuyingACosmeticOfTheStoresSetsLowersTheBalanceAndTheItemIsOwned()
         {
-            RunFromTheStart("store", () =>
+            using (new ClientStart())
             {
                 ClientApplicationState appState = StartWithACharacter();
                 // The store shows the global data's cosmetic sets; the mock backend sells each cosmetic at its cost.
@@ -72,9 +67,9 @@ namespace LansaLix.Tests
                 appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
                 RunFramesUntil(() => appState.Network.PremiumCurrency == 100 - item.CostData.PremiumCurrencyCost);
                 Assert.Contains(item.Guid, GetPlayerData(appState).cosmeticItemIds);
-            });
+                Quit();
+            }
         }
-
 
         private static (RequestResult, PromoCodeCampaign) ClaimPromoCode(ClientApplicationState appState, string code)
         {
@@ -103,7 +98,7 @@ namespace LansaLix.Tests
         /// </summary>
         private static ClientApplicationState StartWithACharacter()
         {
-            ClientApplicationState appState = StartToMainMenu();
+            ClientApplicationState appState = ClientStart.StartToMainMenu();
             RequestResult? created = null;
             appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
             {
@@ -124,102 +119,11 @@ namespace LansaLix.Tests
             Assert.True(done());
         }
 
-        /// <summary>Quits as the player quits; the next start reads what was kept.</summary>
-        private static void Restart()
+        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
+        private static void Quit()
         {
             Application.Quit();
             RunFramesUntil(() => EngineLoop.QuitRequested);
-        }
-
-        private static ClientApplicationState StartToMainMenu()
-        {
-            EngineLoop.Reset();
-            PlayerPrefs.SetInt("StartOffline", 1);
-            PlayerPrefs.Save();
-            LansaLix.Host.Program.Start();
-            ClientApplicationState appState = null;
-            for (int frame = 0; frame < MaxFrames && appState?.GameFsm.gameStateCur.gameState != GameState.MainMenu; frame++)
-            {
-                EngineLoop.RunFrame(1f / 60f);
-                object clientApp = AppManager.Inst == null ? null : typeof(AppManager).GetField("_clientApp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AppManager.Inst);
-                appState = clientApp == null ? null : (ClientApplicationState)typeof(ClientApp).GetField("_applicationState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(clientApp);
-            }
-            Assert.Equal(GameState.MainMenu, appState?.GameFsm.gameStateCur.gameState);
-            return appState;
-        }
-
-        /// <summary>
-        /// The host's data and a messaging server of the test's own, under a data folder of the test's own.
-        /// </summary>
-        private static void RunFromTheStart(string name, Action job)
-        {
-            string repoRoot = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(repoRoot, "host", "Host.csproj")))
-            {
-                repoRoot = Path.GetDirectoryName(repoRoot.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            string dataPath = Path.Combine(Path.GetTempPath(), "lansalix-" + name + "-" + Guid.NewGuid().ToString("N"));
-            string previousDataPath = Environment.GetEnvironmentVariable(Application.DataPathVariable);
-            string previousAppData = Environment.GetEnvironmentVariable("AppData");
-            Process messagingServer = null;
-            try
-            {
-                foreach (string folder in new[] { "StreamingAssets", "Resources" })
-                {
-                    string from = Path.Combine(repoRoot, "host", folder);
-                    foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-                    {
-                        string target = Path.Combine(dataPath, folder, Path.GetRelativePath(from, file));
-                        Directory.CreateDirectory(Path.GetDirectoryName(target));
-                        File.Copy(file, target);
-                    }
-                }
-                TcpListener portFinder = new TcpListener(IPAddress.Loopback, 0);
-                portFinder.Start();
-                int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
-                portFinder.Stop();
-                string environmentConfigPath = Path.Combine(dataPath, "StreamingAssets", "EnvironmentConfig.json");
-                JObject environmentConfig = JObject.Parse(File.ReadAllText(environmentConfigPath));
-                environmentConfig["webSocketConnectionUrl"] = $"ws://127.0.0.1:{port}/";
-                File.WriteAllText(environmentConfigPath, environmentConfig.ToString());
-                Environment.SetEnvironmentVariable(Application.DataPathVariable, dataPath);
-                Environment.SetEnvironmentVariable("AppData", Path.Combine(dataPath, "AppData"));
-
-                ProcessStartInfo startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-                foreach (string argument in new[] { "run", "--project", Path.Combine(repoRoot, "stubs", "MessagingServer"), "--", $"http://127.0.0.1:{port}/" })
-                {
-                    startInfo.ArgumentList.Add(argument);
-                }
-                messagingServer = Process.Start(startInfo);
-                messagingServer.BeginErrorReadLine();
-                string line;
-                while ((line = messagingServer.StandardOutput.ReadLine()) != null && !line.Contains("Listening on"))
-                {
-                }
-                Assert.NotNull(line);
-                messagingServer.StandardOutput.ReadToEndAsync();
-
-                job();
-                Restart();
-            }
-            finally
-            {
-                if (messagingServer != null)
-                {
-                    messagingServer.Kill(true);
-                    messagingServer.WaitForExit(10000);
-                    messagingServer.Dispose();
-                }
-                Environment.SetEnvironmentVariable(Application.DataPathVariable, previousDataPath);
-                Environment.SetEnvironmentVariable("AppData", previousAppData);
-                try
-                {
-                    Directory.Delete(dataPath, true);
-                }
-                catch (IOException)
-                {
-                }
-            }
         }
     }
 }
