@@ -15,7 +15,6 @@ namespace LansaLix.Tests
     [Collection("EngineLoop")]
     public class StoreAndPromoCodeTests
     {
-        private const int MaxFrames = 600;
         private const string PromoHelmetId = "Lfur2Fd6";
         private const string PromoBodyId = "vBYaMWfe";
 
@@ -112,10 +111,7 @@ namespace LansaLix.Tests
 
         private static void RunFramesUntil(Func<bool> done)
         {
-            for (int frame = 0; frame < MaxFrames && !done(); frame++)
-            {
-                EngineLoop.RunFrame(1f / 60f);
-            }
+            ClientStart.RunFramesUntil(done);
             Assert.True(done());
         }
 
