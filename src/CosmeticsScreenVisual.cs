@@ -249,7 +249,7 @@ namespace LansaLix {
             characterPreview.SetCosmeticWrapperOverrides(cosmeticWrappers);
             // Baseline taken after the wrappers are copied so an unchanged selection hashes equal
             // on exit.
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.AdvanceList(cosmeticWrappers);
             originalCosmeticHash = verifyHash.hash;
             
@@ -261,7 +261,7 @@ namespace LansaLix {
         /// look edited.
         /// </summary>
         private int GetCurrentCosmeticHash() {
-            var verifyHash = new VerifyHash();
+            var verifyHash = new VerifyHash(null);
             verifyHash.AdvanceList(cosmeticWrappers);
             return verifyHash.hash;
         }

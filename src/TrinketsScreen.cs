@@ -310,7 +310,7 @@ namespace LansaLix
                 }
 
                 // Compute a hash to see if we need to fully update.
-                VerifyHash hasher = new VerifyHash();
+                VerifyHash hasher = new VerifyHash(null);
                 hasher.AdvanceList(trinketVisualEntries);
                 hasher.Advance(playerPlatinum);
                 int newHash = hasher.hash;
