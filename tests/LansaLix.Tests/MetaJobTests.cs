@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using UnityEngine;
 using Xunit;
@@ -8,12 +11,12 @@ using Xunit;
 namespace LansaLix.Tests
 {
     /// <summary>
-    /// The store and the promo codes from the start, offline, with a character created as the main menu's play
-    /// creates it: the calls the code redeem screen and the store's buy screen make, answered by the mock backend
-    /// and kept in the offline save.
+    /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
+    /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
+    /// save; the quest tracker in the new character's first run.
     /// </summary>
     [Collection("EngineLoop")]
-    public class StoreAndPromoCodeTests
+    public class MetaJobTests
     {
         private const string PromoHelmetId = "Lfur2Fd6";
         private const string PromoBodyId = "vBYaMWfe";
@@ -49,7 +52,7 @@ namespace LansaLix.Tests
             {
                 ClientApplicationState appState = StartWithACharacter();
                 // The store shows the global data's cosmetic sets; the mock backend sells each cosmetic at its cost.
-                Ares.SharedSOs.CosmeticData item = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First();
+                CosmeticData item = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First();
                 Assert.True(item.CostData.PremiumCurrencyCost > 0);
                 // The code the mock backend pays its season reward currency item (100) for, then the refresh the
                 // code redeem screen asks for.
@@ -66,6 +69,36 @@ namespace LansaLix.Tests
                 appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
                 RunFramesUntil(() => appState.Network.PremiumCurrency == 100 - item.CostData.PremiumCurrencyCost);
                 Assert.Contains(item.Guid, GetPlayerData(appState).cosmeticItemIds);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void ANewCharactersFirstRunTracksTheInitialQuestWithItsObjective()
+        {
+            using (new ClientStart())
+            {
+                // The main menu's play for a new character: its first run, on the global data's first run stage.
+                ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+                GlobalGameData globalGameData = appState.AssetLibrary.GetOrLoadGlobalGameData();
+                LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, globalGameData.GetWorldGenFirstRunStage().Guid, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+                RunFramesUntil(() => appState.Network.InitialWorldSyncComplete);
+
+                // What the quest tracker (the objective screen) shows.
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                List<string> trackedQuestIds = new List<string>();
+                worldState.GetQuestDBRo().GetAllTrackedQuests(player, trackedQuestIds);
+                List<ActiveQuestInfo> questInfos = new List<ActiveQuestInfo>();
+                ObjectivesHelper.CollectQuestInformation(player, trackedQuestIds, questInfos, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary, worldState.GetQuestDBRo());
+
+                ActiveQuestInfo initialQuest = Assert.Single(questInfos);
+                Assert.Same(globalGameData.GetInitialQuest(), initialQuest.QuestData);
+                Assert.True(initialQuest.IsStarted);
+                Assert.Same(globalGameData.GetInitialQuest().Objectives[0], initialQuest.CurrentObjective);
+                SubObjectiveProgressInfo objective = Assert.Single(initialQuest.SubObjectiveProgress);
+                Assert.Equal(0, objective.Progress);
+                Assert.Equal(1, objective.RequiredProgressToComplete);
                 Quit();
             }
         }
@@ -97,15 +130,21 @@ namespace LansaLix.Tests
         /// </summary>
         private static ClientApplicationState StartWithACharacter()
         {
+            return StartWithACharacter(out _);
+        }
+
+        private static ClientApplicationState StartWithACharacter(out CharacterSheetWrapper characterSheet)
+        {
             ClientApplicationState appState = ClientStart.StartToMainMenu();
-            RequestResult? created = null;
+            (RequestResult, CharacterSheetWrapper)? created = null;
             appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
             {
                 playerId = appState.PlayerAccount.PlayerId,
                 characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
-            }, "Player", (result, characterSheet) => created = result);
+            }, "Player", (result, sheet) => created = (result, sheet));
             RunFramesUntil(() => created != null);
-            Assert.True(created.Value.Success);
+            Assert.True(created.Value.Item1.Success);
+            characterSheet = created.Value.Item2;
             return appState;
         }
 
