@@ -174,7 +174,7 @@ namespace LansaLix.Ares.Networking
                 foreach (StoreCosmeticItem cosmeticItem in this.backendCosmeticSets[i].cosmeticItems)
                 {
                     CosmeticCostData costDataToUse = null;
-                    if (this.assetLibrary.TryGetData<CosmeticBundleData>(cosmeticItem.id, out CosmeticBundleData cosmeticBundle) == true)
+                    if (this.assetLibrary.TryGetData<CosmeticBundleData>(cosmeticItem.id, out CosmeticBundleData cosmeticBundle, false) == true)
                     {
                         costDataToUse = cosmeticBundle?.CostData;
                     }
