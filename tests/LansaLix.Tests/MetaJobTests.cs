@@ -13,7 +13,7 @@ namespace LansaLix.Tests
     /// <summary>
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
-    /// save; the quest tracker in the new character's first run.
+    /// save; the quest tracker and the logbook's records in the new character's first run.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -78,11 +78,8 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                // The main menu's play for a new character: its first run, on the global data's first run stage.
-                ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+                ClientApplicationState appState = JoinTheFirstRun();
                 GlobalGameData globalGameData = appState.AssetLibrary.GetOrLoadGlobalGameData();
-                LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, globalGameData.GetWorldGenFirstRunStage().Guid, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
-                RunFramesUntil(() => appState.Network.InitialWorldSyncComplete);
 
                 // What the quest tracker (the objective screen) shows.
                 WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
@@ -99,6 +96,25 @@ namespace LansaLix.Tests
                 SubObjectiveProgressInfo objective = Assert.Single(initialQuest.SubObjectiveProgress);
                 Assert.Equal(0, objective.Progress);
                 Assert.Equal(1, objective.RequiredProgressToComplete);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheLogbookListsThePlayersRecords()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheFirstRun();
+                // What the logbook's records page is built from.
+                PlayerSuperlativeWrapper records = new PlayerSuperlativeWrapper(appState.Network.LocalEntityHandleInWorld, appState.WorldClient.GetWorldEngineRo(), appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary);
+
+                SuperlativeSetData recordSet = appState.AssetLibrary.GetOrLoadGlobalGameData().GetActiveSuperlativeSetDatas()[0];
+                Assert.True(records.TryGetSelectedSuperlativeSetWrapper(out PlayerSuperlativeSetWrapper shown));
+                Assert.Same(recordSet, shown.superlativeSetData);
+                Assert.Equal(recordSet.Superlatives, shown.superlativeItemWrappers.Select(item => item.superlativeData));
+                // A new character's records are all at zero.
+                Assert.All(shown.superlativeItemWrappers, item => Assert.Equal(0, item.value));
                 Quit();
             }
         }
@@ -145,6 +161,19 @@ namespace LansaLix.Tests
             RunFramesUntil(() => created != null);
             Assert.True(created.Value.Item1.Success);
             characterSheet = created.Value.Item2;
+            return appState;
+        }
+
+        /// <summary>
+        /// The main menu's play for a new character: its first run, on the global data's first run stage; the run's
+        /// world is the client's once its first sync has come.
+        /// </summary>
+        private static ClientApplicationState JoinTheFirstRun()
+        {
+            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            string firstRunStageId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetWorldGenFirstRunStage().Guid;
+            LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, firstRunStageId, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete);
             return appState;
         }
 
