@@ -13,7 +13,7 @@ namespace LansaLix.Tests
     /// <summary>
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
-    /// save; the quest tracker and the logbook's records in the new character's first run.
+    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -115,6 +115,26 @@ namespace LansaLix.Tests
                 Assert.Equal(recordSet.Superlatives, shown.superlativeItemWrappers.Select(item => item.superlativeData));
                 // A new character's records are all at zero.
                 Assert.All(shown.superlativeItemWrappers, item => Assert.Equal(0, item.value));
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheLevelPassShowsTheSeasonsRewardsWithThePremiumPassNotOwned()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheFirstRun();
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                // What the logbook's season page (the level pass) is built from.
+                PlayerSeasonWrapper season = new PlayerSeasonWrapper(appState.Network.LocalEntityHandleInWorld, appState.WorldClient.GetWorldEngineRo(), worldState, worldState, appState.AssetLibrary);
+
+                SeasonData currentSeason = appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData();
+                Assert.Same(currentSeason, season.currentSeasonData);
+                Assert.True(currentSeason.SeasonRewardListData.TryGetSeasonRewardsForLevel(1, out SeasonRewardsForLevel firstLevel));
+                Assert.Same(firstLevel.GetFreeReward(), season.seasonRankProgressWrapper.nextUnclaimedFreeReward);
+                Assert.Same(firstLevel.GetPremiumReward(), season.seasonRankProgressWrapper.nextUnclaimedPremiumReward);
+                Assert.False(season.seasonRankProgressWrapper.premiumPassOwned);
                 Quit();
             }
         }
