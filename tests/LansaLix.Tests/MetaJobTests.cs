@@ -186,14 +186,15 @@ namespace LansaLix.Tests
 
         /// <summary>
         /// The main menu's play for a new character: its first run, on the global data's first run stage; the run's
-        /// world is the client's once its first sync has come.
+        /// world is the client's once its first sync has come and the character is loaded into it.
         /// </summary>
         private static ClientApplicationState JoinTheFirstRun()
         {
             ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
             string firstRunStageId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetWorldGenFirstRunStage().Guid;
             LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, firstRunStageId, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
-            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
             return appState;
         }
 
