@@ -109,14 +109,36 @@ namespace UnityEngine
         {
             foreach (Component c in m_Components)
                 if (c is T t && !c.m_Destroyed) return t;
-            return default;
+            return AddToPlaceholder(typeof(T)) is T added ? added : default;
         }
 
-        public Component GetComponent(Type type)
+        public Component GetComponent(Type type) => FindComponent(type) ?? AddToPlaceholder(type);
+
+        internal Component FindComponent(Type type)
         {
             foreach (Component c in m_Components)
                 if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
+        }
+
+        /// <summary>
+        /// Not Unity's: marks a blank object that stands in for a prefab whose content can't be had (the Addressables
+        /// stand-in's loads, the host's prefab placeholders). Asked by GetComponent, GetComponentInChildren or
+        /// TryGetComponent for a component it lacks, such an object gets a blank one of that type, made by
+        /// placeholderComponentMaker when set (which may choose a subclass of an abstract type), else when the type is
+        /// concrete. Copies made by Instantiate keep the mark.
+        /// </summary>
+        public bool isPlaceholder { get; set; }
+
+        /// <summary>Not Unity's: makes the component that a placeholder (isPlaceholder) gets when asked for it.</summary>
+        public static Func<GameObject, Type, Component> placeholderComponentMaker;
+
+        private Component AddToPlaceholder(Type type)
+        {
+            if (!isPlaceholder || m_Destroyed || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type))
+                return null;
+            if (placeholderComponentMaker != null) return placeholderComponentMaker(this, type);
+            return type.IsAbstract ? null : AddComponent(type);
         }
 
         public Component GetComponent(string type)
