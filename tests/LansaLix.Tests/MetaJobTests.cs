@@ -13,7 +13,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
-    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run.
+    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; a chat
+    /// message in the hub.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -139,6 +140,24 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void AChatMessageTypedInTheHubIsSentToTheHubsChannelAndShownInTheChat()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                const string text = "Hello from the hub";
+                // What the chat screen sends for the text typed, in its current mode.
+                appState.EventSystemState.AddEvent(EventSendChatMessage.Create(appState.Messaging.CurrentChatMode, text));
+                RunFramesUntil(() => appState.Messaging.GetChatLogBuffer().Any(message => message.message == text));
+
+                WebSocketMessage.ChatMessageIncoming shown = appState.Messaging.GetChatLogBuffer().Single(message => message.message == text);
+                Assert.Equal(WebSocketMessage.ChatMode.Local, shown.GetChatMode());
+                Assert.Equal(appState.PlayerAccount.PlayerId, shown.fromPlayerId);
+                Quit();
+            }
+        }
+
         private static (RequestResult, PromoCodeCampaign) ClaimPromoCode(ClientApplicationState appState, string code)
         {
             (RequestResult, PromoCodeCampaign)? reply = null;
@@ -195,6 +214,20 @@ namespace LansaLix.Tests
             LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, firstRunStageId, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
             RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
                 && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            return appState;
+        }
+
+        /// <summary>
+        /// The main menu's play for a character whose intro run is done: the character joins the hub; the hub's world
+        /// is the client's once its first sync has come and the character is loaded into it.
+        /// </summary>
+        private static ClientApplicationState JoinTheHub()
+        {
+            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            LoadWorldSystemHelper.JoinHubWithCharacter(characterSheet.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
             return appState;
         }
 
