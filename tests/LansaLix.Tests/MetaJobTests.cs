@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
+using LansaLix.EcsEventSystem;
+using UnityEngine;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
+    /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
+    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; a chat
+    /// message in the hub.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class MetaJobTests
+    {
+        private const string PromoHelmetId = "Lfur2Fd6";
+        private const string PromoBodyId = "vBYaMWfe";
+
+        [Fact]
+        public void APromoCodeIsRedeemedOnceThenRefusedAndItsRewardIsKeptAcrossARestart()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = StartWithACharacter();
+                (RequestResult first, PromoCodeCampaign campaign) = ClaimPromoCode(appState, "HELM");
+                Assert.True(first.Success);
+                Assert.Equal(new[] { PromoHelmetId, PromoBodyId }, campaign.rewardCosmeticItemIds);
+
+                (RequestResult second, _) = ClaimPromoCode(appState, "HELM");
+                Assert.False(second.Success);
+                Assert.Equal("PROMO_CODE_CAMPAIGN_CODE_ALREADY_CLAIMED", second.Error.ErrorKey);
+
+                Quit();
+                appState = ClientStart.StartToMainMenu();
+                PlayerDataWrapper playerData = GetPlayerData(appState);
+                Assert.Contains(PromoHelmetId, playerData.cosmeticItemIds);
+                Assert.Contains(PromoBodyId, playerData.cosmeticItemIds);
+                Assert.False(ClaimPromoCode(appState, "HELM").Item1.Success);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void BuyingACosmeticOfTheStoresSetsLowersTheBalanceAndTheItemIsOwned()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = StartWithACharacter();
+                // The store shows the global data's cosmetic sets; the mock backend sells each cosmetic at its cost.
+                CosmeticData item = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First();
+                Assert.True(item.CostData.PremiumCurrencyCost > 0);
+                // The code the mock backend pays its season reward currency item (100) for, then the refresh the
+                // code redeem screen asks for.
+                Assert.True(ClaimPromoCode(appState, "IAP").Item1.Success);
+                appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
+                RunFramesUntil(() => appState.Network.PremiumCurrency == 100);
+
+                RequestResult? result = null;
+                NetworkSystem.BuyCosmeticItem(appState.PlayerAccount.PlayerId, item.Guid, appState.Network, r => result = r);
+                RunFramesUntil(() => result != null);
+                Assert.True(result.Value.Success);
+
+                // The buy screen's refresh once the purchase is done.
+                appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
+                RunFramesUntil(() => appState.Network.PremiumCurrency == 100 - item.CostData.PremiumCurrencyCost);
+                Assert.Contains(item.Guid, GetPlayerData(appState).cosmeticItemIds);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void ANewCharactersFirstRunTracksTheInitialQuestWithItsObjective()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheFirstRun();
+                GlobalGameData globalGameData = appState.AssetLibrary.GetOrLoadGlobalGameData();
+
+                // What the quest tracker (the objective screen) shows.
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                List<string> trackedQuestIds = new List<string>();
+                worldState.GetQuestDBRo().GetAllTrackedQuests(player, trackedQuestIds);
+                List<ActiveQuestInfo> questInfos = new List<ActiveQuestInfo>();
+                ObjectivesHelper.CollectQuestInformation(player, trackedQuestIds, questInfos, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary, worldState.GetQuestDBRo());
+
+                ActiveQuestInfo initialQuest = Assert.Single(questInfos);
+                Assert.Same(globalGameData.GetInitialQuest(), initialQuest.QuestData);
+                Assert.True(initialQuest.IsStarted);
+                Assert.Same(globalGameData.GetInitialQuest().Objectives[0], initialQuest.CurrentObjective);
+                SubObjectiveProgressInfo objective = Assert.Single(initialQuest.SubObjectiveProgress);
+                Assert.Equal(0, objective.Progress);
+                Assert.Equal(1, objective.RequiredProgressToComplete);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheLogbookListsThePlayersRecords()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheFirstRun();
+                // What the logbook's records page is built from.
+                PlayerSuperlativeWrapper records = new PlayerSuperlativeWrapper(appState.Network.LocalEntityHandleInWorld, appState.WorldClient.GetWorldEngineRo(), appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary);
+
+                SuperlativeSetData recordSet = appState.AssetLibrary.GetOrLoadGlobalGameData().GetActiveSuperlativeSetDatas()[0];
+                Assert.True(records.TryGetSelectedSuperlativeSetWrapper(out PlayerSuperlativeSetWrapper shown));
+                Assert.Same(recordSet, shown.superlativeSetData);
+                Assert.Equal(recordSet.Superlatives, shown.superlativeItemWrappers.Select(item => item.superlativeData));
+                // A new character's records are all at zero.
+                Assert.All(shown.superlativeItemWrappers, item => Assert.Equal(0, item.value));
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheLevelPassShowsTheSeasonsRewardsWithThePremiumPassNotOwned()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheFirstRun();
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                // What the logbook's season page (the level pass) is built from.
+                PlayerSeasonWrapper season = new PlayerSeasonWrapper(appState.Network.LocalEntityHandleInWorld, appState.WorldClient.GetWorldEngineRo(), worldState, worldState, appState.AssetLibrary);
+
+                SeasonData currentSeason = appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData();
+                Assert.Same(currentSeason, season.currentSeasonData);
+                Assert.True(currentSeason.SeasonRewardListData.TryGetSeasonRewardsForLevel(1, out SeasonRewardsForLevel firstLevel));
+                Assert.Same(firstLevel.GetFreeReward(), season.seasonRankProgressWrapper.nextUnclaimedFreeReward);
+                Assert.Same(firstLevel.GetPremiumReward(), season.seasonRankProgressWrapper.nextUnclaimedPremiumReward);
+                Assert.False(season.seasonRankProgressWrapper.premiumPassOwned);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void AChatMessageTypedInTheHubIsSentToTheHubsChannelAndShownInTheChat()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                const string text = "Hello from the hub";
+                // What the chat screen sends for the text typed, in its current mode.
+                appState.EventSystemState.AddEvent(EventSendChatMessage.Create(appState.Messaging.CurrentChatMode, text));
+                RunFramesUntil(() => appState.Messaging.GetChatLogBuffer().Any(message => message.message == text));
+
+                WebSocketMessage.ChatMessageIncoming shown = appState.Messaging.GetChatLogBuffer().Single(message => message.message == text);
+                Assert.Equal(WebSocketMessage.ChatMode.Local, shown.GetChatMode());
+                Assert.Equal(appState.PlayerAccount.PlayerId, shown.fromPlayerId);
+                Quit();
+            }
+        }
+
+        private static (RequestResult, PromoCodeCampaign) ClaimPromoCode(ClientApplicationState appState, string code)
+        {
+            (RequestResult, PromoCodeCampaign)? reply = null;
+            appState.Network.StoreService.GetDefaultOrNull(appState.Network).ClaimPromoCodeCampaignCode(new BackendStoreService.ClaimPromoCodeCampaignCodeRequestData
+            {
+                playerId = appState.PlayerAccount.PlayerId,
+                promoCodeCampaignCode = code
+            }, (result, campaign) => reply = (result, campaign));
+            RunFramesUntil(() => reply != null);
+            return reply.Value;
+        }
+
+        private static PlayerDataWrapper GetPlayerData(ClientApplicationState appState)
+        {
+            (RequestResult, PlayerDataWrapper)? reply = null;
+            appState.Network.PlayerService.GetCur(appState.Network).GetPlayerData(new BackendPlayerService.PlayerRequestData { playerId = appState.PlayerAccount.PlayerId }, 1,
+                (result, playerData, reason) => reply = (result, playerData));
+            RunFramesUntil(() => reply != null);
+            Assert.True(reply.Value.Item1.Success);
+            return reply.Value.Item2;
+        }
+
+        /// <summary>
+        /// The main menu's play with no character: a character of the default class, made through the player service.
+        /// </summary>
+        private static ClientApplicationState StartWithACharacter()
+        {
+            return StartWithACharacter(out _);
+        }
+
+        private static ClientApplicationState StartWithACharacter(out CharacterSheetWrapper characterSheet)
+        {
+            ClientApplicationState appState = ClientStart.StartToMainMenu();
+            (RequestResult, CharacterSheetWrapper)? created = null;
+            appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
+            {
+                playerId = appState.PlayerAccount.PlayerId,
+                characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
+            }, "Player", (result, sheet) => created = (result, sheet));
+            RunFramesUntil(() => created != null);
+            Assert.True(created.Value.Item1.Success);
+            characterSheet = created.Value.Item2;
+            return appState;
+        }
+
+        /// <summary>
+        /// The main menu's play for a new character: its first run, on the global data's first run stage; the run's
+        /// world is the client's once its first sync has come and the character is loaded into it.
+        /// </summary>
+        private static ClientApplicationState JoinTheFirstRun()
+        {
+            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            string firstRunStageId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetWorldGenFirstRunStage().Guid;
+            LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, firstRunStageId, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            return appState;
+        }
+
+        /// <summary>
+        /// The main menu's play for a character whose intro run is done: the character joins the hub; the hub's world
+        /// is the client's once its first sync has come and the character is loaded into it.
+        /// </summary>
+        private static ClientApplicationState JoinTheHub()
+        {
+            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            LoadWorldSystemHelper.JoinHubWithCharacter(characterSheet.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+            return appState;
+        }
+
+        private static void RunFramesUntil(Func<bool> done)
+        {
+            ClientStart.RunFramesUntil(done);
+            Assert.True(done());
+        }
+
+        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
+        private static void Quit()
+        {
+            Application.Quit();
+            RunFramesUntil(() => EngineLoop.QuitRequested);
+        }
+    }
+}
