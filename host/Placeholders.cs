@@ -353,7 +353,10 @@ namespace LansaLix.Host
                     return value;
                 }
                 ScriptableObject instance = ScriptableObject.CreateInstance(concrete);
-                FillFields(instance, null, depth - 1);
+                if (depth > 0)
+                {
+                    FillFields(instance, null, depth - 1);
+                }
                 return instance;
             }
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
@@ -369,7 +372,10 @@ namespace LansaLix.Host
             if (IsSerializableClass(type))
             {
                 object instance = value ?? Activator.CreateInstance(type, true);
-                FillFields(instance, owner, depth - 1);
+                if (depth > 0)
+                {
+                    FillFields(instance, owner, depth - 1);
+                }
                 return instance;
             }
             return value;
