@@ -3,8 +3,32 @@ using UnityEngine;
 
 namespace LansaLix
 {
-    public abstract class AutoplayAction { protected AutoplayAction() { } }
-    public class AutoplayActionNone : AutoplayAction {}
+    /// <summary>
+    /// One step of autoplay. The system updates its root action every frame; an action that holds
+    /// others updates them in turn.
+    /// </summary>
+    public abstract class AutoplayAction
+    {
+        protected AutoplayAction() { }
+
+        /// <summary>
+        /// Runs one frame of the action and returns true once it is done.
+        /// </summary>
+        public abstract bool Update(AutoplaySystem.Components comps);
+
+        /// <summary>
+        /// Called when the game enters a new state, so an action can drop steps that belonged to
+        /// the state it left.
+        /// </summary>
+        public virtual void OnEnterState(AutoplaySystem.Components comps, GameState gameState) { }
+
+        public virtual string GetStateDesc() { return GetType().Name; }
+    }
+
+    public class AutoplayActionNone : AutoplayAction
+    {
+        public override bool Update(AutoplaySystem.Components comps) { return true; }
+    }
 
     [Serializable]
     public sealed class AutoplayConfig

@@ -1,0 +1,493 @@
+using System;
+using System.Collections.Generic;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
+using LansaLix.EcsEventSystem;
+using ChatMode = LansaLix.Ares.Networking.WebSocketMessage.ChatMode;
+
+namespace LansaLix
+{
+    /// <summary>
+    /// Plays the client on its own when the client config asks for autoplay. Every step goes
+    /// through the events the screens and systems send for a player: buttons are submitted as the
+    /// gamepad does, and the world is entered and left through the same events and screens.
+    /// </summary>
+    public sealed partial class AutoplaySystem
+    {
+        public override void Initialize(Components comps)
+        {
+            switch (comps.autoplayConfig.autoplayType)
+            {
+                case AutoplayType.BackendLoadTesting:
+                    // Only load-test bots talk to the load-test service, so it is made here rather
+                    // than with the other backend services.
+                    comps.network.LoadTestService = new BackendLoadTestService(comps.network.HttpRequest.Default);
+                    comps.autoplay.rootAction = new AutoplayActionBackendLoadTesting();
+                    break;
+                case AutoplayType.HubProfiling:
+                    comps.autoplay.rootAction = new AutoplayActionHubProfiling();
+                    break;
+                default:
+                    return;
+            }
+
+            Log.Info(LogGroups.Engine, $"Autoplay started: {comps.autoplayConfig.autoplayType}");
+            comps.autoplay.SetHeartbeat();
+            comps.autoplay.SetLastPingBackendTime();
+        }
+
+        public override void Update(Components comps, GameState gameState)
+        {
+            if (!comps.autoplayConfig.IsAutoplay())
+            {
+                return;
+            }
+
+            var autoplay = comps.autoplay;
+            autoplay.rootAction.Update(comps);
+
+            // A new step counts as a heartbeat: the bot is still getting somewhere.
+            string stateDesc = autoplay.rootAction.GetStateDesc();
+            if (stateDesc != autoplay.lastStateDesc)
+            {
+                Log.Info(LogGroups.Engine, $"Autoplay: {stateDesc}");
+                autoplay.lastStateDesc = stateDesc;
+                autoplay.SetHeartbeat();
+            }
+
+            float time = ReplaySystem.UnityTime.Time.time;
+            float heartbeatExpectedWithinTimeSecs = comps.autoplayConfig.HeartbeatExpectedWithinTimeSecs;
+            if (time - autoplay.lastHeartbeatTime > heartbeatExpectedWithinTimeSecs &&
+                time - autoplay.lastHeartbeatError > heartbeatExpectedWithinTimeSecs)
+            {
+                Log.Error(LogGroups.Engine, $"Autoplay: no heartbeat for {time - autoplay.lastHeartbeatTime:F0} secs, stuck at {autoplay.lastStateDesc} in {gameState}");
+                autoplay.lastHeartbeatError = time;
+            }
+
+            if (comps.network.LoadTestService != null && time - autoplay.lastPingBackendTime >= comps.autoplayConfig.PingBackendFrequencySecs)
+            {
+                autoplay.SetLastPingBackendTime();
+                comps.network.LoadTestService.SaveBotState(new BackendLoadTestService.SaveBotStateRequestData
+                {
+                    botId = comps.playerAccountRo.PlayerId,
+                    state = autoplay.lastStateDesc,
+                    logPath = Log.LogPath
+                }, result =>
+                {
+                    if (!result.Success)
+                    {
+                        Log.Warning(LogGroups.Networking, $"Autoplay: failed to ping the backend: {result.Error}");
+                    }
+                });
+            }
+        }
+
+        public override void OnEnterState_MainMenu(Components comps)
+        {
+            comps.autoplay.rootAction.OnEnterState(comps, GameState.MainMenu);
+        }
+
+        public override void OnEnterState_LoginQueue(Components comps)
+        {
+            comps.autoplay.rootAction.OnEnterState(comps, GameState.LoginQueue);
+        }
+
+        public override void OnEnterState_World(Components comps)
+        {
+            comps.autoplay.rootAction.OnEnterState(comps, GameState.World);
+        }
+
+        public override void OnEnterState_EndRun(Components comps)
+        {
+            comps.autoplay.rootAction.OnEnterState(comps, GameState.EndRun);
+        }
+
+        public override void OnEnterState_Error(Components comps)
+        {
+            comps.autoplay.rootAction.OnEnterState(comps, GameState.Error);
+        }
+
+        /// <summary>
+        /// The world is ready for a player once the local unit is in it and the first world sync
+        /// has arrived.
+        /// </summary>
+        public static bool IsWorldReady(Components comps)
+        {
+            return comps.gameFsmRo.GetGameState() == GameState.World &&
+                   comps.network.LocalEntityHandleInWorld.IsValid &&
+                   comps.screensRo.GetReceivedInitialWorldSync();
+        }
+
+        public static bool IsInHub(Components comps)
+        {
+            return WorldGenerationHelper.IsCurrentWorldHub(comps.worldStateRo.GetWorldGenerationDBRo());
+        }
+
+        /// <summary>
+        /// Presses Play in the main menu. A name is typed first, for the case that the menu asks
+        /// for a new character's name.
+        /// </summary>
+        public static AutoplayAction CreatePressPlay()
+        {
+            return new AutoplayActionSequence("PressPlay",
+                new AutoplayActionClickButton(ScreenName.MainMenu, (visual, comps) =>
+                {
+                    var mainMenuVisual = (MainMenuScreenVisual)visual;
+                    if (string.IsNullOrEmpty(mainMenuVisual.GetCharacterNameInputField().Text))
+                    {
+                        mainMenuVisual.GetCharacterNameInputField().Text = "Autoplay";
+                    }
+                    return mainMenuVisual.GetStartButton();
+                }));
+        }
+
+        /// <summary>
+        /// Logs out as the error path does, and goes back to the main menu, where the next step
+        /// logs in again.
+        /// </summary>
+        public static AutoplayAction CreateLogOut()
+        {
+            return new AutoplayActionCall("LogOut", comps =>
+            {
+                comps.events.AddEvent(EventSetGameState.Create(new GameStateAndParams(GameState.MainMenu, GameStateParamsNone.ImmutableInst)));
+                comps.events.AddEvent(EventLogOut.Create());
+            });
+        }
+
+        /// <summary>
+        /// Takes the hub's run interactable as the interact key does for the closest interactable;
+        /// the party's vote on it then asks for the run's placement.
+        /// </summary>
+        public static AutoplayAction CreateEnterRun()
+        {
+            return new AutoplayActionCall("EnterRun", comps =>
+            {
+                var interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
+                foreach (EntityHandle interactableHandle in interactableDbRo.GetInteractables())
+                {
+                    if (comps.assetLibrary.TryGetData<InteractableData>(interactableDbRo.GetInteractableDataGuid(interactableHandle), out var interactableData) &&
+                        interactableData.RunType == RunType.Unranked)
+                    {
+                        comps.events.AddEvent(EventInputSelectEntity.Create(comps.network.LocalEntityHandleInWorld, interactableHandle, false, true));
+                        return;
+                    }
+                }
+                Log.Warning(LogGroups.Engine, "Autoplay: no run interactable in the hub");
+            });
+        }
+
+        /// <summary>
+        /// Abandons the run from the pause screen and confirms the dialog it opens.
+        /// </summary>
+        public static AutoplayAction CreateAbandonRun()
+        {
+            return new AutoplayActionSequence("AbandonRun",
+                new AutoplayActionCall("OpenPause", comps => comps.events.AddEvent(EventOpenPauseScreen.Create())),
+                new AutoplayActionClickButton(ScreenName.Pause, (visual, comps) => ((PauseScreenVisual)visual).Autoplay_GetAbandonRunOrPartyButton()),
+                new AutoplayActionClickButton(ScreenName.GeneralDialog, (visual, comps) => ((SimpleDialogScreenVisual)visual).GetButton1()));
+        }
+
+        public static float Range(Components comps, float min, float max)
+        {
+            return comps.autoplay.rng.Range(min, max);
+        }
+
+        public static bool Chance(Components comps, float chance)
+        {
+            return comps.autoplay.rng.Range(0f, 1f) < chance;
+        }
+    }
+
+    /// <summary>
+    /// The backend load test: from the main menu into the hub, chatting there until it is time to
+    /// log out or enter a run, and in the run until it is time to log out or abandon it.
+    /// </summary>
+    public sealed class AutoplayActionBackendLoadTesting : AutoplayAction
+    {
+        private AutoplayAction step = new AutoplayActionNone();
+        private bool waitingForWorld;
+        private bool isInHub;
+        private float nextChatTime;
+
+        public override void OnEnterState(AutoplaySystem.Components comps, GameState gameState)
+        {
+            var config = comps.autoplayConfig.backendLoadTestingConfig;
+            waitingForWorld = false;
+            isInHub = false;
+            step = new AutoplayActionNone();
+            switch (gameState)
+            {
+                case GameState.MainMenu:
+                    step = AutoplaySystem.CreatePressPlay();
+                    break;
+                case GameState.LoginQueue:
+                    if (AutoplaySystem.Chance(comps, config.ChanceToLeaveLoginQueue))
+                    {
+                        step = new AutoplayActionSequence("LeaveLoginQueue",
+                            new AutoplayActionWait(config.LeaveLoginQueueTimeSecs),
+                            new AutoplayActionClickButton(ScreenName.LoginQueue, (visual, c) => ((LoginQueueScreenVisual)visual).GetLeaveQueueButton()));
+                    }
+                    break;
+                case GameState.World:
+                    waitingForWorld = true;
+                    break;
+                case GameState.EndRun:
+                    step = new AutoplayActionClickButton(ScreenName.EndRun, (visual, c) => ((EndRunScreenVisual)visual).Autoplay_GetHubButton());
+                    break;
+            }
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            var config = comps.autoplayConfig.backendLoadTestingConfig;
+            if (waitingForWorld)
+            {
+                if (!AutoplaySystem.IsWorldReady(comps))
+                {
+                    return false;
+                }
+                waitingForWorld = false;
+                isInHub = AutoplaySystem.IsInHub(comps);
+                if (isInHub)
+                {
+                    nextChatTime = ReplaySystem.UnityTime.Time.time + AutoplaySystem.Range(comps, config.ChatFreqencySecsMin, config.ChatFreqencySecsMax);
+                    bool logOut = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfEnteringRun);
+                    step = new AutoplayActionSequence("InHub",
+                        new AutoplayActionWait(AutoplaySystem.Range(comps, config.EnterRunTimeSecsMin, config.EnterRunTimeSecsMax)),
+                        logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateEnterRun());
+                }
+                else
+                {
+                    bool logOut = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
+                    step = new AutoplayActionSequence("InRun",
+                        new AutoplayActionWait(AutoplaySystem.Range(comps, config.AbandonRunTimeSecsMin, config.AbandonRunTimeSecsMax)),
+                        logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateAbandonRun());
+                }
+            }
+
+            if (isInHub && ReplaySystem.UnityTime.Time.time >= nextChatTime)
+            {
+                var autoplay = comps.autoplay;
+                comps.events.AddEvent(EventSendChatMessage.Create(ChatMode.Local, $"Autoplay chat {autoplay.chatIndex}"));
+                autoplay.chatIndex++;
+                autoplay.SetHeartbeat();
+                nextChatTime = ReplaySystem.UnityTime.Time.time + AutoplaySystem.Range(comps, config.ChatFreqencySecsMin, config.ChatFreqencySecsMax);
+            }
+
+            if (step.Update(comps))
+            {
+                step = new AutoplayActionNone();
+            }
+            return false;
+        }
+
+        public override string GetStateDesc()
+        {
+            return waitingForWorld ? "WaitForWorld" : step.GetStateDesc();
+        }
+    }
+
+    /// <summary>
+    /// Hub profiling: once in the hub, keeps changing class, cosmetic or customization, or logging
+    /// out and in, picking among the changes its flags allow.
+    /// </summary>
+    public sealed class AutoplayActionHubProfiling : AutoplayAction
+    {
+        private AutoplayAction step = new AutoplayActionNone();
+        private bool inHub;
+
+        public override void OnEnterState(AutoplaySystem.Components comps, GameState gameState)
+        {
+            inHub = false;
+            step = gameState == GameState.MainMenu ? AutoplaySystem.CreatePressPlay() : new AutoplayActionNone();
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            if (!inHub && step is AutoplayActionNone && AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps))
+            {
+                inHub = true;
+            }
+
+            if (step.Update(comps))
+            {
+                step = inHub ? CreateChange(comps) : new AutoplayActionNone();
+            }
+            return false;
+        }
+
+        private static AutoplayAction CreateChange(AutoplaySystem.Components comps)
+        {
+            var hubProfiling = comps.autoplayConfig.hubProfiling;
+            var changes = new List<Func<AutoplayAction>>();
+            if (hubProfiling.changeClass)
+            {
+                changes.Add(CreateChangeClass);
+            }
+            if (hubProfiling.changeCosmetic)
+            {
+                changes.Add(CreateChangeCosmetic);
+            }
+            if (hubProfiling.changeCustomization)
+            {
+                changes.Add(CreateChangeCustomization);
+            }
+            if (hubProfiling.logInAndOut)
+            {
+                changes.Add(AutoplaySystem.CreateLogOut);
+            }
+            if (changes.Count == 0)
+            {
+                return new AutoplayActionNone();
+            }
+            return changes[comps.autoplay.rng.Range(0, changes.Count)]();
+        }
+
+        private static AutoplayAction CreateChangeClass()
+        {
+            return new AutoplayActionSequence("ChangeClass",
+                new AutoplayActionCall("OpenClassSelect", comps => comps.events.AddEvent(EventScreenOpen.Create(ScreenName.ClassSelect))),
+                new AutoplayActionClickButton(ScreenName.ClassSelect, (visual, comps) => PickRandom(((ClassSelectScreenVisual)visual).Autoplay_ClassButtons, comps)?.Button),
+                new AutoplayActionClickButton(ScreenName.ClassSelect, (visual, comps) => ((ClassSelectScreenVisual)visual).Autoplay_ConfirmButton));
+        }
+
+        private static AutoplayAction CreateChangeCosmetic()
+        {
+            return new AutoplayActionSequence("ChangeCosmetic",
+                new AutoplayActionCall("OpenCosmetics", comps => comps.events.AddEvent(EventScreenOpen.Create(ScreenName.Cosmetics))),
+                new AutoplayActionClickButton(ScreenName.Cosmetics, (visual, comps) => PickRandom(((CosmeticsScreenVisual)visual).Autoplay_SelectItems, comps)?.GetGameUIButton()),
+                new AutoplayActionClickButton(ScreenName.Cosmetics, (visual, comps) => ((CosmeticsScreenVisual)visual).Autoplay_ConfirmButton));
+        }
+
+        private static AutoplayAction CreateChangeCustomization()
+        {
+            return new AutoplayActionSequence("ChangeCustomization",
+                new AutoplayActionCall("OpenCustomization", comps => comps.events.AddEvent(EventScreenOpen.Create(ScreenName.CharacterCustomization))),
+                new AutoplayActionClickButton(ScreenName.CharacterCustomization, (visual, comps) => ((CharacterCustomizationScreenVisual)visual).Autoplay_SkinButton.GetGameUIButton()),
+                new AutoplayActionClickButton(ScreenName.CharacterCustomization, (visual, comps) => PickRandom(((CharacterCustomizationScreenVisual)visual).Autoplay_SkinPanel.Autoplay_SkinToneButtons, comps)?.GetButton()),
+                new AutoplayActionClickButton(ScreenName.CharacterCustomization, (visual, comps) => ((CharacterCustomizationScreenVisual)visual).Autoplay_ConfirmButton));
+        }
+
+        private static T PickRandom<T>(IReadOnlyList<T> items, AutoplaySystem.Components comps) where T : class
+        {
+            return items.Count > 0 ? items[comps.autoplay.rng.Range(0, items.Count)] : null;
+        }
+    }
+
+    /// <summary>
+    /// Runs its actions one after another; done when the last one is.
+    /// </summary>
+    public sealed class AutoplayActionSequence : AutoplayAction
+    {
+        private readonly string desc;
+        private readonly AutoplayAction[] actions;
+        private int index;
+
+        public AutoplayActionSequence(string desc, params AutoplayAction[] actions)
+        {
+            this.desc = desc;
+            this.actions = actions;
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            while (index < actions.Length && actions[index].Update(comps))
+            {
+                index++;
+            }
+            return index >= actions.Length;
+        }
+
+        public override string GetStateDesc()
+        {
+            return index < actions.Length ? $"{desc}.{actions[index].GetStateDesc()}" : desc;
+        }
+    }
+
+    public sealed class AutoplayActionWait : AutoplayAction
+    {
+        private readonly float secs;
+        private float endTime = -1f;
+
+        public AutoplayActionWait(float secs)
+        {
+            this.secs = secs;
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            if (endTime < 0f)
+            {
+                endTime = ReplaySystem.UnityTime.Time.time + secs;
+            }
+            return ReplaySystem.UnityTime.Time.time >= endTime;
+        }
+
+        public override string GetStateDesc()
+        {
+            return $"Wait{secs:F0}";
+        }
+    }
+
+    public sealed class AutoplayActionCall : AutoplayAction
+    {
+        private readonly string desc;
+        private readonly Action<AutoplaySystem.Components> call;
+
+        public AutoplayActionCall(string desc, Action<AutoplaySystem.Components> call)
+        {
+            this.desc = desc;
+            this.call = call;
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            call(comps);
+            return true;
+        }
+
+        public override string GetStateDesc()
+        {
+            return desc;
+        }
+    }
+
+    /// <summary>
+    /// Waits until the screen is open and visible and its button can be pressed, then submits
+    /// the button as the gamepad does.
+    /// </summary>
+    public sealed class AutoplayActionClickButton : AutoplayAction
+    {
+        private readonly ScreenName screenName;
+        private readonly Func<IScreenVisual, AutoplaySystem.Components, GameUIButton> getButton;
+
+        public AutoplayActionClickButton(ScreenName screenName, Func<IScreenVisual, AutoplaySystem.Components, GameUIButton> getButton)
+        {
+            this.screenName = screenName;
+            this.getButton = getButton;
+        }
+
+        public override bool Update(AutoplaySystem.Components comps)
+        {
+            if (!comps.screensRo.IsScreenOpenAndVisible(screenName, out IScreen screen) || screen.GetVisual() == null)
+            {
+                return false;
+            }
+
+            GameUIButton button = getButton(screen.GetVisual(), comps);
+            if (button == null || !button.CanBeActivated())
+            {
+                return false;
+            }
+
+            comps.events.AddEvent(EventOnVirtualUIAction.Create(GameInputName.Submit, button, null));
+            return true;
+        }
+
+        public override string GetStateDesc()
+        {
+            return $"Click{screenName}";
+        }
+    }
+}
