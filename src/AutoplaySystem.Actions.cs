@@ -10,8 +10,9 @@ namespace LansaLix
 {
     /// <summary>
     /// Plays the client on its own when the client config asks for autoplay. Every step goes
-    /// through the events the screens and systems send for a player: buttons are submitted as the
-    /// gamepad does, and the world is entered and left through the same events and screens.
+    /// through the events and calls the screens and systems make for a player: buttons are
+    /// submitted as the keyboard does, a run is entered through the hub's run interactable and
+    /// abandoned with the pause screen's command.
     /// </summary>
     public sealed partial class AutoplaySystem
     {
@@ -32,9 +33,16 @@ namespace LansaLix
                     return;
             }
 
+            comps.autoplay.eventHandlers.Subscribe<EventWaitLabelDone>(comps.events, HandleEventWaitLabelDone);
+
             Log.Info(LogGroups.Engine, $"Autoplay started: {comps.autoplayConfig.autoplayType}");
             comps.autoplay.SetHeartbeat();
             comps.autoplay.SetLastPingBackendTime();
+        }
+
+        public override void Deinitialize(Components comps)
+        {
+            comps.autoplay.eventHandlers.UnsubscribeAll(comps.events);
         }
 
         public override void Update(Components comps, GameState gameState)
@@ -45,6 +53,7 @@ namespace LansaLix
             }
 
             var autoplay = comps.autoplay;
+            autoplay.eventHandlers.HandleEvents(comps.events, comps);
             autoplay.rootAction.Update(comps);
 
             // A new step counts as a heartbeat: the bot is still getting somewhere.
@@ -109,6 +118,18 @@ namespace LansaLix
         }
 
         /// <summary>
+        /// The main menu gave up the placement Play asked for, as it does when it first asks for a
+        /// new character's name: the menu is back where it was, so Play is pressed again.
+        /// </summary>
+        private static void HandleEventWaitLabelDone(EventWaitLabelDone ev, bool wasQueued, Components comps)
+        {
+            if (ev.GetLabel() == WaitForLabelDone.Label.GamePlacementAborted && comps.gameFsmRo.GetGameState() == GameState.MainMenu)
+            {
+                comps.autoplay.rootAction.OnEnterState(comps, GameState.MainMenu);
+            }
+        }
+
+        /// <summary>
         /// The world is ready for a player once the local unit is in it and the first world sync
         /// has arrived.
         /// </summary>
@@ -125,8 +146,8 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Presses Play in the main menu. A name is typed first, for the case that the menu asks
-        /// for a new character's name.
+        /// Presses Play in the main menu, with a name typed first when the menu asks for a new
+        /// character's name.
         /// </summary>
         public static AutoplayAction CreatePressPlay()
         {
@@ -134,9 +155,10 @@ namespace LansaLix
                 new AutoplayActionClickButton(ScreenName.MainMenu, (visual, comps) =>
                 {
                     var mainMenuVisual = (MainMenuScreenVisual)visual;
-                    if (string.IsNullOrEmpty(mainMenuVisual.GetCharacterNameInputField().Text))
+                    InputFieldContainer nameField = mainMenuVisual.GetCharacterNameInputField();
+                    if (nameField.gameObject.activeInHierarchy && string.IsNullOrWhiteSpace(nameField.Text))
                     {
-                        mainMenuVisual.GetCharacterNameInputField().Text = "Autoplay";
+                        nameField.Text = "Autoplay";
                     }
                     return mainMenuVisual.GetStartButton();
                 }));
@@ -178,14 +200,16 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Abandons the run from the pause screen and confirms the dialog it opens.
+        /// Abandons the run for the party with the world command the pause screen's abandon
+        /// sends. The bot plays alone, so it leads its party; the pause screen offers no abandon
+        /// on a solo first run, which the bot abandons all the same.
         /// </summary>
         public static AutoplayAction CreateAbandonRun()
         {
-            return new AutoplayActionSequence("AbandonRun",
-                new AutoplayActionCall("OpenPause", comps => comps.events.AddEvent(EventOpenPauseScreen.Create())),
-                new AutoplayActionClickButton(ScreenName.Pause, (visual, comps) => ((PauseScreenVisual)visual).Autoplay_GetAbandonRunOrPartyButton()),
-                new AutoplayActionClickButton(ScreenName.GeneralDialog, (visual, comps) => ((SimpleDialogScreenVisual)visual).GetButton1()));
+            return new AutoplayActionCall("AbandonRun", comps =>
+            {
+                comps.worldClient.BufferWorldCommand(new WorldCommandAbandonRunParty(comps.network.LocalEntityHandle));
+            });
         }
 
         public static float Range(Components comps, float min, float max)
@@ -454,8 +478,8 @@ namespace LansaLix
     }
 
     /// <summary>
-    /// Waits until the screen is open and visible and its button can be pressed, then submits
-    /// the button as the gamepad does.
+    /// Waits until the screen is open, visible and not covered by another screen, and its button
+    /// can be pressed, then submits the button as the keyboard or gamepad does.
     /// </summary>
     public sealed class AutoplayActionClickButton : AutoplayAction
     {
@@ -470,7 +494,8 @@ namespace LansaLix
 
         public override bool Update(AutoplaySystem.Components comps)
         {
-            if (!comps.screensRo.IsScreenOpenAndVisible(screenName, out IScreen screen) || screen.GetVisual() == null)
+            if (!comps.screensRo.IsScreenOpenAndVisible(screenName, out IScreen screen) || screen.GetVisual() == null ||
+                !screen.GetVisual().IsInteractable())
             {
                 return false;
             }
@@ -481,8 +506,11 @@ namespace LansaLix
                 return false;
             }
 
+            // Without the window's focus the press only gives the window its focus, as a
+            // player's first click does, so it is pressed again once the focus is back.
+            bool hasFocus = comps.input.AppHasFocus;
             comps.events.AddEvent(EventOnVirtualUIAction.Create(GameInputName.Submit, button, null));
-            return true;
+            return hasFocus;
         }
 
         public override string GetStateDesc()
