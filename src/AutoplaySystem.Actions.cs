@@ -231,6 +231,7 @@ namespace LansaLix
     {
         private AutoplayAction step = new AutoplayActionNone();
         private bool waitingForWorld;
+        private bool inWorld;
         private bool isInHub;
         private float nextChatTime;
 
@@ -238,6 +239,7 @@ namespace LansaLix
         {
             var config = comps.autoplayConfig.backendLoadTestingConfig;
             waitingForWorld = false;
+            inWorld = false;
             isInHub = false;
             step = new AutoplayActionNone();
             switch (gameState)
@@ -272,22 +274,10 @@ namespace LansaLix
                     return false;
                 }
                 waitingForWorld = false;
+                inWorld = true;
                 isInHub = AutoplaySystem.IsInHub(comps);
-                if (isInHub)
-                {
-                    nextChatTime = ReplaySystem.UnityTime.Time.time + AutoplaySystem.Range(comps, config.ChatFreqencySecsMin, config.ChatFreqencySecsMax);
-                    bool logOut = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfEnteringRun);
-                    step = new AutoplayActionSequence("InHub",
-                        new AutoplayActionWait(AutoplaySystem.Range(comps, config.EnterRunTimeSecsMin, config.EnterRunTimeSecsMax)),
-                        logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateEnterRun());
-                }
-                else
-                {
-                    bool logOut = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
-                    step = new AutoplayActionSequence("InRun",
-                        new AutoplayActionWait(AutoplaySystem.Range(comps, config.AbandonRunTimeSecsMin, config.AbandonRunTimeSecsMax)),
-                        logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateAbandonRun());
-                }
+                nextChatTime = ReplaySystem.UnityTime.Time.time + AutoplaySystem.Range(comps, config.ChatFreqencySecsMin, config.ChatFreqencySecsMax);
+                step = CreateWorldRound(comps);
             }
 
             if (isInHub && ReplaySystem.UnityTime.Time.time >= nextChatTime)
@@ -301,9 +291,32 @@ namespace LansaLix
 
             if (step.Update(comps))
             {
-                step = new AutoplayActionNone();
+                // Still in the same world once the round's step is done (the run did not start or
+                // end): another round follows, with its own wait and choice.
+                step = inWorld ? CreateWorldRound(comps) : new AutoplayActionNone();
             }
             return false;
+        }
+
+        /// <summary>
+        /// In the hub: wait, then log out or enter a run. In a run: wait, then log out or abandon
+        /// it.
+        /// </summary>
+        private AutoplayAction CreateWorldRound(AutoplaySystem.Components comps)
+        {
+            var config = comps.autoplayConfig.backendLoadTestingConfig;
+            if (isInHub)
+            {
+                bool logOut = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfEnteringRun);
+                return new AutoplayActionSequence("InHub",
+                    new AutoplayActionWait(AutoplaySystem.Range(comps, config.EnterRunTimeSecsMin, config.EnterRunTimeSecsMax)),
+                    logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateEnterRun());
+            }
+
+            bool logOutOfRun = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
+            return new AutoplayActionSequence("InRun",
+                new AutoplayActionWait(AutoplaySystem.Range(comps, config.AbandonRunTimeSecsMin, config.AbandonRunTimeSecsMax)),
+                logOutOfRun ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateAbandonRun());
         }
 
         public override string GetStateDesc()
