@@ -1,8 +1,9 @@
 // The start. Unity is the host that would load this client; it can't be had here, so this program does the engine's
 // part and no more: it runs the [RuntimeInitializeOnLoadMethod] methods, builds the startup scene's objects (an
-// AppManager object held inactive and the GameStartup that wakes it), and runs the Unity stand-in's frame loop until
-// Application.Quit, or for the number of frames given with -frames N, after which it asks the client to quit. The
-// rest of the command line reaches the client as Environment.GetCommandLineArgs, as Unity passes it on.
+// AppManager object held inactive and the GameStartup that wakes it), gives the window's focus to the client once it
+// is woken, and runs the Unity stand-in's frame loop (paced as the player paces it) until Application.Quit, or for
+// the number of frames given with -frames N, after which it asks the client to quit. The rest of the command line
+// reaches the client as Environment.GetCommandLineArgs, as Unity passes it on.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -73,13 +74,15 @@ namespace LansaLix.Host
 
         /// <summary>
         /// The startup scene: its art (the loading image, the cross-scene prefabs) is missing here, so those stay
-        /// blank placeholders.
+        /// blank placeholders (see Placeholders, which also builds the scenes loaded later).
         /// </summary>
         private static void BuildStartupScene(Assembly product)
         {
+            Placeholders.Install(product);
             GameObject appManagerObject = new GameObject("AppManager");
             appManagerObject.SetActive(false);
             Component appManager = appManagerObject.AddComponent(product.GetType("LansaLix.AppManager", true));
+            SetField(appManager, "_crossScenePrefabs", Placeholders.BuildCrossScenePrefabList());
 
             GameObject loadingScreenImage = new GameObject("LoadingScreenImage");
             loadingScreenImage.SetActive(false);
@@ -93,6 +96,26 @@ namespace LansaLix.Host
             BuildLoadingScreenPlaceholder(product);
             BuildFallbackCameraPlaceholder(product);
             LoadLocalizationSettings();
+            startupObject.AddComponent<WindowFocus>().appManagerObject = appManagerObject;
+        }
+
+        /// <summary>
+        /// The player's window gains the focus once it shows the started client, and Unity then sends
+        /// OnApplicationFocus(true): here at the end of the frame in which GameStartup woke the AppManager.
+        /// </summary>
+        private sealed class WindowFocus : MonoBehaviour
+        {
+            internal GameObject appManagerObject;
+
+            private void LateUpdate()
+            {
+                if (!appManagerObject.activeInHierarchy)
+                {
+                    return;
+                }
+                Application.SetFocus(true);
+                Destroy(this);
+            }
         }
 
         /// <summary>
