@@ -178,8 +178,9 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Takes the hub's run interactable as the interact key does for the closest interactable;
-        /// the party's vote on it then asks for the run's placement.
+        /// Takes the hub's run interactable (the one whose party vote joins a game; the daily
+        /// challenge is left alone) as the interact key does for the closest interactable; the
+        /// party's vote on it then asks for the run's placement.
         /// </summary>
         public static AutoplayAction CreateEnterRun()
         {
@@ -188,8 +189,10 @@ namespace LansaLix
                 var interactableDbRo = comps.worldStateRo.GetInteractableDBRo();
                 foreach (EntityHandle interactableHandle in interactableDbRo.GetInteractables())
                 {
-                    if (comps.assetLibrary.TryGetData<InteractableData>(interactableDbRo.GetInteractableDataGuid(interactableHandle), out var interactableData) &&
-                        interactableData.RunType == RunType.Unranked)
+                    if (InteractableHelper.TryGetVotingChoiceType(interactableHandle, interactableDbRo, comps.assetLibrary, out PartyVoteType voteType) &&
+                        voteType == PartyVoteType.JoinGame &&
+                        comps.assetLibrary.TryGetData<InteractableData>(interactableDbRo.GetInteractableDataGuid(interactableHandle), out var interactableData) &&
+                        interactableData.RunType != RunType.DailyChallenge)
                     {
                         comps.events.AddEvent(EventInputSelectEntity.Create(comps.network.LocalEntityHandleInWorld, interactableHandle, false, true));
                         return;
