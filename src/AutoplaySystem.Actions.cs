@@ -56,13 +56,11 @@ namespace LansaLix
             autoplay.eventHandlers.HandleEvents(comps.events, comps);
             autoplay.rootAction.Update(comps);
 
-            // A new step counts as a heartbeat: the bot is still getting somewhere.
             string stateDesc = autoplay.rootAction.GetStateDesc();
             if (stateDesc != autoplay.lastStateDesc)
             {
                 Log.Info(LogGroups.Engine, $"Autoplay: {stateDesc}");
                 autoplay.lastStateDesc = stateDesc;
-                autoplay.SetHeartbeat();
             }
 
             float time = ReplaySystem.UnityTime.Time.time;
@@ -94,27 +92,36 @@ namespace LansaLix
 
         public override void OnEnterState_MainMenu(Components comps)
         {
-            comps.autoplay.rootAction.OnEnterState(comps, GameState.MainMenu);
+            EnterState(comps, GameState.MainMenu);
         }
 
         public override void OnEnterState_LoginQueue(Components comps)
         {
-            comps.autoplay.rootAction.OnEnterState(comps, GameState.LoginQueue);
+            EnterState(comps, GameState.LoginQueue);
         }
 
         public override void OnEnterState_World(Components comps)
         {
-            comps.autoplay.rootAction.OnEnterState(comps, GameState.World);
+            EnterState(comps, GameState.World);
         }
 
         public override void OnEnterState_EndRun(Components comps)
         {
-            comps.autoplay.rootAction.OnEnterState(comps, GameState.EndRun);
+            EnterState(comps, GameState.EndRun);
         }
 
         public override void OnEnterState_Error(Components comps)
         {
-            comps.autoplay.rootAction.OnEnterState(comps, GameState.Error);
+            EnterState(comps, GameState.Error);
+        }
+
+        /// <summary>
+        /// Each game state the bot gets into counts as a heartbeat: it is still getting somewhere.
+        /// </summary>
+        private static void EnterState(Components comps, GameState gameState)
+        {
+            comps.autoplay.SetHeartbeat();
+            comps.autoplay.rootAction.OnEnterState(comps, gameState);
         }
 
         /// <summary>
@@ -279,6 +286,7 @@ namespace LansaLix
                 waitingForWorld = false;
                 inWorld = true;
                 isInHub = AutoplaySystem.IsInHub(comps);
+                comps.autoplay.SetHeartbeat();
                 nextChatTime = ReplaySystem.UnityTime.Time.time + AutoplaySystem.Range(comps, config.ChatFreqencySecsMin, config.ChatFreqencySecsMax);
                 step = CreateWorldRound(comps);
             }
@@ -345,14 +353,16 @@ namespace LansaLix
 
         public override bool Update(AutoplaySystem.Components comps)
         {
-            if (!inHub && step is AutoplayActionNone && AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps))
+            if (!inHub && AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps))
             {
                 inHub = true;
             }
 
-            if (step.Update(comps))
+            if (step.Update(comps) && inHub)
             {
-                step = inHub ? CreateChange(comps) : new AutoplayActionNone();
+                // Each change made in the hub counts as a heartbeat.
+                comps.autoplay.SetHeartbeat();
+                step = CreateChange(comps);
             }
             return false;
         }
@@ -416,7 +426,8 @@ namespace LansaLix
     }
 
     /// <summary>
-    /// Runs its actions one after another; done when the last one is.
+    /// Runs its actions one after another, the next from the frame after one is done, so that a
+    /// press has reached its screen before the next step looks at it; done when the last one is.
     /// </summary>
     public sealed class AutoplayActionSequence : AutoplayAction
     {
@@ -432,7 +443,7 @@ namespace LansaLix
 
         public override bool Update(AutoplaySystem.Components comps)
         {
-            while (index < actions.Length && actions[index].Update(comps))
+            if (index < actions.Length && actions[index].Update(comps))
             {
                 index++;
             }
