@@ -120,9 +120,13 @@ namespace LansaLix
 
         protected virtual bool UseStandardUpdateWithVisual => false;
 
+        /// <summary>
+        /// Open, and shown once it has a visual: a screen that hides its visual itself (screenStateHelper) counts as
+        /// closed until it shows it again.
+        /// </summary>
         public virtual bool IsOpen()
         {
-            return _open;
+            return _open && (_visual == null || _visual.IsVisible());
         }
 
         /// <summary>
@@ -325,7 +329,7 @@ namespace LansaLix
             // The visual takes the state the screen already has.
             visual.SetSortingOrder(_sortingOrder);
             visual.SetInteractable(_isInteractable);
-            visual.SetVisible(IsOpen());
+            visual.SetVisible(_open);
         }
 
         public void OnResourceUnregistered(string resourceName)
@@ -411,7 +415,7 @@ namespace LansaLix
             screenStateHelper.CloseScreenIfMust(visual);
             screenStateHelper.UnlockIfTimerExpired(visual);
             EventHandlers.HandleEvents(comps.events, comps);
-            return IsOpen();
+            return _open;
         }
 
         /// <summary>
