@@ -14,7 +14,7 @@
 //   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
 //   abstract type the concrete subclass that the field's name names, else the first by name; a list of the product's
 //   components, or of entries holding one, one (the first, which the code reads); a list of entries that hold an
-//   abstract part one entry a concrete kind (tab entries, one a page).
+//   abstract part one entry a concrete kind (tab entries, one a page); a list of prefabs one prefab.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -345,7 +345,7 @@ namespace LansaLix.Host
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 Type concrete = Concrete(type);
-                if (value != null || concrete == null)
+                if (value != null || concrete == null || depth <= 0)
                 {
                     return value;
                 }
@@ -359,7 +359,14 @@ namespace LansaLix.Host
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
                 if (list.Count == 0 && !type.IsArray && owner != null && depth > 0)
                 {
-                    AddEntryPerKind(list, element, owner, depth);
+                    if (element == typeof(GameObject) && isPrefab)
+                    {
+                        list.Add(NewPrefab(name, owner));
+                    }
+                    else
+                    {
+                        AddEntryPerKind(list, element, owner, depth);
+                    }
                 }
                 return list;
             }
