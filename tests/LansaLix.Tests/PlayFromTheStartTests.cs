@@ -1,15 +1,20 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using FixedPointy;
+using LansaLix.Ares;
+using LansaLix.Ares.SharedSOs;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace LansaLix.Tests
 {
     /// <summary>
     /// The player's jobs from the start, through the UI: Play with a name creates the character of the default class,
-    /// saves it and enters the first run.
+    /// saves it and enters the first run; the move input walks the player to the stage's exit.
     /// </summary>
     [Collection("EngineLoop")]
     public class PlayFromTheStartTests
@@ -28,6 +33,39 @@ namespace LansaLix.Tests
                 Assert.Equal(appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid, classId);
                 Quit();
             }
+        }
+
+        [Fact]
+        public void ThePlayerWalksWithTheMoveInputRoundTheFirstCombatToTheStagesExit()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                PlayWithName(appState, "Tester");
+                Assert.Equal(GameState.World, ClientStart.GetGameState());
+
+                // The exit lies beyond the first combat's arena, straight ahead of the spawn point: the player walks
+                // round the arena with the move input.
+                InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
+                Walk(appState, move, new Vector2(1f, 0f), position => position.X > 16);
+                Walk(appState, move, new Vector2(0f, 1f), position => position.Y > 15);
+                Walk(appState, move, new Vector2(-1f, 0f), position => position.X < 12);
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle exit = worldState.GetInteractableDBRo().GetInteractables().Single(interactable =>
+                    appState.AssetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(interactable), out InteractableData data, false) && data.StageToTransitionTo != null);
+                Assert.True(WorldEngineHelper.AreEntitiesWithinProximityInteractRange(appState.Network.LocalEntityHandle, exit, EntityType.Interactable, worldState, appState.AssetLibrary, out _));
+                Quit();
+            }
+        }
+
+        // Holds the move input in a direction until the player's unit is where the condition asks.
+        private static void Walk(ClientApplicationState appState, InputAction move, Vector2 direction, Func<FixVec2, bool> arrived)
+        {
+            Func<FixVec2> position = () => appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle);
+            move.Press(direction);
+            ClientStart.RunFramesUntil(() => arrived(position()));
+            move.Release();
+            Assert.True(arrived(position()), $"the player stopped at {position()}");
         }
 
         // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
