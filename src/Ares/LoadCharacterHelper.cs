@@ -432,7 +432,7 @@ namespace LansaLix.Ares
                 // this unit.
                 var playerXpForNextLEvel = globalGameData.GetPlayerLevelBalanceData().GetXpRequiredForLevelUp();
             
-                worldStateChanges.Add(new WorldStateChangeCharacterSheetLoaded(unitHandle, playerCurrentExperience, playerXpForNextLEvel, playerCurrentLevel, playerHpEnergyShieldStats));
+                worldStateChanges.Add(new WorldStateChangeCharacterSheetLoaded(unitHandle, playerCurrentLevel, playerXpForNextLEvel, playerCurrentExperience, playerHpEnergyShieldStats));
 
                 SeasonHelper.ClaimUnclaimedSeasonRewards(unitHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
 
