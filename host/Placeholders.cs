@@ -15,7 +15,8 @@
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose first element the code reads (list[0]) of the product's components, or of entries holding one, gets
 //   one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) one entry a value; and a
-//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page).
+//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page); a list of prefabs
+//   one prefab.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -348,15 +349,12 @@ namespace LansaLix.Host
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 Type concrete = Concrete(type);
-                if (value != null || concrete == null)
+                if (value != null || concrete == null || depth <= 0)
                 {
                     return value;
                 }
                 ScriptableObject instance = ScriptableObject.CreateInstance(concrete);
-                if (depth > 0)
-                {
-                    FillFields(instance, null, depth - 1);
-                }
+                FillFields(instance, null, depth - 1);
                 return instance;
             }
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
@@ -365,7 +363,14 @@ namespace LansaLix.Host
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
                 if (list.Count == 0 && !type.IsArray && owner != null && depth > 0)
                 {
-                    AddEntryPerKind(list, element, owner, depth, readsFirst);
+                    if (element == typeof(GameObject) && isPrefab)
+                    {
+                        list.Add(NewPrefab(name, owner));
+                    }
+                    else
+                    {
+                        AddEntryPerKind(list, element, owner, depth, readsFirst);
+                    }
                 }
                 return list;
             }
