@@ -13,14 +13,15 @@
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
-//   list whose first element the code reads (list[0]) of the product's components, or of entries holding one, gets
-//   one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) one entry a value; and a
-//   list of entries that hold an abstract part one entry a concrete kind (tab entries, one a page).
+//   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
+//   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
+//   by an enum value holding a component (a screen's slot headers) one entry a value; and a list of entries that hold
+//   an abstract part one entry a concrete kind (tab entries, one a page).
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
-//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver); objects under a
-//   UI object are UI objects (RectTransform).
+//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver), an animator its
+//   controller; objects under a UI object are UI objects (RectTransform).
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
 using System;
@@ -38,6 +39,9 @@ namespace LansaLix.Host
     {
         // How many levels of parts a placeholder gets below the object it stands for.
         private const int MaxDepth = 6;
+        // How many of the product's components a list the code reads by index gets: a screen's page of cells (the
+        // trinkets screen's 4 columns by 3 rows).
+        private const int PageEntries = 12;
         private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private static Assembly s_Product;
@@ -277,6 +281,11 @@ namespace LansaLix.Host
 
         private static void GiveDrawParts(Component component)
         {
+            // The animator on its object too, which a script that requires one ([RequireComponent]) gets unfilled.
+            if (component.GetComponents<Animator>().FirstOrDefault() is Animator animator && animator.runtimeAnimatorController == null)
+            {
+                animator.runtimeAnimatorController = new RuntimeAnimatorController();
+            }
             MethodInfo driverType = component.GetType().GetMethod("GetDriverType", BindingFlags.Instance | BindingFlags.NonPublic);
             if (driverType != null && component.GetComponent((Type)driverType.Invoke(component, null)) == null)
             {
@@ -382,18 +391,21 @@ namespace LansaLix.Host
         }
 
         /// <summary>
-        /// A list whose first element the code reads (list[0]) gets one when it holds the product's components, or
-        /// [Serializable] entries holding one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum]) one entry a
-        /// value; a list of entries holding a part of an abstract component type (a tab's button and page) one entry for
+        /// A list whose elements the code reads by index (list[0], list[i]) gets a page of them when it holds the product's
+        /// components, one when it holds [Serializable] entries holding one; a list of entries keyed by an enum's symbol
+        /// ([CoreSymbolEnum]) or by an enum value holding a component one entry a value; a list of entries holding a part of an abstract component type (a tab's button and page) one entry for
         /// each concrete kind of that part.
         /// </summary>
         private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth, bool readsFirst)
         {
             if (readsFirst && typeof(Component).IsAssignableFrom(entryType) && entryType.Assembly == s_Product && Concrete(entryType) is Type part)
             {
-                Component element = NewChild(owner, part.Name).AddComponent(part);
-                Fill(element, depth - 1);
-                list.Add(element);
+                for (int i = 0; i < PageEntries; i++)
+                {
+                    Component element = NewChild(owner, part.Name).AddComponent(part);
+                    Fill(element, depth - 1);
+                    list.Add(element);
+                }
                 return;
             }
             if (!IsSerializableClass(entryType))
@@ -411,6 +423,19 @@ namespace LansaLix.Host
                 {
                     object entry = Activator.CreateInstance(entryType, true);
                     keyField.SetValue(entry, hash.Invoke(null, new[] { key }));
+                    FillFields(entry, NewChild(owner, key.ToString()), depth - 1);
+                    list.Add(entry);
+                }
+                return;
+            }
+            // Entries keyed by an enum value (a screen's slot headers): one entry a value, holding the value.
+            FieldInfo enumKeyField = entryType.GetFields(FieldFlags).FirstOrDefault(f => f.FieldType.IsEnum);
+            if (enumKeyField != null && entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
+            {
+                foreach (object key in Enum.GetValues(enumKeyField.FieldType))
+                {
+                    object entry = Activator.CreateInstance(entryType, true);
+                    enumKeyField.SetValue(entry, key);
                     FillFields(entry, NewChild(owner, key.ToString()), depth - 1);
                     list.Add(entry);
                 }
@@ -525,7 +550,7 @@ namespace LansaLix.Host
             return s_LookedUpParts[type] = parts.Distinct().ToArray();
         }
 
-        /// <summary>The list fields whose first element a type's own code reads (ldfld, ldc.i4.0, get_Item).</summary>
+        /// <summary>The list fields whose elements a type's own code reads by index (ldfld, ldc.i4.0 or ldloc, get_Item).</summary>
         private static HashSet<FieldInfo> FirstReadLists(Type type)
         {
             if (s_FirstReadLists.TryGetValue(type, out HashSet<FieldInfo> found))
@@ -538,10 +563,12 @@ namespace LansaLix.Host
                 foreach (MethodBase method in t.GetMethods(FieldFlags))
                 {
                     byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-                    for (int i = 0; il != null && i + 10 < il.Length; i++)
+                    for (int i = 0; il != null && i + 11 < il.Length; i++)
                     {
-                        if (il[i] == 0x7B && il[i + 5] == 0x16 && (il[i + 6] == 0x28 || il[i + 6] == 0x6F)
-                            && Resolve(t.Module, il, i + 7) is MethodInfo getter && getter.Name == "get_Item" && Resolve(t.Module, il, i + 1) is FieldInfo field)
+                        // The index: a constant 0 to 8 or a local (ldc.i4.0-8, ldloc.0-3: one byte; ldloc.s: two).
+                        int call = i + (il[i + 5] == 0x11 ? 7 : 6);
+                        if (il[i] == 0x7B && (il[i + 5] >= 0x16 && il[i + 5] <= 0x1E || il[i + 5] >= 0x06 && il[i + 5] <= 0x09 || il[i + 5] == 0x11)
+                            && (il[call] == 0x28 || il[call] == 0x6F) && Resolve(t.Module, il, call + 1) is MethodInfo getter && getter.Name == "get_Item" && Resolve(t.Module, il, i + 1) is FieldInfo field)
                         {
                             fields.Add(field);
                         }
