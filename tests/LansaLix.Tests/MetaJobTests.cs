@@ -13,8 +13,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
-    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; a chat
-    /// message in the hub.
+    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; in the hub,
+    /// a bought cosmetic equipped in the cosmetics screen and played from the emote wheel, and a chat message.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -55,20 +55,7 @@ namespace LansaLix.Tests
                 // The store shows the global data's cosmetic sets; the mock backend sells each cosmetic at its cost.
                 CosmeticData item = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First();
                 Assert.True(item.CostData.PremiumCurrencyCost > 0);
-                // The code the mock backend pays its season reward currency item (100) for, then the refresh the
-                // code redeem screen asks for.
-                Assert.True(ClaimPromoCode(appState, "IAP").Item1.Success);
-                appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
-                RunFramesUntil(() => appState.Network.PremiumCurrency == 100);
-
-                RequestResult? result = null;
-                NetworkSystem.BuyCosmeticItem(appState.PlayerAccount.PlayerId, item.Guid, appState.Network, r => result = r);
-                RunFramesUntil(() => result != null);
-                Assert.True(result.Value.Success);
-
-                // The buy screen's refresh once the purchase is done.
-                appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
-                RunFramesUntil(() => appState.Network.PremiumCurrency == 100 - item.CostData.PremiumCurrencyCost);
+                BuyCosmetic(appState, item);
                 Assert.Contains(item.Guid, GetPlayerData(appState).cosmeticItemIds);
                 Quit();
             }
@@ -141,6 +128,41 @@ namespace LansaLix.Tests
         }
 
         [Fact]
+        public void ACosmeticBoughtInTheHubIsEquippedInTheCosmeticsScreenAndPlayedAsAnEmote()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                CosmeticData emote = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First(cosmetic => cosmetic.CosmeticSlotType.IsEmoteSlot());
+                BuyCosmetic(appState, emote);
+                EntityHandle player = appState.Network.LocalEntityHandleInWorld;
+                InventoryDB.IReadonly inventory = appState.WorldClient.GetWorldStateRo().GetInventoryDBRo();
+                CharacterClassDB.IReadonly characterClasses = appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo();
+                RunFramesUntil(() => inventory.GetCosmeticStates(player).Any(state => state.GetCosmeticGuid() == emote.Guid));
+
+                // The menu bar's cosmetics button; in the screen, the emote slot's header, the bought emote, confirm.
+                appState.EventSystemState.AddEvent(EventOpenCosmeticsScreen.Create());
+                CosmeticsScreenVisual cosmetics = WaitForVisual<CosmeticsScreenVisual>(appState, ScreenName.Cosmetics);
+                InventoryItemUI emoteSlot = cosmetics.Autoplay_CosmeticDefinitions.First(definition => definition.SlotType == CosmeticSlotType.Emote1).Item;
+                emoteSlot.OnSelfSelected(emoteSlot);
+                InventoryItemUI boughtEmote = null;
+                RunFramesUntil(() => (boughtEmote = cosmetics.Autoplay_SelectItems.FirstOrDefault(item => item.ItemData == (object)emote)) != null);
+                boughtEmote.OnSelfSelected(boughtEmote);
+                cosmetics.TriggerConfirmButton(true);
+                CosmeticData equipped = null;
+                RunFramesUntil(() => CosmeticsHelper.TryGetCosmeticInSlot(player, CosmeticSlotType.Emote1, inventory, characterClasses, appState.AssetLibrary, out equipped));
+                Assert.Same(emote, equipped);
+
+                // The menu bar's emote button, then the emote's slot in the emote wheel.
+                appState.EventSystemState.AddEvent(EventOpenEmotePlayScreen.Create());
+                EmotePlayScreenVisual emotes = WaitForVisual<EmotePlayScreenVisual>(appState, ScreenName.EmotePlay);
+                emotes.OnEmoteButtonSelected(CosmeticSlotType.Emote1);
+                RunFramesUntil(() => inventory.GetCosmeticDataIdPlaying(player) == emote.Guid);
+                Quit();
+            }
+        }
+
+        [Fact]
         public void AChatMessageTypedInTheHubIsSentToTheHubsChannelAndShownInTheChat()
         {
             using (new ClientStart())
@@ -156,6 +178,25 @@ namespace LansaLix.Tests
                 Assert.Equal(appState.PlayerAccount.PlayerId, shown.fromPlayerId);
                 Quit();
             }
+        }
+
+        /// <summary>
+        /// The code the mock backend pays its season reward currency item (100) for, with the refresh the code redeem
+        /// screen asks for; then the buy screen's purchase of the item and its refresh once the purchase is done.
+        /// </summary>
+        private static void BuyCosmetic(ClientApplicationState appState, CosmeticData item)
+        {
+            Assert.True(ClaimPromoCode(appState, "IAP").Item1.Success);
+            appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
+            RunFramesUntil(() => appState.Network.PremiumCurrency == 100);
+
+            RequestResult? result = null;
+            NetworkSystem.BuyCosmeticItem(appState.PlayerAccount.PlayerId, item.Guid, appState.Network, r => result = r);
+            RunFramesUntil(() => result != null);
+            Assert.True(result.Value.Success);
+
+            appState.EventSystemState.AddEvent(EventRefreshPremiumCurrency.Create(false));
+            RunFramesUntil(() => appState.Network.PremiumCurrency == 100 - item.CostData.PremiumCurrencyCost);
         }
 
         private static (RequestResult, PromoCodeCampaign) ClaimPromoCode(ClientApplicationState appState, string code)
@@ -229,6 +270,14 @@ namespace LansaLix.Tests
                 && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
             Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
             return appState;
+        }
+
+        /// <summary>Runs frames until the screen is open and shown, and gives its visual.</summary>
+        private static T WaitForVisual<T>(ClientApplicationState appState, ScreenName screenName) where T : BaseScreenVisual
+        {
+            IScreen screen = null;
+            RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(screenName, out screen) && screen.GetVisual() is T);
+            return (T)screen.GetVisual();
         }
 
         private static void RunFramesUntil(Func<bool> done)
