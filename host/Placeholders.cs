@@ -393,8 +393,8 @@ namespace LansaLix.Host
         /// <summary>
         /// A list whose elements the code reads by index (list[0], list[i]) gets a page of them when it holds the product's
         /// components, one when it holds [Serializable] entries holding one; a list of entries keyed by an enum's symbol
-        /// ([CoreSymbolEnum]) or by an enum value holding a component one entry a value; a list of entries holding a part of an abstract component type (a tab's button and page) one entry for
-        /// each concrete kind of that part.
+        /// ([CoreSymbolEnum]) or by an enum value holding a component one entry a value; a list of entries holding a part
+        /// of an abstract component type (a tab's button and page) one entry for each concrete kind of that part.
         /// </summary>
         private static void AddEntryPerKind(IList list, Type entryType, GameObject owner, int depth, bool readsFirst)
         {
