@@ -16,7 +16,8 @@
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
 //   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
 //   by an enum value holding a component (a screen's slot headers) one entry a value; and a list of entries that hold
-//   an abstract part one entry a concrete kind (tab entries, one a page).
+//   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
+//   the bundle) the data of that type, read as the client reads it.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -47,6 +48,8 @@ namespace LansaLix.Host
         private static Assembly s_Product;
         private static Type[] s_Types;
         private static GameObject s_Prefabs;
+        // The game data, read from the bundle as the client reads it, for the lists of it that visuals hold.
+        private static LansaLix.SharedDataLoader.AssetLibrary s_GameData;
         private static readonly Dictionary<string, List<Type>> s_SceneContent = new Dictionary<string, List<Type>>();
         private static readonly List<Type> s_CrossSceneVisuals = new List<Type>();
         private static readonly Dictionary<Type, (Type, FieldInfo, bool)[]> s_LookedUpParts = new Dictionary<Type, (Type, FieldInfo, bool)[]>();
@@ -64,6 +67,7 @@ namespace LansaLix.Host
             Object.DontDestroyOnLoad(s_Prefabs);
             s_SceneContent.Clear();
             s_CrossSceneVisuals.Clear();
+            s_GameData = null;
             CollectSceneContent();
             SceneManager.sceneContentLoading = BuildSceneContent;
             GameObject.placeholderComponentMaker = AddToPlaceholder;
@@ -372,6 +376,15 @@ namespace LansaLix.Host
             if (element != null)
             {
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
+                if (list.Count == 0 && !type.IsArray && owner != null && typeof(LansaLix.Ares.SharedSOs.BaseData).IsAssignableFrom(element))
+                {
+                    // A visual's list of the game's data (the trinkets screen's order of them): the data of that type.
+                    foreach (object data in GameData(element))
+                    {
+                        list.Add(data);
+                    }
+                    return list;
+                }
                 if (list.Count == 0 && !type.IsArray && owner != null && depth > 0)
                 {
                     AddEntryPerKind(list, element, owner, depth, readsFirst);
@@ -462,6 +475,16 @@ namespace LansaLix.Host
                 FillFields(entry, holder, depth - 1);
                 list.Add(entry);
             }
+        }
+
+        private static IEnumerable GameData(Type type)
+        {
+            if (s_GameData == null)
+            {
+                s_GameData = new LansaLix.SharedDataLoader.AssetLibraryClientStandalone();
+                s_GameData.Initialize();
+            }
+            return (IEnumerable)typeof(LansaLix.SharedDataLoader.AssetLibrary).GetMethod("GetDataList", Type.EmptyTypes).MakeGenericMethod(type).Invoke(s_GameData, null);
         }
 
         private static bool IsSerializableClass(Type type)
