@@ -14,7 +14,8 @@ namespace LansaLix.Tests
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
     /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; in the hub,
-    /// a bought cosmetic equipped in the cosmetics screen and played from the emote wheel, and a chat message.
+    /// a bought cosmetic equipped in the cosmetics screen and played from the emote wheel, the trinkets screen, and a
+    /// chat message.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -158,6 +159,28 @@ namespace LansaLix.Tests
                 EmotePlayScreenVisual emotes = WaitForVisual<EmotePlayScreenVisual>(appState, ScreenName.EmotePlay);
                 emotes.OnEmoteButtonSelected(CosmeticSlotType.Emote1);
                 RunFramesUntil(() => inventory.GetCosmeticDataIdPlaying(player) == emote.Guid);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheTrinketsScreenShowsTheGamesTrinketsLockedForANewCharacter()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                TrinketData trinket = appState.AssetLibrary.GetDataList<TrinketData>().First(data => !data.IsWorkInProgress);
+                EntityHandle player = appState.Network.LocalEntityHandleInWorld;
+                InventoryDB.IReadonly inventory = appState.WorldClient.GetWorldStateRo().GetInventoryDBRo();
+
+                // The trinket vendor's interaction opens the screen: the trinket is in a cell, locked, as the world has it.
+                appState.EventSystemState.AddEvent(EventOpenTrinketsScreen.Create());
+                TrinketsScreenVisual trinkets = WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
+                TrinketSelectionUI shown = null;
+                RunFramesUntil(() => (shown = trinkets.GetComponentsInChildren<TrinketSelectionUI>().FirstOrDefault(ui => ui.gameObject.activeSelf && ui.Entry?.trinketData == (object)trinket)) != null);
+                Assert.False(shown.Entry.isUnlocked);
+                Assert.False(shown.Entry.isEquipped);
+                Assert.False(inventory.GetTrinketIsUnlocked(player, trinket.Guid));
                 Quit();
             }
         }
