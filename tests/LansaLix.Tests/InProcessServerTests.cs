@@ -114,13 +114,8 @@ namespace LansaLix.Tests
         [Fact]
         public void NewCharacterEntersTheRunWithTheDefaultClassAndItsStarterAbilities()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            InitialWorldSync initialWorldSync = TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync();
-
             // The character loads once the backend has answered the server.
-            WorldState.IReadonly worldState = FollowServer(udpClient, CreateWorldClient(initialWorldSync), world => IsCharacterLoaded(world, localEntHandle));
+            (_, _, EntityHandle localEntHandle, WorldState.IReadonly worldState) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter);
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
             Assert.Equal(globalGameData.GetWorldGenFirstRunStage().Guid, worldState.GetWorldGenerationDBRo().GetStageGuid());
             AssertHasClass(worldState, localEntHandle, globalGameData.GetDefaultCharacterClassData());
@@ -129,11 +124,7 @@ namespace LansaLix.Tests
         [Fact]
         public void FirstStagesExitTakesTheRunToTheNextStage()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            WorldState.IReadonly worldState = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle localEntHandle, WorldState.IReadonly worldState) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter);
 
             // The player uses the stage's exit, as the interact input sends it.
             EntityHandle exit = FindInteractable(worldState, data => data.StageToTransitionTo != null, out InteractableData exitData);
@@ -151,11 +142,8 @@ namespace LansaLix.Tests
         [Fact]
         public void PlayerMovesAcrossTheStageWithTheMoveInput()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            FixVec2 start = FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle)).GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle localEntHandle, WorldState.IReadonly worldState) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter);
+            FixVec2 start = worldState.GetWorldBoardDBRo().GetEntityPosition(localEntHandle);
 
             // Once the stage's chunks are loaded the client lifts the stage change's movement lock,
             // then the move input is held forward.
@@ -190,11 +178,7 @@ namespace LansaLix.Tests
         [Fact]
         public void ClassChangeInTheHubGivesTheOtherClassAndItsStarterAbilities()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle localEntHandle, _) = JoinWithLoadedCharacter(GameParameters.HubWorldParameter);
 
             // The class select screen asks for the class the player picked.
             CharacterClassData defaultClass = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData();
@@ -478,11 +462,7 @@ namespace LansaLix.Tests
         [Fact]
         public void CustomizationInTheHubSetsTheHairstyleAndSkinTone()
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.HubWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var localEntHandle = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            FollowServer(udpClient, worldClient, world => IsCharacterLoaded(world, localEntHandle));
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle localEntHandle, _) = JoinWithLoadedCharacter(GameParameters.HubWorldParameter);
 
             // The customization screen sends the look the player picked: a hairstyle the data offers and a skin tone.
             EquipmentData hairstyle = assetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
@@ -512,6 +492,17 @@ namespace LansaLix.Tests
             }
         }
 
+        // Connects the player to a world on the in-process server and follows it until the
+        // character has loaded (once the backend has answered the server).
+        private (UdpClientLocal, WorldClient, EntityHandle, WorldState.IReadonly) JoinWithLoadedCharacter(string world)
+        {
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(world);
+            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
+            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
+            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
+            return (udpClient, worldClient, player, FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player)));
+        }
+
         private static bool IsCharacterLoaded(WorldState.IReadonly worldState, EntityHandle localEntHandle)
         {
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
@@ -521,11 +512,7 @@ namespace LansaLix.Tests
         // combat-start vote, as the interact input sends it; returns once the player's turn began.
         private (UdpClientLocal, WorldClient, EntityHandle, EntityHandle) StartCombat(Action<WorldState.IReadonly, EntityHandle> beforeVote = null)
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(GameParameters.RunWorldParameter);
-            UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
-            var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
-            WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
-            WorldState.IReadonly world = FollowServer(udpClient, worldClient, state => IsCharacterLoaded(state, player));
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, WorldState.IReadonly world) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter);
             EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
             EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
             Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
