@@ -138,7 +138,7 @@ namespace LansaLix
             // Builds a fingerprint of every input that affects the slots, so the pile is rebuilt
             // only when one of them changes. A new input to UpdatePile must also be advanced here,
             // or changes to it will not refresh the bar.
-            VerifyHash verifyHash = new();
+            VerifyHash verifyHash = new(null);
             verifyHash.Advance(isAlive);
             verifyHash.Advance(isInCombat);
             verifyHash.Advance(tutorialAbilityBlockMask);

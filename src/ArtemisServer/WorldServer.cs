@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using FixedPointy;
 using LansaLix.Ares;
@@ -780,12 +781,13 @@ namespace LansaLix.ArtemisServer
             {
                 if (party != null && clientInfo.entHandle.IsValid)
                 {
+                    bool membersChanged = !worldState.GetUnitCombatDB().GetPartyMembers(clientInfo.entHandle).SequenceEqual(party.members.Select(member => member.playerId));
                     QueueSetPlayerParty(clientInfo.entHandle, party);
-                    // the party's players on this server read the party again
+                    // when the membership changed, the party's other players on this server read the party again
                     foreach (PartyMember member in party.members)
                     {
                         ClientInfo memberClientInfo = GetClientInfoFromPlayerId(member.playerId);
-                        if (memberClientInfo != null)
+                        if (membersChanged && memberClientInfo != null && memberClientInfo != clientInfo)
                         {
                             QueueSpecialMessage(memberClientInfo.clientId, new ServerMessage(new ServerMessagePartyRefresh()));
                         }
