@@ -17,7 +17,8 @@
 //   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
 //   by an enum value holding a component (a screen's slot headers) one entry a value; and a list of entries that hold
 //   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
-//   the bundle) the data of that type, read as the client reads it; a list of prefabs one prefab.
+//   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
+//   prefabs one prefab. A highlight (FxElementHighlight) has no particle effect: it highlights through its shader.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -264,6 +265,12 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
+            if (component is LansaLix.Ares.FxElementHighlight)
+            {
+                // A unit's highlight is set up while the unit is still hidden, when its particle effect's renderer can't
+                // be found: a placeholder highlights through its shader property, with no particle effect.
+                component.GetType().GetField("particleEffect", FieldFlags).SetValue(component, null);
+            }
             foreach ((Type part, FieldInfo receiver, bool onChild) in LookedUpParts(component.GetType()))
             {
                 object value = receiver == null ? component : receiver.GetValue(component);
@@ -317,7 +324,7 @@ namespace LansaLix.Host
                         continue;
                     }
                     object value = field.GetValue(target);
-                    object blank = Blank(field.FieldType, field.Name, value, owner, depth, firstRead.Contains(field));
+                    object blank = Blank(field.FieldType, field.Name, value, owner, depth, firstRead.Contains(field), owner != null || target is ScriptableObject && !(target is LansaLix.Ares.SharedSOs.BaseData));
                     if (!ReferenceEquals(blank, value))
                     {
                         field.SetValue(target, blank);
@@ -327,7 +334,7 @@ namespace LansaLix.Host
         }
 
         /// <summary>The value a serialized field gets; the value it has when there is nothing to give.</summary>
-        private static object Blank(Type type, string name, object value, GameObject owner, int depth, bool readsFirst)
+        private static object Blank(Type type, string name, object value, GameObject owner, int depth, bool readsFirst, bool visual)
         {
             bool isPrefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(string))
@@ -373,9 +380,10 @@ namespace LansaLix.Host
             if (element != null)
             {
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
-                if (list.Count == 0 && !type.IsArray && owner != null && typeof(LansaLix.Ares.SharedSOs.BaseData).IsAssignableFrom(element))
+                if (list.Count == 0 && !type.IsArray && visual && typeof(LansaLix.Ares.SharedSOs.BaseData).IsAssignableFrom(element))
                 {
-                    // A visual's list of the game's data (the trinkets screen's order of them): the data of that type.
+                    // A visual's list of the game's data, or its visual data's (the trinkets screen's order of them, the
+                    // class select's order of classes): the data of that type.
                     foreach (object data in GameData(element))
                     {
                         list.Add(data);
