@@ -846,6 +846,13 @@ namespace LansaLix.ArtemisServer
             {
                 return;
             }
+            bool success = await SaveCharacter(clientInfo);
+            QueueSpecialMessage(clientInfo.clientId, new ServerMessage(new ServerMessageAcknowledgeFullSave(success)));
+        }
+
+        // The character's parts that changed since its last save (all of them the first time) go to the backend.
+        private async Task<bool> SaveCharacter(ClientInfo clientInfo)
+        {
             if (!playerSaveEntries.GetEntries().ContainsKey(clientInfo.playerId))
             {
                 PlayerSaveHashes playerSaveHashes = PlayerSaveHashes.CreateEmpty(clientInfo.entHandle);
@@ -855,7 +862,7 @@ namespace LansaLix.ArtemisServer
 
             bool success = await CreatePlayerSaveDataHelper.SaveCharacterSheet(playerSaveEntries.GetEntries()[clientInfo.playerId], playerService, worldState, assetLibrary);
             Log.Info(LogGroups.Save, $"WorldServer saved the character of {clientInfo.playerId} (success: {success})");
-            QueueSpecialMessage(clientInfo.clientId, new ServerMessage(new ServerMessageAcknowledgeFullSave(success)));
+            return success;
         }
 
         //
@@ -916,6 +923,11 @@ namespace LansaLix.ArtemisServer
         public void RemoveUnit(ClientInfo clientInfo, bool allowReconnect, bool clientIntendsClean, DisconnectReason reason)
         {
             Log.Info(LogGroups.Networking, $"WorldServer removing player {clientInfo.playerId} (allowReconnect: {allowReconnect}, clean: {clientIntendsClean}, reason: {reason})");
+            if (clientInfo.entHandle.IsValid && worldState.GetEntityDBRo().GetHasEntity(clientInfo.entHandle))
+            {
+                // What the player did since the last save is kept when the player leaves.
+                _ = SaveCharacter(clientInfo);
+            }
 
             // a removed client's connecting coroutine is not stepped again; it may be the caller
             clientInfo.worldStateFramePackagesToSend.Clear();
