@@ -158,6 +158,9 @@ namespace UnityEngine
 
         internal static void RaiseQuitting() => quitting?.Invoke();
 
+        // A new start of the player (EngineLoop.Reset) asks no earlier start's handlers, as a new process would.
+        internal static void ResetQuitHandlers() => wantsToQuit = null;
+
         /// <summary>
         /// Tells the behaviours and focusChanged that the window gained or lost focus (the host calls it;
         /// Unity does it when the window's focus changes).

@@ -630,6 +630,7 @@ namespace UnityEngine
             Invokes.Clear();
             s_QuitRequested = false;
             s_QuitDone = false;
+            Application.ResetQuitHandlers();
             s_FixedAccumulator = 0f;
             Time.Reset();
             SceneManager.Reset();
