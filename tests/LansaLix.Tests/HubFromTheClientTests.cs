@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using FixedPointy;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
+using LansaLix.Ares.SharedSOs;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
+    /// interact; class select and character customization open from theirs, and what is picked there is kept on the
+    /// character and in the save; the run-start interaction takes the client into the run's first stage.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class HubFromTheClientTests
+    {
+        [Fact]
+        public void ClassSelectOpensFromItsInteractableAndTheClassPickedIsKept()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.ClassSelect), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.ClassSelect, out _));
+                ClassSelectScreenVisual classSelect = WaitForVisual<ClassSelectScreenVisual>(appState, ScreenName.ClassSelect);
+                CharacterClassData otherClass = appState.AssetLibrary.GetDataList<CharacterClassData>().First(data => data != appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData());
+
+                // The other class's button, then confirm: the class is the character's, and the screen closes.
+                Click(classSelect.Autoplay_ClassButtons.Single(button => button.CharacterClassData == otherClass).Button, () => true);
+                Click(classSelect.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.ClassSelect, out _));
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandle, out string classId, false));
+                Assert.Equal(otherClass.Guid, classId);
+
+                // Kept in the save: the next start's character is of that class.
+                string characterId = appState.PlayerAccount.CurrentCharacterId;
+                Quit();
+                appState = ClientStart.StartToMainMenu();
+                Assert.Equal(otherClass.Guid, GetCharacterSheet(appState, characterId).CharacterClass.Id);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void CustomizationOpensFromItsInteractableAndTheLookPickedIsKept()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.CharacterCustomization), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.CharacterCustomization, out _));
+                CharacterCustomizationScreenVisual customization = WaitForVisual<CharacterCustomizationScreenVisual>(appState, ScreenName.CharacterCustomization);
+                EquipmentData hairstyle = appState.AssetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
+
+                // The hair tab, a hairstyle, then confirm: the character wears it, and the screen closes.
+                Click(customization.Autoplay_HairButton.GetGameUIButton(), () => true);
+                Click(customization.Autoplay_HairPanel.Autoplay_HairButtons.Single(button => button.ItemData == (object)hairstyle).GetGameUIButton(), () => customization.GetHair() == hairstyle);
+                Click(customization.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.CharacterCustomization, out _));
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                Assert.Contains(worldState.GetInventoryDBRo().GetInventoryStates(player, InventoryLocationType.Innate), inventory =>
+                    worldState.GetEquipmentDBRo().GetEquipmentDataId(worldState.GetInventoryDBRo().GetItemEntityHandle(player, inventory)) == hairstyle.Guid);
+
+                // Kept in the save: the next start's character has the hairstyle in its inventory.
+                string characterId = appState.PlayerAccount.CurrentCharacterId;
+                Quit();
+                appState = ClientStart.StartToMainMenu();
+                Assert.Contains(hairstyle.Guid, GetCharacterSheet(appState, characterId).inventoryJson);
+                Quit();
+            }
+        }
+
+        [Fact]
+        public void TheHubsRunStartTakesTheClientIntoTheRunsFirstStage()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = JoinTheHub();
+                string firstStage = appState.AssetLibrary.GetOrLoadGlobalGameData().GetStandardRunConfigurationData().InitialStage.Guid;
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+                Assert.Equal(GameState.World, ClientStart.GetGameState());
+                Assert.Equal(firstStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
+                Quit();
+            }
+        }
+
+        // Walks with the move input to the hub's interactable whose interaction sends the command, presses interact, and
+        // waits until the interaction has done its part.
+        private static void InteractWith(ClientApplicationState appState, SequencingEventCommand command, string param, Func<bool> done)
+        {
+            WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+            EntityHandle player = appState.Network.LocalEntityHandle;
+            EntityHandle interactable = worldState.GetInteractableDBRo().GetInteractables().Single(entity =>
+                InteractableHelper.TryGetInteractionStateTransition(entity, player, InteractionStateTransitionTrigger.PlayerInput, worldState.GetInteractableDBRo(), appState.AssetLibrary, out _, out _, out InteractionStateTransition transition)
+                && transition.GetSequencingEvents().Any(sequencingEvent => sequencingEvent.GetCommand() == command && sequencingEvent.GetParamString1() == param));
+            WalkTo(appState, interactable);
+            InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
+            interact.Press();
+            EngineLoop.RunFrame(1f / 60f);
+            interact.Release();
+            ClientStart.RunFramesUntil(done);
+        }
+
+        // Holds the move input towards the interactable, one axis at a time, until the player is in its interact range.
+        private static void WalkTo(ClientApplicationState appState, EntityHandle interactable)
+        {
+            WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+            InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
+            Func<FixVec2> position = () => worldState.GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle);
+            Func<bool> inRange = () => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(appState.Network.LocalEntityHandle, interactable, EntityType.Interactable, worldState, appState.AssetLibrary, out _);
+            FixVec2 target = worldState.GetWorldBoardDBRo().GetEntityPosition(interactable);
+            move.Press(new Vector2(0f, Math.Sign((float)(target.Y - position().Y))));
+            ClientStart.RunFramesUntil(() => inRange() || FixMath.Abs(target.Y - position().Y) < Fix.One);
+            move.Release();
+            move.Press(new Vector2(Math.Sign((float)(target.X - position().X)), 0f));
+            ClientStart.RunFramesUntil(inRange);
+            move.Release();
+            Assert.True(inRange(), $"the player stopped at {position()}, the interactable is at {target}");
+        }
+
+        // The first input after the window's focus only gives the input its focus back, so the player clicks until
+        // the button has done its part.
+        private static void Click(GameUIButton button, Func<bool> done)
+        {
+            int frame = 0;
+            ClientStart.RunFramesUntil(() =>
+            {
+                if (frame++ % 10 == 0)
+                {
+                    button.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                }
+                return frame > 1 && done();
+            });
+            Assert.True(done());
+        }
+
+        private static CharacterSheetWrapper GetCharacterSheet(ClientApplicationState appState, string characterId)
+        {
+            (RequestResult, CharacterSheetWrapper)? reply = null;
+            appState.Network.PlayerService.GetCur(appState.Network).GetCharacterSheet(new BackendPlayerService.PlayerRequestData { playerId = appState.PlayerAccount.PlayerId, characterId = characterId },
+                (result, characterSheet, reason) => reply = (result, characterSheet));
+            ClientStart.RunFramesUntil(() => reply != null);
+            Assert.True(reply.Value.Item1.Success);
+            return reply.Value.Item2;
+        }
+
+        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
+        private static void Quit()
+        {
+            Application.Quit();
+            ClientStart.RunFramesUntil(() => EngineLoop.QuitRequested);
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        /// <summary>Runs frames until the screen is open and shown, and gives its visual.</summary>
+        private static T WaitForVisual<T>(ClientApplicationState appState, ScreenName screenName) where T : BaseScreenVisual
+        {
+            IScreen screen = null;
+            ClientStart.RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(screenName, out screen) && screen.GetVisual() is T);
+            Assert.True(screen?.GetVisual() is T, $"{screenName} did not open");
+            return (T)screen.GetVisual();
+        }
+
+        // A copy of MetaJobTests' JoinTheHub (with its StartWithACharacter), until the two share one.
+        private static ClientApplicationState JoinTheHub()
+        {
+            ClientApplicationState appState = ClientStart.StartToMainMenu();
+            (RequestResult, CharacterSheetWrapper)? created = null;
+            appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
+            {
+                playerId = appState.PlayerAccount.PlayerId,
+                characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
+            }, "Player", (result, sheet) => created = (result, sheet));
+            ClientStart.RunFramesUntil(() => created != null);
+            Assert.True(created.Value.Item1.Success);
+            LoadWorldSystemHelper.JoinHubWithCharacter(created.Value.Item2.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            ClientStart.RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+            return appState;
+        }
+    }
+}
