@@ -367,6 +367,13 @@ namespace LansaLix.Host
                 }
                 ScriptableObject instance = ScriptableObject.CreateInstance(concrete);
                 FillFields(instance, null, depth - 1);
+                if (instance is StatCategoryVisualData statCategories)
+                {
+                    // The HUD's stats are the first category shown only in the HUD: one, holding none.
+                    StatCategoryVisualData.StatCategoryEntryData hudCategory = new StatCategoryVisualData.StatCategoryEntryData();
+                    typeof(StatCategoryVisualData.StatCategoryEntryData).GetField("onlyShowInHud", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hudCategory, true);
+                    ((List<StatCategoryVisualData.StatCategoryEntryData>)statCategories.GetStatCategories()).Add(hudCategory);
+                }
                 return instance;
             }
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;

@@ -190,16 +190,15 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
+        // The object asked is searched even when inactive; its children only when active, or with includeInactive.
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (includeInactive || activeInHierarchy)
-            {
-                T own = GetComponent<T>();
-                if (own != null) return own;
-            }
+            T own = GetComponent<T>();
+            if (own != null) return own;
             Transform t = transform;
             for (int i = 0; i < t.m_Children.Count; i++)
             {
+                if (!includeInactive && !t.m_Children[i].gameObject.activeInHierarchy) continue;
                 T found = t.m_Children[i].gameObject.GetComponentInChildren<T>(includeInactive);
                 if (found != null) return found;
             }
@@ -210,14 +209,12 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (includeInactive || activeInHierarchy)
-            {
-                Component own = GetComponent(type);
-                if (own != null) return own;
-            }
+            Component own = GetComponent(type);
+            if (own != null) return own;
             Transform t = transform;
             for (int i = 0; i < t.m_Children.Count; i++)
             {
+                if (!includeInactive && !t.m_Children[i].gameObject.activeInHierarchy) continue;
                 Component found = t.m_Children[i].gameObject.GetComponentInChildren(type, includeInactive);
                 if (found != null) return found;
             }

@@ -54,6 +54,16 @@ namespace LansaLix.Tests
                 EntityHandle exit = worldState.GetInteractableDBRo().GetInteractables().Single(interactable =>
                     appState.AssetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(interactable), out InteractableData data, false) && data.StageToTransitionTo != null);
                 Assert.True(WorldEngineHelper.AreEntitiesWithinProximityInteractRange(appState.Network.LocalEntityHandle, exit, EntityType.Interactable, worldState, appState.AssetLibrary, out _));
+
+                // At the exit, a press of the interact input takes the player into the stage the exit leads to.
+                appState.AssetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(exit), out InteractableData exitData, false);
+                string nextStage = exitData.StageToTransitionTo.Guid;
+                InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
+                interact.Press();
+                EngineLoop.RunFrame(1f / 60f);
+                interact.Release();
+                ClientStart.RunFramesUntil(() => appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid() == nextStage);
+                Assert.Equal(nextStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
                 Quit();
             }
         }
