@@ -288,6 +288,11 @@ namespace LansaLix.Ares.Networking
                 return true;
             }
 
+            if (this.CanHandleRequest_LoadTest(route))
+            {
+                return true;
+            }
+
             return false;
         }
 
@@ -326,6 +331,11 @@ namespace LansaLix.Ares.Networking
             if (this.CanHandleRequest_Challenges(request.endpoint))
             {
                 return Task.FromResult(this.HandleRequest_Challenges(request));
+            }
+
+            if (this.CanHandleRequest_LoadTest(request.endpoint))
+            {
+                return Task.FromResult(this.HandleRequest_LoadTest(request));
             }
 
             return Task.FromResult(HttpReply.CreateUnhandled());
@@ -399,6 +409,12 @@ namespace LansaLix.Ares.Networking
         private bool CanHandleRequest_Challenges(string route)
         {
             Match match = Regex.Match(route, @"/challenges");
+            return match.Success;
+        }
+
+        private bool CanHandleRequest_LoadTest(string route)
+        {
+            Match match = Regex.Match(route, @"/loadtest");
             return match.Success;
         }
 
@@ -1194,6 +1210,21 @@ namespace LansaLix.Ares.Networking
         private HttpReply HandleRequest_Cheats(HttpRequestBase.RequestNonCloudParams request)
         {
             Log.Info(LogGroups.Networking, "HandleRequest_Cheats - " + request.requestMethod + " - " + request.endpoint + ": " + request.body);
+            return HttpReply.CreateUnhandled();
+        }
+
+        /// <summary>
+        /// A load-test bot's state is only logged: the mock keeps no bots.
+        /// </summary>
+        private HttpReply HandleRequest_LoadTest(HttpRequestBase.RequestNonCloudParams request)
+        {
+            Log.Info(LogGroups.Networking, "HandleRequest_LoadTest - " + request.requestMethod + " - " + request.endpoint + ": " + request.body);
+
+            if (request.requestMethod == "POST" && request.endpoint.EndsWith("bot"))
+            {
+                return HttpReply.CreateSuccess("");
+            }
+
             return HttpReply.CreateUnhandled();
         }
 
