@@ -144,7 +144,7 @@ namespace LansaLix
         {
             return comps.gameFsmRo.GetGameState() == GameState.World &&
                    comps.network.LocalEntityHandleInWorld.IsValid &&
-                   comps.screensRo.GetReceivedInitialWorldSync();
+                   comps.network.InitialWorldSyncComplete;
         }
 
         public static bool IsInHub(Components comps)
