@@ -118,6 +118,24 @@ namespace LansaLix.Tests
         private static Process StartMessagingServer(string repoRoot, int port)
         {
             string prefix = $"http://127.0.0.1:{port}/";
+            Process process = StartProject(Path.Combine(repoRoot, "stubs", "MessagingServer"), false, prefix);
+            // It says so once it listens.
+            if (WaitForLine(process, "Listening on", MessagingServerStartTimeout))
+            {
+                // What it logs later is read and dropped, so that it never waits on a full pipe.
+                process.StandardOutput.ReadToEndAsync();
+                return process;
+            }
+            StopProcess(process);
+            throw new InvalidOperationException($"The messaging server did not start on {prefix}");
+        }
+
+        /// <summary>
+        /// Runs a project of the repo as its own program (the given arguments are its command line); the caller reads its
+        /// output.
+        /// </summary>
+        public static Process StartProject(string projectPath, bool noBuild, params string[] args)
+        {
             ProcessStartInfo startInfo = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardOutput = true,
@@ -125,35 +143,47 @@ namespace LansaLix.Tests
                 UseShellExecute = false
             };
             startInfo.ArgumentList.Add("run");
+            if (noBuild)
+            {
+                startInfo.ArgumentList.Add("--no-build");
+            }
             startInfo.ArgumentList.Add("--project");
-            startInfo.ArgumentList.Add(Path.Combine(repoRoot, "stubs", "MessagingServer"));
+            startInfo.ArgumentList.Add(projectPath);
             startInfo.ArgumentList.Add("--");
-            startInfo.ArgumentList.Add(prefix);
+            foreach (string arg in args)
+            {
+                startInfo.ArgumentList.Add(arg);
+            }
             Process process = Process.Start(startInfo);
             process.ErrorDataReceived += (sender, e) => { };
             process.BeginErrorReadLine();
+            return process;
+        }
 
-            // It says so once it listens.
+        /// <summary>
+        /// Reads the program's output until a line holds the text, the program ends or the time is up; each line read
+        /// is handed to onLine.
+        /// </summary>
+        public static bool WaitForLine(Process process, string text, TimeSpan timeout, Action<string> onLine = null)
+        {
             Stopwatch waited = Stopwatch.StartNew();
-            while (waited.Elapsed < MessagingServerStartTimeout)
+            while (waited.Elapsed < timeout)
             {
                 var line = process.StandardOutput.ReadLineAsync();
-                if (!line.Wait(MessagingServerStartTimeout - waited.Elapsed) || line.Result == null)
+                if (!line.Wait(timeout - waited.Elapsed) || line.Result == null)
                 {
                     break;
                 }
-                if (line.Result.Contains("Listening on"))
+                onLine?.Invoke(line.Result);
+                if (line.Result.Contains(text))
                 {
-                    // What it logs later is read and dropped, so that it never waits on a full pipe.
-                    process.StandardOutput.ReadToEndAsync();
-                    return process;
+                    return true;
                 }
             }
-            StopProcess(process);
-            throw new InvalidOperationException($"The messaging server did not start on {prefix}");
+            return false;
         }
 
-        private static void StopProcess(Process process)
+        public static void StopProcess(Process process)
         {
             try
             {
