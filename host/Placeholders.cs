@@ -18,7 +18,7 @@
 //   by an enum value holding a component (a screen's slot headers) one entry a value; and a list of entries that hold
 //   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
 //   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
-//   prefabs one prefab. A highlight (FxElementHighlight) has no particle effect: it highlights through its shader.
+//   prefabs one prefab.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -265,12 +265,6 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
-            if (component is LansaLix.Ares.FxElementHighlight)
-            {
-                // A unit's highlight is set up while the unit is still hidden, when its particle effect's renderer can't
-                // be found: a placeholder highlights through its shader property, with no particle effect.
-                component.GetType().GetField("particleEffect", FieldFlags).SetValue(component, null);
-            }
             foreach ((Type part, FieldInfo receiver, bool onChild) in LookedUpParts(component.GetType()))
             {
                 object value = receiver == null ? component : receiver.GetValue(component);
