@@ -198,9 +198,11 @@ namespace UnityEngine.Localization
 
         public bool IsReadOnly { get { return false; } }
 
+        // The callers set a variable of another kind under a name already held (a chat line's unit name, a key one
+        // message and plain text the next) with Add: it takes the name's new variable.
         public void Add(string name, IVariable variable)
         {
-            m_Variables.Add(name, variable);
+            m_Variables[name] = variable;
         }
 
         public void Add(KeyValuePair<string, IVariable> item)

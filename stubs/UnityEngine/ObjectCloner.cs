@@ -180,6 +180,13 @@ namespace UnityEngine
                 foreach (object item in (IList)value) list.Add(CopyValue(item, map, depth + 1));
                 return list;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                // A stand-in's dictionary (a LocalizedString's variables): the copy gets its own.
+                IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry entry in (IDictionary)value) dictionary.Add(entry.Key, CopyValue(entry.Value, map, depth + 1));
+                return dictionary;
+            }
             if (type.IsValueType || (type.Attributes & TypeAttributes.Serializable) == 0 || type.IsGenericType && !type.IsGenericTypeDefinition && type.Namespace == "System.Collections.Generic")
                 return value;
             object clone;

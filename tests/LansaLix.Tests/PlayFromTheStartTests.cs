@@ -79,7 +79,7 @@ namespace LansaLix.Tests
         }
 
         // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
-        private static void PlayWithName(ClientApplicationState appState, string characterName)
+        internal static void PlayWithName(ClientApplicationState appState, string characterName)
         {
             MainMenuScreenVisual mainMenu = null;
             ClientStart.RunFramesUntil(() => (mainMenu = UnityEngine.Object.FindObjectOfType<MainMenuScreenVisual>()) != null);
@@ -93,7 +93,7 @@ namespace LansaLix.Tests
         }
 
         // The player quits; the next start begins from nothing.
-        private static void Quit()
+        internal static void Quit()
         {
             Application.Quit();
             ClientStart.RunFramesUntil(() => EngineLoop.QuitRequested);
@@ -102,7 +102,7 @@ namespace LansaLix.Tests
 
         // The first input after the window's focus only gives the input its focus back, so the player clicks until
         // the button has done its part.
-        private static void ClickUntil(GameUIButton button, Func<bool> condition)
+        internal static void ClickUntil(GameUIButton button, Func<bool> condition)
         {
             int frame = 0;
             ClientStart.RunFramesUntil(() =>

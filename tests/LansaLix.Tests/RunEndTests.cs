@@ -1,0 +1,81 @@
+using System.Linq;
+using LansaLix.Ares;
+using LansaLix.EcsEventSystem;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// The end of a run from the start, as the player ends it: lost when the enemies kill the player, to the end of
+    /// run's summary, from which the player returns to the hub.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class RunEndTests
+    {
+        [Fact]
+        public void ThePlayerKilledInTheFirstCombatLosesTheRunAndReturnsFromItsSummaryToTheHub()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                PlayFromTheStartTests.PlayWithName(appState, "Tester");
+                // The player starts the battle, then only ends turns.
+                EntityHandle zone = StartCombat(appState);
+                for (int i = 0; i < 40 && ClientStart.GetGameState() == GameState.World; ++i)
+                {
+                    EndTurn(appState, zone);
+                }
+                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.EndRun);
+                Assert.Equal(GameState.EndRun, ClientStart.GetGameState());
+                Assert.Equal(RunEndType.Defeat, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
+                ReturnToTheHub(appState);
+                PlayFromTheStartTests.Quit();
+            }
+        }
+
+        // The player clicks the combat-start vote of the stage's combat zone; returns the zone once the battle has
+        // started in the player's turn.
+        private static EntityHandle StartCombat(ClientApplicationState appState)
+        {
+            WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            appState.EventSystemState.AddEvent(EventInputSelectEntity.Create(appState.Network.LocalEntityHandle, vote, false, true));
+            ClientStart.RunFramesUntil(() => Phase(appState, zone) == TurnPhase.PlayerTurn);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(appState, zone));
+            return zone;
+        }
+
+        // The summary's hub button takes the player to the hub.
+        private static void ReturnToTheHub(ClientApplicationState appState)
+        {
+            IScreen screen = null;
+            ClientStart.RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(ScreenName.EndRun, out screen) && screen.GetVisual() is EndRunScreenVisual);
+            EndRunScreenVisual endRun = Assert.IsType<EndRunScreenVisual>(screen.GetVisual());
+            PlayFromTheStartTests.ClickUntil(endRun.Autoplay_GetHubButton(), () => ClientStart.GetGameState() != GameState.EndRun);
+            ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+            Assert.Equal(GameState.World, ClientStart.GetGameState());
+            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+        }
+
+        // The end turn button's event; returns once the enemies have acted and it is the player's turn again, or the run
+        // has ended.
+        private static void EndTurn(ClientApplicationState appState, EntityHandle zone)
+        {
+            int turn = Turn(appState, zone);
+            appState.EventSystemState.AddEvent(EventEndCombatTurn.Create());
+            ClientStart.RunFramesUntil(() => ClientStart.GetGameState() != GameState.World || (Phase(appState, zone) == TurnPhase.PlayerTurn && Turn(appState, zone) > turn));
+        }
+
+        private static TurnPhase Phase(ClientApplicationState appState, EntityHandle zone)
+        {
+            return appState.WorldClient.GetWorldStateRo().GetCombatZoneDBRo().TryGetCombatStateRo(zone, out var combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+        }
+
+        private static int Turn(ClientApplicationState appState, EntityHandle zone)
+        {
+            return appState.WorldClient.GetWorldStateRo().GetCombatZoneDBRo().TryGetCombatStateRo(zone, out var combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
+        }
+    }
+}
