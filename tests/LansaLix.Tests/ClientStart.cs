@@ -4,8 +4,11 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace LansaLix.Tests
@@ -113,6 +116,84 @@ namespace LansaLix.Tests
             {
                 EngineLoop.RunFrame(deltaTime);
             }
+        }
+
+        /// <summary>
+        /// The main menu's play with no character: a character of the default class, made through the player service.
+        /// </summary>
+        public static ClientApplicationState StartWithACharacter(out CharacterSheetWrapper characterSheet)
+        {
+            ClientApplicationState appState = StartToMainMenu();
+            (RequestResult, CharacterSheetWrapper)? created = null;
+            appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
+            {
+                playerId = appState.PlayerAccount.PlayerId,
+                characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
+            }, "Player", (result, sheet) => created = (result, sheet));
+            RunFramesUntil(() => created != null);
+            Assert.True(created?.Item1.Success);
+            characterSheet = created.Value.Item2;
+            return appState;
+        }
+
+        /// <summary>
+        /// The main menu's play for a character whose intro run is done: the character joins the hub; the hub's world
+        /// is the client's once its first sync has come and the character is loaded into it.
+        /// </summary>
+        public static ClientApplicationState JoinTheHub()
+        {
+            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            LoadWorldSystemHelper.JoinHubWithCharacter(characterSheet.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
+            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+            return appState;
+        }
+
+        // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
+        public static void PlayWithName(ClientApplicationState appState, string characterName)
+        {
+            MainMenuScreenVisual mainMenu = null;
+            RunFramesUntil(() => (mainMenu = UnityEngine.Object.FindObjectOfType<MainMenuScreenVisual>()) != null);
+            GameUIButton playButton = mainMenu.GetStartButton();
+            GameObject inputHolder = (GameObject)typeof(MainMenuScreenVisual).GetField("inputHolder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainMenu);
+            ClickUntil(playButton, () => inputHolder.activeSelf);
+            Assert.True(inputHolder.activeSelf);
+            mainMenu.GetCharacterNameInputField().Text = characterName;
+            ClickUntil(playButton, () => GetGameState() != GameState.MainMenu);
+            RunFramesUntil(() => GetGameState() == GameState.World);
+        }
+
+        // The first input after the window's focus only gives the input its focus back, so the player clicks until
+        // the button has done its part.
+        public static void ClickUntil(GameUIButton button, Func<bool> condition)
+        {
+            int frame = 0;
+            RunFramesUntil(() =>
+            {
+                if (frame++ % 10 == 0)
+                {
+                    button.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                }
+                return frame > 1 && condition();
+            });
+        }
+
+        /// <summary>Runs frames until the screen is open and shown, and gives its visual.</summary>
+        public static T WaitForVisual<T>(ClientApplicationState appState, ScreenName screenName) where T : BaseScreenVisual
+        {
+            IScreen screen = null;
+            RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(screenName, out screen) && screen.GetVisual() is T);
+            Assert.True(screen?.GetVisual() is T, $"{screenName} did not open");
+            return (T)screen.GetVisual();
+        }
+
+        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
+        public static void Quit()
+        {
+            Application.Quit();
+            RunFramesUntil(() => EngineLoop.QuitRequested);
+            Assert.True(EngineLoop.QuitRequested);
         }
 
         private static Process StartMessagingServer(string repoRoot, int port)

@@ -5,7 +5,6 @@ using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -24,24 +23,24 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.ClassSelect), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.ClassSelect, out _));
-                ClassSelectScreenVisual classSelect = WaitForVisual<ClassSelectScreenVisual>(appState, ScreenName.ClassSelect);
+                ClassSelectScreenVisual classSelect = ClientStart.WaitForVisual<ClassSelectScreenVisual>(appState, ScreenName.ClassSelect);
                 CharacterClassData otherClass = appState.AssetLibrary.GetDataList<CharacterClassData>().First(data => data != appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData());
 
                 // The other class's button, then confirm: the class is the character's, and the screen closes.
-                Click(classSelect.Autoplay_ClassButtons.Single(button => button.CharacterClassData == otherClass).Button, () => true);
-                Click(classSelect.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.ClassSelect, out _));
+                ClientStart.ClickUntil(classSelect.Autoplay_ClassButtons.Single(button => button.CharacterClassData == otherClass).Button, () => true);
+                ClientStart.ClickUntil(classSelect.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.ClassSelect, out _));
                 WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
                 Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandle, out string classId, false));
                 Assert.Equal(otherClass.Guid, classId);
 
                 // Kept in the save: the next start's character is of that class.
                 string characterId = appState.PlayerAccount.CurrentCharacterId;
-                Quit();
+                ClientStart.Quit();
                 appState = ClientStart.StartToMainMenu();
                 Assert.Equal(otherClass.Guid, GetCharacterSheet(appState, characterId).CharacterClass.Id);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -50,15 +49,15 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.CharacterCustomization), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.CharacterCustomization, out _));
-                CharacterCustomizationScreenVisual customization = WaitForVisual<CharacterCustomizationScreenVisual>(appState, ScreenName.CharacterCustomization);
+                CharacterCustomizationScreenVisual customization = ClientStart.WaitForVisual<CharacterCustomizationScreenVisual>(appState, ScreenName.CharacterCustomization);
                 EquipmentData hairstyle = appState.AssetLibrary.GetDataList<EquipmentData>().Last(equipment => equipment.EquipmentType == EquipmentType.Hair);
 
                 // The hair tab, a hairstyle, then confirm: the character wears it, and the screen closes.
-                Click(customization.Autoplay_HairButton.GetGameUIButton(), () => true);
-                Click(customization.Autoplay_HairPanel.Autoplay_HairButtons.Single(button => button.ItemData == (object)hairstyle).GetGameUIButton(), () => customization.GetHair() == hairstyle);
-                Click(customization.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.CharacterCustomization, out _));
+                ClientStart.ClickUntil(customization.Autoplay_HairButton.GetGameUIButton(), () => true);
+                ClientStart.ClickUntil(customization.Autoplay_HairPanel.Autoplay_HairButtons.Single(button => button.ItemData == (object)hairstyle).GetGameUIButton(), () => customization.GetHair() == hairstyle);
+                ClientStart.ClickUntil(customization.Autoplay_ConfirmButton, () => !appState.Screens.IsScreenOpenAndVisible(ScreenName.CharacterCustomization, out _));
                 WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
                 EntityHandle player = appState.Network.LocalEntityHandle;
                 Assert.Contains(worldState.GetInventoryDBRo().GetInventoryStates(player, InventoryLocationType.Innate), inventory =>
@@ -66,10 +65,10 @@ namespace LansaLix.Tests
 
                 // Kept in the save: the next start's character has the hairstyle in its inventory.
                 string characterId = appState.PlayerAccount.CurrentCharacterId;
-                Quit();
+                ClientStart.Quit();
                 appState = ClientStart.StartToMainMenu();
                 Assert.Contains(hairstyle.Guid, GetCharacterSheet(appState, characterId).inventoryJson);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -78,14 +77,14 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 string firstStage = appState.AssetLibrary.GetOrLoadGlobalGameData().GetStandardRunConfigurationData().InitialStage.Guid;
                 InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
                 ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                     && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
                 Assert.Equal(GameState.World, ClientStart.GetGameState());
                 Assert.Equal(firstStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -123,22 +122,6 @@ namespace LansaLix.Tests
             Assert.True(inRange(), $"the player stopped at {position()}, the interactable is at {target}");
         }
 
-        // The first input after the window's focus only gives the input its focus back, so the player clicks until
-        // the button has done its part.
-        private static void Click(GameUIButton button, Func<bool> done)
-        {
-            int frame = 0;
-            ClientStart.RunFramesUntil(() =>
-            {
-                if (frame++ % 10 == 0)
-                {
-                    button.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-                }
-                return frame > 1 && done();
-            });
-            Assert.True(done());
-        }
-
         private static CharacterSheetWrapper GetCharacterSheet(ClientApplicationState appState, string characterId)
         {
             (RequestResult, CharacterSheetWrapper)? reply = null;
@@ -147,42 +130,6 @@ namespace LansaLix.Tests
             ClientStart.RunFramesUntil(() => reply != null);
             Assert.True(reply.Value.Item1.Success);
             return reply.Value.Item2;
-        }
-
-        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
-        private static void Quit()
-        {
-            Application.Quit();
-            ClientStart.RunFramesUntil(() => EngineLoop.QuitRequested);
-            Assert.True(EngineLoop.QuitRequested);
-        }
-
-        /// <summary>Runs frames until the screen is open and shown, and gives its visual.</summary>
-        private static T WaitForVisual<T>(ClientApplicationState appState, ScreenName screenName) where T : BaseScreenVisual
-        {
-            IScreen screen = null;
-            ClientStart.RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(screenName, out screen) && screen.GetVisual() is T);
-            Assert.True(screen?.GetVisual() is T, $"{screenName} did not open");
-            return (T)screen.GetVisual();
-        }
-
-        // A copy of MetaJobTests' JoinTheHub (with its StartWithACharacter), until the two share one.
-        private static ClientApplicationState JoinTheHub()
-        {
-            ClientApplicationState appState = ClientStart.StartToMainMenu();
-            (RequestResult, CharacterSheetWrapper)? created = null;
-            appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
-            {
-                playerId = appState.PlayerAccount.PlayerId,
-                characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
-            }, "Player", (result, sheet) => created = (result, sheet));
-            ClientStart.RunFramesUntil(() => created != null);
-            Assert.True(created.Value.Item1.Success);
-            LoadWorldSystemHelper.JoinHubWithCharacter(created.Value.Item2.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
-            ClientStart.RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
-                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
-            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
-            return appState;
         }
     }
 }

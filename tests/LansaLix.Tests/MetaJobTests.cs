@@ -28,7 +28,7 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = StartWithACharacter();
+                ClientApplicationState appState = ClientStart.StartWithACharacter(out _);
                 (RequestResult first, PromoCodeCampaign campaign) = ClaimPromoCode(appState, "HELM");
                 Assert.True(first.Success);
                 Assert.Equal(new[] { PromoHelmetId, PromoBodyId }, campaign.rewardCosmeticItemIds);
@@ -37,13 +37,13 @@ namespace LansaLix.Tests
                 Assert.False(second.Success);
                 Assert.Equal("PROMO_CODE_CAMPAIGN_CODE_ALREADY_CLAIMED", second.Error.ErrorKey);
 
-                Quit();
+                ClientStart.Quit();
                 appState = ClientStart.StartToMainMenu();
                 PlayerDataWrapper playerData = GetPlayerData(appState);
                 Assert.Contains(PromoHelmetId, playerData.cosmeticItemIds);
                 Assert.Contains(PromoBodyId, playerData.cosmeticItemIds);
                 Assert.False(ClaimPromoCode(appState, "HELM").Item1.Success);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -52,13 +52,13 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = StartWithACharacter();
+                ClientApplicationState appState = ClientStart.StartWithACharacter(out _);
                 // The store shows the global data's cosmetic sets; the mock backend sells each cosmetic at its cost.
                 CosmeticData item = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First();
                 Assert.True(item.CostData.PremiumCurrencyCost > 0);
                 BuyCosmetic(appState, item);
                 Assert.Contains(item.Guid, GetPlayerData(appState).cosmeticItemIds);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -85,7 +85,7 @@ namespace LansaLix.Tests
                 SubObjectiveProgressInfo objective = Assert.Single(initialQuest.SubObjectiveProgress);
                 Assert.Equal(0, objective.Progress);
                 Assert.Equal(1, objective.RequiredProgressToComplete);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -104,7 +104,7 @@ namespace LansaLix.Tests
                 Assert.Equal(recordSet.Superlatives, shown.superlativeItemWrappers.Select(item => item.superlativeData));
                 // A new character's records are all at zero.
                 Assert.All(shown.superlativeItemWrappers, item => Assert.Equal(0, item.value));
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -124,7 +124,7 @@ namespace LansaLix.Tests
                 Assert.Same(firstLevel.GetFreeReward(), season.seasonRankProgressWrapper.nextUnclaimedFreeReward);
                 Assert.Same(firstLevel.GetPremiumReward(), season.seasonRankProgressWrapper.nextUnclaimedPremiumReward);
                 Assert.False(season.seasonRankProgressWrapper.premiumPassOwned);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -133,7 +133,7 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 CosmeticData emote = appState.AssetLibrary.GetOrLoadGlobalGameData().AllCosmeticSets.SelectMany(set => set.CosmeticDatas).First(cosmetic => cosmetic.CosmeticSlotType.IsEmoteSlot());
                 BuyCosmetic(appState, emote);
                 EntityHandle player = appState.Network.LocalEntityHandleInWorld;
@@ -143,7 +143,7 @@ namespace LansaLix.Tests
 
                 // The menu bar's cosmetics button; in the screen, the emote slot's header, the bought emote, confirm.
                 appState.EventSystemState.AddEvent(EventOpenCosmeticsScreen.Create());
-                CosmeticsScreenVisual cosmetics = WaitForVisual<CosmeticsScreenVisual>(appState, ScreenName.Cosmetics);
+                CosmeticsScreenVisual cosmetics = ClientStart.WaitForVisual<CosmeticsScreenVisual>(appState, ScreenName.Cosmetics);
                 InventoryItemUI emoteSlot = cosmetics.Autoplay_CosmeticDefinitions.First(definition => definition.SlotType == CosmeticSlotType.Emote1).Item;
                 emoteSlot.OnSelfSelected(emoteSlot);
                 InventoryItemUI boughtEmote = null;
@@ -156,10 +156,10 @@ namespace LansaLix.Tests
 
                 // The menu bar's emote button, then the emote's slot in the emote wheel.
                 appState.EventSystemState.AddEvent(EventOpenEmotePlayScreen.Create());
-                EmotePlayScreenVisual emotes = WaitForVisual<EmotePlayScreenVisual>(appState, ScreenName.EmotePlay);
+                EmotePlayScreenVisual emotes = ClientStart.WaitForVisual<EmotePlayScreenVisual>(appState, ScreenName.EmotePlay);
                 emotes.OnEmoteButtonSelected(CosmeticSlotType.Emote1);
                 RunFramesUntil(() => inventory.GetCosmeticDataIdPlaying(player) == emote.Guid);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -168,20 +168,20 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 TrinketData trinket = appState.AssetLibrary.GetDataList<TrinketData>().First(data => !data.IsWorkInProgress);
                 EntityHandle player = appState.Network.LocalEntityHandleInWorld;
                 InventoryDB.IReadonly inventory = appState.WorldClient.GetWorldStateRo().GetInventoryDBRo();
 
                 // The trinket vendor's interaction opens the screen: the trinket is in a cell, locked, as the world has it.
                 appState.EventSystemState.AddEvent(EventOpenTrinketsScreen.Create());
-                TrinketsScreenVisual trinkets = WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
+                TrinketsScreenVisual trinkets = ClientStart.WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
                 TrinketSelectionUI shown = null;
                 RunFramesUntil(() => (shown = trinkets.GetComponentsInChildren<TrinketSelectionUI>().FirstOrDefault(ui => ui.gameObject.activeSelf && ui.Entry?.trinketData == (object)trinket)) != null);
                 Assert.False(shown.Entry.isUnlocked);
                 Assert.False(shown.Entry.isEquipped);
                 Assert.False(inventory.GetTrinketIsUnlocked(player, trinket.Guid));
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -190,7 +190,7 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheHub();
+                ClientApplicationState appState = ClientStart.JoinTheHub();
                 const string text = "Hello from the hub";
                 // What the chat screen sends for the text typed, in its current mode.
                 appState.EventSystemState.AddEvent(EventSendChatMessage.Create(appState.Messaging.CurrentChatMode, text));
@@ -199,7 +199,7 @@ namespace LansaLix.Tests
                 WebSocketMessage.ChatMessageIncoming shown = appState.Messaging.GetChatLogBuffer().Single(message => message.message == text);
                 Assert.Equal(WebSocketMessage.ChatMode.Local, shown.GetChatMode());
                 Assert.Equal(appState.PlayerAccount.PlayerId, shown.fromPlayerId);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -245,35 +245,12 @@ namespace LansaLix.Tests
         }
 
         /// <summary>
-        /// The main menu's play with no character: a character of the default class, made through the player service.
-        /// </summary>
-        private static ClientApplicationState StartWithACharacter()
-        {
-            return StartWithACharacter(out _);
-        }
-
-        private static ClientApplicationState StartWithACharacter(out CharacterSheetWrapper characterSheet)
-        {
-            ClientApplicationState appState = ClientStart.StartToMainMenu();
-            (RequestResult, CharacterSheetWrapper)? created = null;
-            appState.Network.PlayerService.GetCur(appState.Network).CreateCharacterSheet(new BackendPlayerService.PlayerRequestData
-            {
-                playerId = appState.PlayerAccount.PlayerId,
-                characterClassId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid
-            }, "Player", (result, sheet) => created = (result, sheet));
-            RunFramesUntil(() => created != null);
-            Assert.True(created.Value.Item1.Success);
-            characterSheet = created.Value.Item2;
-            return appState;
-        }
-
-        /// <summary>
         /// The main menu's play for a new character: its first run, on the global data's first run stage; the run's
         /// world is the client's once its first sync has come and the character is loaded into it.
         /// </summary>
         private static ClientApplicationState JoinTheFirstRun()
         {
-            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            ClientApplicationState appState = ClientStart.StartWithACharacter(out CharacterSheetWrapper characterSheet);
             string firstRunStageId = appState.AssetLibrary.GetOrLoadGlobalGameData().GetWorldGenFirstRunStage().Guid;
             LoadWorldSystemHelper.JoinFirstRunWithCharacter(characterSheet.characterId, "Player", string.Empty, firstRunStageId, true, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
             RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
@@ -281,39 +258,10 @@ namespace LansaLix.Tests
             return appState;
         }
 
-        /// <summary>
-        /// The main menu's play for a character whose intro run is done: the character joins the hub; the hub's world
-        /// is the client's once its first sync has come and the character is loaded into it.
-        /// </summary>
-        private static ClientApplicationState JoinTheHub()
-        {
-            ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
-            LoadWorldSystemHelper.JoinHubWithCharacter(characterSheet.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
-            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
-                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
-            Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
-            return appState;
-        }
-
-        /// <summary>Runs frames until the screen is open and shown, and gives its visual.</summary>
-        private static T WaitForVisual<T>(ClientApplicationState appState, ScreenName screenName) where T : BaseScreenVisual
-        {
-            IScreen screen = null;
-            RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(screenName, out screen) && screen.GetVisual() is T);
-            return (T)screen.GetVisual();
-        }
-
         private static void RunFramesUntil(Func<bool> done)
         {
             ClientStart.RunFramesUntil(done);
             Assert.True(done());
-        }
-
-        /// <summary>Quits as the player quits (the in-process servers stop); a next start reads what was kept.</summary>
-        private static void Quit()
-        {
-            Application.Quit();
-            RunFramesUntil(() => EngineLoop.QuitRequested);
         }
     }
 }

@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -25,13 +23,13 @@ namespace LansaLix.Tests
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
-                PlayWithName(appState, "Tester");
+                ClientStart.PlayWithName(appState, "Tester");
 
                 Assert.True(File.Exists(appState.OfflineMode.GetPlayerSaveCompletedFilePath()));
                 Assert.Equal(GameState.World, ClientStart.GetGameState());
                 Assert.True(appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandle, out string classId, false));
                 Assert.Equal(appState.AssetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().Guid, classId);
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -41,7 +39,7 @@ namespace LansaLix.Tests
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
-                PlayWithName(appState, "Tester");
+                ClientStart.PlayWithName(appState, "Tester");
                 Assert.Equal(GameState.World, ClientStart.GetGameState());
 
                 // The exit lies beyond the first combat's arena, straight ahead of the spawn point: the player walks
@@ -64,7 +62,7 @@ namespace LansaLix.Tests
                 interact.Release();
                 ClientStart.RunFramesUntil(() => appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid() == nextStage);
                 Assert.Equal(nextStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
-                Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -76,43 +74,6 @@ namespace LansaLix.Tests
             ClientStart.RunFramesUntil(() => arrived(position()));
             move.Release();
             Assert.True(arrived(position()), $"the player stopped at {position()}");
-        }
-
-        // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
-        internal static void PlayWithName(ClientApplicationState appState, string characterName)
-        {
-            MainMenuScreenVisual mainMenu = null;
-            ClientStart.RunFramesUntil(() => (mainMenu = UnityEngine.Object.FindObjectOfType<MainMenuScreenVisual>()) != null);
-            GameUIButton playButton = mainMenu.GetStartButton();
-            GameObject inputHolder = (GameObject)typeof(MainMenuScreenVisual).GetField("inputHolder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainMenu);
-            ClickUntil(playButton, () => inputHolder.activeSelf);
-            Assert.True(inputHolder.activeSelf);
-            mainMenu.GetCharacterNameInputField().Text = characterName;
-            ClickUntil(playButton, () => ClientStart.GetGameState() != GameState.MainMenu);
-            ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World);
-        }
-
-        // The player quits; the next start begins from nothing.
-        internal static void Quit()
-        {
-            Application.Quit();
-            ClientStart.RunFramesUntil(() => EngineLoop.QuitRequested);
-            Assert.True(EngineLoop.QuitRequested);
-        }
-
-        // The first input after the window's focus only gives the input its focus back, so the player clicks until
-        // the button has done its part.
-        internal static void ClickUntil(GameUIButton button, Func<bool> condition)
-        {
-            int frame = 0;
-            ClientStart.RunFramesUntil(() =>
-            {
-                if (frame++ % 10 == 0)
-                {
-                    button.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-                }
-                return condition();
-            });
         }
     }
 }

@@ -18,7 +18,7 @@ namespace LansaLix.Tests
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
-                PlayFromTheStartTests.PlayWithName(appState, "Tester");
+                ClientStart.PlayWithName(appState, "Tester");
                 // The player starts the battle, then only ends turns.
                 EntityHandle zone = StartCombat(appState);
                 for (int i = 0; i < 40 && ClientStart.GetGameState() == GameState.World; ++i)
@@ -29,7 +29,7 @@ namespace LansaLix.Tests
                 Assert.Equal(GameState.EndRun, ClientStart.GetGameState());
                 Assert.Equal(RunEndType.Defeat, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
                 ReturnToTheHub(appState);
-                PlayFromTheStartTests.Quit();
+                ClientStart.Quit();
             }
         }
 
@@ -52,7 +52,7 @@ namespace LansaLix.Tests
             IScreen screen = null;
             ClientStart.RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(ScreenName.EndRun, out screen) && screen.GetVisual() is EndRunScreenVisual);
             EndRunScreenVisual endRun = Assert.IsType<EndRunScreenVisual>(screen.GetVisual());
-            PlayFromTheStartTests.ClickUntil(endRun.Autoplay_GetHubButton(), () => ClientStart.GetGameState() != GameState.EndRun);
+            ClientStart.ClickUntil(endRun.Autoplay_GetHubButton(), () => ClientStart.GetGameState() != GameState.EndRun);
             ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                 && appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
             Assert.Equal(GameState.World, ClientStart.GetGameState());
