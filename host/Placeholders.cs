@@ -592,9 +592,10 @@ namespace LansaLix.Host
                     byte[] il = method.GetMethodBody()?.GetILAsByteArray();
                     for (int i = 0; il != null && i + 11 < il.Length; i++)
                     {
-                        // The index: a constant 0 to 8 or a local (ldc.i4.0-8, ldloc.0-3: one byte; ldloc.s: two).
+                        // The index: a constant 0 to 8, an argument or a local (ldc.i4.0-8, ldarg.1-3, ldloc.0-3: one byte;
+                        // ldloc.s: two).
                         int call = i + (il[i + 5] == 0x11 ? 7 : 6);
-                        if (il[i] == 0x7B && (il[i + 5] >= 0x16 && il[i + 5] <= 0x1E || il[i + 5] >= 0x06 && il[i + 5] <= 0x09 || il[i + 5] == 0x11)
+                        if (il[i] == 0x7B && (il[i + 5] >= 0x16 && il[i + 5] <= 0x1E || il[i + 5] >= 0x03 && il[i + 5] <= 0x09 || il[i + 5] == 0x11)
                             && (il[call] == 0x28 || il[call] == 0x6F) && Resolve(t.Module, il, call + 1) is MethodInfo getter && getter.Name == "get_Item" && Resolve(t.Module, il, i + 1) is FieldInfo field)
                         {
                             fields.Add(field);
