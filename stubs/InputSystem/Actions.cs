@@ -172,7 +172,8 @@ namespace UnityEngine.InputSystem
 
         /// <summary>
         /// Presses the action with a value, as a device would: started and performed are sent to
-        /// the listeners. A disabled action ignores it.
+        /// the listeners. A disabled action ignores it. The next frame's input update reads the
+        /// press, as it reads a device's event: the action was pressed in that frame.
         /// </summary>
         public void Press(object value = null, InputControl control = null)
         {
@@ -182,7 +183,7 @@ namespace UnityEngine.InputSystem
             }
             m_Value = value ?? 1f;
             m_Pressed = true;
-            m_PressedFrame = Time.frameCount;
+            m_PressedFrame = Time.frameCount + 1;
             activeControl = control;
             phase = InputActionPhase.Started;
             started?.Invoke(new CallbackContext(this, InputActionPhase.Started));
