@@ -496,7 +496,7 @@ namespace LansaLix
                     bool hasEndedTurn = isPlayerTurn && comps.unitCombatDbRo.GetHasEndedTurnState(localEntity);
                     bool isDead = comps.unitCombatDbRo.GetIsDead(localEntity);
                     if (isPlayerTurn && !isDead)
-                        state = hasEndedTurn ? EndTurnScreenVisual.EndTurnScreenState.Active : EndTurnScreenVisual.EndTurnScreenState.Inactive;
+                        state = hasEndedTurn ? EndTurnScreenVisual.EndTurnScreenState.Inactive : EndTurnScreenVisual.EndTurnScreenState.Active;
 
                     Log.Info(LogGroups.Gameplay, $"End Turn Screen resolving state. -isPlayerTurn: {isPlayerTurn} - hasEndedTurn:{hasEndedTurn}");
 
