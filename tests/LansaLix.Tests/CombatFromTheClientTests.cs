@@ -1,0 +1,196 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using FixedPointy;
+using LansaLix.Ares;
+using LansaLix.Ares.ConstantNodes;
+using LansaLix.Ares.SharedSOs;
+using LansaLix.Ares.SharedSOs.ActionNodes;
+using LansaLix.Ares.SharedSOs.WorldGen;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// A run's combat from the client, as a player plays it: from the first run's start the player walks into the
+    /// combat zone and takes the combat-start vote with the interact input; picks Strike in the ability hand, aims it
+    /// at an enemy with the right stick and confirms with the right trigger; ends the turn with the end-turn input.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class CombatFromTheClientTests
+    {
+        private const string Hp = "nJj1wHLS";
+
+        [Fact]
+        public void TheVoteStartsTheBattleTheStrikeTakesItsDamageAndTheEnemiesBiteInTheirTurn()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                EntityHandle zone = StartCombat(appState);
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
+                EntityHandle enemy = world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First();
+                int enemyHp = world().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
+
+                AbilityData strike = Strike(appState, enemy);
+                Assert.Equal(enemyHp - Amount(strike), world().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp));
+
+                // The player ends the turn; each enemy bites in the enemy turn, for the damage its bite's data deals.
+                int playerHp = world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+                int enemies = world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).Count();
+                EndTurn(appState, zone);
+                Assert.Equal(TurnPhase.PlayerTurn, Phase(world(), zone));
+                Assert.Equal(1, Turn(world(), zone));
+                Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetEncounterGuid(zone), out CombatEncounter encounter));
+                Assert.True(appState.AssetLibrary.TryGetData(encounter.enemies.Single().potentialEnemies.Single().enemyUnitDataId, out UnitData enemyData));
+                Assert.True(enemyData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData bite));
+                Assert.Equal(playerHp - enemies * Amount(bite.GetAbility()), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+                PlayFromTheStart("Quit");
+            }
+        }
+
+        // From the main menu to the first run's battle: Play with a name, then the player walks into the combat zone
+        // up to its vote and takes it with the interact input, until the player's turn begins.
+        private static EntityHandle StartCombat(ClientApplicationState appState)
+        {
+            PlayFromTheStart("PlayWithName", appState, "Tester");
+            EntityHandle player = appState.Network.LocalEntityHandle;
+            WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            Assert.Equal(appState.AssetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
+
+            InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
+            FixVec2 toVote = world.GetWorldBoardDBRo().GetEntityPosition(vote) - world.GetWorldBoardDBRo().GetEntityPosition(player);
+            move.Press(new Vector2(toVote.X.ToFloat(), toVote.Y.ToFloat()).normalized);
+            ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
+            move.Release();
+
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), null, () => Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
+            Assert.Equal(TurnPhase.PlayerTurn, Phase(appState.WorldClient.GetWorldStateRo(), zone));
+            return zone;
+        }
+
+        // The player picks Strike in the ability hand, aims it at the enemy with the gamepad's right stick (its tilt
+        // sets how far, up to Strike's range) and confirms with the right trigger, until the enemy is struck.
+        private static AbilityData Strike(ClientApplicationState appState, EntityHandle enemy)
+        {
+            Func<WorldState.IReadonly> world = appState.WorldClient.GetPredictedWorldStateRo;
+            int enemyHp = world().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
+            Gamepad gamepad = Gamepad.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            InputControl rightStick = new InputControl { name = "rightStick", path = "<Gamepad>/rightStick", device = gamepad };
+            InputControl rightTrigger = new InputControl { name = "rightTrigger", path = "<Gamepad>/rightTrigger", device = gamepad };
+            InputAction aim = appState.Input.GameInputEnumToAction(GameInputName.RightStickGeneric);
+            // The gamepad's first input only makes it the device in use.
+            PressUntil(aim, rightStick, () => appState.Input.IsUsingGamepad, Vector2.zero);
+
+            AbilityHandScreenVisual hand = UnityEngine.Object.FindObjectOfType<AbilityHandScreenVisual>();
+            AbilityUI slot = hand.GetFirstAbility();
+            for (int i = 0; i < 12 && !DealsDamage(slot.AbilityData); i++)
+            {
+                slot = hand.GetNextAbility(slot, 1);
+            }
+            ClickUntil(slot.GetGameUIButton(), slot.IsTargeting);
+            Assert.True(slot.IsTargeting());
+
+            // The stick moves the reticle; the player steers it onto the enemy, then lets go.
+            Func<FixVec2> miss = () => world().GetWorldBoardDBRo().GetEntityPosition(enemy) - world().GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle)
+                - appState.GetTargetingRo().GetRelativeTargetPos();
+            ClientStart.RunFramesUntil(() =>
+            {
+                FixVec2 off = miss();
+                aim.Press(Vector2.ClampMagnitude(new Vector2(off.X.ToFloat(), off.Y.ToFloat()) * 2f, 1f), rightStick);
+                return off.GetMagnitude() < Fix.Ratio(1, 10);
+            });
+            aim.Release();
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.RTGeneric), rightTrigger, () => appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
+            return slot.AbilityData;
+        }
+
+        // The player presses the end-turn input; with mana left the game asks first, and the player accepts. The
+        // enemies' turn passes within the server's frame, so the turn is over once the next one (or the end) has come.
+        private static void EndTurn(ClientApplicationState appState, EntityHandle zone)
+        {
+            int turn = Turn(appState.WorldClient.GetWorldStateRo(), zone);
+            Func<bool> turnOver = () => Turn(appState.WorldClient.GetWorldStateRo(), zone) > turn || Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.FINAL;
+            IScreen warning = null;
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.EndTurn), null, () => turnOver()
+                || appState.GetScreensRo().IsScreenOpenAndVisible(ScreenName.GeneralDialog, out warning));
+            if (warning != null)
+            {
+                ClickUntil(((SimpleDialogScreen)warning).GetVisualSpecific().GetComponent<SimpleDialogScreenVisual>().GetButton1(), turnOver);
+            }
+            Assert.True(turnOver());
+        }
+
+        // The damage or healing an ability's action graph deals: its constant.
+        private static int Amount(AbilityData ability)
+        {
+            return Graph(ability).nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
+        }
+
+        private static bool DealsDamage(AbilityData ability)
+        {
+            return Graph(ability)?.nodes.Any(node => node is DamageFlatAmountActionNode) == true;
+        }
+
+        private static ActionGraph Graph(AbilityData ability)
+        {
+            return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
+        }
+
+        private static int Turn(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
+        }
+
+        private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
+        {
+            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+        }
+
+        // A player presses an input again, a second later, when the first press did nothing yet (the game was still
+        // busy).
+        private static void PressUntil(InputAction action, InputControl control, Func<bool> condition, object value = null)
+        {
+            int frame = 0;
+            ClientStart.RunFramesUntil(() =>
+            {
+                if (frame % 60 == 0)
+                {
+                    action.Press(value, control);
+                }
+                else if (frame % 60 == 3)
+                {
+                    action.Release();
+                }
+                frame++;
+                return condition();
+            });
+            action.Release();
+        }
+
+        private static void ClickUntil(GameUIButton button, Func<bool> condition)
+        {
+            int frame = 0;
+            ClientStart.RunFramesUntil(() =>
+            {
+                if (frame++ % 60 == 0)
+                {
+                    button.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                }
+                return condition();
+            });
+        }
+
+        // The start's steps that PlayFromTheStartTests holds: Play with a name, and Quit.
+        private static void PlayFromTheStart(string step, params object[] arguments)
+        {
+            typeof(PlayFromTheStartTests).GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, arguments);
+        }
+    }
+}
