@@ -264,6 +264,17 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
+            // The product's parts it requires ([RequireComponent]) came with it bare: they are filled too.
+            foreach (RequireComponent required in component.GetType().GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type part in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                {
+                    if (part?.Assembly == s_Product && component.GetComponent(part) is Component bare && bare != component)
+                    {
+                        Fill(bare, depth - 1);
+                    }
+                }
+            }
             foreach ((Type part, FieldInfo receiver, bool onChild) in LookedUpParts(component.GetType()))
             {
                 object value = receiver == null ? component : receiver.GetValue(component);
