@@ -53,6 +53,40 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void StruckDownTheEnemiesDieAndTheVictorysLootDropsInTheWorld()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                EntityHandle zone = StartCombat(appState);
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
+                Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
+
+                // The player strikes the enemies down, ending the turn when the mana is spent.
+                for (int i = 0; i < 20 && Phase(world(), zone) != TurnPhase.FINAL; i++)
+                {
+                    if (world().GetUnitResourceDBRo().GetResourceCount(player, ResourceType.ManaPoints) == 0)
+                    {
+                        EndTurn(appState, zone);
+                        continue;
+                    }
+                    Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
+                }
+                Assert.Equal(TurnPhase.FINAL, Phase(world(), zone));
+                Assert.Empty(world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
+
+                // The encounter's loot lies in the world, each piece shown, and nothing went wrong on the way.
+                ClientStart.RunFramesUntil(() => world().GetLootDBRo().GetLootContexts().All(loot => appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot) != null));
+                Assert.Equal(victoryLoot.GetExplicitLootItems().Select(LootGuid).OrderBy(guid => guid),
+                    world().GetLootDBRo().GetLootContexts().Select(loot => world().GetLootDBRo().GetItemDataId(loot)).OrderBy(guid => guid));
+                Assert.All(world().GetLootDBRo().GetLootContexts(), loot => Assert.NotNull(appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot)));
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
+                PlayFromTheStart("Quit");
+            }
+        }
+
         // From the main menu to the first run's battle: Play with a name, then the player walks into the combat zone
         // up to its vote and takes it with the interact input, until the player's turn begins.
         private static EntityHandle StartCombat(ClientApplicationState appState)
@@ -66,11 +100,11 @@ namespace LansaLix.Tests
 
             InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
             FixVec2 toVote = world.GetWorldBoardDBRo().GetEntityPosition(vote) - world.GetWorldBoardDBRo().GetEntityPosition(player);
-            move.Press(new Vector2(toVote.X.ToFloat(), toVote.Y.ToFloat()).normalized);
+            move.Press(new Vector2(toVote.X.ToFloat(), toVote.Y.ToFloat()).normalized, Key("w"));
             ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
             move.Release();
 
-            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), null, () => Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
             Assert.Equal(TurnPhase.PlayerTurn, Phase(appState.WorldClient.GetWorldStateRo(), zone));
             return zone;
         }
@@ -107,7 +141,8 @@ namespace LansaLix.Tests
                 return off.GetMagnitude() < Fix.Ratio(1, 10);
             });
             aim.Release();
-            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.RTGeneric), rightTrigger, () => appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.RTGeneric), rightTrigger, () => !appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetHasEntity(enemy)
+                || appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
             return slot.AbilityData;
         }
 
@@ -118,13 +153,19 @@ namespace LansaLix.Tests
             int turn = Turn(appState.WorldClient.GetWorldStateRo(), zone);
             Func<bool> turnOver = () => Turn(appState.WorldClient.GetWorldStateRo(), zone) > turn || Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.FINAL;
             IScreen warning = null;
-            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.EndTurn), null, () => turnOver()
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.EndTurn), Key("e"), () => turnOver()
                 || appState.GetScreensRo().IsScreenOpenAndVisible(ScreenName.GeneralDialog, out warning));
             if (warning != null)
             {
                 ClickUntil(((SimpleDialogScreen)warning).GetVisualSpecific().GetComponent<SimpleDialogScreenVisual>().GetButton1(), turnOver);
             }
             Assert.True(turnOver());
+        }
+
+        private static string LootGuid(LootData lootData)
+        {
+            Assert.True(lootData.TryGetLoot(out IItemable item, out _));
+            return item.Guid;
         }
 
         // The damage or healing an ability's action graph deals: its constant.
@@ -151,6 +192,13 @@ namespace LansaLix.Tests
         private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
         {
             return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+        }
+
+        // A key of the keyboard: its first press makes the keyboard the device in use again.
+        private static InputControl Key(string name)
+        {
+            Keyboard keyboard = Keyboard.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Keyboard>();
+            return new InputControl { name = name, path = "<Keyboard>/" + name, device = keyboard };
         }
 
         // A player presses an input again, a second later, when the first press did nothing yet (the game was still
