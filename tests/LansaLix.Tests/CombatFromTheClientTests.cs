@@ -49,7 +49,6 @@ namespace LansaLix.Tests
                 Assert.True(appState.AssetLibrary.TryGetData(encounter.enemies.Single().potentialEnemies.Single().enemyUnitDataId, out UnitData enemyData));
                 Assert.True(enemyData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData bite));
                 Assert.Equal(playerHp - enemies * Amount(bite.GetAbility()), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
-                PlayFromTheStart("Quit");
             }
         }
 
@@ -83,7 +82,6 @@ namespace LansaLix.Tests
                     world().GetLootDBRo().GetLootContexts().Select(loot => world().GetLootDBRo().GetItemDataId(loot)).OrderBy(guid => guid));
                 Assert.All(world().GetLootDBRo().GetLootContexts(), loot => Assert.NotNull(appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot)));
                 Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
-                PlayFromTheStart("Quit");
             }
         }
 
@@ -235,7 +233,7 @@ namespace LansaLix.Tests
             });
         }
 
-        // The start's steps that PlayFromTheStartTests holds: Play with a name, and Quit.
+        // The start's step that PlayFromTheStartTests holds: Play with a name.
         private static void PlayFromTheStart(string step, params object[] arguments)
         {
             typeof(PlayFromTheStartTests).GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, arguments);
