@@ -265,6 +265,17 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
+            // The product's parts it requires ([RequireComponent]) came with it bare: they are filled too.
+            foreach (RequireComponent required in component.GetType().GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type part in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                {
+                    if (part?.Assembly == s_Product && component.GetComponent(part) is Component bare && bare != component)
+                    {
+                        Fill(bare, depth - 1);
+                    }
+                }
+            }
             foreach ((Type part, FieldInfo receiver, bool onChild) in LookedUpParts(component.GetType()))
             {
                 object value = receiver == null ? component : receiver.GetValue(component);
@@ -601,9 +612,10 @@ namespace LansaLix.Host
                     byte[] il = method.GetMethodBody()?.GetILAsByteArray();
                     for (int i = 0; il != null && i + 11 < il.Length; i++)
                     {
-                        // The index: a constant 0 to 8 or a local (ldc.i4.0-8, ldloc.0-3: one byte; ldloc.s: two).
+                        // The index: a constant 0 to 8, an argument or a local (ldc.i4.0-8, ldarg.1-3, ldloc.0-3: one byte;
+                        // ldloc.s: two).
                         int call = i + (il[i + 5] == 0x11 ? 7 : 6);
-                        if (il[i] == 0x7B && (il[i + 5] >= 0x16 && il[i + 5] <= 0x1E || il[i + 5] >= 0x06 && il[i + 5] <= 0x09 || il[i + 5] == 0x11)
+                        if (il[i] == 0x7B && (il[i + 5] >= 0x16 && il[i + 5] <= 0x1E || il[i + 5] >= 0x03 && il[i + 5] <= 0x09 || il[i + 5] == 0x11)
                             && (il[call] == 0x28 || il[call] == 0x6F) && Resolve(t.Module, il, call + 1) is MethodInfo getter && getter.Name == "get_Item" && Resolve(t.Module, il, i + 1) is FieldInfo field)
                         {
                             fields.Add(field);
