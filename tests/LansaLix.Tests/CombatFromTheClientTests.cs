@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using FixedPointy;
 using LansaLix.Ares;
-using LansaLix.Ares.ConstantNodes;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.Ares.SharedSOs.ActionNodes;
 using LansaLix.Ares.SharedSOs.WorldGen;
@@ -43,8 +41,8 @@ namespace LansaLix.Tests
                 int playerHp = world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
                 int enemies = world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).Count();
                 EndTurn(appState, zone);
-                Assert.Equal(TurnPhase.PlayerTurn, Phase(world(), zone));
-                Assert.Equal(1, Turn(world(), zone));
+                Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(world(), zone));
+                Assert.Equal(1, InProcessServerTests.Turn(world(), zone));
                 Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetEncounterGuid(zone), out CombatEncounter encounter));
                 Assert.True(appState.AssetLibrary.TryGetData(encounter.enemies.Single().potentialEnemies.Single().enemyUnitDataId, out UnitData enemyData));
                 Assert.True(enemyData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData bite));
@@ -64,7 +62,7 @@ namespace LansaLix.Tests
                 Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
 
                 // The player strikes the enemies down, ending the turn when the mana is spent.
-                for (int i = 0; i < 20 && Phase(world(), zone) != TurnPhase.FINAL; i++)
+                for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
                 {
                     if (world().GetUnitResourceDBRo().GetResourceCount(player, ResourceType.ManaPoints) == 0)
                     {
@@ -73,12 +71,12 @@ namespace LansaLix.Tests
                     }
                     Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
                 }
-                Assert.Equal(TurnPhase.FINAL, Phase(world(), zone));
+                Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(world(), zone));
                 Assert.Empty(world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
 
                 // The encounter's loot lies in the world, each piece shown, and nothing went wrong on the way.
                 ClientStart.RunFramesUntil(() => world().GetLootDBRo().GetLootContexts().All(loot => appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot) != null));
-                Assert.Equal(victoryLoot.GetExplicitLootItems().Select(LootGuid).OrderBy(guid => guid),
+                Assert.Equal(victoryLoot.GetExplicitLootItems().Select(InProcessServerTests.LootGuid).OrderBy(guid => guid),
                     world().GetLootDBRo().GetLootContexts().Select(loot => world().GetLootDBRo().GetItemDataId(loot)).OrderBy(guid => guid));
                 Assert.All(world().GetLootDBRo().GetLootContexts(), loot => Assert.NotNull(appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot)));
                 Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
@@ -89,7 +87,7 @@ namespace LansaLix.Tests
         // up to its vote and takes it with the interact input, until the player's turn begins.
         private static EntityHandle StartCombat(ClientApplicationState appState)
         {
-            PlayFromTheStart("PlayWithName", appState, "Tester");
+            ClientStart.PlayWithName(appState, "Tester");
             EntityHandle player = appState.Network.LocalEntityHandle;
             WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
             EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
@@ -102,8 +100,8 @@ namespace LansaLix.Tests
             ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
             move.Release();
 
-            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
-            Assert.Equal(TurnPhase.PlayerTurn, Phase(appState.WorldClient.GetWorldStateRo(), zone));
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
+            Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
             return zone;
         }
 
@@ -148,8 +146,8 @@ namespace LansaLix.Tests
         // enemies' turn passes within the server's frame, so the turn is over once the next one (or the end) has come.
         private static void EndTurn(ClientApplicationState appState, EntityHandle zone)
         {
-            int turn = Turn(appState.WorldClient.GetWorldStateRo(), zone);
-            Func<bool> turnOver = () => Turn(appState.WorldClient.GetWorldStateRo(), zone) > turn || Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.FINAL;
+            int turn = InProcessServerTests.Turn(appState.WorldClient.GetWorldStateRo(), zone);
+            Func<bool> turnOver = () => InProcessServerTests.Turn(appState.WorldClient.GetWorldStateRo(), zone) > turn || InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.FINAL;
             IScreen warning = null;
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.EndTurn), Key("e"), () => turnOver()
                 || appState.GetScreensRo().IsScreenOpenAndVisible(ScreenName.GeneralDialog, out warning));
@@ -160,36 +158,15 @@ namespace LansaLix.Tests
             Assert.True(turnOver());
         }
 
-        private static string LootGuid(LootData lootData)
-        {
-            Assert.True(lootData.TryGetLoot(out IItemable item, out _));
-            return item.Guid;
-        }
-
         // The damage or healing an ability's action graph deals: its constant.
         private static int Amount(AbilityData ability)
         {
-            return Graph(ability).nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
+            return InProcessServerTests.Amount(InProcessServerTests.Graph(ability));
         }
 
         private static bool DealsDamage(AbilityData ability)
         {
-            return Graph(ability)?.nodes.Any(node => node is DamageFlatAmountActionNode) == true;
-        }
-
-        private static ActionGraph Graph(AbilityData ability)
-        {
-            return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
-        }
-
-        private static int Turn(WorldState.IReadonly world, EntityHandle zone)
-        {
-            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
-        }
-
-        private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
-        {
-            return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
+            return InProcessServerTests.Graph(ability)?.nodes.Any(node => node is DamageFlatAmountActionNode) == true;
         }
 
         // A key of the keyboard: its first press makes the keyboard the device in use again.
@@ -231,12 +208,6 @@ namespace LansaLix.Tests
                 }
                 return condition();
             });
-        }
-
-        // The start's step that PlayFromTheStartTests holds: Play with a name.
-        private static void PlayFromTheStart(string step, params object[] arguments)
-        {
-            typeof(PlayFromTheStartTests).GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, arguments);
         }
     }
 }

@@ -433,28 +433,28 @@ namespace LansaLix.Tests
             return world;
         }
 
-        private static string LootGuid(LootData lootData)
+        internal static string LootGuid(LootData lootData)
         {
             Assert.True(lootData.TryGetLoot(out IItemable item, out _));
             return item.Guid;
         }
 
-        private static ActionGraph Graph(AbilityData ability)
+        internal static ActionGraph Graph(AbilityData ability)
         {
             return ability.GetActionDataWrappers().FirstOrDefault().GetAction()?.GetActionGraph();
         }
 
-        private static int Amount(ActionGraph graph)
+        internal static int Amount(ActionGraph graph)
         {
             return graph.nodes.OfType<IntegerConstantNode>().Single().GetInteger("output", null);
         }
 
-        private static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
+        internal static TurnPhase Phase(WorldState.IReadonly world, EntityHandle zone)
         {
             return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
         }
 
-        private static int Turn(WorldState.IReadonly world, EntityHandle zone)
+        internal static int Turn(WorldState.IReadonly world, EntityHandle zone)
         {
             return world.GetCombatZoneDBRo().TryGetCombatStateRo(zone, out CombatState.IReadonly combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
         }
