@@ -11,7 +11,8 @@
 // - a placeholder component's serialized fields (public or [SerializeField], declared by the product) are filled as
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
-//   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance; an
+//   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's
+//   stat categories one shown only in the HUD, holding no stats); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
 //   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
