@@ -210,16 +210,15 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Abandons the run for the party with the world command the pause screen's abandon
-        /// sends. The bot plays alone, so it leads its party; the pause screen offers no abandon
-        /// on a solo first run, which the bot abandons all the same.
+        /// Abandons the run as a player does: the pause screen's abandon, then the dialog's
+        /// abandon. The bot plays alone, so it leads its party and abandons for it.
         /// </summary>
         public static AutoplayAction CreateAbandonRun()
         {
-            return new AutoplayActionCall("AbandonRun", comps =>
-            {
-                comps.worldClient.BufferWorldCommand(new WorldCommandAbandonRunParty(comps.network.LocalEntityHandle));
-            });
+            return new AutoplayActionSequence("AbandonRun",
+                new AutoplayActionCall("OpenPause", comps => comps.events.AddEvent(EventOpenPauseScreen.Create())),
+                new AutoplayActionClickButton(ScreenName.Pause, (visual, comps) => ((PauseScreenVisual)visual).Autoplay_GetAbandonRunOrPartyButton()),
+                new AutoplayActionClickButton(ScreenName.GeneralDialog, (visual, comps) => ((SimpleDialogScreenVisual)visual).GetButton1()));
         }
 
         public static float Range(Components comps, float min, float max)
@@ -291,9 +290,19 @@ namespace LansaLix
                 step = CreateWorldRound(comps);
             }
 
+            if (inWorld && !AutoplaySystem.IsWorldReady(comps))
+            {
+                // The world is being left (for the run entered, or logged out): its round and chats
+                // end with it, and the next game state starts the next step.
+                inWorld = false;
+                isInHub = false;
+                step = new AutoplayActionNone();
+            }
+
             if (isInHub && ReplaySystem.UnityTime.Time.time >= nextChatTime)
             {
                 var autoplay = comps.autoplay;
+                Log.Info(LogGroups.Engine, $"Autoplay: chat {autoplay.chatIndex}");
                 comps.events.AddEvent(EventSendChatMessage.Create(ChatMode.Local, $"Autoplay chat {autoplay.chatIndex}"));
                 autoplay.chatIndex++;
                 autoplay.SetHeartbeat();
