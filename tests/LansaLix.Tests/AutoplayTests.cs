@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using LansaLix.Ares.Networking;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -19,18 +20,33 @@ namespace LansaLix.Tests
         private static readonly TimeSpan Timeout = TimeSpan.FromMinutes(3);
 
         [Fact]
-        public void BackendLoadTestingPlaysIntoARunPingsTheBackendAndLogsOut()
+        public void BackendLoadTestingPlaysIntoTheHubChatsEntersARunAndLogsOut()
         {
             using ClientStart start = new ClientStart();
-            // The host's offline config, with the bot's waits cut short. A new character's first run is the intro run,
-            // which a solo player can't abandon, so the bot logs out of it.
+            // The bot's player has a character whose intro run is done, so that Play takes it into the hub: the character
+            // made in this process (a new character has no records yet), its records saved with the intro done.
+            ClientApplicationState appState = ClientStart.StartWithACharacter(out CharacterSheetWrapper characterSheet);
+            BackendPlayerService playerService = appState.Network.PlayerService.GetCur(appState.Network);
+            playerService.SaveCharacterRecords(new BackendPlayerService.PlayerRequestData { playerId = appState.PlayerAccount.PlayerId, characterId = characterSheet.characterId }, new RecordsWrapper { introRunCompleted = true });
+            playerService.ProcessCachedData(true);
+            ClientStart.Quit();
+
+            // The host's offline config, with the bot's waits cut short; without the mock flag the player's save keeps the
+            // name the start above gave it (either way the offline start plays against the mock backend). The bot enters
+            // the run (a zero chance reads as the default, so "never" is a negative one) and logs out of it.
             JObject clientConfig = JObject.Parse(File.ReadAllText(Path.Combine(start.RepoRoot, "host", "client-config.json")));
+            clientConfig["mockBackend"] = false;
             clientConfig["autoplayConfig"] = new JObject
             {
                 ["autoplayType"] = (int)AutoplayType.BackendLoadTesting,
                 ["pingBackendFrequencySecs"] = 1,
                 ["backendLoadTestingConfig"] = new JObject
                 {
+                    ["chatFreqencySecsMin"] = 1,
+                    ["chatFreqencySecsMax"] = 1,
+                    ["enterRunTimeSecsMin"] = 3,
+                    ["enterRunTimeSecsMax"] = 3,
+                    ["chanceToLogOutInsteadOfEnteringRun"] = -1,
                     ["abandonRunTimeSecsMin"] = 1,
                     ["abandonRunTimeSecsMax"] = 1,
                     ["chanceToLogOutInsteadOfAbandoningRun"] = 1
@@ -53,6 +69,9 @@ namespace LansaLix.Tests
                     }
                 };
                 Assert.True(ClientStart.WaitForLine(host, "Autoplay: PressPlay", Timeout, keep), "The bot never pressed play:\n" + log);
+                Assert.True(ClientStart.WaitForLine(host, "Autoplay: InHub", Timeout, keep), "The bot never reached the hub:\n" + log);
+                Assert.True(ClientStart.WaitForLine(host, "Autoplay: chat", Timeout, keep), "The bot never chatted:\n" + log);
+                Assert.True(ClientStart.WaitForLine(host, "Autoplay: InHub.EnterRun", Timeout, keep), "The bot never entered a run:\n" + log);
                 Assert.True(ClientStart.WaitForLine(host, "Autoplay: InRun", Timeout, keep), "The bot never reached the run:\n" + log);
                 // Logged out, the bot is back in the main menu, where it plays again.
                 Assert.True(ClientStart.WaitForLine(host, "New Game State: *** MainMenu ***", Timeout, keep), "The bot never logged out:\n" + log);
