@@ -362,12 +362,14 @@ namespace LansaLix
 
         public override bool Update(AutoplaySystem.Components comps)
         {
-            if (!inHub && AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps))
-            {
-                inHub = true;
-            }
+            // Out of the hub once it is being left, so that no change follows a log out.
+            inHub = AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps);
 
-            if (step.Update(comps) && inHub)
+            // The next change waits for the last one's screen to close: opened again while it
+            // closes, the screen would close with the open still pending.
+            var screensRo = comps.screensRo;
+            if (step.Update(comps) && inHub && !screensRo.IsScreenOpen(ScreenName.ClassSelect) &&
+                !screensRo.IsScreenOpen(ScreenName.Cosmetics) && !screensRo.IsScreenOpen(ScreenName.CharacterCustomization))
             {
                 // Each change made in the hub counts as a heartbeat.
                 comps.autoplay.SetHeartbeat();
