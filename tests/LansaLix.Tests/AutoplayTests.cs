@@ -31,9 +31,10 @@ namespace LansaLix.Tests
             playerService.ProcessCachedData(true);
             ClientStart.Quit();
 
-            // The host's offline config, with the bot's waits cut short; without the mock flag the player's save keeps the
-            // name the start above gave it (either way the offline start plays against the mock backend). The bot enters
-            // the run (a zero chance reads as the default, so "never" is a negative one) and logs out of it.
+            // The host's offline config, with the bot's waits cut short. The offline player's save is named for the
+            // environment, or "Mock" with the mock flag: without it the host reads the save the start above wrote (offline,
+            // it plays against the mock backend all the same). The bot enters the run (a zero chance reads as the default,
+            // so "never" is a negative one) and logs out of it.
             JObject clientConfig = JObject.Parse(File.ReadAllText(Path.Combine(start.RepoRoot, "host", "client-config.json")));
             clientConfig["mockBackend"] = false;
             clientConfig["autoplayConfig"] = new JObject
