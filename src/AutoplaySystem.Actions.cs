@@ -12,7 +12,7 @@ namespace LansaLix
     /// Plays the client on its own when the client config asks for autoplay. Every step goes
     /// through the events and calls the screens and systems make for a player: buttons are
     /// submitted as the keyboard does, a run is entered through the hub's run interactable and
-    /// abandoned with the pause screen's command.
+    /// abandoned through the pause screen.
     /// </summary>
     public sealed partial class AutoplaySystem
     {
