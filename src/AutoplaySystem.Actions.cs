@@ -333,7 +333,10 @@ namespace LansaLix
                     logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateEnterRun());
             }
 
-            bool logOutOfRun = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
+            // The pause screen offers a solo player no abandon on the intro run, so the bot logs out
+            // of it.
+            bool logOutOfRun = comps.worldStateRo.GetWorldGenerationDBRo().IsCurrentWorldIntroStage(comps.assetLibrary.GetOrLoadGlobalGameData()) ||
+                               AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
             return new AutoplayActionSequence("InRun",
                 new AutoplayActionWait(AutoplaySystem.Range(comps, config.AbandonRunTimeSecsMin, config.AbandonRunTimeSecsMax)),
                 logOutOfRun ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateAbandonRun());
