@@ -16,7 +16,8 @@
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
 //   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
-//   by an enum value holding a component (a screen's slot headers) one entry a value; and a list of entries that hold
+//   by an enum value holding a component (a screen's slot headers) one entry a value; a fx controller's list of states
+//   one entry an FxState (named, playing nothing); and a list of entries that hold
 //   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
 //   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
 //   prefabs one prefab.
@@ -463,6 +464,18 @@ namespace LansaLix.Host
                     keyField.SetValue(entry, hash.Invoke(null, new[] { key }));
                     FillFields(entry, NewChild(owner, key.ToString()), depth - 1);
                     list.Add(entry);
+                }
+                return;
+            }
+            if (entryType == typeof(LansaLix.Ares.FxStateChange))
+            {
+                // A fx controller's states, each keyed by its FxState's name: one entry a state, playing nothing.
+                foreach (LansaLix.Ares.FxState state in Enum.GetValues(typeof(LansaLix.Ares.FxState)))
+                {
+                    if (state != LansaLix.Ares.FxState.INVALID)
+                    {
+                        list.Add(new LansaLix.Ares.FxStateChange { fxStateName = state.ToString() });
+                    }
                 }
                 return;
             }
