@@ -1349,6 +1349,8 @@ namespace LansaLix
         public override void OnEnterState_WorldTransitionIn(Components comps)
         {
             comps.input.HasEverNotifiedSchema = false;
+            // A finished new-run vote turned input off until the run was created: the client now joins it.
+            comps.input.IsInputEnabled = true;
         }
 
         /// <summary>
