@@ -57,20 +57,10 @@ namespace LansaLix.Tests
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
                 EntityHandle zone = StartCombat(appState);
-                EntityHandle player = appState.Network.LocalEntityHandle;
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
                 Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
 
-                // The player strikes the enemies down, ending the turn when the mana is spent.
-                for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
-                {
-                    if (world().GetUnitResourceDBRo().GetResourceCount(player, ResourceType.ManaPoints) == 0)
-                    {
-                        EndTurn(appState, zone);
-                        continue;
-                    }
-                    Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
-                }
+                StrikeDown(appState, zone);
                 Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(world(), zone));
                 Assert.Empty(world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
 
@@ -83,11 +73,17 @@ namespace LansaLix.Tests
             }
         }
 
-        // From the main menu to the first run's battle: Play with a name, then the player walks into the combat zone
-        // up to its vote and takes it with the interact input, until the player's turn begins.
+        // From the main menu to the first run's battle: Play with a name, then into the combat.
         private static EntityHandle StartCombat(ClientApplicationState appState)
         {
             ClientStart.PlayWithName(appState, "Tester");
+            return EnterCombat(appState);
+        }
+
+        // The player walks into the stage's combat zone up to its vote and takes it with the interact input, until the
+        // player's turn begins.
+        internal static EntityHandle EnterCombat(ClientApplicationState appState)
+        {
             EntityHandle player = appState.Network.LocalEntityHandle;
             WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
             EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
@@ -103,6 +99,21 @@ namespace LansaLix.Tests
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
             Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
             return zone;
+        }
+
+        // The player strikes the enemies down, ending the turn when the mana is spent.
+        internal static void StrikeDown(ClientApplicationState appState, EntityHandle zone)
+        {
+            Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
+            for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
+            {
+                if (world().GetUnitResourceDBRo().GetResourceCount(appState.Network.LocalEntityHandle, ResourceType.ManaPoints) == 0)
+                {
+                    EndTurn(appState, zone);
+                    continue;
+                }
+                Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
+            }
         }
 
         // The player picks Strike in the ability hand, aims it at the enemy with the gamepad's right stick (its tilt
@@ -170,7 +181,7 @@ namespace LansaLix.Tests
         }
 
         // A key of the keyboard: its first press makes the keyboard the device in use again.
-        private static InputControl Key(string name)
+        internal static InputControl Key(string name)
         {
             Keyboard keyboard = Keyboard.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Keyboard>();
             return new InputControl { name = name, path = "<Keyboard>/" + name, device = keyboard };
