@@ -150,6 +150,12 @@ namespace UnityEngine.InputSystem
 
         public static void FlushDisconnectedDevices() { }
 
+        /// <summary>Disconnects the added devices: the next start (a test's) finds none connected.</summary>
+        public static void Reset()
+        {
+            s_Devices.Clear();
+        }
+
         /// <summary>Runs one input update: the buttons' this-frame edges move on by one frame.</summary>
         public static void Update()
         {

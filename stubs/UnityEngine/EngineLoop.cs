@@ -608,8 +608,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Forgets every object, behaviour, coroutine and pending call (tests start each case from an empty world). The
-        /// forgotten objects count as destroyed, so that a reference kept to one (a singleton) compares equal to null.
+        /// Forgets every object, behaviour, coroutine, pending call and added input device (tests start each case from an
+        /// empty world). The forgotten objects count as destroyed, so that a reference kept to one (a singleton) compares
+        /// equal to null.
         /// </summary>
         public static void Reset()
         {
@@ -634,6 +635,7 @@ namespace UnityEngine
             s_FixedAccumulator = 0f;
             Time.Reset();
             SceneManager.Reset();
+            UnityEngine.InputSystem.InputSystem.Reset();
             PlayerPrefs.Reload();
         }
     }
