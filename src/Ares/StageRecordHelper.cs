@@ -53,11 +53,7 @@ namespace LansaLix.Ares
 				}
 			}
 
-			// The intro stage completes its objectives without emitting the completion change.
-			if (!WorldGenerationHelper.IsCurrentWorldIntroStage(worldState.GetWorldGenerationDBRo(), globalGameData))
-			{
-				worldStateChanges.Add(new WorldStateChangeStageObjectivesComplete(), false);
-			}
+			worldStateChanges.Add(new WorldStateChangeStageObjectivesComplete(), false);
 		}
 	}
 }

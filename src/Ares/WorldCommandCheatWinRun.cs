@@ -89,13 +89,6 @@ namespace LansaLix.Ares
             }
             // Completion is checked once, after all records are in, not after each record.
             WorldEngineHelper.CheckForRunCompletion( worldEngine, worldState, assetLibrary, worldStateChanges );
-
-            // The intro stage also gets an explicit objectives-complete change; other stages rely
-            // on the completion check above.
-            if ( WorldGenerationHelper.IsCurrentWorldIntroStage( worldState.GetWorldGenerationDBRo(), assetLibrary.GetOrLoadGlobalGameData() ) )
-            {
-                worldStateChanges.Add( new WorldStateChangeStageObjectivesComplete(), false );
-            }
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage( "ReaderWriter", "RWG010:Forbidden member", Justification = "Flatbuffers" )]
