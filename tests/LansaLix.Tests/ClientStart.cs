@@ -150,6 +150,21 @@ namespace LansaLix.Tests
             return appState;
         }
 
+        /// <summary>
+        /// From the host's start, a new character plays the intro run to its end as a player does: Play with a name, the
+        /// intro's combat won, and the end of run summary's hub button; the client is in the hub.
+        /// </summary>
+        public static ClientApplicationState StartInTheHub()
+        {
+            ClientApplicationState appState = StartToMainMenu();
+            PlayWithName(appState, "Tester");
+            CombatFromTheClientTests.WinCombat(appState, CombatFromTheClientTests.StartCombat(appState));
+            RunFramesUntil(() => GetGameState() == GameState.EndRun);
+            Assert.Equal(RunEndType.Victory, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
+            RunEndTests.ReturnToTheHub(appState);
+            return appState;
+        }
+
         // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
         public static void PlayWithName(ClientApplicationState appState, string characterName)
         {

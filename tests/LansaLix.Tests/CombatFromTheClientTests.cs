@@ -28,6 +28,7 @@ namespace LansaLix.Tests
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
+                ClientStart.PlayWithName(appState, "Tester");
                 EntityHandle zone = StartCombat(appState);
                 EntityHandle player = appState.Network.LocalEntityHandle;
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
@@ -50,27 +51,21 @@ namespace LansaLix.Tests
             }
         }
 
+        // The intro's victory ends its run, so the loot is looked for in a run started from the hub.
         [Fact]
         public void StruckDownTheEnemiesDieAndTheVictorysLootDropsInTheWorld()
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
                 EntityHandle zone = StartCombat(appState);
-                EntityHandle player = appState.Network.LocalEntityHandle;
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
                 Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
 
-                // The player strikes the enemies down, ending the turn when the mana is spent.
-                for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
-                {
-                    if (world().GetUnitResourceDBRo().GetResourceCount(player, ResourceType.ManaPoints) == 0)
-                    {
-                        EndTurn(appState, zone);
-                        continue;
-                    }
-                    Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
-                }
+                WinCombat(appState, zone);
                 Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(world(), zone));
                 Assert.Empty(world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
 
@@ -83,11 +78,10 @@ namespace LansaLix.Tests
             }
         }
 
-        // From the main menu to the first run's battle: Play with a name, then the player walks into the combat zone
-        // up to its vote and takes it with the interact input, until the player's turn begins.
-        private static EntityHandle StartCombat(ClientApplicationState appState)
+        // The player walks into the stage's combat zone up to its vote and takes it with the interact input, until the
+        // player's turn begins.
+        internal static EntityHandle StartCombat(ClientApplicationState appState)
         {
-            ClientStart.PlayWithName(appState, "Tester");
             EntityHandle player = appState.Network.LocalEntityHandle;
             WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
             EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
@@ -103,6 +97,21 @@ namespace LansaLix.Tests
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
             Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
             return zone;
+        }
+
+        // The player strikes the enemies down, ending the turn when the mana is spent, until the combat is over.
+        internal static void WinCombat(ClientApplicationState appState, EntityHandle zone)
+        {
+            Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
+            for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
+            {
+                if (world().GetUnitResourceDBRo().GetResourceCount(appState.Network.LocalEntityHandle, ResourceType.ManaPoints) == 0)
+                {
+                    EndTurn(appState, zone);
+                    continue;
+                }
+                Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
+            }
         }
 
         // The player picks Strike in the ability hand, aims it at the enemy with the gamepad's right stick (its tilt

@@ -494,9 +494,9 @@ namespace LansaLix.Tests
 
         // Connects the player to a world on the in-process server and follows it until the
         // character has loaded (once the backend has answered the server).
-        private (UdpClientLocal, WorldClient, EntityHandle, WorldState.IReadonly) JoinWithLoadedCharacter(string world)
+        private (UdpClientLocal, WorldClient, EntityHandle, WorldState.IReadonly) JoinWithLoadedCharacter(string world, bool hubRunStage = false)
         {
-            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(world);
+            (MockNetworkPorts mockNetworkPorts, GamePlacementWrapper placement) = StartSoloRunServer(world, hubRunStage);
             UdpClientLocal udpClient = Connect(mockNetworkPorts, placement, PlayerId);
             var player = new EntityHandle(TakeMessage(udpClient, FbMessageType.FbClientConnectionObject).AsFbClientConnectionObject().connection.GetEntityId());
             WorldClient worldClient = CreateWorldClient(TakeMessage(udpClient, FbMessageType.FbInitialWorldSync).AsFbInitialWorldSync());
@@ -508,11 +508,12 @@ namespace LansaLix.Tests
             return worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(localEntHandle, out string classId, false) && !string.IsNullOrEmpty(classId);
         }
 
-        // Connects the player to a run on the in-process server and takes the first stage's
+        // Connects the player to a run on the in-process server, on the stage a run started from the
+        // hub begins with (the intro stage's victory ends its run), and takes the stage's
         // combat-start vote, as the interact input sends it; returns once the player's turn began.
         private (UdpClientLocal, WorldClient, EntityHandle, EntityHandle) StartCombat(Action<WorldState.IReadonly, EntityHandle> beforeVote = null)
         {
-            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, WorldState.IReadonly world) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter);
+            (UdpClientLocal udpClient, WorldClient worldClient, EntityHandle player, WorldState.IReadonly world) = JoinWithLoadedCharacter(GameParameters.RunWorldParameter, true);
             EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
             EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
             Assert.Equal(assetLibrary.GetOrLoadGlobalGameData().GetCombatStartVote().Guid, world.GetInteractableDBRo().GetInteractableDataGuid(vote));
@@ -590,7 +591,7 @@ namespace LansaLix.Tests
 
         // Starts the solo-run backend, creates the player's character of the default class as the
         // main menu does, and through a placement for the world starts the in-process server.
-        private (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer(string world)
+        private (MockNetworkPorts, GamePlacementWrapper) StartSoloRunServer(string world, bool hubRunStage = false)
         {
             EngineLoop.Reset();
             // As in the program: this thread runs the engine's frames under the engine's
@@ -637,6 +638,7 @@ namespace LansaLix.Tests
                 {
                     new GameParameter(GameParameterKey.World, world),
                     new GameParameter(GameParameterKey.MaxPlayerCount, "1"),
+                    new GameParameter(GameParameterKey.WorldStageOverride, hubRunStage ? assetLibrary.GetOrLoadGlobalGameData().GetStandardRunConfigurationData().InitialStage.Guid : string.Empty),
                 }
             }, (result, gamePlacement) => placement = gamePlacement ?? new GamePlacementWrapper());
             RunFramesUntil(() => placement != null);
