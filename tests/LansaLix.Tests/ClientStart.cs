@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.EcsStateMachine;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -152,7 +154,8 @@ namespace LansaLix.Tests
 
         /// <summary>
         /// From the host's start, a new character plays the intro run to its end as a player does: Play with a name, the
-        /// intro's combat won, and the end of run summary's hub button; the client is in the hub.
+        /// intro's combat won, and the end of run summary's hub button. The player quits; on the next start Play takes the
+        /// character into the hub, to explore.
         /// </summary>
         public static ClientApplicationState StartInTheHub()
         {
@@ -162,6 +165,12 @@ namespace LansaLix.Tests
             RunFramesUntil(() => GetGameState() == GameState.EndRun);
             Assert.Equal(RunEndType.Victory, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
             RunEndTests.ReturnToTheHub(appState);
+            Quit();
+
+            appState = StartToMainMenu();
+            ClickUntil(WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton(), () => GetGameState() != GameState.MainMenu);
+            RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));
             return appState;
         }
 

@@ -112,6 +112,8 @@ namespace LansaLix.Tests
                 }
                 Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
             }
+            // The player takes the keyboard again: its first key only makes it the device in use.
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.MoveInDir), Key("w"), () => !appState.Input.IsUsingGamepad, Vector2.zero);
         }
 
         // The player picks Strike in the ability hand, aims it at the enemy with the gamepad's right stick (its tilt
@@ -121,6 +123,7 @@ namespace LansaLix.Tests
             Func<WorldState.IReadonly> world = appState.WorldClient.GetPredictedWorldStateRo;
             int enemyHp = world().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
             Gamepad gamepad = Gamepad.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            gamepad.enabled = true;
             InputControl rightStick = new InputControl { name = "rightStick", path = "<Gamepad>/rightStick", device = gamepad };
             InputControl rightTrigger = new InputControl { name = "rightTrigger", path = "<Gamepad>/rightTrigger", device = gamepad };
             InputAction aim = appState.Input.GameInputEnumToAction(GameInputName.RightStickGeneric);
@@ -148,6 +151,8 @@ namespace LansaLix.Tests
             aim.Release();
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.RTGeneric), rightTrigger, () => !appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetHasEntity(enemy)
                 || appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
+            // The gamepad is put away, so that a later start doesn't take it for the device in use.
+            gamepad.enabled = false;
             return slot.AbilityData;
         }
 
