@@ -28,6 +28,7 @@ namespace LansaLix.Tests
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
+                ClientStart.PlayWithName(appState, "Tester");
                 EntityHandle zone = StartCombat(appState);
                 EntityHandle player = appState.Network.LocalEntityHandle;
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
@@ -50,39 +51,9 @@ namespace LansaLix.Tests
             }
         }
 
-        [Fact]
-        public void StruckDownTheEnemiesDieAndTheVictorysLootDropsInTheWorld()
-        {
-            using (new ClientStart())
-            {
-                ClientApplicationState appState = ClientStart.StartToMainMenu();
-                EntityHandle zone = StartCombat(appState);
-                Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
-                Assert.True(appState.AssetLibrary.TryGetData(world().GetCombatZoneDBRo().GetLootToSpawnOnVictory(zone), out LootTableData victoryLoot));
-
-                StrikeDown(appState, zone);
-                Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(world(), zone));
-                Assert.Empty(world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy));
-
-                // The encounter's loot lies in the world, each piece shown, and nothing went wrong on the way.
-                ClientStart.RunFramesUntil(() => world().GetLootDBRo().GetLootContexts().All(loot => appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot) != null));
-                Assert.Equal(victoryLoot.GetExplicitLootItems().Select(InProcessServerTests.LootGuid).OrderBy(guid => guid),
-                    world().GetLootDBRo().GetLootContexts().Select(loot => world().GetLootDBRo().GetItemDataId(loot)).OrderBy(guid => guid));
-                Assert.All(world().GetLootDBRo().GetLootContexts(), loot => Assert.NotNull(appState.GetUnityEntitiesRo().GetWorldLootControllerRo(loot)));
-                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
-            }
-        }
-
-        // From the main menu to the first run's battle: Play with a name, then into the combat.
-        private static EntityHandle StartCombat(ClientApplicationState appState)
-        {
-            ClientStart.PlayWithName(appState, "Tester");
-            return EnterCombat(appState);
-        }
-
         // The player walks into the stage's combat zone up to its vote and takes it with the interact input, until the
         // player's turn begins.
-        internal static EntityHandle EnterCombat(ClientApplicationState appState)
+        internal static EntityHandle StartCombat(ClientApplicationState appState)
         {
             EntityHandle player = appState.Network.LocalEntityHandle;
             WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
@@ -101,8 +72,8 @@ namespace LansaLix.Tests
             return zone;
         }
 
-        // The player strikes the enemies down, ending the turn when the mana is spent.
-        internal static void StrikeDown(ClientApplicationState appState, EntityHandle zone)
+        // The player strikes the enemies down, ending the turn when the mana is spent, until the combat is over.
+        internal static void WinCombat(ClientApplicationState appState, EntityHandle zone)
         {
             Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
             for (int i = 0; i < 20 && InProcessServerTests.Phase(world(), zone) != TurnPhase.FINAL; i++)
@@ -114,6 +85,8 @@ namespace LansaLix.Tests
                 }
                 Strike(appState, world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).First());
             }
+            // The player takes the keyboard again: its first key only makes it the device in use.
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.MoveInDir), Key("w"), () => !appState.Input.IsUsingGamepad, Vector2.zero);
         }
 
         // The player picks Strike in the ability hand, aims it at the enemy with the gamepad's right stick (its tilt
@@ -123,6 +96,7 @@ namespace LansaLix.Tests
             Func<WorldState.IReadonly> world = appState.WorldClient.GetPredictedWorldStateRo;
             int enemyHp = world().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp);
             Gamepad gamepad = Gamepad.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Gamepad>();
+            gamepad.enabled = true;
             InputControl rightStick = new InputControl { name = "rightStick", path = "<Gamepad>/rightStick", device = gamepad };
             InputControl rightTrigger = new InputControl { name = "rightTrigger", path = "<Gamepad>/rightTrigger", device = gamepad };
             InputAction aim = appState.Input.GameInputEnumToAction(GameInputName.RightStickGeneric);
@@ -150,6 +124,8 @@ namespace LansaLix.Tests
             aim.Release();
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.RTGeneric), rightTrigger, () => !appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetHasEntity(enemy)
                 || appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(enemy, Hp) != enemyHp);
+            // The gamepad is put away, so that a later start doesn't take it for the device in use.
+            gamepad.enabled = false;
             return slot.AbilityData;
         }
 

@@ -26,8 +26,8 @@ namespace LansaLix.Tests
                 HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
                 ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                     && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
-                EntityHandle zone = CombatFromTheClientTests.EnterCombat(appState);
-                CombatFromTheClientTests.StrikeDown(appState, zone);
+                EntityHandle zone = CombatFromTheClientTests.StartCombat(appState);
+                CombatFromTheClientTests.WinCombat(appState, zone);
                 Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
 
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
