@@ -1349,6 +1349,9 @@ namespace LansaLix
         public override void OnEnterState_WorldTransitionIn(Components comps)
         {
             comps.input.HasEverNotifiedSchema = false;
+            // Input turned off when the new-run vote finished is on again once the run's world is
+            // entered.
+            comps.input.IsInputEnabled = true;
         }
 
         /// <summary>
