@@ -110,8 +110,9 @@ namespace LansaLix
             /// <summary>
             /// Builds the input actions and everything looked up from them: the enum lookups, the
             /// remappable rows and the polled actions (every Gameplay action, as the started and
-            /// canceled handlers are registered on each). The trace records or replays this frame's
-            /// input events.
+            /// canceled handlers are registered on each, but EscapeScreen: the menu bar and the
+            /// screens act on each of its signals, so it gives one signal a press, when performed).
+            /// The trace records or replays this frame's input events.
             /// </summary>
             public State()
             {
@@ -124,7 +125,10 @@ namespace LansaLix
                 List<PolledAction> polled = new List<PolledAction>();
                 foreach (InputAction action in gameInputs.Gameplay.Get().actions)
                 {
-                    polled.Add(new PolledAction(action, action.expectedControlType == nameof(Vector2) ? typeof(Vector2) : typeof(float)));
+                    if (action.name != nameof(GameInputName.EscapeScreen))
+                    {
+                        polled.Add(new PolledAction(action, action.expectedControlType == nameof(Vector2) ? typeof(Vector2) : typeof(float)));
+                    }
                 }
                 polledActions = polled;
 
