@@ -90,7 +90,7 @@ namespace LansaLix.Tests
 
         // Walks with the move input to the hub's interactable whose interaction sends the command, presses interact, and
         // waits until the interaction has done its part.
-        private static void InteractWith(ClientApplicationState appState, SequencingEventCommand command, string param, Func<bool> done)
+        internal static void InteractWith(ClientApplicationState appState, SequencingEventCommand command, string param, Func<bool> done)
         {
             WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
             EntityHandle player = appState.Network.LocalEntityHandle;

@@ -47,7 +47,7 @@ namespace LansaLix.Tests
         }
 
         // The summary's hub button takes the player to the hub.
-        private static void ReturnToTheHub(ClientApplicationState appState)
+        internal static void ReturnToTheHub(ClientApplicationState appState)
         {
             IScreen screen = null;
             ClientStart.RunFramesUntil(() => appState.Screens.IsScreenOpenAndVisible(ScreenName.EndRun, out screen) && screen.GetVisual() is EndRunScreenVisual);

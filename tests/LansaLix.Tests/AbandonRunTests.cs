@@ -1,0 +1,78 @@
+using System.Linq;
+using FixedPointy;
+using LansaLix.Ares;
+using LansaLix.Ares.Networking;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace LansaLix.Tests
+{
+    /// <summary>
+    /// A run ended as the player ends it from the pause screen: in the battle of a run started from the hub, the
+    /// pause screen's abandon, confirmed in the dialog it opens, ends the run in the end of run's summary, from which
+    /// the player returns to the hub.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class AbandonRunTests
+    {
+        [Fact]
+        public void TheRunAbandonedInBattleFromThePauseScreenEndsInItsSummaryAndReturnsToTheHub()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.JoinTheHub();
+                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+                StartCombat(appState);
+
+                // Escape opens the pause screen; its abandon asks first, and the player confirms.
+                Press(appState, GameInputName.EscapeScreen);
+                PauseScreenVisual pause = ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
+                ClientStart.ClickUntil(pause.Autoplay_GetAbandonRunOrPartyButton(), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.GeneralDialog, out _));
+                SimpleDialogScreenVisual dialog = ClientStart.WaitForVisual<SimpleDialogScreenVisual>(appState, ScreenName.GeneralDialog);
+                ClientStart.ClickUntil(dialog.GetButton1(), () => ClientStart.GetGameState() == GameState.EndRun);
+                Assert.Equal(GameState.EndRun, ClientStart.GetGameState());
+                Assert.Equal(RunEndType.Defeat, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
+                RunEndTests.ReturnToTheHub(appState);
+                ClientStart.Quit();
+            }
+        }
+
+        // The player walks up to the combat zone's vote and takes it with the interact input, until the player's turn
+        // begins.
+        private static EntityHandle StartCombat(ClientApplicationState appState)
+        {
+            WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
+            EntityHandle player = appState.Network.LocalEntityHandle;
+            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
+            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
+            InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
+            FixVec2 toVote = world.GetWorldBoardDBRo().GetEntityPosition(vote) - world.GetWorldBoardDBRo().GetEntityPosition(player);
+            move.Press(new Vector2(toVote.X.ToFloat(), toVote.Y.ToFloat()).normalized);
+            ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
+            move.Release();
+            int frame = 0;
+            ClientStart.RunFramesUntil(() =>
+            {
+                if (frame++ % 60 == 0)
+                {
+                    Press(appState, GameInputName.InteractClosest);
+                }
+                return InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn;
+            });
+            Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
+            return zone;
+        }
+
+        // An input action pressed for one frame.
+        private static void Press(ClientApplicationState appState, GameInputName input)
+        {
+            InputAction action = appState.Input.GameInputEnumToAction(input);
+            action.Press();
+            EngineLoop.RunFrame(1f / 60f);
+            action.Release();
+        }
+    }
+}
