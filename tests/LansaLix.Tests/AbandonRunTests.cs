@@ -3,6 +3,7 @@ using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace LansaLix.Tests
     /// <summary>
     /// A run ended as the player ends it from the pause screen: in the battle of a run started from the hub, the
     /// pause screen's abandon, confirmed in the dialog it opens, ends the run in the end of run's summary, from which
-    /// the player returns to the hub.
+    /// the player returns to the hub. In the intro the pause screen refuses the abandon.
     /// </summary>
     [Collection("EngineLoop")]
     public class AbandonRunTests
@@ -40,9 +41,34 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void ThePauseScreenRefusesTheAbandonInTheIntro()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartToMainMenu();
+                ClientStart.PlayWithName(appState, "Tester");
+                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+                Press(appState, GameInputName.EscapeScreen);
+                PauseScreenVisual pause = ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
+
+                // The abandon is off, and a click on it asks nothing.
+                GameUIButton abandon = pause.Autoplay_GetAbandonRunOrPartyButton();
+                Assert.Equal(GameUIButton.StateType.Disabled, abandon.State);
+                abandon.Button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                for (int i = 0; i < 30; i++)
+                {
+                    EngineLoop.RunFrame(1f / 60f);
+                }
+                Assert.False(appState.Screens.IsScreenOpen(ScreenName.GeneralDialog));
+                Assert.True(appState.Screens.IsScreenOpenAndVisible(ScreenName.Pause, out _));
+                ClientStart.Quit();
+            }
+        }
+
         // The player walks up to the combat zone's vote and takes it with the interact input, until the player's turn
         // begins.
-        private static EntityHandle StartCombat(ClientApplicationState appState)
+        private static void StartCombat(ClientApplicationState appState)
         {
             WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
             EntityHandle player = appState.Network.LocalEntityHandle;
@@ -63,7 +89,6 @@ namespace LansaLix.Tests
                 return InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn;
             });
             Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
-            return zone;
         }
 
         // An input action pressed for one frame.
