@@ -148,6 +148,12 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
+        public static void RemoveDevice(InputDevice device)
+        {
+            s_Devices.Remove(device);
+            device.added = false;
+        }
+
         public static void FlushDisconnectedDevices() { }
 
         /// <summary>Runs one input update: the buttons' this-frame edges move on by one frame.</summary>

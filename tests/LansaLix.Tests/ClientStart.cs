@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -16,8 +17,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// What a test of the start sets up around the host, as a player's machine has it: the data the start reads (the
     /// host's StreamingAssets and Resources, in a folder of the test's own) and the messaging service, on a free
-    /// loopback port that the environment config is pointed at. Disposed, it stops the service and puts the
-    /// environment back.
+    /// loopback port that the environment config is pointed at. Disposed, it stops the service, removes the input
+    /// devices the test added and puts the environment back.
     /// </summary>
     internal sealed class ClientStart : IDisposable
     {
@@ -58,6 +59,11 @@ namespace LansaLix.Tests
             StopProcess(messagingServer);
             Environment.SetEnvironmentVariable(Application.DataPathVariable, previousDataPath);
             Environment.SetEnvironmentVariable("AppData", previousAppData);
+            // The input devices the test added go with it: a gamepad left over makes the next start choose the gamepad.
+            foreach (UnityEngine.InputSystem.InputDevice device in UnityEngine.InputSystem.InputSystem.devices.ToArray())
+            {
+                UnityEngine.InputSystem.InputSystem.RemoveDevice(device);
+            }
             try
             {
                 Directory.Delete(DataPath, true);
