@@ -12,7 +12,7 @@ namespace LansaLix
     /// Plays the client on its own when the client config asks for autoplay. Every step goes
     /// through the events and calls the screens and systems make for a player: buttons are
     /// submitted as the keyboard does, a run is entered through the hub's run interactable and
-    /// abandoned with the pause screen's command.
+    /// abandoned through the pause screen.
     /// </summary>
     public sealed partial class AutoplaySystem
     {
@@ -210,16 +210,15 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Abandons the run for the party with the world command the pause screen's abandon
-        /// sends. The bot plays alone, so it leads its party; the pause screen offers no abandon
-        /// on a solo first run, which the bot abandons all the same.
+        /// Abandons the run as a player does: the pause screen's abandon, then the dialog's
+        /// abandon. The bot plays alone, so it leads its party and abandons for it.
         /// </summary>
         public static AutoplayAction CreateAbandonRun()
         {
-            return new AutoplayActionCall("AbandonRun", comps =>
-            {
-                comps.worldClient.BufferWorldCommand(new WorldCommandAbandonRunParty(comps.network.LocalEntityHandle));
-            });
+            return new AutoplayActionSequence("AbandonRun",
+                new AutoplayActionCall("OpenPause", comps => comps.events.AddEvent(EventOpenPauseScreen.Create())),
+                new AutoplayActionClickButton(ScreenName.Pause, (visual, comps) => ((PauseScreenVisual)visual).Autoplay_GetAbandonRunOrPartyButton()),
+                new AutoplayActionClickButton(ScreenName.GeneralDialog, (visual, comps) => ((SimpleDialogScreenVisual)visual).GetButton1()));
         }
 
         public static float Range(Components comps, float min, float max)
@@ -291,9 +290,19 @@ namespace LansaLix
                 step = CreateWorldRound(comps);
             }
 
+            if (inWorld && !AutoplaySystem.IsWorldReady(comps))
+            {
+                // The world is being left (for the run entered, or logged out): its round and chats
+                // end with it, and the next game state starts the next step.
+                inWorld = false;
+                isInHub = false;
+                step = new AutoplayActionNone();
+            }
+
             if (isInHub && ReplaySystem.UnityTime.Time.time >= nextChatTime)
             {
                 var autoplay = comps.autoplay;
+                Log.Info(LogGroups.Engine, $"Autoplay: chat {autoplay.chatIndex}");
                 comps.events.AddEvent(EventSendChatMessage.Create(ChatMode.Local, $"Autoplay chat {autoplay.chatIndex}"));
                 autoplay.chatIndex++;
                 autoplay.SetHeartbeat();
@@ -324,7 +333,10 @@ namespace LansaLix
                     logOut ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateEnterRun());
             }
 
-            bool logOutOfRun = AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
+            // The pause screen offers a solo player no abandon on the intro run, so the bot logs out
+            // of it.
+            bool logOutOfRun = comps.worldStateRo.GetWorldGenerationDBRo().IsCurrentWorldIntroStage(comps.assetLibrary.GetOrLoadGlobalGameData()) ||
+                               AutoplaySystem.Chance(comps, config.ChanceToLogOutInsteadOfAbandoningRun);
             return new AutoplayActionSequence("InRun",
                 new AutoplayActionWait(AutoplaySystem.Range(comps, config.AbandonRunTimeSecsMin, config.AbandonRunTimeSecsMax)),
                 logOutOfRun ? AutoplaySystem.CreateLogOut() : AutoplaySystem.CreateAbandonRun());
@@ -353,12 +365,14 @@ namespace LansaLix
 
         public override bool Update(AutoplaySystem.Components comps)
         {
-            if (!inHub && AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps))
-            {
-                inHub = true;
-            }
+            // Out of the hub once it is being left, so that no change follows a log out.
+            inHub = AutoplaySystem.IsWorldReady(comps) && AutoplaySystem.IsInHub(comps);
 
-            if (step.Update(comps) && inHub)
+            // The next change waits for the last one's screen to close: opened again while it
+            // closes, the screen would close with the open still pending.
+            var screensRo = comps.screensRo;
+            if (step.Update(comps) && inHub && !screensRo.IsScreenOpen(ScreenName.ClassSelect) &&
+                !screensRo.IsScreenOpen(ScreenName.Cosmetics) && !screensRo.IsScreenOpen(ScreenName.CharacterCustomization))
             {
                 // Each change made in the hub counts as a heartbeat.
                 comps.autoplay.SetHeartbeat();

@@ -1353,8 +1353,7 @@ namespace LansaLix
         public override void OnEnterState_WorldTransitionIn(Components comps)
         {
             comps.input.HasEverNotifiedSchema = false;
-            // Input turned off when the new-run vote finished is on again once the run's world is
-            // entered.
+            // A finished new-run vote turned input off until the run was created: the client now joins it.
             comps.input.IsInputEnabled = true;
         }
 

@@ -148,13 +148,13 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RemoveDevice(InputDevice device)
-        {
-            s_Devices.Remove(device);
-            device.added = false;
-        }
-
         public static void FlushDisconnectedDevices() { }
+
+        /// <summary>Disconnects the added devices: the next start (a test's) finds none connected.</summary>
+        public static void Reset()
+        {
+            s_Devices.Clear();
+        }
 
         /// <summary>Runs one input update: the buttons' this-frame edges move on by one frame.</summary>
         public static void Update()
