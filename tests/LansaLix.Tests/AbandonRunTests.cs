@@ -1,5 +1,3 @@
-using System.Linq;
-using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using UnityEngine;
@@ -22,11 +20,9 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = ClientStart.JoinTheHub();
-                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
-                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
-                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
-                StartCombat(appState);
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                ClientStart.StartARunFromTheHub(appState);
+                CombatFromTheClientTests.StartCombat(appState);
 
                 // Escape opens the pause screen; its abandon asks first, and the player confirms.
                 Press(appState, GameInputName.EscapeScreen);
@@ -64,31 +60,6 @@ namespace LansaLix.Tests
                 Assert.True(appState.Screens.IsScreenOpenAndVisible(ScreenName.Pause, out _));
                 ClientStart.Quit();
             }
-        }
-
-        // The player walks up to the combat zone's vote and takes it with the interact input, until the player's turn
-        // begins.
-        private static void StartCombat(ClientApplicationState appState)
-        {
-            WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
-            EntityHandle player = appState.Network.LocalEntityHandle;
-            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
-            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
-            InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
-            FixVec2 toVote = world.GetWorldBoardDBRo().GetEntityPosition(vote) - world.GetWorldBoardDBRo().GetEntityPosition(player);
-            move.Press(new Vector2(toVote.X.ToFloat(), toVote.Y.ToFloat()).normalized);
-            ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
-            move.Release();
-            int frame = 0;
-            ClientStart.RunFramesUntil(() =>
-            {
-                if (frame++ % 60 == 0)
-                {
-                    Press(appState, GameInputName.InteractClosest);
-                }
-                return InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn;
-            });
-            Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
         }
 
         // An input action pressed for one frame.

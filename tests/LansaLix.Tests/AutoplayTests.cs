@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using LansaLix.Ares.Networking;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,12 +22,8 @@ namespace LansaLix.Tests
         public void BackendLoadTestingPlaysIntoTheHubChatsEntersARunAndLogsOut()
         {
             using ClientStart start = new ClientStart();
-            // The bot's player has a character whose intro run is done, so that Play takes it into the hub: the character
-            // made in this process (a new character has no records yet), its records saved with the intro done.
-            ClientApplicationState appState = ClientStart.StartWithACharacter(out CharacterSheetWrapper characterSheet);
-            BackendPlayerService playerService = appState.Network.PlayerService.GetCur(appState.Network);
-            playerService.SaveCharacterRecords(new BackendPlayerService.PlayerRequestData { playerId = appState.PlayerAccount.PlayerId, characterId = characterSheet.characterId }, new RecordsWrapper { introRunCompleted = true });
-            playerService.ProcessCachedData(true);
+            // The bot's player has a character whose intro run is done, so that Play takes it into the hub.
+            ClientStart.StartInTheHub();
             ClientStart.Quit();
 
             // The host's offline config, with the bot's waits cut short. The offline player's save is named for the

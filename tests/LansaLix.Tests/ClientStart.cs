@@ -153,6 +153,17 @@ namespace LansaLix.Tests
         }
 
         /// <summary>
+        /// In the hub, the player takes the run start's interaction; the run's world is the client's once its first sync
+        /// has come and the character is loaded into it.
+        /// </summary>
+        public static void StartARunFromTheHub(ClientApplicationState appState)
+        {
+            HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+            RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+        }
+
+        /// <summary>
         /// From the host's start, a new character plays the intro run to its end as a player does: Play with a name, the
         /// intro's combat won, and the end of run summary's hub button. The player quits; on the next start Play takes the
         /// character into the hub, to explore.

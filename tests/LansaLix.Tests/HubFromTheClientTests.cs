@@ -79,9 +79,7 @@ namespace LansaLix.Tests
             {
                 ClientApplicationState appState = ClientStart.JoinTheHub();
                 string firstStage = appState.AssetLibrary.GetOrLoadGlobalGameData().GetStandardRunConfigurationData().InitialStage.Guid;
-                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
-                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
-                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+                ClientStart.StartARunFromTheHub(appState);
                 Assert.Equal(GameState.World, ClientStart.GetGameState());
                 Assert.Equal(firstStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
                 ClientStart.Quit();

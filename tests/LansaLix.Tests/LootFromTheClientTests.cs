@@ -22,10 +22,8 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = ClientStart.JoinTheHub();
-                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
-                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
-                    && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                ClientStart.StartARunFromTheHub(appState);
                 EntityHandle zone = CombatFromTheClientTests.StartCombat(appState);
                 CombatFromTheClientTests.WinCombat(appState, zone);
                 Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
