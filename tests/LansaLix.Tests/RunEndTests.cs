@@ -1,4 +1,3 @@
-using System.Linq;
 using LansaLix.Ares;
 using LansaLix.EcsEventSystem;
 using Xunit;
@@ -20,7 +19,7 @@ namespace LansaLix.Tests
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
                 ClientStart.PlayWithName(appState, "Tester");
                 // The player starts the battle, then only ends turns.
-                EntityHandle zone = StartCombat(appState);
+                EntityHandle zone = CombatFromTheClientTests.StartCombat(appState);
                 for (int i = 0; i < 40 && ClientStart.GetGameState() == GameState.World; ++i)
                 {
                     EndTurn(appState, zone);
@@ -31,19 +30,6 @@ namespace LansaLix.Tests
                 ReturnToTheHub(appState);
                 ClientStart.Quit();
             }
-        }
-
-        // The player clicks the combat-start vote of the stage's combat zone; returns the zone once the battle has
-        // started in the player's turn.
-        private static EntityHandle StartCombat(ClientApplicationState appState)
-        {
-            WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
-            EntityHandle zone = Assert.Single(world.GetCombatZoneDBRo().GetCombatZones());
-            EntityHandle vote = world.GetInteractableDBRo().GetInteractables().Single(interactable => world.GetInteractableDBRo().GetEntityLinkedTo(interactable) == zone);
-            appState.EventSystemState.AddEvent(EventInputSelectEntity.Create(appState.Network.LocalEntityHandle, vote, false, true));
-            ClientStart.RunFramesUntil(() => Phase(appState, zone) == TurnPhase.PlayerTurn);
-            Assert.Equal(TurnPhase.PlayerTurn, Phase(appState, zone));
-            return zone;
         }
 
         // The summary's hub button takes the player to the hub.
@@ -63,19 +49,9 @@ namespace LansaLix.Tests
         // has ended.
         private static void EndTurn(ClientApplicationState appState, EntityHandle zone)
         {
-            int turn = Turn(appState, zone);
+            int turn = InProcessServerTests.Turn(appState.WorldClient.GetWorldStateRo(), zone);
             appState.EventSystemState.AddEvent(EventEndCombatTurn.Create());
-            ClientStart.RunFramesUntil(() => ClientStart.GetGameState() != GameState.World || (Phase(appState, zone) == TurnPhase.PlayerTurn && Turn(appState, zone) > turn));
-        }
-
-        private static TurnPhase Phase(ClientApplicationState appState, EntityHandle zone)
-        {
-            return appState.WorldClient.GetWorldStateRo().GetCombatZoneDBRo().TryGetCombatStateRo(zone, out var combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurnPhase() : TurnPhase.INITIAL;
-        }
-
-        private static int Turn(ClientApplicationState appState, EntityHandle zone)
-        {
-            return appState.WorldClient.GetWorldStateRo().GetCombatZoneDBRo().TryGetCombatStateRo(zone, out var combatState) ? combatState.GetTurnPhaseStateMachineRo().GetCurrentTurn() : -1;
+            ClientStart.RunFramesUntil(() => ClientStart.GetGameState() != GameState.World || (InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn && InProcessServerTests.Turn(appState.WorldClient.GetWorldStateRo(), zone) > turn));
         }
     }
 }
