@@ -11,7 +11,8 @@
 // - a placeholder component's serialized fields (public or [SerializeField], declared by the product) are filled as
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
-//   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's
+//   placeholder instead, whose part is filled when it is first instantiated, as its own first level), filled in turn
+//   down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's
 //   stat categories one shown only in the HUD, holding no stats); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
@@ -57,6 +58,8 @@ namespace LansaLix.Host
         private static readonly List<Type> s_CrossSceneVisuals = new List<Type>();
         private static readonly Dictionary<Type, (Type, FieldInfo, bool)[]> s_LookedUpParts = new Dictionary<Type, (Type, FieldInfo, bool)[]>();
         private static readonly Dictionary<Type, HashSet<FieldInfo>> s_FirstReadLists = new Dictionary<Type, HashSet<FieldInfo>>();
+        // The parts of prefab placeholders not instantiated yet: each is filled when its prefab first is.
+        private static readonly Dictionary<GameObject, Component> s_UnfilledPrefabs = new Dictionary<GameObject, Component>();
 
         /// <summary>
         /// Learns what each scene holds and hooks the scene loads and the prefab placeholders.
@@ -71,9 +74,11 @@ namespace LansaLix.Host
             s_SceneContent.Clear();
             s_CrossSceneVisuals.Clear();
             s_GameData = null;
+            s_UnfilledPrefabs.Clear();
             CollectSceneContent();
             SceneManager.sceneContentLoading = BuildSceneContent;
             GameObject.placeholderComponentMaker = AddToPlaceholder;
+            GameObject.placeholderInstantiating = FillPrefab;
         }
 
         private static Type ProductType(string name) => s_Product.GetType(name, true);
@@ -98,6 +103,18 @@ namespace LansaLix.Host
             }
             placeholder.SetActive(active);
             return component;
+        }
+
+        /// <summary>
+        /// A prefab placeholder's part, filled when the prefab is first instantiated, as the first level: however deep
+        /// the prefab's field sits, its copies hold what the code reaches in them.
+        /// </summary>
+        private static void FillPrefab(GameObject prefab)
+        {
+            if (s_UnfilledPrefabs.Remove(prefab, out Component part))
+            {
+                Fill(part, MaxDepth);
+            }
         }
 
         private static void CollectSceneContent()
@@ -369,7 +386,14 @@ namespace LansaLix.Host
                     return child.GetComponent(concrete) ?? child.AddComponent(concrete);
                 }
                 Component part = child.AddComponent(concrete);
-                Fill(part, depth - 1);
+                if (isPrefab)
+                {
+                    s_UnfilledPrefabs[child] = part;
+                }
+                else
+                {
+                    Fill(part, depth - 1);
+                }
                 return part;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))

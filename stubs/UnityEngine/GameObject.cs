@@ -133,6 +133,9 @@ namespace UnityEngine
         /// <summary>Not Unity's: makes the component that a placeholder (isPlaceholder) gets when asked for it.</summary>
         public static Func<GameObject, Type, Component> placeholderComponentMaker;
 
+        /// <summary>Not Unity's: called with a placeholder (isPlaceholder) that Instantiate is about to copy.</summary>
+        public static Action<GameObject> placeholderInstantiating;
+
         private Component AddToPlaceholder(Type type)
         {
             if (!isPlaceholder || m_Destroyed || !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type))

@@ -23,6 +23,8 @@ namespace UnityEngine
             if (original is GameObject || original is Component)
             {
                 GameObject sourceGo = original as GameObject ?? ((Component)original).gameObject;
+                if (sourceGo.isPlaceholder)
+                    GameObject.placeholderInstantiating?.Invoke(sourceGo);
                 Dictionary<Object, Object> map = new Dictionary<Object, Object>();
                 List<(MonoBehaviour src, MonoBehaviour dst)> scripts = new List<(MonoBehaviour, MonoBehaviour)>();
                 GameObject clone = CloneHierarchy(sourceGo, map, scripts);
