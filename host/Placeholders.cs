@@ -12,8 +12,8 @@
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead, whose part is filled when it is first instantiated, as its own first level), filled in turn
-//   down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's
-//   stat categories one shown only in the HUD, holding no stats); an
+//   down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's stat categories one shown only in
+//   the HUD, holding no stats, and one holding the game's stats, for the stat details); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
 //   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
@@ -21,7 +21,8 @@
 //   one entry an FxState (named, playing nothing); and a list of entries that hold
 //   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
 //   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
-//   prefabs one prefab.
+//   prefabs one prefab. A button whose field names a screen (the menu bar's logbookButton) has that screen's input
+//   (LogbookScreen) as its hotkey.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
@@ -394,6 +395,10 @@ namespace LansaLix.Host
                 {
                     Fill(part, depth - 1);
                 }
+                if (part is GameUIButton button && ScreenInput(name) is GameInputName input)
+                {
+                    typeof(GameUIButton).GetField("_hotkey", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(button, input.GetSymbolHashInt());
+                }
                 return part;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -411,6 +416,10 @@ namespace LansaLix.Host
                     StatCategoryVisualData.StatCategoryEntryData hudCategory = new StatCategoryVisualData.StatCategoryEntryData();
                     typeof(StatCategoryVisualData.StatCategoryEntryData).GetField("onlyShowInHud", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hudCategory, true);
                     ((List<StatCategoryVisualData.StatCategoryEntryData>)statCategories.GetStatCategories()).Add(hudCategory);
+                    // The stat details' stats: a category holding the game's stats.
+                    StatCategoryVisualData.StatCategoryEntryData category = new StatCategoryVisualData.StatCategoryEntryData();
+                    typeof(StatCategoryVisualData.StatCategoryEntryData).GetField("statDatas", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(category, GameData(typeof(LansaLix.Ares.SharedSOs.StatData)).Cast<LansaLix.Ares.SharedSOs.StatData>().ToList());
+                    ((List<StatCategoryVisualData.StatCategoryEntryData>)statCategories.GetStatCategories()).Add(category);
                 }
                 return instance;
             }
@@ -537,6 +546,17 @@ namespace LansaLix.Host
                 FillFields(entry, holder, depth - 1);
                 list.Add(entry);
             }
+        }
+
+        /// <summary>
+        /// The input of the screen that a button's field names (the menu bar's logbookButton: LogbookScreen, emoteButton:
+        /// EmotePlayScreen), its hotkey; null when GameInputName has none.
+        /// </summary>
+        private static GameInputName? ScreenInput(string name)
+        {
+            string screen = name.EndsWith("Button") && name.Length > 6 ? name.Substring(0, name.Length - 6) : null;
+            return screen == null ? null : Enum.GetValues(typeof(GameInputName)).Cast<GameInputName?>()
+                .FirstOrDefault(input => input.ToString().EndsWith("Screen") && input.ToString().StartsWith(screen, StringComparison.OrdinalIgnoreCase));
         }
 
         private static IEnumerable GameData(Type type)
