@@ -86,6 +86,30 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void TheGuidesDialogueOpensFromItsInteraction()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.JoinTheHub();
+                Assert.False(appState.Screens.IsScreenOpenAndVisible(ScreenName.NpcDialogue, out _));
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleDialog, string.Empty, () => appState.Screens.IsScreenOpenAndVisible(ScreenName.NpcDialogue, out _));
+                ClientStart.Quit();
+            }
+        }
+
+        [Fact]
+        public void TheTrinketVendorOpensTheTrinketsScreen()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.JoinTheHub();
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.Trinkets), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Trinkets, out _));
+                ClientStart.WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
+                ClientStart.Quit();
+            }
+        }
+
         // Walks with the move input to the hub's interactable whose interaction sends the command, presses interact, and
         // waits until the interaction has done its part.
         internal static void InteractWith(ClientApplicationState appState, SequencingEventCommand command, string param, Func<bool> done)
