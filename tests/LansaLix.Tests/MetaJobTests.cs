@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
 using UnityEngine;
+using UnityEngine.Localization.Components;
+using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using Xunit;
 
 namespace LansaLix.Tests
@@ -13,9 +16,9 @@ namespace LansaLix.Tests
     /// <summary>
     /// The meta jobs from the start, offline, with a character created as the main menu's play creates it: the calls
     /// the code redeem screen and the store's buy screen make, answered by the mock backend and kept in the offline
-    /// save; the quest tracker, the logbook's records and the level pass in the new character's first run; in the hub,
-    /// a bought cosmetic equipped in the cosmetics screen and played from the emote wheel, the trinkets screen, and a
-    /// chat message.
+    /// save; the quest tracker and the level pass in the new character's first run; in the hub, the logbook opened from
+    /// the menu bar (the season's free reward claimed, the records), a bought cosmetic equipped in the cosmetics screen
+    /// and played from the emote wheel, the trinkets screen, and a chat message.
     /// </summary>
     [Collection("EngineLoop")]
     public class MetaJobTests
@@ -90,22 +93,40 @@ namespace LansaLix.Tests
         }
 
         [Fact]
-        public void TheLogbookListsThePlayersRecords()
+        public void TheLogbookOpensFromTheMenuBarWhereTheSeasonsFreeRewardIsClaimedAndTheRecordsShow()
         {
             using (new ClientStart())
             {
-                ClientApplicationState appState = JoinTheFirstRun();
-                // What the logbook's records page is built from.
-                PlayerSuperlativeWrapper records = new PlayerSuperlativeWrapper(appState.Network.LocalEntityHandleInWorld, appState.WorldClient.GetWorldEngineRo(), appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary);
+                // The intro won, a run's XP: the level pass's first rank.
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                EntityHandle player = appState.Network.LocalEntityHandleInWorld;
+                MenuBarScreenVisual menuBar = ClientStart.WaitForVisual<MenuBarScreenVisual>(appState, ScreenName.MenuBar);
+                ClientStart.ClickUntil(Part<GameUIButton>(menuBar, "logbookButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Logbook, out _));
+                LogbookScreenVisual logbook = ClientStart.WaitForVisual<LogbookScreenVisual>(appState, ScreenName.Logbook);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
 
-                SuperlativeSetData recordSet = appState.AssetLibrary.GetOrLoadGlobalGameData().GetActiveSuperlativeSetDatas()[0];
-                Assert.True(records.TryGetSelectedSuperlativeSetWrapper(out PlayerSuperlativeSetWrapper shown));
-                Assert.Same(recordSet, shown.superlativeSetData);
-                Assert.Equal(recordSet.Superlatives, shown.superlativeItemWrappers.Select(item => item.superlativeData));
-                // A new character's records are all at zero.
-                Assert.All(shown.superlativeItemWrappers, item => Assert.Equal(0, item.value));
+                // The season's page: the first rank's free reward, claimed.
+                Assert.True(appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData().SeasonRewardListData.TryGetSeasonRewardsForLevel(1, out SeasonRewardsForLevel firstLevel));
+                ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "seasonButton"), () => Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI").gameObject.activeSelf);
+                ClientStart.ClickUntil(Part<InventoryItemUI>(Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI"), "cosmeticReward").GetGameUIButton(),
+                    () => appState.WorldClient.GetWorldStateRo().GetSeasonDBRo().IsSeasonRewardClaimed(player, firstLevel.GetFreeReward().Guid));
+                Assert.True(appState.WorldClient.GetWorldStateRo().GetSeasonDBRo().IsSeasonRewardClaimed(player, firstLevel.GetFreeReward().Guid));
+
+                // The records' page: each of the record set's records with the player's value, as the world holds it.
+                SuperlativeInnerAreaUI recordsPage = Part<SuperlativeInnerAreaUI>(logbook, "superlativesInnerAreaUI");
+                ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "superlativesButton"), () => recordsPage.gameObject.activeSelf);
+                Assert.True(new PlayerSuperlativeWrapper(player, appState.WorldClient.GetWorldEngineRo(), appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary).TryGetSelectedSuperlativeSetWrapper(out PlayerSuperlativeSetWrapper records));
+                Assert.Equal(records.superlativeItemWrappers.Select(record => (record.superlativeData.NameKey, record.value)),
+                    recordsPage.GetComponentsInChildren<SuperlativeItemUI>().Select(shown => (Part<LocalizeStringEvent>(shown, "titleLocEvent").StringReference.TableEntryReference.ToString(),
+                        ((IntVariable)Part<LocalizeStringEvent>(shown, "valueLocEvent").StringReference["count"]).Value)));
                 ClientStart.Quit();
             }
+        }
+
+        // A visual's part, as its layout holds it.
+        private static T Part<T>(object visual, string name)
+        {
+            return (T)visual.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(visual);
         }
 
         [Fact]
