@@ -132,6 +132,12 @@ namespace LansaLix
 
             foreach (ScreenName screenName in WorldScreens)
             {
+                // A HUD screen the run's summary opened and closed is still there, closed: it starts again as the
+                // world's, in its own starting state.
+                if (comps.screens.HasScreen(screenName))
+                {
+                    comps.events.AddEvent(EventScreenDestroy.Create(screenName));
+                }
                 comps.events.AddEvent(EventScreenOpen.Create(screenName));
             }
         }

@@ -948,7 +948,16 @@ namespace LansaLix.ArtemisServer
             }
             clients.Remove(clientInfo);
             playerSaveEntries.RemoveEntry(clientInfo.playerId);
-            deployServer.RemovePlayer(clientInfo.playerSessionId);
+            // A run's world ends once its last player has left it (the next run is a world of its own), and the
+            // player's session with it; the hub stays.
+            if (clients.Count == 0 && !worldState.GetWorldGenerationDBRo().IsCurrentWorldHub())
+            {
+                RequestShutdown(IDeployServer.ShutdownType.Normal);
+            }
+            else
+            {
+                deployServer.RemovePlayer(clientInfo.playerSessionId);
+            }
             playerActivityService.ClearPlayerActivity(new BackendPlayerService.PlayerRequestData { playerId = clientInfo.playerId }, serverInstanceId,
                 HttpRequestBase.ServerClearPlayerActivityMaxAttempts);
 

@@ -10,13 +10,14 @@ namespace LansaLix.Tests
     /// <summary>
     /// A run ended as the player ends it from the pause screen: in the battle of a run started from the hub, the
     /// pause screen's abandon, confirmed in the dialog it opens, ends the run in the end of run's summary, from which
-    /// the player returns to the hub. In the intro the pause screen refuses the abandon.
+    /// the player returns to the hub, and from there starts a second run. In the intro the pause screen refuses the
+    /// abandon.
     /// </summary>
     [Collection("EngineLoop")]
     public class AbandonRunTests
     {
         [Fact]
-        public void TheRunAbandonedInBattleFromThePauseScreenEndsInItsSummaryAndReturnsToTheHub()
+        public void TheRunAbandonedInBattleFromThePauseScreenEndsInItsSummaryAndTheHubItReturnsToStartsTheNextRun()
         {
             using (new ClientStart())
             {
@@ -33,6 +34,8 @@ namespace LansaLix.Tests
                 Assert.Equal(GameState.EndRun, ClientStart.GetGameState());
                 Assert.Equal(RunEndType.Defeat, appState.WorldClient.GetWorldStateRo().GetRunTrackingDBRo().GetRunEndType());
                 RunEndTests.ReturnToTheHub(appState);
+                ClientStart.StartARunFromTheHub(appState);
+                Assert.False(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
                 ClientStart.Quit();
             }
         }

@@ -113,7 +113,8 @@ namespace LansaLix.Ares.Networking
          {
             NetworkEvent = NetworkEvent.Disconnect,
             ClientId     = client.GetClientId(),
-            Data         = new byte[] {}
+            Data         = new byte[] {},
+            DisconnectReason = reason
          });
       }
 
