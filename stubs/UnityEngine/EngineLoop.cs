@@ -16,6 +16,7 @@ namespace UnityEngine
     public static class EngineLoop
     {
         private static readonly List<GameObject> s_GameObjects = new List<GameObject>();
+        private static int s_DestroyedGameObjects;
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<ScriptableObject> s_ScriptableObjects = new List<ScriptableObject>();
         private static readonly List<(Object obj, float time)> s_PendingDestroys = new List<(Object, float)>();
@@ -508,14 +509,16 @@ namespace UnityEngine
             if (go.activeInHierarchy) Deactivate(go);
             foreach (Component c in go.m_Components.ToArray())
             {
-                if (c is MonoBehaviour mb)
-                {
-                    if (mb.m_Awoken && !mb.m_Destroyed) MessageCache.Call(mb, MessageCache.OnDestroy);
-                    EndBehaviour(mb);
-                }
+                if (c is MonoBehaviour mb && mb.m_Awoken && !mb.m_Destroyed) MessageCache.Call(mb, MessageCache.OnDestroy);
             }
             foreach (Transform child in go.transform.m_Children.ToArray())
                 DestroyGameObject(child.gameObject, false);
+            // As in Unity, an object's parts still count as alive in its children's OnDestroy (a scene's objects
+            // unregister from its root's ApplicationBinding there).
+            foreach (Component c in go.m_Components.ToArray())
+            {
+                if (c is MonoBehaviour mb) EndBehaviour(mb);
+            }
             Transform tr = go.transform;
             if (detach && tr.m_Parent != null)
             {
@@ -526,7 +529,13 @@ namespace UnityEngine
             foreach (Component c in go.m_Components)
                 c.m_Destroyed = true;
             go.m_Destroyed = true;
-            s_GameObjects.Remove(go);
+            // As in Unity, destroying costs the same however many objects there are: the destroyed ones leave the
+            // list in one pass once they are half of it, not each in a scan of the list.
+            if (++s_DestroyedGameObjects > s_GameObjects.Count / 2)
+            {
+                s_GameObjects.RemoveAll(g => g.m_Destroyed);
+                s_DestroyedGameObjects = 0;
+            }
         }
 
         private static void DestroyComponent(Component c)
@@ -623,6 +632,7 @@ namespace UnityEngine
             foreach (ScriptableObject so in s_ScriptableObjects)
                 so.m_Destroyed = true;
             s_GameObjects.Clear();
+            s_DestroyedGameObjects = 0;
             s_Behaviours.Clear();
             s_ScriptableObjects.Clear();
             s_PendingDestroys.Clear();
