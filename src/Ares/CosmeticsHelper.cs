@@ -57,7 +57,8 @@ namespace LansaLix.Ares {
 		}
 		
 		public static List<CosmeticState> GetAttachedCosmetics(List<CosmeticState> inList, EntityHandle unitPlayerHandle, InventoryDB.IReadonly inventoryDbRo, CharacterClassDB.IReadonly characterClassDbRo, AssetLibrary assetLibrary) {
-			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary);
+			// Every unit's equipment visuals ask (enemies too, which have no class): a unit without a class has none attached.
+			CharacterClassType characterClassType = CharacterClassDBHelper.GetCharacterClassType(unitPlayerHandle, characterClassDbRo, assetLibrary, expectToFind: false);
 			return GetAttachedCosmetics(inList, unitPlayerHandle, characterClassType, inventoryDbRo);
 		}
 
