@@ -267,6 +267,15 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
+            if (component is ColorPreviewArea colorPreview)
+            {
+                // A colour editor's sliders run over the 0..255 it reads them in, in whole steps.
+                foreach (GameUISlider slider in new[] { colorPreview.RSlider, colorPreview.GSlider, colorPreview.BSlider })
+                {
+                    slider.Slider.maxValue = 255f;
+                    slider.Slider.wholeNumbers = true;
+                }
+            }
             // The product's parts it requires ([RequireComponent]) came with it bare: they are filled too.
             foreach (RequireComponent required in component.GetType().GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -292,7 +301,13 @@ namespace LansaLix.Host
                 }
                 else if (onChild && depth > 0 && target.GetComponentInChildren(part, true) == null)
                 {
-                    Fill(NewChild(target, part.Name).AddComponent(part), depth - 1);
+                    GameObject view = NewChild(target, part.Name);
+                    Fill(view.AddComponent(part), depth - 1);
+                    if (component is GameUIDropdown)
+                    {
+                        // A dropdown's entry is picked through a text button on its object: the pick names the entry.
+                        Fill(view.AddComponent<ArtemisTextButton>(), depth - 1);
+                    }
                 }
             }
         }
@@ -323,6 +338,7 @@ namespace LansaLix.Host
             HashSet<FieldInfo> firstRead = FirstReadLists(target.GetType());
             for (Type type = target.GetType(); type != null && type.Assembly == s_Product; type = type.BaseType)
             {
+                object previous = null;
                 foreach (FieldInfo field in type.GetFields(FieldFlags))
                 {
                     if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute), false)
@@ -331,11 +347,18 @@ namespace LansaLix.Host
                         continue;
                     }
                     object value = field.GetValue(target);
+                    if (value == null && field.FieldType == typeof(UnityEngine.Localization.Components.LocalizeStringEvent) && previous is TMPro.TMP_Text text)
+                    {
+                        // A text's localize-string event, declared after it, sits on the text's object: it sets that text.
+                        value = text.GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>() ?? text.gameObject.AddComponent<UnityEngine.Localization.Components.LocalizeStringEvent>();
+                        field.SetValue(target, value);
+                    }
                     object blank = Blank(field.FieldType, field.Name, value, owner, depth, firstRead.Contains(field), owner != null || target is ScriptableObject && !(target is LansaLix.Ares.SharedSOs.BaseData));
                     if (!ReferenceEquals(blank, value))
                     {
                         field.SetValue(target, blank);
                     }
+                    previous = blank;
                 }
             }
         }
@@ -387,6 +410,32 @@ namespace LansaLix.Host
                     StatCategoryVisualData.StatCategoryEntryData hudCategory = new StatCategoryVisualData.StatCategoryEntryData();
                     typeof(StatCategoryVisualData.StatCategoryEntryData).GetField("onlyShowInHud", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hudCategory, true);
                     ((List<StatCategoryVisualData.StatCategoryEntryData>)statCategories.GetStatCategories()).Add(hudCategory);
+                }
+                if (instance is ChatConfigurationData)
+                {
+                    // The chat's modes a player chats in (the modes with a channel): each named by its mode, its slash
+                    // command the name in lower case (/party) and its first letter (/p), and a colour of its own.
+                    IList modes = (IList)typeof(ChatConfigurationData).GetField("chatModeLocalizations", FieldFlags).GetValue(instance);
+                    foreach ((LansaLix.Ares.Networking.WebSocketMessage.ChatMode mode, Color color) in new[] { (LansaLix.Ares.Networking.WebSocketMessage.ChatMode.Local, Color.white), (LansaLix.Ares.Networking.WebSocketMessage.ChatMode.Party, Color.cyan) })
+                    {
+                        ChatConfigurationData.ChatModeCollection entry = new ChatConfigurationData.ChatModeCollection();
+                        foreach ((string field, object part) in new (string, object)[] { ("chatMode", mode), ("displayName", mode.ToString()), ("slashCommand", mode.ToString().ToLowerInvariant()), ("slashCommandShortcut", mode.ToString().Substring(0, 1).ToLowerInvariant()), ("displayColor", color) })
+                        {
+                            typeof(ChatConfigurationData.ChatModeCollection).GetField(field, FieldFlags).SetValue(entry, part);
+                        }
+                        modes.Add(entry);
+                    }
+                }
+                if (instance is SkinToneVisualData)
+                {
+                    // The skin tones of a page of swatches, each its own: natural tones from light to dark, then hues.
+                    List<Color> natural = (List<Color>)typeof(SkinToneVisualData).GetField("naturalSkinTones", FieldFlags).GetValue(instance);
+                    List<Color> unnatural = (List<Color>)typeof(SkinToneVisualData).GetField("unnaturalSkinTones", FieldFlags).GetValue(instance);
+                    for (int i = 0; i < PageEntries / 2; i++)
+                    {
+                        natural.Add(Color.Lerp(new Color(1f, 0.87f, 0.77f), new Color(0.3f, 0.18f, 0.1f), i / (PageEntries / 2 - 1f)));
+                        unnatural.Add(Color.HSVToRGB(i / (PageEntries / 2f), 0.6f, 0.9f));
+                    }
                 }
                 return instance;
             }
@@ -497,9 +546,12 @@ namespace LansaLix.Host
             {
                 if (readsFirst && entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
                 {
-                    object entry = Activator.CreateInstance(entryType, true);
-                    FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
-                    list.Add(entry);
+                    for (int i = 0; i < IndexMapPlaces(owner); i++)
+                    {
+                        object entry = Activator.CreateInstance(entryType, true);
+                        FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
+                        list.Add(entry);
+                    }
                 }
                 return;
             }
@@ -510,9 +562,22 @@ namespace LansaLix.Host
                 Component kindPart = holder.AddComponent(kind);
                 Fill(kindPart, depth - 1);
                 kindField.SetValue(entry, kindPart);
-                FillFields(entry, holder, depth - 1);
+                // The entry's other parts (a tab's button) sit beside the kinds' parts, not in them.
+                FillFields(entry, owner, depth - 1);
                 list.Add(entry);
             }
+        }
+
+        /// <summary>
+        /// How many places a map by index that the owner's code holds has (a readonly list of enum values made with it:
+        /// the emote wheel's SlotTypeIndexMap, whose place i is its buttons[i]); one when it holds none.
+        /// </summary>
+        private static int IndexMapPlaces(GameObject owner)
+        {
+            return owner.GetComponents<Component>().Where(c => c.GetType().Assembly == s_Product)
+                .SelectMany(c => c.GetType().GetFields(FieldFlags).Where(f => f.IsInitOnly && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.FieldType.GetGenericArguments()[0].IsEnum)
+                    .Select(f => ((IList)f.GetValue(c)).Count))
+                .DefaultIfEmpty(1).Max();
         }
 
         private static IEnumerable GameData(Type type)

@@ -120,14 +120,30 @@ namespace LansaLix.Host
 
         /// <summary>
         /// The project's localization settings are engine content too: their locales ship as
-        /// StreamingAssets/Locales.txt, one locale code a line, the first being the project locale.
+        /// StreamingAssets/Locales.txt, one locale code a line, the first being the project locale. Their string tables
+        /// are placeholders: a Msg table, in each locale, holds a chat line's formats, made of the arguments the client
+        /// gives them (the sender's name and the text).
         /// </summary>
         private static void LoadLocalizationSettings()
         {
+            UnityEngine.Localization.Tables.SharedTableData msg = ScriptableObject.CreateInstance<UnityEngine.Localization.Tables.SharedTableData>();
+            msg.TableCollectionName = "Msg";
+            msg.TableCollectionNameGuid = new Guid("6d736700-0000-0000-0000-000000000001");
+            string text = "{" + MsgLocArg.Text.GetArgName() + "}";
+            string fromName = "{" + MsgLocArg.UnitName.GetArgName() + "}: " + text;
             string localesPath = System.IO.Path.Combine(Application.streamingAssetsPath, "Locales.txt");
             foreach (string code in System.IO.File.ReadAllLines(localesPath).Select(l => l.Trim()).Where(l => l.Length > 0))
             {
-                UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.AddLocale(UnityEngine.Localization.Locale.CreateLocale(code));
+                UnityEngine.Localization.Locale locale = UnityEngine.Localization.Locale.CreateLocale(code);
+                UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.AddLocale(locale);
+                UnityEngine.Localization.Tables.StringTable table = ScriptableObject.CreateInstance<UnityEngine.Localization.Tables.StringTable>();
+                table.SharedData = msg;
+                table.LocaleIdentifier = locale.Identifier;
+                foreach ((MsgLocKey key, string format) in new[] { (MsgLocKey.RawText, text), (MsgLocKey.ChatFormatNoParse, text), (MsgLocKey.ChatFormatDevTeam, text), (MsgLocKey.ChatFormatFromName, fromName), (MsgLocKey.ChatFormatFromNameNpc, fromName) })
+                {
+                    table.AddEntry(key.GetKey(), format);
+                }
+                UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable(table);
             }
         }
 

@@ -2,11 +2,13 @@
 // LocaleIdentifier, LocalizedString, LocalizationSettings with the project's font mapping,
 // LocalizedStringDatabase, LocalizeStringEvent). There is no project asset to load: the locales
 // and string tables are the ones added to LocalizationSettings. LocalizedString keeps its table
-// and entry; GetLocalizedString() returns the entry's text from a loaded string table, else the
-// key.
+// and entry; GetLocalizedString() returns the entry's text from a loaded string table, with its
+// variables put in for their {name} placeholders, else the key. A LocalizeStringEvent shows its
+// string each time the string is refreshed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine.AddressableAssets;
 using UnityEngine;
@@ -154,12 +156,17 @@ namespace UnityEngine.Localization
             }
         }
 
+        public delegate void ChangeHandler(string value);
+
+        /// <summary>The string, each time it is refreshed.</summary>
+        public event ChangeHandler StringChanged;
+
         public string GetLocalizedString()
         {
             StringTableEntry entry = LocalizationSettings.StringDatabase.GetTableEntry(TableReference, TableEntryReference).Entry;
             if (entry != null && entry.Value != null)
             {
-                return entry.Value;
+                return Regex.Replace(entry.Value, @"\{(\w+)\}", m => m_Variables.TryGetValue(m.Groups[1].Value, out IVariable variable) ? variable.GetSourceValue(null)?.ToString() : m.Value);
             }
             return TableEntryReference.ToString() ?? string.Empty;
         }
@@ -171,7 +178,12 @@ namespace UnityEngine.Localization
 
         public bool RefreshString()
         {
-            return !IsEmpty;
+            if (IsEmpty)
+            {
+                return false;
+            }
+            StringChanged?.Invoke(GetLocalizedString());
+            return true;
         }
 
         public object GetSourceValue(ISelectorInfo selector)
@@ -481,19 +493,37 @@ namespace UnityEngine.Localization.Components
         [Serializable]
         public class StringUnityEvent : UnityEvent<string> { }
 
-        private LocalizedString m_StringReference = new LocalizedString();
+        private LocalizedString m_StringReference;
         private bool m_EmptyTextOverride;
         private string m_LanguageCodeOverride;
 
         public StringUnityEvent OnUpdateString { get; set; } = new StringUnityEvent();
+
+        public LocalizeStringEvent()
+        {
+            Watch(new LocalizedString());
+        }
 
         public LocalizedString StringReference
         {
             get { return m_StringReference; }
             set
             {
-                m_StringReference = value;
+                Watch(value);
                 RefreshString();
+            }
+        }
+
+        private void Watch(LocalizedString stringReference)
+        {
+            if (m_StringReference != null)
+            {
+                m_StringReference.StringChanged -= UpdateString;
+            }
+            m_StringReference = stringReference;
+            if (stringReference != null)
+            {
+                stringReference.StringChanged += UpdateString;
             }
         }
 
@@ -505,7 +535,7 @@ namespace UnityEngine.Localization.Components
         {
             if (m_StringReference == null)
             {
-                m_StringReference = new LocalizedString();
+                Watch(new LocalizedString());
             }
             m_StringReference.TableReference = tableReference;
         }
@@ -514,7 +544,7 @@ namespace UnityEngine.Localization.Components
         {
             if (m_StringReference == null)
             {
-                m_StringReference = new LocalizedString();
+                Watch(new LocalizedString());
             }
             m_StringReference.TableEntryReference = entryReference;
         }
@@ -557,18 +587,21 @@ namespace UnityEngine.Localization.Components
         /// <summary>Sends the text to OnUpdateString and to the text beside this component.</summary>
         public void RefreshString()
         {
-            string text;
             if (m_EmptyTextOverride)
             {
-                text = string.Empty;
-            }
-            else if (m_StringReference == null || m_StringReference.IsEmpty)
-            {
-                return;
+                UpdateString(string.Empty);
             }
             else
             {
-                text = m_StringReference.GetLocalizedString();
+                m_StringReference?.RefreshString();
+            }
+        }
+
+        private void UpdateString(string text)
+        {
+            if (m_EmptyTextOverride)
+            {
+                text = string.Empty;
             }
             TMP_Text label = GetComponent<TMP_Text>();
             if (label != null)

@@ -5,7 +5,9 @@ using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
 using LansaLix.EcsEventSystem;
+using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace LansaLix.Tests
@@ -186,21 +188,44 @@ namespace LansaLix.Tests
         }
 
         [Fact]
-        public void AChatMessageTypedInTheHubIsSentToTheHubsChannelAndShownInTheChat()
+        public void TheChatsModeIsPickedFromItsDropdownOrBySlashCommandAndALineSentIsShownWithItsSenderAndText()
         {
             using (new ClientStart())
             {
                 ClientApplicationState appState = ClientStart.JoinTheHub();
-                const string text = "Hello from the hub";
-                // What the chat screen sends for the text typed, in its current mode.
-                appState.EventSystemState.AddEvent(EventSendChatMessage.Create(appState.Messaging.CurrentChatMode, text));
-                RunFramesUntil(() => appState.Messaging.GetChatLogBuffer().Any(message => message.message == text));
+                ChatScreenVisual chat = ClientStart.WaitForVisual<ChatScreenVisual>(appState, ScreenName.Chat);
+                // The player opens the chat with its button (Enter is left to the input's own test) and picks the party
+                // from the mode dropdown's list.
+                ClientStart.ClickUntil(Field<GameUIButton>(chat, "openButton"), () => chat.IsConsumingInputs);
+                GameUIDropdown dropdown = Field<GameUIDropdown>(chat, "dropdown");
+                ClientStart.ClickUntil(dropdown, () => dropdown.Open);
+                SettableLabel party = dropdown.GetComponentsInChildren<SettableLabel>().Single(entry => entry.content.text == "Party");
+                ClientStart.ClickUntil(party.GetComponent<GameUIButton>(), () => appState.Messaging.CurrentChatMode == WebSocketMessage.ChatMode.Party);
+                Assert.False(dropdown.Open);
 
-                WebSocketMessage.ChatMessageIncoming shown = appState.Messaging.GetChatLogBuffer().Single(message => message.message == text);
-                Assert.Equal(WebSocketMessage.ChatMode.Local, shown.GetChatMode());
-                Assert.Equal(appState.PlayerAccount.PlayerId, shown.fromPlayerId);
+                // Typed and sent with Enter, the line comes back on the party's channel and shows its sender and text.
+                const string text = "Hello, party";
+                Field<InputFieldContainer>(chat, "inputFieldContainer").Text = text;
+                InputAction enter = appState.Input.GameInputEnumToAction(GameInputName.Chat);
+                enter.Press();
+                RunFramesUntil(() => appState.Messaging.GetChatLogBuffer().Any(message => message.message == text));
+                enter.Release();
+                Assert.Equal(WebSocketMessage.ChatMode.Party, appState.Messaging.GetChatLogBuffer().Single(message => message.message == text).GetChatMode());
+                RunFramesUntil(() => chat.GetComponentsInChildren<TMP_Text>().Any(label => label.text == "Player: " + text));
+                Assert.Contains(chat.GetComponentsInChildren<TMP_Text>(), label => label.text == "Player: " + text);
+
+                // The local mode's slash command, typed in the open chat, changes the mode back.
+                ClientStart.ClickUntil(Field<GameUIButton>(chat, "openButton"), () => chat.IsConsumingInputs);
+                Field<InputFieldContainer>(chat, "inputFieldContainer").Text = "/local ";
+                RunFramesUntil(() => appState.Messaging.CurrentChatMode == WebSocketMessage.ChatMode.Local);
+                Assert.Equal(WebSocketMessage.ChatMode.Local, appState.Messaging.CurrentChatMode);
                 ClientStart.Quit();
             }
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
         }
 
         /// <summary>
