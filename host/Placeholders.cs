@@ -11,21 +11,25 @@
 // - a placeholder component's serialized fields (public or [SerializeField], declared by the product) are filled as
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
-//   placeholder instead), filled in turn down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's
-//   stat categories one shown only in the HUD, holding no stats); an
+//   placeholder instead), filled in turn down to MaxDepth levels, and a text's localize-string event sits on the text
+//   declared before it; a ScriptableObject field a blank instance (the HUD's stat categories one shown only in the HUD,
+//   holding no stats; the chat's configuration one mode for each mode a player chats in; the skin tones a colour for
+//   each swatch); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
-//   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
+//   of entries holding one one (one a place of a map by index its owner holds: the emote wheel's buttons); a list of
+//   entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
 //   by an enum value holding a component (a screen's slot headers) one entry a value; a fx controller's list of states
 //   one entry an FxState (named, playing nothing); and a list of entries that hold
-//   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
-//   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
-//   prefabs one prefab.
+//   an abstract part one entry a concrete kind (tab entries, one a page, the tab's button beside the pages); a list
+//   of the game's data (a data type of the bundle), in a visual or in its visual data asset, the data of that type,
+//   read as the client reads it; a list of prefabs one prefab.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
-//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver), an animator its
-//   controller; objects under a UI object are UI objects (RectTransform).
+//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver, a dropdown's entry
+//   the text button it is picked with, a colour editor's sliders the 0..255 it reads), an animator its controller;
+//   objects under a UI object are UI objects (RectTransform).
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
 using System;
@@ -480,7 +484,8 @@ namespace LansaLix.Host
 
         /// <summary>
         /// A list whose elements the code reads by index (list[0], list[i]) gets a page of them when it holds the product's
-        /// components, one when it holds [Serializable] entries holding one; a list of entries keyed by an enum's symbol
+        /// components, one when it holds [Serializable] entries holding one (one a place of a map by index that its owner
+        /// holds: the emote wheel's buttons); a list of entries keyed by an enum's symbol
         /// ([CoreSymbolEnum]) or by an enum value holding a component one entry a value; a list of entries holding a part
         /// of an abstract component type (a tab's button and page) one entry for each concrete kind of that part.
         /// </summary>
@@ -546,7 +551,7 @@ namespace LansaLix.Host
             {
                 if (readsFirst && entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
                 {
-                    for (int i = 0; i < IndexMapPlaces(owner); i++)
+                    for (int i = 0, places = IndexMapPlaces(owner); i < places; i++)
                     {
                         object entry = Activator.CreateInstance(entryType, true);
                         FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
