@@ -12,22 +12,26 @@
 //   Unity leaves them after loading (strings empty, lists and [Serializable] classes made), and further: a Component
 //   or GameObject field gets a blank child object holding that component (a field named as a prefab gets a prefab
 //   placeholder instead, whose part is filled when it is first instantiated, as its own first level), filled in turn
-//   down to MaxDepth levels; a ScriptableObject field a blank instance (the HUD's stat categories one shown only in
-//   the HUD, holding no stats, and one holding the game's stats, for the stat details); an
+//   down to MaxDepth levels, and a text's localize-string event sits on the text declared before it; a ScriptableObject
+//   field a blank instance (the HUD's stat categories one shown only in the HUD, holding no stats, and one holding the
+//   game's stats, for the stat details; the chat's configuration one mode for each mode a player chats in; the skin
+//   tones a colour for each swatch); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
-//   of entries holding one one; a list of entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
+//   of entries holding one one (one a place of a map by index its owner holds: the emote wheel's buttons); a list of
+//   entries keyed by an enum's symbol ([CoreSymbolEnum], a menu's screens) or
 //   by an enum value holding a component (a screen's slot headers) one entry a value; a fx controller's list of states
 //   one entry an FxState (named, playing nothing); and a list of entries that hold
-//   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
-//   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
-//   prefabs one prefab. A button whose field names a screen (the menu bar's logbookButton) has that screen's input
-//   (LogbookScreen) as its hotkey.
+//   an abstract part one entry a concrete kind (tab entries, one a page, the tab's button beside the pages); a list
+//   of the game's data (a data type of the bundle), in a visual or in its visual data asset, the data of that type,
+//   read as the client reads it; a list of prefabs one prefab. A button whose field names a screen (the menu bar's
+//   logbookButton) has that screen's input (LogbookScreen) as its hotkey.
 // - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
 //   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
 //   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
-//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver), an animator its
-//   controller; objects under a UI object are UI objects (RectTransform).
+//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver, a dropdown's entry
+//   the text button it is picked with, a colour editor's sliders the 0..255 it reads), an animator its controller;
+//   objects under a UI object are UI objects (RectTransform).
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
 using System;
@@ -285,6 +289,15 @@ namespace LansaLix.Host
         {
             GiveDrawParts(component);
             FillFields(component, component.gameObject, depth);
+            if (component is ColorPreviewArea colorPreview)
+            {
+                // A colour editor's sliders run over the 0..255 it reads them in, in whole steps.
+                foreach (GameUISlider slider in new[] { colorPreview.RSlider, colorPreview.GSlider, colorPreview.BSlider })
+                {
+                    slider.Slider.maxValue = 255f;
+                    slider.Slider.wholeNumbers = true;
+                }
+            }
             // The product's parts it requires ([RequireComponent]) came with it bare: they are filled too.
             foreach (RequireComponent required in component.GetType().GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -310,7 +323,13 @@ namespace LansaLix.Host
                 }
                 else if (onChild && depth > 0 && target.GetComponentInChildren(part, true) == null)
                 {
-                    Fill(NewChild(target, part.Name).AddComponent(part), depth - 1);
+                    GameObject view = NewChild(target, part.Name);
+                    Fill(view.AddComponent(part), depth - 1);
+                    if (component is GameUIDropdown)
+                    {
+                        // A dropdown's entry is picked through a text button on its object: the pick names the entry.
+                        Fill(view.AddComponent<ArtemisTextButton>(), depth - 1);
+                    }
                 }
             }
         }
@@ -341,6 +360,7 @@ namespace LansaLix.Host
             HashSet<FieldInfo> firstRead = FirstReadLists(target.GetType());
             for (Type type = target.GetType(); type != null && type.Assembly == s_Product; type = type.BaseType)
             {
+                object previous = null;
                 foreach (FieldInfo field in type.GetFields(FieldFlags))
                 {
                     if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute), false)
@@ -349,11 +369,18 @@ namespace LansaLix.Host
                         continue;
                     }
                     object value = field.GetValue(target);
+                    if (value == null && field.FieldType == typeof(UnityEngine.Localization.Components.LocalizeStringEvent) && previous is TMPro.TMP_Text text)
+                    {
+                        // A text's localize-string event, declared after it, sits on the text's object: it sets that text.
+                        value = text.GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>() ?? text.gameObject.AddComponent<UnityEngine.Localization.Components.LocalizeStringEvent>();
+                        field.SetValue(target, value);
+                    }
                     object blank = Blank(field.FieldType, field.Name, value, owner, depth, firstRead.Contains(field), owner != null || target is ScriptableObject && !(target is LansaLix.Ares.SharedSOs.BaseData));
                     if (!ReferenceEquals(blank, value))
                     {
                         field.SetValue(target, blank);
                     }
+                    previous = blank;
                 }
             }
         }
@@ -421,6 +448,32 @@ namespace LansaLix.Host
                     typeof(StatCategoryVisualData.StatCategoryEntryData).GetField("statDatas", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(category, GameData(typeof(LansaLix.Ares.SharedSOs.StatData)).Cast<LansaLix.Ares.SharedSOs.StatData>().ToList());
                     ((List<StatCategoryVisualData.StatCategoryEntryData>)statCategories.GetStatCategories()).Add(category);
                 }
+                if (instance is ChatConfigurationData)
+                {
+                    // The chat's modes a player chats in (the modes with a channel): each named by its mode, its slash
+                    // command the name in lower case (/party) and its first letter (/p), and a colour of its own.
+                    IList modes = (IList)typeof(ChatConfigurationData).GetField("chatModeLocalizations", FieldFlags).GetValue(instance);
+                    foreach ((LansaLix.Ares.Networking.WebSocketMessage.ChatMode mode, Color color) in new[] { (LansaLix.Ares.Networking.WebSocketMessage.ChatMode.Local, Color.white), (LansaLix.Ares.Networking.WebSocketMessage.ChatMode.Party, Color.cyan) })
+                    {
+                        ChatConfigurationData.ChatModeCollection entry = new ChatConfigurationData.ChatModeCollection();
+                        foreach ((string field, object part) in new (string, object)[] { ("chatMode", mode), ("displayName", mode.ToString()), ("slashCommand", mode.ToString().ToLowerInvariant()), ("slashCommandShortcut", mode.ToString().Substring(0, 1).ToLowerInvariant()), ("displayColor", color) })
+                        {
+                            typeof(ChatConfigurationData.ChatModeCollection).GetField(field, FieldFlags).SetValue(entry, part);
+                        }
+                        modes.Add(entry);
+                    }
+                }
+                if (instance is SkinToneVisualData)
+                {
+                    // The skin tones of a page of swatches, each its own: natural tones from light to dark, then hues.
+                    List<Color> natural = (List<Color>)typeof(SkinToneVisualData).GetField("naturalSkinTones", FieldFlags).GetValue(instance);
+                    List<Color> unnatural = (List<Color>)typeof(SkinToneVisualData).GetField("unnaturalSkinTones", FieldFlags).GetValue(instance);
+                    for (int i = 0; i < PageEntries / 2; i++)
+                    {
+                        natural.Add(Color.Lerp(new Color(1f, 0.87f, 0.77f), new Color(0.3f, 0.18f, 0.1f), i / (PageEntries / 2 - 1f)));
+                        unnatural.Add(Color.HSVToRGB(i / (PageEntries / 2f), 0.6f, 0.9f));
+                    }
+                }
                 return instance;
             }
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
@@ -464,7 +517,8 @@ namespace LansaLix.Host
 
         /// <summary>
         /// A list whose elements the code reads by index (list[0], list[i]) gets a page of them when it holds the product's
-        /// components, one when it holds [Serializable] entries holding one; a list of entries keyed by an enum's symbol
+        /// components, one when it holds [Serializable] entries holding one (one a place of a map by index that its owner
+        /// holds: the emote wheel's buttons); a list of entries keyed by an enum's symbol
         /// ([CoreSymbolEnum]) or by an enum value holding a component one entry a value; a list of entries holding a part
         /// of an abstract component type (a tab's button and page) one entry for each concrete kind of that part.
         /// </summary>
@@ -530,9 +584,12 @@ namespace LansaLix.Host
             {
                 if (readsFirst && entryType.GetFields(FieldFlags).Any(f => typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == s_Product))
                 {
-                    object entry = Activator.CreateInstance(entryType, true);
-                    FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
-                    list.Add(entry);
+                    for (int i = 0, places = IndexMapPlaces(owner); i < places; i++)
+                    {
+                        object entry = Activator.CreateInstance(entryType, true);
+                        FillFields(entry, NewChild(owner, entryType.Name), depth - 1);
+                        list.Add(entry);
+                    }
                 }
                 return;
             }
@@ -543,7 +600,8 @@ namespace LansaLix.Host
                 Component kindPart = holder.AddComponent(kind);
                 Fill(kindPart, depth - 1);
                 kindField.SetValue(entry, kindPart);
-                FillFields(entry, holder, depth - 1);
+                // The entry's other parts (a tab's button) sit beside the kinds' parts, not in them.
+                FillFields(entry, owner, depth - 1);
                 list.Add(entry);
             }
         }
@@ -557,6 +615,18 @@ namespace LansaLix.Host
             string screen = name.EndsWith("Button") && name.Length > 6 ? name.Substring(0, name.Length - 6) : null;
             return screen == null ? null : Enum.GetValues(typeof(GameInputName)).Cast<GameInputName?>()
                 .FirstOrDefault(input => input.ToString().EndsWith("Screen") && input.ToString().StartsWith(screen, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// How many places a map by index that the owner's code holds has (a readonly list of enum values made with it:
+        /// the emote wheel's SlotTypeIndexMap, whose place i is its buttons[i]); one when it holds none.
+        /// </summary>
+        private static int IndexMapPlaces(GameObject owner)
+        {
+            return owner.GetComponents<Component>().Where(c => c.GetType().Assembly == s_Product)
+                .SelectMany(c => c.GetType().GetFields(FieldFlags).Where(f => f.IsInitOnly && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.FieldType.GetGenericArguments()[0].IsEnum)
+                    .Select(f => ((IList)f.GetValue(c)).Count))
+                .DefaultIfEmpty(1).Max();
         }
 
         private static IEnumerable GameData(Type type)
