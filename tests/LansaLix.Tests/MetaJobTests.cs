@@ -120,7 +120,7 @@ namespace LansaLix.Tests
 
                 SeasonData currentSeason = appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData();
                 Assert.Same(currentSeason, season.currentSeasonData);
-                Assert.True(currentSeason.SeasonRewardListData.TryGetSeasonRewardsForLevel(1, out SeasonRewardsForLevel firstLevel));
+                SeasonRewardsForLevel firstLevel = currentSeason.SeasonRewardListData.SeasonRewardsForLevel[0];
                 Assert.Same(firstLevel.GetFreeReward(), season.seasonRankProgressWrapper.nextUnclaimedFreeReward);
                 Assert.Same(firstLevel.GetPremiumReward(), season.seasonRankProgressWrapper.nextUnclaimedPremiumReward);
                 Assert.False(season.seasonRankProgressWrapper.premiumPassOwned);
