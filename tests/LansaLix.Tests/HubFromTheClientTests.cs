@@ -13,7 +13,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
     /// interact; class select and character customization open from theirs, and what is picked there is kept on the
-    /// character and in the save; the run-start interaction takes the client into the run's first stage.
+    /// character and in the save; the run-start interaction takes the client into the run's first stage; the guide's
+    /// interaction opens its dialogue and the trinket vendor's the trinkets screen.
     /// </summary>
     [Collection("EngineLoop")]
     public class HubFromTheClientTests
