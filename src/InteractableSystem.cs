@@ -589,7 +589,7 @@ namespace LansaLix
                 if (comps.viewers.TryGetViewer<IDataViewerSupportsInteraction>(loot, out var viewer) && viewer.CanInteract)
                 {
                     var lootItemId = comps.lootDB.GetItemDataId(loot);
-                    if (comps.assetLibrary.TryGetData<CurrencyData>(lootItemId, out _))
+                    if (comps.assetLibrary.TryGetData<CurrencyData>(lootItemId, out _, false))
                     {
                         if (WorldEngineHelper.AreEntitiesWithinAutoCollectionRange(comps.network.LocalEntityHandleInWorld, loot, globalGameData.GetPlayerCurrencyCollectRadius(), worldPhysics, worldState))
                         {
@@ -599,7 +599,7 @@ namespace LansaLix
 
                     // This check does not depend on the currency check. The pending set added by
                     // the first pickup only takes effect on the next frame's skip check.
-                    if (comps.assetLibrary.TryGetData<HealthPodData>(lootItemId, out _))
+                    if (comps.assetLibrary.TryGetData<HealthPodData>(lootItemId, out _, false))
                     {
                         if (WorldEngineHelper.AreEntitiesWithinAutoCollectionRange(comps.network.LocalEntityHandleInWorld, loot, globalGameData.GetPlayerHealthPodCollectRadius(), worldPhysics, worldState))
                         {
