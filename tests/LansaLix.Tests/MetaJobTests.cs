@@ -99,7 +99,7 @@ namespace LansaLix.Tests
         {
             using (new ClientStart())
             {
-                // The intro won, a run's XP: the level pass's first rank.
+                // A new character's level 1 and the intro won, a run's XP: level 2, the level pass's first reward.
                 ClientApplicationState appState = ClientStart.StartInTheHub();
                 EntityHandle player = appState.Network.LocalEntityHandleInWorld;
                 MenuBarScreenVisual menuBar = ClientStart.WaitForVisual<MenuBarScreenVisual>(appState, ScreenName.MenuBar);
@@ -107,8 +107,8 @@ namespace LansaLix.Tests
                 LogbookScreenVisual logbook = ClientStart.WaitForVisual<LogbookScreenVisual>(appState, ScreenName.Logbook);
                 Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
 
-                // The season's page: the first rank's free reward, claimed.
-                Assert.True(appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData().SeasonRewardListData.TryGetSeasonRewardsForLevel(1, out SeasonRewardsForLevel firstLevel));
+                // The season's page: the first reward's free part, claimed.
+                Assert.True(appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData().SeasonRewardListData.TryGetSeasonRewardsForLevel(2, out SeasonRewardsForLevel firstLevel));
                 ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "seasonButton"), () => Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI").gameObject.activeSelf);
                 ClientStart.ClickUntil(Part<InventoryItemUI>(Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI"), "cosmeticReward").GetGameUIButton(),
                     () => appState.WorldClient.GetWorldStateRo().GetSeasonDBRo().IsSeasonRewardClaimed(player, firstLevel.GetFreeReward().Guid));
