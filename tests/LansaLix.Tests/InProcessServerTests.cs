@@ -258,7 +258,8 @@ namespace LansaLix.Tests
             Assert.Equal(waiting, enemies);
             Assert.Equal(zone, world.GetUnitCombatDBRo().GetCombatZoneEntityHandle(player));
             Assert.Equal(0, Turn(world, zone));
-            int playerHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+            int fullHp = world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+            int playerHp = fullHp;
 
             // The player ends the turn; each enemy bites in the enemy turn, for the constant its bite's graph deals.
             SendCommand(udpClient, worldClient, new WorldCommandEndTurnAction(player), player);
@@ -269,13 +270,13 @@ namespace LansaLix.Tests
             playerHp -= enemies.Count * Amount(Graph(biteAbility.GetAbility()));
             Assert.Equal(playerHp, world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
 
-            // In the new turn the player mends, healing for the constant its graph heals.
+            // In the new turn the player mends, healing for the constant its graph heals, up to the HP the player began with.
             AbilityData mend = assetLibrary.GetOrLoadGlobalGameData().GetDefaultCharacterClassData().StarterAbilities
                 .Single(ability => Graph(ability)?.nodes.Any(node => node is HealFlatAmountActionNode) == true);
             SendCommand(udpClient, worldClient, new WorldCommandPlayAbility(player, world.GetAbilityDBRo().FindAbilityInUseByDataId(player, mend.Guid, false),
                 world.GetWorldBoardDBRo().GetEntityPosition(player), Fix.Zero), player);
             world = FollowServer(udpClient, worldClient, state => state.GetUnitCombatDBRo().GetFunctionalStat(player, Hp) != playerHp);
-            Assert.Equal(playerHp + Amount(Graph(mend)), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+            Assert.Equal(Math.Min(fullHp, playerHp + Amount(Graph(mend))), world.GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
         }
 
         // The player's Strike takes its graph's damage off an enemy; struck down turn by turn, the
