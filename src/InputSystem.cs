@@ -108,11 +108,28 @@ namespace LansaLix
             }
 
             /// <summary>
+            /// The actions read as held: movement, aiming, the held clicks and the combat details
+            /// key, and the hold-to-press inputs. Each gives a signal on every held frame and one
+            /// on release; every other action gives one signal a press, when performed.
+            /// </summary>
+            private static readonly GameInputName[] PolledInputNames =
+            {
+                GameInputName.MoveInDir,
+                GameInputName.RightStickGeneric,
+                GameInputName.LeftStickGeneric,
+                GameInputName.WorldClickHeld,
+                GameInputName.CancelTargetingHeld,
+                GameInputName.CameraDragHeld,
+                GameInputName.DisplayFullInfo,
+                GameInputName.XGeneric,
+                GameInputName.YGeneric,
+                GameInputName.SkipCutscene,
+            };
+
+            /// <summary>
             /// Builds the input actions and everything looked up from them: the enum lookups, the
-            /// remappable rows and the polled actions (every Gameplay action, as the started and
-            /// canceled handlers are registered on each, but EscapeScreen: the menu bar and the
-            /// screens act on each of its signals, so it gives one signal a press, when performed).
-            /// The trace records or replays this frame's input events.
+            /// remappable rows and the polled actions. The trace records or replays this frame's
+            /// input events.
             /// </summary>
             public State()
             {
@@ -123,12 +140,10 @@ namespace LansaLix
                 RemappableInputs = CreateListOfRemappableInputs();
 
                 List<PolledAction> polled = new List<PolledAction>();
-                foreach (InputAction action in gameInputs.Gameplay.Get().actions)
+                foreach (GameInputName inputName in PolledInputNames)
                 {
-                    if (action.name != nameof(GameInputName.EscapeScreen))
-                    {
-                        polled.Add(new PolledAction(action, action.expectedControlType == nameof(Vector2) ? typeof(Vector2) : typeof(float)));
-                    }
+                    InputAction action = _enumToActionDict[inputName];
+                    polled.Add(new PolledAction(action, action.expectedControlType == nameof(Vector2) ? typeof(Vector2) : typeof(float)));
                 }
                 polledActions = polled;
 
