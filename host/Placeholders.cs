@@ -21,11 +21,12 @@
 //   an abstract part one entry a concrete kind (tab entries, one a page); a list of the game's data (a data type of
 //   the bundle), in a visual or in its visual data asset, the data of that type, read as the client reads it; a list of
 //   prefabs one prefab.
-// - a component whose code looks up a component on its object (GetComponent<T>()) gets a blank T there (or on the
-//   field's object it asks), and one that looks among children (GetComponent(s)InChildren<T>(),
-//   GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the template it clones further ones from. uGUI
-//   controls get what they draw with (a selectable its target graphic, a GameUI control its driver), an animator its
-//   controller; objects under a UI object are UI objects (RectTransform).
+// - a component whose code looks up a component on its object (GetComponent<T>(), a virtual camera's
+//   GetCinemachineComponent<T>()) gets a blank T there (or on the field's object it asks), and one that looks among
+//   children (GetComponent(s)InChildren<T>(), GameObjectUtil.PopulateViewList<TData, TView>) one blank child, the
+//   template it clones further ones from. uGUI controls get what they draw with (a selectable its target graphic, a
+//   GameUI control its driver), an animator its controller; objects under a UI object are UI objects (RectTransform). A
+//   virtual camera looks down on the ground (45°) at priority 0, below the priorities the code gives the camera it uses.
 // - prefab placeholders (these, and the Addressables stand-in's loads) are marked GameObject.isPlaceholder: asked for a
 //   component T they lack (GetComponent<T>()), they and their copies give a blank T, filled the same way.
 using System;
@@ -370,6 +371,13 @@ namespace LansaLix.Host
                 }
                 Component part = child.AddComponent(concrete);
                 Fill(part, depth - 1);
+                if (part is Cinemachine.CinemachineVirtualCameraBase virtualCamera)
+                {
+                    // A virtual camera waits below the priorities the code gives the camera it uses, and looks down on the
+                    // ground.
+                    virtualCamera.Priority = 0;
+                    child.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+                }
                 return part;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -586,7 +594,7 @@ namespace LansaLix.Host
                             continue;
                         }
                         bool onChild = called.Name == "GetComponentInChildren" || called.Name == "GetComponentsInChildren";
-                        if (!onChild && called.Name != "GetComponent" && called.Name != "TryGetComponent" || onChild && part.Assembly != s_Product)
+                        if (!onChild && called.Name != "GetComponent" && called.Name != "TryGetComponent" && called.Name != "GetCinemachineComponent" || onChild && part.Assembly != s_Product)
                         {
                             continue;
                         }

@@ -1,8 +1,12 @@
 // Stand-in for Cinemachine 2 (Cinemachine: ICinemachineCamera, CinemachineVirtualCameraBase,
 // CinemachineVirtualCamera, CinemachineClearShot, CinemachineBrain, CinemachineFramingTransposer,
 // CinemachineBasicMultiChannelPerlin, CinemachineTrack, Cinemachine.Utility): the cameras and
-// their components hold their settings; no camera is moved, blended or chosen.
+// their components hold their settings. A brain shows the live virtual camera (the enabled one of
+// highest priority, the latest activated among equals) on its own camera each frame, with no blend;
+// a virtual camera with a framing transposer stands its camera distance back from its follow target,
+// along its own forward, with no damping or screen offset. Nothing else is computed.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
@@ -22,14 +26,26 @@ namespace Cinemachine
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
     {
+        private static readonly List<CinemachineVirtualCameraBase> s_Enabled = new List<CinemachineVirtualCameraBase>();
+        private static int s_Activations;
+        private int m_Activation;
+
         public int m_Priority = 10;
 
         public string Name { get { return name; } }
 
+        /// <summary>A camera whose priority changes is activated again, as when it is enabled.</summary>
         public int Priority
         {
             get { return m_Priority; }
-            set { m_Priority = value; }
+            set
+            {
+                if (value != m_Priority)
+                {
+                    m_Activation = ++s_Activations;
+                }
+                m_Priority = value;
+            }
         }
 
         public abstract Transform LookAt { get; set; }
@@ -39,6 +55,36 @@ namespace Cinemachine
         public GameObject VirtualCameraGameObject { get { return this == null ? null : gameObject; } }
 
         public bool IsValid { get { return this != null; } }
+
+        protected virtual void OnEnable()
+        {
+            m_Activation = ++s_Activations;
+            s_Enabled.Add(this);
+        }
+
+        protected virtual void OnDisable()
+        {
+            s_Enabled.Remove(this);
+        }
+
+        /// <summary>Places this camera's own transform for the frame.</summary>
+        internal virtual void UpdateCameraState()
+        {
+        }
+
+        /// <summary>The enabled camera of highest priority, the latest activated among equals.</summary>
+        internal static CinemachineVirtualCameraBase Live()
+        {
+            CinemachineVirtualCameraBase live = null;
+            foreach (CinemachineVirtualCameraBase camera in s_Enabled)
+            {
+                if (live == null || camera.m_Priority > live.m_Priority || camera.m_Priority == live.m_Priority && camera.m_Activation > live.m_Activation)
+                {
+                    live = camera;
+                }
+            }
+            return live;
+        }
     }
 
     /// <summary>A pipeline stage of a virtual camera (body, aim, noise).</summary>
@@ -74,6 +120,15 @@ namespace Cinemachine
             T component = GetComponent<T>();
             return component != null ? component : gameObject.AddComponent<T>();
         }
+
+        internal override void UpdateCameraState()
+        {
+            CinemachineFramingTransposer body = GetComponent<CinemachineFramingTransposer>();
+            if (m_Follow != null && body != null)
+            {
+                transform.position = m_Follow.position - transform.forward * body.m_CameraDistance;
+            }
+        }
     }
 
     public class CinemachineClearShot : CinemachineVirtualCameraBase
@@ -101,6 +156,7 @@ namespace Cinemachine
         public float m_ZDamping = 1f;
         public float m_ScreenX = 0.5f;
         public float m_ScreenY = 0.5f;
+        public float m_CameraDistance = 10f;
     }
 
     public class CinemachineBasicMultiChannelPerlin : CinemachineComponentBase
@@ -117,6 +173,16 @@ namespace Cinemachine
         public VcamActivatedEvent m_CameraActivatedEvent = new VcamActivatedEvent();
 
         public Camera OutputCamera { get { return GetComponent<Camera>(); } }
+
+        private void LateUpdate()
+        {
+            CinemachineVirtualCameraBase live = CinemachineVirtualCameraBase.Live();
+            if (live != null)
+            {
+                live.UpdateCameraState();
+                transform.SetPositionAndRotation(live.transform.position, live.transform.rotation);
+            }
+        }
     }
 }
 

@@ -15,7 +15,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// A run's combat from the client, as a player plays it: from the first run's start the player walks into the
     /// combat zone and takes the combat-start vote with the interact input; picks Strike in the ability hand, aims it
-    /// at an enemy with the right stick and confirms with the right trigger; ends the turn with the end-turn input.
+    /// at an enemy with the right stick and confirms with the right trigger; ends the turn with the end-turn input; casts
+    /// Mend on themselves with the mouse.
     /// </summary>
     [Collection("EngineLoop")]
     public class CombatFromTheClientTests
@@ -48,6 +49,11 @@ namespace LansaLix.Tests
                 Assert.True(appState.AssetLibrary.TryGetData(encounter.enemies.Single().potentialEnemies.Single().enemyUnitDataId, out UnitData enemyData));
                 Assert.True(enemyData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData bite));
                 Assert.Equal(playerHp - enemies * Amount(bite.GetAbility()), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+
+                // Bitten, the player casts Mend with the mouse: picks it in the hand, points at themselves and clicks.
+                playerHp = world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+                AbilityData mend = Mend(appState);
+                Assert.Equal(playerHp + Amount(mend), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
             }
         }
 
@@ -103,14 +109,7 @@ namespace LansaLix.Tests
             // The gamepad's first input only makes it the device in use.
             PressUntil(aim, rightStick, () => appState.Input.IsUsingGamepad, Vector2.zero);
 
-            AbilityHandScreenVisual hand = UnityEngine.Object.FindObjectOfType<AbilityHandScreenVisual>();
-            AbilityUI slot = hand.GetFirstAbility();
-            for (int i = 0; i < 12 && !DealsDamage(slot.AbilityData); i++)
-            {
-                slot = hand.GetNextAbility(slot, 1);
-            }
-            ClickUntil(slot.GetGameUIButton(), slot.IsTargeting);
-            Assert.True(slot.IsTargeting());
+            AbilityUI slot = Pick<DamageFlatAmountActionNode>();
 
             // The stick moves the reticle; the player steers it onto the enemy, then lets go.
             Func<FixVec2> miss = () => world().GetWorldBoardDBRo().GetEntityPosition(enemy) - world().GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle)
@@ -127,6 +126,36 @@ namespace LansaLix.Tests
             // The gamepad is put away, so that a later start doesn't take it for the device in use.
             gamepad.enabled = false;
             return slot.AbilityData;
+        }
+
+        // The player picks Mend in the ability hand with the mouse, points at themselves on the ground (through the world
+        // camera) and clicks, until the player is healed.
+        private static AbilityData Mend(ClientApplicationState appState)
+        {
+            EntityHandle player = appState.Network.LocalEntityHandle;
+            Func<int> hp = () => appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+            int playerHp = hp();
+            Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
+            AbilityUI slot = Pick<HealFlatAmountActionNode>();
+            FixVec2 at = appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(player);
+            Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
+            mouse.position.value = camera.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0f, at.Y.ToFloat()));
+            PressUntil(appState.Input.GameInputEnumToAction(GameInputName.WorldClickDown), new InputControl { name = "leftButton", path = "<Mouse>/leftButton", device = mouse }, () => hp() != playerHp);
+            return slot.AbilityData;
+        }
+
+        // The player clicks the ability hand's slot whose ability's graph holds that node, until it is targeting.
+        private static AbilityUI Pick<TNode>()
+        {
+            AbilityHandScreenVisual hand = UnityEngine.Object.FindObjectOfType<AbilityHandScreenVisual>();
+            AbilityUI slot = hand.GetFirstAbility();
+            for (int i = 0; i < 12 && InProcessServerTests.Graph(slot.AbilityData)?.nodes.Any(node => node is TNode) != true; i++)
+            {
+                slot = hand.GetNextAbility(slot, 1);
+            }
+            ClickUntil(slot.GetGameUIButton(), slot.IsTargeting);
+            Assert.True(slot.IsTargeting());
+            return slot;
         }
 
         // The player presses the end-turn input; with mana left the game asks first, and the player accepts. The
@@ -149,11 +178,6 @@ namespace LansaLix.Tests
         private static int Amount(AbilityData ability)
         {
             return InProcessServerTests.Amount(InProcessServerTests.Graph(ability));
-        }
-
-        private static bool DealsDamage(AbilityData ability)
-        {
-            return InProcessServerTests.Graph(ability)?.nodes.Any(node => node is DamageFlatAmountActionNode) == true;
         }
 
         // A key of the keyboard: its first press makes the keyboard the device in use again.
