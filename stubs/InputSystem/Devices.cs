@@ -66,7 +66,7 @@ namespace UnityEngine.InputSystem
 
     public class Mouse : Pointer
     {
-        public static Mouse current { get; private set; }
+        public static Mouse current { get; internal set; }
 
         public override void MakeCurrent()
         {
@@ -78,7 +78,7 @@ namespace UnityEngine.InputSystem
     {
         private readonly Dictionary<Key, KeyControl> m_Keys = new Dictionary<Key, KeyControl>();
 
-        public static Keyboard current { get; private set; }
+        public static Keyboard current { get; internal set; }
 
         public KeyControl this[Key key]
         {
@@ -107,7 +107,7 @@ namespace UnityEngine.InputSystem
 
     public class Gamepad : InputDevice
     {
-        public static Gamepad current { get; private set; }
+        public static Gamepad current { get; internal set; }
 
         public override void MakeCurrent()
         {
@@ -150,10 +150,16 @@ namespace UnityEngine.InputSystem
 
         public static void FlushDisconnectedDevices() { }
 
-        /// <summary>Disconnects the added devices: the next start (a test's) finds none connected.</summary>
+        /// <summary>
+        /// Disconnects the added devices: the next start (a test's) finds none connected, and none is current (a former
+        /// test's mouse pointed on).
+        /// </summary>
         public static void Reset()
         {
             s_Devices.Clear();
+            Mouse.current = null;
+            Keyboard.current = null;
+            Gamepad.current = null;
         }
 
         /// <summary>Runs one input update: the buttons' this-frame edges move on by one frame.</summary>
