@@ -72,9 +72,13 @@ namespace Cinemachine
         {
         }
 
-        /// <summary>The enabled camera of highest priority, the latest activated among equals.</summary>
+        /// <summary>
+        /// The enabled camera of highest priority, the latest activated among equals; cameras destroyed without being
+        /// disabled (an earlier start's, forgotten by the engine loop's reset) are dropped.
+        /// </summary>
         internal static CinemachineVirtualCameraBase Live()
         {
+            s_Enabled.RemoveAll(camera => camera == null);
             CinemachineVirtualCameraBase live = null;
             foreach (CinemachineVirtualCameraBase camera in s_Enabled)
             {
