@@ -98,12 +98,33 @@ namespace LansaLix.Tests
         /// <summary>
         /// Starts the host offline (host/client-config.json chooses offline play on the command line; in this process
         /// the player's own preference to start offline leads to the same mode) and runs frames until the main menu.
+        /// Online, the start is the README's online one: host/client-config-online.json on the command line and the
+        /// preference off.
         /// </summary>
-        public static ClientApplicationState StartToMainMenu()
+        public static ClientApplicationState StartToMainMenu(bool online = false)
         {
             EngineLoop.Reset();
-            PlayerPrefs.SetInt("StartOffline", 1);
+            PlayerPrefs.SetInt("StartOffline", online ? 0 : 1);
             PlayerPrefs.Save();
+            // Online, a new user: the mock backend keeps its players and parties under the user's local data.
+            foreach (string folder in new[] { MockDataController.CreateBaseInventorySavePath(), MockDataController.CreateBasePartySavePath() })
+            {
+                if (online && Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+            // The command line the client reads is this process's; the runtime keeps it in this field.
+            typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, online
+                ? new[] { "LansaLix", ClientConfig.CmdLineArg, Path.Combine(FindRepoRoot(), "host", "client-config-online.json") }
+                : new[] { "LansaLix" });
+            return Restart();
+        }
+
+        /// <summary>Starts the host again as it was last started, with the player's preferences as they were kept.</summary>
+        public static ClientApplicationState Restart()
+        {
+            EngineLoop.Reset();
             LansaLix.Host.Program.Start();
             RunFramesUntil(() => EngineLoop.QuitRequested || GetGameState() == GameState.MainMenu);
             Assert.Equal(GameState.MainMenu, GetGameState());

@@ -2433,6 +2433,12 @@ namespace LansaLix.Ares.Networking
         protected virtual bool TryGetCharacterSheetFromMockFile(string playerId, string characterId, out CharacterSheetWrapper characterSheet)
         {
             string saveDataPath = GetMockCharacterSheetSavePath(playerId, characterId, this.baseInventorySavePath);
+            // A route's character id arrives lower-cased (HttpRequestBase.GetEndpoint): the file is found ignoring
+            // case, as on the case-insensitive file system the mock was written for.
+            if (SystemIo.Directory.Exists(this.baseInventorySavePath))
+            {
+                saveDataPath = SystemIo.Directory.GetFiles(this.baseInventorySavePath, "*.json").FirstOrDefault(file => file.Equals(saveDataPath, StringComparison.OrdinalIgnoreCase)) ?? saveDataPath;
+            }
             if (SystemIo.File.Exists(saveDataPath))
             {
                 string charDataStr = SystemIo.File.ReadAllText(saveDataPath);
