@@ -602,6 +602,8 @@ namespace UnityEngine
                 MessageCache.SendMessage(mb, "OnApplicationQuit", null);
             }
             Application.RaiseQuitting();
+            // Unity writes the player's preferences to disk at quit.
+            PlayerPrefs.Save();
             // Then, as when Unity's player closes, every object is disabled and destroyed.
             foreach (GameObject go in s_GameObjects.ToArray())
                 if (!go.m_Destroyed && go.transform.m_Parent == null) DestroyGameObject(go, true);
