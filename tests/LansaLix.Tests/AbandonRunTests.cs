@@ -63,7 +63,7 @@ namespace LansaLix.Tests
         }
 
         // An input action pressed for one frame.
-        private static void Press(ClientApplicationState appState, GameInputName input)
+        internal static void Press(ClientApplicationState appState, GameInputName input)
         {
             InputAction action = appState.Input.GameInputEnumToAction(input);
             action.Press();

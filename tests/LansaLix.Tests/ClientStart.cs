@@ -189,9 +189,9 @@ namespace LansaLix.Tests
         /// intro's combat won, and the end of run summary's hub button. The player quits; on the next start Play takes the
         /// character into the hub, to explore.
         /// </summary>
-        public static ClientApplicationState StartInTheHub()
+        public static ClientApplicationState StartInTheHub(bool online = false)
         {
-            ClientApplicationState appState = StartToMainMenu();
+            ClientApplicationState appState = StartToMainMenu(online);
             PlayWithName(appState, "Tester");
             CombatFromTheClientTests.WinCombat(appState, CombatFromTheClientTests.StartCombat(appState));
             RunFramesUntil(() => GetGameState() == GameState.EndRun);
@@ -199,7 +199,7 @@ namespace LansaLix.Tests
             RunEndTests.ReturnToTheHub(appState);
             Quit();
 
-            appState = StartToMainMenu();
+            appState = Restart();
             ClickUntil(WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton(), () => GetGameState() != GameState.MainMenu);
             RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                 && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));

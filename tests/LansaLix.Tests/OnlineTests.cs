@@ -1,12 +1,15 @@
 using System.Reflection;
+using LansaLix.Ares;
 using UnityEngine;
+using UnityEngine.Localization.Components;
 using Xunit;
 
 namespace LansaLix.Tests
 {
     /// <summary>
     /// Online play from the start (the mock backend and the in-process game server, online): Play with a name takes the
-    /// new character into its world; the main menu's online button switches to offline play, kept across a restart.
+    /// new character into its world; the main menu's online button switches to offline play, kept across a restart; in
+    /// the hub, a code redeemed through the pause screen grants its cosmetics once.
     /// </summary>
     [Collection("EngineLoop")]
     public class OnlineTests
@@ -42,6 +45,51 @@ namespace LansaLix.Tests
                 Assert.True(ClientStart.Restart().OfflineMode.IsOfflineMode());
                 ClientStart.Quit();
             }
+        }
+
+        [Fact]
+        public void ACodeRedeemedInTheHubGrantsItsCosmeticsOnceAndAWrongCodeIsRefused()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartInTheHub(true);
+                CodeRedeemScreenVisual redeem = OpenTheRedeemScreen(appState);
+                Assert.Equal("Dialog_HttpError_PromoCodeCampaignCodeInvalid", Redeem(appState, redeem, "WRONG", ScreenName.GeneralDialog));
+                ClientStart.ClickUntil(ClientStart.WaitForVisual<SimpleDialogScreenVisual>(appState, ScreenName.GeneralDialog).GetButton1(), () => !appState.Screens.IsScreenOpen(ScreenName.GeneralDialog));
+
+                // The mock backend's HELM grants two cosmetics, and the screen closes.
+                Submit(redeem, "HELM");
+                InventoryDB.IReadonly inventory = appState.WorldClient.GetWorldStateRo().GetInventoryDBRo();
+                ClientStart.RunFramesUntil(() => CosmeticsHelper.IsCosmeticOwned(appState.Network.LocalEntityHandle, "Lfur2Fd6", inventory));
+                Assert.True(CosmeticsHelper.IsCosmeticOwned(appState.Network.LocalEntityHandle, "vBYaMWfe", inventory));
+                Assert.False(appState.Screens.IsScreenOpen(ScreenName.CodeRedeem));
+
+                Assert.Equal("Dialog_HttpError_PromoCodeCampaignAlreadyClaimed", Redeem(appState, OpenTheRedeemScreen(appState), "HELM", ScreenName.ErrorDialog));
+                ClientStart.Quit();
+            }
+        }
+
+        // In the hub, Escape opens the pause screen, and its redeem code button the redeem screen.
+        private static CodeRedeemScreenVisual OpenTheRedeemScreen(ClientApplicationState appState)
+        {
+            ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+            AbandonRunTests.Press(appState, GameInputName.EscapeScreen);
+            ClientStart.ClickUntil(Field<GameUIButton>(ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause), "redeemCodeButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.CodeRedeem, out _));
+            return ClientStart.WaitForVisual<CodeRedeemScreenVisual>(appState, ScreenName.CodeRedeem);
+        }
+
+        // The code typed and the redeem button clicked; gives the message of the dialog that answers.
+        private static string Redeem(ClientApplicationState appState, CodeRedeemScreenVisual redeem, string code, ScreenName dialog)
+        {
+            Submit(redeem, code);
+            return Field<LocalizeStringEvent>(ClientStart.WaitForVisual<SimpleDialogScreenVisual>(appState, dialog), "titleLocStringEvent").StringReference.TableEntryReference.Key;
+        }
+
+        // One click: a second would send the code again.
+        private static void Submit(CodeRedeemScreenVisual redeem, string code)
+        {
+            Field<InputFieldContainer>(redeem, "inputFieldContainer").Text = code;
+            ClientStart.ClickUntil(Field<GameUIButton>(redeem, "redeemButton"), () => true);
         }
 
         private static T Field<T>(object holder, string name)
