@@ -11,7 +11,8 @@
 //   messages ask for an acknowledgement ("rak"); an "ack" message is such an answer and goes no further.
 // A delivered copy takes the incoming keys (txt -> msg, ltx -> lmg, sdn -> fdn) and gets its own message id (mid),
 // the sender's player and connection ids (fpi, fci) and a timestamp (tsp). Nothing else: no persistence, no
-// matchmaking, no auth (the Authorization header is not read). Ctrl+C or SIGTERM stops it.
+// matchmaking, no auth (the Authorization header is not read). Its plain HTTP requests are the live backend's
+// (LiveBackend.cs). Ctrl+C or SIGTERM stops it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -176,8 +177,13 @@ namespace LansaLix.MessagingServer
 
         private async Task Accept(HttpListenerContext context)
         {
+            if (!context.Request.IsWebSocketRequest)
+            {
+                LiveBackend.Answer(context);
+                return;
+            }
             string playerId = context.Request.QueryString["pid"];
-            if (!context.Request.IsWebSocketRequest || string.IsNullOrEmpty(playerId))
+            if (string.IsNullOrEmpty(playerId))
             {
                 context.Response.StatusCode = 400;
                 context.Response.Close();

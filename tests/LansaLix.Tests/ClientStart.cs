@@ -46,6 +46,7 @@ namespace LansaLix.Tests
             string environmentConfigPath = Path.Combine(DataPath, "StreamingAssets", "EnvironmentConfig.json");
             JObject environmentConfig = JObject.Parse(File.ReadAllText(environmentConfigPath));
             environmentConfig["webSocketConnectionUrl"] = $"ws://127.0.0.1:{port}/";
+            environmentConfig["apiRootCore"] = environmentConfig["apiRootOther"] = $"http://127.0.0.1:{port}/";
             File.WriteAllText(environmentConfigPath, environmentConfig.ToString());
 
             Environment.SetEnvironmentVariable(Application.DataPathVariable, DataPath);
