@@ -69,11 +69,19 @@ namespace LansaLix.Tests
             }
         }
 
-        // In the hub, Escape opens the pause screen, and its redeem code button the redeem screen.
+        // In the hub, Escape opens the pause screen (pressed again while the world's start still takes it), and its
+        // redeem code button the redeem screen.
         private static CodeRedeemScreenVisual OpenTheRedeemScreen(ClientApplicationState appState)
         {
-            ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
-            AbandonRunTests.Press(appState, GameInputName.EscapeScreen);
+            int frame = 0;
+            ClientStart.RunFramesUntil(() =>
+            {
+                if (frame++ % 30 == 0 && !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _))
+                {
+                    AbandonRunTests.Press(appState, GameInputName.EscapeScreen);
+                }
+                return appState.Screens.IsScreenOpen(ScreenName.Pause);
+            });
             ClientStart.ClickUntil(Field<GameUIButton>(ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause), "redeemCodeButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.CodeRedeem, out _));
             return ClientStart.WaitForVisual<CodeRedeemScreenVisual>(appState, ScreenName.CodeRedeem);
         }
