@@ -41,6 +41,7 @@ namespace LansaLix.Tests
 
                 // The player ends the turn; each enemy bites in the enemy turn, for the damage its bite's data deals.
                 int playerHp = world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
+                int fullHp = playerHp;
                 int enemies = world().GetUnitCombatDBRo().GetUnitsInCombatZone(zone, Team.Enemy).Count();
                 EndTurn(appState, zone);
                 Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(world(), zone));
@@ -50,10 +51,11 @@ namespace LansaLix.Tests
                 Assert.True(enemyData.EditorAndTestDefaultAIStates.Single().EvaluationBlocks.Single().GetActions().Single().TryGetAbility(out AIAbilityData bite));
                 Assert.Equal(playerHp - enemies * Amount(bite.GetAbility()), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
 
-                // Bitten, the player casts Mend with the mouse: picks it in the hand, points at themselves and clicks.
+                // Bitten, the player casts Mend with the mouse: picks it in the hand, points at themselves and clicks; it
+                // heals up to the HP the player began with.
                 playerHp = world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
                 AbilityData mend = Mend(appState);
-                Assert.Equal(playerHp + Amount(mend), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
+                Assert.Equal(Math.Min(fullHp, playerHp + Amount(mend)), world().GetUnitCombatDBRo().GetFunctionalStat(player, Hp));
             }
         }
 

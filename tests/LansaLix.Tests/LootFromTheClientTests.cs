@@ -11,7 +11,7 @@ namespace LansaLix.Tests
 {
     /// <summary>
     /// A victory's loot from the client, as a player takes it: in a run started from the hub the player wins the
-    /// stage's combat, walks with the move input to the dropped item until it is the one to interact with and presses
+    /// stage's combat, walks with the move input to the dropped item, the mouse resting on it, until it is in reach and presses
     /// interact once; equipment goes straight onto its slot of the paperdoll, equipped.
     /// </summary>
     [Collection("EngineLoop")]
@@ -33,14 +33,21 @@ namespace LansaLix.Tests
                 EquipmentData itemData = null;
                 EntityHandle item = world().GetLootDBRo().GetLootContexts().Single(loot => appState.AssetLibrary.TryGetData(world().GetLootDBRo().GetItemDataId(loot), out itemData));
                 InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
+                // The player's mouse rests on the item as the player walks to it (a pointer resting on another
+                // interactable would take the interaction); in reach, the item is the one to interact with.
+                Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
+                Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
                 ClientStart.RunFramesUntil(() =>
                 {
-                    FixVec2 toItem = world().GetWorldBoardDBRo().GetEntityPosition(item) - world().GetWorldBoardDBRo().GetEntityPosition(player);
+                    FixVec2 itemAt = world().GetWorldBoardDBRo().GetEntityPosition(item);
+                    FixVec2 toItem = itemAt - world().GetWorldBoardDBRo().GetEntityPosition(player);
+                    mouse.position.value = camera.WorldToScreenPoint(new Vector3(itemAt.X.ToFloat(), 0f, itemAt.Y.ToFloat()));
                     move.Press(new Vector2(toItem.X.ToFloat(), toItem.Y.ToFloat()).normalized, CombatFromTheClientTests.Key("w"));
-                    return appState.Interactables.currentClosestProximityEntityHandle == item;
+                    return appState.Interactables.currentClosestMouseHoveredEntity == item
+                        && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, item, EntityType.Loot, world(), appState.AssetLibrary, out _);
                 });
                 move.Release();
-                Assert.Equal(item, appState.Interactables.currentClosestProximityEntityHandle);
+                Assert.Equal(item, appState.Interactables.currentClosestMouseHoveredEntity);
 
                 InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
                 interact.Press(null, CombatFromTheClientTests.Key("f"));
