@@ -47,7 +47,8 @@ namespace LansaLix.Tests
             {
                 ClientApplicationState appState = ClientStart.StartToMainMenu();
                 ClientStart.PlayWithName(appState, "Tester");
-                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+                // The pause screen reads the player's party as it opens: the player is in the intro, alone in a party.
+                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _) && appState.Party.IsInSoloParty());
                 Press(appState, GameInputName.EscapeScreen);
                 PauseScreenVisual pause = ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
 
