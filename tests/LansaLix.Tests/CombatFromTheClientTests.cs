@@ -111,7 +111,7 @@ namespace LansaLix.Tests
             // The gamepad's first input only makes it the device in use.
             PressUntil(aim, rightStick, () => appState.Input.IsUsingGamepad, Vector2.zero);
 
-            AbilityUI slot = Pick<DamageFlatAmountActionNode>();
+            AbilityUI slot = Pick<DamageFlatAmountActionNode>(appState);
 
             // The stick moves the reticle; the player steers it onto the enemy, then lets go.
             Func<FixVec2> miss = () => world().GetWorldBoardDBRo().GetEntityPosition(enemy) - world().GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle)
@@ -138,7 +138,7 @@ namespace LansaLix.Tests
             Func<int> hp = () => appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
             int playerHp = hp();
             Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
-            AbilityUI slot = Pick<HealFlatAmountActionNode>();
+            AbilityUI slot = Pick<HealFlatAmountActionNode>(appState);
             FixVec2 at = appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(player);
             Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
             mouse.position.value = camera.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0f, at.Y.ToFloat()));
@@ -146,16 +146,18 @@ namespace LansaLix.Tests
             return slot.AbilityData;
         }
 
-        // The player clicks the ability hand's slot whose ability's graph holds that node, until it is targeting.
-        private static AbilityUI Pick<TNode>()
+        // Once the turn's start has unlocked the player's actions, the player clicks the ability hand's slot whose ability's
+        // graph holds that node, until the world shows it targeting (a click while locked is queued for a second only).
+        private static AbilityUI Pick<TNode>(ClientApplicationState appState)
         {
+            ClientStart.RunFramesUntil(() => !appState.GetTargetingRo().GetIsTargetFinalizeLocked());
             AbilityHandScreenVisual hand = UnityEngine.Object.FindObjectOfType<AbilityHandScreenVisual>();
             AbilityUI slot = hand.GetFirstAbility();
             for (int i = 0; i < 12 && InProcessServerTests.Graph(slot.AbilityData)?.nodes.Any(node => node is TNode) != true; i++)
             {
                 slot = hand.GetNextAbility(slot, 1);
             }
-            ClickUntil(slot.GetGameUIButton(), slot.IsTargeting);
+            ClickUntil(slot.GetGameUIButton(), () => slot.IsTargeting() && appState.GetTargetingRo().GetIsTargeting());
             Assert.True(slot.IsTargeting());
             return slot;
         }
