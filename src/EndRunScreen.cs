@@ -464,9 +464,10 @@ namespace LansaLix
             // Setup the information for the specific screen visual
             var loc = "UI_EndRunScreen_UnknownBoss";
 
-            // If the boss guid does not resolve, the unknown boss key is shown; the stage lookup
-            // below falls back to the unknown stage key and empty art addresses in the same way.
-            if (assetLibrary.TryGetData(runTrackingDbRo.GetDefeatedBossGuid(), out UnitData bossData))
+            // If the boss guid does not resolve (a lost run has defeated none), the unknown boss key
+            // is shown; the stage lookup below falls back to the unknown stage key and empty art
+            // addresses in the same way.
+            if (assetLibrary.TryGetData(runTrackingDbRo.GetDefeatedBossGuid(), out UnitData bossData, false))
             {
                 loc = bossData.NameKey;
             }
