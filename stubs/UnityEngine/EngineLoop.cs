@@ -649,6 +649,8 @@ namespace UnityEngine
             SceneManager.Reset();
             UnityEngine.InputSystem.InputSystem.Reset();
             PlayerPrefs.Reload();
+            // Unity's context goes on the thread that starts the engine, even one that holds another (a test runner's).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(s_SyncContext);
         }
     }
 }
