@@ -5,7 +5,7 @@ namespace LansaLix.Ares
     using UnityEngine;
 
     [CreateAssetMenu(fileName = "PlayerRecordWhitelistData", menuName = "Artemis/PlayerRecordWhitelistData")]
-    public sealed class PlayerRecordWhitelistData : ScriptableObject
+    public sealed class PlayerRecordWhitelistData : LansaLix.SharedDataLoader.UnityEngine.UnityAsset
     {
         [SerializeField]
         private List<PlayerRecordVariableData> playerRecordVariables = new();
