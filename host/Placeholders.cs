@@ -24,7 +24,7 @@
 //   one entry an FxState (named, playing nothing); and a list of entries that hold
 //   an abstract part one entry a concrete kind (tab entries, one a page, the tab's button beside the pages); a list
 //   of the game's data (a data type of the bundle), in a visual or in its visual data asset, the data of that type,
-//   read as the client reads it; a list of prefabs one prefab. A button whose field names a screen (the menu bar's
+//   read as the client reads it (but for player records, which a screen sets); a list of prefabs one prefab. A button whose field names a screen (the menu bar's
 //   logbookButton) has that screen's input (LogbookScreen) as its hotkey.
 // - a component whose code looks up a component on its object (GetComponent<T>(), a virtual camera's
 //   GetCinemachineComponent<T>()) gets a blank T there (or on the field's object it asks), and one that looks among
@@ -488,10 +488,12 @@ namespace LansaLix.Host
             if (element != null)
             {
                 IList list = (IList)value ?? (type.IsArray ? Array.CreateInstance(element, 0) : (IList)Activator.CreateInstance(type));
-                if (list.Count == 0 && !type.IsArray && visual && typeof(LansaLix.Ares.SharedSOs.BaseData).IsAssignableFrom(element))
+                if (list.Count == 0 && !type.IsArray && visual && typeof(LansaLix.Ares.SharedSOs.BaseData).IsAssignableFrom(element)
+                    && element != typeof(LansaLix.Ares.PlayerRecordVariableData))
                 {
                     // A visual's list of the game's data, or its visual data's (the trinkets screen's order of them, the
-                    // class select's order of classes): the data of that type.
+                    // class select's order of classes): the data of that type. Not the records a screen sets as it opens
+                    // (the logbook's): it would set every record of the player's.
                     foreach (object data in GameData(element))
                     {
                         list.Add(data);

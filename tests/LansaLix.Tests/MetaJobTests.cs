@@ -121,6 +121,9 @@ namespace LansaLix.Tests
                 Assert.Equal(records.superlativeItemWrappers.Select(record => (record.superlativeData.NameKey, record.value)),
                     recordsPage.GetComponentsInChildren<SuperlativeItemUI>().Select(shown => (Part<LocalizeStringEvent>(shown, "titleLocEvent").StringReference.TableEntryReference.ToString(),
                         ((IntVariable)Part<LocalizeStringEvent>(shown, "valueLocEvent").StringReference["count"]).Value)));
+                // The hub's world goes on after the logbook has opened.
+                int frame = appState.WorldClient.GetMostRecentServerWorldStateFrameAckByClient();
+                RunFramesUntil(() => appState.WorldClient.GetMostRecentServerWorldStateFrameAckByClient() > frame);
                 ClientStart.Quit();
             }
         }
