@@ -30,8 +30,8 @@ namespace LansaLix.Tests
 
                 Func<WorldState.IReadonly> world = appState.WorldClient.GetWorldStateRo;
                 EntityHandle player = appState.Network.LocalEntityHandle;
-                EquipmentData itemData = null;
-                EntityHandle item = world().GetLootDBRo().GetLootContexts().Single(loot => appState.AssetLibrary.TryGetData(world().GetLootDBRo().GetItemDataId(loot), out itemData, false));
+                EntityHandle item = world().GetLootDBRo().GetLootContexts().Single(loot => appState.AssetLibrary.TryGetData(world().GetLootDBRo().GetItemDataId(loot), out EquipmentData _, false));
+                Assert.True(appState.AssetLibrary.TryGetData(world().GetLootDBRo().GetItemDataId(item), out EquipmentData itemData));
                 InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
                 // The player's mouse rests on the item as the player walks to it (a pointer resting on another
                 // interactable would take the interaction); in reach, the item is the one to interact with.
