@@ -140,6 +140,9 @@ namespace LansaLix
                     // the game state changes.
                     screenStateHelper.Lock<PauseScreenVisual>(visual);
                     c.events.AddEvent(EventClosePauseScreen.Create());
+                    // The player logs out of the world: the disconnect is clean, so the server lets the player's unit
+                    // and session go, and the main menu's Play places the player anew.
+                    c.loadWorld.IsLogOutDisconnect = true;
                     // NOTE: We don't play any awaitable exit animations here because now that
                     // we have a single scene, the whole scene gets loaded/unloaded in between
                     // the GameStates, so awaitable animations would stop playing early

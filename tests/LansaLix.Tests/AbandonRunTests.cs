@@ -1,5 +1,8 @@
+using System.Linq;
+using System.Reflection;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.EcsStateMachine;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -62,6 +65,37 @@ namespace LansaLix.Tests
                 }
                 Assert.False(appState.Screens.IsScreenOpen(ScreenName.GeneralDialog));
                 Assert.True(appState.Screens.IsScreenOpenAndVisible(ScreenName.Pause, out _));
+                ClientStart.Quit();
+            }
+        }
+
+        [Fact]
+        public void PlayAfterThePauseScreensMainMenuEntersTheHubWhereTheNextRunStarts()
+        {
+            ReplayStartTests.ErrorLog errors = new ReplayStartTests.ErrorLog();
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _) && appState.Party.IsInSoloParty());
+                Log.AddProvider(errors);
+                try
+                {
+                    // Escape opens the pause screen; its main menu, then the main menu's Play, which enters the hub again.
+                    Press(appState, GameInputName.EscapeScreen);
+                    PauseScreenVisual pause = ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
+                    ClientStart.ClickUntil((GameUIButton)typeof(PauseScreenVisual).GetField("mainMenuButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pause), () => ClientStart.GetGameState() == GameState.MainMenu);
+                    ClientStart.ClickUntil(ClientStart.WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton(), () => ClientStart.GetGameState() != GameState.MainMenu);
+                    ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                        && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));
+                    ClientStart.StartARunFromTheHub(appState);
+                }
+                finally
+                {
+                    Log.RemoveProvider(errors);
+                }
+                Assert.False(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
+                // Nothing is left of the hub the player went to the main menu from: the backend's player session there.
+                Assert.DoesNotContain(errors.Lines, line => line.Contains("MockGameLiftBackend.cs line 259"));
                 ClientStart.Quit();
             }
         }

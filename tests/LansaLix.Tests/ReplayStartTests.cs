@@ -123,7 +123,7 @@ namespace LansaLix.Tests
             return states;
         }
 
-        private sealed class ErrorLog : LansaLix.Logging.ILogProvider
+        internal sealed class ErrorLog : LansaLix.Logging.ILogProvider
         {
             public readonly List<string> Lines = new List<string>();
             public void Verbose(string log, LogOptions options) { }
