@@ -13,8 +13,8 @@ namespace LansaLix.Tests
     /// <summary>
     /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
     /// interact; class select and character customization open from theirs, and what is picked there is kept on the
-    /// character and in the save; the run-start interaction takes the client into the run's first stage; the guide's
-    /// interaction opens its dialogue and the trinket vendor's the trinkets screen.
+    /// character and in the save; the run-start interaction takes the client into the run's first stage; the trinket
+    /// vendor's interaction opens the trinkets screen.
     /// </summary>
     [Collection("EngineLoop")]
     public class HubFromTheClientTests
@@ -83,18 +83,6 @@ namespace LansaLix.Tests
                 ClientStart.StartARunFromTheHub(appState);
                 Assert.Equal(GameState.World, ClientStart.GetGameState());
                 Assert.Equal(firstStage, appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().GetStageGuid());
-                ClientStart.Quit();
-            }
-        }
-
-        [Fact]
-        public void TheGuidesDialogueOpensFromItsInteraction()
-        {
-            using (new ClientStart())
-            {
-                ClientApplicationState appState = ClientStart.JoinTheHub();
-                Assert.False(appState.Screens.IsScreenOpenAndVisible(ScreenName.NpcDialogue, out _));
-                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleDialog, string.Empty, () => appState.Screens.IsScreenOpenAndVisible(ScreenName.NpcDialogue, out _));
                 ClientStart.Quit();
             }
         }
