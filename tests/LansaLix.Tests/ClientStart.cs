@@ -5,12 +5,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.EcsStateMachine;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace LansaLix.Tests
@@ -219,6 +221,15 @@ namespace LansaLix.Tests
             mainMenu.GetCharacterNameInputField().Text = characterName;
             ClickUntil(playButton, () => GetGameState() != GameState.MainMenu);
             RunFramesUntil(() => GetGameState() == GameState.World);
+        }
+
+        // The player rests the mouse on an entity: the pointer on its place on the ground, through the world camera.
+        public static Mouse PointAt(ClientApplicationState appState, EntityHandle entity)
+        {
+            FixVec2 at = appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(entity);
+            Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
+            mouse.position.value = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera().WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0f, at.Y.ToFloat()));
+            return mouse;
         }
 
         // The first input after the window's focus only gives the input its focus back, so the player clicks until

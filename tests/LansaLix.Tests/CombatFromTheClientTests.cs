@@ -137,11 +137,8 @@ namespace LansaLix.Tests
             EntityHandle player = appState.Network.LocalEntityHandle;
             Func<int> hp = () => appState.WorldClient.GetWorldStateRo().GetUnitCombatDBRo().GetFunctionalStat(player, Hp);
             int playerHp = hp();
-            Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
             AbilityUI slot = Pick<HealFlatAmountActionNode>(appState);
-            FixVec2 at = appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(player);
-            Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
-            mouse.position.value = camera.WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0f, at.Y.ToFloat()));
+            Mouse mouse = ClientStart.PointAt(appState, player);
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.WorldClickDown), new InputControl { name = "leftButton", path = "<Mouse>/leftButton", device = mouse }, () => hp() != playerHp);
             return slot.AbilityData;
         }

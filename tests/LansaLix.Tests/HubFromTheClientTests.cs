@@ -111,8 +111,7 @@ namespace LansaLix.Tests
             WalkTo(appState, interactable);
             // The player's mouse rests on the interactable: one under the pointer takes the interaction, and out of reach
             // it does nothing (the pointer, at the window's corner while no mouse has moved, can rest on another).
-            FixVec2 at = worldState.GetWorldBoardDBRo().GetEntityPosition(interactable);
-            (Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>()).position.value = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera().WorldToScreenPoint(new Vector3(at.X.ToFloat(), 0f, at.Y.ToFloat()));
+            ClientStart.PointAt(appState, interactable);
             ClientStart.RunFramesUntil(() => appState.Interactables.currentClosestMouseHoveredEntity == interactable);
             InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
             interact.Press();

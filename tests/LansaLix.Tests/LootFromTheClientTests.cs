@@ -35,13 +35,10 @@ namespace LansaLix.Tests
                 InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
                 // The player's mouse rests on the item as the player walks to it (a pointer resting on another
                 // interactable would take the interaction); in reach, the item is the one to interact with.
-                Mouse mouse = Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>();
-                Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
                 ClientStart.RunFramesUntil(() =>
                 {
-                    FixVec2 itemAt = world().GetWorldBoardDBRo().GetEntityPosition(item);
-                    FixVec2 toItem = itemAt - world().GetWorldBoardDBRo().GetEntityPosition(player);
-                    mouse.position.value = camera.WorldToScreenPoint(new Vector3(itemAt.X.ToFloat(), 0f, itemAt.Y.ToFloat()));
+                    FixVec2 toItem = world().GetWorldBoardDBRo().GetEntityPosition(item) - world().GetWorldBoardDBRo().GetEntityPosition(player);
+                    ClientStart.PointAt(appState, item);
                     move.Press(new Vector2(toItem.X.ToFloat(), toItem.Y.ToFloat()).normalized, CombatFromTheClientTests.Key("w"));
                     return appState.Interactables.currentClosestMouseHoveredEntity == item
                         && WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, item, EntityType.Loot, world(), appState.AssetLibrary, out _);

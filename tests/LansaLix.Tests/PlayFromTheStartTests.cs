@@ -55,9 +55,7 @@ namespace LansaLix.Tests
 
                 // At the exit, the mouse resting on it (a pointer resting on another interactable would take the
                 // interaction), a press of the interact input takes the player into the stage the exit leads to.
-                FixVec2 exitAt = worldState.GetWorldBoardDBRo().GetEntityPosition(exit);
-                Camera camera = appState.GetResourceRegistryRo().GetResource<WorldController>("WorldController").GetCamera();
-                (Mouse.current ?? UnityEngine.InputSystem.InputSystem.AddDevice<Mouse>()).position.value = camera.WorldToScreenPoint(new Vector3(exitAt.X.ToFloat(), 0f, exitAt.Y.ToFloat()));
+                ClientStart.PointAt(appState, exit);
                 EngineLoop.RunFrame(1f / 60f);
                 appState.AssetLibrary.TryGetData(worldState.GetInteractableDBRo().GetInteractableDataGuid(exit), out InteractableData exitData, false);
                 string nextStage = exitData.StageToTransitionTo.Guid;
