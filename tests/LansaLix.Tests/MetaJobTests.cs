@@ -168,23 +168,27 @@ namespace LansaLix.Tests
                 RunFramesUntil(() => inventory.GetCosmeticStates(player).Any(state => state.GetCosmeticGuid() == emote.Guid));
 
                 // The menu bar's cosmetics button; in the screen, the emote slot's header, the bought emote, confirm.
-                appState.EventSystemState.AddEvent(EventOpenCosmeticsScreen.Create());
+                MenuBarScreenVisual menuBar = ClientStart.WaitForVisual<MenuBarScreenVisual>(appState, ScreenName.MenuBar);
+                ClientStart.ClickUntil(menuBar.CosmeticsButton, () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Cosmetics, out _));
                 CosmeticsScreenVisual cosmetics = ClientStart.WaitForVisual<CosmeticsScreenVisual>(appState, ScreenName.Cosmetics);
                 InventoryItemUI emoteSlot = cosmetics.Autoplay_CosmeticDefinitions.First(definition => definition.SlotType == CosmeticSlotType.Emote1).Item;
-                emoteSlot.OnSelfSelected(emoteSlot);
                 InventoryItemUI boughtEmote = null;
-                RunFramesUntil(() => (boughtEmote = cosmetics.Autoplay_SelectItems.FirstOrDefault(item => item.ItemData == (object)emote)) != null);
-                boughtEmote.OnSelfSelected(boughtEmote);
-                cosmetics.TriggerConfirmButton(true);
+                ClientStart.ClickUntil(emoteSlot.GetGameUIButton(), () => (boughtEmote = cosmetics.Autoplay_SelectItems.FirstOrDefault(item => item.ItemData == (object)emote)) != null);
+                ClientStart.ClickUntil(boughtEmote.GetGameUIButton(), () => emoteSlot.ItemData == (object)emote);
                 CosmeticData equipped = null;
-                RunFramesUntil(() => CosmeticsHelper.TryGetCosmeticInSlot(player, CosmeticSlotType.Emote1, inventory, characterClasses, appState.AssetLibrary, out equipped));
+                ClientStart.ClickUntil(cosmetics.Autoplay_ConfirmButton, () => CosmeticsHelper.TryGetCosmeticInSlot(player, CosmeticSlotType.Emote1, inventory, characterClasses, appState.AssetLibrary, out equipped));
                 Assert.Same(emote, equipped);
 
-                // The menu bar's emote button, then the emote's slot in the emote wheel.
-                appState.EventSystemState.AddEvent(EventOpenEmotePlayScreen.Create());
+                // The menu bar's emote button opens the emote wheel, which stays open (half a second on) for the player
+                // to click the Emote1 slot's button (the wheel's first): the emote plays, counted in its record.
+                ClientStart.ClickUntil(Part<GameUIButton>(menuBar, "emoteButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.EmotePlay, out _));
                 EmotePlayScreenVisual emotes = ClientStart.WaitForVisual<EmotePlayScreenVisual>(appState, ScreenName.EmotePlay);
-                emotes.OnEmoteButtonSelected(CosmeticSlotType.Emote1);
-                RunFramesUntil(() => inventory.GetCosmeticDataIdPlaying(player) == emote.Guid);
+                int opened = Time.frameCount;
+                RunFramesUntil(() => Time.frameCount >= opened + 30);
+                Assert.True(appState.Screens.IsScreenOpenAndVisible(ScreenName.EmotePlay, out _));
+                ClientStart.ClickUntil(Part<List<EmotePlayScreenVisual.ButtonImage>>(emotes, "buttons")[0].button, () => inventory.GetCosmeticDataIdPlaying(player) == emote.Guid);
+                Assert.Equal(emote.Guid, inventory.GetCosmeticDataIdPlaying(player));
+                Assert.Equal(1, PlayerRecordQuerySystem.GetPlayerRecordVariableValue(player, "IAyChnnr", appState.WorldClient.GetWorldEngineRo(), appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary).GetInt());
                 ClientStart.Quit();
             }
         }
