@@ -75,6 +75,10 @@ namespace LansaLix.Tests
             ClientStart.RunFramesUntil(() => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(player, vote, EntityType.Interactable, appState.WorldClient.GetWorldStateRo(), appState.AssetLibrary, out _));
             move.Release();
 
+            // The player's mouse rests on the vote: one under the pointer takes the interaction (the pointer, at the window's
+            // corner or where a former step left it, can rest on another).
+            ClientStart.PointAt(appState, vote);
+            ClientStart.RunFramesUntil(() => appState.Interactables.currentClosestMouseHoveredEntity == vote);
             PressUntil(appState.Input.GameInputEnumToAction(GameInputName.InteractClosest), Key("f"), () => InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone) == TurnPhase.PlayerTurn);
             Assert.Equal(TurnPhase.PlayerTurn, InProcessServerTests.Phase(appState.WorldClient.GetWorldStateRo(), zone));
             return zone;
