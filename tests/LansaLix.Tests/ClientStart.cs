@@ -184,6 +184,7 @@ namespace LansaLix.Tests
         {
             HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_PartyStartVote, nameof(PartyVoteType.JoinGame), () => !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
             RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                && !appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub()
                 && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
         }
 
