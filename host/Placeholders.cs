@@ -15,7 +15,7 @@
 //   down to MaxDepth levels, and a text's localize-string event sits on the text declared before it; a ScriptableObject
 //   field a blank instance (the HUD's stat categories one shown only in the HUD, holding no stats, and one holding the
 //   game's stats, for the stat details; the chat's configuration one mode for each mode a player chats in; the skin
-//   tones a colour for each swatch); an
+//   tones a colour for each swatch); a video clip field a clip of its own (the radial menu's intro is not its outro); an
 //   abstract type the concrete subclass that the field's name names, else the first by name. Lists stay empty, but a
 //   list whose elements the code reads by index (list[0], list[i]) of the product's components gets a page of them,
 //   of entries holding one one (one a place of a map by index its owner holds: the emote wheel's buttons); a list of
@@ -435,6 +435,11 @@ namespace LansaLix.Host
                     child.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
                 }
                 return part;
+            }
+            if (type == typeof(UnityEngine.Video.VideoClip))
+            {
+                // A clip of its own: a video player tells an outro's end from an intro's by the clip it played.
+                return value ?? new UnityEngine.Video.VideoClip { name = name };
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {

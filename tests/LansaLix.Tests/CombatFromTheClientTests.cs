@@ -190,7 +190,7 @@ namespace LansaLix.Tests
 
         // A player presses an input again, a second later, when the first press did nothing yet (the game was still
         // busy).
-        private static void PressUntil(InputAction action, InputControl control, Func<bool> condition, object value = null)
+        internal static void PressUntil(InputAction action, InputControl control, Func<bool> condition, object value = null)
         {
             int frame = 0;
             ClientStart.RunFramesUntil(() =>
