@@ -47,6 +47,7 @@ namespace LansaLix.ArtemisServer
         private readonly IHttpRequest httpRequestPlayer;
         private readonly BackendPlayerService playerService;
         private readonly BackendPartyService partyService;
+        private readonly BackendStoreService storeService;
         private readonly BackendChallengeService challengeService;
         private readonly BackendPlayerActivityService playerActivityService;
         private readonly IDeployServer deployServer;
@@ -109,6 +110,7 @@ namespace LansaLix.ArtemisServer
             httpRequestPlayer = setHttpRequestPlayer;
             playerService = new BackendPlayerService(httpRequestPlayer);
             partyService = new BackendPartyService(httpRequest, onSetPartyId);
+            storeService = new BackendStoreService(httpRequestPlayer);
             challengeService = new BackendChallengeService(httpRequest);
             playerActivityService = new BackendPlayerActivityService(httpRequestGameLiftBackend);
             deployServer = setDeployServer;
@@ -796,7 +798,8 @@ namespace LansaLix.ArtemisServer
             });
         }
 
-        // The cosmetics owned are read again from the character sheet, after a purchase or a reward.
+        // The cosmetics owned are read again from the character sheet, after a purchase or a reward; the
+        // pending season reward the message names is granted by the backend first, then acknowledged (or failed).
         private void HandleRefreshCosmeticsOwned(ClientMessageRefreshCosmeticsOwned refresh, uint clientId)
         {
             ClientInfo clientInfo = GetClientInfoFromClientId(clientId);
@@ -804,6 +807,27 @@ namespace LansaLix.ArtemisServer
             {
                 return;
             }
+            var pendingReward = worldState.GetSeasonDBRo().GetPendingSeasonRewards(clientInfo.entHandle).FirstOrDefault(reward => reward.GetSeasonRewardDataGuid() == refresh.GetSeasonRewardDataId());
+            if (pendingReward != null && SeasonHelper.TryConstructGrantSeasonItemRequestForPendingReward(clientInfo.playerId, pendingReward, assetLibrary, out BackendStoreService.GrantItemsRequest grantRequest))
+            {
+                string seasonRewardDataGuid = pendingReward.GetSeasonRewardDataGuid();
+                storeService.GrantRewards(grantRequest, result =>
+                {
+                    if (clientInfo.entHandle.IsValid && clients.Contains(clientInfo))
+                    {
+                        QueueServerWorldCommand(result.Success
+                            ? new WorldCommandAcknowledgeSeasonReward(clientInfo.entHandle, grantRequest.grantId, seasonRewardDataGuid)
+                            : new WorldCommandPendingSeasonRewardGrantFailed(clientInfo.entHandle, grantRequest.grantId));
+                    }
+                    RefreshCosmeticsOwned(clientInfo);
+                });
+                return;
+            }
+            RefreshCosmeticsOwned(clientInfo);
+        }
+
+        private void RefreshCosmeticsOwned(ClientInfo clientInfo)
+        {
             playerService.GetCharacterSheet(new BackendPlayerService.PlayerRequestData
             {
                 playerId = clientInfo.playerId,

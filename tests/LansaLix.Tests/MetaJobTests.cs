@@ -107,12 +107,19 @@ namespace LansaLix.Tests
                 LogbookScreenVisual logbook = ClientStart.WaitForVisual<LogbookScreenVisual>(appState, ScreenName.Logbook);
                 Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
 
-                // The season's page: the first reward's free part, claimed.
+                // The season's page: the first reward's free part, claimed: its premium currency is granted, and it is pending no more.
                 Assert.True(appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData().SeasonRewardListData.TryGetSeasonRewardsForLevel(2, out SeasonRewardsForLevel firstLevel));
+                SeasonRewardData freeReward = firstLevel.GetFreeReward();
+                SeasonDB.IReadonly seasons = appState.WorldClient.GetWorldStateRo().GetSeasonDBRo();
+                RunFramesUntil(() => appState.Network.HasSuccessfullyQueriedPremiumCurrency);
+                int premiumCurrency = appState.Network.PremiumCurrency;
                 ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "seasonButton"), () => Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI").gameObject.activeSelf);
                 ClientStart.ClickUntil(Part<InventoryItemUI>(Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI"), "cosmeticReward").GetGameUIButton(),
-                    () => appState.WorldClient.GetWorldStateRo().GetSeasonDBRo().IsSeasonRewardClaimed(player, firstLevel.GetFreeReward().Guid));
-                Assert.True(appState.WorldClient.GetWorldStateRo().GetSeasonDBRo().IsSeasonRewardClaimed(player, firstLevel.GetFreeReward().Guid));
+                    () => !seasons.IsSeasonRewardPending(player, freeReward.Guid));
+                RunFramesUntil(() => appState.Network.PremiumCurrency != premiumCurrency);
+                Assert.True(seasons.IsSeasonRewardClaimed(player, freeReward.Guid));
+                Assert.False(seasons.IsSeasonRewardPending(player, freeReward.Guid));
+                Assert.Equal(premiumCurrency + freeReward.CurrencyAmount, appState.Network.PremiumCurrency);
 
                 // The records' page: each of the record set's records with the player's value, as the world holds it.
                 SuperlativeInnerAreaUI recordsPage = Part<SuperlativeInnerAreaUI>(logbook, "superlativesInnerAreaUI");
