@@ -135,6 +135,65 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void TheSeasonsFreeRewardsAreClaimedInTurnAndTheTrinketCurrencyUnlocksTheTrinketAtTheVendorWhereItIsEquipped()
+        {
+            using (new ClientStart())
+            {
+                // The intro won, then a run from the hub won: the level pass's second rank. The player quits in the run and
+                // abandons it from the main menu's resume panel, for the hub.
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                ClientStart.StartARunFromTheHub(appState);
+                CombatFromTheClientTests.WinCombat(appState, CombatFromTheClientTests.StartCombat(appState));
+                ClientStart.Quit();
+                appState = ClientStart.Restart();
+                MainMenuScreenVisual mainMenu = ClientStart.WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu);
+                ResumeRunUI resume = Part<ResumeRunUI>(mainMenu, "resumeRunUI");
+                ClientStart.ClickUntil(mainMenu.GetStartButton(), () => resume.gameObject.activeSelf);
+                ClientStart.ClickUntil(Part<GameUIButton>(resume, "abandonRunButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.GeneralDialog, out _));
+                ClientStart.ClickUntil(ClientStart.WaitForVisual<SimpleDialogScreenVisual>(appState, ScreenName.GeneralDialog).GetButton1(), () => ClientStart.GetGameState() != GameState.MainMenu);
+                RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete && appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub()
+                    && !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+
+                // The logbook's season page offers the free rewards in turn; each claim gives its reward once.
+                EntityHandle player = appState.Network.LocalEntityHandleInWorld;
+                WorldState.IReadonly world = appState.WorldClient.GetWorldStateRo();
+                IReadOnlyList<SeasonRewardsForLevel> levels = appState.AssetLibrary.GetOrLoadGlobalGameData().GetCurrentSeasonData().SeasonRewardListData.SeasonRewardsForLevel;
+                MenuBarScreenVisual menuBar = ClientStart.WaitForVisual<MenuBarScreenVisual>(appState, ScreenName.MenuBar);
+                ClientStart.ClickUntil(Part<GameUIButton>(menuBar, "logbookButton"), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Logbook, out _));
+                LogbookScreenVisual logbook = ClientStart.WaitForVisual<LogbookScreenVisual>(appState, ScreenName.Logbook);
+                SeasonInnerAreaUI season = Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI");
+                ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "seasonButton"), () => season.gameObject.activeSelf);
+                foreach (SeasonRewardData freeReward in levels.Select(level => level.GetFreeReward()))
+                {
+                    RunFramesUntil(() => Part<SeasonRewardData>(season, "cosmeticRewardData") == freeReward);
+                    ClientStart.ClickUntil(Part<InventoryItemUI>(season, "cosmeticReward").GetGameUIButton(), () => !world.GetSeasonDBRo().IsSeasonRewardPending(player, freeReward.Guid));
+                }
+                RunFramesUntil(() => appState.Network.PremiumCurrency != 0);
+                Assert.Empty(world.GetSeasonDBRo().GetPendingSeasonRewards(player));
+                Assert.Equal(levels.Sum(level => level.GetFreeReward().CurrencyAmount), appState.Network.PremiumCurrency);
+                Assert.Equal(levels.Sum(level => level.GetFreeReward().TrinketCurrencyAmount), world.GetInventoryDBRo().GetCurrencyAmount(player, CurrencyType.Trinket));
+                ClientStart.ClickUntil(Part<GameUIButton>(menuBar, "logbookButton"), () => !appState.Screens.IsScreenOpen(ScreenName.Logbook));
+
+                // At the trinket vendor: the trinket's action button, confirmed in the dialog, unlocks it; pressed again, equips it.
+                TrinketData trinket = appState.AssetLibrary.GetDataList<TrinketData>().First(data => !data.IsWorkInProgress);
+                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.Trinkets), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Trinkets, out _));
+                TrinketsScreenVisual trinkets = ClientStart.WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
+                TrinketSelectionUI shown = null;
+                RunFramesUntil(() => (shown = trinkets.GetComponentsInChildren<TrinketSelectionUI>().FirstOrDefault(ui => ui.gameObject.activeSelf && ui.Entry?.trinketData == (object)trinket)) != null);
+                GameUIButton action = Part<GameUIButton>(trinkets, "unlockButton");
+                ClientStart.ClickUntil(shown.GetItem().GetGameUIButton(), () => action.State == GameUIButton.StateType.Enabled);
+                ClientStart.ClickUntil(action, () => appState.Screens.IsScreenOpenAndVisible(ScreenName.GeneralDialog, out _));
+                ClientStart.ClickUntil(ClientStart.WaitForVisual<SimpleDialogScreenVisual>(appState, ScreenName.GeneralDialog).GetButton1(), () => world.GetInventoryDBRo().GetTrinketIsUnlocked(player, trinket.Guid));
+                Assert.Equal(0, world.GetInventoryDBRo().GetCurrencyAmount(player, CurrencyType.Trinket));
+                Assert.True(world.GetCharacterClassDBRo().TryGetCharacterClassDataId(player, out string classId));
+                // One press: a second would unequip it.
+                action.Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+                RunFramesUntil(() => world.GetInventoryDBRo().TryGetTrinketIsEquipped(player, classId, trinket.Guid, out bool equipped) && equipped);
+                ClientStart.Quit();
+            }
+        }
+
         // A visual's part, as its layout holds it.
         private static T Part<T>(object visual, string name)
         {
