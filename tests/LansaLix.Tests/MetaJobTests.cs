@@ -270,7 +270,7 @@ namespace LansaLix.Tests
                 InventoryDB.IReadonly inventory = appState.WorldClient.GetWorldStateRo().GetInventoryDBRo();
 
                 // The trinket vendor's interaction opens the screen: the trinket is in a cell, locked, as the world has it.
-                appState.EventSystemState.AddEvent(EventOpenTrinketsScreen.Create());
+                HubFromTheClientTests.InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.Trinkets), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Trinkets, out _));
                 TrinketsScreenVisual trinkets = ClientStart.WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
                 TrinketSelectionUI shown = null;
                 RunFramesUntil(() => (shown = trinkets.GetComponentsInChildren<TrinketSelectionUI>().FirstOrDefault(ui => ui.gameObject.activeSelf && ui.Entry?.trinketData == (object)trinket)) != null);
