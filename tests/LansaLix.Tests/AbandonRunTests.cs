@@ -101,11 +101,11 @@ namespace LansaLix.Tests
             }
         }
 
-        // An input action pressed for one frame.
-        internal static void Press(ClientApplicationState appState, GameInputName input)
+        // An input action pressed for one frame (with a key's control, when given).
+        internal static void Press(ClientApplicationState appState, GameInputName input, InputControl control = null)
         {
             InputAction action = appState.Input.GameInputEnumToAction(input);
-            action.Press();
+            action.Press(null, control);
             EngineLoop.RunFrame(1f / 60f);
             action.Release();
         }

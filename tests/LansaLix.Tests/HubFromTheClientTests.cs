@@ -99,6 +99,28 @@ namespace LansaLix.Tests
             }
         }
 
+        [Fact]
+        public void EscapeOpensThePauseScreenAfterTheLogbookIsOpenedAndClosedWithItsKey()
+        {
+            using (new ClientStart())
+            {
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+
+                // The logbook's key opens it, and pressed again closes it (its fade out done).
+                AbandonRunTests.Press(appState, GameInputName.LogbookScreen, CombatFromTheClientTests.Key("l"));
+                ClientStart.WaitForVisual<LogbookScreenVisual>(appState, ScreenName.Logbook);
+                AbandonRunTests.Press(appState, GameInputName.LogbookScreen, CombatFromTheClientTests.Key("l"));
+                ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpen(ScreenName.Logbook) && !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _));
+                Assert.False(appState.Screens.IsScreenOpen(ScreenName.Logbook));
+
+                // One press of Escape opens the pause screen.
+                AbandonRunTests.Press(appState, GameInputName.EscapeScreen, CombatFromTheClientTests.Key("escape"));
+                ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
+                ClientStart.Quit();
+            }
+        }
+
         // Walks with the move input to the hub's interactable whose interaction sends the command, presses interact, and
         // waits until the interaction has done its part.
         internal static void InteractWith(ClientApplicationState appState, SequencingEventCommand command, string param, Func<bool> done)
