@@ -84,8 +84,7 @@ namespace LansaLix.Tests
                     Press(appState, GameInputName.EscapeScreen);
                     PauseScreenVisual pause = ClientStart.WaitForVisual<PauseScreenVisual>(appState, ScreenName.Pause);
                     ClientStart.ClickUntil((GameUIButton)typeof(PauseScreenVisual).GetField("mainMenuButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pause), () => ClientStart.GetGameState() != GameState.World);
-                    // Play is clicked until it asks for the placement (a later click would ask again).
-                    ClientStart.ClickUntil(ClientStart.WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton(), () => appState.LoadWorld.IsPlacementPending || ClientStart.GetGameState() != GameState.MainMenu);
+                    ClientStart.ClickPlay(appState);
                     ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete && !appState.Screens.IsScreenOpenAndVisible(ScreenName.Loading, out _)
                         && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));
                     ClientStart.StartARunFromTheHub(appState);

@@ -204,10 +204,19 @@ namespace LansaLix.Tests
             Quit();
 
             appState = Restart();
-            ClickUntil(WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton(), () => GetGameState() != GameState.MainMenu);
+            ClickPlay(appState);
             RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                 && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));
             return appState;
+        }
+
+        // The main menu's Play, clicked once the loading screen is gone until its spinner takes the input, as the player
+        // then waits: a later click asks for the placement again, which leaves a second player session in the hub.
+        public static void ClickPlay(ClientApplicationState appState)
+        {
+            GameUIButton playButton = WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu).GetStartButton();
+            RunFramesUntil(() => !appState.Screens.IsScreenOpen(ScreenName.Loading));
+            ClickUntil(playButton, () => appState.Screens.IsScreenOpen(ScreenName.Loading) || GetGameState() != GameState.MainMenu);
         }
 
         // The main menu's Play asks for a name the first time; with the name entered, Play again starts.
