@@ -229,7 +229,7 @@ namespace LansaLix.Tests
             ClickUntil(playButton, () => inputHolder.activeSelf);
             Assert.True(inputHolder.activeSelf);
             mainMenu.GetCharacterNameInputField().Text = characterName;
-            ClickUntil(playButton, () => GetGameState() != GameState.MainMenu);
+            ClickPlay(appState);
             RunFramesUntil(() => GetGameState() == GameState.World);
         }
 
