@@ -52,7 +52,7 @@ namespace LansaLix.Tests
                 }
                 Assert.True(appState.Screens.IsScreenOpenAndVisible(ScreenName.RadialMenu, out _));
 
-                AbandonRunTests.Press(appState, GameInputName.RadialMenu);
+                AbandonRunTests.Press(appState, GameInputName.RadialMenu, select);
                 ClientStart.RunFramesUntil(() => !appState.Screens.IsScreenOpenAndVisible(ScreenName.RadialMenu, out _));
                 Assert.False(appState.Screens.IsScreenOpenAndVisible(ScreenName.RadialMenu, out _));
                 // The gamepad is put away, so that a later start doesn't take it for the device in use.
