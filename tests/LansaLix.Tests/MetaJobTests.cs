@@ -190,6 +190,17 @@ namespace LansaLix.Tests
                 // One press: a second would unequip it.
                 action.Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
                 RunFramesUntil(() => world.GetInventoryDBRo().TryGetTrinketIsEquipped(player, classId, trinket.Guid, out bool equipped) && equipped);
+
+                // With the trinket equipped, a run from the hub starts with it still equipped, and its combat is won with no exception.
+                ClientStart.ClickUntil(Part<GameUIButton>(trinkets, "xButton"), () => !appState.Screens.IsScreenOpen(ScreenName.Trinkets));
+                ClientStart.StartARunFromTheHub(appState);
+                EntityHandle zone = CombatFromTheClientTests.StartCombat(appState);
+                CombatFromTheClientTests.WinCombat(appState, zone);
+                world = appState.WorldClient.GetWorldStateRo();
+                Assert.Equal(TurnPhase.FINAL, InProcessServerTests.Phase(world, zone));
+                Assert.True(world.GetInventoryDBRo().TryGetTrinketIsEquipped(appState.Network.LocalEntityHandleInWorld, classId, trinket.Guid, out bool equippedInTheRun) && equippedInTheRun);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
+                Assert.False(appState.Screens.IsScreenOpen(ScreenName.DesyncDialog));
                 ClientStart.Quit();
             }
         }
