@@ -190,6 +190,7 @@ namespace LansaLix.Tests
                 // One press: a second would unequip it.
                 action.Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
                 RunFramesUntil(() => world.GetInventoryDBRo().TryGetTrinketIsEquipped(player, classId, trinket.Guid, out bool equipped) && equipped);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
                 ClientStart.Quit();
             }
         }
