@@ -190,6 +190,7 @@ namespace LansaLix.Tests
                 // One press: a second would unequip it.
                 action.Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
                 RunFramesUntil(() => world.GetInventoryDBRo().TryGetTrinketIsEquipped(player, classId, trinket.Guid, out bool equipped) && equipped);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
 
                 // With the trinket equipped, a run from the hub starts with it still equipped, and its combat is won with no exception.
                 ClientStart.ClickUntil(Part<GameUIButton>(trinkets, "xButton"), () => !appState.Screens.IsScreenOpen(ScreenName.Trinkets));
