@@ -100,6 +100,34 @@ namespace LansaLix.Tests
         }
 
         [Fact]
+        public void TalkingToTheGuideRaisesTheInitialQuestsObjectiveAndTheGuideTakesItsTurnIn()
+        {
+            using (new ClientStart())
+            {
+                // The intro started the initial quest; in the hub its one objective is to talk to the guide.
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                QuestData initialQuest = appState.AssetLibrary.GetOrLoadGlobalGameData().GetInitialQuest();
+                QuestSubObjectiveData talkToTheGuide = initialQuest.Objectives[0].SubObjectives.Single();
+                Func<PlayerRecordVariableData, int> record = playerRecord => PlayerRecordQuerySystem.GetPlayerRecordVariableValue(player, playerRecord.Guid, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary).GetInt();
+                Assert.Equal(0, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
+
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty,
+                    () => worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id) > 0);
+                // The objective is 1 of 1 and its record counts the talk; the quest waits for its turn-in at the guide.
+                Assert.Equal(1, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
+                Assert.Equal(1, talkToTheGuide.GetRequiredProgressForPlayerCount(1));
+                Assert.Equal(1, record(talkToTheGuide.PlayerRecord));
+                Assert.Null(QuestHelper.CurrentQuestObjective(player, initialQuest, worldState));
+                EntityHandle guide = worldState.GetInteractableDBRo().FindInteractableWithSOGuid(initialQuest.InteractableEndpoint.Guid);
+                Assert.Same(initialQuest, QuestHelper.QuestReadyToTurnIn(player, guide, worldState, appState.AssetLibrary));
+                Assert.Equal(0, record(initialQuest.CompletionPlayerRecords.Single()));
+                ClientStart.Quit();
+            }
+        }
+
+        [Fact]
         public void EscapeOpensThePauseScreenAfterTheLogbookIsOpenedAndClosedWithItsKey()
         {
             using (new ClientStart())
