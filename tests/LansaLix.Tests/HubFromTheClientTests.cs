@@ -14,7 +14,8 @@ namespace LansaLix.Tests
     /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
     /// interact; class select and character customization open from theirs, and what is picked there is kept on the
     /// character and in the save; the run-start interaction takes the client into the run's first stage; the trinket
-    /// vendor's interaction opens the trinkets screen.
+    /// vendor's interaction opens the trinkets screen; talking to the guide raises the initial quest's objective, and talking
+    /// to it again begins the quest's turn-in.
     /// </summary>
     [Collection("EngineLoop")]
     public class HubFromTheClientTests
@@ -100,7 +101,7 @@ namespace LansaLix.Tests
         }
 
         [Fact]
-        public void TalkingToTheGuideRaisesTheInitialQuestsObjectiveAndTheGuideTakesItsTurnIn()
+        public void TalkingToTheGuideRaisesTheInitialQuestsObjectiveAndTalkingAgainBeginsItsTurnIn()
         {
             using (new ClientStart())
             {
@@ -123,6 +124,11 @@ namespace LansaLix.Tests
                 EntityHandle guide = worldState.GetInteractableDBRo().FindInteractableWithSOGuid(initialQuest.InteractableEndpoint.Guid);
                 Assert.Same(initialQuest, QuestHelper.QuestReadyToTurnIn(player, guide, worldState, appState.AssetLibrary));
                 Assert.Equal(0, record(initialQuest.CompletionPlayerRecords.Single()));
+
+                // Talked to again, the guide begins the quest's turn-in dialogue, from the quest's story (no exception dialog).
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => appState.NpcDialogueState.potentialQuest == initialQuest);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
+                Assert.True(appState.NpcDialogueState.ActiveStoriesRo.ContainsKey(guide));
                 ClientStart.Quit();
             }
         }
