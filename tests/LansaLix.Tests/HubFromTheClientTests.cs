@@ -14,7 +14,8 @@ namespace LansaLix.Tests
     /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
     /// interact; class select and character customization open from theirs, and what is picked there is kept on the
     /// character and in the save; the run-start interaction takes the client into the run's first stage; the trinket
-    /// vendor's interaction opens the trinkets screen.
+    /// vendor's interaction opens the trinkets screen; talking to the guide raises the initial quest's objective, and talking
+    /// to it again begins the quest's turn-in.
     /// </summary>
     [Collection("EngineLoop")]
     public class HubFromTheClientTests
@@ -95,6 +96,39 @@ namespace LansaLix.Tests
                 ClientApplicationState appState = ClientStart.JoinTheHub();
                 InteractWith(appState, SequencingEventCommand.ForInstigatorClient_OpenUiScreen, nameof(ScreenName.Trinkets), () => appState.Screens.IsScreenOpenAndVisible(ScreenName.Trinkets, out _));
                 ClientStart.WaitForVisual<TrinketsScreenVisual>(appState, ScreenName.Trinkets);
+                ClientStart.Quit();
+            }
+        }
+
+        [Fact]
+        public void TalkingToTheGuideRaisesTheInitialQuestsObjectiveAndTalkingAgainBeginsItsTurnIn()
+        {
+            using (new ClientStart())
+            {
+                // The intro started the initial quest; in the hub its one objective is to talk to the guide.
+                ClientApplicationState appState = ClientStart.StartInTheHub();
+                WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+                EntityHandle player = appState.Network.LocalEntityHandle;
+                QuestData initialQuest = appState.AssetLibrary.GetOrLoadGlobalGameData().GetInitialQuest();
+                QuestSubObjectiveData talkToTheGuide = initialQuest.Objectives[0].SubObjectives.Single();
+                Func<PlayerRecordVariableData, int> record = playerRecord => PlayerRecordQuerySystem.GetPlayerRecordVariableValue(player, playerRecord.Guid, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary).GetInt();
+                Assert.Equal(0, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
+
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty,
+                    () => worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id) > 0);
+                // The objective is 1 of 1 and its record counts the talk; the quest waits for its turn-in at the guide.
+                Assert.Equal(1, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
+                Assert.Equal(1, talkToTheGuide.GetRequiredProgressForPlayerCount(1));
+                Assert.Equal(1, record(talkToTheGuide.PlayerRecord));
+                Assert.Null(QuestHelper.CurrentQuestObjective(player, initialQuest, worldState));
+                EntityHandle guide = worldState.GetInteractableDBRo().FindInteractableWithSOGuid(initialQuest.InteractableEndpoint.Guid);
+                Assert.Same(initialQuest, QuestHelper.QuestReadyToTurnIn(player, guide, worldState, appState.AssetLibrary));
+                Assert.Equal(0, record(initialQuest.CompletionPlayerRecords.Single()));
+
+                // Talked to again, the guide begins the quest's turn-in dialogue, from the quest's story (no exception dialog).
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => appState.NpcDialogueState.potentialQuest == initialQuest);
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
+                Assert.True(appState.NpcDialogueState.ActiveStoriesRo.ContainsKey(guide));
                 ClientStart.Quit();
             }
         }
