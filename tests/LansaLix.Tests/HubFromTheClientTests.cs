@@ -167,8 +167,11 @@ namespace LansaLix.Tests
             WalkTo(appState, interactable);
             // The player's mouse rests on the interactable: one under the pointer takes the interaction, and out of reach
             // it does nothing (the pointer, at the window's corner while no mouse has moved, can rest on another).
-            ClientStart.PointAt(appState, interactable);
-            ClientStart.RunFramesUntil(() => appState.Interactables.currentClosestMouseHoveredEntity == interactable);
+            ClientStart.RunFramesUntil(() =>
+            {
+                ClientStart.PointAt(appState, interactable);
+                return appState.Interactables.currentClosestMouseHoveredEntity == interactable;
+            });
             InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
             interact.Press();
             EngineLoop.RunFrame(1f / 60f);
