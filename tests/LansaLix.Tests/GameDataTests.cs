@@ -7,13 +7,13 @@ using Xunit;
 namespace LansaLix.Tests
 {
     /// <summary>
-    /// The game data as it ships beside the program (the bundle and each chunk's navigation mesh) is what the builder,
-    /// tools/GameData, makes of its source under host/Data.
+    /// The game data as it ships beside the program (the bundle, each chunk's navigation mesh and the ink stories under
+    /// their guids) is what the builder, tools/GameData, makes of its source under host/Data.
     /// </summary>
     public class GameDataTests
     {
         private static readonly TimeSpan BuildTimeout = TimeSpan.FromMinutes(5);
-        private static readonly string[] BuiltFolders = { "SharedScriptableObjects", "Navigation" };
+        private static readonly string[] BuiltFolders = { "SharedScriptableObjects", "Navigation", "Addressables" };
 
         [Fact]
         public void ShippedDataIsWhatTheBuilderMakesOfTheSource()

@@ -3,7 +3,9 @@
 // reads them (AssetLibraryEditor), each written to binary by the same pass (SoBinarySerializer), as the client's
 // library reads them from the bundle. It also bakes each chunk's navigation mesh, StreamingAssets/Navigation/
 // <chunk id>_NavMeshTiles.bytes, with the product's navigation tool (NavigationSurfaceController) from the chunk's
-// walkable area (its aabbMin to aabbMax). The folder given (default: host) stands for the Unity project's data folder.
+// walkable area (its aabbMin to aabbMax), and copies each ink story under Data/Ink (the ink compiler's JSON) as it is
+// to StreamingAssets/Addressables/<guid>.json, the guid read from the story's Unity .meta file, where the Addressables
+// stand-in loads it. The folder given (default: host) stands for the Unity project's data folder.
 // The bake is an editor tool: calls to it are kept only where UNITY_EDITOR is defined.
 #define UNITY_EDITOR
 using System;
@@ -55,6 +57,16 @@ namespace LansaLix.GameData
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, builder.SizedByteArray());
             Console.WriteLine($"{path}: {library.Manifest.entries.Count} assets");
+
+            string addressablesPath = Path.Combine(Application.streamingAssetsPath, "Addressables");
+            Directory.CreateDirectory(addressablesPath);
+            foreach (string storyPath in Directory.GetFiles(Path.Combine(Application.dataPath, "Data", "Ink"), "*.json"))
+            {
+                string guid = Array.Find(File.ReadAllLines(storyPath + ".meta"), line => line.StartsWith("guid: ")).Substring("guid: ".Length);
+                string addressablePath = Path.Combine(addressablesPath, guid + ".json");
+                File.Copy(storyPath, addressablePath, true);
+                Console.WriteLine($"{addressablePath}: {Path.GetFileName(storyPath)}");
+            }
 
             // The engine stand-in always reports itself playing, so the bake's editor-only asserts are only logged.
             Log.SetErrorThrowsException(false);
