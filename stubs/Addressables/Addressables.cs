@@ -1,10 +1,13 @@
 // Stand-in for Unity Addressables (UnityEngine.AddressableAssets: Addressables, AssetReference,
 // AssetReferenceT<T>, AssetReferenceSprite, AssetReferenceGameObject, AssetLabelReference): a
-// reference keeps its AssetGUID; there is no content catalog, so a load completes at once with a
-// blank placeholder object of the asked type (missing art is a blank placeholder). A GameObject placeholder is marked
-// GameObject.isPlaceholder: asked for a component it lacks (GetComponent<T>()), it and its copies give a blank one.
+// reference keeps its AssetGUID; there is no content catalog, so a load completes at once: a TextAsset whose key names
+// a file StreamingAssets/Addressables/<key>.json (the game data's ink stories, under their guids) holds that file's
+// text, anything else is a blank placeholder object of the asked type (missing art is a blank placeholder). A GameObject
+// placeholder is marked GameObject.isPlaceholder: asked for a component it lacks (GetComponent<T>()), it and its copies
+// give a blank one.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.ResourceManagement;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -19,6 +22,11 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             string debugName = key != null ? key.ToString() : "null";
+            string textPath = Path.Combine(Application.streamingAssetsPath, "Addressables", debugName + ".json");
+            if (typeof(TObject) == typeof(TextAsset) && File.Exists(textPath))
+            {
+                return new AsyncOperationHandle<TObject>((TObject)(object)new TextAsset(File.ReadAllText(textPath)), AsyncOperationStatus.Succeeded, null, debugName);
+            }
             object placeholder = CreatePlaceholder(typeof(TObject), debugName);
             if (placeholder == null)
             {
