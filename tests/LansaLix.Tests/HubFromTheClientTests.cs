@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
 using LansaLix.Ares.SharedSOs;
+using LansaLix.EcsStateMachine;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -14,8 +16,8 @@ namespace LansaLix.Tests
     /// The hub's jobs from the client, as a player does them: walk with the move input to an interactable and press
     /// interact; class select and character customization open from theirs, and what is picked there is kept on the
     /// character and in the save; the run-start interaction takes the client into the run's first stage; the trinket
-    /// vendor's interaction opens the trinkets screen; talking to the guide raises the initial quest's objective, and talking
-    /// to it again begins the quest's turn-in.
+    /// vendor's interaction opens the trinkets screen; talking to the guide shows its lines on the dialogue screen and raises
+    /// the initial quest's objective, and talking to it again turns the quest in through the turn-in's button.
     /// </summary>
     [Collection("EngineLoop")]
     public class HubFromTheClientTests
@@ -101,7 +103,7 @@ namespace LansaLix.Tests
         }
 
         [Fact]
-        public void TalkingToTheGuideRaisesTheInitialQuestsObjectiveAndTalkingAgainBeginsItsTurnIn()
+        public void TalkingToTheGuideShowsItsLinesAndTalkingAgainTurnsInTheInitialQuest()
         {
             using (new ClientStart())
             {
@@ -111,24 +113,50 @@ namespace LansaLix.Tests
                 EntityHandle player = appState.Network.LocalEntityHandle;
                 QuestData initialQuest = appState.AssetLibrary.GetOrLoadGlobalGameData().GetInitialQuest();
                 QuestSubObjectiveData talkToTheGuide = initialQuest.Objectives[0].SubObjectives.Single();
-                Func<PlayerRecordVariableData, int> record = playerRecord => PlayerRecordQuerySystem.GetPlayerRecordVariableValue(player, playerRecord.Guid, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary).GetInt();
+                Func<bool> completed = () => PlayerRecordQuerySystem.GetPlayerRecordVariableValue(player, initialQuest.CompletionPlayerRecords.Single().Guid, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary).GetBool();
+                const string talk = "Welcome to the hub. Runs start from the gate, and the vendor beside me trades in trinkets.";
                 Assert.Equal(0, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
+                Assert.True(worldState.GetQuestDBRo().GetIsQuestTracked(player, initialQuest.Guid));
 
-                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty,
-                    () => worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id) > 0);
-                // The objective is 1 of 1 and its record counts the talk; the quest waits for its turn-in at the guide.
+                // The first talk opens the guide's talk on its first line; the interact input shows the next, and once more
+                // closes the screen. The objective is 1 of 1.
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => ShownLine(appState) == talk);
+                Assert.Equal(talk, ShownLine(appState));
                 Assert.Equal(1, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
                 Assert.Equal(1, talkToTheGuide.GetRequiredProgressForPlayerCount(1));
-                Assert.Equal(1, record(talkToTheGuide.PlayerRecord));
-                Assert.Null(QuestHelper.CurrentQuestObjective(player, initialQuest, worldState));
-                EntityHandle guide = worldState.GetInteractableDBRo().FindInteractableWithSOGuid(initialQuest.InteractableEndpoint.Guid);
-                Assert.Same(initialQuest, QuestHelper.QuestReadyToTurnIn(player, guide, worldState, appState.AssetLibrary));
-                Assert.Equal(0, record(initialQuest.CompletionPlayerRecords.Single()));
+                Advance(appState, () => ShownLine(appState) != talk);
+                Assert.Equal("Talk to me again when you have looked around.", ShownLine(appState));
+                Advance(appState, () => ShownLine(appState) == null);
+                Assert.Null(ShownLine(appState));
 
-                // Talked to again, the guide begins the quest's turn-in dialogue, from the quest's story (no exception dialog).
-                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => appState.NpcDialogueState.potentialQuest == initialQuest);
+                // Talked to again, the guide begins the turn-in: its line, then the turn-in view, whose button turns the quest
+                // in (its completion record set, the quest finished and no longer tracked); advanced, the accept's line closes the
+                // screen. No severe error and no exception dialog came on the way.
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => !string.IsNullOrEmpty(ShownLine(appState)));
+                Assert.Equal("You have found your way around the hub.", ShownLine(appState));
+                NpcDialogueScreenVisual dialogue = ClientStart.WaitForVisual<NpcDialogueScreenVisual>(appState, ScreenName.NpcDialogue);
+                Advance(appState, () => dialogue.DialogueType == NpcDialogueType.NpcQuestEnd);
+                Assert.Equal("Here is what I promised you. Good luck out there.", ShownLine(appState));
+                ClientStart.ClickUntil(dialogue.GetQuestTurnInButton(), () => dialogue.DialogueType == NpcDialogueType.NpcText);
+                Assert.Equal("Come back to me after your next run.", ShownLine(appState));
+                ClientStart.RunFramesUntil(completed);
+                Assert.True(completed());
+                Assert.True(QuestHelper.QuestFinished(player, initialQuest, appState.WorldClient.GetWorldEngineRo(), worldState, appState.AssetLibrary));
+                Assert.False(worldState.GetQuestDBRo().GetIsQuestTracked(player, initialQuest.Guid));
+                Advance(appState, () => ShownLine(appState) == null);
+                Assert.Null(ShownLine(appState));
                 Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
-                Assert.True(appState.NpcDialogueState.ActiveStoriesRo.ContainsKey(guide));
+                Assert.False(appState.Screens.IsScreenOpen(ScreenName.DesyncDialog));
+
+                // On the next visit to the hub, the guide has its talk again (it can repeat), with no error.
+                ClientStart.Quit();
+                appState = ClientStart.Restart();
+                ClientStart.ClickPlay(appState);
+                ClientStart.RunFramesUntil(() => ClientStart.GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
+                    && appState.GameFsm.gameStateFsm.GetStatesRo().Contains(StateMachineDef.GetEnumStateId(ClientGameStateFsmDef.RunState.Explore)));
+                InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => !string.IsNullOrEmpty(ShownLine(appState)));
+                Assert.Equal(talk, ShownLine(appState));
+                Assert.False(appState.ErrorTracking.FirstError.IsSevere(), appState.ErrorTracking.FirstError.message);
                 ClientStart.Quit();
             }
         }
@@ -177,6 +205,25 @@ namespace LansaLix.Tests
             EngineLoop.RunFrame(1f / 60f);
             interact.Release();
             ClientStart.RunFramesUntil(done);
+        }
+
+        // The player presses interact once, with the dialogue screen open, and waits until the dialogue has moved on.
+        private static void Advance(ClientApplicationState appState, Func<bool> done)
+        {
+            AbandonRunTests.Press(appState, GameInputName.InteractClosest, CombatFromTheClientTests.Key("f"));
+            ClientStart.RunFramesUntil(done);
+        }
+
+        // The line the dialogue screen shows (in its quest view, the quest's text); null while the screen is closed.
+        private static string ShownLine(ClientApplicationState appState)
+        {
+            if (!appState.Screens.IsScreenOpenAndVisible(ScreenName.NpcDialogue, out IScreen screen))
+            {
+                return null;
+            }
+            NpcDialogueScreenVisual dialogue = (NpcDialogueScreenVisual)screen.GetVisual();
+            string label = dialogue.DialogueType.IsQuest() ? "questBodyLabel" : "dialogueBodyLabel";
+            return ((TMPro.TMP_Text)typeof(NpcDialogueScreenVisual).GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialogue)).text;
         }
 
         // Holds the move input towards the interactable, one axis at a time, until the player is in its interact range.
