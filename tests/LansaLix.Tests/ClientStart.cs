@@ -164,13 +164,15 @@ namespace LansaLix.Tests
 
         /// <summary>
         /// The main menu's play for a character whose intro run is done: the character joins the hub; the hub's world
-        /// is the client's once its first sync has come and the character is loaded into it.
+        /// is the client's once its first sync has come, the character is loaded into it and the world is shown, as the
+        /// player waits before walking: a move held while the world still loads goes on at the server, and the player
+        /// is seen to jump past where it would have stopped.
         /// </summary>
         public static ClientApplicationState JoinTheHub()
         {
             ClientApplicationState appState = StartWithACharacter(out CharacterSheetWrapper characterSheet);
             LoadWorldSystemHelper.JoinHubWithCharacter(characterSheet.characterId, "Player", string.Empty, false, appState.PlayerAccount, appState.Preferences, appState.Party, appState.EventSystemState);
-            RunFramesUntil(() => appState.Network.InitialWorldSyncComplete
+            RunFramesUntil(() => GetGameState() == GameState.World && appState.Network.InitialWorldSyncComplete
                 && appState.WorldClient.GetWorldStateRo().GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandleInWorld, out _, false));
             Assert.True(appState.WorldClient.GetWorldStateRo().GetWorldGenerationDBRo().IsCurrentWorldHub());
             return appState;
