@@ -509,6 +509,7 @@ namespace UnityEngine.Localization.Components
             get { return m_StringReference; }
             set
             {
+                m_EmptyTextOverride = false;
                 Watch(value);
                 RefreshString();
             }
@@ -537,6 +538,7 @@ namespace UnityEngine.Localization.Components
             {
                 Watch(new LocalizedString());
             }
+            m_EmptyTextOverride = false;
             m_StringReference.TableReference = tableReference;
         }
 
@@ -546,10 +548,11 @@ namespace UnityEngine.Localization.Components
             {
                 Watch(new LocalizedString());
             }
+            m_EmptyTextOverride = false;
             m_StringReference.TableEntryReference = entryReference;
         }
 
-        /// <summary>Shows empty text instead of the entry until the override is cleared.</summary>
+        /// <summary>Shows empty text instead of the entry until the override is cleared or a new string, table or entry is set.</summary>
         public void SetEmptyTextOverride(bool refreshString = true)
         {
             m_EmptyTextOverride = true;
