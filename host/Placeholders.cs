@@ -416,6 +416,11 @@ namespace LansaLix.Host
                     return child.GetComponent(concrete) ?? child.AddComponent(concrete);
                 }
                 Component part = child.AddComponent(concrete);
+                if (part is UnityEngine.Localization.Components.LocalizeStringEvent)
+                {
+                    // A localize-string event of its own sits on the text it sets: a label's.
+                    child.AddComponent<TMPro.TextMeshProUGUI>();
+                }
                 if (isPrefab)
                 {
                     s_UnfilledPrefabs[child] = part;

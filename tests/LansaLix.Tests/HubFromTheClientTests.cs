@@ -118,10 +118,12 @@ namespace LansaLix.Tests
                 Assert.Equal(0, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
                 Assert.True(worldState.GetQuestDBRo().GetIsQuestTracked(player, initialQuest.Guid));
 
-                // The first talk opens the guide's talk on its first line, which the chat shows from the guide; the interact input
+                // The first talk opens the guide's talk on its first line, under the guide's name, which the chat shows from the guide; the interact input
                 // shows the next, and once more closes the screen. The objective is 1 of 1.
                 InteractWith(appState, SequencingEventCommand.ForInstigatorClient_HandleQuest, string.Empty, () => ShownLine(appState) == talk);
                 Assert.Equal(talk, ShownLine(appState));
+                Assert.Equal("Guide", ((UnityEngine.Localization.Components.LocalizeStringEvent)typeof(NpcDialogueScreenVisual).GetField("speakerTitleLabelLocEvent", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(ClientStart.WaitForVisual<NpcDialogueScreenVisual>(appState, ScreenName.NpcDialogue))).GetComponent<TMPro.TMP_Text>().text);
                 Assert.Contains(ClientStart.WaitForVisual<ChatScreenVisual>(appState, ScreenName.Chat).GetComponentsInChildren<TMPro.TMP_Text>(), label => label.text == "Guide: " + talk);
                 Assert.Equal(1, worldState.GetQuestDBRo().FindQuestSubObjectiveProgress(player, initialQuest.Guid, talkToTheGuide.Id));
                 Assert.Equal(1, talkToTheGuide.GetRequiredProgressForPlayerCount(1));
