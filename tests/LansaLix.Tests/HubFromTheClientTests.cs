@@ -201,6 +201,7 @@ namespace LansaLix.Tests
                 ClientStart.PointAt(appState, interactable);
                 return appState.Interactables.currentClosestMouseHoveredEntity == interactable;
             });
+            Assert.True(appState.Interactables.currentClosestMouseHoveredEntity == interactable, $"the interactable is not hovered, the player is at {worldState.GetWorldBoardDBRo().GetEntityPosition(player)}");
             InputAction interact = appState.Input.GameInputEnumToAction(GameInputName.InteractClosest);
             interact.Press();
             EngineLoop.RunFrame(1f / 60f);
@@ -227,21 +228,31 @@ namespace LansaLix.Tests
             return ((TMPro.TMP_Text)typeof(NpcDialogueScreenVisual).GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialogue)).text;
         }
 
-        // Holds the move input towards the interactable, one axis at a time, until the player is in its interact range.
+        // Holds the move input towards the interactable, first along Y, then straight at it, until the player sees itself in
+        // its interact range: in the client's predicted world state, which the server's reaches some frames later (more under
+        // load). Once the player has stopped (the server's world state has come to it), it steps back towards the interactable
+        // if a long frame carried it out of range.
         private static void WalkTo(ClientApplicationState appState, EntityHandle interactable)
         {
-            WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
+            WorldState.IReadonly worldState = appState.WorldClient.GetPredictedWorldStateRo();
             InputAction move = appState.Input.GameInputEnumToAction(GameInputName.MoveInDir);
             Func<FixVec2> position = () => worldState.GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle);
             Func<bool> inRange = () => WorldEngineHelper.AreEntitiesWithinProximityInteractRange(appState.Network.LocalEntityHandle, interactable, EntityType.Interactable, worldState, appState.AssetLibrary, out _);
+            Func<bool> stopped = () => appState.WorldClient.GetWorldStateRo().GetWorldBoardDBRo().GetEntityPosition(appState.Network.LocalEntityHandle) == position();
             FixVec2 target = worldState.GetWorldBoardDBRo().GetEntityPosition(interactable);
             move.Press(new Vector2(0f, Math.Sign((float)(target.Y - position().Y))));
             ClientStart.RunFramesUntil(() => inRange() || FixMath.Abs(target.Y - position().Y) < Fix.One);
             move.Release();
-            move.Press(new Vector2(Math.Sign((float)(target.X - position().X)), 0f));
-            ClientStart.RunFramesUntil(inRange);
-            move.Release();
-            Assert.True(inRange(), $"the player stopped at {position()}, the interactable is at {target}");
+            ClientStart.RunFramesUntil(stopped);
+            for (int walk = 0; walk < 3 && !inRange(); walk++)
+            {
+                FixVec2 toTarget = target - position();
+                move.Press(new Vector2(toTarget.X.ToFloat(), toTarget.Y.ToFloat()).normalized);
+                ClientStart.RunFramesUntil(inRange);
+                move.Release();
+                ClientStart.RunFramesUntil(stopped);
+            }
+            Assert.True(inRange() && stopped(), $"the player stopped at {position()}, the interactable is at {target}");
         }
 
         private static CharacterSheetWrapper GetCharacterSheet(ClientApplicationState appState, string characterId)
