@@ -35,6 +35,16 @@ namespace LansaLix.Tests
         private readonly string previousAppData;
         private readonly Process messagingServer;
 
+        /// <summary>
+        /// The mock backend keeps its players' data under the local application data folder: the test run has one of its own
+        /// from its start, so that another run on the machine, at the same time or before, neither reads nor writes it.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseOwnLocalDataFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "lansalix-localdata-" + Guid.NewGuid().ToString("N")));
+        }
+
         public ClientStart()
         {
             RepoRoot = FindRepoRoot();
