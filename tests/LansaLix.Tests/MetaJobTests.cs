@@ -114,8 +114,9 @@ namespace LansaLix.Tests
                 RunFramesUntil(() => appState.Network.HasSuccessfullyQueriedPremiumCurrency);
                 int premiumCurrency = appState.Network.PremiumCurrency;
                 ClientStart.ClickUntil(Part<ArtemisTextButton>(logbook, "seasonButton"), () => Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI").gameObject.activeSelf);
-                ClientStart.ClickUntil(Part<InventoryItemUI>(Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI"), "cosmeticReward").GetGameUIButton(),
-                    () => !seasons.IsSeasonRewardPending(player, freeReward.Guid));
+                // One click: a second, while the claim is on its way, claims it again, and that grant's failure opens an error dialog over the logbook.
+                ClientStart.ClickUntil(Part<InventoryItemUI>(Part<SeasonInnerAreaUI>(logbook, "seasonInnerAreaUI"), "cosmeticReward").GetGameUIButton(), () => true);
+                RunFramesUntil(() => !seasons.IsSeasonRewardPending(player, freeReward.Guid));
                 RunFramesUntil(() => appState.Network.PremiumCurrency != premiumCurrency);
                 Assert.True(seasons.IsSeasonRewardClaimed(player, freeReward.Guid));
                 Assert.False(seasons.IsSeasonRewardPending(player, freeReward.Guid));
@@ -167,7 +168,8 @@ namespace LansaLix.Tests
                 foreach (SeasonRewardData freeReward in levels.Select(level => level.GetFreeReward()))
                 {
                     RunFramesUntil(() => Part<SeasonRewardData>(season, "cosmeticRewardData") == freeReward);
-                    ClientStart.ClickUntil(Part<InventoryItemUI>(season, "cosmeticReward").GetGameUIButton(), () => !world.GetSeasonDBRo().IsSeasonRewardPending(player, freeReward.Guid));
+                    ClientStart.ClickUntil(Part<InventoryItemUI>(season, "cosmeticReward").GetGameUIButton(), () => true);
+                    RunFramesUntil(() => !world.GetSeasonDBRo().IsSeasonRewardPending(player, freeReward.Guid));
                 }
                 RunFramesUntil(() => appState.Network.PremiumCurrency != 0);
                 Assert.Empty(world.GetSeasonDBRo().GetPendingSeasonRewards(player));
