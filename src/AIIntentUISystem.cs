@@ -177,6 +177,7 @@ namespace LansaLix
             {
                 entityHandleController.SetAIDirectAttackIntentUIInactive();
             }
+            comps.state.ClearIntent(unitEntityHandle);
         }
 
         private static void HandleEventOnUnitRemoved(EventOnUnitRemoved ev, bool wasQueued, Components comps)
