@@ -352,7 +352,7 @@ namespace LansaLix {
             // Set only when the sort target actually flipped, so the screen system re-sorts once
             // per change rather than every tutorial update; it stays set until
             // ClearSortOrderChanged is called.
-            sortOrderChanged = sortAboveTutorialScreen != wasSortAboveTutorialScreen;
+            sortOrderChanged |= sortAboveTutorialScreen != wasSortAboveTutorialScreen;
         }
         
         private void HandleEventOnPlayerClassChanged(EventOnPlayerClassChanged ev, bool wasQueued, Components comps) {

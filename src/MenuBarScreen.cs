@@ -695,7 +695,7 @@ namespace LansaLix
 
             // The flag is raised only on an actual change of the highlight, so a repeated
             // identical state does not trigger a re-sort.
-            this.sortOrderChanged = oldHighlightStatButtonForTutorial != this.highlightStatButtonForTutorial; 
+            this.sortOrderChanged |= oldHighlightStatButtonForTutorial != this.highlightStatButtonForTutorial; 
 
             RefreshVisuals();
         }

@@ -677,7 +677,7 @@ namespace LansaLix
             sortAboveTutorialScreen = ev.CurrentState.HighlightPartyScreenButton;
 
             // Only a real change is reported, so the screen manager re-sorts once per transition.
-            sortOrderChanged = prevSortAbove != sortAboveTutorialScreen;
+            sortOrderChanged |= prevSortAbove != sortAboveTutorialScreen;
         }
 
         private void HandleEventPartyMatchmakingStart(EventPartyMatchmakingStart ev, bool wasQueued, Components comps)

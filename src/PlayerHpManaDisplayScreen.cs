@@ -185,7 +185,7 @@ namespace LansaLix
             var previousSortState = sortAboveTutorialScreen;
             sortAboveTutorialScreen = tutorialState.HighlightHealth || tutorialState.HighlightMana;
 
-            sortOrderChanged = sortAboveTutorialScreen != previousSortState;
+            sortOrderChanged |= sortAboveTutorialScreen != previousSortState;
         }
         
         public void ClearSortOrderChanged()

@@ -369,7 +369,7 @@ namespace LansaLix
                 screenStateHelper.Unlock(visual);
             }
 
-            sortOrderChanged = sortAboveTutorialScreen != lastSortAboveTutorialScreen;
+            sortOrderChanged |= sortAboveTutorialScreen != lastSortAboveTutorialScreen;
         }
 
         /// <summary>
