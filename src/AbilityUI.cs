@@ -111,6 +111,7 @@ namespace LansaLix
         void Start()
         {
             appBinding = gameObject.FindApplicationBinding(true);
+            appBinding?.NotifyWhenAppBound(RefreshKeybindDisplay);
 
             // Sets the start alpha straight to the goal so the flames do not fade in when the slot
             // first appears.
@@ -218,7 +219,7 @@ namespace LansaLix
         
         public void RefreshKeybindDisplay()
         {
-            // "?" is shown until the application binding has been found in Start.
+            // "?" is shown until the application binding found in Start is bound.
             string hotkeyDesc = "?";
             if (appBinding != null)
             {
