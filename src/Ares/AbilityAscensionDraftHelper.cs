@@ -452,7 +452,7 @@ namespace LansaLix.Ares
 
             // Both the previous pair and every candidate pair are stored with the larger string
             // first, so a pair compares equal no matter the order in which it was offered.
-            if (String.Compare(previousChoices.Item2, previousChoices.Item1) < 0)
+            if (String.Compare(previousChoices.Item2, previousChoices.Item1) > 0)
             {
                 previousChoices = (previousChoices.Item2, previousChoices.Item1);
             }
