@@ -57,8 +57,8 @@ namespace LansaLix.Ares
             List<int> allAbilityLocations = new List<int> { (int)AbilityLocationId.Center, (int)AbilityLocationId.TopLeft, (int)AbilityLocationId.TopRight, (int)AbilityLocationId.BottomLeft, (int)AbilityLocationId.BottomRight };
             int indexOfFreeLocation = AbilityDBHelper.FindFreeLocationIndex(draftingUnitHandle, allAbilityLocations, abilityDbRw);
             // Other interactables are closed off only when every slot is filled and no ascension
-            // is left, checked against the ability just replaced.
-            if (indexOfFreeLocation == -1 && !CanDraftAnyAscension(draftingUnitHandle, abilityToReplace, abilityAscensionDraftDbRo, abilityDbRw, assetLibrary))
+            // is left, checked against the ability just ascended.
+            if (indexOfFreeLocation == -1 && !CanDraftAnyAscension(draftingUnitHandle, newAscendedAbilityHandle, abilityAscensionDraftDbRo, abilityDbRw, assetLibrary))
             {
                 foreach (EntityHandle interactableHandle in interactableDbRo.GetInteractables())
                 {
