@@ -565,9 +565,12 @@ namespace LansaLix.Ares
                                     Fix highestDraftMultiplier = Fix.Zero;
                                     // Only the highest multiplier among the tags counts; the
                                     // bonuses from several tags do not add up.
-                                    foreach (var actionTag in mainUpgrade.StatusEffect.GetActionTags())
+                                    if (mainUpgrade.StatusEffect != null)
                                     {
-                                        highestDraftMultiplier = FixedPointy.FixMath.Max(highestDraftMultiplier, StatHelper.GetDraftMultiplierForPlayer(draftingUnitHandle, actionTag, unitCombatDbRo, globalGameData));
+                                        foreach (var actionTag in mainUpgrade.StatusEffect.GetActionTags())
+                                        {
+                                            highestDraftMultiplier = FixedPointy.FixMath.Max(highestDraftMultiplier, StatHelper.GetDraftMultiplierForPlayer(draftingUnitHandle, actionTag, unitCombatDbRo, globalGameData));
+                                        }
                                     }
 
                                     ticketsForUpgrade += StatHelper.GetBonusTicketCountForDraftMultiplier(highestDraftMultiplier, globalGameData);
