@@ -41,9 +41,9 @@ namespace LansaLix.Ares.ActionNodes
                 // which cooldown values are counted.
                 var cooldown = methodParams.worldStateRo.GetAbilityDBRo().GetAbilityCooldownTurnCount(unitEntityHandle, ability);
                 // The two conditions exclude each other, so each ability is counted at most once.
-                // A cooldown of 0 is counted only when the flag is true.
-                if((getAbilitiesOnCooldown && cooldown <= 0)
-                    || (!getAbilitiesOnCooldown && cooldown > 0))
+                // A cooldown of 0 is counted only when the flag is false.
+                if((getAbilitiesOnCooldown && cooldown > 0)
+                    || (!getAbilitiesOnCooldown && cooldown <= 0))
                 {
                     result++;
                 }
