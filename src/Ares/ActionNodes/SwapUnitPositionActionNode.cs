@@ -139,6 +139,7 @@ namespace LansaLix.Ares.ActionNodes
             UnitCombatDB.IReadonly unitCombatRo = worldState.GetUnitCombatDBRo();
             WorldBoardDB.IReadonly worldBoardDBRo = worldState.GetWorldBoardDBRo();
 
+            FixVec2 startPosition = worldBoardDBRo.GetEntityPosition(teleportingUnitEntityHandle);
             AIMoveHelper.Teleport(teleportingUnitEntityHandle, moveToPosition, true, worldEngine, worldState, assetLibrary, worldStateChanges);
             if(updateAIIntentValue &&
                 unitCombatRo.GetHasEntity(teleportingUnitEntityHandle) &&
@@ -146,9 +147,9 @@ namespace LansaLix.Ares.ActionNodes
                 unitCombatRo.GetTeam(teleportingUnitEntityHandle) == Team.Enemy)
             {
                 FixVec2 finalPosition = worldBoardDBRo.GetEntityPosition(teleportingUnitEntityHandle);
-                // The delta is taken against the requested destination, so it is non-zero only
-                // when the teleport landed somewhere other than moveToPosition.
-                AIActionIntentDBHelper.TranslateAIIntent(teleportingUnitEntityHandle, finalPosition - moveToPosition, worldState, assetLibrary, worldStateChanges);
+                // The delta is taken against the unit's position before the teleport, so the
+                // intent shifts by how far the unit actually moved.
+                AIActionIntentDBHelper.TranslateAIIntent(teleportingUnitEntityHandle, finalPosition - startPosition, worldState, assetLibrary, worldStateChanges);
             }
         }
     }

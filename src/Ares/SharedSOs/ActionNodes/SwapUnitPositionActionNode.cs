@@ -144,15 +144,16 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             UnitCombatDB.IReadonly unitCombatDBReadonly = worldState.GetUnitCombatDBRo();
             WorldBoardDB.IReadonly worldBoardDBReadonly = worldState.GetWorldBoardDBRo();
 
+            FixedPointy.FixVec2 startPos = worldBoardDBReadonly.GetEntityPosition(teleportingUnitEntityHandle);
             AIMoveHelper.Teleport(teleportingUnitEntityHandle, moveToPosition, true, worldEngine, worldState, assetLibrary, worldStateChanges, null);
 
             if (updateAIIntentValue)
             {
                 if (unitCombatDBReadonly.GetHasEntity(teleportingUnitEntityHandle) && !unitCombatDBReadonly.GetIsDead(teleportingUnitEntityHandle) && unitCombatDBReadonly.GetTeam(teleportingUnitEntityHandle) == Team.Enemy)
                 {
-                    // The delta is the position after the teleport minus the requested position.
-                    // This is zero when the helper placed the unit exactly where requested.
-                    FixedPointy.FixVec2 deltaPointy = worldBoardDBReadonly.GetEntityPosition(teleportingUnitEntityHandle) - moveToPosition;
+                    // The delta is the position after the teleport minus the position before it,
+                    // so the intent follows the actual movement of the unit.
+                    FixedPointy.FixVec2 deltaPointy = worldBoardDBReadonly.GetEntityPosition(teleportingUnitEntityHandle) - startPos;
                     AIActionIntentDBHelper.TranslateAIIntent(teleportingUnitEntityHandle, deltaPointy, worldState, assetLibrary, worldStateChanges);
                 }
             }
