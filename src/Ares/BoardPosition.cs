@@ -74,7 +74,10 @@ namespace LansaLix.Ares
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return (x * 397) ^ y;
+            }
         }
         public Vector2 ToVector()
         {
