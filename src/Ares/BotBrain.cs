@@ -112,7 +112,7 @@ namespace LansaLix.Ares
 				}
 
 				// Use to prevent multiple calls per frame
-				if (blackboard.LastSimFrameUpdate > comps.simFramePredicted)
+				if (blackboard.LastSimFrameUpdate >= comps.simFramePredicted)
 					return;
 				blackboard.LastSimFrameUpdate = comps.simFramePredicted;
 
