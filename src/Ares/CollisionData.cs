@@ -31,7 +31,7 @@ namespace LansaLix.Ares
 		/// <summary>
 		/// A shared value with no collision type and zero size.
 		/// </summary>
-		public static readonly CollisionData Empty = new CollisionData(CollisionType.None, CollisionShape.Cube, default(FixVec3Wrapper));
+		public static readonly CollisionData Empty = new CollisionData(CollisionType.None, CollisionShape.Box, default(FixVec3Wrapper));
 		
 		public CollisionData(CollisionType type, CollisionShape shape, FixVec3Wrapper size)
 		{
