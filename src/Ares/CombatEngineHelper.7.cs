@@ -510,11 +510,11 @@ namespace LansaLix.Ares
 						{
 							score += Fix.One;
 						}
-						else if (checkDistFromIdeal > preferredDistSqrTolerance)
+						else
 						{
-							// Only reached when the gap exceeds the tolerance, so the ratio stays
-							// below 1. Example: tolerance 16 and gap 32 give 0.5 before weighting.
-							var distanceScore =  preferredDistSqrTolerance / checkDistFromIdeal;
+							// A gap within the tolerance scores 1; beyond it the ratio falls below 1.
+							// Example: tolerance 16 and gap 32 give 0.5 before weighting.
+							var distanceScore =  checkDistFromIdeal > preferredDistSqrTolerance ? preferredDistSqrTolerance / checkDistFromIdeal : Fix.One;
 							score += distanceScore * aiMovementBehavior.DistanceFromPreferredRadiusScoreWeight;
 						}
 
