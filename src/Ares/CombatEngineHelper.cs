@@ -232,7 +232,7 @@ namespace LansaLix.Ares
 					}
 					break;
 				case TargetFilterMode.MostHealth:
-					if (targetEntHandles.Count > 0)
+					if (sorHealthEnt.IsValid)
 					{
 						targetEntHandles.Clear();
 						targetEntHandles.Add(sorHealthEnt);
