@@ -141,12 +141,11 @@ namespace LansaLix.Ares
             {
                 if (details.GetEncounterGuid() == encounterGuid)
                 {
-                    if (TryGetScoreForCombatEncounter(details, scoringData, numPlayers, assetLibrary, out int pointsForVictory, out turnsSpentThisEncounterThatReduceScore, out int reductionForTurnsSpent, out healthLostThisEncounterThatReducedScore, out _, out int scoreForNoDamageTaken))
+                    if (TryGetScoreForCombatEncounter(details, scoringData, numPlayers, assetLibrary, out int pointsForVictory, out turnsSpentThisEncounterThatReduceScore, out int reductionForTurnsSpent, out healthLostThisEncounterThatReducedScore, out int reductionForHealthLost, out int scoreForNoDamageTaken))
                     {
-                        // This total subtracts the capped health lost, not the health penalty
-                        // computed from it, so it can differ from what the run score subtracts for
-                        // the same encounter.
-                        pointsForVictoryAfterReductions = pointsForVictory - reductionForTurnsSpent - healthLostThisEncounterThatReducedScore + scoreForNoDamageTaken;
+                        // This total subtracts the health penalty computed from the capped health
+                        // lost, matching what the run score subtracts for the same encounter.
+                        pointsForVictoryAfterReductions = pointsForVictory - reductionForTurnsSpent - reductionForHealthLost + scoreForNoDamageTaken;
                         encounterCompleted = true;
                     }
 
