@@ -321,9 +321,12 @@ namespace LansaLix.Ares
 			PlayerRecordDBV2.IReadonly playerRecordDbRo = worldStateRo.GetPlayerRecordDBRo();
 
 			// Are any prohibitions TRUE?
-			if ( dialogEvent.PlayerRecordProhibitions.Count > 0 && PlayerRecordQuerySystem.AreAllPlayerRecordConditionsTrue( playerEntHandle, dialogEvent.PlayerRecordProhibitions, worldEngineRo, worldStateRo, assetLibrary ) )
+			for ( int i = 0; i < dialogEvent.PlayerRecordProhibitions.Count; i++ )
 			{
-				return false;
+				if ( PlayerRecordQuerySystem.AreAllPlayerRecordConditionsTrue( playerEntHandle, dialogEvent.PlayerRecordProhibitions.GetRange( i, 1 ), worldEngineRo, worldStateRo, assetLibrary ) )
+				{
+					return false;
+				}
 			}
 
 			// Have all previous dialog prohibitions been seen?
