@@ -659,8 +659,10 @@ namespace LansaLix.Ares {
         /// </summary>
         public static bool IsDeadOrRemoved(WorldState.IReadonly worldState, EntityHandle entHandle) {
             var entityDBRo = worldState.GetEntityDBRo();
-            // A handle that is no longer present returns false here, not true, so callers cannot
-            // use this alone to detect fully removed entities.
+            // A handle that is no longer present counts as removed, so true is returned for it.
+            if (!entityDBRo.GetHasEntity(entHandle)) {
+                return true;
+            }
             if (entityDBRo.GetHasEntity(entHandle)) {
                 var type = entityDBRo.GetEntityType(entHandle);
                 switch (type) {
