@@ -518,6 +518,7 @@ namespace LansaLix.Ares
             }
             public AbilityDB UnPackTo(AbilityDB _o) {
                 _o.handleCounter = this.HandleCounter;
+                _o.abilityContextsCache.Clear();
                 _o.abilityContexts = new List<AbilityContext>();
                 for (var _j = 0; _j < this.AbilityContextsLength; ++_j) {_o.abilityContexts.Add(this.AbilityContexts(_j).HasValue ? this.AbilityContexts(_j).Value.UnPack() : null);}
                 _o.currentlyExecutedAbilityId = this.CurrentlyExecutedAbilityId;

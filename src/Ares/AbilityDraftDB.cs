@@ -693,6 +693,7 @@ namespace LansaLix.Ares
             public AbilityDraftDB UnPackTo(AbilityDraftDB _o) {
                 // Each list is replaced with a new one rather than cleared. A context that reads
                 // as absent is stored as a null entry.
+                _o.abilityDraftContextsCache.Clear();
                 _o.abilityDraftContexts = new List<AbilityDraftContext>();
                 for (var _j = 0; _j < this.AbilityDraftContextsLength; ++_j) {_o.abilityDraftContexts.Add(this.AbilityDraftContexts(_j).HasValue ? this.AbilityDraftContexts(_j).Value.UnPack() : null);}
                 _o.allowedActionTagDataIds = new List<string>();

@@ -104,8 +104,8 @@ public struct FbDecorationDB : IFlatbufferObject
     return _o;
   }
   public DecorationDB UnPackTo(DecorationDB _o) {
-    // Replaces the list but leaves the cache alone, so a reused target keeps stale cache entries
-    // unless its cache is cleared separately.
+    // Replaces the list and clears the cache.
+    _o.decorationStatesCache.Clear();
     _o.decorationStates = new List<DecorationState>();
     for (var _j = 0; _j < this.DecorationStatesLength; ++_j) {_o.decorationStates.Add(this.DecorationStates(_j).HasValue ? this.DecorationStates(_j).Value.UnPack() : null);}
     return _o;

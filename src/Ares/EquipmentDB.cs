@@ -235,6 +235,7 @@ public struct FbEquipmentDB : FlatBuffers.IFlatbufferObject
   public LansaLix.Ares.EquipmentDB UnPackTo(LansaLix.Ares.EquipmentDB _o) {
     // Replaces the list instead of merging, so any items already in the target are dropped. Absent
     // slots load as null entries, which keeps the count equal to the vector length.
+    _o.itemStatesCache.Clear();
     _o.itemStates = new List<LansaLix.Ares.EquipmentState>();
     for (var _j = 0; _j < this.ItemStatesLength; ++_j) {_o.itemStates.Add(this.ItemStates(_j).HasValue ? this.ItemStates(_j).Value.UnPack() : null);}
     return _o;

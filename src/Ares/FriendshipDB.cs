@@ -239,7 +239,7 @@ namespace LansaLix.Ares
 
             public FriendshipDB UnPack()
             {
-                // A new DB gets its cache from the constructor. UnPackTo only replaces the list.
+                // A new DB gets its cache from the constructor. UnPackTo replaces the list and clears the cache.
                 var _o = new FriendshipDB();
                 return this.UnPackTo(_o);
             }
@@ -247,6 +247,7 @@ namespace LansaLix.Ares
             public FriendshipDB UnPackTo( FriendshipDB _o )
             {
                 // Replaces the list outright. Absent elements become null entries.
+                _o.friendshipContextsCache.Clear();
                 _o.friendshipContexts = new List<FriendshipContext>();
                 for (var _j = 0; _j < this.FriendshipContextsLength; ++_j)
                 {

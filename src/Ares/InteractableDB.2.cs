@@ -429,6 +429,7 @@ public class InteractableDB : IWorldStateSystem, IWorldStateSystemReadonly, IVer
 			return _o;
 		}
 		public InteractableDB UnPackTo(InteractableDB _o) {
+			_o.interactableStatesCache.Clear();
 			_o.interactableStates = new List<LansaLix.Ares.InteractableState>();
 			for (var _j = 0; _j < this.InteractableStatesLength; ++_j) { _o.interactableStates.Add(this.InteractableStates(_j).HasValue ? this.InteractableStates(_j).Value.UnPack() : null); }
 			_o.chunkLocalIdentifierCounter = this.ChunkLocalIdentifierCounter;

@@ -948,6 +948,7 @@ namespace LansaLix.Ares {
 			/// </summary>
 			public InventoryContext UnPackTo(InventoryContext _o) {
 				_o.ownerHandle = OwnerHandle.HasValue ? OwnerHandle.Value.UnPack() : default(EntityHandle);
+				_o.inventoryStatesCache.Clear();
 				_o.inventoryStates = new List<InventoryState>(); for (int _j = 0; _j < InventoryStatesLength; ++_j) { _o.inventoryStates.Add(InventoryStates(_j).HasValue ? InventoryStates(_j).Value.UnPack() : null); }
 				_o.inventoryCurrencyStates = new List<InventoryCurrencyState>(); for (int _j = 0; _j < InventoryCurrencyStatesLength; ++_j) { _o.inventoryCurrencyStates.Add(InventoryCurrencyStates(_j).HasValue ? InventoryCurrencyStates(_j).Value.UnPack() : null); }
 				_o.cosmeticStates = new List<CosmeticState>(); for (int _j = 0; _j < CosmeticStatesLength; ++_j) { _o.cosmeticStates.Add(CosmeticStates(_j).HasValue ? CosmeticStates(_j).Value.UnPack() : null); }

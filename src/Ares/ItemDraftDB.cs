@@ -401,6 +401,7 @@ namespace LansaLix.Ares
             /// </summary>
             public ItemDraftDB UnPackTo(ItemDraftDB _o)
             {
+                _o.itemDraftContextsCache.Clear();
                 _o.itemDraftContexts = new List<ItemDraftContext>();
                 // Each entry is read twice, once for HasValue and once for Value. Both reads
                 // decode the same offset.

@@ -145,6 +145,7 @@ namespace LansaLix.Ares
 			{
 				// Replaces the item list wholesale; null elements are kept so the count matches
 				// the stored vector.
+				_o.itemStatesCache.Clear();
 				_o.itemStates = new List<PlainItemState>();
 				for (var _j = 0; _j < this.ItemStatesLength; ++_j) { _o.itemStates.Add(this.ItemStates(_j).HasValue ? this.ItemStates(_j).Value.UnPack() : null); }
 				return _o;

@@ -174,8 +174,8 @@ namespace LansaLix.Ares
             }
             public PlayerPropertyDB UnPackTo(PlayerPropertyDB _o)
             {
-                // Replaces the list but leaves the cache alone, so the cache on a reused target
-                // must already be cleared or empty.
+                // Replaces the list and clears the cache.
+                _o.playerContextsCache.Clear();
                 _o.playerContexts = new List<PlayerPropertyContext>();
                 for (int i = 0; i < PlayerContextsLength; i++) {
                     // An absent element unpacks to a null entry, which InitCache and the hash

@@ -456,24 +456,28 @@ namespace LansaLix.Ares
                 return _o;
             }
             /// <summary>
-            /// Only the stored fields are replaced. The lookup caches are not rebuilt here, so any
+            /// Only the stored fields are replaced. The lookup caches are cleared here, so any
             /// correctness depends on the caches refilling from the new lists through their Init
             /// callbacks.
             /// </summary>
             public PlayerRecordContext UnPackTo(PlayerRecordContext _o) {
                 _o.entityHandle = EntityHandle.HasValue ? EntityHandle.Value.UnPack() : default(EntityHandle);
                 _o.patchVersion = PatchVersion;
+                _o.boolVariableSetsCache.Clear();
                 _o.boolVariableSets = new List<PlayerRecordBoolVariableSet>();
                 // A missing element unpacks as a null entry rather than being skipped, so list
                 // indices stay aligned with the buffer's vector indices.
                 for(int _j = 0; _j < BoolVariableSetsLength; ++_j) {_o.boolVariableSets.Add(BoolVariableSets(_j).HasValue ? BoolVariableSets(_j).Value.UnPack() : null);}
+                _o.byteVariableSetsCache.Clear();
                 _o.byteVariableSets = new List<PlayerRecordByteVariableSet>();
                 for(int _j = 0; _j < ByteVariableSetsLength; ++_j) {_o.byteVariableSets.Add(ByteVariableSets(_j).HasValue ? ByteVariableSets(_j).Value.UnPack() : null);}
+                _o.integerVariableSetsCache.Clear();
                 _o.integerVariableSets = new List<PlayerRecordIntegerVariableSet>();
                 for(int _j = 0; _j < IntegerVariableSetsLength; ++_j) {_o.integerVariableSets.Add(IntegerVariableSets(_j).HasValue ? IntegerVariableSets(_j).Value.UnPack() : null);}
                 // If the saved-hub table is absent, this field becomes null instead of the empty
                 // instance the field initializer provides.
                 _o.savedHubRolledDialogueEvents = SavedHubRolledDialogueEvents.HasValue ? SavedHubRolledDialogueEvents.Value.UnPack() : null;
+                _o.rolledDialogueEventsCache.Clear();
                 _o.rolledDialogueEvents = new List<PlayerRecordRolledDialogueEventEntry>();
                 for(int _j = 0; _j < RolledDialogueEventsLength; ++_j) {_o.rolledDialogueEvents.Add(RolledDialogueEvents(_j).HasValue ? RolledDialogueEvents(_j).Value.UnPack() : null);}
                 _o.interactablesThatHaveRolledDialogueEvents = new List<EntityHandle>();

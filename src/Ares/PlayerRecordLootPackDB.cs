@@ -155,6 +155,7 @@ namespace LansaLix.Ares
             public PlayerRecordLootPackDB UnPackTo(PlayerRecordLootPackDB _o) {
                 // Always replaces the list with a new one, so items already in the target store
                 // are discarded, and an absent vector loads as an empty list.
+                _o.itemStatesCache.Clear();
                 _o.itemStates = new List<PlayerRecordLootPackState>();
                 for (var _j = 0; _j < this.ItemStatesLength; ++_j) { _o.itemStates.Add(this.ItemStates(_j).HasValue ? this.ItemStates(_j).Value.UnPack() : null); }
                 return _o;

@@ -571,6 +571,7 @@ namespace LansaLix.Ares
 			public LansaLix.Ares.QuestDB UnPackTo(LansaLix.Ares.QuestDB _o) {
 				// The target list is replaced, not appended to. The unpacked QuestDB's cache is
 				// not filled here and is built later through InitCache.
+				_o.questContextsCache.Clear();
 				_o.questContexts = new System.Collections.Generic.List<QuestContext>();
 				// A missing table entry is added as a null element instead of being skipped, so
 				// list indexes line up with the buffer.

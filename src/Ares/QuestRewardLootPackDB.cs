@@ -84,6 +84,7 @@ namespace LansaLix.Ares
                 return this.UnPackTo(_o);
             }
             public QuestRewardLootPackDB UnPackTo(QuestRewardLootPackDB _o) {
+                _o.itemStatesCache.Clear();
                 _o.itemStates = new List<QuestRewardLootPackState>();
                 // An absent element is restored as null, so an item list may hold null entries
                 // after loading.

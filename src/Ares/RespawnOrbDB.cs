@@ -168,8 +168,8 @@ namespace LansaLix.Ares
             }
             public RespawnOrbDB UnPackTo(RespawnOrbDB _o)
             {
-                // Only the list is rebuilt; a reused target needs its cache cleared or empty
-                // before lookups.
+                // Rebuilds the list and clears the cache.
+                _o.respawnOrbContextsCache.Clear();
                 _o.respawnOrbContexts = new List<RespawnOrbContext>();
                 for (int i = 0; i < RespawnOrbContextsLength; i++) {
                     // Absent elements become null entries in the list.

@@ -187,8 +187,8 @@ namespace LansaLix.Ares
             }
             public ScriptableObjectDB UnPackTo(ScriptableObjectDB _o)
             {
-                // Replaces the list but leaves the existing cache untouched, so on an existing
-                // target the cache can still hold old entries until it is cleared.
+                // Replaces the list and clears the cache.
+                _o.scriptableObjectStatesCache.Clear();
                 _o.scriptableObjectStates = new List<ScriptableObjectState>();
                 // An element that cannot be read becomes a null list entry instead of being
                 // skipped, so indexes stay aligned with the buffer.

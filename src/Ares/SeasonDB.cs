@@ -563,8 +563,8 @@ namespace LansaLix.Ares
 
           public SeasonDB UnPackTo(SeasonDB _o)
           {
-            // Replaces the list without touching the cache; the cache must be cleared or rebuilt
-            // before lookups on an object that already had contexts.
+            // Replaces the list and clears the cache.
+            _o.seasonContextsCache.Clear();
             _o.seasonContexts = new List<SeasonContext>();
             for (var _j = 0; _j < this.SeasonContextsLength; ++_j)
             {

@@ -52,6 +52,7 @@ public partial class StatusEffectDB
     }
     public LansaLix.Ares.StatusEffectDB UnPackTo(LansaLix.Ares.StatusEffectDB _o) {
       _o.handleCounter = this.HandleCounter;
+      _o.statusEffectContextsCache.Clear();
       _o.statusEffectContexts = new System.Collections.Generic.List<LansaLix.Ares.StatusEffectContext>();
       for (int _j = 0; _j < this.StatusEffectContextsLength; ++_j) {_o.statusEffectContexts.Add(this.StatusEffectContexts(_j).HasValue ? this.StatusEffectContexts(_j).Value.UnPack() : null);}
       return _o;

@@ -182,8 +182,8 @@ namespace LansaLix.Ares
 			}
 			public SuperlativeDB UnPackTo(SuperlativeDB _o)
 			{
-				// Replaces the target list outright; the cache is not touched here, so a reused
-				// target may still hold entries from before.
+				// Replaces the target list outright and clears the cache.
+				_o.superlativeContextsCache.Clear();
 				_o.superlativeContexts = new List<SuperlativeContext>();
 				// A missing element unpacks to a null entry rather than being skipped, so the
 				// count matches the stored vector length.

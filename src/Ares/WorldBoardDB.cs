@@ -58,10 +58,11 @@ namespace LansaLix.Ares
             }
             /// <summary>
             /// Replaces the target's list outright. A null element in the buffer becomes a null
-            /// entry in the list. The handle cache and physics system of the target are not updated
-            /// here.
+            /// entry in the list. The handle cache is cleared; the physics system of the target is
+            /// not updated here.
             /// </summary>
             public WorldBoardDB UnPackTo(WorldBoardDB _o) {
+                _o.worldEntityPositionsCache.Clear();
                 _o.worldEntityPositions = new List<EntityInWorld>();
                 for (var _j = 0; _j < this.WorldEntityPositionsLength; ++_j) {_o.worldEntityPositions.Add(this.WorldEntityPositions(_j).HasValue ? this.WorldEntityPositions(_j).Value.UnPack() : null);}
                 return _o;
