@@ -237,7 +237,7 @@ namespace LansaLix.Ares {
                 Director.stopped -= OnPlayableDirectorStopped;
             }
 
-            IsSynchronized = true;
+            IsSynchronized = false;
 
             DespawnInternal(isVisible);
         }
