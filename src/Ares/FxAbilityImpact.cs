@@ -125,10 +125,11 @@ namespace LansaLix.Ares
                     impactPosition = abilityTargetPosition;
                     if (targetedUnitData.controller != null)
                     {
-                        targetedUnitData.controller.TryGetFxConstraintLocation(constraintLocationRoot, out var marker_target);
-                        // Assumes the locator lookup filled marker_target. A failed lookup leaves
-                        // it null here.
-                        impactPosition = marker_target.position;
+                        // A failed locator lookup keeps the targeted position.
+                        if (targetedUnitData.controller.TryGetFxConstraintLocation(constraintLocationRoot, out var marker_target))
+                        {
+                            impactPosition = marker_target.position;
+                        }
                     }
 
                     break;
