@@ -807,6 +807,7 @@ namespace LansaLix.Ares
 			SpawnSimFrame = 0;
 			PredictionId = PredictionId.Invalid;
 			waitingToPlayTimer.StopTimer();
+			IsWaitingToPlay = false;
 			killTimer.StopTimer();
 			SpawnTime = 0f;
 
