@@ -68,6 +68,7 @@ namespace LansaLix.Ares {
 		public void SetRadius(Fix fixRadius) {
 			var floatRadius = fixRadius.ToFloat() + radiusAdjustment;
 			SetRadius(floatRadius);
+			this.radius = floatRadius;
 		}
 
 		public void SetRadius(float radius) {
