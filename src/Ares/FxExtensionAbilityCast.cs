@@ -220,6 +220,7 @@ namespace LansaLix.Ares {
 				poolProjectileFx.DestroyAll(OnExtensionPooledFxDestroy);
 				poolProjectileFx = null;
 			}
+			activeProjectileFx.Clear();
 
 			parentFxAbilityCast = null;
 
