@@ -519,8 +519,8 @@ namespace LansaLix.Ares
     };
     private static readonly List<GamepadUILayerLocation> bottomToTopLeft = new List<GamepadUILayerLocation>()
     {
-      GamepadUILayerLocation.TopLeft,
-      GamepadUILayerLocation.Top
+      GamepadUILayerLocation.Left,
+      GamepadUILayerLocation.TopLeft
     };
     private static readonly List<GamepadUILayerLocation> bottomToTop = new List<GamepadUILayerLocation>()
     {
@@ -549,8 +549,8 @@ namespace LansaLix.Ares
       GamepadUILayerLocation.TopRight
     };
     /// <summary>
-    /// From Bottom, the diagonal moves start with the adjacent top corner, for example TopLeft
-    /// before Top. This ordering differs from the Top table, where the sideways neighbour comes
+    /// From Bottom, the diagonal moves start with the sideways neighbour, for example Left before
+    /// TopLeft. This ordering matches the Top table, where the sideways neighbour also comes
     /// first.
     /// </summary>
     private static readonly Dictionary<GamepadUILayerLocation, List<GamepadUILayerLocation>> bottomLocations = new Dictionary<GamepadUILayerLocation, List<GamepadUILayerLocation>>()
