@@ -77,13 +77,13 @@ namespace LansaLix.Ares
 
 					// Shared loot has no player to record first-time items against. They are
 					// logged here and then skipped by the check below.
-					if (exclusiveUnitHandle.IsInvalid && lootTableData.GetFirstTimeItems().Count > 0)
+					if (lootForUnitEntHandle.IsInvalid && lootTableData.GetFirstTimeItems().Count > 0)
 					{
 						Log.Error(LogGroups.Gameplay, $"Loot table {lootTableData.name} is being used to generate shared loot, but has first time items. This is invalid.");
 					}
 					
 					// Generate First Time Loot (For Player Entities only)
-					if (exclusiveUnitHandle.IsValid && !unitCombatDB.HasFirstTimeLoot(lootForUnitEntHandle, lootTableDataId))
+					if (lootForUnitEntHandle.IsValid && !unitCombatDB.HasFirstTimeLoot(lootForUnitEntHandle, lootTableDataId))
 					{
 						GenerateLootForLootLists(firstTimeItems, lootForUnitEntHandle, worldPosition, worldEngine, worldState, worldStateChanges, assetLibrary);
 						unitCombatDB.AddFirstTimeLoot(lootForUnitEntHandle, lootTableDataId);
