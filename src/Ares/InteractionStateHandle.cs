@@ -92,7 +92,7 @@ namespace LansaLix.Ares
         public static bool operator !=(InteractionStateHandle lhs, uint value) { return !(lhs == value); }
         public override bool Equals(System.Object obj) { return base.Equals(obj); }
         public bool Equals(InteractionStateHandle other) { return other.value == value; }
-        public bool Equals(string other) { return base.Equals(other); }
+        public bool Equals(string other) { return new InteractionStateHandle(other).value == value; }
 
         public override int GetHashCode() { return base.GetHashCode(); }
         /// <summary>
