@@ -140,8 +140,9 @@ namespace LansaLix.Ares
             }
             public InventoryDB UnPackTo(InventoryDB _o) {
                 _o.handleCounter = this.HandleCounter;
-                // Unpacking replaces the list wholesale; the handle cache is not touched here, so
+                // Unpacking replaces the list wholesale; the handle cache is cleared here, so
                 // lookups depend on the cache rebuilding itself from the new list.
+                _o.inventoryContextsCache.Clear();
                 _o.inventoryContexts = new List<InventoryContext>();
                 // A missing element unpacks as a null entry rather than being skipped, so the list
                 // keeps the same count and positions as the buffer.
