@@ -604,7 +604,7 @@ namespace LansaLix.Ares
             if (!foundSlot && allowSwapping)
             {
                 // No free slot! Let's show the swap proximity dialog 
-                if (possiblePaperdollLocationTypes.Count > 1)
+                if (possiblePaperdollLocationTypes.Count > 1 && lootEntHandle.IsValid)
                 {
                     // The swap request needs the loot entity, so mutator grants (which pass
                     // InvalidEntity) must not reach this branch with several candidate slots.
@@ -614,7 +614,7 @@ namespace LansaLix.Ares
                     return CreateItemStatus.SwapDialog;
                 }
 
-                // Ok, there's only one possible place for this, let's just put the item down in that slot.
+                // Otherwise, let's just put the item down in the first possible slot.
                 paperdollLocation = new InventoryLocation(InventoryLocationType.Paperdoll, possiblePaperdollLocationTypes.FirstOrDefault().ToLocationIndex());
                 inventoryHandle = inventoryDB.GetInventoryStateAtLocation(ownerUnitHandle, paperdollLocation, false);
                 itemEntHandle = inventoryDB.GetItemEntityHandle(ownerUnitHandle, inventoryHandle, false);
@@ -2759,6 +2759,11 @@ namespace LansaLix.Ares
                     foreach (var eachSetMutator in setMutatorData.MutatorElements)
                     {
                           
+                        if (eachSetMutator.EquipmentData == null)
+                        {
+                            continue;
+                        }
+
                         // Unlike ApplyStageMutatorElementToAllUnits, the element's team is not
                         // checked here.
                         foreach (var equipmentData in eachSetMutator.EquipmentData)
@@ -2779,6 +2784,11 @@ namespace LansaLix.Ares
                 {
                     foreach (var eachSetMutator in setMutatorData.MutatorElements)
                     {
+                        if (eachSetMutator.EquipmentData == null)
+                        {
+                            continue;
+                        }
+
                         foreach (var equipmentData in eachSetMutator.EquipmentData)
                         {
                             if (equipmentData != null)
@@ -2810,6 +2820,11 @@ namespace LansaLix.Ares
                 {
                     foreach (var eachSetMutator in setMutatorData.MutatorElements)
                     {
+                        if (eachSetMutator.EquipmentData == null)
+                        {
+                            continue;
+                        }
+
                         foreach (var equipmentData in eachSetMutator.EquipmentData)
                         {
                             if (equipmentData != null)
@@ -2827,6 +2842,11 @@ namespace LansaLix.Ares
                 {
                     foreach (var eachSetMutator in setMutatorData.MutatorElements)
                     {
+                        if (eachSetMutator.EquipmentData == null)
+                        {
+                            continue;
+                        }
+
                         foreach (var equipmentData in eachSetMutator.EquipmentData)
                         {
                             if (equipmentData != null)
