@@ -74,9 +74,10 @@ namespace LansaLix.Ares {
 				return;
 			}
 
-			// shouldInitialize is never cleared here, so InitializeLavaPuddle runs again,
-			// including SetAbility, on every update.
+			// shouldInitialize is cleared here, so InitializeLavaPuddle runs once per
+			// SetTargetingActive call.
 			if(this.shouldInitialize) {
+				this.shouldInitialize = false;
 				this.InitializeLavaPuddle();
 			}
 
