@@ -109,13 +109,12 @@ namespace LansaLix.Ares {
 				_o.willNotifyAsDraftOnPickup = this.WillNotifyAsDraftOnPickup;
 				_o.ignorePlayerRecordFilter = this.IgnorePlayerRecordFilter;
 				_o.wasPreviouslyEquipped = this.WasPreviouslyEquipped;
-				// Absent nested tables unpack to null, replacing the non-null objects set by the
-				// field initializers. CopyTo and SetItemEquipmentState then dereference these
-				// fields.
-				_o.itemEquipmentRolls = this.ItemEquipmentRolls.HasValue ? this.ItemEquipmentRolls.Value.UnPack() : null;
-				_o.itemEquipmentStatEntries = this.ItemEquipmentStatEntries.HasValue ? this.ItemEquipmentStatEntries.Value.UnPack() : null;
-				_o.itemEquipmentDynamicStats = this.ItemEquipmentDynamicStats.HasValue ? this.ItemEquipmentDynamicStats.Value.UnPack() : null;
-				_o.itemEquipmentStatusEffectEntries = this.ItemEquipmentStatusEffectEntries.HasValue ? this.ItemEquipmentStatusEffectEntries.Value.UnPack() : null;
+				// Absent nested tables unpack to new empty objects, so the fields stay non-null.
+				// CopyTo and SetItemEquipmentState dereference these fields.
+				_o.itemEquipmentRolls = this.ItemEquipmentRolls.HasValue ? this.ItemEquipmentRolls.Value.UnPack() : new EquipmentRolls();
+				_o.itemEquipmentStatEntries = this.ItemEquipmentStatEntries.HasValue ? this.ItemEquipmentStatEntries.Value.UnPack() : new StatEntryListState();
+				_o.itemEquipmentDynamicStats = this.ItemEquipmentDynamicStats.HasValue ? this.ItemEquipmentDynamicStats.Value.UnPack() : new EquipmentDynamicStats();
+				_o.itemEquipmentStatusEffectEntries = this.ItemEquipmentStatusEffectEntries.HasValue ? this.ItemEquipmentStatusEffectEntries.Value.UnPack() : new StatusEffectEntryListState();
 				_o.itemEquipmentStateHasValue = this.ItemEquipmentStateHasValue;
 				return _o;
 			}
