@@ -188,10 +188,10 @@ namespace LansaLix.Ares
                 return this.UnPackTo(_o);
             }
             /// <summary>
-            /// Builds a new list but leaves the cache alone. On a reused instance the cache can
-            /// still hold old entries until something clears it.
+            /// Builds a new list and clears the cache, so it rebuilds against the new list.
             /// </summary>
             public MemoriesDB UnPackTo(MemoriesDB _o) {
+                _o.unitMemoriesStatesCache.Clear();
                 _o.unitMemoriesStates = new List<UnitMemoriesState>();
                 // An absent element becomes a null entry in the list. InitCache would then fail on
                 // it when reading its UnitHandle.
