@@ -219,6 +219,10 @@ namespace LansaLix.Ares.Navigation
                         }
                     }
                 }
+                else
+                {
+                    return false;
+                }
             }
 
             return true;
@@ -259,6 +263,10 @@ namespace LansaLix.Ares.Navigation
                     }
                 }
             }
+            else
+            {
+                return false;
+            }
 
             return true;
         }
@@ -295,6 +303,10 @@ namespace LansaLix.Ares.Navigation
                         break;
                     }
                 }
+            }
+            else
+            {
+                return false;
             }
 
             return true;
