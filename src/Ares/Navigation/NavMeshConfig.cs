@@ -48,6 +48,6 @@ namespace LansaLix.Ares.Navigation
             );
         }
 
-        public static Fix Epsilon = Fix.MinValue;
+        public static Fix Epsilon = Fix.Epsilon;
     }
 }
