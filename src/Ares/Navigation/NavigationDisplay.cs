@@ -83,6 +83,7 @@ namespace LansaLix.Ares.Navigation
 				// this call, as below.
 				ShowNavMesh(false);
 
+				DestroyGeneratedMesh();
 				DisplayFilter.sharedMesh = NavMeshClientUtils.ToMesh(navMesh);
 				DisplayFilter.sharedMesh.name = "GeneratedNavMesh";
 				ShowNavMesh(true);
@@ -103,6 +104,7 @@ namespace LansaLix.Ares.Navigation
 				this.gameObject.SetActive(true);
 				ShowNavMesh(false);
 
+				DestroyGeneratedMesh();
 				DisplayFilter.sharedMesh = data.ToMesh();
 				DisplayFilter.sharedMesh.name = "GeneratedNavMesh";
 				ShowNavMesh(true);
@@ -116,6 +118,7 @@ namespace LansaLix.Ares.Navigation
                 this.gameObject.SetActive(true);
                 ShowNavMesh(false);
 
+                DestroyGeneratedMesh();
                 DisplayFilter.sharedMesh = NavMeshClientUtils.ToMesh(input);
                 DisplayFilter.sharedMesh.name = "GeneratedNavMesh";
                 ShowNavMesh(true);
@@ -135,6 +138,7 @@ namespace LansaLix.Ares.Navigation
 				this.gameObject.SetActive(true);
 				ShowNavMesh(false);
 
+				DestroyGeneratedMesh();
 				DisplayFilter.sharedMesh = NavMeshClientUtils.ToMesh(tiles);
 				DisplayFilter.sharedMesh.name = "GeneratedNavMesh";
 				ShowNavMesh(true);
@@ -147,10 +151,21 @@ namespace LansaLix.Ares.Navigation
             if (DisplayFilter != null)
             {
                 ShowNavMesh(false);
+                DestroyGeneratedMesh();
                 DisplayFilter.sharedMesh = null;
             }
            
         }
+
+		private void DestroyGeneratedMesh()
+		{
+			var mesh = DisplayFilter.sharedMesh;
+			if (mesh != null && mesh.name == "GeneratedNavMesh")
+			{
+				DisplayFilter.sharedMesh = null;
+				if (Application.isPlaying) Destroy(mesh); else DestroyImmediate(mesh);
+			}
+		}
 
         public void ShowNavMesh(bool show)
         {
