@@ -425,6 +425,7 @@ namespace LansaLix.Ares.Navigation
                             {
                                 if (saveAsset)
                                 {
+                                    builder.TileSet.geomBounds = boundingBox;
                                     WorldStateNavigation.SaveNavMeshTileSet(assetGuid, builder.TileSet);
                                 }
                                 
@@ -605,7 +606,12 @@ namespace LansaLix.Ares.Navigation
 
         public void GetInputs(out FixVec3[] vertices, out int[] indices)
         {
-            vertices = InputVerts.ToArray<FixVec3>();
+            var floatVerts = InputVerts.ToArray<Vector3>();
+            vertices = new FixVec3[floatVerts.Length];
+            for (int i = 0; i < floatVerts.Length; i++)
+            {
+                vertices[i] = floatVerts[i].ToFixVec3();
+            }
             indices = InputIndices.ToArray<int>();
         }
         #endregion
