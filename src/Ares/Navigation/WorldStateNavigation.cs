@@ -349,12 +349,19 @@ namespace LansaLix.Ares.Navigation
         /// <returns>true if point could be found on any of the loaded navmeshes</returns>
         public bool GetRandomPointOnNavMesh(RNG rng, out FixVec2 resultPoint)
         {
-            // Picks an index over the total count but counts only enabled navmeshes while
-            // scanning. For example, with 3 meshes of which one is disabled, index 2 matches
-            // nothing and the call returns false.
-            if (RegisteredNavMeshInstances.Count > 0)
+            // Picks an index over the enabled navmeshes and counts only enabled navmeshes while
+            // scanning.
+            int enabledCount = 0;
+            foreach (NavMesh enabledNavMesh in RegisteredNavMeshInstances.Values)
             {
-                int searchIdx = rng.Range(0, RegisteredNavMeshInstances.Count);
+                if (enabledNavMesh.IsEnabled)
+                {
+                    enabledCount++;
+                }
+            }
+            if (enabledCount > 0)
+            {
+                int searchIdx = rng.Range(0, enabledCount);
                 int counter = 0;
                 foreach (NavMesh navMesh in RegisteredNavMeshInstances.Values)
                 {
@@ -918,6 +925,7 @@ namespace LansaLix.Ares.Navigation
             catch (Exception e)
             {
                 Log.Error(LogGroups.AssetLoading, $"[LoadNavMeshAsset] {e}");
+                return false;
             }
             return true;
         }
@@ -993,6 +1001,7 @@ namespace LansaLix.Ares.Navigation
             catch (Exception e)
             {
                 Log.Error(LogGroups.AssetLoading, $"[LoadNavMeshAsset] {e}");
+                return false;
             }
             return true;
         }
