@@ -239,7 +239,7 @@ namespace LansaLix.Ares.Networking
             PlayerRequestData requestData,
             Action<RequestResult, CharacterSheetListWrapper.IAbbreviated> onComplete)
         {
-            var route = this.GetPlayerCharacterRoute(requestData, "/characters");
+            var route = this.GetPlayerCharacterRoute(requestData.playerId, string.Empty, "/characters");
 
             RequestParams args = new RequestParams();
             args.isCore = IsCore;
