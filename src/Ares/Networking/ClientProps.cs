@@ -128,9 +128,9 @@ namespace LansaLix.Ares.Networking
               _o.characterId = this.CharacterId;
               _o.characterDisplayName = this.CharacterDisplayName;
               _o.clientVersion = this.ClientVersion;
-              _o.saveGameFileBytes = (byte[])(this.SaveGameFileBytes.HasValue ? this.SaveGameFileBytes.Value.UnPack() : null);
+              _o.saveGameFileBytes = (this.SaveGameFileBytes.HasValue ? (byte[])this.SaveGameFileBytes.Value.UnPack() : Array.Empty<byte>());
               _o.forceSaveGame = this.ForceSaveGame;
-              _o.playerSaveFileBytes = (byte[])(this.PlayerSaveFileBytes.HasValue ? this.PlayerSaveFileBytes.Value.UnPack() : null);
+              _o.playerSaveFileBytes = (this.PlayerSaveFileBytes.HasValue ? (byte[])this.PlayerSaveFileBytes.Value.UnPack() : Array.Empty<byte>());
               _o.clientTimeUtcSecs = this.ClientTimeUtcSecs;
               return _o;
             }
