@@ -357,7 +357,7 @@ namespace LansaLix.Ares.Networking
 
                 // Each frame is written relative to the one before it, so the writer must advance
                 // the reference frame in the same order the reader does, or decoding drifts.
-                inputStateAtFramePrev = new InputStateAtFrame(commandFrame.GetFrame(), commandFrame.GetInputState());
+                inputStateAtFramePrev = commandFrame.IsInputStateValid() ? new InputStateAtFrame(commandFrame.GetFrame(), commandFrame.GetInputState()) : inputStateAtFramePrev;
                 if (missingFramesSequenceLength > 1)
                 {
                     // The loop's own ++i then moves past the whole run; a run of N missing frames
