@@ -213,9 +213,13 @@ public sealed class GameParameters : GameParameters.IReadonly, IEnumerable<GameP
 
 	public override int GetHashCode()
 	{
-		// The default comparer hashes the HashSet reference, so two sets that are Equal can hash
-		// differently; do not rely on this as a dictionary key by content.
-		return -1367146680 + EqualityComparer<HashSet<GameParameter>>.Default.GetHashCode(_gameParameters);
+		// Order-independent combination of the element hashes, matching Equals on set contents.
+		int hash = -1367146680;
+		foreach (GameParameter gameParameter in _gameParameters)
+		{
+			hash = unchecked(hash + gameParameter.GetHashCode());
+		}
+		return hash;
 	}
 
 	public override string ToString()
