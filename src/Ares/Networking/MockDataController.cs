@@ -345,7 +345,7 @@ namespace LansaLix.Ares.Networking
 
         /// <summary>
         /// Matches any route containing /players/&lt;id&gt;, except routes ending in /party or
-        /// /savegame, which go to the party and save-game handlers.
+        /// /savegame, and activity routes, which go to the party, save-game and activity handlers.
         /// </summary>
         protected bool CanHandleRequest_Players(string route, out string playerId)
         {
@@ -364,6 +364,11 @@ namespace LansaLix.Ares.Networking
 
                 string saveGamePath = "/savegame";
                 if (route.EndsWith(saveGamePath))
+                {
+                    return false;
+                }
+
+                if (Regex.IsMatch(route, @"/players/[\w-]+/activity"))
                 {
                     return false;
                 }
@@ -2048,6 +2053,10 @@ namespace LansaLix.Ares.Networking
                     }
 
                     sb.AppendLine($"Final mutator: {finalMutator.Guid} ({finalMutator.DifficultyAdjustment}) - total: {currentTotal + finalMutator.DifficultyAdjustment}");
+
+                    newChallenge.stageMutators[0] = new StageMutatorDaily { guid = positiveMutator.Guid, difficultyAdjustment = positiveMutator.DifficultyAdjustment, tags = positiveMutator.GetDailyChallengeTags().ToArray() };
+                    newChallenge.stageMutators[1] = new StageMutatorDaily { guid = negativeMutator.Guid, difficultyAdjustment = negativeMutator.DifficultyAdjustment, tags = negativeMutator.GetDailyChallengeTags().ToArray() };
+                    newChallenge.stageMutators[2] = new StageMutatorDaily { guid = finalMutator.Guid, difficultyAdjustment = finalMutator.DifficultyAdjustment, tags = finalMutator.GetDailyChallengeTags().ToArray() };
                 }
             }
         }
