@@ -245,6 +245,7 @@ namespace LansaLix.Ares.Networking
 				if (!await StartGameSession(server).RecPlayAwait(5_000))
 				{
 					Log.Info(LogGroups.Networking, $"Server failed to start game (world: {worldParam.value}, playerId: {playerId}, gameSessionId: {server.gameSessionId})");
+					RemoveSession(server);
 					return new GamePlacementWrapper();
 				}
 			}
@@ -745,8 +746,8 @@ namespace LansaLix.Ares.Networking
 		
 		private bool CanHandleRequest_OnProcessReady(string route, out string gameSessionId) 
 		{
-			// Process-ready ids allow hyphens, while the ending, accept and remove patterns use \w
-			// only, so hyphenated ids do not match those routes.
+			// Process-ready ids allow hyphens, as do the ending, accept and remove patterns, so
+			// hyphenated ids match those routes too.
 			var match = Regex.Match(route, @"/mockgamelift/processready/([\w-]+)");
 			gameSessionId = match.Success ? match.Groups[1].Value : string.Empty;
 			return match.Success;
@@ -761,7 +762,7 @@ namespace LansaLix.Ares.Networking
 		
 		private bool CanHandleRequest_OnProcessEnding(string route, out string gameSessionId)
 		{
-			var match = Regex.Match(route, @"/mockgamelift/processending/(\w+)");
+			var match = Regex.Match(route, @"/mockgamelift/processending/([\w-]+)");
 			gameSessionId = match.Success ? match.Groups[1].Value : string.Empty;
 			return match.Success;
 		}
@@ -774,7 +775,7 @@ namespace LansaLix.Ares.Networking
 		
 		private bool CanHandleRequest_AcceptPlayer(string route, out string gameSessionId) 
 		{
-			var match = Regex.Match(route, @"/mockgamelift/acceptplayer/(\w+)");
+			var match = Regex.Match(route, @"/mockgamelift/acceptplayer/([\w-]+)");
 			gameSessionId = match.Success ? match.Groups[1].Value : string.Empty;
 			return match.Success;
 		}
@@ -791,7 +792,7 @@ namespace LansaLix.Ares.Networking
 		
 		private bool CanHandleRequest_RemovePlayer(string route, out string gameSessionId)
 		{
-			var match = Regex.Match(route, @"/mockgamelift/removeplayer/(\w+)");
+			var match = Regex.Match(route, @"/mockgamelift/removeplayer/([\w-]+)");
 			gameSessionId = match.Success ? match.Groups[1].Value : string.Empty;
 			return match.Success;
 		}
