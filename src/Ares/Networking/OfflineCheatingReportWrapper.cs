@@ -22,15 +22,15 @@ namespace LansaLix.Ares.Networking {
         public OfflineCheatingReportWrapper() { }
 
         /// <summary>
-        /// Times are stored as ISO 8601 strings built from the DateTime part of each offset, so the
-        /// offset itself is dropped.
+        /// Times are stored as ISO 8601 strings built from the UTC value of each offset, so they
+        /// carry a UTC marker.
         /// </summary>
         public OfflineCheatingReportWrapper(string setPlayerId, string setDescription, DateTimeOffset setTimeStampWentOfflineUtc, DateTimeOffset setTimeStampBackOnlineUtc, List<OfflineProgressReportEntry> setEntries, OfflineProgressReportAdditionalEntries setAdditionalEntries) {
             version = CurrentVersion;
             playerId = setPlayerId;
             description = setDescription;
-            timeStampWentOfflineUtc = setTimeStampWentOfflineUtc.DateTime.ToString("o"); // NOTE : "o" is ISO 8601 date time
-            timeStampBackOnlineUtc = setTimeStampBackOnlineUtc.DateTime.ToString("o"); // NOTE : "o" is ISO 8601 date time
+            timeStampWentOfflineUtc = setTimeStampWentOfflineUtc.UtcDateTime.ToString("o"); // NOTE : "o" is ISO 8601 date time
+            timeStampBackOnlineUtc = setTimeStampBackOnlineUtc.UtcDateTime.ToString("o"); // NOTE : "o" is ISO 8601 date time
             entries = setEntries;
             additionalEntries = setAdditionalEntries;
         }
