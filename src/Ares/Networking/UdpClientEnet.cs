@@ -119,6 +119,8 @@ namespace LansaLix.Ares.Networking
                {
                   Log.Warning(LogGroups.Networking, $"{nameof(UdpClientEnet)}: Client timed out from server connection");
                }
+               // The native peer is released by ENet, so drop our handle before notifying.
+               peer = default;
                // The event data carries the uint reason given to DisconnectNow on the remote side,
                // so it is cast back to DisconnectReason.
                Disconnected?.Invoke(this, (DisconnectReason)netEvent.Data);
