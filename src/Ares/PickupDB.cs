@@ -343,9 +343,10 @@ namespace LansaLix.Ares
                 return this.UnPackTo(_o);
             }
             public PickupDB UnPackTo(PickupDB _o) {
-                // Unpacking replaces the list but leaves the cache as constructed. Entries that
-                // were absent in the buffer are added as null, and InitCache would then throw on
-                // them when it reads PickupHandle.
+                // Unpacking replaces the list and clears the cache so it is rebuilt from the new
+                // list. Entries that were absent in the buffer are added as null, and InitCache
+                // would then throw on them when it reads PickupHandle.
+                _o.pickupStatesCache.Clear();
                 _o.pickupStates = new List<PickupState>();
                 for (var _j = 0; _j < this.PickupStatesLength; ++_j) { _o.pickupStates.Add(this.PickupStates(_j).HasValue ? this.PickupStates(_j).Value.UnPack() : null); }
                 return _o;
