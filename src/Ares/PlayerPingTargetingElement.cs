@@ -192,9 +192,10 @@ namespace LansaLix.Ares
 
         private void GenerateTargetingAssets(TargetElementInfo targetElementInfo, string abilityId)
         {
-            // The handle is reset so the next UpdatePing sees a change and rebuilds ring
-            // visibility.
+            // The handle is reset and the directional marker shown, so the next UpdatePing starts
+            // from the state with nothing pinged.
             currentPingTargetHandle = EntityHandle.InvalidEntity;
+            targetParentObject.gameObject.SetActive(true);
             selectionParentObject.gameObject.SetActive(false);
             
             // Half-circle filigree, pulled in by targetSize.
@@ -228,6 +229,8 @@ namespace LansaLix.Ares
             // The reset is needed here too; without it a target pinged before a reinitialisation
             // would keep stale rings.
             currentPingTargetHandle = EntityHandle.InvalidEntity;
+            targetParentObject.gameObject.SetActive(true);
+            selectionParentObject.gameObject.SetActive(false);
             
             SetParentTransforms(targetElementInfo);
 
