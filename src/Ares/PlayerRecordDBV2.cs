@@ -602,10 +602,11 @@ namespace LansaLix.Ares
           return _o;
         }
         /// <summary>
-        /// Replaces the list with a fresh one. The target's cache is not cleared here, so an
-        /// instance reused through UnPackTo may answer lookups from old entries.
+        /// Replaces the list with a fresh one. The target's cache is cleared here, so it is
+        /// rebuilt from the new list on the next lookup.
         /// </summary>
         public PlayerRecordDBV2 UnPackTo(PlayerRecordDBV2 _o) {
+          _o.playerRecordContextsCache.Clear();
           _o.playerRecordContexts = new List<PlayerRecordContext>();
           // An absent element unpacks as null, which InitCache would dereference.
           for (var _j = 0; _j < this.PlayerRecordContextsLength; ++_j) {_o.playerRecordContexts.Add(this.PlayerRecordContexts(_j).HasValue ? this.PlayerRecordContexts(_j).Value.UnPack() : null);}
