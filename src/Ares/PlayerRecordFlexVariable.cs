@@ -120,7 +120,7 @@ namespace LansaLix.Ares
                 case PlayerRecordVariableDataType.Integer:
                     return left.intValue == right.intValue;
                 case PlayerRecordVariableDataType.DateTime:
-                    return left.dateTimeValue.ToDateTime() == right.dateTimeValue.ToDateTime();
+                    return left.GetDateTime() == right.GetDateTime();
             }
             return false;
         }
@@ -145,7 +145,7 @@ namespace LansaLix.Ares
                 case PlayerRecordVariableDataType.Integer:
                     return left.intValue != right.intValue;
                 case PlayerRecordVariableDataType.DateTime:
-                    return left.dateTimeValue.ToDateTime() != right.dateTimeValue.ToDateTime();
+                    return left.GetDateTime() != right.GetDateTime();
             }
             return true;
         }
@@ -170,7 +170,7 @@ namespace LansaLix.Ares
                 case PlayerRecordVariableDataType.Byte:
                     return left.byteValue > right.byteValue;
                 case PlayerRecordVariableDataType.DateTime:
-                    return left.dateTimeValue.ToDateTime() > right.dateTimeValue.ToDateTime();
+                    return left.GetDateTime() > right.GetDateTime();
             }
             return false;
         }
@@ -191,7 +191,7 @@ namespace LansaLix.Ares
                 case PlayerRecordVariableDataType.Byte:
                     return left.byteValue < right.byteValue;
                 case PlayerRecordVariableDataType.DateTime:
-                    return left.dateTimeValue.ToDateTime() < right.dateTimeValue.ToDateTime();
+                    return left.GetDateTime() < right.GetDateTime();
             }
             return false;
         }
@@ -227,7 +227,7 @@ namespace LansaLix.Ares
                 case PlayerRecordVariableDataType.Integer:
                     return this.intValue == that.intValue;
                 case PlayerRecordVariableDataType.DateTime:
-                    return this.dateTimeValue.ToDateTime() == that.dateTimeValue.ToDateTime();
+                    return this.GetDateTime() == that.GetDateTime();
             }
             return false;
         }
