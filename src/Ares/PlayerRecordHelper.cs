@@ -1513,9 +1513,9 @@ namespace LansaLix.Ares
             globalPlayerUpdateContext.TeamRank = worldGenerationDbRo.GetRunDifficultyLevel();
 
             // The player count is taken from the target's party, not the instigator's. With an
-            // invalid target it is 0, so a MultiplayerOnly filter always rejects the update, and a
-            // SoloPlayerOnly filter always accepts it.
-            globalPlayerUpdateContext.NumPlayersInRun = targetEntityHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(targetEntityHandle)) : 0;
+            // invalid target the instigator's party is used instead, and with neither handle valid
+            // it is 0.
+            globalPlayerUpdateContext.NumPlayersInRun = targetEntityHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(targetEntityHandle)) : instigatorEntityHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(instigatorEntityHandle)) : 0;
 
             // The context fields stay null when a handle is invalid or does not resolve. A
             // non-empty filter list then rejects that context.
