@@ -100,7 +100,8 @@ namespace LansaLix.Ares {
 
             public PlayerVotingDB UnPackTo(PlayerVotingDB _o) {
                 // Replaces the target's list outright, so any previous contexts in it are dropped;
-                // the cache is not refilled here.
+                // the cache is cleared here and filled from the new list through InitCache.
+                _o.playerVotingContextsCache.Clear();
                 _o.playerVotingContexts = new List<PlayerVotingContext>();
                 for (int _j = 0; _j < this.PlayerVotingContextsLength; ++_j) {
                     // A missing table entry in the vector is kept as a null entry, so the list
