@@ -154,7 +154,7 @@ namespace LansaLix.Ares
 			/// <summary>
 			/// Every list is replaced with a new one instead of being merged into. An absent vector
 			/// in the buffer becomes an empty list, never null, and a missing owner handle becomes
-			/// its default value. The cache of an existing target is not cleared here.
+			/// its default value. The cache of an existing target is cleared here.
 			/// </summary>
 			public QuestContext UnPackTo(QuestContext _o) {
 			  var t = _o;
@@ -162,6 +162,7 @@ namespace LansaLix.Ares
 			  if (OwnerEntHandle == null) { EntityHandle tempOwnerEntHandle = default;  _ownerEntHandle = tempOwnerEntHandle; } else { _ownerEntHandle = OwnerEntHandle.Value.UnPack(); };
 			  t.ownerEntHandle = _ownerEntHandle;
 			  _o.dailyQuestDayLastRefreshed = DailyQuestDayLastRefreshed;
+			  _o.questStateCache.Clear();
 			  _o.questStates = new List<QuestState>();
 			  for (int j = 0; j < QuestStatesLength; ++j) {
 			    _o.questStates.Add(QuestStates(j).HasValue ? QuestStates(j).Value.UnPack() : null);
