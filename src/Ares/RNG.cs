@@ -67,7 +67,7 @@ namespace LansaLix.Ares
         {
             // Sets the raw state without hashing it, so RestoreState(GetState()) resumes the exact
             // sequence.
-            this.random.InitState(state);
+            this.random.state = state;
         }
 
         public int Range(int min, int maxExclusive)

@@ -34,7 +34,7 @@ namespace Unity.Mathematics
             return n;
         }
 
-        /// <summary>Sets the state as given (RNG.RestoreState resumes a saved sequence with it).</summary>
+        /// <summary>Sets the state as given.</summary>
         public void InitState(uint seed = 0x6E624EB7u)
         {
             if (seed == 0)
