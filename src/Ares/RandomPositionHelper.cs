@@ -23,8 +23,8 @@ namespace LansaLix.Ares
             Fix collisionRadius, bool doColliderCheck, RNG rng, WorldStatePhysics.IReadonly physicsRo, Navigation.WorldStateNavigation.IReadonly navigationRo, bool tryCenterFirst = false, int minArc = 0, int maxArc = 360)
         {
             // With tryCenterFirst the first candidate is the centre itself, and the angle starts
-            // at 0 so later candidates sweep up from there.
-            Fix angle = tryCenterFirst ? 0 : rng.Next(minArc, maxArc);
+            // at minArc so later candidates sweep up from there.
+            Fix angle = tryCenterFirst ? minArc : rng.Next(minArc, maxArc);
             FixVec2 randomPosition = tryCenterFirst ? center : GetNewRandomPosition();
             
             FixVec2 GetNewRandomPosition()
