@@ -161,10 +161,16 @@ namespace LansaLix.Ares
 		public static void RemoveOrb(EntityHandle respawnOrbEntHandle, WorldEngine worldEngine, WorldState worldState, AssetLibrary assetLibrary, WorldStateChanges worldStateChanges)
 		{
 			RespawnOrbDB respawnOrbDB = worldState.GetRespawnOrbDB();
+			EntityHandle unitToRespawnEntHandle = respawnOrbDB.GetUnitToRespawnEntHandle(respawnOrbEntHandle);
 
 			// despawn the orb
 			SpawnUnitHelper.DestroyUnit(respawnOrbEntHandle, false, worldEngine, worldState, assetLibrary, worldStateChanges);
 			respawnOrbDB.UnregisterEntity(respawnOrbEntHandle);
+
+			if (unitToRespawnEntHandle.IsValid)
+			{
+				worldState.GetUnitCombatDB().SetHasRespawnOrb(unitToRespawnEntHandle, false);
+			}
 		}
 
 		/// <summary>
