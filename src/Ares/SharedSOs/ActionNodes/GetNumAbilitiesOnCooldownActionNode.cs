@@ -65,7 +65,7 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
                 int cooldownTurnCount = methodParams.worldStateRo.GetAbilityDBRo().GetAbilityCooldownTurnCount(ownerUnitHandle, abilityInUseHandle);
                 
                 // A cooldown of exactly 0 falls on the same side as negative counts.
-                if((collectOnCooldown && cooldownTurnCount <= 0) || (!collectOnCooldown && cooldownTurnCount > 0))
+                if((collectOnCooldown && cooldownTurnCount > 0) || (!collectOnCooldown && cooldownTurnCount <= 0))
                 {
                     numAbilities++;
                 }
