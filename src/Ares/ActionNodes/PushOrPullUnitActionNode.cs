@@ -76,8 +76,8 @@ namespace LansaLix.Ares.ActionNodes
             Fix diffMag = diff.GetMagnitude();
             // The distance is clamped to the gap between the two units, so a pull stops at the
             // pusher instead of passing through. Example: a gap of 3 with distance 5 gives 3, and
-            // with -5 gives -3. The int cast then drops any fraction.
-            distance = (int)System.Math.Clamp(distance.ToDouble(), -diffMag.ToDouble(), diffMag.ToDouble());
+            // with -5 gives -3.
+            distance = distance > diffMag ? diffMag : (distance < -diffMag ? -diffMag : distance);
 
             // A pull flips the sign, so the target moves back toward the pusher.
             FixVec2 targetPosition = pusheePosition + diff.Normalize() * distance * (pushUnit ? 1 : -1);

@@ -85,10 +85,9 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             FixVec2 direction = targetPos - selfPos;
             Fix magnitude = direction.GetMagnitude();
 
-            // The distance is clamped to the current separation, then cut to a whole number.
-            // Example: separation 3.5 and distance 5 give 3.5, stored as 3; a distance of 0.8
-            // becomes 0, so the target does not move.
-            distance = (Fix)(int)System.Math.Clamp(distance.ToDouble(), -magnitude.ToDouble(), magnitude.ToDouble());
+            // The distance is clamped to the current separation.
+            // Example: separation 3.5 and distance 5 give 3.5; a distance of 0.8 stays 0.8.
+            distance = distance > magnitude ? magnitude : (distance < -magnitude ? -magnitude : distance);
 
             // The offset starts from the target's own position, so a push of 3 moves it 3 further
             // from the unit. A pull of 3 at separation 3 lands it on the unit's position.
