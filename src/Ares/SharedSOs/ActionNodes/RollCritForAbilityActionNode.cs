@@ -49,10 +49,9 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             WorldState worldState = methodParams.worldState;
             AbilityDB abilityDb = worldState.GetAbilityDB();
             EntityHandle ownerEntityHandle = GetPortEntityHandle("ownerUnitHandle", methodParams);
-            // The port is read by the name "abilityToRollData", which differs from the field name
-            // targetAbilityToRollData, so this value comes from whatever port that name resolves
-            // to.
-            AbilityData abilityData = GetPortAbilityData("abilityToRollData", methodParams);
+            // The port is read by the name "targetAbilityToRollData", which matches the field name
+            // targetAbilityToRollData, so this value comes from that port.
+            AbilityData abilityData = GetPortAbilityData("targetAbilityToRollData", methodParams);
             bool guarantee = GetPortBool("guaranteeCrit", methodParams);
 
             if (ownerEntityHandle.IsInvalid)
