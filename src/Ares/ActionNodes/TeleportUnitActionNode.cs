@@ -38,6 +38,7 @@ namespace LansaLix.Ares.ActionNodes
             if (unitCombatDB.GetHasEntity(targetEntityHandle)
                 && unitCombatDB.GetFunctionalStat(targetEntityHandle, "v1BI5AAy") == 0)
             {
+                var startPosition = worldBoardDB.GetEntityPosition(targetEntityHandle);
                 AIMoveHelper.Teleport(targetEntityHandle, targetPosition, true, methodParams.worldEngine,
                     methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
 
@@ -51,9 +52,9 @@ namespace LansaLix.Ares.ActionNodes
                     // rather than the one it started from.
                     var currentPosition = worldBoardDB.GetEntityPosition(targetEntityHandle);
 
-                    // The offset is the current position minus the target. For example, a current
-                    // position of (5,3) and a target of (4,3) shifts the intent by (1,0).
-                    AIActionIntentDBHelper.TranslateAIIntent(targetEntityHandle, currentPosition - targetPosition,
+                    // The offset is the current position minus the start position. For example, a
+                    // move from (4,3) to (5,3) shifts the intent by (1,0).
+                    AIActionIntentDBHelper.TranslateAIIntent(targetEntityHandle, currentPosition - startPosition,
                         methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
                 }
 

@@ -52,16 +52,16 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
 
             if (unitCombatDBReadonly.GetHasEntity(entityBHandle) && unitCombatDBReadonly.GetFunctionalStat(entityBHandle, "v1BI5AAy") == 0)
             {
+                FixedPointy.FixVec2 startPos = methodParams.worldStateRo.GetWorldBoardDBRo().GetEntityPosition(entityBHandle);
                 AIMoveHelper.Teleport(entityBHandle, targetPos, true, methodParams.worldEngine, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
                 // The alive and existence checks are repeated after the teleport, since the move
                 // itself may remove or kill the unit.
                 if (bUpdateAIIntent && unitCombatDBReadonly.GetHasEntity(entityBHandle) && !unitCombatDBReadonly.GetIsDead(entityBHandle) && unitCombatDBReadonly.GetTeam(entityBHandle) == Team.Enemy)
                 {
                     WorldBoardDB.IReadonly worldBoardDBReadonly = methodParams.worldStateRo.GetWorldBoardDBRo();
-                    // The intent shift is the unit's final position minus the target. It is
-                    // nonzero only if the teleport placed the unit somewhere other than the
-                    // requested position.
-                    FixedPointy.FixVec2 deltaPointy = worldBoardDBReadonly.GetEntityPosition(entityBHandle) - targetPos;
+                    // The intent shift is the unit's final position minus its position before
+                    // the teleport, so the intent follows the actual movement of the unit.
+                    FixedPointy.FixVec2 deltaPointy = worldBoardDBReadonly.GetEntityPosition(entityBHandle) - startPos;
                     AIActionIntentDBHelper.TranslateAIIntent(entityBHandle, deltaPointy, methodParams.worldState, methodParams.assetLibrary, worldStateChanges);
                 }
             }
