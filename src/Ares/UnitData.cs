@@ -274,8 +274,8 @@ namespace LansaLix.Ares
 
         /// <summary>
         /// Index 0 is the default aiBehaviorData, and index n is alternateAIBehaviorData[n-1]. With
-        /// two alternates, indices 0..2 succeed and 3 returns false. A negative index lands in the
-        /// else branch and is not range-checked.
+        /// two alternates, indices 0..2 succeed and 3 returns false. A negative index also returns
+        /// false.
         /// </summary>
         public bool TryGetBehaviorDataByIndex(int aiBehaviorStateIndex, out AIBehaviorData currentBehaviorData)
         {
@@ -288,7 +288,7 @@ namespace LansaLix.Ares
             else
             {
                 aiBehaviorStateIndex--;
-                if (alternateAIBehaviorData.Count > aiBehaviorStateIndex)
+                if (aiBehaviorStateIndex >= 0 && alternateAIBehaviorData.Count > aiBehaviorStateIndex)
                 {
                     currentBehaviorData = alternateAIBehaviorData[aiBehaviorStateIndex];
                     return true;

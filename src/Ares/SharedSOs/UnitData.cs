@@ -204,8 +204,7 @@ namespace LansaLix.Ares.SharedSOs
         /// <summary>
         /// Index 0 is the primary aiBehaviorData. Index n &gt;= 1 maps to alternateAIBehaviorData[n
         /// - 1]. Example: with 2 alternates, index 2 gives the second and index 3 returns false. A
-        /// negative index also returns false, because the count check passes for it but the result
-        /// is never set.
+        /// negative index also returns false.
         /// </summary>
         public bool TryGetBehaviorDataByIndex(int aiBehaviorStateIndex, out AIBehaviorData currentBehaviorData)
         {
@@ -218,7 +217,7 @@ namespace LansaLix.Ares.SharedSOs
             else
             {
                 aiBehaviorStateIndex -= 1;
-                if (alternateAIBehaviorData.Count > aiBehaviorStateIndex)
+                if (aiBehaviorStateIndex >= 0 && alternateAIBehaviorData.Count > aiBehaviorStateIndex)
                 {
                     currentBehaviorData = alternateAIBehaviorData[aiBehaviorStateIndex];
                     return true;
