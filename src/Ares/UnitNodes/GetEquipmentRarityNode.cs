@@ -37,9 +37,9 @@ namespace LansaLix.Ares.UnitNodes
                 return RarityType.None;
             }
             
-            // The item is looked up in the caster's inventory from the method parameters, not from
-            // the playerHandle port.
-            EntityHandle equipmentEH = inventoryDBRO.GetItemEntityHandle(methodParams.casterEntityHandle, inventoryHandle);
+            // The item is looked up in the inventory of the entity on the playerHandle port.
+            EntityHandle playerEH = GetPortEntityHandle(nameof(playerHandle), methodParams);
+            EntityHandle equipmentEH = inventoryDBRO.GetItemEntityHandle(playerEH, inventoryHandle);
 
             if (equipmentEH.IsValid)
             {

@@ -39,8 +39,9 @@ namespace LansaLix.Ares.SharedSOs.UnitNodes
                     return RarityType.None;
                 }
 
-                // The slot is resolved against methodParams.casterEntityHandle.
-                EntityHandle itemHandle = inventoryDBRo.GetItemEntityHandle(methodParams.casterEntityHandle, inventoryHandleInput);
+                // The slot is resolved against the entity wired into the player input.
+                EntityHandle playerHandleInput = GetPortEntityHandle("playerHandle", methodParams);
+                EntityHandle itemHandle = inventoryDBRo.GetItemEntityHandle(playerHandleInput, inventoryHandleInput);
                 
                 if (itemHandle.IsValid)
                 {
