@@ -46,9 +46,9 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
                         return unitEntityHandle;
                     }
 
-                    // A unit whose guid cannot be looked up is also returned as a match, just like
-                    // a unit with the requested guid.
-                    if (!scriptableObjectDbRo.TryGetGuid(unitEntityHandle, out string guid) || unitDataSpecified.Guid == guid)
+                    // A unit whose guid cannot be looked up is skipped; only a unit with the
+                    // requested guid is returned as a match.
+                    if (scriptableObjectDbRo.TryGetGuid(unitEntityHandle, out string guid) && unitDataSpecified.Guid == guid)
                     {
                         return unitEntityHandle;
                     }

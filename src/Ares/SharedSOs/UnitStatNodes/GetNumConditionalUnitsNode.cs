@@ -61,9 +61,9 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
                 int numValidEntities = 0;
                 foreach (EntityHandle unitEntityHandle in entities)
                 {
-                    // A unit is skipped only when its guid can be looked up and differs from the
-                    // requested one. A unit with no guid record passes this filter.
-                    if (unitDataSpecified != null && scriptableObjectDbRo.TryGetGuid(unitEntityHandle, out string entityDataGuid) && unitDataSpecified.Guid != entityDataGuid)
+                    // A unit is skipped when its guid cannot be looked up or differs from the
+                    // requested one.
+                    if (unitDataSpecified != null && (!scriptableObjectDbRo.TryGetGuid(unitEntityHandle, out string entityDataGuid) || unitDataSpecified.Guid != entityDataGuid))
                     {
                         continue;
                     }
