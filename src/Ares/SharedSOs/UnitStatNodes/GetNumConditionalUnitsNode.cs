@@ -88,8 +88,8 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
                         {
                             if (hasSourceEntityHandle)
                             {
-                                // With a source handle, each effect instance with this id,
-                                // effective stacks, and that source adds to the count.
+                                // With a source handle, a unit counts once if any effect instance with this id,
+                                // effective stacks, and that source is found on it.
                                 foreach (StatusEffectState.IReadOnly statusEffectStateRo in statusEffectDbRo.GetStatusEffects(unitEntityHandle))
                                 {
                                     if (statusEffectStateRo.StatusDataId == statusEffectId)
@@ -99,6 +99,7 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
                                             if (statusEffectStateRo.SourceUnitEntityHandle == sourceEntityHandleNullable)
                                             {
                                                 numValidEntities = numValidEntities + 1;
+                                                break;
                                             }
                                         }
                                     }
