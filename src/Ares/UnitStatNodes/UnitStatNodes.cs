@@ -465,8 +465,8 @@ namespace LansaLix.Ares.UnitStatNodes
                 return 0;
             }
 
-            // Computed in fixed point and then cast to int. For example, 50 of 200 gives 25.
-            return (int)((Fix.Ratio(unitHealth, 1) / Fix.Ratio(maxHealth, 1)) * Fix.Ratio(100, 1));
+            // Computed in whole numbers and truncated. For example, 50 of 200 gives 25.
+            return (int)((long)unitHealth * 100 / maxHealth);
         }
     }
 }

@@ -37,9 +37,9 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
             if (maxHealth == 0)
                 return 0;
 
-            // The cast truncates: 199 of 200 health gives 99, not 100. Health above max gives more
+            // The division truncates: 199 of 200 health gives 99, not 100. Health above max gives more
             // than 100.
-            return (int)((Fix.Ratio(currentHealth, 1) / Fix.Ratio(maxHealth, 1)) * Fix.Ratio(100, 1));
+            return (int)((long)currentHealth * 100 / maxHealth);
         }
     }
 }
