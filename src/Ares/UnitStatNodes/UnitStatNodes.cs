@@ -424,7 +424,7 @@ namespace LansaLix.Ares.UnitStatNodes
             // Out-of-range input is clamped, so -5 acts as 0 and 150 acts as 100.
             percentage = Math.Clamp(percentage, 0, 100);
 
-            // Returns max health directly at 100%, bypassing the fixed-point multiply and floor.
+            // Returns max health directly at 100%, bypassing the multiply and floor.
             if (percentage >= 100)
             {
                 return maxHealth;
@@ -432,7 +432,7 @@ namespace LansaLix.Ares.UnitStatNodes
 
             // Floored. For example, 20% of 200 gives 40, and 33% of 50 gives 16.5, which becomes
             // 16.
-            return (int)FixMath.Floor(Fix.Ratio(percentage, 100) * Fix.Ratio(maxHealth, 1));
+            return (int)((long)percentage * maxHealth / 100);
         }
     }
 

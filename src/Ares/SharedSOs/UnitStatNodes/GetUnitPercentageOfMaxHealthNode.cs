@@ -35,12 +35,11 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
 
             // Out-of-range percentages are clamped, so -5 acts as 0 and 150 as 100.
             percentage = Math.Clamp(percentage, 0, 100);
-            // At 100% max health is returned directly, skipping the fixed-point multiply and its
-            // rounding.
+            // At 100% max health is returned directly, skipping the multiply.
             if (percentage >= 100)
                 return maxHealth;
 
-            return (int)FixMath.Floor(Fix.Ratio(percentage, 100) * Fix.Ratio(maxHealth, 1));
+            return (int)((long)percentage * maxHealth / 100);
         }
     }
 }
