@@ -83,6 +83,8 @@ namespace LansaLix.Ares.SharedSOs.WorldGen
             chunkLayerOfUnit = toCopy.chunkLayerOfUnit;
             groupSuffixIndex = toCopy.groupSuffixIndex;
             waveReinforcement = toCopy.waveReinforcement;
+            gameplayTag = toCopy.gameplayTag;
+            worldTransform = toCopy.worldTransform;
         }
     }
 }
