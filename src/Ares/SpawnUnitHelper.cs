@@ -140,7 +140,7 @@ namespace LansaLix.Ares
             
             Team team = unitCombatDb.GetTeam(entityHandle);
 
-            bool isFriendly = team.HasFlag(Team.Enemy);
+            bool isFriendly = team.HasFlag(Team.Friendly);
             // Units that fail the team check are always moved. Others are only moved back to the
             // spawn point when dead.
             bool needsReset = !isFriendly || unitCombatDb.GetIsDead(entityHandle);
