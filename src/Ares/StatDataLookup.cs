@@ -21,16 +21,17 @@ namespace LansaLix.Ares
       // Only the assetLibrary from the first call is read. Later calls ignore the argument.
       if (_lookup == null)
       {
-        _lookup = new Dictionary<string, StatData>();
+        var lookup = new Dictionary<string, StatData>();
         
         var statDataList = assetLibrary.GetDataList<StatData>();
         foreach (var statData in statDataList)
         {
           // Add throws on a duplicate key, so two assets whose names differ only by case make the
-          // first build fail. The dictionary is assigned before it is filled, so after that throw
-          // it stays partly filled and is not built again.
-          _lookup.Add(statData.name.ToLowerInvariant(), statData);
+          // first build fail. The dictionary is assigned only after it is filled, so after that
+          // throw nothing is kept and the next call builds it again.
+          lookup.Add(statData.name.ToLowerInvariant(), statData);
         }
+        _lookup = lookup;
       }
 
       // Both sides are lowered with the invariant culture so the match does not depend on the
