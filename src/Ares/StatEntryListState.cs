@@ -250,8 +250,9 @@ namespace LansaLix.Ares
             }
             public StatEntryListState UnPackTo(StatEntryListState _o)
             {
-                // Replaces the entries but keeps the existing cache, so on an existing target the
-                // cache can hold old sums until it is cleared.
+                // Replaces the entries and clears the existing cache, so sums are worked out again
+                // from the unpacked entries.
+                _o.statValueCache?.Clear();
                 _o.statEntries = new List<StatEntryState>();
                 // An element that cannot be read is stored as null; GetStat would then throw on
                 // it.
