@@ -152,10 +152,10 @@ namespace LansaLix.Ares
 
                 if (boostedXpContribution != 0)
                 {
-                    // The stored partial-day deduction gains the granted XP, counted before the
-                    // bonus is added.
+                    // The stored partial-day deduction gains the base XP counted toward the
+                    // boosted pool.
                     int lastAwardDay = boostedXpDB.TryGetBoostedXpLastAwardDayAndPartialDayDeduction(entityHandle, out int _, out int lastPartialDeduction) ? lastPartialDeduction : 0;
-                    boostedXpDB.SetBoostedXpPartialDayDeduction(entityHandle, lastAwardDay + value);
+                    boostedXpDB.SetBoostedXpPartialDayDeduction(entityHandle, lastAwardDay + boostedXpContribution);
                 }
 
                 value += boostedXpBonus;
