@@ -190,7 +190,7 @@ namespace LansaLix.Ares {
 				procEffectCountsPerTurn.Add( 0 );
 				procEffectCountsPerEncounter.Add( 0 );
 			}
-			pendingProcEffectCounts[ procEffectIndex ] = 1;
+			++pendingProcEffectCounts[ procEffectIndex ];
 		}
 
 		public int GetProcEffectCountForTurn( int procEffectIndex ) {
