@@ -37,7 +37,7 @@ namespace LansaLix.Ares
 
 			// For these cases at least one live, spawned unit must pass the shape and required
 			// status checks.
-			if (requiresTargetIsFriendly || rangeMode == RangeMode.SelectUnit)
+			if (requiresTargetIsFriendly || requiresRequiredStatus || rangeMode == RangeMode.SelectUnit)
 			{
 				foreach (var unit in unitCombatDb.GetUnits())
 				{
@@ -940,8 +940,8 @@ namespace LansaLix.Ares
 					continue;
 				}
 
-				// The status source is checked against the spread origin, not the caster.
-				if (!TargetHasRequiredStatusEffects(spreadOriginHandle, testingEntity, targetInfo, statusEffectDb))
+				// The status source is checked against the caster, not the spread origin.
+				if (!TargetHasRequiredStatusEffects(casterOrTotemHandle, testingEntity, targetInfo, statusEffectDb))
 				{
 					continue;
 				}
