@@ -398,8 +398,9 @@ public class TotemDB : IWorldStateSystem, TotemDB.IReadonly
 
     public TotemDB UnPackTo(TotemDB _o)
     {
-        // Replaces the list but leaves the cache as it is; the cache is refilled from this list
+        // Replaces the list and clears the cache; the cache is refilled from this list
         // through InitCache.
+        _o.totemStatesCache.Clear();
         _o.totemStates = new List<TotemState>();
         // A null element unpacks to null and is still added, so the list length always equals the
         // stored vector length.
