@@ -231,7 +231,13 @@ namespace LansaLix.Ares
 
             var inventoryDB = worldState.GetInventoryDB();
             // Every class's equipped flags are cleared first, so the result holds exactly the
-            // listed pairs. Entries whose trinket cannot be resolved are dropped.
+            // listed pairs. Entries whose trinket cannot be resolved are dropped. Statuses and set
+            // bonuses of the current class's equipped trinkets are removed before the flags go.
+            if (worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(playerUnitHandle, out var currentClassId, true))
+            {
+                RevokeClassTrinketStatuses(playerUnitHandle, currentClassId, worldEngine, worldState, assetLibrary, worldStateChanges);
+                RevokeClassTrinketSetBonusStats(playerUnitHandle, currentClassId, worldEngine, worldState, assetLibrary, worldStateChanges);
+            }
             inventoryDB.ClearAllEquippedTrinkets(playerUnitHandle);
 
             foreach (var equippedTrinket in setEquippedTrinkets)
@@ -349,7 +355,7 @@ namespace LansaLix.Ares
 
             using var _ = GenericPools.GetList(out List<TrinketData> unlockedTrinkets);
 
-            if (TryGetPlayerUnlockedTrinkets(playerUnitHandle, unlockedTrinkets, worldState, assetLibrary))
+            if (TryGetPlayerUnlockedTrinkets(playerUnitHandle, unlockedTrinkets, worldState, assetLibrary) || unlockedTrinkets.Count > 0)
             {
                 // Apply any status effect tied to the trinket
                 foreach (var trinketData in unlockedTrinkets)
@@ -384,7 +390,7 @@ namespace LansaLix.Ares
         {
             using var _ = GenericPools.GetList(out List<TrinketData> unlockedTrinkets);
             var inventoryDB = worldState.GetInventoryDB();
-            if (TryGetPlayerUnlockedTrinkets(playerUnitHandle, unlockedTrinkets, worldState, assetLibrary))
+            if (TryGetPlayerUnlockedTrinkets(playerUnitHandle, unlockedTrinkets, worldState, assetLibrary) || unlockedTrinkets.Count > 0)
             {
                 foreach (var unlockedTrinket in unlockedTrinkets)
                 {
