@@ -30,10 +30,22 @@ namespace LansaLix.Ares
 
         public void RegisterAnimations(AnimationClipStateService animationStateService)
         {
-            // These listeners fire on every clip start and finish of the service, not only the
-            // spawn clip, so spawn callbacks run for any clip.
-            animationStateService.NotifyClipStarted.AddListener((stateName, clip) => OnAnimationServiceClipStarted(animationStateService));
-            animationStateService.NotifyClipFinished.AddListener((stateName, clip) => OnAnimationServiceClipFinished(animationStateService));
+            // These listeners fire on every clip start and finish of the service, so only the
+            // spawn clip's state runs the spawn callbacks.
+            animationStateService.NotifyClipStarted.AddListener((stateName, clip) =>
+            {
+                if (stateName == spawnAnimationStateName)
+                {
+                    OnAnimationServiceClipStarted(animationStateService);
+                }
+            });
+            animationStateService.NotifyClipFinished.AddListener((stateName, clip) =>
+            {
+                if (stateName == spawnAnimationStateName)
+                {
+                    OnAnimationServiceClipFinished(animationStateService);
+                }
+            });
             
             // The index only keeps state names unique. Spawn always uses 0, so a clip named Rise
             // becomes "spawn_Rise_0".
