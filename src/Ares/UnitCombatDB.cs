@@ -623,6 +623,7 @@ namespace LansaLix.Ares {
       UnitState unit = FindUnit(unitHandle, false);
       if (unit != null) {
         success = unit.TryGetActionThatCausedDeath(out _, out _, out _);
+        value   = success;
       }
       return success;
     }
@@ -1313,6 +1314,7 @@ namespace LansaLix.Ares {
       /// null entry at its index.
       /// </summary>
       public UnitCombatDB UnPackTo(UnitCombatDB _o) {
+        _o.unitStatesCache.Clear();
         _o.unitStates = new List<UnitState>();
         for (var _j = 0; _j < this.UnitStatesLength; ++_j) { _o.unitStates.Add(this.UnitStates(_j).HasValue ? this.UnitStates(_j).Value.UnPack() : null); }
         _o.maxPlayerCount = this.MaxPlayerCount;
