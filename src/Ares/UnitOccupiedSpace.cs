@@ -231,9 +231,9 @@ namespace LansaLix.Ares
 				case OccupiedSpaceType.Box:
 					switch (otherUnitSpace.occupiedSpaceType) {
 						case OccupiedSpaceType.Circle:
-							return FixMath.Square(widthOrRadius + rectangleLengthHalf);
+							return FixMath.Square(otherUnitSpace.widthOrRadius + rectangleLengthHalf);
 						case OccupiedSpaceType.Cone:
-							return FixMath.Square(length + rectangleLengthHalf);
+							return FixMath.Square(otherUnitSpace.length + rectangleLengthHalf);
 						case OccupiedSpaceType.Box:
 							return FixMath.Square(rectangleLengthHalf + otherRectangleLengthHalf);
 						default:
@@ -246,7 +246,7 @@ namespace LansaLix.Ares
 						case OccupiedSpaceType.Cone:
 							return FixMath.Square(length + otherUnitSpace.length);
 						case OccupiedSpaceType.Box:
-							return FixMath.Square(widthOrRadius + rectangleLengthHalf);
+							return FixMath.Square(length + otherRectangleLengthHalf);
 						default:
 							return (Fix) 0;
 					}
