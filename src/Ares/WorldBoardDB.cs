@@ -572,9 +572,9 @@ namespace LansaLix.Ares
                 return false;
             }
 
-            // This returns true when per-unit filtering is on and the allowed list is non-empty.
-            // That is the opposite of what the method name suggests.
-            return ewp.collisionIsFilteredPerUnit && ewp.collisionUnitsAllowedToCollide.Count > 0;
+            // This returns true when per-unit filtering is on and the allowed list is empty.
+            // That is what the method name suggests.
+            return ewp.collisionIsFilteredPerUnit && ewp.collisionUnitsAllowedToCollide.Count == 0;
         }
 
         /// <summary>
