@@ -479,12 +479,12 @@ namespace LansaLix.Ares
 
         private void QueueCommandFramePackage()
         {
-            // Frames already included in an earlier package are removed first. As a result, each
-            // package starts right after the last frame sent.
+            // Frames the server has already acknowledged are removed first. As a result, each
+            // package starts right after the last acknowledged frame.
             PruneCommandFramesToSendToServer();
 
             CommandFramePackage package = new CommandFramePackage(mostRecentServerWorldStateFrameAckByClient, commandFramesToSendToServer);
-            package.VerifyValidity(mostRecentClientCommandFrameSentToServer, currentSimFrame);
+            package.VerifyValidity(mostRecentClientCommandFrameAckByServer, currentSimFrame);
             package.SetLatencyTrackingInfo(clientLatencyTrackingId, mostRecentServerLatencyTrackingId);
 
             // The send time is recorded per tracking id. When the server echoes the id back, the
@@ -807,7 +807,7 @@ namespace LansaLix.Ares
         private void PruneCommandFramesToSendToServer()
         {
             while (!commandFramesToSendToServer.IsEmpty && 
-                commandFramesToSendToServer.PeekFront().GetFrame() <= mostRecentClientCommandFrameSentToServer)
+                commandFramesToSendToServer.PeekFront().GetFrame() <= mostRecentClientCommandFrameAckByServer)
             {
                 if (!commandFramesToSendToServer.PopFront().IsMissing())
                 {
