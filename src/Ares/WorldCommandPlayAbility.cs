@@ -139,13 +139,14 @@ namespace LansaLix.Ares
             }
 
             // The start of the player action is paired with EvalEndPlayerAction at the end; the
-            // two failure returns after this point return without calling the end.
+            // two failure returns after this point also call the end before returning.
             WorldEngineHelper.EvalStartPlayerAction(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
             
             // Ask resource system to see if we can afford to play this ability
             if (!TargetSelector.IsValid( entityHandle, targetInfo, targetPosition, worldState )) {
                 Log.Info(LogGroups.Gameplay, $"Invalid TargetPosition for Ability: {nameof(AbilityData)} from Player {entityHandle}");
                 worldStateChanges.Add(new WorldStateChangeUnitPlayAbilityFailed(entityHandle, abilityId, globalGameData.RequiresTargetNotifKey));
+                WorldEngineHelper.EvalEndPlayerAction(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 AbilityDBHelper.ClearAbilityBeingExecuted(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 return;
             }
@@ -154,6 +155,7 @@ namespace LansaLix.Ares
             {
                 Log.Warning(LogGroups.Gameplay, $"Not enough resources to play ability {AbilityInUseHandle}");
                 worldStateChanges.Add(new WorldStateChangeUnitPlayAbilityFailed(entityHandle, abilityId));
+                WorldEngineHelper.EvalEndPlayerAction(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 AbilityDBHelper.ClearAbilityBeingExecuted(entityHandle, worldEngine, worldState, assetLibrary, worldStateChanges);
                 return;
             }
