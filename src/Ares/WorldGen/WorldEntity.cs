@@ -70,6 +70,8 @@ namespace LansaLix.Ares.WorldGen
             chunkLayerOfUnit = toCopy.chunkLayerOfUnit;
             groupSuffixIndex = toCopy.groupSuffixIndex;
             waveReinforcement = toCopy.waveReinforcement;
+            gameplayTag = toCopy.gameplayTag;
+            worldTransform = toCopy.worldTransform;
         }
     }
 }
