@@ -636,8 +636,8 @@ namespace LansaLix.Ares.WorldGenRuntime
                 }
             }
             
-            // Uses unitData even when the lookup above failed.
-            bool objectiveValue = !unitData.IsNotObjective;
+            // A unit whose data can't be loaded is treated as an objective.
+            bool objectiveValue = unitData == null || !unitData.IsNotObjective;
 
             if (objectiveValue) //Parse win condition from unit definitions
             {
