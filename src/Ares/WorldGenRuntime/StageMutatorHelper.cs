@@ -85,9 +85,9 @@ namespace LansaLix.Ares.WorldGenRuntime
             var bestDifference = int.MaxValue;
             var bestTotal = int.MaxValue;
 
-            foreach (var goodMutatorCombination in MutatorListCombinations(badMutators, mutatorConfiguration.NumGoodMutators, null))
+            foreach (var goodMutatorCombination in MutatorListCombinations(goodMutators, mutatorConfiguration.NumGoodMutators, null))
             {
-                foreach (var badMutatorCombination in MutatorListCombinations(goodMutators, mutatorConfiguration.NumBadMutators, null))
+                foreach (var badMutatorCombination in MutatorListCombinations(badMutators, mutatorConfiguration.NumBadMutators, null))
                 {
                     // The combination lists are built in one shared pooled list that the
                     // enumerator keeps changing. Copying them here keeps their members out of the
