@@ -336,8 +336,8 @@ namespace LansaLix.Ares {
             }
             /// <summary>
             /// Overwrites every synchronized field of the target, replacing its lists with new
-            /// ones. The target's activeStageChunkCache is not cleared here. If the target has been
-            /// used before, the cache may still hold the old chunk objects.
+            /// ones. The target's activeStageChunkCache is cleared first, so it is rebuilt from
+            /// the unpacked chunk list.
             /// </summary>
             public WorldGenerationDB UnPackTo(WorldGenerationDB _o) {
                 // Absent sub-tables unpack as null. rng, partyInformation and
@@ -345,6 +345,7 @@ namespace LansaLix.Ares {
                 // constructed instance.
                 _o.rng = this.Rng.HasValue ? this.Rng.Value.UnPack() : null;
                 _o.rngSeed = this.RngSeed;
+                _o.activeStageChunkCache.Clear();
                 _o.activeStageChunks = new List<ActiveStageChunk>();
                 // Each element is read twice from the buffer. A missing element is added as null,
                 // which keeps indices aligned with the serialized vector.
