@@ -575,6 +575,8 @@ namespace LansaLix.Ares {
         }
 
         public bool OverlapEntityCollision2D(EntityHandle entityHandle, List<EntityHandle> contactResults) {
+            contactResults.Clear();
+
             if (physicsSystemImpl.TryGetCollisionBodyForEntity(entityHandle, out var body) && body != null) {
                 OverlapEntityCollision2DAtPosition(entityHandle, body.Position, contactResults);
             }
