@@ -159,6 +159,8 @@ namespace LansaLix.Ares
 			{
 				o.VfxSystemDeinitController();
 			}
+
+			showFxControllerGameObjects.Clear();
 		}
 
 		public virtual void RegisterStateChangeAnimations(AnimationClipStateService animationStateService)
