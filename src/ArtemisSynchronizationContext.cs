@@ -88,9 +88,12 @@ namespace LansaLix
             AwaitTasks.Invoke();
             // Actions queued while the loop runs are also run in this same call.
             while(_actions.TryDequeue(out var context)){
-                context.callback(context.state);
-                // Releases a blocked Send caller; Post actions carry no signal.
-                context.doneSignal?.Set();
+                try {
+                    context.callback(context.state);
+                } finally {
+                    // Releases a blocked Send caller; Post actions carry no signal.
+                    context.doneSignal?.Set();
+                }
             }
 
         }
