@@ -47,7 +47,7 @@ namespace LansaLix
             pipIcon.gameObject.SetActive(isUnlocked);
             label.color = isUnlocked ? unlockedColor : lockedColor;
             labelLocEvent.StringReference = new LocalizedString(
-                LocalizationSystemHelper.GetStringTableName(typeof(LansaLix.Ares.SharedSOs.HelperData)),
+                LocalizationSystemHelper.GetStringTableName(typeof(StatusEffectData)),
                 AbilityUpgradeData.NameKey
             );
 
