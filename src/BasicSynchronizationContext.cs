@@ -56,9 +56,12 @@ namespace LansaLix
             // keeps posting keeps the loop running.
             while (_actions.TryDequeue(out ActionInContext action)) {
                 if (action != null) {
-                    action.callback(action.state);
-                    // Only Send items carry a signal; Post items pass null.
-                    action.doneSignal?.Set();
+                    try {
+                        action.callback(action.state);
+                    } finally {
+                        // Only Send items carry a signal; Post items pass null.
+                        action.doneSignal?.Set();
+                    }
                 }
             }
         }
