@@ -77,6 +77,7 @@ namespace LansaLix
             // marker.
             UpdatePhaseIndicators(Array.Empty<int>(), default, default, isPredicting: false);
             overheadStatusEffectDisplay.Clear();
+            lastStatusEffectHash = -1;
             SetVisible(false);
         }
 
