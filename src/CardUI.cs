@@ -450,10 +450,9 @@ namespace LansaLix
 				{
 					titleLabel.verticalAlignment = VerticalAlignmentOptions.Top;
 					// Picks the layout for the number of sets: mapping index is set count minus
-					// one, so three sets use iconMappings[2]. The upper clamp bound equals
-					// iconMappings.Count, so a count past the last mapping would still index out
-					// of range.
-					vestigeSetCount = Mathf.Clamp(vestigeSetCount - 1, 0, this.iconMappings.Count);
+					// one, so three sets use iconMappings[2]. A count past the last mapping uses
+					// the last mapping.
+					vestigeSetCount = Mathf.Clamp(vestigeSetCount - 1, 0, this.iconMappings.Count - 1);
 					IconMapping map = iconMappings[vestigeSetCount];
 					int vestigeCount = 0;
 					// Each entry in the chosen map is a vestigeIcons slot index, and the n-th
