@@ -76,6 +76,7 @@ namespace LansaLix {
       screenStateHelper.CheckCloseScreen();
       // Reset so a reopened screen reloads the player's saved look.
       isSet = false;
+      originalHash = -1;
     }
 
     protected override void OnRegisterVisual(CharacterCustomizationScreenVisual visual, Components comps) {
