@@ -564,14 +564,21 @@ namespace LansaLix {
             var lastDesignButton = gameUIButtons[^1];
 
             // The design grid alternates rows of 6 and 7. The first 6 link up to the nav buttons
-            // and the last 7 link down to the colour sliders, so the list needs at least 7 entries
-            // for GetRange.
+            // and the last row links down to the colour sliders; the grid call pads the list to
+            // whole rows of 7, so GetRange always has 7 entries.
             NavigationHelper.SetGridButtonAlternatingRows(gameUIButtons, 6, 7);
             
             if (firstDecalButton != null)
             {
                 NavigationHelper.SetNavigationOverrideForList(gameUIButtons.GetRange(0, 6), firstDecalButton.GetSelectable(), null, null, null);
-                NavigationHelper.SetNavigationOverrideForList(gameUIButtons.GetRange(gameUIButtons.Count - 7, 7), null, this.colorPreviewArea.RSlider.GetSelectable(), null, null);
+                // The padding can end in a row of nulls; the last row that starts with a button is
+                // the real last row.
+                var lastRowStart = gameUIButtons.Count - 7;
+                while (lastRowStart > 0 && gameUIButtons[lastRowStart] == null)
+                {
+                    lastRowStart -= 7;
+                }
+                NavigationHelper.SetNavigationOverrideForList(gameUIButtons.GetRange(lastRowStart, 7), null, this.colorPreviewArea.RSlider.GetSelectable(), null, null);
             }
             
             using var __ = GenericPools.GetList<GameUIButton>(out var gameSliders);
