@@ -213,7 +213,14 @@ namespace LansaLix
 
 			// Setup Color Preview navigation
 
-			List<GameUIButton> lastRow = activeButtons.GetRange(activeButtons.Count - (maxItemsPerRow + 1), (maxItemsPerRow + 1));
+			// The grid call above padded the list to whole rows of 7, which can end in a row of
+			// nulls; the last row that starts with a button is the real last row.
+			int lastRowStart = activeButtons.Count - cols;
+			while (lastRowStart > 0 && activeButtons[lastRowStart] == null)
+			{
+				lastRowStart -= cols;
+			}
+			List<GameUIButton> lastRow = activeButtons.GetRange(lastRowStart, cols);
 			NavigationHelper.SetNavigationOverrideForList(lastRow, null, hairColorPreviewArea.RSlider.GetSelectable(), null, null);
 
 			using var __ = GenericPools.GetList(out List<GameUIButton> sliders);
