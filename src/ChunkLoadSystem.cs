@@ -377,6 +377,9 @@ namespace LansaLix
                 if (!TryGetChunkView(scene, out ChunkView chunkView))
                 {
                     Log.Warning(LogGroups.Gameplay, $"ChunkLoadSystem intercepted the loading of non-Chunk scene {scene.name}, which shouldn't be happening. Ignoring this scene.");
+                    loadedChunks[chunkLoadingData.EntityHandle] = null;
+                    chunkLoadingData = null;
+                    SceneManager.sceneLoaded -= loadingFunction;
                     return;
                 }
 
@@ -394,8 +397,8 @@ namespace LansaLix
                 
                 loadedChunks[entityHandle] = chunkView;
                 chunkLoadingData = null;
-                // If a matching scene has no ChunkView, the early return above skips this line, so
-                // the handler stays subscribed and the load never finishes.
+                // If a matching scene has no ChunkView, the early return above ends the load and
+                // unsubscribes the handler itself.
                 SceneManager.sceneLoaded -= loadingFunction;
             }
 
