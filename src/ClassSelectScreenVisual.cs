@@ -381,6 +381,12 @@ namespace LansaLix
         {
             // Navigation is disabled on the chosen button right after selection, and Update
             // restores it after the delay, throttling gamepad movement.
+            if (currentClassSelection != null && currentClassSelection != button.Button && cachedClassGamepadNavigation != null)
+            {
+                currentClassSelection.Button.navigation = cachedClassGamepadNavigation.Value;
+                cachedClassGamepadNavigation = null;
+            }
+
             currentClassSelection = button.Button;
 
             Navigation currentNavigation = currentClassSelection.Button.navigation;
