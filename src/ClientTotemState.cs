@@ -158,8 +158,7 @@ namespace LansaLix
 
         
         /// <summary>
-        /// The aura list is cleared but not rebuilt, so handles from the sync have no aura state.
-        /// TryGetTotemAuraState then fails for them until they are removed and added again.
+        /// The aura list is cleared and rebuilt with an empty aura state for each synced handle.
         /// </summary>
         public void HandleInitialWorldSync(LansaLix.Ares.WorldState.IReadonly worldStateRo)
         {
@@ -169,6 +168,7 @@ namespace LansaLix
             foreach (var totemHandle in totemDbRo.GetTotems())
             {
                 activeTotemHandles.Add(totemHandle);
+                totemAuraStates.Add(new ClientTotemState.ClientTotemAuraStateData() {totemHandle = totemHandle });
             }
         }
 
