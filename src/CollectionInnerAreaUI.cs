@@ -352,8 +352,9 @@ namespace LansaLix
             originalPlayerCollectionsWrapper = setPlayerCollectionsWrapper;
             currentPlayerCollectionsWrapper = new PlayerCollectionsWrapper();
             originalPlayerCollectionsWrapper.CopyTo(currentPlayerCollectionsWrapper);
-            // Unlike Initialize this does not re-run the filters, so the new data is shown
-            // unfiltered until the next filter change moves the hash.
+            // Like Initialize this forces the filters to re-run, so the new data is filtered and
+            // the pagination counts match it.
+            CheckFilterChanged(true);
             RenderCurrentPage();
         }
 
@@ -443,15 +444,17 @@ namespace LansaLix
                 {
                     var ui = collectionItems[i];
                     var elementIndex = index + i;
-                    // Vestige and consumable slots are not reactivated here; this branch only
-                    // hides slots past the end.
+                    // Vestige and consumable slots with an element are reactivated; slots past the
+                    // end stay hidden.
                     if (mode == Mode.Vestige && elementIndex < vestiges.Count)
                     {
                         ui.Set(vestiges[elementIndex]);
+                        ui.gameObject.SetActive(true);
                     }
                     else if (mode == Mode.Consumable && elementIndex < consumables.Count)
                     {
                         ui.Set(consumables[elementIndex]);
+                        ui.gameObject.SetActive(true);
                     }
                     else
                     {
