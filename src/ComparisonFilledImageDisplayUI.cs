@@ -45,6 +45,8 @@ public sealed class ComparisonFilledImageDisplayUI : MonoBehaviour
 
     public void SetNonPredictedValues( int maxValue, int currentValue, float minFill = 0 )
     {
+        SetMainValues( maxValue, currentValue, minFill );
+
         // The divisor is at least 1, so a max of zero gives no division by zero; current 30 of max
         // 120 gives 0.25, raised to minFill if lower.
         float goalFloat = Mathf.Max( currentValue / Mathf.Max( maxValue, 1f ), minFill );
