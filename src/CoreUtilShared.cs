@@ -163,7 +163,7 @@ public static class CoreUtilShared
     
     public static void ShallowCopyTo<T>( this Stack<T> stackSrc, Stack<T> stackDest ) {
         stackDest.Clear();
-        foreach ( var value in stackSrc ) {
+        foreach ( var value in stackSrc.Reverse() ) {
             stackDest.Push( value );
         }
     }
