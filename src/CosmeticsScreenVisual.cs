@@ -345,8 +345,11 @@ namespace LansaLix {
                     continue;
                 }
 
-                // No bounds check: more matching cosmetics than configured select items would
-                // throw here.
+                // Matching cosmetics beyond the configured select items are not listed.
+                if (itemIndex >= selectItems.Count) {
+                    break;
+                }
+
                 var item = selectItems[itemIndex];
                 item.gameObject.SetActive(true);
                 item.SetCosmeticData(ownerEntHandle, cosmeticWrapper.CosmeticData, false);
