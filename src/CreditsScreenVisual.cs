@@ -86,7 +86,11 @@ namespace LansaLix
             // Audio is routed through an AudioSource so that track 0's volume can be set from
             // preferences.
             videoPlayer.audioOutputMode = VideoAudioOutputMode.AudioSource;
-            videoPlayer.SetDirectAudioVolume(0, volume);
+            AudioSource targetAudioSource = videoPlayer.GetTargetAudioSource(0);
+            if (targetAudioSource != null)
+            {
+                targetAudioSource.volume = volume;
+            }
 
             // in case the player skips the video via hold to skip the callback might be called
             videoPlayer.loopPointReached += (videoPlayer) =>

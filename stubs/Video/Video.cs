@@ -94,6 +94,14 @@ namespace UnityEngine.Video
             m_DirectAudioVolumes[trackIndex] = volume;
         }
 
+        /// <summary>
+        /// No audio source is routed to a track here, so there is none to return.
+        /// </summary>
+        public AudioSource GetTargetAudioSource(ushort trackIndex)
+        {
+            return null;
+        }
+
         private void Update()
         {
             FinishIfEnded();
