@@ -197,8 +197,7 @@ namespace LansaLix.EcsEventSystem
 
         /// <summary>
         /// Pooled instances keep their previous values, so every creator calls this before filling
-        /// fields. Clear does not reset difficultyTierData or challengeRunData, so their Try
-        /// getters can still return payloads from an earlier villain hover.
+        /// fields. Clear resets every payload, so no Try getter returns data from an earlier hover.
         /// </summary>
         void Clear()
         {
@@ -231,6 +230,8 @@ namespace LansaLix.EcsEventSystem
             cosmeticData = null;
             statData = null;
             villainData = null;
+            difficultyTierData = null;
+            challengeRunData = null;
             stageMutatorData = null;
             seaBreachEventChoice = null;
             characterClassData = null;
