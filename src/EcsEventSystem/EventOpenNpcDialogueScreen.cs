@@ -43,8 +43,9 @@ namespace LansaLix.EcsEventSystem
         public static EventOpenNpcDialogueScreen CreateDialogue(EntityHandle interactableHandle, Story inkStory, Action setOnAcceptCallback = null)
         {
             var newEvent = Event.GetFromPool<EventOpenNpcDialogueScreen>();
-            // ExternalTag is not assigned here, so a reused instance keeps whatever tag it last
-            // held.
+            // ExternalTag is set to an empty string, so a reused instance does not keep the tag it
+            // last held.
+            newEvent.ExternalTag = string.Empty;
             newEvent.DialogueType = NpcDialogueType.NpcText;
             newEvent.BodyText = string.Empty;
             newEvent.QuestData = null;
