@@ -63,10 +63,19 @@ namespace LansaLix.EcsStateMachine
                 Log.Warning(LogGroups.Engine, $"{comps.stateMachineState.GetStateMachineDef().GetId()} TransitionState: Failed. There is no transition from {current} to {stateNew}");
                 return false;
             }
-            // Pops every state at or below the new state's depth. Example: path [A, B, C], new
-            // state at depth 1 pops C then B, leaving [A].
-            while (stateNew.GetDepth() <= comps.stateMachineState.GetStates().Count - 1) {
+            // Pops every state at or below the new state's depth, and every state that is not an
+            // ancestor of the new state. Example: path [A, B, C], new state at depth 1 pops C then
+            // B, leaving [A].
+            while (comps.stateMachineState.GetStates().Count > 0 && !IsBottomAncestorOf(stateNew, comps)) {
                 PopState(comps);
+            }
+            // A new state under another root empties the path, so that root is entered first.
+            StateDef root = stateNew;
+            while (root.GetParent() != null) {
+                root = root.GetParent();
+            }
+            if (comps.stateMachineState.GetStates().Count == 0 && root != stateNew) {
+                PushState(root.GetId(), comps);
             }
             // If the new state is deeper than the remaining path, its parent is entered first;
             // this recursion repeats until the path reaches depth - 1.
@@ -84,6 +93,18 @@ namespace LansaLix.EcsStateMachine
         private static void PopState(Components comps) {
             comps.events.AddEvent(EventExitFsmState.Create(comps.stateMachineState.GetBottomState()));
             comps.stateMachineState.PopBottomState();
+        }
+
+        private static bool IsBottomAncestorOf(StateDef stateNew, Components comps) {
+            int index = comps.stateMachineState.GetStates().Count - 1;
+            if (stateNew.GetDepth() <= index) {
+                return false;
+            }
+            StateDef ancestor = stateNew.GetParent();
+            while (ancestor.GetDepth() > index) {
+                ancestor = ancestor.GetParent();
+            }
+            return ancestor.GetId() == comps.stateMachineState.GetBottomState();
         }
 
         private static void PushState(string stateIdNew, Components comps) {
