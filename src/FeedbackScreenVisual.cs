@@ -113,11 +113,12 @@ public sealed class FeedbackScreenVisual : BaseScreenVisual
 
 	public override bool ApplyScreenInput(InputSignal inputSignal, EcsComponents comps)
 	{
-		// Cancel does not return here, so the same signal is still checked against the checkbox
+		// Cancel returns here, so the same signal is not checked against the checkbox
 		// and submit below.
 		if (cancelButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.EscapeScreen || inputSignal.InputName == GameInputName.BGeneric)
 		{
 			OnCancelCallback?.Invoke();
+			return true;
 		}
 		if (replayCheckbox.TryTrigger(inputSignal))
 		{
