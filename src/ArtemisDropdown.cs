@@ -78,7 +78,7 @@ namespace LansaLix
 			{
 				// The index is checked against the list, so a list shorter than the options skips
 				// the callback instead of throwing.
-				if (Open && list != null && CurrentOptionIndex < list.Count && action != null)
+				if (Open && list != null && CurrentOptionIndex >= 0 && CurrentOptionIndex < list.Count && action != null)
 				{
 					action.Invoke(list[CurrentOptionIndex]);
 				}

@@ -257,10 +257,9 @@ namespace LansaLix
 			{
 				if (list != null)
 				{
-					// OnDropdownSubmit fires here as well as in ApplyScreenInput, so listeners get
-					// it twice per submit through this overload.
-					OnDropdownSubmit?.Invoke(CurrentOptionIndex);
-					if (CurrentOptionIndex < list.Count)
+					// OnDropdownSubmit is already fired by ApplyScreenInput, so listeners get it
+					// once per submit through this overload.
+					if (CurrentOptionIndex >= 0 && CurrentOptionIndex < list.Count)
 					{
 						action?.Invoke(list[CurrentOptionIndex]);
 					}
