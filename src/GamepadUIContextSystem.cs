@@ -172,9 +172,9 @@ namespace LansaLix {
             }
             
             public void StopWorldPing(Components comps) {
-                // This does nothing outside WorldPing, so it can be called from turn-phase and
-                // unit-death handlers without checking first.
-                if (comps.state.Mode != Mode.WorldPing) {
+                // This does nothing outside WorldPing and overhead navigation, so it can be called
+                // from turn-phase and unit-death handlers without checking first.
+                if (comps.state.Mode != Mode.WorldPing && !comps.state.IsNavigatingOverheads) {
                     return;
                 }
 
