@@ -19,9 +19,9 @@ namespace LansaLix
             // Runs from Application.dataPath so git works in the repository holding the project.
             RunShellCmd.RunCommandResult result = RunShellCmd.RunCommand("git", gitCommand, Application.dataPath, false, true, false, true, true);
             
-            // Output containing "fatal", or exactly "no-git", throws. Any other stderr is only
-            // logged, and stdout is still returned.
-            if (result.output.Contains("fatal") || result.output == "no-git")
+            // Output or stderr containing "fatal", or output of exactly "no-git", throws. Any
+            // other stderr is only logged, and stdout is still returned.
+            if (result.output.Contains("fatal") || result.errorOutput?.Contains("fatal") == true || result.output == "no-git")
             {
                 throw new Exception($"Command: git {gitCommand} Failed\n{result.output}{result.errorOutput}");
             }
