@@ -55,7 +55,7 @@ namespace LansaLix
             // a new field left out here stops compilation.
             WindowSettings w;
 
-            w.version = 0;
+            w.version = CurrentVersion;
             w.resolution = default;
             w.exclusiveWhenInFullScreen = false;
 
