@@ -27,12 +27,12 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// Every provider is seeded through RandomSeedProvider, so its seed goes through replay
-        /// recording before use.
+        /// Asset and Runtime are seeded through RandomSeedProvider, so their seeds go through replay
+        /// recording before use. RuntimeNoReplay takes its seed from outside replay recording.
         /// </summary>
         public static GuidProvider Asset { get; } = new GuidProvider(RandomSeedProvider.CreateSeed);
         public static GuidProvider Runtime { get; } = new GuidProvider(RandomSeedProvider.CreateSeed);
-        public static GuidProvider RuntimeNoReplay { get; } = new GuidProvider(RandomSeedProvider.CreateSeed);
+        public static GuidProvider RuntimeNoReplay { get; } = new GuidProvider(() => Guid.NewGuid().GetHashCode());
 
         private readonly shortid.ShortId shortId;
         private static readonly shortid.Configuration.GenerationOptions _options = new shortid.Configuration.GenerationOptions {
