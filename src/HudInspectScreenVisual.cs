@@ -141,8 +141,8 @@ namespace LansaLix
 					}
 				}
 
-				// Entry is on/off depending on whether it is open/closed
-				inspectEntry.button.SetState(isOpen ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
+				// Entry is on/off depending on whether it is open/closed and available
+				inspectEntry.button.SetState(isOpen && inspectEntry.available ? GameUIButton.StateType.Enabled : GameUIButton.StateType.Disabled, false);
 				// We don't want highlight unless it is interactable
 				inspectEntry.button.Button.interactable = inspectEntry.button.State == GameUIButton.StateType.Enabled;
 
