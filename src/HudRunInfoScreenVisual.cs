@@ -120,7 +120,7 @@ namespace LansaLix
 
         /// <summary>
         /// Resets the slot counters along with the data lists, so the next mutators fill from the
-        /// first button again. Per-button stage and daily visibility is not reset here.
+        /// first button again. Every stage, daily and combiner button is hidden as well.
         /// </summary>
         private void Clear()
         {
@@ -134,6 +134,12 @@ namespace LansaLix
             dailyChallengeContainer.SetActive(false);
             stageMutatorContainer.SetActive(false);
             foreach (StatusEffectUI button in combinerButtons) {
+                button.gameObject.SetActive(false);
+            }
+            foreach (StatusEffectUI button in stageMutatorButtons) {
+                button.gameObject.SetActive(false);
+            }
+            foreach (StatusEffectUI button in dailyChallengeMutatorButtons) {
                 button.gameObject.SetActive(false);
             }
         }
