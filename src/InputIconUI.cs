@@ -71,10 +71,11 @@ namespace LansaLix
                 GamepadUIContextSystem.State.IReadonly gamepadUIContextSystemRo = appBinding.GetGamepadUIContextSystemRo();
                 ScreenSystem.State screenSystem = appBinding.GetScreenSystem();
                 bool flag = GetCanShow(inputSystemGameUIAccess, gamepadUIContextSystemRo, screenSystem, out var gamepadType);
-                // Visibility and gamepad type are folded into one hash, so the sprite and size are
-                // reassigned only when either changes.
+                // Visibility, gamepad use and gamepad type are folded into one hash, so the sprite
+                // and size are reassigned only when any of them changes.
                 VerifyHash verifyHash = new VerifyHash(null, null);
                 verifyHash.Advance(flag);
+                verifyHash.Advance(inputSystemGameUIAccess.IsUsingGamepad);
                 verifyHash.Advance((int)gamepadType);
                 int num = verifyHash.hash;
                 if (lastHash != num)
