@@ -108,7 +108,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		inventoryItemUi.OnSelfUnhovered = ItemUnhovered;
 		inventoryItemUi.OnSelfDragBegin = ItemDragStarted;
 		inventoryItemUi.OnSelfDragEnd = ItemDragEnded;
-		inventoryItemUi.OnSelfGamepadDrop = OnItemGamepadDropped;
+		inventoryItemUi.OnSelfGamepadDrop = ItemGamepadDropped;
 		inventoryItemUi.OnSelfPinged = ItemPinged;
 		inventoryItemUi.Initialize(invLocation, setClientAssetDb, setEventDb, setHoldToPressButtonDuration, setHoldToPressMinimumButtonDuration);
 	}
