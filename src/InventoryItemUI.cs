@@ -227,9 +227,9 @@ namespace LansaLix {
         }
 
         /// <summary>
-        /// A quantity of 0 or 1 shows no label. The label is hidden by ResetItem, so earlier text
-        /// does not stay on screen. The localised string chooses how to format the value; for 25000
-        /// it gets count=25000, thousands=25 and tenthousands=2.5.
+        /// A quantity of 0 or 1 hides the label, so earlier text does not stay on screen. The
+        /// localised string chooses how to format the value; for 25000 it gets count=25000,
+        /// thousands=25 and tenthousands=2.5.
         /// </summary>
         private void SetQuantity(long quantity) {
             if (quantity > 1) {
@@ -241,6 +241,8 @@ namespace LansaLix {
                 LocalizationHelper.SetLongVariable(valueLabelLocEvent, "count", quantity);
 
                 valueLabelLocEvent.gameObject.SetActive(true);
+            } else {
+                valueLabelLocEvent.gameObject.SetActive(false);
             }
         }
 
