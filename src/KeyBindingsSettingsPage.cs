@@ -37,7 +37,7 @@ public sealed class KeyBindingsSettingsPage : BaseSettingsPage {
 				// child when rows are missing.
 				keyBindRows.Add(Object.Instantiate(keyBindRows[0], keyBindRows[0].transform.parent));
 			}
-			keyBindRows[i].gameObject.SetActive(false);
+			keyBindRows[i].gameObject.SetActive(true);
 			keyBindRows[i].Initialize(comps.input.RemappableInputs[i], OnResetRowSelected, OnToggleRemapRowSelected);
 		}
 		using var _ = GenericPools.GetList<GameUIButton>(out var buttons);
