@@ -84,8 +84,8 @@ namespace LansaLix
         private int currentPage;
         private int numPagesForSlice;
         /// <summary>
-        /// -1 only marks that no hash has been stored yet; Set replaces it before any comparison
-        /// can send a request.
+        /// -1 only marks that no hash has been stored yet; Set or the error state replaces it
+        /// before any comparison can send a request.
         /// </summary>
         private int lastFilterHash = -1;
         private int lastCombinedHash = -1;
@@ -168,9 +168,11 @@ namespace LansaLix
             SetLeaderboardSpinnerActive(false);
 
             errorStateObject.SetActive(value: true);
-            // Marked as received so that Update starts checking. The error state still blocks new
-            // requests in CheckFilterChanged.
+            // Marked as received so that Update starts checking. The error state still blocks
+            // repeat requests in CheckFilterChanged until a filter or the page changes.
             hasReceivedFirstSet = true;
+            lastFilterHash = GetFilterHash();
+            lastCombinedHash = GetCombinedHash();
 
             // The party size label falls back to one when there is no data to show.
             LocalizationHelper.SetIntVariable(playerCountLocEvent, "count", 1);
@@ -304,11 +306,11 @@ namespace LansaLix
         {
             if (!hasReceivedFirstSet)
                 return;
-            // While a request is in flight, or after an error, no new request is sent; Set or a
-            // new error state ends these states.
+            // While a request is in flight, or after an error until a filter or the page changes,
+            // no new request is sent; Set or a new error state ends these states.
             if (spinner.gameObject.activeSelf)
                 return;
-            if (errorStateObject.activeSelf)
+            if (errorStateObject.activeSelf && lastCombinedHash == GetCombinedHash() && !focusPlayerNextUpdate && !forceFilterChanged)
                 return;
 
             int filterHash = GetFilterHash();
