@@ -17,6 +17,8 @@ namespace LansaLix
     
     private bool isInitialized;
 
+    private bool isClosing;
+
     protected override SystemId EventSystemId => SystemId.LevelPassStoreScreen;
     public override ScreenName GetScreenName() => ScreenName.LevelPassStore;
     public override string GetVisualResourceName() => LevelPassStoreScreenVisual.ResourceName;
@@ -56,6 +58,7 @@ namespace LansaLix
     {
       // Another sender can close this screen through this event, taking the same fade and teardown
       // path as the X button.
+      this.isClosing = false;
       EventHandlers.Subscribe<EventCloseLevelPassStoreScreen>(comps.events, (_, _, components) => { this.CloseScreen(components); });
     }
 
@@ -91,6 +94,12 @@ namespace LansaLix
     
     private void CloseScreen(Components comps)
     {
+      if (this.isClosing)
+      {
+        return;
+      }
+
+      this.isClosing = true;
       // Teardown is deferred until the fade finishes so the scene does not vanish while still on
       // screen.
       this.DoFadeTransitionToCloseScreen(comps, c =>
