@@ -75,7 +75,14 @@ public sealed class LocalizationSystem : EcsSystem<LocalizationSystem.Components
         comps.gameFsm.prolongingGameStateTransition.AddWait(new WaitForPredicate("InitialLoadLocalization", a => detectDone, null, LoadingScreen.DisplayStyle.FullScreen));
 
 
-        await InitializeLocalization(comps.localization, comps.preferencesRo, comps.events).RecPlayAwait();
+        try
+        {
+            await InitializeLocalization(comps.localization, comps.preferencesRo, comps.events).RecPlayAwait();
+        }
+        catch (Exception e)
+        {
+            Log.Error(LogGroups.Localization, $"Localization initialization failed: {e}");
+        }
 
         detectDone = true;
     }
