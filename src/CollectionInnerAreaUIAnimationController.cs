@@ -30,8 +30,7 @@ namespace LansaLix {
 		}
 
 		/// <summary>
-		/// IsAnimationInProgress stays true if the coroutine is stopped, since only a full run
-		/// clears it.
+		/// IsAnimationInProgress is cleared by a full run, or by KillAnimation.
 		/// </summary>
 		public IEnumerator BeginAnimationAsync(List<EquipmentData> vestigesMasteredThisRun, CollectionInnerAreaUI collectionInnerAreaUI, System.Action onAnimationFinished) {
 			IsAnimationInProgress = true;
@@ -84,6 +83,7 @@ namespace LansaLix {
 			if (animationCoroutine != null) {
 				StopCoroutine(animationCoroutine);
 				animationCoroutine = null;
+				IsAnimationInProgress = false;
 			}
 		}
 

@@ -141,6 +141,7 @@ namespace LansaLix
             {
                 StopCoroutine(animationCoroutine);
                 animationCoroutine = null;
+                IsAnimationInProgress = false;
             }
         }
 

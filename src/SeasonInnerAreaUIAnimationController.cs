@@ -32,8 +32,7 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Stopping the coroutine leaves IsAnimationInProgress true and never calls the finish
-        /// callback, so reward input stays blocked.
+        /// Stopping the coroutine clears IsAnimationInProgress but never calls the finish callback.
         /// </summary>
         public void KillAnimation()
         {
@@ -41,6 +40,7 @@ namespace LansaLix
             {
                 StopCoroutine(animationCoroutine);
                 animationCoroutine = null;
+                IsAnimationInProgress = false;
             }
         }
 

@@ -20,8 +20,7 @@ namespace LansaLix
         private Coroutine animationCoroutine;
 
         /// <summary>
-        /// Set for the whole run of the coroutine. KillAnimation never clears it, so after a kill
-        /// it stays true.
+        /// Set for the whole run of the coroutine; KillAnimation clears it.
         /// </summary>
         public bool IsAnimationInProgress { get; private set; }
 
@@ -70,6 +69,7 @@ namespace LansaLix
             {
                 StopCoroutine(animationCoroutine);
                 animationCoroutine = null;
+                IsAnimationInProgress = false;
             }
         }
 
