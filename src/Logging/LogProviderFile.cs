@@ -228,7 +228,7 @@ namespace LansaLix.Logging
         /// A shared empty writer stands in while no file is open, so Write can call WriteLine
         /// without a null check. CloseLog compares against it to avoid closing it.
         /// </summary>
-        private static StreamWriter writerNone = new StreamWriter(new MemoryStream(new byte[0]));
+        private static StreamWriter writerNone = new StreamWriter(Stream.Null);
         private StreamWriter _fileWriter = writerNone;
         private int _maxFileSizeBytes = 0;
         private int _fileSequence = 0;
