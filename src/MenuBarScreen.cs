@@ -338,6 +338,8 @@ namespace LansaLix
                 }
             }
 
+            UpdateLogbookButtonGleam(visual, comps);
+
             // The bar reads input only when no other screen is consuming inputs. The exception is
             // the tutorial highlight, which must let the stat button through.
             visual.SetCanReadInputs(comps.screensRo.IsAnyOtherScreenConsumingInputs(ScreenName.MenuBar) == false || highlightStatButtonForTutorial);
