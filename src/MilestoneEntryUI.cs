@@ -87,9 +87,12 @@ namespace LansaLix {
         // still fills the bar exactly once.
         var clampedPercentage = Mathf.Clamp01(currentProgress / (float)requiredProgress);
         // Completion is only decided when there is a single sub-objective; otherwise the entry is
-        // always drawn as not complete and the fill bar keeps its previous amount.
+        // always drawn as not complete, shows the progress text and has an empty fill bar.
         isQuestComplete = Mathf.Approximately(clampedPercentage, 1f);
         fillBar.fillAmount = clampedPercentage;
+      } else {
+        progressLocEvent.StringReference = progressLocString;
+        fillBar.fillAmount = 0f;
       }
       var xpReward = questData.CompletionXPReward;
       LocalizationHelper.SetIntVariable(xpLocEvent, "count", xpReward);
