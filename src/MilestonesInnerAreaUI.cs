@@ -110,7 +110,7 @@ namespace LansaLix {
     }
     public bool ApplyScreenInput(InputSignal inputSignal) {
       if (this.leftButton.TryTrigger(inputSignal)
-          || inputSignal.InputName == GameInputName.LTGeneric) {
+          || inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric)) {
         paginationHelper?.PaginateLeft();
         return true;
       }
