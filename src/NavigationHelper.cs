@@ -49,8 +49,7 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Returns the event system's first-selected object, which SetNavigationSelectable and
-        /// ClearNavigationSelectable keep in step with the selection. Null when there is no current
+        /// Returns the event system's currently selected object. Null when there is no current
         /// EventSystem.
         /// </summary>
         public static GameObject GetCurrentSelectedObject()
@@ -58,7 +57,7 @@ namespace LansaLix
             EventSystem eventSystem = EventSystem.current;
             if (eventSystem != null)
             {
-                return eventSystem.firstSelectedGameObject;
+                return eventSystem.currentSelectedGameObject;
             }
 
             return null;
@@ -77,7 +76,7 @@ namespace LansaLix
 
         /// <summary>
         /// Never changes the selection unless a gamepad is in use. Sets first-selected as well as
-        /// the current selection so GetCurrentSelectedObject reports this button.
+        /// the current selection.
         /// </summary>
         public static void SetNavigationSelectable(Selectable selectable)
         {
