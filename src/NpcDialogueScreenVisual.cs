@@ -351,8 +351,8 @@ namespace LansaLix
         }
 
         /// <summary>
-        /// Sets the type and styling first, then the text, then starts the portrait load, and shows
-        /// the screen last.
+        /// Sets the type and styling first, then the text, then shows the screen before it starts
+        /// the portrait load.
         /// </summary>
         public void Set(NpcDialogueType dialogueType, Ares.SharedSOs.NpcDialogueData npcData, QuestData questData, string bodyTextKey, LocalizationSystem.State.IReadonly localizationRo, bool setIsDazzle = false, Ares.SharedSOs.NpcDialogueData.PortraitMode protraitMode = Ares.SharedSOs.NpcDialogueData.PortraitMode.Default)
         {
@@ -422,6 +422,8 @@ namespace LansaLix
                 // An empty address starts no load, so the portrait stays hidden.
                 if(!string.IsNullOrEmpty(portraitAssetAddress))
                 {
+                    // Showing the screen resets the portrait state, so it happens before the load.
+                    SetVisible(true);
                     // The portrait fades only when it differs from the last one, so consecutive
                     // lines from the same speaker do not flicker.
                     useSpriteFader = lastAddressableSprite != portraitAssetAddress;
