@@ -279,10 +279,17 @@ namespace LansaLix
 		{
 			foreach (OffscreenQuestIndicator offscreenQuestIndicator in offscreenQuestIndicatorPoolingHelper.GetInstances())
 			{
-				// Reuses a free slot (invalid handle) before an existing match for the same
-				// entity. If a free slot comes first in the pool, one entity can end up tracked by
-				// two indicators.
-				if (offscreenQuestIndicator.EntityHandle.IsInvalid || offscreenQuestIndicator.EntityHandle == entityHandle)
+				// Reuses an existing match for the same entity before any free slot (invalid
+				// handle), so one entity is tracked by a single indicator.
+				if (offscreenQuestIndicator.EntityHandle == entityHandle)
+				{
+					return offscreenQuestIndicator;
+				}
+			}
+
+			foreach (OffscreenQuestIndicator offscreenQuestIndicator in offscreenQuestIndicatorPoolingHelper.GetInstances())
+			{
+				if (offscreenQuestIndicator.EntityHandle.IsInvalid)
 				{
 					return offscreenQuestIndicator;
 				}
