@@ -47,7 +47,7 @@ namespace LansaLix
             buttons.Add(partyControl2P.Button);
             buttons.Add(partyControl3P.Button);
             buttons.Add(partyControl4P.Button);
-            // Six buttons in a two-column grid, row first: the three queue frames, then the three
+            // Six buttons in two rows of three, row first: the three queue frames, then the three
             // party-size boxes.
             NavigationHelper.SetGridButtonNavigationRowFirst(buttons, 2, false);
             
