@@ -259,6 +259,7 @@ namespace LansaLix
             // drawing.
             toProcessPartyMemberData.Clear();
             hasShownCurrency = false;
+            lastPartyHash = -1;
         }
 
         protected override void UpdateInternalWithVisual(PartyScreenVisual visual, Components comps)
