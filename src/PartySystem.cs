@@ -2078,9 +2078,9 @@ public sealed class PartySystem : EcsSystem<PartySystem.Components>
                                   ? State.RankedModeOverrideNotSet : DifficultyHelper.GetTierLevel(
             comps.globalGameData, comps.party.RankedModeDifficultyLevelOverride);
 
-        // All four conditions must hold. The player must be solo, a preference must be stored, and
-        // both the stored guid and the tier must differ from the party's current values.
-        if (comps.party.IsInSoloParty() && comps.preferencesSystem.SoloRankOverride != State.RankedModeOverrideNotSet && comps.preferencesSystem.SoloChallengeRunDataGuid != comps.party.OptionalChallengeRunDataGuid && currentPartyTierLevel != comps.preferencesSystem.SoloRankOverride)
+        // The player must be solo, a preference must be stored, and either the stored guid or the
+        // tier must differ from the party's current values.
+        if (comps.party.IsInSoloParty() && comps.preferencesSystem.SoloRankOverride != State.RankedModeOverrideNotSet && (comps.preferencesSystem.SoloChallengeRunDataGuid != comps.party.OptionalChallengeRunDataGuid || currentPartyTierLevel != comps.preferencesSystem.SoloRankOverride))
         {
             DifficultyTierData difficultyTierData =
                 DifficultyHelper.GetDifficultyTierDataAtTierNumber(comps.globalGameData,
