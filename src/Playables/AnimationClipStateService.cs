@@ -821,9 +821,9 @@ public sealed class AnimationClipStateService
     {
         if (m_IsGraphPlaying)
         {
-            // Stops the whole shared PlayableGraph, not only this playable, which also halts the
-            // updater's other inputs.
-            if(m_AnimClipStatePlayable.graph.IsValid()) m_AnimClipStatePlayable.graph.Stop();
+            // Pauses only this playable; the shared PlayableGraph keeps running for the updater's
+            // other inputs.
+            if(m_AnimClipStatePlayable.playable.IsValid()) m_AnimClipStatePlayable.playable.Pause();
 
             m_IsGraphPlaying = false;
         }
