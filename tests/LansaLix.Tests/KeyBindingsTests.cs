@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using LansaLix.EcsEventSystem;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -8,9 +9,9 @@ using Xunit;
 namespace LansaLix.Tests
 {
     /// <summary>
-    /// The key bindings list from the start: each remappable input shows its default key, and a
-    /// rebinding made as the settings' key bindings page makes it (a row's remap request, then a
-    /// key pressed) is kept in the preferences and shown again after a restart.
+    /// The key bindings list from the start: each remappable input shows its default key and has a
+    /// row on the settings' key bindings page, and a rebinding made as that page makes it (a row's
+    /// remap request, then a key pressed) is kept in the preferences and shown again after a restart.
     /// </summary>
     [Collection("EngineLoop")]
     public class KeyBindingsTests
@@ -28,6 +29,15 @@ namespace LansaLix.Tests
                 KeybindEntry ability1 = rows.Single(row => row.NameReplacementText == "[KeyRemapLabel_Ability1]");
                 Assert.Equal("1", KeyDesc(appState, ability1));
                 Assert.Equal("w", KeyDesc(appState, rows.Single(row => row.NameReplacementText == "[KeyRemapLabel_MovementUp]")));
+
+                // The main menu's settings button opens the settings, whose key bindings page shows a row for each
+                // remappable input; the settings' X button closes them.
+                MainMenuScreenVisual mainMenu = ClientStart.WaitForVisual<MainMenuScreenVisual>(appState, ScreenName.MainMenu);
+                ClientStart.ClickUntil((GameUIButton)typeof(MainMenuScreenVisual).GetField("settingsButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainMenu), () => appState.Screens.IsScreenOpen(ScreenName.Settings));
+                SettingsScreenVisual settings = ClientStart.WaitForVisual<SettingsScreenVisual>(appState, ScreenName.Settings);
+                KeyBindingsSettingsPage page = settings.GetComponentInChildren<KeyBindingsSettingsPage>(true);
+                Assert.Equal(rows.Length, page.GetComponentsInChildren<KeyBindRow>(true).Count(row => row.gameObject.activeSelf));
+                ClientStart.ClickUntil((GameUIButton)typeof(SettingsScreenVisual).GetField("xButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings), () => !appState.Screens.IsScreenOpen(ScreenName.Settings));
 
                 // The row's remap button asks for the rebind; the next key pressed is taken.
                 Keyboard keyboard = UnityEngine.InputSystem.InputSystem.AddDevice<Keyboard>();
