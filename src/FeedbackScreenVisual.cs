@@ -113,8 +113,8 @@ public sealed class FeedbackScreenVisual : BaseScreenVisual
 
 	public override bool ApplyScreenInput(InputSignal inputSignal, EcsComponents comps)
 	{
-		// Cancel returns here, so the same signal is not checked against the checkbox
-		// and submit below.
+		// Cancel returns here, so the same signal is not checked against the checkbox and
+		// submit below.
 		if (cancelButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.EscapeScreen || inputSignal.InputName == GameInputName.BGeneric)
 		{
 			OnCancelCallback?.Invoke();

@@ -323,7 +323,7 @@ namespace LansaLix.Ares
 			// Are any prohibitions TRUE?
 			for ( int i = 0; i < dialogEvent.PlayerRecordProhibitions.Count; i++ )
 			{
-				if ( PlayerRecordQuerySystem.AreAllPlayerRecordConditionsTrue( playerEntHandle, dialogEvent.PlayerRecordProhibitions.GetRange( i, 1 ), worldEngineRo, worldStateRo, assetLibrary ) )
+				if ( PlayerRecordQuerySystem.MakeConditionQuery( playerEntHandle, dialogEvent.PlayerRecordProhibitions[i], worldEngineRo, worldStateRo, assetLibrary ) )
 				{
 					return false;
 				}

@@ -659,10 +659,6 @@ namespace LansaLix.Ares {
         /// </summary>
         public static bool IsDeadOrRemoved(WorldState.IReadonly worldState, EntityHandle entHandle) {
             var entityDBRo = worldState.GetEntityDBRo();
-            // A handle that is no longer present counts as removed, so true is returned for it.
-            if (!entityDBRo.GetHasEntity(entHandle)) {
-                return true;
-            }
             if (entityDBRo.GetHasEntity(entHandle)) {
                 var type = entityDBRo.GetEntityType(entHandle);
                 switch (type) {
@@ -685,9 +681,11 @@ namespace LansaLix.Ares {
                         }
                         break;
                 }
+                return false;
             }
 
-            return false;
+            // A handle that is no longer present counts as removed.
+            return true;
         }
     }
 }

@@ -239,7 +239,8 @@ namespace LansaLix.Ares
 
             public FriendshipDB UnPack()
             {
-                // A new DB gets its cache from the constructor. UnPackTo replaces the list and clears the cache.
+                // A new DB gets its cache from the constructor. UnPackTo replaces the list and
+                // clears the cache.
                 var _o = new FriendshipDB();
                 return this.UnPackTo(_o);
             }

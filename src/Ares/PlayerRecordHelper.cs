@@ -1515,7 +1515,8 @@ namespace LansaLix.Ares
             // The player count is taken from the target's party, not the instigator's. With an
             // invalid target the instigator's party is used instead, and with neither handle valid
             // it is 0.
-            globalPlayerUpdateContext.NumPlayersInRun = targetEntityHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(targetEntityHandle)) : instigatorEntityHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(instigatorEntityHandle)) : 0;
+            EntityHandle partyMemberHandle = targetEntityHandle.IsValid ? targetEntityHandle : instigatorEntityHandle;
+            globalPlayerUpdateContext.NumPlayersInRun = partyMemberHandle.IsValid ? GetNumPlayersInRun(unitCombatDbRo, unitCombatDbRo.GetPartyId(partyMemberHandle)) : 0;
 
             // The context fields stay null when a handle is invalid or does not resolve. A
             // non-empty filter list then rejects that context.

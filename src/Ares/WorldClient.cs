@@ -54,8 +54,6 @@ namespace LansaLix.Ares
         private int mostRecentClientCommandFrameAckByServer;
         private int mostRecentServerWorldStateFrameAckByClient;
 
-        private int mostRecentClientCommandFrameSentToServer;
-
         private InputStateAtFrame mostRecentInputStateAckByClient;
         private WorldStateFrame mostRecentWorldStateFrameAckByClient;
 
@@ -145,8 +143,6 @@ namespace LansaLix.Ares
 
             mostRecentClientCommandFrameAckByServer = 0;
             mostRecentServerWorldStateFrameAckByClient = 0;
-
-            mostRecentClientCommandFrameSentToServer = 0;
 
             mostRecentInputStateAckByClient = InputStateAtFrame.Invalid;
             mostRecentWorldStateFrameAckByClient = null;
@@ -496,10 +492,6 @@ namespace LansaLix.Ares
 
             queuedCommandFramePackages.Enqueue(package);
 
-            List<CommandFrame> packageFrames = package.GetCommandFrames();
-            // A package always holds at least the frame just pushed, so [^1] is that frame or a
-            // later one.
-            mostRecentClientCommandFrameSentToServer = packageFrames[^1].GetFrame();
             clientCommandFrameBufferSize = commandFramesToSendToServer.Count;
             clientCommandFrameBufferSizeMax = Math.Max(clientCommandFrameBufferSizeMax, clientCommandFrameBufferSize);
         }

@@ -70,11 +70,11 @@ namespace LansaLix.EcsStateMachine
                 PopState(comps);
             }
             // A new state under another root empties the path, so that root is entered first.
-            StateDef root = stateNew;
-            while (root.GetParent() != null) {
-                root = root.GetParent();
-            }
-            if (comps.stateMachineState.GetStates().Count == 0 && root != stateNew) {
+            if (comps.stateMachineState.GetStates().Count == 0 && !stateNew.IsRoot()) {
+                StateDef root = stateNew.GetParent();
+                while (!root.IsRoot()) {
+                    root = root.GetParent();
+                }
                 PushState(root.GetId(), comps);
             }
             // If the new state is deeper than the remaining path, its parent is entered first;

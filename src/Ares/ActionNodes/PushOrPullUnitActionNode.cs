@@ -77,7 +77,7 @@ namespace LansaLix.Ares.ActionNodes
             // The distance is clamped to the gap between the two units, so a pull stops at the
             // pusher instead of passing through. Example: a gap of 3 with distance 5 gives 3, and
             // with -5 gives -3.
-            distance = distance > diffMag ? diffMag : (distance < -diffMag ? -diffMag : distance);
+            distance = FixMath.Clamp(distance, -diffMag, diffMag);
 
             // A pull flips the sign, so the target moves back toward the pusher.
             FixVec2 targetPosition = pusheePosition + diff.Normalize() * distance * (pushUnit ? 1 : -1);

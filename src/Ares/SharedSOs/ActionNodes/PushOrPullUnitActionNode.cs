@@ -85,9 +85,9 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             FixVec2 direction = targetPos - selfPos;
             Fix magnitude = direction.GetMagnitude();
 
-            // The distance is clamped to the current separation.
-            // Example: separation 3.5 and distance 5 give 3.5; a distance of 0.8 stays 0.8.
-            distance = distance > magnitude ? magnitude : (distance < -magnitude ? -magnitude : distance);
+            // The distance is clamped to the current separation. Example: separation 3.5 and
+            // distance 5 give 3.5; a distance of 0.8 stays 0.8.
+            distance = FixMath.Clamp(distance, -magnitude, magnitude);
 
             // The offset starts from the target's own position, so a push of 3 moves it 3 further
             // from the unit. A pull of 3 at separation 3 lands it on the unit's position.

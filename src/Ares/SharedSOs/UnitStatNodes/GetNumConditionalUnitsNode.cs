@@ -88,8 +88,9 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
                         {
                             if (hasSourceEntityHandle)
                             {
-                                // With a source handle, a unit counts once if any effect instance with this id,
-                                // effective stacks, and that source is found on it.
+                                // With a source handle, a unit counts once if any effect
+                                // instance with this id, effective stacks, and that source is
+                                // found on it.
                                 foreach (StatusEffectState.IReadOnly statusEffectStateRo in statusEffectDbRo.GetStatusEffects(unitEntityHandle))
                                 {
                                     if (statusEffectStateRo.StatusDataId == statusEffectId)

@@ -1,7 +1,6 @@
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using XNode;
-using Fix = FixedPointy.Fix;
 
 namespace LansaLix.Ares.SharedSOs.UnitStatNodes
 {
@@ -37,8 +36,8 @@ namespace LansaLix.Ares.SharedSOs.UnitStatNodes
             if (maxHealth == 0)
                 return 0;
 
-            // The division truncates: 199 of 200 health gives 99, not 100. Health above max gives more
-            // than 100.
+            // The division truncates: 199 of 200 health gives 99, not 100. Health above max gives
+            // more than 100.
             return (int)((long)currentHealth * 100 / maxHealth);
         }
     }

@@ -2,8 +2,6 @@ using System;
 using LansaLix.SharedDataLoader;
 using UnityEngine;
 using XNode;
-using Fix = FixedPointy.Fix;
-using FixMath = FixedPointy.FixMath;
 
 namespace LansaLix.Ares.SharedSOs.UnitStatNodes
 {
