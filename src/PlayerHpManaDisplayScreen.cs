@@ -158,7 +158,7 @@ namespace LansaLix
                 lastCurrentMana = currentMana;
                 lastMaxMana = maxMana;
                 lastAdjustedMana = currentManaAdjustedForReservations;
-                maxManaThisTurn = maxMana;
+                maxManaThisTurn = maxManaAdjusted;
                 lastInCombat = isInCombat;
                 
                 visual.SetMana(currentMana, currentManaAdjustedForReservations, maxManaThisTurn, isInCombat);
