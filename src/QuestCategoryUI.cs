@@ -179,8 +179,8 @@ namespace LansaLix {
 			//Find each ActiveQuestInfo tied to an ability, a quest must have an ascension and upgrade Quest to be displayed.
 			using var temp = GenericPools.GetList<QuestAbilityInfo>(out var abilityQuestInfos);
 			this.questUIs.Clear();
-			// This handle stays invalid; ability rows are given it instead of the player handle.
-			var associatedEntityHandle = EntityHandle.InvalidEntity;
+			// Ability rows are given the stored player handle.
+			var associatedEntityHandle = this.playerEntityHandle;
 			for (var i = 0; i < questInfos.Count; i++) {
 				var abilityQuestInfo = questInfos[i];
 				var questData = abilityQuestInfo.QuestData;
