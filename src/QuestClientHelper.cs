@@ -147,7 +147,7 @@ namespace LansaLix
 
             // Summonable but not yet summoned: markers show over the summoner and are cleared on
             // the interactable.
-            if (interactableSummoner.IsValid)
+            if (dataViewer.CanBeSummoned && interactableSummoner.IsValid)
             {
                 eventSystemState.AddEvent(EventUpdateQuestAndDialogueVisibility.Create(
                     interactableSummoner,
