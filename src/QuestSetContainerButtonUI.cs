@@ -154,7 +154,7 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
             for (var i = 0; i < playerQuestSetContainerWrapper.questSetWrappers.Count; i++)
             {
                 // The pool only grows, until it has an instance at index i. Extra instances left
-                // over from an earlier, larger container are not hidden here.
+                // over from an earlier, larger container are hidden below.
                 while (i >= questSetSubButtonPoolingHelper.GetNumInstances())
                 {
                     questSetSubButtonPoolingHelper.InstantiateNew(questSetSubAreaRt);
@@ -167,6 +167,7 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
                 {
                     // The handlers are reassigned on every Set, so pooled rows always forward to
                     // this container's current callbacks.
+                    questSetButtonUI.gameObject.SetActive(true);
                     questSetButtonUI.OnQuestSetButtonSelected = OnQuestSetButtonSelected;
                     questSetButtonUI.OnQuestSetButtonNavEnter = OnQuestSetButtonNavEnter;
                     questSetButtonUI.Set(questSetWrapper, entityHandle, clientAssetDb, eventDb, localizationRo);
@@ -187,6 +188,13 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
         else
         {
             questSetSubAreaRt.sizeDelta = new Vector2(questSetSubAreaRt.sizeDelta.x, 0f);
+        }
+
+        int numUsedRows = containsDailyQuests ? 0 : playerQuestSetContainerWrapper.questSetWrappers.Count;
+        for (var i = numUsedRows; i < questSetSubButtonPoolingHelper.GetNumInstances(); i++)
+        {
+            var unusedButtonUI = questSetSubButtonPoolingHelper.GetAtIndex(i);
+            if (unusedButtonUI != null) unusedButtonUI.gameObject.SetActive(false);
         }
 
         questSetSubAreaRt.gameObject.SetActive(isExpanded);
@@ -224,6 +232,7 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
         {
             foreach (QuestSetButtonUI questSetButtonUI in questSetSubButtonPoolingHelper.GetInstances())
             {
+                if (questSetButtonUI == null || !questSetButtonUI.gameObject.activeSelf) continue;
                 if (questSetButtonUI.ApplyScreenInput(inputSignal))
                 {
                     if (questSetButtonUI.transform is RectTransform selectedRT)
