@@ -41,6 +41,11 @@ namespace LansaLix
         
         public void ClearImageDest()
         {
+            if (rawImageDest != null)
+            {
+                rawImageDest.enabled = false;
+            }
+            DestroyRenderTexture();
             rawImageDest = null;
             
             UpdateRenderTexture();
@@ -66,7 +71,7 @@ namespace LansaLix
 
             // Covers a new destination whose size matched the existing texture, since
             // CreateRenderTexture did not run to assign it.
-            if (rawImageDest.texture == null)
+            if (rawImageDest.texture != cameraSource.targetTexture)
             {
                 rawImageDest.texture = cameraSource.targetTexture;
             }
