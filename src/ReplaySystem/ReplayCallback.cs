@@ -112,11 +112,16 @@ namespace LansaLix.ReplaySystem
                     // each record sits right before its live call.
                     ReplayHelper.Replay.RecordCallbackParams<TParam1, TParam2, TParam3, TParam4>(param1, param2, param3, param4);
 
-                    result = callbackForClosure(param1, param2, param3, param4);
-
-                    // Set runs only after the callback returns normally. If the callback throws,
-                    // the waiting thread is not released.
-                    doneSignal?.Set();
+                    try
+                    {
+                        result = callbackForClosure(param1, param2, param3, param4);
+                    }
+                    finally
+                    {
+                        // Set runs whether the callback returns or throws, so the waiting thread
+                        // is always released.
+                        doneSignal?.Set();
+                    }
                 });
 
                 if (doneSignal != null)
