@@ -115,13 +115,18 @@ namespace LansaLix.ReplaySystem
             Replay replay = new Replay();
 
             replay.StartPlaying(replayFilePath, clientReplayType, 0, false, true, false, ReplayHelper.IsReplayCompressed(replayFilePath), true, progressBar);
-            replay.SetPosition(0);
-            foreach(var entry in replay.IterateEntries())
+            try
             {
-                yield return entry;
+                replay.SetPosition(0);
+                foreach(var entry in replay.IterateEntries())
+                {
+                    yield return entry;
+                }
             }
-
-            replay.Stop();
+            finally
+            {
+                replay.Stop();
+            }
         }
     }
 }
