@@ -21,7 +21,7 @@ namespace LansaLix.ReplaySystem
         public abstract void IncrCurId();
         public abstract void SetLastIdWritten();
         /// <summary>
-        /// Returns true when the current id equals the last id written; the effect depends on when
+        /// Returns true when the current id differs from the last id written; the effect depends on when
         /// callers increment the id and when they mark it as written.
         /// </summary>
         public abstract bool IsMustWrite();
@@ -56,7 +56,7 @@ namespace LansaLix.ReplaySystem
 
         public override bool IsMustWrite()
         {
-            return CurId == LastIdWritten;
+            return CurId != LastIdWritten;
         }
 
         public override void WriteToReplay(BinaryWriter writer)
@@ -92,7 +92,7 @@ namespace LansaLix.ReplaySystem
 
         public override bool IsMustWrite()
         {
-            return CurId == LastIdWritten;
+            return CurId != LastIdWritten;
         }
 
         public override void WriteToReplay(BinaryWriter writer)
