@@ -355,8 +355,15 @@ namespace LansaLix.ReplaySystem.UnityTime
         private async Task AwaitTask()
         {
             // 5000 is passed to RecPlayAwait; what it means is decided inside that method.
-            await task.RecPlayAwait(5000);
-            // If the await throws, isDone never becomes true and the coroutine waits forever.
+            try
+            {
+                await task.RecPlayAwait(5000);
+            }
+            catch (System.Exception e)
+            {
+                Log.Error(LogGroups.Replay, $"Awaited task failed: {e}");
+            }
+            // If the await throws, the exception is logged and the coroutine still stops waiting.
             this.isDone = true;
         }
 
