@@ -313,7 +313,7 @@ namespace LansaLix
                 bookIcon2.GetGameUIButton().SetOverrideNavigation(null, resumeRunButton.GetSelectable());
                 bossIcon.GetGameUIButton().SetOverrideNavigation(null, resumeRunButton.GetSelectable());
 
-                // Only one mutator gets a link, the first one that is visible and has data. The
+                // Each mutator that is visible and has data gets a link. The
                 // book's up link is sent through its mutator, and the mutator's own up link
                 // continues to the resume button.
                 if (mutator1.gameObject.activeSelf && mutator1.StageMutatorData != null)
@@ -321,7 +321,7 @@ namespace LansaLix
                     bookIcon1.GetGameUIButton().SetOverrideNavigation(null, mutator1.Button.GetSelectable());
                     mutator1.Button.SetOverrideNavigation(bookIcon1.GetGameUIButton().GetSelectable(), resumeRunButton.GetSelectable());
                 }
-                else if (mutator2.gameObject.activeSelf && mutator2.StageMutatorData != null)
+                if (mutator2.gameObject.activeSelf && mutator2.StageMutatorData != null)
                 {
                     bookIcon2.GetGameUIButton().SetOverrideNavigation(null, mutator2.Button.GetSelectable());
                     mutator2.Button.SetOverrideNavigation(bookIcon2.GetGameUIButton().GetSelectable(), resumeRunButton.GetSelectable());
