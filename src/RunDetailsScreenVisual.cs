@@ -102,6 +102,11 @@ namespace LansaLix
         /// </summary>
         private int lastAuthoredChallengeEnabledHash = -1;
 
+        /// <summary>
+        /// Whether the local player may change the rank; the dropdown stays hidden when false.
+        /// </summary>
+        private bool isRankChoiceAllowed = true;
+
         private LocalizationSystem.State.IReadonly localizationRo;
 
         private ClientAssetDB clientAssetDb;
@@ -167,7 +172,7 @@ namespace LansaLix
                 bool authoredChallengeEnabled = authoredChallengeEnabledHash == 1;
 
                 // The dropdown and the challenge list take turns; only one is visible.
-                rankChoiceDropdown.gameObject.SetActive(!authoredChallengeEnabled);
+                rankChoiceDropdown.gameObject.SetActive(!authoredChallengeEnabled && isRankChoiceAllowed);
 
                 NavigationHelper.SetNavigationSelectable(FirstGamepadSelectable);
                 
@@ -362,11 +367,12 @@ namespace LansaLix
                         currentDropdownChoice = 0;
                     }
 					// Keeps the fallback inside the list, for example tier 9 with 5 options
-					// becomes 5.
-					currentDropdownChoice = Mathf.Clamp(currentDropdownChoice, 0, localizedOptions.Count);
+					// becomes 4.
+					currentDropdownChoice = Mathf.Clamp(currentDropdownChoice, 0, localizedOptions.Count - 1);
 				}
 
                 // Only the party leader can change the rank.
+                isRankChoiceAllowed = isPartyleader;
                 rankChoiceDropdown.gameObject.SetActive(isPartyleader);
 
                 rankChoiceDropdown.SetOptions(localizedOptions);
