@@ -93,8 +93,9 @@ namespace LansaLix {
             if (waitToFinish) {
                 if (!createWindow) {
                     // Read output before waiting for exit (https://msdn.microsoft.com/en-us/library/system.diagnostics.processstartinfo.redirectstandardoutput(v=vs.110).aspx)
+                    Task<string> errorTask = process.StandardError.ReadToEndAsync();
                     result.output = process.StandardOutput.ReadToEnd();
-                    result.errorOutput = process.StandardError.ReadToEnd();
+                    result.errorOutput = errorTask.Result;
                 }
 
                 process.WaitForExit();
