@@ -123,12 +123,17 @@ namespace LansaLix
             if (comps.scenes.TryFindScene(sceneName, out var sceneState, expectToFind:false))
             {
                 var sceneOrNull = sceneState.GetScene();
-                // A scene still loading has no Scene value, so nothing is removed or unloaded for
-                // it and its pending entry remains.
+                // A scene still loading has no Scene value, so its pending entry is dropped and
+                // OnSceneLoaded unloads the scene once its load completes.
                 if (sceneOrNull.HasValue)
                 {
                     comps.scenes.RemoveScene(sceneOrNull.Value);
                     UnloadScene(sceneOrNull.Value);
+                }
+                else
+                {
+                    sceneState.SetScene(default(Scene));
+                    comps.scenes.RemoveScene(default(Scene));
                 }
 
             }
@@ -150,12 +155,17 @@ namespace LansaLix
 
                 if (!sceneState.GetSceneDef().IsPersistent())
                 {
-                    // A pending scene has no Scene yet and is skipped here; its entry stays and it
-                    // is kept once its load completes.
+                    // A pending scene has no Scene yet; its entry is dropped so OnSceneLoaded
+                    // unloads it once its load completes.
                     var sceneOrNull = sceneState.GetScene();
                     if (sceneOrNull.HasValue)
                     {
                         UnloadScene(comps, sceneOrNull.Value);
+                    }
+                    else
+                    {
+                        sceneState.SetScene(default(Scene));
+                        comps.scenes.RemoveScene(default(Scene));
                     }
                 }
             }
@@ -270,7 +280,7 @@ namespace LansaLix
                 else
                 {
                     // No pending entry means the request was dropped before the load finished, for
-                    // example by UnloadNonPersistentScenes skipping entries without a Scene, so
+                    // example by UnloadNonPersistentScenes dropping entries without a Scene, so
                     // the freshly loaded scene is unloaded here.
                     Log.Info(LogGroups.Gameplay, $"Scene finished loading but is no longer required: {sceneName}");
                     SceneSystem.UnloadScene(scene);
