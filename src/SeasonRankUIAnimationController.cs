@@ -98,7 +98,7 @@ namespace LansaLix
         {
             var playbackSpeed = 1.0f;
 
-            var animationTimeRequired = GetTotalSignedAnimationProgress();
+            var animationTimeRequired = Mathf.Abs(GetTotalSignedAnimationProgress());
             if (animationTimeRequired > 1.0f + Mathf.Epsilon)
             {
                 playbackSpeed /= animationTimeRequired;
@@ -116,7 +116,7 @@ namespace LansaLix
         /// </summary>
         public float GetTotalSignedAnimationProgress()
         {
-            return Mathf.Abs(currentProgress.rank - previousProgress.rank) + currentProgress.normalizedProgressToNextRank - previousProgress.normalizedProgressToNextRank;
+            return (currentProgress.rank - previousProgress.rank) + currentProgress.normalizedProgressToNextRank - previousProgress.normalizedProgressToNextRank;
         }
         
         private void Update()
@@ -144,6 +144,13 @@ namespace LansaLix
             {
                 animationProgress--;
                 displayRank++;
+            }
+            
+            // roll back if we need to
+            while (animationProgress < 0.0f)
+            {
+                animationProgress++;
+                displayRank--;
             }
             
             // convert to display values
