@@ -86,7 +86,7 @@ namespace LansaLix.SharedDataLoader
         {
             // The "\\?\" prefix lets Windows open paths longer than the usual limit, which the
             // long unique file names can exceed.
-            return @"\\?\" + Path.Combine(_cacheDir, "Assets", AssetLibraryServerDesktop.EditorSoDir, entry.GetUniqueFileName() + ".asset.bin");
+            return @"\\?\" + Path.Combine(_cacheDir, "Assets", AssetLibraryServerDesktop.EditorSoDir, entry.GetUniqueFileName() + ".asset.bin").Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
         }
 
         /// <summary>
