@@ -123,6 +123,8 @@ namespace LansaLix
       this.SetVisible(true);
       // Turned off for every item; only the nameplate branch loads a nameplate sprite.
       this.nameplatePreview.gameObject.SetActive(false);
+      // The nameplate branch below turns the preview's object off; every other item needs it on again.
+      this.characterPreview.gameObject.SetActive(true);
       
       if (cosmeticData != null)
       {
@@ -145,6 +147,7 @@ namespace LansaLix
           this.characterPreview.gameObject.SetActive(false);
           
           //set nameplate icon
+          this.nameplatePreview.gameObject.SetActive(true);
           this.nameplateSpriteHelper.StartSpriteLoad(cosmeticData.AssetAddressNameplate);
         }
         else
