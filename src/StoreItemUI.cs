@@ -163,6 +163,7 @@ namespace LansaLix {
          // We will only use the first class type provided for simplicity
          if (CharacterClassTypeHelper.TryGetCharacterClassData(classFilters.FirstOrDefault(), assetLibrary, out CharacterClassData characterClassData)) {
             this.addressableSpriteHelperClassIcon.StartSpriteLoad(characterClassData.AssetAddressIcon48);
+            this.classIcon.gameObject.SetActive(true);
          } else {
             this.classIcon.gameObject.SetActive(false);
          }
