@@ -613,10 +613,10 @@ namespace LansaLix {
                 // A dead zone of 0.25 ignores small stick drift.
                 if (explicitInput > 0.25f || explicitInput < -0.25f)
                 {
-                    // Scroll step per frame is deltaTime*100/gamepadScrollPercentPerSecond times
-                    // the stick value; at 60 fps, full tilt and 30, that is about 0.056 of the
+                    // Scroll step per frame is deltaTime*gamepadScrollPercentPerSecond/100 times
+                    // the stick value; at 60 fps, full tilt and 30, that is about 0.005 of the
                     // scrollbar per frame.
-                    float diff = ((Time.deltaTime * 100f) / gamepadScrollPercentPerSecond) * explicitInput;
+                    float diff = ((Time.deltaTime * gamepadScrollPercentPerSecond) / 100f) * explicitInput;
                     categoriesScrollbar.value = Mathf.Clamp01(categoriesScrollbar.value + diff);
                     return false;
                 }

@@ -248,9 +248,9 @@ namespace LansaLix
                 if (inputValueY > 0.25f || inputValueY < -0.25f)
                 {
                     // Scrollbar value 1 is the top, so pushing up scrolls up. At 60 fps with
-                    // default 30 and full tilt: 0.0167*100/30 ≈ 0.056 per frame. A larger setting
-                    // scrolls slower.
-                    var scrollValue = Time.deltaTime * 100f / gamepadScrollPercentPerSecond * inputValueY;
+                    // default 30 and full tilt: 0.0167*30/100 ≈ 0.005 per frame. A larger setting
+                    // scrolls faster.
+                    var scrollValue = Time.deltaTime * gamepadScrollPercentPerSecond / 100f * inputValueY;
                     categoriesScrollbar.value = Mathf.Clamp01(categoriesScrollbar.value + scrollValue);
                 }
             }
