@@ -72,7 +72,7 @@ namespace LansaLix
             // Nav enter only counts when the input comes from this button's own game UI.
             if (button.IsGameUIComponent(inputSignal.GameUI) && inputSignal.InputName == GameInputName.NavEnter)
             {
-                OnSuperlativeSetButtonSelected?.Invoke(this);
+                OnSuperlativesSetButtonNavEnter?.Invoke(this);
                 return true;
             }
 
