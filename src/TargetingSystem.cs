@@ -1147,11 +1147,11 @@ namespace LansaLix
             }
             
             var rangeMode = comps.targeting.TargetInfo.GetRangeMode();
-            // Radial and variable-range modes, and abilities cast from a totem, aim at the
-            // free-moving reticle. All other modes aim at a point along the aim direction at the
-            // ability's max range.
+            // Radial, dense-area and straight-line variable-range modes, and abilities cast from
+            // a totem, aim at the free-moving reticle. All other modes aim at a point along the
+            // aim direction at the ability's max range.
             if (rangeMode == RangeMode.RadialDistance ||
-                rangeMode == RangeMode.ConeVariableRange ||
+                rangeMode == RangeMode.DenseArea ||
                 rangeMode == RangeMode.StraightLineVariableRange)
             {
                 pointerPosition = casterPosition + comps.targeting.GamepadVirtualReticleOffset.ToFixVec2();
