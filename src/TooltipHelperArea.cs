@@ -137,6 +137,9 @@ namespace LansaLix {
             icon.sprite = manualSprite;
             icon.color = Color.white;
             titleRt.offsetMin = new Vector2(titleOffsetWithIcon, titleRt.offsetMin.y);
+            var hasTitle = !string.IsNullOrWhiteSpace(titleField.text);
+            titleRt.gameObject.SetActive(hasTitle);
+            descriptionRt.anchoredPosition = new Vector2(descriptionRt.anchoredPosition.x, -1 * (hasTitle ? heightOffset : heightOffsetWithoutTitle));
         }
 
         public ITooltipArea Set(EntityHandle localPlayerUnitHandle, string title, string description, Sprite manualSprite = null, HorizontalAlignmentOptions horizontalAlignment = HorizontalAlignmentOptions.Center) {
