@@ -45,8 +45,8 @@ namespace LansaLix
             outerRing.SetMesh(outerRingMesh, abilityId);
 
             Mesh dashedLineMesh = new Mesh();
-            // Filled from the centre out to setMaxRange - innerRingOffset, so range 5 gives 4.5.
-            ProceduralMeshUtils.CreateRing(dashedLineMesh, 0f, setMaxRange - innerRingOffset, currentSegmentCount, currentSegmentCount, -Mathf.PI / 2, Mathf.PI * 2, true);
+            // A thin ring of width lineWidth ending at setMaxRange - innerRingOffset, so range 5 gives 4.45 to 4.5.
+            ProceduralMeshUtils.CreateRing(dashedLineMesh, setMaxRange - innerRingOffset - lineWidth, setMaxRange - innerRingOffset, currentSegmentCount, currentSegmentCount, -Mathf.PI / 2, Mathf.PI * 2, true);
             dashedLine.SetMesh(dashedLineMesh, abilityId);
 
             Mesh circleMesh = new Mesh();
