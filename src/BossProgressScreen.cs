@@ -236,6 +236,7 @@ namespace LansaLix
 
         protected override void OnRegisterVisual(BossProgressScreenVisual visual, Components comps)
         {
+            lastHash = -1;
             // Hover tooltips are sent as events through a callback instead of being raised
             // straight from the UI handler.
             visual.OnStatusEffectHovered = (ui, pos) =>

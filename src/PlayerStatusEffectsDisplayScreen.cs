@@ -64,6 +64,7 @@ namespace LansaLix
 
         protected override void OnRegisterVisual(PlayerStatusEffectsDisplayScreenVisual visual, Components comps)
         {
+            lastHash = -1;
             var events = comps.events;
             visual.OnStatusIconHovered = (ui, pos) =>
             {

@@ -66,6 +66,7 @@ namespace LansaLix
 
 		protected override void OnRegisterVisual(StatDetailsScreenVisual visual, Components comps)
 		{
+			lastHash = -1;
 			// Visual callbacks are deferred through AddCallback so events are added during the
 			// screen's update with current components.
 			visual.OnXButtonClicked = delegate

@@ -74,6 +74,7 @@ namespace LansaLix {
         }
 
         protected override void OnRegisterVisual(StatHudScreenVisual visual, Components comps) {
+            lastHash = -1;
             visual.Initialize(
                 comps.networkRo.LocalEntityHandleInWorld,
                 comps.unitCombatDbRo,

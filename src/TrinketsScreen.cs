@@ -270,6 +270,7 @@ namespace LansaLix
         {
             // Stops updates from driving a visual that is gone.
             this.isInitialized = false;
+            lastHash = -1;
         }
         protected override void UpdateInternalWithVisual(TrinketsScreenVisual visual, Components comps)
         {
