@@ -888,9 +888,8 @@ namespace LansaLix
                 return true;
             }
 
-            // LT counts on any signal carrying its name, while RT needs a press this frame, so the
-            // two shoulder buttons trigger differently.
-            if (leftButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.LTGeneric)
+            // LT and RT each need a press this frame.
+            if (leftButton.TryTrigger(inputSignal) || inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric))
             {
                 paginationHelper?.PaginateLeft();
                 return true;

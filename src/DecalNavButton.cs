@@ -118,13 +118,13 @@ namespace LansaLix
 			// Left reports +1 and right reports -1 to OnNavButtonSelected, matching which arrow is
 			// shown at which end.
 			if (leftNavButton.TryTrigger(inputSignal) ||
-			    (isActive && inputSignal.InputName == GameInputName.LTGeneric))
+			    (isActive && inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric)))
 			{
 				OnNavButtonSelected?.Invoke(1);
 				return true;
 			}
 
-			// Unlike the left shoulder check, the right one requires a press this frame.
+			// Like the left shoulder check, the right one requires a press this frame.
 			if (rightNavButton.TryTrigger(inputSignal) ||
 			    (isActive && inputSignal.GetDidPressThisFrame(GameInputName.RTGeneric)))
 			{

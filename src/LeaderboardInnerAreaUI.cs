@@ -365,7 +365,7 @@ namespace LansaLix
                 currentPage = int.MinValue;
                 return true;
             }
-            if (leftOneButton.TryTrigger(inputSignal) || (leftOneButton.State == GameUIButton.StateType.Enabled && inputSignal.InputName == GameInputName.LTGeneric))
+            if (leftOneButton.TryTrigger(inputSignal) || (leftOneButton.State == GameUIButton.StateType.Enabled && inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric)))
             {
                 // Page changes only move currentPage; the request goes out from Update through
                 // CheckFilterChanged, which clamps the value and compares hashes.

@@ -173,12 +173,12 @@ namespace LansaLix {
 
       public override bool ApplyScreenInput(InputSignal inputSignal, EcsComponents comps) {
          // Left and right stick clicks and the triggers page without needing the on-screen buttons
-         // focused; RT requires a fresh press.
+         // focused; LT and RT require a fresh press.
          if (this.leftAllButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.L3Generic) {
             this.paginationHelper?.PaginateLeftAll();
             return true;
          }
-         if (this.leftOneButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.LTGeneric) {
+         if (this.leftOneButton.TryTrigger(inputSignal) || inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric)) {
             this.paginationHelper?.PaginateLeft();
             return true;
          }

@@ -449,8 +449,8 @@ namespace LansaLix
                 return true;
             }
 
-            // LT reacts to any signal with that name, while RT requires a press this frame.
-            if (this.leftButton.TryTrigger(inputSignal) || inputSignal.InputName == GameInputName.LTGeneric)
+            // LT and RT each require a press this frame.
+            if (this.leftButton.TryTrigger(inputSignal) || inputSignal.GetDidPressThisFrame(GameInputName.LTGeneric))
             {
                 this.paginationHelper?.PaginateLeft();
                 return true;
