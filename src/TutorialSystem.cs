@@ -561,7 +561,8 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 	/// <summary>
 	/// Advances every tutorial whose current state has a transition for this trigger and returns
 	/// true once one moves. Only one tutorial may be between None and Finished at a time. If
-	/// another is mid-flight, the trigger is parked in queuedTriggers and the call returns false.
+	/// another is mid-flight, the trigger is parked in queuedTriggers and the search goes on, so
+	/// the running tutorial can still take it; false only when no tutorial moved.
 	/// The loop returns on the first match, so at most one state machine moves per trigger.
 	/// </summary>
 	private static bool TryTransitionBecauseOfTrigger(Components comps, TutorialStateTransitionTrigger trigger)
@@ -609,7 +610,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 					{
 						comps.state.queuedTriggers.Add(trigger);
 					}
-					return false;
+					break;
 				}
 			}
 		}
