@@ -175,8 +175,8 @@ namespace LansaLix
 				});
 			};
 
-			// Vestige tooltips follow the same rule as card tooltips: on the rightmost card they
-			// anchor on the right side so they open inward.
+			// Like card tooltips, vestige tooltips move to the card's right side on the rightmost
+			// card; unlike them, they open inward over the card rather than outward beside it.
 			visual.OnVestigeIconHovered = (vestigeSetState, card, isRightmostCard) =>
 			{
 				AddCallback((comps) =>
@@ -489,6 +489,12 @@ namespace LansaLix
 				comps.events.AddEvent(EventDraftItem.Create(comps.networkRo.LocalEntityHandle, draftContextHandle, itemHandle));
 
 				this.AnalyticsTrackItemDraft(itemHandle, comps);
+			}
+			else
+			{
+				UpgradeDraftScreenVisual visual = GetVisualSpecific();
+				if (visual != null)
+					screenStateHelper.Unlock(visual);
 			}
 		}
 
