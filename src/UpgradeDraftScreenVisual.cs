@@ -785,8 +785,8 @@ namespace LansaLix
 
         /// <summary>
         /// Unaffordable cards ignore selection. Each case also requires the matching data to be
-        /// present, so a mode/data mismatch does nothing. AbilityCheat has no case here, so
-        /// selecting a card in that mode raises nothing from this method.
+        /// present, so a mode/data mismatch does nothing. AbilityCheat raises only the ability
+        /// data, with no interactable handle.
         /// </summary>
         private void InnerOnCardSelected(CardUI card)
         {
@@ -812,6 +812,10 @@ namespace LansaLix
 
                 case DraftMode.Ability when abilityData != null:
                     OnAbilitySelected?.Invoke(interactableHandle, abilityData);
+                    break;
+
+                case DraftMode.AbilityCheat when abilityData != null:
+                    OnAbilityCheatSelected?.Invoke(abilityData);
                     break;
 
                 case DraftMode.AbilityAscension when abilityData != null:
