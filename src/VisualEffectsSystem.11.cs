@@ -33,10 +33,9 @@ namespace LansaLix
                     }
                 }
                 
-                // The default indicator is tagged with PredictionId.Invalid, not the caller's
-                // predictionId, so RollBackFxWithPredictionId for that id does not match it. Only
-                // the custom indicator carries the id.
-                if (TrySpawnFx(FxAssetCategory.Common, FxAssetTag.PlayerAbilityTargeting, FxDespawnMode.ManualRelease, PredictionId.Invalid, out handle, out FxTargetingController fxTargetingController))
+                // The default indicator is tagged with the caller's predictionId, like the custom
+                // indicator, so RollBackFxWithPredictionId for that id matches it.
+                if (TrySpawnFx(FxAssetCategory.Common, FxAssetTag.PlayerAbilityTargeting, FxDespawnMode.ManualRelease, predictionId, out handle, out FxTargetingController fxTargetingController))
                 {
                     fxTargetingController.BindEntityController(totemController, handle);
                     return true;
