@@ -45,23 +45,22 @@ namespace LansaLix
             Log.Assert( LogGroups.Animation, pathVelocity > ((Fix)0), "Path Velocity must be greater than zero" );
             Log.Assert( LogGroups.Animation, pathIncludingStartAndEnd != null && pathIncludingStartAndEnd.Count >= 2, "Path (including start and end) must be non-zero and have at least two nodes" );
 
-            // Adds up the squared segment lengths and takes one root of the total, so duration
-            // comes from sqrt(sum of squares) rather than the summed lengths. Two segments of 3
-            // and 4 give sqrt(25)=5, not 7; at velocity 5 that makes 1 second.
-            Fix totalSqrDistance = Fix.Zero;
+            // Adds up the segment lengths, so duration comes from the total path length. Two
+            // segments of 3 and 4 give 7; at velocity 7 that makes 1 second.
+            Fix totalDistance = Fix.Zero;
             if( pathIncludingStartAndEnd != null )
             {                
                 for( int i = 1; i < pathIncludingStartAndEnd.Count; i++ )
                 {
-                    totalSqrDistance += (pathIncludingStartAndEnd[i] - pathIncludingStartAndEnd[i-1]).GetSqrMagnitude();
+                    totalDistance += FixMath.Sqrt( (pathIncludingStartAndEnd[i] - pathIncludingStartAndEnd[i-1]).GetSqrMagnitude() );
                 }
             }
 
             // A zero-length path, or a null path, leaves the state at None, which avoids a zero
             // duration in LateUpdate.
-            if( totalSqrDistance > Fix.Zero )
+            if( totalDistance > Fix.Zero )
             {
-                movePathAnimationDuration        = ( FixMath.Sqrt( totalSqrDistance ) / pathVelocity ).ToDouble();
+                movePathAnimationDuration        = ( totalDistance / pathVelocity ).ToDouble();
                 movePathIncludingStartAndEnd     = pathIncludingStartAndEnd;
                 movePathTurnToFaceTargetPositionAtEnd = turnToFaceTargetPosition;
                 movePathAnimationState           = MovePathAnimationState.InitialTurn;
