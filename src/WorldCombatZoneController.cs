@@ -60,7 +60,8 @@ namespace LansaLix
 
         public void SetCombatZoneTriggerRadius(Fix setRadius)
         {
-            fenceEffect.SetRadius(setRadius);
+            // The trigger radius is the simulation's; the fence and the in-range check use the
+            // fence radius.
         }
 
         /// <summary>
