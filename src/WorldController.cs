@@ -446,6 +446,8 @@ namespace LansaLix
         {
             // Keep the replay somewhat paused so we don't distract from UI debugging
             ReplayHelper.Replay.SetPaused(true);
+            DisplayDebugInfo();
+            DisplayDebugWarnings();
             DisplayReplayStatus();
             ReplayHelper.Replay.SetPaused(false);
         }
