@@ -432,7 +432,7 @@ namespace LansaLix
         {
             if (this.InteractableControllerExtension != null)
             {
-                this.InitForCurrentWorldState(networkSystemRo, worldStateRo, assetLibrary);
+                this.InteractableControllerExtension.ResetForCurrentWorldState(networkSystemRo, worldStateRo: worldStateRo, assetLibrary: assetLibrary);
             }
         }
 
