@@ -180,8 +180,9 @@ namespace LansaLix
         // NOTE: Any code run in Update previously should go in here so we don't use native Unity Update and can have more control over update order
         public virtual void UpdateController(ViewsSystem.Components comps, float deltaTime)
         {
-            // Overrides must call this base method, or this unit's cosmetic fx stop updating.
+            // Overrides must call this base method, or this unit's cosmetic fx and channeled links stop updating.
             UpdateCosmeticFx(comps, deltaTime);
+            UpdateChanneledStatusEffectUIs();
         }
 
         protected bool TryGetVfxSystem(out IFxRequest vfxSystem)
