@@ -368,6 +368,7 @@ namespace LansaLix
         private void OnAbilityMainAnimationEnd(AbilityAnimationType animType, string animCustomTypeTag)
         {
             this.isAbilityMainAnimationStarted = false;
+            this.isAbilityMainAnimationComplete = true;
         }
 
         private void DeinitializeAnimationCompleteCallbacks()
