@@ -191,10 +191,10 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
         }
 
         int numUsedRows = containsDailyQuests ? 0 : playerQuestSetContainerWrapper.questSetWrappers.Count;
-        for (var i = numUsedRows; i < questSetSubButtonPoolingHelper.GetNumInstances(); i++)
+        IReadOnlyList<QuestSetButtonUI> questSetButtonUIs = questSetSubButtonPoolingHelper.GetInstances();
+        for (var i = numUsedRows; i < questSetButtonUIs.Count; i++)
         {
-            var unusedButtonUI = questSetSubButtonPoolingHelper.GetAtIndex(i);
-            if (unusedButtonUI != null) unusedButtonUI.gameObject.SetActive(false);
+            questSetButtonUIs[i].gameObject.SetActive(false);
         }
 
         questSetSubAreaRt.gameObject.SetActive(isExpanded);
@@ -232,7 +232,7 @@ public sealed class QuestSetContainerButtonUI : MonoBehaviour {
         {
             foreach (QuestSetButtonUI questSetButtonUI in questSetSubButtonPoolingHelper.GetInstances())
             {
-                if (questSetButtonUI == null || !questSetButtonUI.gameObject.activeSelf) continue;
+                if (!questSetButtonUI.gameObject.activeSelf) continue;
                 if (questSetButtonUI.ApplyScreenInput(inputSignal))
                 {
                     if (questSetButtonUI.transform is RectTransform selectedRT)
