@@ -1,11 +1,11 @@
-using throwayResourcesMergeFix = LansaLix.SharedDataLoader;
+using LansaLix.SharedDataLoader;
 
 namespace LansaLix.Ares.SharedSOs.WorldGen
 {
 	/// <summary>
 	/// Content that fills a socket, possibly holding its own nested sockets.
 	/// </summary>
-	[throwayResourcesMergeFix.LocalizeGenerateDataKeys]
+	[LocalizeGenerateDataKeys]
 	public class SocketContent : BaseData
 	{
 		public Plug plug;
