@@ -9,7 +9,6 @@ namespace LansaLix.Ares
 using global::System;
 using global::System.Collections.Generic;
 using global::FlatBuffers;
-using Flatbuffers = FlatBuffers;
 
 public class InteractableDB : IWorldStateSystem, IWorldStateSystemReadonly, IVerifyHash, InteractableDB.IReadonly
 {

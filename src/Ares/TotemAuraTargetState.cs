@@ -7,7 +7,6 @@ namespace LansaLix.Ares
 using global::System;
 using global::System.Collections.Generic;
 using global::FlatBuffers;
-using Flatbuffers = FlatBuffers;
 
 public class TotemAuraTargetState : IVerifyHash, ICopyTo<TotemAuraTargetState>, TotemAuraTargetState.IReadOnly
 {
