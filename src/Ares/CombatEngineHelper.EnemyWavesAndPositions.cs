@@ -240,7 +240,7 @@ namespace LansaLix.Ares {
                 case RangeMode.Cone:
                     // The full circle uses the max range as its radius around the owner.
                     if (targetInfo.GetWidth() == Fix.From(360)) {
-                        // WORKAROUND for issue Cone 360 is not a full circle #62780. Ideally SphericalSlice would be the right solution for this, but it got no priority
+                        // WORKAROUND: a 360 cone is not a full circle. Ideally SphericalSlice would be the right solution for this, but it got no priority
                         unitOccupiedSpace = new UnitOccupiedSpace(
                             UnitOccupiedSpace.OccupiedSpaceType.Circle,
                             entityHandle,
