@@ -11,7 +11,7 @@ using LansaLix.Ares.SharedSOs;
 
 namespace LansaLix.Ares
 {
-    // this class implements the client-sid entity management that phase 2 of the overall 
+    // this class implements the client-side entity management, part of the overall 
     // entity-management to be implemented on both the client & the server.
     public class WorldClient : WorldClient.IReadonly
     {
