@@ -451,12 +451,12 @@ namespace LansaLix.Ares
                     // A vtable offset of zero means the field was not written. The default is
                     // returned in that case: null for references, 0 for ints, which matches the
                     // builder skipping values equal to their default.
-                    int num = this.__p.__offset(4);
-                    if (num == 0)
+                    int offset = this.__p.__offset(4);
+                    if (offset == 0)
                     {
                         return null;
                     }
-                    return new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb));
+                    return new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb));
                 }
             }
 
@@ -464,12 +464,12 @@ namespace LansaLix.Ares
             {
                 get
                 {
-                    int num = this.__p.__offset(6);
-                    if (num == 0)
+                    int offset = this.__p.__offset(6);
+                    if (offset == 0)
                     {
                         return null;
                     }
-                    return this.__p.__string(num + this.__p.bb_pos);
+                    return this.__p.__string(offset + this.__p.bb_pos);
                 }
             }
 
@@ -487,12 +487,12 @@ namespace LansaLix.Ares
             {
                 get
                 {
-                    int num = this.__p.__offset(8);
-                    if (num == 0)
+                    int offset = this.__p.__offset(8);
+                    if (offset == 0)
                     {
                         return null;
                     }
-                    return this.__p.__string(num + this.__p.bb_pos);
+                    return this.__p.__string(offset + this.__p.bb_pos);
                 }
             }
 
@@ -508,98 +508,98 @@ namespace LansaLix.Ares
 
             public PendingSeasonReward.FbPendingSeasonReward? PendingSeasonRewards(int j)
             {
-                int num = this.__p.__offset(10);
-                if (num == 0)
+                int offset = this.__p.__offset(10);
+                if (offset == 0)
                 {
                     return null;
                 }
                 // Each vector element is a 4-byte offset to a table, so element j sits at vector
                 // start plus j*4 and must be followed indirectly. The index is not checked against
                 // the length.
-                return new PendingSeasonReward.FbPendingSeasonReward?(default(PendingSeasonReward.FbPendingSeasonReward).__assign(this.__p.__indirect(this.__p.__vector(num) + j * 4), this.__p.bb));
+                return new PendingSeasonReward.FbPendingSeasonReward?(default(PendingSeasonReward.FbPendingSeasonReward).__assign(this.__p.__indirect(this.__p.__vector(offset) + j * 4), this.__p.bb));
             }
 
             public int PendingSeasonRewardsLength
             {
                 get
                 {
-                    int num = this.__p.__offset(10);
-                    if (num == 0)
+                    int offset = this.__p.__offset(10);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
             public ClaimedSeasonReward.FbClaimedSeasonReward? ClaimedSeasonRewards(int j)
             {
-                int num = this.__p.__offset(12);
-                if (num == 0)
+                int offset = this.__p.__offset(12);
+                if (offset == 0)
                 {
                     return null;
                 }
-                return new ClaimedSeasonReward.FbClaimedSeasonReward?(default(ClaimedSeasonReward.FbClaimedSeasonReward).__assign(this.__p.__indirect(this.__p.__vector(num) + j * 4), this.__p.bb));
+                return new ClaimedSeasonReward.FbClaimedSeasonReward?(default(ClaimedSeasonReward.FbClaimedSeasonReward).__assign(this.__p.__indirect(this.__p.__vector(offset) + j * 4), this.__p.bb));
             }
 
             public int ClaimedSeasonRewardsLength
             {
                 get
                 {
-                    int num = this.__p.__offset(12);
-                    if (num == 0)
+                    int offset = this.__p.__offset(12);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
             public string PremiumPassesOwnedGuids(int j)
             {
-                int num = this.__p.__offset(14);
-                if (num == 0)
+                int offset = this.__p.__offset(14);
+                if (offset == 0)
                 {
                     return null;
                 }
                 // String elements are also 4-byte offsets. __string resolves the indirection
                 // itself, so no __indirect is needed here.
-                return this.__p.__string(this.__p.__vector(num) + j * 4);
+                return this.__p.__string(this.__p.__vector(offset) + j * 4);
             }
 
             public int PremiumPassesOwnedGuidsLength
             {
                 get
                 {
-                    int num = this.__p.__offset(14);
-                    if (num == 0)
+                    int offset = this.__p.__offset(14);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
             public string CompletedAuthoredChallengeGuids(int j)
             {
-                int num = this.__p.__offset(16);
-                if (num == 0)
+                int offset = this.__p.__offset(16);
+                if (offset == 0)
                 {
                     return null;
                 }
-                return this.__p.__string(this.__p.__vector(num) + j * 4);
+                return this.__p.__string(this.__p.__vector(offset) + j * 4);
             }
 
             public int CompletedAuthoredChallengeGuidsLength
             {
                 get
                 {
-                    int num = this.__p.__offset(16);
-                    if (num == 0)
+                    int offset = this.__p.__offset(16);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
@@ -607,12 +607,12 @@ namespace LansaLix.Ares
             {
                 get
                 {
-                    int num = this.__p.__offset(18);
-                    if (num == 0)
+                    int offset = this.__p.__offset(18);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.bb.GetInt(num + this.__p.bb_pos);
+                    return this.__p.bb.GetInt(offset + this.__p.bb_pos);
                 }
             }
 
@@ -620,12 +620,12 @@ namespace LansaLix.Ares
             {
                 get
                 {
-                    int num = this.__p.__offset(20);
-                    if (num == 0)
+                    int offset = this.__p.__offset(20);
+                    if (offset == 0)
                     {
                         return null;
                     }
-                    return this.__p.__string(num + this.__p.bb_pos);
+                    return this.__p.__string(offset + this.__p.bb_pos);
                 }
             }
 
@@ -641,24 +641,24 @@ namespace LansaLix.Ares
 
             public SeasonProgress.FbSeasonProgress? AllRewardSeasonsProgress(int j)
             {
-                int num = this.__p.__offset(22);
-                if (num == 0)
+                int offset = this.__p.__offset(22);
+                if (offset == 0)
                 {
                     return null;
                 }
-                return new SeasonProgress.FbSeasonProgress?(default(SeasonProgress.FbSeasonProgress).__assign(this.__p.__indirect(this.__p.__vector(num) + j * 4), this.__p.bb));
+                return new SeasonProgress.FbSeasonProgress?(default(SeasonProgress.FbSeasonProgress).__assign(this.__p.__indirect(this.__p.__vector(offset) + j * 4), this.__p.bb));
             }
 
             public int AllRewardSeasonsProgressLength
             {
                 get
                 {
-                    int num = this.__p.__offset(22);
-                    if (num == 0)
+                    int offset = this.__p.__offset(22);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
@@ -666,35 +666,35 @@ namespace LansaLix.Ares
             {
                 get
                 {
-                    int num = this.__p.__offset(24);
-                    if (num == 0)
+                    int offset = this.__p.__offset(24);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.bb.GetInt(num + this.__p.bb_pos);
+                    return this.__p.bb.GetInt(offset + this.__p.bb_pos);
                 }
             }
 
             public SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry? SeasonLevelHistory(int j)
             {
-                int num = this.__p.__offset(26);
-                if (num == 0)
+                int offset = this.__p.__offset(26);
+                if (offset == 0)
                 {
                     return null;
                 }
-                return new SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry?(default(SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry).__assign(this.__p.__indirect(this.__p.__vector(num) + j * 4), this.__p.bb));
+                return new SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry?(default(SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry).__assign(this.__p.__indirect(this.__p.__vector(offset) + j * 4), this.__p.bb));
             }
 
             public int SeasonLevelHistoryLength
             {
                 get
                 {
-                    int num = this.__p.__offset(26);
-                    if (num == 0)
+                    int offset = this.__p.__offset(26);
+                    if (offset == 0)
                     {
                         return 0;
                     }
-                    return this.__p.__vector_len(num);
+                    return this.__p.__vector_len(offset);
                 }
             }
 
@@ -1016,98 +1016,98 @@ namespace LansaLix.Ares
                 {
                     return default(Offset<SeasonContext.FbSeasonContext>);
                 }
-                StringOffset stringOffset;
+                StringOffset currentSeasonGuidOffset;
                 if (_o.currentSeasonGuid != null)
                 {
-                    stringOffset = builder.CreateString(_o.currentSeasonGuid);
+                    currentSeasonGuidOffset = builder.CreateString(_o.currentSeasonGuid);
                 }
                 else
                 {
-                    stringOffset = default(StringOffset);
+                    currentSeasonGuidOffset = default(StringOffset);
                 }
-                StringOffset stringOffset2;
+                StringOffset currentSeasonSliceGuidOffset;
                 if (_o.currentSeasonSliceGuid != null)
                 {
-                    stringOffset2 = builder.CreateString(_o.currentSeasonSliceGuid);
+                    currentSeasonSliceGuidOffset = builder.CreateString(_o.currentSeasonSliceGuid);
                 }
                 else
                 {
-                    stringOffset2 = default(StringOffset);
+                    currentSeasonSliceGuidOffset = default(StringOffset);
                 }
                 // Each element of a list is packed before the vector that holds its offsets is
                 // started, because FlatBuffers forbids building a table while a vector is open.
-                VectorOffset vectorOffset = default(VectorOffset);
+                VectorOffset pendingSeasonRewardsOffset = default(VectorOffset);
                 if (_o.pendingSeasonRewards != null)
                 {
-                    Offset<PendingSeasonReward.FbPendingSeasonReward>[] array = new Offset<PendingSeasonReward.FbPendingSeasonReward>[_o.pendingSeasonRewards.Count];
-                    for (int i = 0; i < array.Length; i++)
+                    Offset<PendingSeasonReward.FbPendingSeasonReward>[] pendingSeasonRewardOffsets = new Offset<PendingSeasonReward.FbPendingSeasonReward>[_o.pendingSeasonRewards.Count];
+                    for (int i = 0; i < pendingSeasonRewardOffsets.Length; i++)
                     {
-                        array[i] = PendingSeasonReward.FbPendingSeasonReward.Pack(builder, _o.pendingSeasonRewards[i], context);
+                        pendingSeasonRewardOffsets[i] = PendingSeasonReward.FbPendingSeasonReward.Pack(builder, _o.pendingSeasonRewards[i], context);
                     }
-                    vectorOffset = SeasonContext.FbSeasonContext.CreatePendingSeasonRewardsVector(builder, context, array);
+                    pendingSeasonRewardsOffset = SeasonContext.FbSeasonContext.CreatePendingSeasonRewardsVector(builder, context, pendingSeasonRewardOffsets);
                 }
-                VectorOffset vectorOffset2 = default(VectorOffset);
+                VectorOffset claimedSeasonRewardsOffset = default(VectorOffset);
                 if (_o.claimedSeasonRewards != null)
                 {
-                    Offset<ClaimedSeasonReward.FbClaimedSeasonReward>[] array2 = new Offset<ClaimedSeasonReward.FbClaimedSeasonReward>[_o.claimedSeasonRewards.Count];
-                    for (int j = 0; j < array2.Length; j++)
+                    Offset<ClaimedSeasonReward.FbClaimedSeasonReward>[] claimedSeasonRewardOffsets = new Offset<ClaimedSeasonReward.FbClaimedSeasonReward>[_o.claimedSeasonRewards.Count];
+                    for (int j = 0; j < claimedSeasonRewardOffsets.Length; j++)
                     {
-                        array2[j] = ClaimedSeasonReward.FbClaimedSeasonReward.Pack(builder, _o.claimedSeasonRewards[j], context);
+                        claimedSeasonRewardOffsets[j] = ClaimedSeasonReward.FbClaimedSeasonReward.Pack(builder, _o.claimedSeasonRewards[j], context);
                     }
-                    vectorOffset2 = SeasonContext.FbSeasonContext.CreateClaimedSeasonRewardsVector(builder, context, array2);
+                    claimedSeasonRewardsOffset = SeasonContext.FbSeasonContext.CreateClaimedSeasonRewardsVector(builder, context, claimedSeasonRewardOffsets);
                 }
-                VectorOffset vectorOffset3 = default(VectorOffset);
+                VectorOffset premiumPassesOwnedGuidsOffset = default(VectorOffset);
                 if (_o.premiumPassesOwnedGuids != null)
                 {
-                    StringOffset[] array3 = new StringOffset[_o.premiumPassesOwnedGuids.Count];
-                    for (int k = 0; k < array3.Length; k++)
+                    StringOffset[] premiumPassOwnedGuidOffsets = new StringOffset[_o.premiumPassesOwnedGuids.Count];
+                    for (int k = 0; k < premiumPassOwnedGuidOffsets.Length; k++)
                     {
-                        array3[k] = builder.CreateString(_o.premiumPassesOwnedGuids[k]);
+                        premiumPassOwnedGuidOffsets[k] = builder.CreateString(_o.premiumPassesOwnedGuids[k]);
                     }
-                    vectorOffset3 = SeasonContext.FbSeasonContext.CreatePremiumPassesOwnedGuidsVector(builder, context, array3);
+                    premiumPassesOwnedGuidsOffset = SeasonContext.FbSeasonContext.CreatePremiumPassesOwnedGuidsVector(builder, context, premiumPassOwnedGuidOffsets);
                 }
-                VectorOffset vectorOffset4 = default(VectorOffset);
+                VectorOffset completedAuthoredChallengeGuidsOffset = default(VectorOffset);
                 if (_o.completedAuthoredChallengeGuids != null)
                 {
-                    StringOffset[] array4 = new StringOffset[_o.completedAuthoredChallengeGuids.Count];
-                    for (int l = 0; l < array4.Length; l++)
+                    StringOffset[] completedAuthoredChallengeGuidOffsets = new StringOffset[_o.completedAuthoredChallengeGuids.Count];
+                    for (int l = 0; l < completedAuthoredChallengeGuidOffsets.Length; l++)
                     {
-                        array4[l] = builder.CreateString(_o.completedAuthoredChallengeGuids[l]);
+                        completedAuthoredChallengeGuidOffsets[l] = builder.CreateString(_o.completedAuthoredChallengeGuids[l]);
                     }
-                    vectorOffset4 = SeasonContext.FbSeasonContext.CreateCompletedAuthoredChallengeGuidsVector(builder, context, array4);
+                    completedAuthoredChallengeGuidsOffset = SeasonContext.FbSeasonContext.CreateCompletedAuthoredChallengeGuidsVector(builder, context, completedAuthoredChallengeGuidOffsets);
                 }
-                StringOffset stringOffset3;
+                StringOffset selectedRewardsSeasonGuidOffset;
                 if (_o.selectedRewardsSeasonGuid != null)
                 {
-                    stringOffset3 = builder.CreateString(_o.selectedRewardsSeasonGuid);
+                    selectedRewardsSeasonGuidOffset = builder.CreateString(_o.selectedRewardsSeasonGuid);
                 }
                 else
                 {
-                    stringOffset3 = default(StringOffset);
+                    selectedRewardsSeasonGuidOffset = default(StringOffset);
                 }
-                VectorOffset vectorOffset5 = default(VectorOffset);
+                VectorOffset allRewardSeasonsProgressOffset = default(VectorOffset);
                 if (_o.allRewardSeasonsProgress != null)
                 {
-                    Offset<SeasonProgress.FbSeasonProgress>[] array5 = new Offset<SeasonProgress.FbSeasonProgress>[_o.allRewardSeasonsProgress.Count];
-                    for (int m = 0; m < array5.Length; m++)
+                    Offset<SeasonProgress.FbSeasonProgress>[] rewardSeasonProgressOffsets = new Offset<SeasonProgress.FbSeasonProgress>[_o.allRewardSeasonsProgress.Count];
+                    for (int m = 0; m < rewardSeasonProgressOffsets.Length; m++)
                     {
-                        array5[m] = SeasonProgress.FbSeasonProgress.Pack(builder, _o.allRewardSeasonsProgress[m], context);
+                        rewardSeasonProgressOffsets[m] = SeasonProgress.FbSeasonProgress.Pack(builder, _o.allRewardSeasonsProgress[m], context);
                     }
-                    vectorOffset5 = SeasonContext.FbSeasonContext.CreateAllRewardSeasonsProgressVector(builder, context, array5);
+                    allRewardSeasonsProgressOffset = SeasonContext.FbSeasonContext.CreateAllRewardSeasonsProgressVector(builder, context, rewardSeasonProgressOffsets);
                 }
-                VectorOffset vectorOffset6 = default(VectorOffset);
+                VectorOffset seasonLevelHistoryOffset = default(VectorOffset);
                 if (_o.seasonLevelHistory != null)
                 {
-                    Offset<SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry>[] array6 = new Offset<SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry>[_o.seasonLevelHistory.Count];
-                    for (int n = 0; n < array6.Length; n++)
+                    Offset<SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry>[] seasonLevelHistoryEntryOffsets = new Offset<SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry>[_o.seasonLevelHistory.Count];
+                    for (int n = 0; n < seasonLevelHistoryEntryOffsets.Length; n++)
                     {
-                        array6[n] = SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry.Pack(builder, _o.seasonLevelHistory[n], context);
+                        seasonLevelHistoryEntryOffsets[n] = SeasonLevelHistoryEntry.FbSeasonLevelHistoryEntry.Pack(builder, _o.seasonLevelHistory[n], context);
                     }
-                    vectorOffset6 = SeasonContext.FbSeasonContext.CreateSeasonLevelHistoryVector(builder, context, array6);
+                    seasonLevelHistoryOffset = SeasonContext.FbSeasonContext.CreateSeasonLevelHistoryVector(builder, context, seasonLevelHistoryEntryOffsets);
                 }
                 // The owner handle is passed by value and packed inside CreateFbSeasonContext, so
                 // it is the only field not built beforehand.
-                return SeasonContext.FbSeasonContext.CreateFbSeasonContext(builder, context, _o.ownerEntHandle, stringOffset, stringOffset2, vectorOffset, vectorOffset2, vectorOffset3, vectorOffset4, _o.cheatSeasonTimeShiftHours, stringOffset3, vectorOffset5, _o.itemUnlockProgressLevel, vectorOffset6);
+                return SeasonContext.FbSeasonContext.CreateFbSeasonContext(builder, context, _o.ownerEntHandle, currentSeasonGuidOffset, currentSeasonSliceGuidOffset, pendingSeasonRewardsOffset, claimedSeasonRewardsOffset, premiumPassesOwnedGuidsOffset, completedAuthoredChallengeGuidsOffset, _o.cheatSeasonTimeShiftHours, selectedRewardsSeasonGuidOffset, allRewardSeasonsProgressOffset, _o.itemUnlockProgressLevel, seasonLevelHistoryOffset);
             }
 
             private Table __p;
