@@ -189,10 +189,10 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = __p.__offset(4);
+					int offset = __p.__offset(4);
 					// An absent field reads as null, not the empty string the field starts with in
 					// C#.
-					return (num != 0) ? __p.__string(num + __p.bb_pos) : null;
+					return (offset != 0) ? __p.__string(offset + __p.bb_pos) : null;
 				}
 			}
 
@@ -210,9 +210,9 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = __p.__offset(6);
+					int offset = __p.__offset(6);
 					// Absent or default fields read as 0, which the builder omits when writing.
-					return (byte)((num != 0) ? ((uint)__p.bb.Get(num + __p.bb_pos)) : 0u);
+					return (byte)((offset != 0) ? ((uint)__p.bb.Get(offset + __p.bb_pos)) : 0u);
 				}
 			}
 
@@ -220,8 +220,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = __p.__offset(8);
-					return (byte)((num != 0) ? ((uint)__p.bb.Get(num + __p.bb_pos)) : 0u);
+					int offset = __p.__offset(8);
+					return (byte)((offset != 0) ? ((uint)__p.bb.Get(offset + __p.bb_pos)) : 0u);
 				}
 			}
 
@@ -229,8 +229,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = __p.__offset(10);
-					return (ushort)((num != 0) ? __p.bb.GetUshort(num + __p.bb_pos) : 0);
+					int offset = __p.__offset(10);
+					return (ushort)((offset != 0) ? __p.bb.GetUshort(offset + __p.bb_pos) : 0);
 				}
 			}
 
@@ -273,8 +273,8 @@ namespace LansaLix.Ares
 
 			public static Offset<FbCosmeticState> EndFbCosmeticState(FlatBufferBuilder builder)
 			{
-				int num = builder.EndTable();
-				return new Offset<FbCosmeticState>(num);
+				int offset = builder.EndTable();
+				return new Offset<FbCosmeticState>(offset);
 			}
 
 			public CosmeticState UnPack()

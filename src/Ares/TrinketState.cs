@@ -147,8 +147,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = __p.__offset(4);
-					return (num != 0) ? __p.__string(num + __p.bb_pos) : null;
+					int offset = __p.__offset(4);
+					return (offset != 0) ? __p.__string(offset + __p.bb_pos) : null;
 				}
 			}
 
@@ -164,17 +164,17 @@ namespace LansaLix.Ares
 
 			public string EquippedClassIds(int j)
 			{
-				int num = __p.__offset(6);
+				int offset = __p.__offset(6);
 				// Each vector element is a 4-byte offset to a string, so element j is at j * 4.
-				return (num != 0) ? __p.__string(__p.__vector(num) + j * 4) : null;
+				return (offset != 0) ? __p.__string(__p.__vector(offset) + j * 4) : null;
 			}
 
 			public int EquippedClassIdsLength
 			{
 				get
 				{
-					int num = __p.__offset(6);
-					return (num != 0) ? __p.__vector_len(num) : 0;
+					int offset = __p.__offset(6);
+					return (offset != 0) ? __p.__vector_len(offset) : 0;
 				}
 			}
 
@@ -208,9 +208,9 @@ namespace LansaLix.Ares
 				builder.StartVector(4, data.Length, 4);
 				// FlatBuffers builds vectors back to front, so adding in reverse keeps the
 				// original order when read.
-				for (int num = data.Length - 1; num >= 0; num--)
+				for (int i = data.Length - 1; i >= 0; i--)
 				{
-					builder.AddOffset(data[num].Value);
+					builder.AddOffset(data[i].Value);
 				}
 				return builder.EndVector();
 			}
@@ -229,8 +229,8 @@ namespace LansaLix.Ares
 
 			public static Offset<FbTrinketState> EndFbTrinketState(FlatBufferBuilder builder)
 			{
-				int num = builder.EndTable();
-				return new Offset<FbTrinketState>(num);
+				int offset = builder.EndTable();
+				return new Offset<FbTrinketState>(offset);
 			}
 
 			public TrinketState UnPack()
@@ -264,14 +264,14 @@ namespace LansaLix.Ares
 				if (_o.equippedClassIds != null)
 				{
 					int count = _o.equippedClassIds.Count;
-					StringOffset[] array = new StringOffset[count];
+					StringOffset[] equippedClassIdOffsets = new StringOffset[count];
 					// Strings must be created before the vector and the table start, because the
 					// builder cannot nest objects.
 					for (int i = 0; i < count; i++)
 					{
-						array[i] = builder.CreateString(_o.equippedClassIds[i]);
+						equippedClassIdOffsets[i] = builder.CreateString(_o.equippedClassIds[i]);
 					}
-					equippedClassIdsOffset = CreateEquippedClassIdsVector(builder, context, array);
+					equippedClassIdsOffset = CreateEquippedClassIdsVector(builder, context, equippedClassIdOffsets);
 				}
 				return CreateFbTrinketState(builder, context, trinketGuidOffset, equippedClassIdsOffset);
 			}

@@ -64,16 +64,16 @@ namespace LansaLix.Ares
             { 
                 get 
                 { 
-                    int a = __p.__offset(4); 
-                    return a != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(a + __p.bb_pos, __p.bb) : null; 
+                    int offset = __p.__offset(4); 
+                    return offset != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(offset + __p.bb_pos, __p.bb) : null; 
                 } 
             }
             public string TransactionGuid 
             { 
                 get 
                 { 
-                    int a = __p.__offset(6); 
-                    return a != 0 ? __p.__string(a + __p.bb_pos) : null; 
+                    int offset = __p.__offset(6); 
+                    return offset != 0 ? __p.__string(offset + __p.bb_pos) : null; 
                 } 
             }
             public ArraySegment<byte>? GetTransactionGuidBytes() { return __p.__vector_as_arraysegment(6); }
@@ -82,8 +82,8 @@ namespace LansaLix.Ares
             { 
                 get 
                 { 
-                    int a = __p.__offset(8); 
-                    return a != 0 ? __p.__string(a + __p.bb_pos) : null; 
+                    int offset = __p.__offset(8); 
+                    return offset != 0 ? __p.__string(offset + __p.bb_pos) : null; 
                 } 
             }
             public ArraySegment<byte>? GetCosmeticDataGuidBytes() { return __p.__vector_as_arraysegment(8); }

@@ -130,8 +130,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = this.__p.__offset(4);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(4);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 
@@ -139,8 +139,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = this.__p.__offset(6);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(6);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 
@@ -150,12 +150,12 @@ namespace LansaLix.Ares
 				{
 					// Vtable slot 8 is field 2; an unset string reads as null, not as an empty
 					// string.
-					int num = this.__p.__offset(8);
-					if (num == 0)
+					int offset = this.__p.__offset(8);
+					if (offset == 0)
 					{
 						return null;
 					}
-					return this.__p.__string(num + this.__p.bb_pos);
+					return this.__p.__string(offset + this.__p.bb_pos);
 				}
 			}
 

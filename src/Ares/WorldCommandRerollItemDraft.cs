@@ -119,8 +119,8 @@ namespace LansaLix.Ares
 				{
 					// Vtable slot 4 is field 0 and slot 6 is field 1; a zero offset means the
 					// field was not written, and the getter returns null.
-					int num = this.__p.__offset(4);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(4);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 
@@ -128,8 +128,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = this.__p.__offset(6);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(6);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 

@@ -118,8 +118,8 @@ namespace LansaLix.Ares
 				{
 					// Slot 4 is field 0 and slot 6 is field 1; an offset of zero means the field
 					// is absent and reads as null.
-					int num = this.__p.__offset(4);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(4);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 
@@ -127,8 +127,8 @@ namespace LansaLix.Ares
 			{
 				get
 				{
-					int num = this.__p.__offset(6);
-					return (num != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(num + this.__p.bb_pos, this.__p.bb)) : null;
+					int offset = this.__p.__offset(6);
+					return (offset != 0) ? new EntityHandle.FbEntityHandle?(default(EntityHandle.FbEntityHandle).__assign(offset + this.__p.bb_pos, this.__p.bb)) : null;
 				}
 			}
 

@@ -119,13 +119,13 @@ public class WorldCommandShareLoot : WorldCommand
 			{
 				// Vtable slot 4 maps to field 0 (owner), and slot 6 maps to field 1 (loot). A zero
 				// offset means the field is absent.
-				int num = __p.__offset(4);
-				if (num == 0)
+				int offset = __p.__offset(4);
+				if (offset == 0)
 				{
 					return null;
 				}
 				EntityHandle.FbEntityHandle value = default(EntityHandle.FbEntityHandle);
-				return value.__assign(num + __p.bb_pos, __p.bb);
+				return value.__assign(offset + __p.bb_pos, __p.bb);
 			}
 		}
 
@@ -133,13 +133,13 @@ public class WorldCommandShareLoot : WorldCommand
 		{
 			get
 			{
-				int num = __p.__offset(6);
-				if (num == 0)
+				int offset = __p.__offset(6);
+				if (offset == 0)
 				{
 					return null;
 				}
 				EntityHandle.FbEntityHandle value = default(EntityHandle.FbEntityHandle);
-				return value.__assign(num + __p.bb_pos, __p.bb);
+				return value.__assign(offset + __p.bb_pos, __p.bb);
 			}
 		}
 

@@ -41,28 +41,28 @@ namespace LansaLix.Ares
 				get {
 					// Vtable offsets 4, 6, 8, 10 and 12 map to slots 0 to 4 (4 + 2 × slot),
 					// matching the Add methods.
-					int num = __p.__offset(4);
-					return (num == 0)
+					int offset = __p.__offset(4);
+					return (offset == 0)
 						? null
 						: (EntityHandle.FbEntityHandle?)new EntityHandle.FbEntityHandle().__assign(
-							num + __p.bb_pos, __p.bb);
+							offset + __p.bb_pos, __p.bb);
 				}
 			}
 
 			public EntityHandle.FbEntityHandle? InteractableHandle {
 				get {
-					int num = __p.__offset(6);
-					return (num == 0)
+					int offset = __p.__offset(6);
+					return (offset == 0)
 						? null
 						: (EntityHandle.FbEntityHandle?)new EntityHandle.FbEntityHandle().__assign(
-							num + __p.bb_pos, __p.bb);
+							offset + __p.bb_pos, __p.bb);
 				}
 			}
 
 			public string QuestDataGuid {
 				get {
-					int num = __p.__offset(8);
-					return (num != 0) ? __p.__string(num + __p.bb_pos) : null;
+					int offset = __p.__offset(8);
+					return (offset != 0) ? __p.__string(offset + __p.bb_pos) : null;
 				}
 			}
 
@@ -78,20 +78,20 @@ namespace LansaLix.Ares
 
 			public WorldCommandId.FbWorldCommandId? WorldCommandId {
 				get {
-					int num = __p.__offset(10);
-					return (num == 0)
+					int offset = __p.__offset(10);
+					return (offset == 0)
 						? null
 						: (WorldCommandId.FbWorldCommandId?)new WorldCommandId.FbWorldCommandId().__assign(
-							num + __p.bb_pos, __p.bb);
+							offset + __p.bb_pos, __p.bb);
 				}
 			}
 
 			public bool Cheat {
 				get {
-					int num = __p.__offset(12);
+					int offset = __p.__offset(12);
 					// If the field is absent, it reads as false. Since AddCheat skips writing the
 					// default, a false flag is never stored.
-					return num != 0 && 0 != __p.bb.Get(num + __p.bb_pos);
+					return offset != 0 && 0 != __p.bb.Get(offset + __p.bb_pos);
 				}
 			}
 

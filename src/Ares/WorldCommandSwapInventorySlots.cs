@@ -131,13 +131,13 @@ public class WorldCommandSwapInventorySlots : WorldCommand
 			{
 				// Vtable slot 4 is the first field (index 0 in AddOwnerEntHandle). A zero offset
 				// means the field was left out, and the getter returns null.
-				int num = __p.__offset(4);
-				if (num == 0)
+				int offset = __p.__offset(4);
+				if (offset == 0)
 				{
 					return null;
 				}
 				EntityHandle.FbEntityHandle value = default(EntityHandle.FbEntityHandle);
-				return value.__assign(num + __p.bb_pos, __p.bb);
+				return value.__assign(offset + __p.bb_pos, __p.bb);
 			}
 		}
 
@@ -145,13 +145,13 @@ public class WorldCommandSwapInventorySlots : WorldCommand
 		{
 			get
 			{
-				int num = __p.__offset(6);
-				if (num == 0)
+				int offset = __p.__offset(6);
+				if (offset == 0)
 				{
 					return null;
 				}
 				FbHandleInven value = default(FbHandleInven);
-				return value.__assign(num + __p.bb_pos, __p.bb);
+				return value.__assign(offset + __p.bb_pos, __p.bb);
 			}
 		}
 
@@ -159,13 +159,13 @@ public class WorldCommandSwapInventorySlots : WorldCommand
 		{
 			get
 			{
-				int num = __p.__offset(8);
-				if (num == 0)
+				int offset = __p.__offset(8);
+				if (offset == 0)
 				{
 					return null;
 				}
 				FbHandleInven value = default(FbHandleInven);
-				return value.__assign(num + __p.bb_pos, __p.bb);
+				return value.__assign(offset + __p.bb_pos, __p.bb);
 			}
 		}
 
