@@ -444,8 +444,8 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        EntityHandle.FbEntityHandle obj = new EntityHandle.FbEntityHandle();
-                        return obj.__assign(o + __p.bb_pos, __p.bb);
+                        EntityHandle.FbEntityHandle entityHandle = new EntityHandle.FbEntityHandle();
+                        return entityHandle.__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -461,8 +461,8 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FbHandleAbilityInUse obj = new FbHandleAbilityInUse();
-                        return obj.__assign(o + __p.bb_pos, __p.bb);
+                        FbHandleAbilityInUse abilityInUseHandle = new FbHandleAbilityInUse();
+                        return abilityInUseHandle.__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -478,8 +478,8 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FixedPointy.FixVec2.FbFixVec2 obj = new FixedPointy.FixVec2.FbFixVec2();
-                        return obj.__assign(o + __p.bb_pos, __p.bb);
+                        FixedPointy.FixVec2.FbFixVec2 targetPosition = new FixedPointy.FixVec2.FbFixVec2();
+                        return targetPosition.__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -495,8 +495,8 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FixedPointy.Fix.FbFix obj = new FixedPointy.Fix.FbFix();
-                        return obj.__assign(o + __p.bb_pos, __p.bb);
+                        FixedPointy.Fix.FbFix targetRotation = new FixedPointy.Fix.FbFix();
+                        return targetRotation.__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
