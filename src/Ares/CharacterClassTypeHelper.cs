@@ -48,11 +48,11 @@ namespace LansaLix.Ares
 		/// </summary>
 		static CharacterClassTypeHelper()
 		{
-			foreach (EnumValuesCache<CharacterClassType>.Elem<CharacterClassType> item in valuesCache)
+			foreach (EnumValuesCache<CharacterClassType>.Elem<CharacterClassType> entry in valuesCache)
 			{
-				if (item.value != 0 && item.value != CharacterClassType.NoSelection)
+				if (entry.value != 0 && entry.value != CharacterClassType.NoSelection)
 				{
-					allCharacterClasses.Add(item.value);
+					allCharacterClasses.Add(entry.value);
 				}
 			}
 		}
@@ -65,10 +65,10 @@ namespace LansaLix.Ares
 			}
 			// Class value n maps to bit n-1, so value 3 gives 0b100 = 4. Values above 16 don't fit
 			// in a ushort: the cast keeps only the low bits and the assert reports the loss.
-			int num = 1 << (int)characterClassType - 1;
-			ushort num2 = (ushort)num;
-			Log.Assert(LogGroups.Gameplay, num2 == num, "We failed to represent the character class as short bit flag");
-			return num2;
+			int bitFlag = 1 << (int)characterClassType - 1;
+			ushort shortBitFlag = (ushort)bitFlag;
+			Log.Assert(LogGroups.Gameplay, shortBitFlag == bitFlag, "We failed to represent the character class as short bit flag");
+			return shortBitFlag;
 		}
 	}
 }

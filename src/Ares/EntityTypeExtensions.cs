@@ -93,9 +93,9 @@ namespace LansaLix.Ares
 		/// </summary>
 		private static EntityType ValidateType(EntityType entityType)
 		{
-			bool flag = possibleComponents.ContainsKey(entityType);
-			Log.Assert(LogGroups.Engine, flag, entityType.ToString());
-			if (!flag)
+			bool isKnownType = possibleComponents.ContainsKey(entityType);
+			Log.Assert(LogGroups.Engine, isKnownType, entityType.ToString());
+			if (!isKnownType)
 			{
 				return EntityType.None;
 			}
@@ -108,22 +108,22 @@ namespace LansaLix.Ares
 		/// </summary>
 		private static Dictionary<EntityType, Type> CreateItemDataComponents()
 		{
-			Type itemDataComponent = typeof(IWorldStateSystem.IHasItemData);
-			Dictionary<EntityType, Type> dictionary = new Dictionary<EntityType, Type>();
+			Type hasItemDataType = typeof(IWorldStateSystem.IHasItemData);
+			Dictionary<EntityType, Type> itemDataComponents = new Dictionary<EntityType, Type>();
 			foreach (KeyValuePair<EntityType, IReadOnlyList<Type>> possibleComponent in possibleComponents)
 			{
-				Type type = null;
-				foreach (Type item in possibleComponent.Value)
+				Type itemDataComponentType = null;
+				foreach (Type componentType in possibleComponent.Value)
 				{
-					if (itemDataComponent.IsAssignableFrom(item))
+					if (hasItemDataType.IsAssignableFrom(componentType))
 					{
-						type = item;
+						itemDataComponentType = componentType;
 						break;
 					}
 				}
-				dictionary.Add(possibleComponent.Key, type);
+				itemDataComponents.Add(possibleComponent.Key, itemDataComponentType);
 			}
-			return dictionary;
+			return itemDataComponents;
 		}
 
 		public static IReadOnlyList<Type> GetPossibleComponents(this EntityType entityType)

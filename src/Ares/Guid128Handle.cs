@@ -99,9 +99,9 @@ namespace LansaLix.Ares
 
 		public override int GetHashCode()
 		{
-			int num = ((int)value0 * 397) ^ (int)value1;
-			num = (num * 397) ^ (int)value2;
-			return (num * 397) ^ (int)value3;
+			int hash = ((int)value0 * 397) ^ (int)value1;
+			hash = (hash * 397) ^ (int)value2;
+			return (hash * 397) ^ (int)value3;
 		}
 
 		public override string ToString()

@@ -341,14 +341,14 @@ namespace LansaLix.Ares {
 		/// FindFirstFreeSlot, by contrast, ignores those states.
 		/// </summary>
 		public int GetNumSlotsInUse(InventoryLocationType locationType) {
-			int num = 0;
+			int slotsInUse = 0;
 			foreach (InventoryState state in inventoryStates) {
 				if (state.GetInventoryLocation().Type == locationType) {
-					num++;
+					slotsInUse++;
 				}
 			}
 
-			return num;
+			return slotsInUse;
 		}
 
 		public bool HasItemEntity(EntityHandle itemEntHandle) {

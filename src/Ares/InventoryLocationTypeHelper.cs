@@ -20,7 +20,7 @@ namespace LansaLix.Ares
 		/// </summary>
 		public static int GetMaxNumSlots(this InventoryLocationType inventoryLocationType)
 		{
-			int num = inventoryLocationType switch
+			int maxNumSlots = inventoryLocationType switch
 			{
 				InventoryLocationType.Bag => MaxNumBagSlots, 
 				InventoryLocationType.Paperdoll => PaperdollLocationTypeHelper.GetNumSlots(), 
@@ -29,8 +29,8 @@ namespace LansaLix.Ares
 				InventoryLocationType.Innate => 5, 
 				_ => 0, 
 			};
-			Log.Assert(LogGroups.Gameplay, num > 0 || inventoryLocationType == InventoryLocationType.None, $"{inventoryLocationType} {num}");
-			return num;
+			Log.Assert(LogGroups.Gameplay, maxNumSlots > 0 || inventoryLocationType == InventoryLocationType.None, $"{inventoryLocationType} {maxNumSlots}");
+			return maxNumSlots;
 		}
 
 		/// <summary>

@@ -89,9 +89,9 @@ namespace LansaLix.Ares
 		/// </summary>
 		public static int ToLocationIndex(this PaperdollLocationType paperdollLocationType)
 		{
-			int num = (int)paperdollLocationType - 1;
-			Log.Assert(LogGroups.Gameplay, LocationIndexToPaperdollType(num) == paperdollLocationType, $"{paperdollLocationType}, {num}");
-			return num;
+			int locationIndex = (int)paperdollLocationType - 1;
+			Log.Assert(LogGroups.Gameplay, LocationIndexToPaperdollType(locationIndex) == paperdollLocationType, $"{paperdollLocationType}, {locationIndex}");
+			return locationIndex;
 		}
 
 		public static bool DoesAcceptItemOfType(EntityType itemType) => itemType == EntityType.Equipment;

@@ -25,15 +25,15 @@ namespace LansaLix.Ares
 				currentWorldCommandId = worldCommandId;
 			}
 
-			int num;
-			if ( !numTimesWscCreatedDict.TryGetValue( type, out num ) )
+			int numTimesCreated;
+			if ( !numTimesWscCreatedDict.TryGetValue( type, out numTimesCreated ) )
 			{
-				num = 0;
+				numTimesCreated = 0;
 			}
 
-			num += 1;
-			numTimesWscCreatedDict[ type ] = num;
-			return num - 1;
+			numTimesCreated += 1;
+			numTimesWscCreatedDict[ type ] = numTimesCreated;
+			return numTimesCreated - 1;
 		}
 		public void Clear()
 		{
