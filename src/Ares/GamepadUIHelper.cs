@@ -728,17 +728,17 @@ namespace LansaLix.Ares
       // Vector2.SignedAngle is positive counter-clockwise, so negating it yields a clockwise
       // compass bearing measured from straight up. For example, input (1, 0) gives SignedAngle
       // -90, which becomes 90 and maps to Right.
-      float num = -Vector2.SignedAngle(Vector2.up, input);
+      float bearing = -Vector2.SignedAngle(Vector2.up, input);
       // The negated angle lies in [-180, 180]. Adding 360 to negative values folds it into [0,
       // 360), so the sector tests need no negative ranges. For example, -45 becomes 315, which
       // maps to TopLeft.
-      if ((double) num < 0.0)
-        num = 360f + num;
+      if ((double) bearing < 0.0)
+        bearing = 360f + bearing;
       // Each compass region covers a 45-degree sector centred on its heading, so boundaries sit at
       // odd multiples of 22.5. Top wraps across zero and is tested as ">= 337.5 or < 22.5" rather
       // than as a range. For example, 30 degrees gives TopRight and 350 gives Top. Center is only
       // a fallback: after the fold into [0, 360) every angle lands in one of the eight sectors.
-      return (double) num >= 292.5 && (double) num < 337.5 ? GamepadUILayerLocation.TopLeft : ((double) num >= 337.5 || (double) num < 22.5 ? GamepadUILayerLocation.Top : ((double) num >= 22.5 && (double) num < 67.5 ? GamepadUILayerLocation.TopRight : ((double) num >= 67.5 && (double) num < 112.5 ? GamepadUILayerLocation.Right : ((double) num >= 112.5 && (double) num < 157.5 ? GamepadUILayerLocation.BottomRight : ((double) num >= 157.5 && (double) num < 202.5 ? GamepadUILayerLocation.Bottom : ((double) num >= 202.5 && (double) num < 247.5 ? GamepadUILayerLocation.BottomLeft : ((double) num >= 247.5 && (double) num < 292.5 ? GamepadUILayerLocation.Left : GamepadUILayerLocation.Center)))))));
+      return (double) bearing >= 292.5 && (double) bearing < 337.5 ? GamepadUILayerLocation.TopLeft : ((double) bearing >= 337.5 || (double) bearing < 22.5 ? GamepadUILayerLocation.Top : ((double) bearing >= 22.5 && (double) bearing < 67.5 ? GamepadUILayerLocation.TopRight : ((double) bearing >= 67.5 && (double) bearing < 112.5 ? GamepadUILayerLocation.Right : ((double) bearing >= 112.5 && (double) bearing < 157.5 ? GamepadUILayerLocation.BottomRight : ((double) bearing >= 157.5 && (double) bearing < 202.5 ? GamepadUILayerLocation.Bottom : ((double) bearing >= 202.5 && (double) bearing < 247.5 ? GamepadUILayerLocation.BottomLeft : ((double) bearing >= 247.5 && (double) bearing < 292.5 ? GamepadUILayerLocation.Left : GamepadUILayerLocation.Center)))))));
     }
   }
 }

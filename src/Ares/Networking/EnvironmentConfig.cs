@@ -92,8 +92,8 @@ namespace LansaLix.Ares.Networking
 			{
 				// Any read or parse failure is logged and gives null, so callers must check the
 				// result for null. A file that holds only JSON null also yields null.
-				string text = File.ReadAllText(configPath);
-				config = JsonSerializerShared.Deserialize<EnvironmentConfig>(text);
+				string json = File.ReadAllText(configPath);
+				config = JsonSerializerShared.Deserialize<EnvironmentConfig>(json);
 			}
 			catch (Exception e)
 			{

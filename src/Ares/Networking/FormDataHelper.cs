@@ -107,12 +107,12 @@ public static class FormDataHelper
 	/// </summary>
 	public static int GetMaxLogFileSize(string requestText, params HttpRequestBase.FormDataFile[] otherFormDatas)
 	{
-		int num = requestText?.Length ?? 0;
+		int usedSize = requestText?.Length ?? 0;
 		foreach (HttpRequestBase.FormDataFile formDataFile in otherFormDatas)
 		{
-			num += formDataFile?.Bytes?.Length ?? 0;
+			usedSize += formDataFile?.Bytes?.Length ?? 0;
 		}
-		return 9961472 - num;
+		return 9961472 - usedSize;
 	}
 
 	/// <summary>
