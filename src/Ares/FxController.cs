@@ -211,10 +211,10 @@ namespace LansaLix.Ares
 
 		public bool TryGetFxExtension<T>(out T fxExtension) where T : FxExtension
 		{
-			foreach (FxExtension item in fxExtensions)
+			foreach (FxExtension extension in fxExtensions)
 			{
 				// Returns the first extension of type T, or a subclass of it, in gathered order.
-				fxExtension = item as T;
+				fxExtension = extension as T;
 				if (fxExtension != null)
 				{
 					return true;

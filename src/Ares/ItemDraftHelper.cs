@@ -498,31 +498,31 @@ namespace LansaLix.Ares
             CharacterClassDB.IReadonly characterClassDbRo = worldState.GetCharacterClassDBRo();
             ItemDraftDB.IReadonly itemDraftDbRo = worldState.GetItemDraftDBRo();
             GlobalGameData globalGameData = assetLibrary.GetOrLoadGlobalGameData();
-            using (GenericPools.GetList(out List<IItemable> list))
+            using (GenericPools.GetList(out List<IItemable> itemPool))
             {
-                CollectItemsFromLootList(playerHandle, draftChoiceTicketMultiplier, unitCombatDbRo, globalGameData, lootList, list);
+                CollectItemsFromLootList(playerHandle, draftChoiceTicketMultiplier, unitCombatDbRo, globalGameData, lootList, itemPool);
                     
                 // remove items in exclusion list
-                list.RemoveAll(i => exclusionIds.Contains(i.Guid));
+                itemPool.RemoveAll(i => exclusionIds.Contains(i.Guid));
             
                 // When ignoring rarity, every rarity in the list stays eligible.
                 if (!ignoreRarityCheck)
                 {
-                    list.RemoveAll(i => i.Rarity != rarity);
+                    itemPool.RemoveAll(i => i.Rarity != rarity);
                 }
             
-                list.RemoveAll(i => LootFilterHelper.DoesLootFailPlayerRecordFilter(playerHandle, i, worldEngineRo, worldState, assetLibrary));
-                list.RemoveAll(i => LootFilterHelper.DoesLootFailClassFilterCheckOnClass(playerHandle, i, characterClassDbRo, assetLibrary));
-                list.RemoveAll(i => LootFilterHelper.DoesLootFailDiscardPileCheck(playerHandle, lootList, i, itemDraftDbRo));
+                itemPool.RemoveAll(i => LootFilterHelper.DoesLootFailPlayerRecordFilter(playerHandle, i, worldEngineRo, worldState, assetLibrary));
+                itemPool.RemoveAll(i => LootFilterHelper.DoesLootFailClassFilterCheckOnClass(playerHandle, i, characterClassDbRo, assetLibrary));
+                itemPool.RemoveAll(i => LootFilterHelper.DoesLootFailDiscardPileCheck(playerHandle, lootList, i, itemDraftDbRo));
 
-                if (list.Count == 0)
+                if (itemPool.Count == 0)
                 {
                     chosenItem = null;
                     return false;
                 }
 
                 // pick from the results
-                chosenItem = list.RandomElement(rng, out int index);
+                chosenItem = itemPool.RandomElement(rng, out int index);
             }
 
             return true;

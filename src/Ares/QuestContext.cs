@@ -502,15 +502,15 @@ namespace LansaLix.Ares
 		/// </summary>
 		public void AddTrackedQuest(string questGuid, QuestType questType)
 		{
-			var list = GetTrackedList(questType);
-			if (list == null)
+			var trackedQuestGuids = GetTrackedList(questType);
+			if (trackedQuestGuids == null)
 			{
 				return;
 			}
 
-			if (list.Contains(questGuid) == false)
+			if (trackedQuestGuids.Contains(questGuid) == false)
 			{
-				list.Add(questGuid);
+				trackedQuestGuids.Add(questGuid);
 			}
 		}
 

@@ -34,9 +34,9 @@ namespace LansaLix.Ares
         public int GetCountForRecordEntry(StageRecordCustomVariable variable)
         {
             int result = 0;
-            foreach (var item in entries)
+            foreach (var entry in entries)
             {
-                if (item.StageRecordVariable == variable)
+                if (entry.StageRecordVariable == variable)
                 {
                     result++;
                 }

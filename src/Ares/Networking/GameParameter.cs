@@ -163,9 +163,9 @@ public sealed class GameParameters : GameParameters.IReadonly, IEnumerable<GameP
 	{
 		// Iteration order is not defined, so with repeated names it is undefined which one is
 		// returned.
-		GameParameter gameParameter2 = _gameParameters.FirstOrDefault((GameParameter p) => p.name == key.GetName());
-		gameParameter = gameParameter2;
-		return gameParameter2 != null;
+		GameParameter foundParameter = _gameParameters.FirstOrDefault((GameParameter p) => p.name == key.GetName());
+		gameParameter = foundParameter;
+		return foundParameter != null;
 	}
 
 	public GameParameters Copy()
