@@ -103,8 +103,8 @@ namespace LansaLix.Ares
             maxRange = targetElementInfo.targetingInfo.GetWidth().ToFloat();
             var unitRootRotation = Quaternion.FromToRotation(Vector3.forward, Vector3.forward);
             // The identity rotation turned 180 degrees about the up axis.
-            var unitRootRotation2 = unitRootRotation * Quaternion.Euler(Vector3.up * 180f);
-            radialFiligrees.SetInitialRadialFiligreeRotations(unitRootRotation2, maxRange);
+            var reversedUnitRootRotation = unitRootRotation * Quaternion.Euler(Vector3.up * 180f);
+            radialFiligrees.SetInitialRadialFiligreeRotations(reversedUnitRootRotation, maxRange);
             radialFiligrees.SetInitialRadialFiligreePositions(Vector3.forward, maxRange);
 
             numSegments = targetElementInfo.targetingInfo.NumSegments;
@@ -126,7 +126,7 @@ namespace LansaLix.Ares
                     segmentRange = width/numSegments * (numSegments - i);
                 }
 
-                elementScaledRadialRings[i].SetInitialRadialFiligreeRotations(unitRootRotation2, segmentRange);
+                elementScaledRadialRings[i].SetInitialRadialFiligreeRotations(reversedUnitRootRotation, segmentRange);
                 elementScaledRadialRings[i].SetInitialRadialFiligreePositions(Vector3.forward, segmentRange);
             }
         }

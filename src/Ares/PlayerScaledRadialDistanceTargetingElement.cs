@@ -168,18 +168,18 @@ namespace LansaLix.Ares
             numSegments = targetingInfo.NumSegments;
             for (int i = 1; i < numSegments && i < elementScaledRadialRings.Count; i++)
             {
-                float r1;
+                float segmentRange;
                 if (targetingInfo.UseCustomSegments)
                 {
-                    r1 = width * targetingInfo.CustomSegments[i] / 100f;
+                    segmentRange = width * targetingInfo.CustomSegments[i] / 100f;
                 }
                 else
                 {
                     // Must use the same formula as SetInitialPositionsAndRotations, or the rings
                     // are placed at a different radius than they are drawn.
-                    r1 = width / numSegments * (numSegments - i);
+                    segmentRange = width / numSegments * (numSegments - i);
                 }
-                elementScaledRadialRings[i].CreateRadialFiligrees(abilityId, 360f, 0, r1);
+                elementScaledRadialRings[i].CreateRadialFiligrees(abilityId, 360f, 0, segmentRange);
             }
         }
     }

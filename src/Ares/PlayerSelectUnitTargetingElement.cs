@@ -211,10 +211,10 @@ namespace LansaLix.Ares
             {
                 // The index is cast to an entity size, so selectionAssets must be ordered by
                 // GenericEntitySize values.
-                var foo = (GenericEntitySize) (byte) index;
+                var entitySize = (GenericEntitySize) (byte) index;
                 // Half the unit's x scale, times selectionSizeScale, e.g. scale 2 and multiplier 1
                 // give radius 1.
-                float radius = FxTargetingControllerPlayer.TryGetUnitSizeScale(foo).x * selectionSizeScale / 2;
+                float radius = FxTargetingControllerPlayer.TryGetUnitSizeScale(entitySize).x * selectionSizeScale / 2;
                 selectionRanges.Add(radius);
                 selectionAssets[index].CreateRadialFiligrees(abilityId, 360.0f, 0, radius);
             }
@@ -260,8 +260,8 @@ namespace LansaLix.Ares
             selectionRanges.Clear();
             for (var index = 0; index < selectionAssets.Length; index++)
             {
-                var foo = (GenericEntitySize) (byte) index;
-                float radius = FxTargetingControllerPlayer.TryGetUnitSizeScale(foo).x * selectionSizeScale / 2;
+                var entitySize = (GenericEntitySize) (byte) index;
+                float radius = FxTargetingControllerPlayer.TryGetUnitSizeScale(entitySize).x * selectionSizeScale / 2;
                 selectionRanges.Add(radius); 
                 
                 selectionAssets[index].SetInitialRadialFiligreeRotations(reverseQuat, radius);

@@ -187,14 +187,14 @@ namespace LansaLix.Ares {
                 EntityHandle lastTargetHandle = EntityHandle.InvalidEntity;
                 int numBounces = targetElementInfo.targetingInfo.NumBounces;
                 using var listPoolScope = GenericPools.GetList(out List<EntityHandle> newTargets);
-                using var hashSetScopeScope = GenericPools.GetHashSet(out HashSet<EntityHandle> spreadTargetsHashSet);
-                using var hashSetScopeScope2 = GenericPools.GetHashSet(out HashSet<EntityHandle> secondaryTargetsHashSet);
-                using var hashSetScopeScope3 = GenericPools.GetHashSet(out HashSet<EntityHandle> secondaryTargetsHashSet2);
+                using var spreadTargetsScope = GenericPools.GetHashSet(out HashSet<EntityHandle> spreadTargetsHashSet);
+                using var secondaryTargetsScope = GenericPools.GetHashSet(out HashSet<EntityHandle> secondaryTargetsHashSet);
+                using var secondaryTargetSourcesScope = GenericPools.GetHashSet(out HashSet<EntityHandle> secondaryTargetSources);
                 // Only the first target seeds the chain. It goes into the set handed to
                 // GetSpreadTargetHandles and into the set of sources for the first hop.
                 foreach (var bounceTarget in bounceTargets) {
                     spreadTargetsHashSet.Add(bounceTarget);
-                    secondaryTargetsHashSet2.Add(bounceTarget);
+                    secondaryTargetSources.Add(bounceTarget);
                     lastTargetHandle = bounceTarget;
                     break;
                 }
@@ -205,7 +205,7 @@ namespace LansaLix.Ares {
                     // sources of the next pass. Example: NumBounces 2, with A finding B and C,
                     // then runs a second pass from B and from C.
                     for (int bounces = 0; bounces < numBounces; bounces++) {
-                        foreach (EntityHandle secondaryTargetSource in secondaryTargetsHashSet2) {
+                        foreach (EntityHandle secondaryTargetSource in secondaryTargetSources) {
                             lastTargetHandle = secondaryTargetSource;
                             TargetSelector.GetSpreadTargetHandles(
                                 targetElementInfo.localPlayerEntityHandle,
@@ -242,9 +242,9 @@ namespace LansaLix.Ares {
                         
                         // Swaps the next pass's sources in. A HashSet drops duplicates found by
                         // several sources.
-                        secondaryTargetsHashSet2.Clear();
+                        secondaryTargetSources.Clear();
                         foreach (var newTarget in newTargets) {
-                            secondaryTargetsHashSet2.Add(newTarget);
+                            secondaryTargetSources.Add(newTarget);
                         }
                         newTargets.Clear();
                     }

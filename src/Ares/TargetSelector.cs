@@ -877,9 +877,9 @@ namespace LansaLix.Ares
 				// rounds give the spread depth.
 				for (var i = 0; i < numBounces; ++i)
 				{
-					foreach (var previousTarget2 in previousTargets)
+					foreach (var spreadSource in previousTargets)
 					{
-						GetSpreadTargetHandles(casterOrTotemHandle, previousTarget2, targetInfo, spreadTargets, nextTargets, worldStateRo);
+						GetSpreadTargetHandles(casterOrTotemHandle, spreadSource, targetInfo, spreadTargets, nextTargets, worldStateRo);
 					}
 
 					previousTargets.Clear();
