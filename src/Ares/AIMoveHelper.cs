@@ -481,12 +481,12 @@ namespace LansaLix.Ares {
                 // Two positions overlap if they are within either unit's radius. Units with a
                 // non-positive radius never count.
                 bool overlappingCombatUnit = distance < otherCollisionRadius || distance < entCollRadius;
-                Fix distance2 = (structurePosition - prevPosition).GetMagnitude();
+                Fix distanceFromPrevPosition = (structurePosition - prevPosition).GetMagnitude();
                 // The blocker chosen is the one closest to the starting position, not to the
                 // destination.
-                if (otherCollisionRadius > 0 && overlappingCombatUnit && distance2 < closestDistance) {
+                if (otherCollisionRadius > 0 && overlappingCombatUnit && distanceFromPrevPosition < closestDistance) {
                     closestEntityHandle = e;
-                    closestDistance = distance2;
+                    closestDistance = distanceFromPrevPosition;
                 }
             }
             // find radius, move position in that direction separating them

@@ -129,10 +129,10 @@ namespace LansaLix.Ares {
                 }
 
                 var inAccuracyMargin =
-                    Blackboard.Interpolator.AsVector(transform.position, posGoal, UnityTime.Time.deltaTime, out var pos0);
+                    Blackboard.Interpolator.AsVector(transform.position, posGoal, UnityTime.Time.deltaTime, out var nextPosition);
                 Blackboard.SetBool(BotBlackboard.HAS_POS_GOAL, !inAccuracyMargin);
 
-                transform.position = pos0;
+                transform.position = nextPosition;
             }
 
             if (boundUnitController != (Object)null && boundUnitController.transform != null && parentFxCosmetic != (Object)null) {

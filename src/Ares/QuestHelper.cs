@@ -736,7 +736,7 @@ namespace LansaLix.Ares
                                 //perform any automatic "update another progress data on this quest" logic
                                 if (previousQuestProgress != finalQuestObjectiveProgress)
                                 {
-                                    using (var sample2 = new ProfilingUtils.Sample("QuestHelper.UpdateQuestProgressForPlayerRecordUpdate - Progress Change Detected", ""))
+                                    using (var progressChangeSample = new ProfilingUtils.Sample("QuestHelper.UpdateQuestProgressForPlayerRecordUpdate - Progress Change Detected", ""))
                                     {
                                         // The changes below happen only when progress actually
                                         // moved, which avoids quest-updated messages that carry no

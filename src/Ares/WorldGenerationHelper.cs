@@ -488,23 +488,23 @@ namespace LansaLix.Ares
         private static bool PickValidExitStitch(EntityHandle incomingChunk, String chunkGuid, ScriptableObjectDB.IReadonly scriptableObjectDbRo, AssetLibrary assetLibrary, RNG rng, out ChunkStitch result)
         {
             if (scriptableObjectDbRo.TryGetGuid(incomingChunk, out var incomingChunkGuid) &&
-                assetLibrary.TryGetData(incomingChunkGuid, out LansaLix.Ares.SharedSOs.WorldGen.Chunk incomingChunk2) &&
+                assetLibrary.TryGetData(incomingChunkGuid, out LansaLix.Ares.SharedSOs.WorldGen.Chunk incomingChunkData) &&
                 assetLibrary.TryGetData(chunkGuid, out LansaLix.Ares.SharedSOs.WorldGen.Chunk chunk))
             {
                 using (GenericPools.GetList(out List<ChunkStitch> compatibleExitStitches))
                 {
                     // One random stitch is taken for each usable direction, then one of those is
                     // picked, so each direction has the same chance however many stitches it has.
-                    if (StitchExistsForDirection(incomingChunk2, ChunkStitch.ChunkStitchDirection.North) &&
+                    if (StitchExistsForDirection(incomingChunkData, ChunkStitch.ChunkStitchDirection.North) &&
                         StitchExistsForDirection(chunk, ChunkStitch.ChunkStitchDirection.South))
                     {
-                        compatibleExitStitches.Add(RandomChunkStitchForDirection(incomingChunk2, ChunkStitch.ChunkStitchDirection.North, rng));
+                        compatibleExitStitches.Add(RandomChunkStitchForDirection(incomingChunkData, ChunkStitch.ChunkStitchDirection.North, rng));
                     }
 
-                    if (StitchExistsForDirection(incomingChunk2, ChunkStitch.ChunkStitchDirection.East) &&
+                    if (StitchExistsForDirection(incomingChunkData, ChunkStitch.ChunkStitchDirection.East) &&
                         StitchExistsForDirection(chunk, ChunkStitch.ChunkStitchDirection.West))
                     {
-                        compatibleExitStitches.Add(RandomChunkStitchForDirection(incomingChunk2, ChunkStitch.ChunkStitchDirection.East, rng));
+                        compatibleExitStitches.Add(RandomChunkStitchForDirection(incomingChunkData, ChunkStitch.ChunkStitchDirection.East, rng));
                     }
 
                     if (compatibleExitStitches.Count != 0)

@@ -86,9 +86,9 @@ public sealed class SpawnPickupActionNode : ActionNodeBase {
         {
             chosenSpawnPosition = validPosition;
         }
-        else if (PickupHelper.TryFindPickupSpawnPoint(minSearchRange, maxSearchRange, targetPosition, Fix.Zero, targetCombatZoneHandle, pickupSpawnRNG, true, methodParams.worldEngine, methodParams.worldState, out FixVec2 validPosition2))
+        else if (PickupHelper.TryFindPickupSpawnPoint(minSearchRange, maxSearchRange, targetPosition, Fix.Zero, targetCombatZoneHandle, pickupSpawnRNG, true, methodParams.worldEngine, methodParams.worldState, out FixVec2 fallbackPosition))
         {
-            chosenSpawnPosition = validPosition2;
+            chosenSpawnPosition = fallbackPosition;
         }
         // Spawning never fails for lack of a point; the chosen position is used both as origin and
         // destination.
