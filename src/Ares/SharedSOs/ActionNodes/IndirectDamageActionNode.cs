@@ -122,10 +122,10 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             value = default;
             int percent1 = GetPortInteger("percent1", methodParams);
             int percent2 = GetPortInteger("percent2", methodParams);
-            string string2 = GetPortStatData("statData", methodParams);
-            EntityHandle portEntityHandle1 = GetPortEntityHandle("ownerEntityHandle", methodParams);
-            EntityHandle portEntityHandle2 = GetPortEntityHandle("targetEntityHandle", methodParams);
-            bool portBool = GetPortBool("ignoreShields", methodParams);
+            string statDataGuid = GetPortStatData("statData", methodParams);
+            EntityHandle ownerEntityHandle = GetPortEntityHandle("ownerEntityHandle", methodParams);
+            EntityHandle targetEntityHandle = GetPortEntityHandle("targetEntityHandle", methodParams);
+            bool ignoreShields = GetPortBool("ignoreShields", methodParams);
             // Fresh list per call so tags from an earlier resolution are never carried over.
             var matchingTags = new List<string>();
             GetPortActionTags("actionTags", methodParams, matchingTags);
@@ -144,13 +144,13 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             {
                 percent1 = percent1,
                 percent2 = percent2,
-                statDataGuid = string2,
-                ownerEntityHandle = portEntityHandle1,
-                targetEntityHandle = portEntityHandle2,
+                statDataGuid = statDataGuid,
+                ownerEntityHandle = ownerEntityHandle,
+                targetEntityHandle = targetEntityHandle,
                 allowCrit = false,
                 allowDodge = false,
                 allowDamageMult = false,
-                ignoreShield = portBool,
+                ignoreShield = ignoreShields,
                 allowOnHittingProc = false,
                 matchingTags = matchingTags,
                 unitCombatDbRo = unitCombatDbRo,

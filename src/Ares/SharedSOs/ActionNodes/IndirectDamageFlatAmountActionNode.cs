@@ -123,8 +123,8 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             // Required so the out parameter is set on the failure path.
             value = default;
             int amount = GetPortInteger("amount", methodParams);
-            EntityHandle portEntityHandle1 = GetPortEntityHandle("ownerEntityHandle", methodParams);
-            EntityHandle portEntityHandle2 = GetPortEntityHandle("targetEntityHandle", methodParams);
+            EntityHandle ownerEntityHandle = GetPortEntityHandle("ownerEntityHandle", methodParams);
+            EntityHandle targetEntityHandle = GetPortEntityHandle("targetEntityHandle", methodParams);
             bool dealLiteralFlatDamage = GetPortBool("dealLiteralFlatDamage", methodParams);
             int numStacks = GetPortInteger("numStacks", methodParams);
             bool ignoreShields = GetPortBool("ignoreShields", methodParams);
@@ -147,8 +147,8 @@ namespace LansaLix.Ares.SharedSOs.ActionNodes
             {
                 useFlatAmount = true,
                 flatAmount = amount,
-                ownerEntityHandle = portEntityHandle1,
-                targetEntityHandle = portEntityHandle2,
+                ownerEntityHandle = ownerEntityHandle,
+                targetEntityHandle = targetEntityHandle,
                 allowCrit = false,
                 allowDodge = false,
                 allowDamageMult = false,
