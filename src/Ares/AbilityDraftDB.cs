@@ -519,10 +519,10 @@ namespace LansaLix.Ares
             var success = false;
             value = null;
             if (TryFindAbilityDraftContext(playerHandle, out var ctx, expectToFind) 
-                && ctx.TryGetActiveDraft(interactableHandle, out var ad)
-                && ad is T scAd)
+                && ctx.TryGetActiveDraft(interactableHandle, out var activeDraft)
+                && activeDraft is T typedDraft)
             {
-                value = scAd;
+                value = typedDraft;
                 success = true;
             }
             return success;

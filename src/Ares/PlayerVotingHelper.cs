@@ -309,15 +309,15 @@ namespace LansaLix.Ares
                 // resolves, so the newly unlocked chunk does not inherit them.
                 WorldEngineHelper.RemoveChunkCombatZoneAndEntities( worldEngine, worldState, assetLibrary, worldStateChanges );
 
-                string btag = null;
+                string gameplayTag = null;
                 if (Analytics.TryGetQueuedPendingEventByType(AnalyticsTracking.AnalyticsEvent.TrackedEvent.StageChoice, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server, out var pendingEvent))
                 {
                     // Analytics are only resolved when both a pending StageChoice event and a
                     // matching pending chunk choice exist. Otherwise the event stays queued.
                     if (worldState.GetWorldGenerationDB().TryGetPendingChunkChoiceForChunkGuid(agreedUponChunkGuid, out var pendingChunkChoice))
                     {
-                        btag = pendingChunkChoice.GetGameplayTag();
-                        pendingEvent.Resolve(btag, "");
+                        gameplayTag = pendingChunkChoice.GetGameplayTag();
+                        pendingEvent.Resolve(gameplayTag, "");
                         Analytics.Track(pendingEvent, worldEngine.AnalyticsIdentity, AnalyticsTracking.AnalyticsEvent.ProducerType.Server);
                     }
                 }

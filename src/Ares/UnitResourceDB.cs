@@ -40,13 +40,13 @@ namespace LansaLix.Ares
 		}
 		public void UnregisterEntity(EntityHandle entHandle)
 		{
-			foreach (var etu in unitResourceStates)
+			foreach (var unitResourceState in unitResourceStates)
 			{
-				if (etu.GetEntityHandle() == entHandle)
+				if (unitResourceState.GetEntityHandle() == entHandle)
 				{
 					// Returning straight after Remove means the foreach never advances over the
 					// changed list. Keep the return if this loop is edited.
-					unitResourceStates.Remove(etu);
+					unitResourceStates.Remove(unitResourceState);
 					return;
 				}
 			}
@@ -115,11 +115,11 @@ namespace LansaLix.Ares
 		/// </summary>
 		UnitResourceState GetUnitResourceForEnt(EntityHandle forEntHandle, bool allowAssert = true)
 		{
-			foreach (var etu in unitResourceStates)
+			foreach (var unitResourceState in unitResourceStates)
 			{
-				if (etu.GetEntityHandle() == forEntHandle)
+				if (unitResourceState.GetEntityHandle() == forEntHandle)
 				{
-					return etu;
+					return unitResourceState;
 				}
 			}
 
