@@ -718,9 +718,9 @@ namespace LansaLix.Ares
       // The out parameter must be assigned before the short-circuit. If the outer lookup fails,
       // the inner TryGetValue never runs.
       nextLocation = (List<GamepadUILayerLocation>) null;
-      Dictionary<GamepadUILayerLocation, List<GamepadUILayerLocation>> dictionary;
+      Dictionary<GamepadUILayerLocation, List<GamepadUILayerLocation>> directionMappings;
       // Both lookups must succeed. The && stops at the first miss, leaving nextLocation null.
-      return GamepadUIHelper.locationMappings.TryGetValue(currentLocation, out dictionary) && dictionary.TryGetValue(direction, out nextLocation);
+      return GamepadUIHelper.locationMappings.TryGetValue(currentLocation, out directionMappings) && directionMappings.TryGetValue(direction, out nextLocation);
     }
 
     public static GamepadUILayerLocation GetRegionDirection(Vector2 input)

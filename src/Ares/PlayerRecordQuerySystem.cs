@@ -780,9 +780,9 @@ namespace LansaLix.Ares
                     var accessoriesEquipped = InventoryDBHelper.GetEquippedAccessories(entityHandle, worldState.GetInventoryDBRo(), worldState.GetEquipmentDBRo(), assetLibrary);
                     foreach (var accessory in accessoriesEquipped)
                     {
-                        if (equippedAccessories.TryGetValue(accessory.Guid, out int value1))
+                        if (equippedAccessories.TryGetValue(accessory.Guid, out int equippedCount))
                         {
-                            equippedAccessories[accessory.Guid] = value1 + 1;
+                            equippedAccessories[accessory.Guid] = equippedCount + 1;
                         }
                         else
                         {
