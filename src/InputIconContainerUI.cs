@@ -120,14 +120,14 @@ namespace LansaLix
         /// </summary>
         public void SetHoldDuration(double duration, double max, double minimum)
         {
-            double num = max - minimum;
-            Log.Assert(LogGroups.Gameplay, num > 0.0, "Hold to press value has a larger minimum than maximum value");
+            double span = max - minimum;
+            Log.Assert(LogGroups.Gameplay, span > 0.0, "Hold to press value has a larger minimum than maximum value");
             // The clamp is against max, not the span, so the final Clamp01 is what caps the fill
             // at 1 once duration passes max.
-            double num2 = Math.Clamp(duration - minimum, 0.0, max);
+            double heldPastMinimum = Math.Clamp(duration - minimum, 0.0, max);
             // Below the minimum the ring stays empty. With max equal to minimum the span is zero,
             // so the assert fires and the division yields infinity or NaN before Clamp01.
-            holdCircleFill.fillAmount = ((!(duration >= minimum)) ? 0f : Mathf.Clamp01((float)(num2 / num)));
+            holdCircleFill.fillAmount = ((!(duration >= minimum)) ? 0f : Mathf.Clamp01((float)(heldPastMinimum / span)));
         }
     }
 }

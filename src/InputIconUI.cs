@@ -70,20 +70,20 @@ namespace LansaLix
                 InputSystem.State.IGameUIAccess inputSystemGameUIAccess = appBinding.GetInputSystemGameUIAccess();
                 GamepadUIContextSystem.State.IReadonly gamepadUIContextSystemRo = appBinding.GetGamepadUIContextSystemRo();
                 ScreenSystem.State screenSystem = appBinding.GetScreenSystem();
-                bool flag = GetCanShow(inputSystemGameUIAccess, gamepadUIContextSystemRo, screenSystem, out var gamepadType);
+                bool canShow = GetCanShow(inputSystemGameUIAccess, gamepadUIContextSystemRo, screenSystem, out var gamepadType);
                 // Visibility, gamepad use and gamepad type are folded into one hash, so the sprite
                 // and size are reassigned only when any of them changes.
                 VerifyHash verifyHash = new VerifyHash(null, null);
-                verifyHash.Advance(flag);
+                verifyHash.Advance(canShow);
                 verifyHash.Advance(inputSystemGameUIAccess.IsUsingGamepad);
                 verifyHash.Advance((int)gamepadType);
-                int num = verifyHash.hash;
-                if (lastHash != num)
+                int hash = verifyHash.hash;
+                if (lastHash != hash)
                 {
-                    lastHash = num;
+                    lastHash = hash;
                     // Hiding is done with a clear color rather than disabling the object, so
                     // Update keeps running and can show the icon again.
-                    Color color = (flag ? Color.white : Color.clear);
+                    Color color = (canShow ? Color.white : Color.clear);
                     image.color = color;
                     image.sprite = inputIconVisualData.GetInputIcon(GameInputNameExtensions.SymbolHashToInputName(inputName, GameInputName.None), gamepadType);
                     // With a mouse and canShowNonGamepad set, the left mouse sprite replaces the
@@ -121,10 +121,10 @@ namespace LansaLix
             ScreenName screenName = topGamepadLayerData?.GetScreenNameForLocation(gamepadUILayerLocation, screenSystem) ?? ScreenName.None;
             // An unset reference passes, so these two checks apply only when a selectable or
             // button is assigned.
-            bool flag = onlyShowIfSelectableSelected == null || NavigationHelper.IsCurrentlySelectedInNavigation(onlyShowIfSelectableSelected);
-            bool flag2 = onlyShowIfButtonEnabled == null || onlyShowIfButtonEnabled.State == GameUIButton.StateType.Enabled;
-            ScreenName screenName2 = ScreenNameExtensions.SymbolHashToScreenName(validScreen, ScreenName.None);
-            return (isUsingGamepad || canShowNonGamepad) && (mode == validMode || validMode == GamepadUIContextSystem.Mode.ALL) && (gamepadUILayerLocation == validLocation || validLocation == GamepadUILayerLocation.NONE) && (screenName == screenName2 || screenName2 == ScreenName.None) && flag && flag2;
+            bool selectableFilterPasses = onlyShowIfSelectableSelected == null || NavigationHelper.IsCurrentlySelectedInNavigation(onlyShowIfSelectableSelected);
+            bool buttonFilterPasses = onlyShowIfButtonEnabled == null || onlyShowIfButtonEnabled.State == GameUIButton.StateType.Enabled;
+            ScreenName validScreenName = ScreenNameExtensions.SymbolHashToScreenName(validScreen, ScreenName.None);
+            return (isUsingGamepad || canShowNonGamepad) && (mode == validMode || validMode == GamepadUIContextSystem.Mode.ALL) && (gamepadUILayerLocation == validLocation || validLocation == GamepadUILayerLocation.NONE) && (screenName == validScreenName || validScreenName == ScreenName.None) && selectableFilterPasses && buttonFilterPasses;
         }
     }
 }
