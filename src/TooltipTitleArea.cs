@@ -182,8 +182,8 @@ namespace LansaLix
 			sb.Clear();
 			// Rounds the text height up to whole units so the title rect never clips the last
 			// line, e.g. a preferred height of 40.3 becomes 41.
-			float num = Mathf.CeilToInt(titleField.preferredHeight);
-			titleField.rectTransform.sizeDelta = new Vector2(titleField.rectTransform.sizeDelta.x, num);
+			float titleHeight = Mathf.CeilToInt(titleField.preferredHeight);
+			titleField.rectTransform.sizeDelta = new Vector2(titleField.rectTransform.sizeDelta.x, titleHeight);
 			// Offsets are stored positive and negated here, so a larger value moves the title
 			// further down from the top of the strip.
 			float y = -topOffset;
@@ -205,12 +205,12 @@ namespace LansaLix
 			titleField.rectTransform.anchoredPosition = new Vector2(titleField.rectTransform.anchoredPosition.x, y);
 			// Only non-cosmetic titles reserve the top offset in the strip's height. Cosmetic
 			// titles shift position without growing the strip.
-			float num2 = (isCosmetic ? 0f : topOffset);
+			float reservedTopOffset = (isCosmetic ? 0f : topOffset);
 			// The strip is never shorter than the minimum plus the reserved offset. With text 41,
 			// topOffset 10 and minimum 86, this gives max(51, 96) = 96. A cosmetic title gives
 			// max(41, 86) = 86.
-			float num3 = Mathf.Max(num + num2, minHeightWithoutTopOffset + num2);
-			rt.sizeDelta = new Vector2(rt.sizeDelta.x, num3);
+			float stripHeight = Mathf.Max(titleHeight + reservedTopOffset, minHeightWithoutTopOffset + reservedTopOffset);
+			rt.sizeDelta = new Vector2(rt.sizeDelta.x, stripHeight);
 			return this;
 		}
 
