@@ -345,21 +345,21 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 	public void SetSwapInteractionType(SwapInteractionType setSwapInteractionType, EquipmentData equipmentData = null)
 	{
 		swapInteractionType = setSwapInteractionType;
-		EquipmentType num = equipmentData?.EquipmentType ?? EquipmentType.NONE;
+		EquipmentType equipmentType = equipmentData?.EquipmentType ?? EquipmentType.NONE;
 		// Charm slots light up only for an accessory being swapped, and consumable slots only for
 		// a world item, so a swap never crosses slot kinds.
-		bool flag = num == EquipmentType.Accessory;
+		bool isAccessory = equipmentType == EquipmentType.Accessory;
 		// Swaps never allow untouchable items, so a charm that cannot be dropped is never offered
 		// as a swap target.
-		SetHighlightedIfFilterPasses(accessoryItem1, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem2, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem3, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem4, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem5, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem6, flag, allowUntouchable: false);
-		SetHighlightedIfFilterPasses(accessoryItem7, flag, allowUntouchable: false);
-		worldItem1.SetSwapHighlighted(num == EquipmentType.WorldItem);
-		worldItem2.SetSwapHighlighted(num == EquipmentType.WorldItem);
+		SetHighlightedIfFilterPasses(accessoryItem1, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem2, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem3, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem4, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem5, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem6, isAccessory, allowUntouchable: false);
+		SetHighlightedIfFilterPasses(accessoryItem7, isAccessory, allowUntouchable: false);
+		worldItem1.SetSwapHighlighted(equipmentType == EquipmentType.WorldItem);
+		worldItem2.SetSwapHighlighted(equipmentType == EquipmentType.WorldItem);
 	}
 
 	/// <summary>
@@ -388,8 +388,8 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		// Non-equipment items and every slot in a non-accessory swap are left unhighlighted.
 		if (isAccessory && item.ItemData is EquipmentData equipmentData)
 		{
-			bool flag = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
-			item.SetSwapHighlighted(flag);
+			bool passesDropFilter = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
+			item.SetSwapHighlighted(passesDropFilter);
 		}
 		else
 		{
@@ -404,11 +404,11 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 			RarityType rarity = equipmentData.Rarity;
 			// A bound of NONE leaves that side of the range open; both bounds are inclusive, so
 			// min = max keeps exactly one rarity.
-			bool flag = (minRarity == RarityType.None || rarity >= minRarity) && (maxRarity == RarityType.None || rarity <= maxRarity);
+			bool passesRarityFilter = (minRarity == RarityType.None || rarity >= minRarity) && (maxRarity == RarityType.None || rarity <= maxRarity);
 			// allowUntouchable lets items flagged CanDrop = false through, but a slot-level
 			// ForceCannotDrop still excludes the item.
-			bool flag2 = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
-			item.SetSwapHighlighted(flag && flag2);
+			bool passesDropFilter = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
+			item.SetSwapHighlighted(passesRarityFilter && passesDropFilter);
 		}
 		else
 		{
