@@ -151,9 +151,9 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
                 if (!activeEquipment.ContainsKey(newEquipmentType))
                 {
                     // Empty slot: try the full asset, then fall back to the preview asset.
-                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out GameObject obj) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out obj))
+                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetIdentifier(), out GameObject equipmentObject) || clientAssetDb.TryInstantiate(clientAssetOwnerId, newEquipmentData.GetAssetPreviewIdentifier(), out equipmentObject))
                     {
-                        AttachEquipment(newEquipmentData, newEquipmentType, obj);
+                        AttachEquipment(newEquipmentData, newEquipmentType, equipmentObject);
                     }
                     else
                     {
@@ -185,17 +185,17 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
             // activeEquipment, which cannot change while it is being enumerated.
             foreach (KeyValuePair<EquipmentType, IEquipmentVisual> item in activeEquipment)
             {
-                EquipmentType equipmentType2 = item.Key;
+                EquipmentType activeEquipmentType = item.Key;
                 string activeEquipmentDataId = item.Value.Guid;
                 // Innate items stay attached even when absent from the new set.
-                if (!updatedEquipment.Contains(equipmentType2) && !IsEquipmentInnate(activeEquipmentDataId, innateEquipmentItems))
+                if (!updatedEquipment.Contains(activeEquipmentType) && !IsEquipmentInnate(activeEquipmentDataId, innateEquipmentItems))
                 {
                     equipmentToRemove.Add(item.Key);
                 }
             }
-            foreach (EquipmentType item2 in equipmentToRemove)
+            foreach (EquipmentType equipmentType in equipmentToRemove)
             {
-                DetachEquipment(item2, activeEquipmentGameObjects[item2]);
+                DetachEquipment(equipmentType, activeEquipmentGameObjects[equipmentType]);
             }
             // Runs after removals so the backups see the final slot contents. &= does not
             // short-circuit, so all three slots are processed even after a failure.
@@ -274,11 +274,11 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
                 if (!hasBackupAssetLoaded)
                 {
 
-                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetIdentifier(), out GameObject obj) ||
-                        clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetPreviewIdentifier(), out obj))
+                    if (clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetIdentifier(), out GameObject equipmentObject) ||
+                        clientAssetDb.TryInstantiate(clientAssetOwnerId, equipmentData.GetAssetPreviewIdentifier(), out equipmentObject))
                     {
-                        AttachEquipment(equipmentData, equipmentType, obj);
-                        gameObjectCache = obj;
+                        AttachEquipment(equipmentData, equipmentType, equipmentObject);
+                        gameObjectCache = equipmentObject;
                         gameObjectCacheDataId = equipmentData.Guid;
                         onVisualEquipmentChanged?.Invoke();
                         hasBackupAssetLoaded = true;
@@ -541,9 +541,9 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
     public bool TryGetActiveEquipmentMaterialInstance(EquipmentType equipmentType, out Material value)
     {
         value = null;
-        if (activeEquipmentMaterialInstance.TryGetValue(equipmentType, out RendererMaterial value2))
+        if (activeEquipmentMaterialInstance.TryGetValue(equipmentType, out RendererMaterial rendererMaterial))
         {
-            value = value2.Material;
+            value = rendererMaterial.Material;
         }
         return value != null;
     }
@@ -645,8 +645,8 @@ public static class EquipmentVisualHelper
     public static void SetMaterialColor(Material material, int propertyID, ColorData color)
     {
         // Only RGB is copied, so the stored alpha is always 1.
-        Color color2 = new Color(color.r, color.g, color.b);
-        material.SetColor(propertyID, color2);
+        Color opaqueColor = new Color(color.r, color.g, color.b);
+        material.SetColor(propertyID, opaqueColor);
     }
     /// <summary>
     /// Includes inactive renderers. Only the renderer's own object is checked for the NoHighlight
@@ -654,24 +654,24 @@ public static class EquipmentVisualHelper
     /// </summary>
     public static List<Renderer> GatherRenderersForOutline(GameObject rootObject)
     {
-        List<Renderer> list = new List<Renderer>();
-        MeshRenderer[] componentsInChildren = rootObject.GetComponentsInChildren<MeshRenderer>(true);
-        SkinnedMeshRenderer[] componentsInChildren2 = rootObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-        foreach (MeshRenderer meshRenderer in componentsInChildren)
+        List<Renderer> renderers = new List<Renderer>();
+        MeshRenderer[] meshRenderers = rootObject.GetComponentsInChildren<MeshRenderer>(true);
+        SkinnedMeshRenderer[] skinnedMeshRenderers = rootObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+        foreach (MeshRenderer meshRenderer in meshRenderers)
         {
             if (!meshRenderer.gameObject.CompareTag("NoHighlight"))
             {
-                list.Add(meshRenderer);
+                renderers.Add(meshRenderer);
             }
         }
-        SkinnedMeshRenderer[] array = componentsInChildren2;
+        SkinnedMeshRenderer[] array = skinnedMeshRenderers;
         foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
         {
             if (!skinnedMeshRenderer.gameObject.CompareTag("NoHighlight"))
             {
-                list.Add(skinnedMeshRenderer);
+                renderers.Add(skinnedMeshRenderer);
             }
         }
-        return list;
+        return renderers;
     }
 }
