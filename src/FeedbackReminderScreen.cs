@@ -65,10 +65,10 @@ public sealed class FeedbackReminderScreen : BaseScreen<FeedbackReminderScreenVi
 	/// </summary>
 	protected override void UpdateInternalWithVisual(FeedbackReminderScreenVisual visual, Components comps)
 	{
-		bool flag = comps.offline.IsOfflineMode();
-		if (isOffline != flag || forceRedraw)
+		bool isOfflineMode = comps.offline.IsOfflineMode();
+		if (isOffline != isOfflineMode || forceRedraw)
 		{
-			isOffline = flag;
+			isOffline = isOfflineMode;
 			forceRedraw = false;
 			visual.SetOnline(!isOffline, comps.localizationRo, comps.input);
 		}

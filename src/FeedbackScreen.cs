@@ -97,16 +97,16 @@ public sealed class FeedbackScreen : BaseScreen<FeedbackScreenVisual, FeedbackSc
 	{
 		visual.OnSubmitCallback = delegate(string feedbackBody, bool doSendReplay)
 		{
-			AddCallback(delegate(Components comps2)
+			AddCallback(delegate(Components callbackComps)
 			{
-				Submit(comps2, feedbackBody, doSendReplay);
+				Submit(callbackComps, feedbackBody, doSendReplay);
 			});
 		};
 		visual.OnCancelCallback = delegate
 		{
-			AddCallback(delegate(Components comps2)
+			AddCallback(delegate(Components callbackComps)
 			{
-				Cancel(comps2);
+				Cancel(callbackComps);
 			});
 		};
 		visual.Initialize(comps.offline.IsOfflineMode(), comps.input);
@@ -194,7 +194,7 @@ public sealed class FeedbackScreen : BaseScreen<FeedbackScreenVisual, FeedbackSc
 	{
 		NetworkSystem.State network = comps.network;
 		HttpRequestBase.FormDataFile logFormDataFile = null;
-		System.Collections.Generic.List<HttpRequestBase.FormDataFile> list = new System.Collections.Generic.List<HttpRequestBase.FormDataFile>();
+		System.Collections.Generic.List<HttpRequestBase.FormDataFile> formDataFiles = new System.Collections.Generic.List<HttpRequestBase.FormDataFile>();
 		HttpRequestBase.FormDataFile formDataScreenshotFile = FormDataHelper.GetScreenshotFile(ScreenshotFilePathCompressed);
 		HttpRequestBase.FormDataFile formDataPlayerState = FormDataHelper.GetPlayerState(comps.network.LocalEntityHandle, comps.worldStateRo, comps.assetLibrary);
 		// Each await is capped at 5000 ms by RecPlayAwait, so a stalled step cannot hold the
@@ -212,25 +212,25 @@ public sealed class FeedbackScreen : BaseScreen<FeedbackScreenVisual, FeedbackSc
 		logFormDataFile = FormDataHelper.GetLogFile(logBytes);
 		if (logFormDataFile != null)
 		{
-			list.Add(logFormDataFile);
+			formDataFiles.Add(logFormDataFile);
 		}
 		if (formDataScreenshotFile != null)
 		{
-			list.Add(formDataScreenshotFile);
+			formDataFiles.Add(formDataScreenshotFile);
 		}
 		if (formDataPlayerState != null)
 		{
-			list.Add(formDataPlayerState);
+			formDataFiles.Add(formDataPlayerState);
 		}
 		if (formDataSaveGame != null)
 		{
-			list.Add(formDataSaveGame);
+			formDataFiles.Add(formDataSaveGame);
 		}
 		FeedbackCollected feedback = null;
 		TaskCompletionSource<bool> tcsSaveFeedback = new TaskCompletionSource<bool>();
 		// If FeedbackService is null the callback never runs, and the wait below only ends through
 		// its 5000 ms cap.
-		network.FeedbackService?.SendFeedback(requestData, list, delegate(RequestResult result, FeedbackCollected feedbackCollected)
+		network.FeedbackService?.SendFeedback(requestData, formDataFiles, delegate(RequestResult result, FeedbackCollected feedbackCollected)
 		{
 			feedback = feedbackCollected;
 			tcsSaveFeedback.SetResult(result.Success);
@@ -294,16 +294,16 @@ public sealed class FeedbackScreen : BaseScreen<FeedbackScreenVisual, FeedbackSc
 		{
 			return;
 		}
-		byte[] array = File.ReadAllBytes(ScreenshotFilePathRaw);
+		byte[] pngBytes = File.ReadAllBytes(ScreenshotFilePathRaw);
 		// LoadImage resizes the texture to the PNG's own size, so the screen size here is only an
 		// initial value.
 		Texture2D texture2D = new Texture2D(Screen.width, Screen.height);
-		texture2D.LoadImage(array);
+		texture2D.LoadImage(pngBytes);
 		// Caps the width at 1920 and keeps the aspect ratio, e.g. 3840x2160 gives 1920x1080.
 		if (texture2D.width > 1920)
 		{
-			float num = (float)texture2D.width / (float)texture2D.height;
-			TextureScale.Bilinear(texture2D, 1920, (int)(1920f / num));
+			float aspectRatio = (float)texture2D.width / (float)texture2D.height;
+			TextureScale.Bilinear(texture2D, 1920, (int)(1920f / aspectRatio));
 		}
 		byte[] bytes = texture2D.EncodeToJPG();
 		File.WriteAllBytes(ScreenshotFilePathCompressed, bytes);
