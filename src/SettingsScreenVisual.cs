@@ -221,19 +221,19 @@ namespace LansaLix
 		/// </summary>
 		private void NavigateTopBar(bool isIncreasingSelection)
 		{
-			int num = -1;
+			int entryIndex = -1;
 			for (int i = 0; i < buttonToPageEntries.Count; i++)
 			{
 				if (buttonToPageEntries[i].Page.gameObject.activeSelf)
 				{
-					// If no page is active num stays -1 and the loop below never runs.
-					num = (isIncreasingSelection ? (i + 1) : (i - 1));
+					// If no page is active entryIndex stays -1 and the loop below never runs.
+					entryIndex = (isIncreasingSelection ? (i + 1) : (i - 1));
 					break;
 				}
 			}
-			while (num >= 0 && num < buttonToPageEntries.Count)
+			while (entryIndex >= 0 && entryIndex < buttonToPageEntries.Count)
 			{
-				ButtonToPageEntry buttonToPageEntry = buttonToPageEntries[num];
+				ButtonToPageEntry buttonToPageEntry = buttonToPageEntries[entryIndex];
 				if (buttonToPageEntry.Button.gameObject.activeSelf)
 				{
 					// Goes through the selection callback rather than SelectButtonPage directly,
@@ -241,7 +241,7 @@ namespace LansaLix
 					OnButtonToPageEntrySelected?.Invoke(buttonToPageEntry);
 					break;
 				}
-				num += (isIncreasingSelection ? 1 : (-1));
+				entryIndex += (isIncreasingSelection ? 1 : (-1));
 			}
 		}
 

@@ -42,11 +42,11 @@ namespace LansaLix
 		/// </summary>
 		public bool UpdateVolumeSlider()
 		{
-			float num = gameSlider.Slider.value;
-			if (!Mathf.Approximately(Volume, num))
+			float sliderValue = gameSlider.Slider.value;
+			if (!Mathf.Approximately(Volume, sliderValue))
 			{
-				LocalizationHelper.SetIntVariable(locStringEvent, "count", Mathf.RoundToInt(num * 100f));
-				Volume = num;
+				LocalizationHelper.SetIntVariable(locStringEvent, "count", Mathf.RoundToInt(sliderValue * 100f));
+				Volume = sliderValue;
 				return true;
 			}
 			return false;

@@ -47,13 +47,13 @@ namespace LansaLix
 		/// </summary>
 		private void Update()
 		{
-			bool flag = false;
+			bool anyVolumeChanged = false;
 			if (isInitialized)
 			{
 				// Uses non-short-circuit | so every row updates its label and Volume even when an
 				// earlier row already changed.
-				flag = (masterVolumeUI.UpdateVolumeSlider() | bgmVolumeUI.UpdateVolumeSlider() | sfxVolumeUI.UpdateVolumeSlider() | voiceVolumeUI.UpdateVolumeSlider());
-				if (flag)
+				anyVolumeChanged = (masterVolumeUI.UpdateVolumeSlider() | bgmVolumeUI.UpdateVolumeSlider() | sfxVolumeUI.UpdateVolumeSlider() | voiceVolumeUI.UpdateVolumeSlider());
+				if (anyVolumeChanged)
 				{
 					OnVolumeChanged?.Invoke(masterVolumeUI.Volume, bgmVolumeUI.Volume, sfxVolumeUI.Volume, voiceVolumeUI.Volume);
 				}
@@ -66,21 +66,21 @@ namespace LansaLix
 			// OnVolumeChanged.
 			Refresh(comps);
 			isInitialized = true;
-			using (GenericPools.GetList<GameUIButton>(out List<GameUIButton> list))
+			using (GenericPools.GetList<GameUIButton>(out List<GameUIButton> buttons))
 			{
-				list.Add(masterVolumeUI.Slider);
-				list.Add(masterVolumeUI.MuteButton);
-				list.Add(bgmVolumeUI.Slider);
-				list.Add(bgmVolumeUI.MuteButton);
-				list.Add(sfxVolumeUI.Slider);
-				list.Add(sfxVolumeUI.MuteButton);
-				list.Add(voiceVolumeUI.Slider);
-				list.Add(voiceVolumeUI.MuteButton);
-				list.Add(muteInBackgroundCheckbox.Button);
+				buttons.Add(masterVolumeUI.Slider);
+				buttons.Add(masterVolumeUI.MuteButton);
+				buttons.Add(bgmVolumeUI.Slider);
+				buttons.Add(bgmVolumeUI.MuteButton);
+				buttons.Add(sfxVolumeUI.Slider);
+				buttons.Add(sfxVolumeUI.MuteButton);
+				buttons.Add(voiceVolumeUI.Slider);
+				buttons.Add(voiceVolumeUI.MuteButton);
+				buttons.Add(muteInBackgroundCheckbox.Button);
 				// The trailing null pads the nine controls to ten, giving a 2-column grid of five
 				// rows; the checkbox sits alone in the last row.
-				list.Add(null);
-				NavigationHelper.SetGridButtonNavigationRowFirst(list, Mathf.CeilToInt((float)list.Count / 2f));
+				buttons.Add(null);
+				NavigationHelper.SetGridButtonNavigationRowFirst(buttons, Mathf.CeilToInt((float)buttons.Count / 2f));
 				// The voice mute button has no grid cell below it, so its downward move is pointed
 				// at the checkbox by hand.
 				voiceVolumeUI.MuteButton.SetOverrideNavigation(null, muteInBackgroundCheckbox.Button.GetSelectable());
