@@ -158,12 +158,12 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 					}
 					if (state.HighlightCritAbility)
 					{
-						int num = AbilityDBHelper.FindFirstAbilityInUseThatWillCritLocationIndex(playerHandle, abilityDbRo);
+						int critAbilityLocationIndex = AbilityDBHelper.FindFirstAbilityInUseThatWillCritLocationIndex(playerHandle, abilityDbRo);
 						// -1 from the helper means no ability in use will crit. In that case no
 						// mask comes from this state and the loop goes on to the next machine.
-						if (num != -1)
+						if (critAbilityLocationIndex != -1)
 						{
-							return ~(1 << num);
+							return ~(1 << critAbilityLocationIndex);
 						}
 					}
 				}
@@ -188,19 +188,19 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 				}
 				if (comps.network.LocalEntityHandleInWorld.IsValid)
 				{
-					FixVec2 entityPosition = comps.worldBoardDbRo.GetEntityPosition(comps.unitCombatDbRo.GetCombatZoneEntityHandle(comps.network.LocalEntityHandleInWorld));
+					FixVec2 combatZonePosition = comps.worldBoardDbRo.GetEntityPosition(comps.unitCombatDbRo.GetCombatZoneEntityHandle(comps.network.LocalEntityHandleInWorld));
 					if (state.TargetMovePositionIsNextToEnemy)
 					{
 						EntityHandle entityHandle = TutorialHelper.FindEnemyWithoutInvulnerability(comps.unitCombatDbRo, comps.statusEffectDbRo);
-						FixVec2 entityPosition2 = comps.worldBoardDbRo.GetEntityPosition(entityHandle);
+						FixVec2 enemyPosition = comps.worldBoardDbRo.GetEntityPosition(entityHandle);
 						// The zone sits one and a half units (-3/2) to the negative X side of the
 						// enemy, so the player is walked up beside it rather than onto it.
-						targetMovementCenter = entityPosition2 + new FixVec2(Fix.Ratio(-3, 2), Fix.Zero);
+						targetMovementCenter = enemyPosition + new FixVec2(Fix.Ratio(-3, 2), Fix.Zero);
 						return true;
 					}
 					// The relative offset is added to the position of the local player's combat
 					// zone entity, not the player's own position.
-					targetMovementCenter = entityPosition + state.TargetMovePositionRelativeToCombatOrigin;
+					targetMovementCenter = combatZonePosition + state.TargetMovePositionRelativeToCombatOrigin;
 					return true;
 				}
 			}
@@ -512,7 +512,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 	{
 		if (comps.state.TryGetTargetMovementZone(comps, out var targetMovementCenter))
 		{
-			bool flag = false;
+			bool transitionedOnEntry = false;
 			FixVec2 entityPosition = comps.worldBoardDbRo.GetEntityPosition(comps.network.LocalEntityHandleInWorld);
 			// Compares squared distance against Fix.One, which avoids a square root. Since 1
 			// squared is 1, this is the same as being within a radius of one unit of the center.
@@ -521,7 +521,7 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 				// Only entering the zone reports whether a transition happened. That result drives
 				// the TargetInRange visual, so the highlight lights up only when the tutorial
 				// actually advanced on entry.
-				flag = TryTransitionBecauseOfTrigger(comps, TutorialStateTransitionTrigger.EnteredTargetZone);
+				transitionedOnEntry = TryTransitionBecauseOfTrigger(comps, TutorialStateTransitionTrigger.EnteredTargetZone);
 			}
 			else
 			{
@@ -538,17 +538,17 @@ public sealed class TutorialSystem : EcsSystem<TutorialSystem.Components>
 			}
 			// Runs right after a spawn as well, so the position is set again and the in-range
 			// state is applied on the first frame too.
-			if (comps.state.targetMovementZoneVisualHandle.IsValid() && comps.visualEffectSystem.TryGetSpawnedFxInstance<FxStateController>(comps.state.targetMovementZoneVisualHandle, out var instance2))
+			if (comps.state.targetMovementZoneVisualHandle.IsValid() && comps.visualEffectSystem.TryGetSpawnedFxInstance<FxStateController>(comps.state.targetMovementZoneVisualHandle, out var highlightInstance))
 			{
-				Vector3 fxPosition2 = targetMovementCenter.ToFixVec3().ToVector3();
-				instance2.SetFxPosition(fxPosition2);
-				if (flag)
+				Vector3 fxPosition = targetMovementCenter.ToFixVec3().ToVector3();
+				highlightInstance.SetFxPosition(fxPosition);
+				if (transitionedOnEntry)
 				{
-					instance2.ActivateFxState(FxState.TargetInRange, PredictionId.Invalid, FxStateOption.ExclusiveActivation);
+					highlightInstance.ActivateFxState(FxState.TargetInRange, PredictionId.Invalid, FxStateOption.ExclusiveActivation);
 				}
 				else
 				{
-					instance2.DeactivateFxState(FxState.TargetInRange);
+					highlightInstance.DeactivateFxState(FxState.TargetInRange);
 				}
 			}
 		}
