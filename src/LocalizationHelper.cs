@@ -51,10 +51,10 @@ namespace LansaLix
          }
 
          // Option entries use "Dialog_Option_<enum name>" in the dialog table.
-         string code = DialogStaticStringTable;
-         string code2 = $"Dialog_Option_{dialogOptionType}";
-         locStringEvent.SetTable(code);
-         locStringEvent.SetEntry(code2);
+         string table = DialogStaticStringTable;
+         string entry = $"Dialog_Option_{dialogOptionType}";
+         locStringEvent.SetTable(table);
+         locStringEvent.SetEntry(entry);
       }
 
       public static void SetRegionLocalization(this LocalizeStringEvent locStringEvent, string regionCode)
@@ -65,10 +65,10 @@ namespace LansaLix
             regionCode = "Unknown";
          }
 
-         string code = RegionDisplayNameStaticStringTable;
-         string code2 = $"Region_{regionCode}";
-         locStringEvent.SetTable(code);
-         locStringEvent.SetEntry(code2);
+         string table = RegionDisplayNameStaticStringTable;
+         string entry = $"Region_{regionCode}";
+         locStringEvent.SetTable(table);
+         locStringEvent.SetEntry(entry);
       }
 
       public static void SetLocalization(this LocalizeStringEvent locStringEvent, string entryKey, Type baseDataType, bool refresh = true)
@@ -366,37 +366,37 @@ namespace LansaLix
       {
          locString.TableReference = UIStaticStringTable;
          locString.TableEntryReference = (isOffline ? "UI_OfflineMode" : "UI_RegionRttDisplay");
-         if (!locString.TryGetValue("region", out var foundLocalizedString))
+         if (!locString.TryGetValue("region", out var foundRegion))
          {
-            foundLocalizedString = new LocalizedString();
-            locString.Add("region", foundLocalizedString);
+            foundRegion = new LocalizedString();
+            locString.Add("region", foundRegion);
          }
-         if (foundLocalizedString is LocalizedString localizedString)
+         if (foundRegion is LocalizedString regionString)
          {
             if (string.IsNullOrEmpty(regionCode))
             {
                regionCode = "Unknown";
             }
-            localizedString.TableReference = RegionDisplayNameStaticStringTable;
-            localizedString.TableEntryReference = "Region_" + regionCode;
+            regionString.TableReference = RegionDisplayNameStaticStringTable;
+            regionString.TableEntryReference = "Region_" + regionCode;
          }
-         if (!locString.TryGetValue("ping", out var foundLocalizedString2))
+         if (!locString.TryGetValue("ping", out var foundPing))
          {
-            foundLocalizedString2 = new LocalizedString();
-            locString.Add("ping", foundLocalizedString2);
+            foundPing = new LocalizedString();
+            locString.Add("ping", foundPing);
          }
-         if (foundLocalizedString2 is LocalizedString localizedString2)
+         if (foundPing is LocalizedString pingString)
          {
-            bool flag = rtt == -1;
-            localizedString2.TableReference = UIStaticStringTable;
-            localizedString2.TableEntryReference = (flag ? "UI_RttUnknown" : "UI_RttPing");
-            if (localizedString2.TryGetValue("pingMs", out var foundVar) && foundVar is IntVariable intVariable)
+            bool isRttUnknown = rtt == -1;
+            pingString.TableReference = UIStaticStringTable;
+            pingString.TableEntryReference = (isRttUnknown ? "UI_RttUnknown" : "UI_RttPing");
+            if (pingString.TryGetValue("pingMs", out var foundVar) && foundVar is IntVariable intVariable)
             {
                intVariable.Value = rtt;
             }
             else
             {
-               localizedString2.Add("pingMs", new IntVariable { Value = rtt });
+               pingString.Add("pingMs", new IntVariable { Value = rtt });
             }
          }
          locString.RefreshString();

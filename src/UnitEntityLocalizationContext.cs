@@ -100,9 +100,9 @@ namespace LansaLix
             return false;
          }
 
-         if (LocalizationContextHelper.TryGetLocalizationParameterActionParamAsString(param, assetLibrary, out string result2))
+         if (LocalizationContextHelper.TryGetLocalizationParameterActionParamAsString(param, assetLibrary, out string actionParamString))
          {
-            result = result2;
+            result = actionParamString;
             return true;
          }
 
@@ -183,13 +183,13 @@ namespace LansaLix
             return false;
          }
 
-         string[] array = param.Split('.');
-         if (array.Length != 2 || !array[0].Equals("stat", StringComparison.OrdinalIgnoreCase))
+         string[] paramParts = param.Split('.');
+         if (paramParts.Length != 2 || !paramParts[0].Equals("stat", StringComparison.OrdinalIgnoreCase))
          {
             return false;
          }
 
-         if (!StatDataLookup.TryGetStatDataByName(array[1], assetLibrary, out var result))
+         if (!StatDataLookup.TryGetStatDataByName(paramParts[1], assetLibrary, out var result))
          {
             return false;
          }
