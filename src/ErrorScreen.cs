@@ -70,8 +70,8 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 		GameStateParamsError gameStateParamsError = comps.gameFsm.GetGameStateCur().gameStateParams as GameStateParamsError;
 		bool showKickedFromGame = gameStateParamsError?.allowGoingDirectlyBackToGame ?? false;
 		Action<Components> button1Callback = GSP_Error?.button1Callback;
-		(string text, int val)? valueTuple = GSP_Error?.intParam;
-		(string text, string text2)? stringParam = GSP_Error?.stringParam;
+		(string placeholderId, int value)? intParam = GSP_Error?.intParam;
+		(string placeholderId, string value)? stringParam = GSP_Error?.stringParam;
 		SimpleDialogScreenVisual.OpenParams optionalParams = GSP_Error?.optionalDialogParamsOverride;
 		// The party is cleared before the dialog opens, so the resume lookup below starts from no
 		// party.
@@ -81,7 +81,7 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 			comps.events.AddEvent(EventScreenOpen.Create(ScreenName.ErrorDialog, new SimpleDialogScreenVisual.OpenParams
 			{
 				titleDialogType = type,
-				intParam = valueTuple,
+				intParam = intParam,
 				stringParam = stringParam,
 				button1Callback = delegate
 				{
@@ -137,7 +137,7 @@ public sealed class ErrorScreen : BaseScreen<ErrorScreenVisual, ErrorScreen.Comp
 		comps.events.AddEvent(EventScreenOpen.Create(ScreenName.ErrorDialog, new SimpleDialogScreenVisual.OpenParams
 		{
 			titleDialogType = type,
-			intParam = valueTuple,
+			intParam = intParam,
 			stringParam = stringParam,
 			button1Callback = delegate
 			{
