@@ -745,9 +745,9 @@ public static class CoreUtilShared
                 foreach ( var refAssembly in refAssemblies.OrderByDescending(x => x.Version) ) {
                     if (!string.IsNullOrEmpty(refAssembly.FullName)) {
                         var assemblyCollectedReferenced = new CollectedAssembly( refAssembly.FullName, null );
-                        var existingEntry2 = collectedAssemblies.FirstOrDefault( x => x.AssemblyNameShort == assemblyCollectedReferenced.AssemblyNameShort );
-                        if ( existingEntry2 != null ) {
-                            assemblyCollectedReferenced = existingEntry2;
+                        var existingReferencedEntry = collectedAssemblies.FirstOrDefault( x => x.AssemblyNameShort == assemblyCollectedReferenced.AssemblyNameShort );
+                        if ( existingReferencedEntry != null ) {
+                            assemblyCollectedReferenced = existingReferencedEntry;
                             if ( string.IsNullOrEmpty( assemblyCollectedReferenced.ParentAssemblyNameShort ) ) {
                                 assemblyCollectedReferenced.ParentAssemblyNameShort = assemblyCollected.AssemblyNameShort;
                             }
