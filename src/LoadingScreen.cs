@@ -300,26 +300,26 @@ namespace LansaLix
             {
                 // Fade callbacks come from the visual; the work is queued to run on the game
                 // thread instead of in the callback itself.
-                AddCallback((comps2) =>     // do this in the game thread
+                AddCallback((callbackComps) =>     // do this in the game thread
                 {
                     ForceTryToDoNextTask();
-                    comps2.events.AddEvent(EventLoadingFadeInComplete.Create(visual.GetDisplayStyle(), _tagsSoFarThisLoading));
+                    callbackComps.events.AddEvent(EventLoadingFadeInComplete.Create(visual.GetDisplayStyle(), _tagsSoFarThisLoading));
                 });
             };
             visual.FadeOutDoneCallback = () =>
             {
-                AddCallback((comps2) =>     // do this in the game thread
+                AddCallback((callbackComps) =>     // do this in the game thread
                 {
                     // If tasks arrived during the fade-out, skip the complete event and tag reset
                     // and reconsider, which fades in again from Hidden.
-                    if (comps2.screens.LoadingQueue.HasAnyTask())
+                    if (callbackComps.screens.LoadingQueue.HasAnyTask())
                     {
                         ForceTryToDoNextTask();
                     }
                     else
                     {
                         visual.OnStopDisplaying();
-                        comps2.events.AddEvent(EventLoadingFadeOutComplete.Create(visual.GetDisplayStyle(), _tagsSoFarThisLoading ));
+                        callbackComps.events.AddEvent(EventLoadingFadeOutComplete.Create(visual.GetDisplayStyle(), _tagsSoFarThisLoading ));
                         _tagsSoFarThisLoading = Tags.None;
                     }
                 });

@@ -77,13 +77,13 @@ namespace LansaLix
                 // first, so the selection enters on the side it came from.
                 if ((axis == RectTransform.Axis.Horizontal && moveDirection == Direction.Left) || (axis == RectTransform.Axis.Vertical && moveDirection == Direction.Up))
                 {
-                    IEnumerable<IExplicitNavElement> enumerable = GetNavigatableChildren();
-                    explicitNavElement = ((enumerable != null) ? enumerable.LastOrDefault() : null);
+                    IEnumerable<IExplicitNavElement> navigatableChildren = GetNavigatableChildren();
+                    explicitNavElement = ((navigatableChildren != null) ? navigatableChildren.LastOrDefault() : null);
                 }
                 else
                 {
-                    IEnumerable<IExplicitNavElement> enumerable2 = GetNavigatableChildren();
-                    explicitNavElement = ((enumerable2 != null) ? enumerable2.FirstOrDefault() : null);
+                    IEnumerable<IExplicitNavElement> navigatableChildren = GetNavigatableChildren();
+                    explicitNavElement = ((navigatableChildren != null) ? navigatableChildren.FirstOrDefault() : null);
                 }
             }
             if (explicitNavElement == null)
@@ -130,31 +130,31 @@ namespace LansaLix
 
         protected virtual void SetNavigationOfChildren()
         {
-            List<IExplicitNavElement> list = GetNavigatableChildren().ToList();
-            for (int i = 0; i < list.Count; i++)
+            List<IExplicitNavElement> navigatableChildren = GetNavigatableChildren().ToList();
+            for (int i = 0; i < navigatableChildren.Count; i++)
             {
                 // Each child starts from the group's own navigation, so links set by the parent
                 // carry through to both ends of the group.
                 Navigation nav = navigation;
                 if (i > 0)
                 {
-                    SetPrevElement(ref nav, list[i - 1]);
+                    SetPrevElement(ref nav, navigatableChildren[i - 1]);
                 }
                 else if (wrap)
                 {
                     // With wrap, the first child links back to the last and the last links on to
                     // the first. Without it, the ends keep the group's inherited links.
-                    SetPrevElement(ref nav, list.Last());
+                    SetPrevElement(ref nav, navigatableChildren.Last());
                 }
-                if (i < list.Count - 1)
+                if (i < navigatableChildren.Count - 1)
                 {
-                    SetNextElement(ref nav, list[i + 1]);
+                    SetNextElement(ref nav, navigatableChildren[i + 1]);
                 }
                 else if (wrap)
                 {
-                    SetNextElement(ref nav, list.First());
+                    SetNextElement(ref nav, navigatableChildren.First());
                 }
-                list[i].SetNavigation(nav);
+                navigatableChildren[i].SetNavigation(nav);
             }
         }
 
@@ -184,9 +184,9 @@ namespace LansaLix
 
         private void FindNavChildren(Transform root, List<IExplicitNavElement> foundElements)
         {
-            foreach (Transform item in root)
+            foreach (Transform child in root)
             {
-                IExplicitNavElement component = item.GetComponent<IExplicitNavElement>();
+                IExplicitNavElement component = child.GetComponent<IExplicitNavElement>();
                 if (component != null)
                 {
                     foundElements.Add(component);
@@ -195,7 +195,7 @@ namespace LansaLix
                 {
                     // The search stops at the first nav element on each branch, so elements inside
                     // a nested group belong to that group and are not collected twice.
-                    FindNavChildren(item, foundElements);
+                    FindNavChildren(child, foundElements);
                 }
             }
         }
@@ -245,8 +245,8 @@ namespace LansaLix
 
         public void ApplyExternalNavTargets(List<Selectable> upNavTargets, List<Selectable> downNavTargets, List<Selectable> leftNavTargets, List<Selectable> rightNavTargets)
         {
-            List<IExplicitNavElement> list = GetNavigatableChildren().ToList();
-            for (int i = 0; i < list.Count; i++)
+            List<IExplicitNavElement> navigatableChildren = GetNavigatableChildren().ToList();
+            for (int i = 0; i < navigatableChildren.Count; i++)
             {
                 Navigation externalNav = new Navigation
                 {
@@ -255,7 +255,7 @@ namespace LansaLix
                     selectOnLeft = leftNavTargets.GetValueOrDefault(i),
                     selectOnRight = rightNavTargets.GetValueOrDefault(i)
                 };
-                ApplyExternalNavTargets(list[i], externalNav);
+                ApplyExternalNavTargets(navigatableChildren[i], externalNav);
             }
         }
 
