@@ -1919,11 +1919,11 @@ namespace LansaLix
                     comps.messaging.SendLocalGameplayMessage(unitText, comps.worldGenerationDbRo, chatSystemFilterType: ChatSystemFilterType.Pings);
                     break;
                 case Ares.EntityType.Interactable:
-                    if (comps.scriptableObjectDbRo.TryGetGuid(targetHandle, out var interactableDataGuidInteractable) && comps.assetLibrary.TryGetData<Ares.SharedSOs.InteractableData>(interactableDataGuidInteractable, out var interactableData2, false) && !string.IsNullOrEmpty(interactableData2.NameKey) && interactableData2.NameKey != Empty_NameKey)
+                    if (comps.scriptableObjectDbRo.TryGetGuid(targetHandle, out var interactableDataGuidInteractable) && comps.assetLibrary.TryGetData<Ares.SharedSOs.InteractableData>(interactableDataGuidInteractable, out var targetInteractableData, false) && !string.IsNullOrEmpty(targetInteractableData.NameKey) && targetInteractableData.NameKey != Empty_NameKey)
                     {
                         MsgLocalizedText interactableText  = MsgLocalizedText.Create( MsgLocKey.Pinged,
                             MsgLocalizedTextArg.CreateArg(MsgLocArg.PlayerName, playerName),
-                            MsgLocalizedTextArg.CreateArg(MsgLocArg.AbilityName, MsgLocalizedText.Create(interactableData2.NameKey))
+                            MsgLocalizedTextArg.CreateArg(MsgLocArg.AbilityName, MsgLocalizedText.Create(targetInteractableData.NameKey))
                         );
                         comps.messaging.SendLocalGameplayMessage(interactableText, comps.worldGenerationDbRo, chatSystemFilterType: ChatSystemFilterType.Pings);
                     }

@@ -302,12 +302,12 @@ namespace LansaLix
                 "ConnectedToWorld",
                 (LoadingWaitList.Components walk) =>
                 {
-                    NetworkSystem.State.IReadonly network2 = walk.appState.GetNetworkRo();
-                    if (network2.AuthTokenRetrievalComplete && network2.LocalEntityHandle.IsValid
-                                                            && network2.LocalEntityHandleInWorld.IsValid
-                                                            && network2.InitialWorldSyncComplete
-                                                            && network2.FullySynced
-                                                            && network2.HasEstablishedRtt)
+                    NetworkSystem.State.IReadonly networkRo = walk.appState.GetNetworkRo();
+                    if (networkRo.AuthTokenRetrievalComplete && networkRo.LocalEntityHandle.IsValid
+                                                            && networkRo.LocalEntityHandleInWorld.IsValid
+                                                            && networkRo.InitialWorldSyncComplete
+                                                            && networkRo.FullySynced
+                                                            && networkRo.HasEstablishedRtt)
                     {
                         return true;
                     }
@@ -539,7 +539,7 @@ namespace LansaLix
             InitialWorldSync initialWorldSync = comps.network.NetworkManager?.CheckForInitialWorldSync();
             if (initialWorldSync != null)
             {
-                using ProfilingUtils.Sample sample2 = new ProfilingUtils.Sample("NetworkSystem.UpdateInWorldState.initialWorldSync", "");
+                using ProfilingUtils.Sample initialWorldSyncSample = new ProfilingUtils.Sample("NetworkSystem.UpdateInWorldState.initialWorldSync", "");
                 string serverVersion = initialWorldSync.GetServerVersion();
                 
                 // Did we load the wrong app because we did not load the intended version timely 
@@ -596,22 +596,22 @@ namespace LansaLix
                     // obstacles to the loaded navigation.
                     InitialWorldSyncNavMeshAssets(comps.navigation, scriptableObjectDbRo, worldBoardDbRo, worldGenerationDbRo);
 
-                    foreach (EntityHandle entityHandle2 in worldBoardDbRo.GetEntityInWorlds())
+                    foreach (EntityHandle entityHandle in worldBoardDbRo.GetEntityInWorlds())
                     {
-                        FixVec2 pos = worldBoardDbRo.GetEntityPosition(entityHandle2);
-                        FixVec2 initialPosition = worldBoardDbRo.GetEntityInitialPosition(entityHandle2);
-                        Fix rot = worldBoardDbRo.GetEntityRotation(entityHandle2);
-                        FixVec3 scale = worldBoardDbRo.GetEntityScale(entityHandle2);
+                        FixVec2 pos = worldBoardDbRo.GetEntityPosition(entityHandle);
+                        FixVec2 initialPosition = worldBoardDbRo.GetEntityInitialPosition(entityHandle);
+                        Fix rot = worldBoardDbRo.GetEntityRotation(entityHandle);
+                        FixVec3 scale = worldBoardDbRo.GetEntityScale(entityHandle);
 
                         // Non-units are matched against the per-type DBs in this order, and the
                         // first match wins. An entity in none of them only logs an error.
-                        if (!unitCombatDbRo.GetHasEntity(entityHandle2))
+                        if (!unitCombatDbRo.GetHasEntity(entityHandle))
                         {
-                            if (combatZoneDbRo.GetHasEntity(entityHandle2))
+                            if (combatZoneDbRo.GetHasEntity(entityHandle))
                             {
                                 // A missing combat state is treated as INITIAL. The zone is still
                                 // spawned, but no turn-phase or lock events are sent.
-                                CombatState combatState = worldState.GetCombatZoneDB().GetCombatState(entityHandle2);
+                                CombatState combatState = worldState.GetCombatZoneDB().GetCombatState(entityHandle);
                                 TurnPhase turnPhase = TurnPhase.INITIAL;
                                 if (combatState != null)
                                 {
@@ -624,14 +624,14 @@ namespace LansaLix
                                     continue;
                                 }
 
-                                Fix triggerRadius = combatZoneDbRo.GetTriggerRadius(entityHandle2);
-                                Fix fenceRadius = combatZoneDbRo.GetFenceRadius(entityHandle2);
-                                CombatZoneRingType ringType = combatZoneDbRo.GetCombatZoneRingType(entityHandle2);
-                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeCombatZoneAdded, EventOnCombatZoneAdded>.Create(new WorldStateChangeCombatZoneAdded(entityHandle2, pos, triggerRadius, fenceRadius, ringType)));
+                                Fix triggerRadius = combatZoneDbRo.GetTriggerRadius(entityHandle);
+                                Fix fenceRadius = combatZoneDbRo.GetFenceRadius(entityHandle);
+                                CombatZoneRingType ringType = combatZoneDbRo.GetCombatZoneRingType(entityHandle);
+                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeCombatZoneAdded, EventOnCombatZoneAdded>.Create(new WorldStateChangeCombatZoneAdded(entityHandle, pos, triggerRadius, fenceRadius, ringType)));
 
                                 if (combatState != null)
                                 {
-                                    comps.events.AddEvent(EventWorldStateChange<WorldStateChangeAdvanceTurnPhase, EventOnTurnPhaseWorldSync>.Create(new WorldStateChangeAdvanceTurnPhase(entityHandle2, turnPhase, true)));
+                                    comps.events.AddEvent(EventWorldStateChange<WorldStateChangeAdvanceTurnPhase, EventOnTurnPhaseWorldSync>.Create(new WorldStateChangeAdvanceTurnPhase(entityHandle, turnPhase, true)));
 
                                     // Enemy and board phases lock targeting, action finalising and
                                     // movement, and player phases unlock them. FINAL is skipped
@@ -662,11 +662,11 @@ namespace LansaLix
                                     }
                                 }
                             }
-                            else if (totemDbRo.GetHasEntity(entityHandle2))
+                            else if (totemDbRo.GetHasEntity(entityHandle))
                             {
                                 // A totem with no parent zone gives an invalid handle. It is then
                                 // spawned without the finished-zone check.
-                                totemDbRo.TryGetCombatZoneHandle(entityHandle2, out var parentCombatHandle);
+                                totemDbRo.TryGetCombatZoneHandle(entityHandle, out var parentCombatHandle);
                                 
                                 if(parentCombatHandle.IsValid)
                                 {
@@ -678,47 +678,47 @@ namespace LansaLix
                                     }
                                 }
                                 
-                                if (totemDbRo.TryGetTotemDataGuid(entityHandle2, out string dataGuid) && !string.IsNullOrEmpty(dataGuid))
+                                if (totemDbRo.TryGetTotemDataGuid(entityHandle, out string totemDataGuid) && !string.IsNullOrEmpty(totemDataGuid))
                                 {
-                                    if (comps.assetLibrary.TryGetData(dataGuid, out TotemData dataAssetLoading, false))
+                                    if (comps.assetLibrary.TryGetData(totemDataGuid, out TotemData totemData, false))
                                     {
-                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangeTotemAdded, EventOnTotemAdded>.Create(new WorldStateChangeTotemAdded(dataAssetLoading, entityHandle2, parentCombatHandle, pos, rot)));
+                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangeTotemAdded, EventOnTotemAdded>.Create(new WorldStateChangeTotemAdded(totemData, entityHandle, parentCombatHandle, pos, rot)));
                                     }
                                     else
                                     {
                                         Log.Error(LogGroups.Networking,
-                                            $"Unable to find TotemData for totem: {entityHandle2} with guid: {dataGuid} - when syncing initial world state");
+                                            $"Unable to find TotemData for totem: {entityHandle} with guid: {totemDataGuid} - when syncing initial world state");
                                     }
                                 }
                                 else
                                 {
                                     Log.Error(LogGroups.Networking,
-                                        $"Unable to find dataId for totem: {entityHandle2} - when syncing initial world state");
+                                        $"Unable to find dataId for totem: {entityHandle} - when syncing initial world state");
                                 }
                             }
-                            else if (interactableDbRo.GetHasEntity(entityHandle2))
+                            else if (interactableDbRo.GetHasEntity(entityHandle))
                             {
-                                string interactableDataGuid = interactableDbRo.GetInteractableDataGuid(entityHandle2);
+                                string interactableDataGuid = interactableDbRo.GetInteractableDataGuid(entityHandle);
                                 if (interactableDataGuid != null && !string.IsNullOrEmpty(interactableDataGuid))
                                 {
-                                    if (comps.assetLibrary.TryGetData(interactableDataGuid, out InteractableData dataAssetLoading2, false))
+                                    if (comps.assetLibrary.TryGetData(interactableDataGuid, out InteractableData interactableData, false))
                                     {
-                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangeInteractableAdded, EventOnInteractableAdded>.Create(new WorldStateChangeInteractableAdded(dataAssetLoading2, entityHandle2, pos, rot)));
+                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangeInteractableAdded, EventOnInteractableAdded>.Create(new WorldStateChangeInteractableAdded(interactableData, entityHandle, pos, rot)));
                                     }
                                     else
                                     {
-                                        Log.Error(LogGroups.Networking, $"Unable to find InteractableData for interactable: {entityHandle2} with guid: {interactableDataGuid} - when syncing initial world state");
+                                        Log.Error(LogGroups.Networking, $"Unable to find InteractableData for interactable: {entityHandle} with guid: {interactableDataGuid} - when syncing initial world state");
                                     }
                                 }
                                 else
                                 {
                                     Log.Error(LogGroups.Networking,
-                                        $"Unable to find dataId for interactable: {entityHandle2} - when syncing initial world state");
+                                        $"Unable to find dataId for interactable: {entityHandle} - when syncing initial world state");
                                 }
                             }
-                            else if (pickupDbRo.GetHasEntity(entityHandle2))
+                            else if (pickupDbRo.GetHasEntity(entityHandle))
                             {
-                                pickupDbRo.TryGetCombatZoneHandle(entityHandle2, out var parentCombatHandle);
+                                pickupDbRo.TryGetCombatZoneHandle(entityHandle, out var parentCombatHandle);
                                 
                                 if(parentCombatHandle.IsValid)
                                 {
@@ -730,45 +730,45 @@ namespace LansaLix
                                     }
                                 }
                                 
-                                if (pickupDbRo.TryGetPickupDataGuid(entityHandle2, out string dataGuid2) && !string.IsNullOrEmpty(dataGuid2))
+                                if (pickupDbRo.TryGetPickupDataGuid(entityHandle, out string pickupDataGuid) && !string.IsNullOrEmpty(pickupDataGuid))
                                 {
-                                    if (comps.assetLibrary.TryGetData(dataGuid2, out PickupData dataAssetLoading3, false))
+                                    if (comps.assetLibrary.TryGetData(pickupDataGuid, out PickupData pickupData, false))
                                     {
-                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangePickupAdded, EventOnPickupAdded>.Create(new WorldStateChangePickupAdded(dataAssetLoading3, entityHandle2, parentCombatHandle, pos, rot)));
+                                        comps.events.AddEvent(EventWorldStateChange<WorldStateChangePickupAdded, EventOnPickupAdded>.Create(new WorldStateChangePickupAdded(pickupData, entityHandle, parentCombatHandle, pos, rot)));
                                     }
                                     else
                                     {
-                                        Log.Error(LogGroups.Networking, $"Unable to find PickupData for pickup: {entityHandle2} with guid: {dataGuid2} - when syncing initial world state");
+                                        Log.Error(LogGroups.Networking, $"Unable to find PickupData for pickup: {entityHandle} with guid: {pickupDataGuid} - when syncing initial world state");
                                     }
                                 }
                                 else
                                 {
                                     Log.Error(LogGroups.Networking,
-                                        $"Unable to find dataId for pickup: {entityHandle2} - when syncing initial world state");
+                                        $"Unable to find dataId for pickup: {entityHandle} - when syncing initial world state");
                                 }
                             }
-                            else if (lootDbRo.GetHasEntity(entityHandle2))
+                            else if (lootDbRo.GetHasEntity(entityHandle))
                             {
-                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeLootAdded, EventOnLootAdded>.Create(new WorldStateChangeLootAdded(entityHandle2, pos, pos)));
+                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeLootAdded, EventOnLootAdded>.Create(new WorldStateChangeLootAdded(entityHandle, pos, pos)));
                             }
-                            else if (decorationDbRo.GetHasEntity(entityHandle2))
+                            else if (decorationDbRo.GetHasEntity(entityHandle))
                             {
                                 // Obstacles are added only when the decoration data resolves. The
                                 // added event is sent either way.
-                                if (scriptableObjectDbRo.TryGetGuid(entityHandle2, out string guid, false) && comps.assetLibrary.TryGetData(guid, out DecorationData data, true))
+                                if (scriptableObjectDbRo.TryGetGuid(entityHandle, out string guid, false) && comps.assetLibrary.TryGetData(guid, out DecorationData data, true))
                                 {
-                                    comps.navigation.TryAddEntityObstacle(entityHandle2, pos, rot, scale, data.GetCollisionData());
+                                    comps.navigation.TryAddEntityObstacle(entityHandle, pos, rot, scale, data.GetCollisionData());
                                 }
                                 
-                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeDecorationAdded, EventOnDecorationAdded>.Create(new WorldStateChangeDecorationAdded(entityHandle2, pos, rot, scale)));
+                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeDecorationAdded, EventOnDecorationAdded>.Create(new WorldStateChangeDecorationAdded(entityHandle, pos, rot, scale)));
                             }
-                            else if (worldGenerationDbRo.GetHasEntity(entityHandle2))
+                            else if (worldGenerationDbRo.GetHasEntity(entityHandle))
                             {
-                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeStageChunkAdded, EventOnStageChunkAdded>.Create(new WorldStateChangeStageChunkAdded(entityHandle2, pos)));
+                                comps.events.AddEvent(EventWorldStateChange<WorldStateChangeStageChunkAdded, EventOnStageChunkAdded>.Create(new WorldStateChangeStageChunkAdded(entityHandle, pos)));
                             }
-                            else if (draftContextDbRo.GetHasEntity(entityHandle2))
+                            else if (draftContextDbRo.GetHasEntity(entityHandle))
                             {
-                                EntityHandle context = entityHandle2;
+                                EntityHandle context = entityHandle;
                                 // The local entity handle stands in as owner. If the local client
                                 // connection has not arrived yet, this handle is invalid and no
                                 // draft reward is found.
@@ -789,55 +789,55 @@ namespace LansaLix
                             }
                             else
                             {
-                                EntityType entityType = worldState.GetEntityDBRo().GetEntityType(entityHandle2);
-                                string eventDbsString = WorldEngineHelper.GetEntityDbsString(worldState, entityHandle2);
-                                Log.Error(LogGroups.Gameplay, $"Failed to determine entity type to trigger OnEntityAdded event after syncing latest world state - EntityHandle: ({entityHandle2} - EntityType: ({entityType})), Worlds: {eventDbsString}");
+                                EntityType entityType = worldState.GetEntityDBRo().GetEntityType(entityHandle);
+                                string eventDbsString = WorldEngineHelper.GetEntityDbsString(worldState, entityHandle);
+                                Log.Error(LogGroups.Gameplay, $"Failed to determine entity type to trigger OnEntityAdded event after syncing latest world state - EntityHandle: ({entityHandle} - EntityType: ({entityType})), Worlds: {eventDbsString}");
                             }
                         }
                         else
                         {
-                            var combatZoneHandle = unitCombatDbRo.GetCombatZoneEntityHandle(entityHandle2);
+                            var combatZoneHandle = unitCombatDbRo.GetCombatZoneEntityHandle(entityHandle);
                             var combatState = worldState.GetCombatZoneDB().GetCombatState(combatZoneHandle);
                             // skip units of a finished combat zone; dead units are only added while pre-spawned
-                            if ((combatState?.turnPhaseStateMachine.GetCurrentTurnPhase() != TurnPhase.FINAL) && (!unitCombatDbRo.GetIsDead(entityHandle2) || unitCombatDbRo.IsPreSpawned(entityHandle2)))
+                            if ((combatState?.turnPhaseStateMachine.GetCurrentTurnPhase() != TurnPhase.FINAL) && (!unitCombatDbRo.GetIsDead(entityHandle) || unitCombatDbRo.IsPreSpawned(entityHandle)))
                             {
-                            Fix targetingRadius = unitCombatDbRo.GetTargetingRadius(entityHandle2);
-                            Fix movementRadius = unitCombatDbRo.GetMovementRadius(entityHandle2);
+                            Fix targetingRadius = unitCombatDbRo.GetTargetingRadius(entityHandle);
+                            Fix movementRadius = unitCombatDbRo.GetMovementRadius(entityHandle);
                             HpEnergyShield hpEnergyShieldStats =
-                                UnitCombatDBHelper.GetHpEnergyShieldStats(entityHandle2,
+                                UnitCombatDBHelper.GetHpEnergyShieldStats(entityHandle,
                                     unitCombatDbRo);
                             CharacterClassType characterClassType =
                                 CharacterClassDBHelper.GetCharacterClassType(
-                                    entityHandle2,
+                                    entityHandle,
                                     comps.characterClassDbRo, comps.assetLibrary,
                                     false);
-                            Team team = unitCombatDbRo.GetTeam(entityHandle2);
+                            Team team = unitCombatDbRo.GetTeam(entityHandle);
                             string currentAiState =
-                                unitCombatDbRo.GetCurrentAIState(entityHandle2);
+                                unitCombatDbRo.GetCurrentAIState(entityHandle);
                             FixColor3 characterBodyTint =
                                 CharacterAppearanceHelper.GetCharacterBodyTint(
-                                    entityHandle2, inventoryDbRo, globalGameData);
+                                    entityHandle, inventoryDbRo, globalGameData);
                             HairTints characterHairTints =
                                 CharacterAppearanceHelper.GetCharacterHairTints(
-                                    entityHandle2, inventoryDbRo, globalGameData);
+                                    entityHandle, inventoryDbRo, globalGameData);
                             IReadOnlyList<CharacterFaceDecalPlacement>
                                 characterFaceDecals =
                                     CharacterAppearanceHelper.GetCharacterFaceDecals(
-                                        entityHandle2,
+                                        entityHandle,
                                         inventoryDbRo, globalGameData);
-                            if (!scriptableObjectDbRo.TryGetGuid(entityHandle2,
+                            if (!scriptableObjectDbRo.TryGetGuid(entityHandle,
                                     out var guid,
                                     false) || string.IsNullOrEmpty(guid))
                             {
                                 Log.Error(LogGroups.Networking,
-                                    $"Unable to find dataId for unit: {entityHandle2} - when syncing initial world state");
+                                    $"Unable to find dataId for unit: {entityHandle} - when syncing initial world state");
                             }
-                            else if (comps.assetLibrary.TryGetData(guid, out UnitData dataAssetLoading4,false))
+                            else if (comps.assetLibrary.TryGetData(guid, out UnitData unitData,false))
                             {
                                 comps.events.AddEvent(
                                     EventWorldStateChange<WorldStateChangeUnitAdded, EventOnUnitAdded>
                                         .Create(new WorldStateChangeUnitAdded(
-                                            dataAssetLoading4, entityHandle2,
+                                            unitData, entityHandle,
                                             combatZoneHandle, characterClassType,
                                             team, pos, initialPosition, rot,
                                             targetingRadius, movementRadius,
@@ -847,13 +847,13 @@ namespace LansaLix
                                             isInitialWave: false,
                                             isPreSpawning: false,
                                             isDead: unitCombatDbRo.GetIsDead(
-                                                entityHandle2),
+                                                entityHandle),
                                             isResumingRun: true)));
                             }
                             else
                             {
                                 Log.Error(LogGroups.Networking,
-                                    $"Unable to find UnitData for unit: {entityHandle2} with guid: {guid} - when syncing initial world state");
+                                    $"Unable to find UnitData for unit: {entityHandle} with guid: {guid} - when syncing initial world state");
                             }
 
                             // Units with a valid zone also get an enter-combat event. If the
@@ -873,7 +873,7 @@ namespace LansaLix
                                             WorldStateChangeUnitEnterCombat,
                                             EventOnUnitEnterCombatWorldSync>
                                         .Create(new WorldStateChangeUnitEnterCombat(
-                                            entityHandle2, combatZoneHandle, turnPhase,
+                                            entityHandle, combatZoneHandle, turnPhase,
                                             team)));
                             }
                             }
@@ -1092,7 +1092,7 @@ namespace LansaLix
 
             comps.network.HttpRequest?.Default.GetAuthenticationData(authenticationRequestData, timeoutSeconds, result =>
             {
-                deferredCallbacks.AddCallback(comps2 =>
+                deferredCallbacks.AddCallback(callbackComps =>
                 {
                     if (result.Success)
                     {
@@ -1102,27 +1102,27 @@ namespace LansaLix
                                 ? "[hidden]"
                                 : "none") + ")");
 
-                        comps2.network.AuthTokenRetrievalComplete = true;
-                        comps2.network.AnalyticsBootRequestSent = true;
+                        callbackComps.network.AuthTokenRetrievalComplete = true;
+                        callbackComps.network.AnalyticsBootRequestSent = true;
 
-                        if (comps2.network.HttpRequest.Default.GetBlockedList() != null)
+                        if (callbackComps.network.HttpRequest.Default.GetBlockedList() != null)
                         {
-                            comps2.messaging.SetBlockedPlayerIds(
-                                comps2.network.HttpRequest.Default.GetBlockedList());
+                            callbackComps.messaging.SetBlockedPlayerIds(
+                                callbackComps.network.HttpRequest.Default.GetBlockedList());
                         }
 
                         // The returned task is not awaited. Region pings finish in the background
                         // after the token is marked complete.
-                        comps2.network.RefreshLatencyRegions(
-                            comps2.network.HttpRequest.Default.GetLatencyRegions(),
-                            comps2.network, comps2.platform);
+                        callbackComps.network.RefreshLatencyRegions(
+                            callbackComps.network.HttpRequest.Default.GetLatencyRegions(),
+                            callbackComps.network, callbackComps.platform);
 
-                        AnalyticsHelper.Configure(comps2.network.HttpRequest?.Default.GetAnalyticsConfigurationData(),
-                            comps2.clientConfig.GetServerType() == ServerConfig.ServerType.Cloud,
+                        AnalyticsHelper.Configure(callbackComps.network.HttpRequest?.Default.GetAnalyticsConfigurationData(),
+                            callbackComps.clientConfig.GetServerType() == ServerConfig.ServerType.Cloud,
                             environmentConfig,
-                            comps2.clientConfig.IsMockBackend(),
-                            comps2.clientConfig.IsAutoplay(),
-                            comps2.offline.IsOfflineMode());
+                            callbackComps.clientConfig.IsMockBackend(),
+                            callbackComps.clientConfig.IsAutoplay(),
+                            callbackComps.offline.IsOfflineMode());
                     }
                     else
                     {
@@ -1137,25 +1137,25 @@ namespace LansaLix
                             }
                         }
 
-                        comps2.network.AuthTokenRetrievalFailed = true;
+                        callbackComps.network.AuthTokenRetrievalFailed = true;
                         // During Init the failure reason is stored for the boot flow to show.
                         // Later failures move straight to the error state.
-                        if (comps2.gameFsm.GetGameStateCur().gameState == GameState.Init
-                            || comps2.gameFsm.GetGameStateCur().gameState ==
+                        if (callbackComps.gameFsm.GetGameStateCur().gameState == GameState.Init
+                            || callbackComps.gameFsm.GetGameStateCur().gameState ==
                             GameState.InitTransitionOut)
                         {
-                            comps2.network.AuthTokenRetrievalFailedReason =
+                            callbackComps.network.AuthTokenRetrievalFailedReason =
                                 result.Error.ErrorDialog;
                         }
                         else
                         {
-                            ErrorUtil.GoToErrorState(comps2.events.GetEventDB(),
+                            ErrorUtil.GoToErrorState(callbackComps.events.GetEventDB(),
                                 result.Error.ErrorDialog, false, false, false);
                         }
                     }
 
                     // The in-progress flag is cleared after success and failure alike.
-                    comps2.network.AuthTokenRetrievalInProgress = false;
+                    callbackComps.network.AuthTokenRetrievalInProgress = false;
                 });
             });
 
@@ -1576,12 +1576,12 @@ namespace LansaLix
             
             Log.Info(LogGroups.Networking,
                 $"Join Server (8/12): Client sending server ClientProps");
-            ClientProps message2 = new ClientProps(network.CurrentPlayerSessionId,
+            ClientProps clientProps = new ClientProps(network.CurrentPlayerSessionId,
                 playerAccount.PlayerId, playerAccount.PlayerDisplayName,
                 playerAccount.CurrentCharacterId,
                 playerAccount.CurrentCharacterDisplayName, buildNumber,
                 saveGameBytes, forceSaveGame, playerSaveFileBytesToSave, utcNow);
-            network.NetworkManager?.SendMessage(message2);
+            network.NetworkManager?.SendMessage(clientProps);
         }
 
         public sealed class Components : EcsComponents
