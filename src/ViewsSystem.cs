@@ -137,29 +137,29 @@ namespace LansaLix
                 switch (worldStateChange)
                 {
                     case WorldStateChangeLootAdded lootAdded:
-                        if (comps.viewers.TryGetViewer(lootAdded.EntityHandle, out IDataViewerEntityTransform viewer1))
+                        if (comps.viewers.TryGetViewer(lootAdded.EntityHandle, out IDataViewerEntityTransform lootViewer))
                         {
                             // Loot is placed with its spawn origin so the view can start from that
                             // point, and it starts with zero rotation.
-                            viewer1.InitDataViewerEntityTransform(lootAdded.WorldPosition, lootAdded.WorldPositionOrigin, Fix.Zero);
+                            lootViewer.InitDataViewerEntityTransform(lootAdded.WorldPosition, lootAdded.WorldPositionOrigin, Fix.Zero);
                             comps.viewers.EntitiesLoading.WorldStateChangesList.RemoveAt(i);
                         }
                         break;
                     case WorldStateChangeInteractableAdded interactableAdded:
-                        if (comps.viewers.TryGetViewer(interactableAdded.EntityHandle, out IDataViewerEntityTransform viewer2))
+                        if (comps.viewers.TryGetViewer(interactableAdded.EntityHandle, out IDataViewerEntityTransform interactableViewer))
                         {
-                            viewer2.SetEntityWorldPosition(interactableAdded.WorldPosition);
-                            viewer2.SetEntityRotation(interactableAdded.Rotation);
+                            interactableViewer.SetEntityWorldPosition(interactableAdded.WorldPosition);
+                            interactableViewer.SetEntityRotation(interactableAdded.Rotation);
                             comps.viewers.EntitiesLoading.WorldStateChangesList.RemoveAt(i);
                         }
                         break;
                     case WorldStateChangeDecorationAdded decorationAdded:
-                        if (comps.viewers.TryGetViewer(decorationAdded.EntityHandle, out IDataViewerEntityTransform viewer3))
+                        if (comps.viewers.TryGetViewer(decorationAdded.EntityHandle, out IDataViewerEntityTransform decorationViewer))
                         {
-                            viewer3.SetEntityWorldPosition(decorationAdded.WorldPosition);
-                            viewer3.SetEntityRotation(decorationAdded.Rotation);
+                            decorationViewer.SetEntityWorldPosition(decorationAdded.WorldPosition);
+                            decorationViewer.SetEntityRotation(decorationAdded.Rotation);
                             // Decorations also carry a scale; loot and interactables do not.
-                            viewer3.SetEntityScale(decorationAdded.Scale);
+                            decorationViewer.SetEntityScale(decorationAdded.Scale);
                             comps.viewers.EntitiesLoading.WorldStateChangesList.RemoveAt(i);
                         }
                         break;

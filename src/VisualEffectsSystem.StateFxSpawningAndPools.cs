@@ -590,50 +590,50 @@ namespace LansaLix
                     switch (category)
                     {
                         case FxAssetCategory.Common:
-                            if (!persistentFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxController> pool0))
+                            if (!persistentFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxController> persistentPool))
                             {
                                 Log.Warning(LogGroups.AssetLoading, $"[VfxSystem] Unable to retrieve pool for: {category} (type: {typeof(T).Name}) (GUID: {assetGuidHandle})");
                                 return false;
                             }
-                            instance = pool0.Retrieve(isVisible);
+                            instance = persistentPool.Retrieve(isVisible);
                             break;
                         case FxAssetCategory.Damage:
                         // Damage, Cosmetics and Temporary share tempFxPools. HasFxPoolForAsset
                         // must map categories to dictionaries the same way.
                         case FxAssetCategory.Cosmetics:
                         case FxAssetCategory.Temporary:
-                            if (!tempFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxController> pool1))
+                            if (!tempFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxController> tempPool))
                             {
                                 Log.Warning(LogGroups.AssetLoading, $"[VfxSystem] Unable to retrieve pool for: {category} (type: {typeof(T).Name}) (GUID: {assetGuidHandle})");
                                 return false;
                             }
-                            instance = pool1.Retrieve(isVisible);
+                            instance = tempPool.Retrieve(isVisible);
                             break;
                         case FxAssetCategory.UnitStatusEffect:
-                            if (!statusEffectFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxStatusEffect> pool3))
+                            if (!statusEffectFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxStatusEffect> statusEffectPool))
                             {
                                 Log.Warning(LogGroups.AssetLoading, $"[VfxSystem] Unable to retrieve pool for: {category} (type: {typeof(T).Name}) (GUID: {assetGuidHandle})");
                                 return false;
                             }
-                            instance = pool3.Retrieve(isVisible);
+                            instance = statusEffectPool.Retrieve(isVisible);
                             break;
                         case FxAssetCategory.StatResourceChange:
-                            if (!statChangeFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxStatResourceChange> pool4))
+                            if (!statChangeFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxStatResourceChange> statChangePool))
                             {
                                 Log.Warning(LogGroups.AssetLoading, $"[VfxSystem] Unable to retrieve pool for: {category} (type: {typeof(T).Name}) (GUID: {assetGuidHandle})");
                                 return false;
                             }
 
-                            instance = pool4.Retrieve(isVisible);
+                            instance = statChangePool.Retrieve(isVisible);
                             break;
                         case FxAssetCategory.UnitAbilities:
-                            if (!abilityFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxAbility> pool5))
+                            if (!abilityFxPools.TryGetValue(assetGuidHandle, out ObjectPoolPrefabs<FxAbility> abilityPool))
                             {
                                 Log.Warning(LogGroups.AssetLoading, $"[VfxSystem] Unable to retrieve pool for: {category} (type: {typeof(T).Name}) (GUID: {assetGuidHandle})");
                                 return false;
                             }
 
-                            instance = pool5.Retrieve(isVisible);
+                            instance = abilityPool.Retrieve(isVisible);
                             break;
                     }
                     
