@@ -489,8 +489,8 @@ namespace LansaLix
 
                     // Either the solo or the multiplayer track can flag a reward. Each track
                     // counts only when a reward is found and is also ready.
-                    bool hasUnclaimedAchievementSeasonReward = (SeasonHelper.TryGetNextPendingOrUnclaimedRewardForPlayerRank(localPlayerHandle, SeasonRewardType.Solo, worldState, comps.assetLibrary, out SeasonRewardData reward1, out bool isSoloRewardReady, out int _) && isSoloRewardReady) ||
-                                                               (SeasonHelper.TryGetNextPendingOrUnclaimedRewardForPlayerRank(localPlayerHandle, SeasonRewardType.Multiplayer, worldState, comps.assetLibrary, out SeasonRewardData reward3, out bool isMultiplayerRewardReady, out int _) && isMultiplayerRewardReady);
+                    bool hasUnclaimedAchievementSeasonReward = (SeasonHelper.TryGetNextPendingOrUnclaimedRewardForPlayerRank(localPlayerHandle, SeasonRewardType.Solo, worldState, comps.assetLibrary, out SeasonRewardData soloReward, out bool isSoloRewardReady, out int _) && isSoloRewardReady) ||
+                                                               (SeasonHelper.TryGetNextPendingOrUnclaimedRewardForPlayerRank(localPlayerHandle, SeasonRewardType.Multiplayer, worldState, comps.assetLibrary, out SeasonRewardData multiplayerReward, out bool isMultiplayerRewardReady, out int _) && isMultiplayerRewardReady);
                     bool hasUnclaimedProgressionSeasonReward = playerSeasonWrapper.isNextProgressionRewardPending || playerSeasonWrapper.isNextCosmeticRewardPending;
 
                     showNotification |= hasUnclaimedAchievementSeasonReward || hasUnclaimedProgressionSeasonReward;

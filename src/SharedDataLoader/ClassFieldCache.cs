@@ -31,13 +31,13 @@ public sealed class ClassFieldCache
             }
         }
 
-        if (!cache[type].TryGetValue(fieldName, out FieldInfo fieldInfo2))
+        if (!cache[type].TryGetValue(fieldName, out FieldInfo cachedFieldInfo))
         {
             // Null tells the deserializer to skip the stored field using its skip size.
             return null;
         }
 
-        return fieldInfo2;
+        return cachedFieldInfo;
     }
     
     private Dictionary<Type, Dictionary<string, FieldInfo>> cache = new Dictionary<Type, Dictionary<string, FieldInfo>>();
