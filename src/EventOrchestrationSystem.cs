@@ -86,18 +86,18 @@ namespace LansaLix
                 foreach (var wsc in comps.runSim.GetLatestWorldStateChanges().WorldStateChangesListRo)
                 {
                     //if remote, we'll generate an event that will step in and mock their moves for prediction purposes
-                    if (wsc is WorldStateChangeUnitEnterCombat wsceuec)
+                    if (wsc is WorldStateChangeUnitEnterCombat unitEnterCombat)
                     {
                         
                         eventDB.AddEvent(EventWorldStateChange<WorldStateChangeUnitEnterCombat, EventOnUnitEnterCombat>
-                            .Create(wsceuec));
+                            .Create(unitEnterCombat));
                         //between global events -> agent state -> views, there's enough latency that we'll want to
                         //track global state here so we always have "correct" / current state locally to avoid glitchiness
-                        comps.eventOrchestration.ClientUnitState.TrySetUnitIsInCombat(wsceuec.UnitEntityHandle,true);
+                        comps.eventOrchestration.ClientUnitState.TrySetUnitIsInCombat(unitEnterCombat.UnitEntityHandle,true);
                         
                         //neturn += can cause units to get re-added mid combat, so lock input here if we're not within a playerturn phase
-                        if (localPlayerUnitHandle == wsceuec.UnitEntityHandle &&
-                            wsceuec.CurrentTurnPhase != TurnPhase.PlayerTurn)
+                        if (localPlayerUnitHandle == unitEnterCombat.UnitEntityHandle &&
+                            unitEnterCombat.CurrentTurnPhase != TurnPhase.PlayerTurn)
                         {
                             Log.Info(LogGroups.Gameplay, "Unit entering combat outside of the PlayerTurn phase. Locking local player input");
                             // The three lock events are paired with the three unlock events raised
@@ -108,14 +108,14 @@ namespace LansaLix
                             eventDB.AddEvent(EventOnMovementLocked.Create());
                         }
                     }
-                    else if (wsc is WorldStateChangeRemotePlayerMovementFrame wscrpvr)
+                    else if (wsc is WorldStateChangeRemotePlayerMovementFrame remotePlayerMovementFrame)
                     {
                         //we need global events for this so that we can respond to it the second we receive it
                         //so that input for the next turn has a chance to be predicted
-                        if (wscrpvr.RemotePlayerHandle != localPlayerUnitHandle)
+                        if (remotePlayerMovementFrame.RemotePlayerHandle != localPlayerUnitHandle)
                             eventDB.AddEvent(
                                 EventWorldStateChange<WorldStateChangeRemotePlayerMovementFrame,
-                                    EventOnRemotePlayerMovementFrame>.Create(wscrpvr));
+                                    EventOnRemotePlayerMovementFrame>.Create(remotePlayerMovementFrame));
                     }
                     else
                     {
