@@ -565,9 +565,9 @@ namespace LansaLix
                     }
                     StatusEffectHelper.GetNumeratorDenominatorInformation(
                         addStatusEffectStacks.StatusEffectData, addStatusEffectStacks.TargetUnitEntityHandle, worldStateRo, assetLibrary,
-                        out int? numerator, out int? denominator
+                        out int? addNumerator, out int? addDenominator
                     );
-                    int? value = addStatusEffectStacks.StatusEffectData.CreateNewInstancePerUnit ?
+                    int? stacksAfterAdd = addStatusEffectStacks.StatusEffectData.CreateNewInstancePerUnit ?
                         StatusEffectHelper.GetSumOfAllStackInstances(addStatusEffectStacks.StatusEffectData, addStatusEffectStacks.TargetUnitEntityHandle, worldStateRo) :
                         addStatusEffectStacks.NewStacksValue;
                     // Added stacks go in as a positive delta. Popups are suppressed for additions
@@ -578,7 +578,7 @@ namespace LansaLix
                         addStatusEffectStacks.StatusEffectInstanceHandle,
                         addStatusEffectStacks.StatusEffectData,
                         addStatusEffectStacks.StacksAdded,
-                        numerator, denominator,
+                        addNumerator, addDenominator,
                         expectToFind: true
                     );
                     break;
@@ -593,9 +593,9 @@ namespace LansaLix
                     }
                     StatusEffectHelper.GetNumeratorDenominatorInformation(
                         removeStatusEffectStacks.StatusEffectData, removeStatusEffectStacks.TargetUnitEntityHandle, worldStateRo, assetLibrary,
-                        out int? numerator2, out int? denominator2
+                        out int? removeNumerator, out int? removeDenominator
                     );
-                    int? value2 = removeStatusEffectStacks.StatusEffectData.CreateNewInstancePerUnit ?
+                    int? stacksAfterRemove = removeStatusEffectStacks.StatusEffectData.CreateNewInstancePerUnit ?
                         StatusEffectHelper.GetSumOfAllStackInstances(removeStatusEffectStacks.StatusEffectData, removeStatusEffectStacks.TargetUnitEntityHandle, worldStateRo) :
                         removeStatusEffectStacks.NewStacksValue;
                     systemState.ClientUnitState.TryModifyUnitStatusEffect(
@@ -604,7 +604,7 @@ namespace LansaLix
                         removeStatusEffectStacks.StatusEffectInstanceHandle,
                         removeStatusEffectStacks.StatusEffectData,
                         -removeStatusEffectStacks.StacksRemoved,
-                        numerator2, denominator2
+                        removeNumerator, removeDenominator
                     );
                     break;
 
