@@ -226,14 +226,14 @@ namespace LansaLix
                     titleDialogType = DialogType.ConfirmDeletePlayer,
                     button1Option = DialogOptionType.Delete,
                     button2Option = DialogOptionType.Cancel,
-                    button1Callback = () => AddCallback(c2 =>
+                    button1Callback = () => AddCallback(confirmComps =>
                     {
                         // The settings screen is closed before the delete starts so it is not left
                         // open over the loading spinner and the resulting dialog.
-                        c2.events.AddEvent(EventCloseSettingsScreen.Create());
+                        confirmComps.events.AddEvent(EventCloseSettingsScreen.Create());
                         // Not awaited: the callback returns at once and completion is tracked by
                         // the loading wait inside DeletePlayer.
-                        DeletePlayer(c2);
+                        DeletePlayer(confirmComps);
                     }),
                     button2Callback = () => { },
                     escapeHotkeyAction = SimpleDialogScreenVisual.EscapeHotkeyAction.Button2,

@@ -68,23 +68,23 @@ namespace LansaLix
         {
             visual.OnRequestSoundEffectPlay = delegate(EventReference sfx)
             {
-                this.AddCallback(delegate(Components compss)
+                this.AddCallback(delegate(Components callbackComps)
                 {
-                    compss.events.AddEvent(LansaLix.EcsEventSystem.EventPlaySound.Create(sfx));
+                    callbackComps.events.AddEvent(LansaLix.EcsEventSystem.EventPlaySound.Create(sfx));
                 });
             };
             // The flag decides whether this screen pushes its own gamepad UI layer or removes the
             // top layer; the removal event names no screen.
             visual.OnConfirmButtonActivated = delegate(bool activated)
             {
-                this.AddCallback(delegate(Components compss)
+                this.AddCallback(delegate(Components callbackComps)
                 {
                     if (activated)
                     {
-                        compss.events.AddEvent(LansaLix.EcsEventSystem.EventGamepadUILayerAdded.Create(GetScreenName()));
+                        callbackComps.events.AddEvent(LansaLix.EcsEventSystem.EventGamepadUILayerAdded.Create(GetScreenName()));
                         return;
                     }
-                    compss.events.AddEvent(LansaLix.EcsEventSystem.EventGamepadUILayerRemoved.Create());
+                    callbackComps.events.AddEvent(LansaLix.EcsEventSystem.EventGamepadUILayerRemoved.Create());
                 });
             };
             visual.Initialize(comps.clientAssetDb, comps.events.GetEventDB());
