@@ -174,8 +174,8 @@ namespace LansaLix
                 return;
             }
             
-            var obj = FindOrCreateObjectiveItemUI(questData, questObjectiveData, this.transform);
-            if (obj == null)
+            var objectiveItem = FindOrCreateObjectiveItemUI(questData, questObjectiveData, this.transform);
+            if (objectiveItem == null)
             {
                 Log.Error(LogGroups.UI, $"Cannot get {nameof(ObjectiveItemUI)} (num UIs in pool: {objectivePoolingHelper.GetNumInstances()})");
                 return;
@@ -187,12 +187,12 @@ namespace LansaLix
                 this.hasAnyQuestRendered = true;
             }
 
-            this.currentHeight = obj.Set(questData, questObjectiveData, description, isComplete, currentHeight);
+            this.currentHeight = objectiveItem.Set(questData, questObjectiveData, description, isComplete, currentHeight);
             // This swaps an old objective for the next one of the same quest with an animation.
             // IsAnimatingIn guards against restarting a tween that is already running.
-            if (ShouldObjectiveAnimateIn(questData) && obj.IsAnimatingIn == false)
+            if (ShouldObjectiveAnimateIn(questData) && objectiveItem.IsAnimatingIn == false)
             {
-                obj.AnimateIn();
+                objectiveItem.AnimateIn();
             }
         }
         
@@ -208,17 +208,17 @@ namespace LansaLix
                 return;
             }
             
-            var obj = FindOrCreateObjectiveItemUI(questData, null, this.transform);
-            if (obj == null)
+            var objectiveItem = FindOrCreateObjectiveItemUI(questData, null, this.transform);
+            if (objectiveItem == null)
             {
                 Log.Error(LogGroups.UI, $"Cannot get {nameof(ObjectiveItemUI)} (num UIs in pool: {objectivePoolingHelper.GetNumInstances()})");
                 return;
             }
 
-            this.currentHeight = obj.Set(questData, null, itemDraftContextHandle, itemDraftRewardAvailableTextLocString.GetLocalizedString(), false, isInCombat, currentHeight);
-            if (ShouldObjectiveAnimateIn(questData) && obj.IsAnimatingIn == false)
+            this.currentHeight = objectiveItem.Set(questData, null, itemDraftContextHandle, itemDraftRewardAvailableTextLocString.GetLocalizedString(), false, isInCombat, currentHeight);
+            if (ShouldObjectiveAnimateIn(questData) && objectiveItem.IsAnimatingIn == false)
             {
-                obj.AnimateIn();
+                objectiveItem.AnimateIn();
             }
         }
         
@@ -237,19 +237,19 @@ namespace LansaLix
             
             // Because the loop stops at the first inactive item, an earlier free slot wins over a
             // later exact match.
-            foreach (var obj in objectivePoolingHelper.GetInstances())
+            foreach (var objectiveItem in objectivePoolingHelper.GetInstances())
             {
                 // Not active, so just prepare it and return it.
-                if (!obj.gameObject.activeSelf)
+                if (!objectiveItem.gameObject.activeSelf)
                 {
-                    obj.gameObject.SetActive(true);
-                    return obj;
+                    objectiveItem.gameObject.SetActive(true);
+                    return objectiveItem;
                 }
                 // Already active, so check whether it matches the quest data we're looking for.
-                if (obj.QuestData == questData && obj.QuestObjectiveData == questObjectiveData && !obj.IsAnimatingOut)
+                if (objectiveItem.QuestData == questData && objectiveItem.QuestObjectiveData == questObjectiveData && !objectiveItem.IsAnimatingOut)
                 {
-                    obj.gameObject.SetActive(true);
-                    return obj;
+                    objectiveItem.gameObject.SetActive(true);
+                    return objectiveItem;
                 }
             }
 
@@ -541,11 +541,11 @@ namespace LansaLix
                 return false;
             }
 
-            foreach (var obj in objectivePoolingHelper.GetInstances())
+            foreach (var objectiveItem in objectivePoolingHelper.GetInstances())
             {
-                if (obj.gameObject.activeSelf && 
-                    obj.QuestData == questData && 
-                    obj.IsAnimatingOut)
+                if (objectiveItem.gameObject.activeSelf && 
+                    objectiveItem.QuestData == questData && 
+                    objectiveItem.IsAnimatingOut)
                 {
                     return true;
                 }
@@ -568,13 +568,13 @@ namespace LansaLix
 
             foreach (var activeQuest in questInfos)
             {
-                foreach (var obj in objectivePoolingHelper.GetInstances())
+                foreach (var objectiveItem in objectivePoolingHelper.GetInstances())
                 {
-                    if (activeQuest.QuestData == obj.QuestData)
+                    if (activeQuest.QuestData == objectiveItem.QuestData)
                     {
-                        if (activeQuest.CurrentObjective != obj.QuestObjectiveData)
+                        if (activeQuest.CurrentObjective != objectiveItem.QuestObjectiveData)
                         {
-                            obj.AnimateOut();
+                            objectiveItem.AnimateOut();
                         }
                     }
                 }
