@@ -185,30 +185,30 @@ namespace LansaLix.Logging
                 if (essential)
                 {
                     this.sb.AppendLine(">>>> Essential:");
-                    var num = Math.Min(this.numEssentialEntriesWritten, MaxNumEssential);
-                    for (var i = 0; i < num; i++)
+                    var numToWrite = Math.Min(this.numEssentialEntriesWritten, MaxNumEssential);
+                    for (var i = 0; i < numToWrite; i++)
                     {
                         this.sb.AppendLine(this.essentialEntries[i]);
                     }
 
-                    if (num < this.numEssentialEntriesWritten)
+                    if (numToWrite < this.numEssentialEntriesWritten)
                     {
-                        this.sb.AppendLine(string.Format("(First {0} of {1} Essential logs)", num, this.numEssentialEntriesWritten));
+                        this.sb.AppendLine(string.Format("(First {0} of {1} Essential logs)", numToWrite, this.numEssentialEntriesWritten));
                     }
                 }
 
                 if (summary)
                 {
                     this.sb.AppendLine(">>>> Summary:");
-                    var num = Math.Min(this.numSummaryEntriesWritten, MaxNumSummary);
-                    for (var i = 0; i < num; i++)
+                    var numToWrite = Math.Min(this.numSummaryEntriesWritten, MaxNumSummary);
+                    for (var i = 0; i < numToWrite; i++)
                     {
                         this.sb.AppendLine(this.summaryEntries[i]);
                     }
 
-                    if (num < this.numSummaryEntriesWritten)
+                    if (numToWrite < this.numSummaryEntriesWritten)
                     {
-                        this.sb.AppendLine(string.Format("(Last {0} of {1} Summary logs)", num, this.numSummaryEntriesWritten));
+                        this.sb.AppendLine(string.Format("(Last {0} of {1} Summary logs)", numToWrite, this.numSummaryEntriesWritten));
                     }
                 }
 

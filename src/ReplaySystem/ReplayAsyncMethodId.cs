@@ -54,9 +54,9 @@ namespace LansaLix.ReplaySystem
 		public override int GetHashCode()
 		{
 			// Mixes the same two fields Equals compares, so equal ids hash equal.
-			int num = 643528721;
-			num = num * -1521134295 + ConsistentHash.GetHash((int)this.Type);
-			return num * -1521134295 + ConsistentHash.GetHash(this.InstId);
+			int hash = 643528721;
+			hash = hash * -1521134295 + ConsistentHash.GetHash((int)this.Type);
+			return hash * -1521134295 + ConsistentHash.GetHash(this.InstId);
 		}
 
 		public static bool operator ==(ReplayAsyncMethodId left, ReplayAsyncMethodId right)
