@@ -73,10 +73,10 @@ namespace LansaLix
                 }
                 else if (ev is EventNeedsAppBinding eventNeedsAppBinding)
                 {
-                    var obj = eventNeedsAppBinding.GetGameObject();
+                    var targetObject = eventNeedsAppBinding.GetGameObject();
                     // A destroyed or missing object yields null here, and the event is still
                     // consumed below.
-                    var appBinding = obj?.FindApplicationBinding(true);
+                    var appBinding = targetObject?.FindApplicationBinding(true);
                     if (appBinding != null)
                     {
                         appBinding.SetApplication(comps.BindingComps);

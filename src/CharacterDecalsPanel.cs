@@ -518,9 +518,9 @@ namespace LansaLix {
             this.OnDecalNavButtonSelected(navIndex);
         }
 
-        private void OnDecalButtonNavEnter(InventoryItemUI obj)
+        private void OnDecalButtonNavEnter(InventoryItemUI button)
         {
-            if (this.scrollRect != null && obj.transform is RectTransform rectTransform)
+            if (this.scrollRect != null && button.transform is RectTransform rectTransform)
             {
                 this.scrollRect.FrameElementInViewportForGamepad(rectTransform);
             }

@@ -172,11 +172,11 @@ namespace LansaLix
 			}
 		}
 
-		private void OnHairButtonNavEnter(InventoryItemUI obj)
+		private void OnHairButtonNavEnter(InventoryItemUI button)
 		{
 			// Scrolls the list so a button reached by gamepad stays visible; skipped when no
 			// ScrollRect is assigned.
-			if (scrollRect != null && obj.transform is RectTransform rt)
+			if (scrollRect != null && button.transform is RectTransform rt)
 			{
 				scrollRect.FrameElementInViewportForGamepad(rt);
 			}
