@@ -34,7 +34,7 @@ namespace LansaLix
                 return false;
 
             bool wasInserted = false;
-            List<PlayerLoopSystem> list = new List<PlayerLoopSystem>();
+            List<PlayerLoopSystem> rebuiltSystems = new List<PlayerLoopSystem>();
             for (int i = 0; i < systems.Length; i++)
             {
                 PlayerLoopSystem current = systems[i];
@@ -51,21 +51,21 @@ namespace LansaLix
 
                 if (checkAndInsert && insertBefore)
                 {
-                    list.Add(systemNew);
+                    rebuiltSystems.Add(systemNew);
                     wasInserted = true;
                 }
 
-                list.Add(current);
+                rebuiltSystems.Add(current);
 
                 if (checkAndInsert && !insertBefore)
                 {
-                    list.Add(systemNew);
+                    rebuiltSystems.Add(systemNew);
                     wasInserted = true;
                 }
             }
 
             // The array is always rebuilt, even when nothing was inserted.
-            systems = list.ToArray();
+            systems = rebuiltSystems.ToArray();
 
             return wasInserted;
         }
