@@ -422,7 +422,7 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
     {
         using (new ProfilingUtils.Sample("AdjustEquipmentBones"))
         {
-            SkinnedMeshRenderer[] componentsInChildren = equipment.GetComponentsInChildren<SkinnedMeshRenderer>();
+            SkinnedMeshRenderer[] skinnedMeshRenderers = equipment.GetComponentsInChildren<SkinnedMeshRenderer>();
             // The prefab's own joint group is deactivated rather than deleted, since the mesh now
             // follows the character's bones.
             Transform transform = equipment.transform.Find("joints_grp");
@@ -438,7 +438,7 @@ public sealed class EquipmentVisualController : MonoBehaviour, IDataViewerEntity
             }
 
             // remap bones to the main playe bone scheme, this is a given thing
-            foreach (SkinnedMeshRenderer skinnedMeshRenderer in componentsInChildren)
+            foreach (SkinnedMeshRenderer skinnedMeshRenderer in skinnedMeshRenderers)
             {
                 Transform[] bones = skinnedMeshRenderer.bones;
                 Transform[] adjustedBones = new Transform[bones.Length];
