@@ -279,7 +279,7 @@ namespace LansaLix
             }
 
             // this ensures we don't create a prediction for when we receive the initial world state at login but haven't run any commands yet
-            if (!clientFrame.GetCommandFrameRo().TryGetWorldCommandRo( wscToPredict.WorldStateChangeId.WorldCommandId, out WorldCommandEntityInteractionStateChange.IReadonly wsc ))
+            if (!clientFrame.GetCommandFrameRo().TryGetWorldCommandRo( wscToPredict.WorldStateChangeId.WorldCommandId, out WorldCommandEntityInteractionStateChange.IReadonly worldCommand ))
             {
                 return;
             }
