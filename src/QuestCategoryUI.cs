@@ -193,18 +193,18 @@ namespace LansaLix {
 				}
 				// Quests are grouped by their ability, keeping the first-seen order; a later quest
 				// of the same type for one ability replaces the earlier one.
-				var issueIndex = abilityQuestInfos.FindIndex(q => q.abilityData == ability);
-				if (issueIndex == -1) {
-					issueIndex = abilityQuestInfos.Count;
+				var abilityEntryIndex = abilityQuestInfos.FindIndex(q => q.abilityData == ability);
+				if (abilityEntryIndex == -1) {
+					abilityEntryIndex = abilityQuestInfos.Count;
 					var newEntry = new QuestAbilityInfo { abilityData = ability };
 					abilityQuestInfos.Add(newEntry);
 				}
-				var issue = abilityQuestInfos[issueIndex];
+				var abilityEntry = abilityQuestInfos[abilityEntryIndex];
 				if (questData.QuestAbilityType == QuestAbilityType.Ascension) {
-					issue.ascensionQuestInfo = abilityQuestInfo;
+					abilityEntry.ascensionQuestInfo = abilityQuestInfo;
 				}
 				if (questData.QuestAbilityType == QuestAbilityType.Upgrade) {
-					issue.upgradesQuestInfo = abilityQuestInfo;
+					abilityEntry.upgradesQuestInfo = abilityQuestInfo;
 				}
 			}
 			//Filter QuestAbiltyInfos that didn't have matching pair of quests.
