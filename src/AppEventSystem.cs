@@ -250,7 +250,7 @@ namespace LansaLix
                     // Player and reward ids come from the world state change, not the local
                     // account.
                     WorldStateChangeRequestRefreshCosmeticsOwned worldstateChange = eventOnRequestRefreshCosmeticsOwned
-                        .WorldStateChange as WorldStateChangeRequestRefreshCosmeticsOwned;
+                        .WorldStateChange;
                     comps.worldClient.SendMessageToServer((new ClientMessageRefreshCosmeticsOwned(worldstateChange.PlayerId, worldstateChange.SeasonRewardDataId)));
                 }
             }

@@ -30,7 +30,7 @@ namespace LansaLix
 
         public static int GetHash(int value)
         {
-            return (int)value;
+            return value;
         }
 
         public static int GetHash(uint value)

@@ -161,7 +161,7 @@ namespace LansaLix
                         // The level is shown only when the difficulty data is a
                         // DifficultyTierData. Any other type, or null, skips the level even when a
                         // level is known.
-                        var difficultyLevelData = memberData.difficultyLevelData as DifficultyTierData;
+                        var difficultyLevelData = memberData.difficultyLevelData;
 
                         if (difficultyLevelData != null)
                         {

@@ -82,7 +82,7 @@ namespace LansaLix
 		{
 			// Only fade-outs tagged as game state transitions show the name; other loading fades
 			// are ignored.
-			if (!((LoadingScreen.Tags)ev.Tags).HasFlag(LoadingScreen.Tags.GameStateTransition))
+			if (!ev.Tags.HasFlag(LoadingScreen.Tags.GameStateTransition))
 			{
 				return;
 			}

@@ -593,7 +593,7 @@ namespace LansaLix
                         assetLibrary.TryGetData(id, out SharedSOs.WorldGen.Chunk chunkData))
                     {
                         debugStringBuilder.AppendLine("Chunk: " + chunkData.name + " - " + chunkData.Guid);
-                        debugStringBuilder.AppendLine($"State: {(SharedSOs.WorldGen.ChunkDevelopmentState)chunkData.chunkDevelopmentState}");
+                        debugStringBuilder.AppendLine($"State: {chunkData.chunkDevelopmentState}");
 
                     }
 
@@ -607,7 +607,7 @@ namespace LansaLix
             {
                 // The channels are read through a read-only view, so this overlay only reads the
                 // chat state.
-                var messageBuffers = (IReadOnlyDictionary<MessagingSystem.ChatLogBufferType, string>)messagingRo.GetCurrentChatChannels();
+                var messageBuffers = messagingRo.GetCurrentChatChannels();
                 debugStringBuilder.Clear();
                 debugStringBuilder.AppendLine("Current chat channels:");
 
