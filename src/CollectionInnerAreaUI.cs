@@ -276,7 +276,7 @@ namespace LansaLix
             verticalButtons.Add(masteryCheckbox.Button);
             NavigationHelper.SetButtonNavigation(NavigationHelper.Axis.Vertical, verticalButtons);
             // Four columns by five rows; this assumes collectionItems holds that grid in order.
-            NavigationHelper.SetGridButtonAlternatingRows(collectionItems.Select(i => (GameUIButton)i.Button).ToList(), 4, 5);
+            NavigationHelper.SetGridButtonAlternatingRows(collectionItems.Select(i => i.Button).ToList(), 4, 5);
             
             using (GenericPools.GetList(out List<GameUIButton> abilityVerticalButtons))
             using (GenericPools.GetList(out List<GameUIButton> abilityHorizontalButtons))

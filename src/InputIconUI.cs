@@ -117,7 +117,7 @@ namespace LansaLix
             GamepadUIContextSystem.CurrentLayerData topGamepadLayerData = contextSystem.TopGamepadLayerData;
             // With no gamepad layer the location becomes -1, so only a validLocation of NONE can
             // match.
-            GamepadUILayerLocation gamepadUILayerLocation = (GamepadUILayerLocation)(topGamepadLayerData?.currentElementLocation ?? ((GamepadUILayerLocation)(-1)));
+            GamepadUILayerLocation gamepadUILayerLocation = topGamepadLayerData?.currentElementLocation ?? ((GamepadUILayerLocation)(-1));
             ScreenName screenName = topGamepadLayerData?.GetScreenNameForLocation(gamepadUILayerLocation, screenSystem) ?? ScreenName.None;
             // An unset reference passes, so these two checks apply only when a selectable or
             // button is assigned.

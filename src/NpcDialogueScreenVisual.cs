@@ -320,7 +320,7 @@ namespace LansaLix
             backgroundImage.sprite = isNpcStyle ? npcBackgroundSprite : narratorBackgroundSprite;
 
             float xOffset = (isNpcStyle ? npcOffset : narratorOffset);
-            bodyRt.localPosition = (Vector2) new Vector2(xOffset, 0.0f);
+            bodyRt.localPosition = new Vector2(xOffset, 0.0f);
 
             spinner.SetVisible(false);
             advanceButton.Button.image.sprite = isNpcStyle ? npcAdvanceButtonSprite : narratorAdvanceButtonSprite;

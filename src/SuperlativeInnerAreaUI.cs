@@ -243,7 +243,7 @@ namespace LansaLix
 
             if (inputSignal.InputName == GameInputName.RightStickGeneric)
             {
-                var inputValueY = (float)inputSignal.ValueVector2.y;
+                var inputValueY = inputSignal.ValueVector2.y;
                 // A dead zone of 0.25 keeps stick drift from scrolling.
                 if (inputValueY > 0.25f || inputValueY < -0.25f)
                 {
