@@ -72,12 +72,12 @@ namespace FlatBuffers
         {
             if (size > _minAlign)
                 _minAlign = size;
-            int alignSize = ((~((int)_bb.Length - _space + additionalBytes)) + 1) & (size - 1);
+            int alignSize = ((~(_bb.Length - _space + additionalBytes)) + 1) & (size - 1);
             while (_space < alignSize + size + additionalBytes)
             {
-                int oldBufSize = (int)_bb.Length;
+                int oldBufSize = _bb.Length;
                 GrowBuffer();
-                _space += (int)_bb.Length - oldBufSize;
+                _space += _bb.Length - oldBufSize;
             }
             if (alignSize > 0)
                 Pad(alignSize);
@@ -274,7 +274,7 @@ namespace FlatBuffers
             if (_vtableSize < 0)
                 throw new InvalidOperationException("Flatbuffers: calling EndTable without a StartTable");
 
-            AddInt((int)0);
+            AddInt(0);
             int vtableloc = Offset;
             int i = _vtableSize - 1;
             // Trailing absent fields are left out of the vtable.
