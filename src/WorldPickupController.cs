@@ -88,7 +88,7 @@ namespace LansaLix
 		{
 			// Logged on every visibility change to help trace pickups that appear or vanish
 			// unexpectedly.
-			Log.Info(LogGroups.Animation, string.Format("Setting pickup isVisible-UnitHandle:{0}-setVisible:{1}", ( object ) this.EntityHandle, ( object ) setVisible));
+			Log.Info(LogGroups.Animation, string.Format("Setting pickup isVisible-UnitHandle:{0}-setVisible:{1}", this.EntityHandle, setVisible));
 
 			this.gameObject.SetActive(setVisible);
 		}

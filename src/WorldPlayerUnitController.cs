@@ -54,7 +54,7 @@ namespace LansaLix
 		
 		public void SetUnitClassForAnimation(CharacterClassType classType)
 		{
-			Log.Info(LogGroups.Animation, string.Format("Setting unit class for animation-UnitEntityHandle:{0}-classType:{1}", ( object ) this.EntityHandle, ( object ) Enum.GetName(typeof (CharacterClassType), ( object ) classType)));
+			Log.Info(LogGroups.Animation, string.Format("Setting unit class for animation-UnitEntityHandle:{0}-classType:{1}", this.EntityHandle, Enum.GetName(typeof (CharacterClassType), classType)));
 			// Class value zero is treated as invalid, but it is only asserted and still cached.
 			Log.Assert(LogGroups.Animation, ( byte ) classType != ( byte ) 0, "Expected valid Class Type to be passed in when setting unit's animation set");
 			
@@ -124,7 +124,7 @@ namespace LansaLix
 		
 		public void SetUnitInCombatAnimation()
 		{
-			Log.Info(LogGroups.Animation, string.Format("Setting unit in-combat animation-UnitEntityHandle:{0}", ( object ) this.EntityHandle));
+			Log.Info(LogGroups.Animation, string.Format("Setting unit in-combat animation-UnitEntityHandle:{0}", this.EntityHandle));
 			
 			if (!this.unitContent.IsNullOrDestroyed())
 			{
@@ -134,7 +134,7 @@ namespace LansaLix
 		
 		public void SetUnitOutOfCombatAnimation()
 		{
-			Log.Info(LogGroups.Animation, string.Format("Setting unit out-of-combat animation-UnitEntityHandle:{0}", ( object ) this.EntityHandle));
+			Log.Info(LogGroups.Animation, string.Format("Setting unit out-of-combat animation-UnitEntityHandle:{0}", this.EntityHandle));
 			
 			if (!this.unitContent.IsNullOrDestroyed())
 			{
