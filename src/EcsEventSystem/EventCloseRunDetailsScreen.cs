@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventCloseRunDetailsScreen Create()
 		{
-			EventCloseRunDetailsScreen newEvent = Event.GetFromPool<EventCloseRunDetailsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventCloseRunDetailsScreen>();
 		}
 	}
 }

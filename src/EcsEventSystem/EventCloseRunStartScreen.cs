@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventCloseRunStartScreen Create()
 		{
-			EventCloseRunStartScreen newEvent = Event.GetFromPool<EventCloseRunStartScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventCloseRunStartScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventCloseSettingsScreen Create()
 		{
-			EventCloseSettingsScreen newEvent = Event.GetFromPool<EventCloseSettingsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventCloseSettingsScreen>();
 		}
 	}
 }

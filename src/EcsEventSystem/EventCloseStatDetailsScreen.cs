@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventCloseStatDetailsScreen Create()
 		{
-			EventCloseStatDetailsScreen newEvent = Event.GetFromPool<EventCloseStatDetailsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventCloseStatDetailsScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventCloseStoreScreen Create()
         {
-            EventCloseStoreScreen newEvent = Event.GetFromPool<EventCloseStoreScreen>();
-            return newEvent;
+            return Event.GetFromPool<EventCloseStoreScreen>();
         }
     }
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventCloseTrinketsScreen Create()
 		{
-			EventCloseTrinketsScreen newEvent = Event.GetFromPool<EventCloseTrinketsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventCloseTrinketsScreen>();
 		}
 	}
 }

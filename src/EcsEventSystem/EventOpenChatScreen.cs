@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenChatScreen Create()
 		{
-			EventOpenChatScreen newEvent = Event.GetFromPool<EventOpenChatScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenChatScreen>();
 		}
 	}
 }

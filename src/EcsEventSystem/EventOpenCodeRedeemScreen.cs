@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenCodeRedeemScreen Create()
 		{
-			EventOpenCodeRedeemScreen newEvent = Event.GetFromPool<EventOpenCodeRedeemScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenCodeRedeemScreen>();
 		}
 	}
 }

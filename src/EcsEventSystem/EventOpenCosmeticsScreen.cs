@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenCosmeticsScreen Create()
 		{
-			EventOpenCosmeticsScreen newEvent = Event.GetFromPool<EventOpenCosmeticsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenCosmeticsScreen>();
 		}
 	}
 }

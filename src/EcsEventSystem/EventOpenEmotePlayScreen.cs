@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenEmotePlayScreen Create()
 		{
-			EventOpenEmotePlayScreen newEvent = Event.GetFromPool<EventOpenEmotePlayScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenEmotePlayScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenFeedbackScreen Create()
 		{
-			EventOpenFeedbackScreen newEvent = Event.GetFromPool<EventOpenFeedbackScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenFeedbackScreen>();
 		}
 	}
 }

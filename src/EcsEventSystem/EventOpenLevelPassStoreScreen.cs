@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventOpenLevelPassStoreScreen Create()
         {
-            EventOpenLevelPassStoreScreen newEvent = Event.GetFromPool<EventOpenLevelPassStoreScreen>();
-            return newEvent;
+            return Event.GetFromPool<EventOpenLevelPassStoreScreen>();
         }
     }
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenNameChangeScreen Create()
 		{
-			EventOpenNameChangeScreen newEvent = Event.GetFromPool<EventOpenNameChangeScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenNameChangeScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenPartyDetailsScreen Create()
 		{
-			EventOpenPartyDetailsScreen newEvent = Event.GetFromPool<EventOpenPartyDetailsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenPartyDetailsScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenPartyInviteScreen Create()
 		{
-			EventOpenPartyInviteScreen newEvent = Event.GetFromPool<EventOpenPartyInviteScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenPartyInviteScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenPauseScreen Create()
 		{
-			EventOpenPauseScreen newEvent = Event.GetFromPool<EventOpenPauseScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenPauseScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenRadialMenuScreen Create()
 		{
-			EventOpenRadialMenuScreen newEvent = Event.GetFromPool<EventOpenRadialMenuScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenRadialMenuScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenSettingsScreen Create()
 		{
-			EventOpenSettingsScreen newEvent = Event.GetFromPool<EventOpenSettingsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenSettingsScreen>();
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenStatDetailsScreen Create()
 		{
-			EventOpenStatDetailsScreen newEvent = Event.GetFromPool<EventOpenStatDetailsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenStatDetailsScreen>();
 		}
 	}
 }

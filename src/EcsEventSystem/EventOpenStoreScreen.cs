@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventOpenStoreScreen Create()
         {
-            EventOpenStoreScreen newEvent = Event.GetFromPool<EventOpenStoreScreen>();
-            return newEvent;
+            return Event.GetFromPool<EventOpenStoreScreen>();
         }
     }
 }

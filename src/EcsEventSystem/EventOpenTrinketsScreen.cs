@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
 	{
 		public static EventOpenTrinketsScreen Create()
 		{
-			EventOpenTrinketsScreen newEvent = Event.GetFromPool<EventOpenTrinketsScreen>();
-			return newEvent;
+			return Event.GetFromPool<EventOpenTrinketsScreen>();
 		}
 	}
 }
