@@ -9,8 +9,7 @@ namespace LansaLix
     {
         public static EventRequestCleanupOwnSceneWorldScreens Create()
         {
-            var newEvent = Event.GetFromPool<EventRequestCleanupOwnSceneWorldScreens>();
-            return newEvent;
+            return Event.GetFromPool<EventRequestCleanupOwnSceneWorldScreens>();
         }
     }
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventAdjustVolume Create()
         {
-            var ev = GetFromPool<EventAdjustVolume>();
-            return ev;
+            return GetFromPool<EventAdjustVolume>();
         }
     }
 }

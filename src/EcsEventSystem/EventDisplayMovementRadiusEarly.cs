@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventDisplayMovementRadiusEarly Create()
         {
-            var result = GetFromPool<EventDisplayMovementRadiusEarly>();
-            return result;
+            return GetFromPool<EventDisplayMovementRadiusEarly>();
         }
 
         public override Event CreateCopy()

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventDragCancelUI Create(ScreenName dragInstigator)
         {
-            EventDragCancelUI evt = Event.GetFromPool<EventDragCancelUI>();
-            return evt;
+            return Event.GetFromPool<EventDragCancelUI>();
         }
     }
 }

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventEndCombatTurn Create()
         {
-            var result = GetFromPool<EventEndCombatTurn>();
-            return result;
+            return GetFromPool<EventEndCombatTurn>();
         }
 
         public override string ToString()

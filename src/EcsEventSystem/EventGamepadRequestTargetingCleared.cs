@@ -14,8 +14,7 @@ namespace LansaLix.EcsEventSystem
         /// </summary>
         public static EventGamepadRequestTargetingCleared Create()
         {
-            EventGamepadRequestTargetingCleared eventInfo = Event.GetFromPool<EventGamepadRequestTargetingCleared>();
-            return eventInfo;
+            return Event.GetFromPool<EventGamepadRequestTargetingCleared>();
         }
     }
 }

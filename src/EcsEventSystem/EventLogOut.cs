@@ -9,8 +9,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventLogOut Create()
         {
-            EventLogOut eventInfo = Event.GetFromPool<EventLogOut>();
-            return eventInfo;
+            return Event.GetFromPool<EventLogOut>();
         }
     }
 }

@@ -9,8 +9,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventOnTutorialModalDialogConfirmed Create()
         {
-            EventOnTutorialModalDialogConfirmed e = GetFromPool<EventOnTutorialModalDialogConfirmed>();
-            return e;
+            return GetFromPool<EventOnTutorialModalDialogConfirmed>();
         }
     }
 }

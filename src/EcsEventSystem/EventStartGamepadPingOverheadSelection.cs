@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventStartGamepadPingOverheadSelection Create()
         {
-            var eventObject = GetFromPool<EventStartGamepadPingOverheadSelection>();
-            return eventObject;
+            return GetFromPool<EventStartGamepadPingOverheadSelection>();
         }
 
         public override string ToString()

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventStartGamepadWorldPing Create()
         {
-            var eventObject = GetFromPool<EventStartGamepadWorldPing>();
-            return eventObject;
+            return GetFromPool<EventStartGamepadWorldPing>();
         }
 
         public override string ToString()

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventStopGamepadPingOverheadSelection Create()
         {
-            var eventObject = GetFromPool<EventStopGamepadPingOverheadSelection>();
-            return eventObject;
+            return GetFromPool<EventStopGamepadPingOverheadSelection>();
         }
 
         public override string ToString()

@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventStopGamepadWorldPing Create()
         {
-            var eventObject = GetFromPool<EventStopGamepadWorldPing>();
-            return eventObject;
+            return GetFromPool<EventStopGamepadWorldPing>();
         }
 
         public override string ToString()

@@ -54,8 +54,7 @@ namespace LansaLix.EcsEventSystem {
                 return _subscribedNone;
             }
             
-            BitArray.IReadonly result = subscribedEntry;
-            return result;
+            return subscribedEntry;
         }
 
         public void Subscribe<T>(SystemId subscriberId)

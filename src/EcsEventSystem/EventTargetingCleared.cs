@@ -7,8 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventTargetingCleared Create()
         {
-            var eventObject = GetFromPool<EventTargetingCleared>();
-            return eventObject;
+            return GetFromPool<EventTargetingCleared>();
         }
     }
 }

@@ -7,9 +7,7 @@ namespace LansaLix.EcsEventSystem
     {
         public static EventTargetingUpdated Create()
         {
-            var eventObject = GetFromPool<EventTargetingUpdated>();
-
-            return eventObject;
+            return GetFromPool<EventTargetingUpdated>();
         }
     }
 }
