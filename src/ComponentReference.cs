@@ -27,8 +27,7 @@ namespace LansaLix
         {
             // Chains onto the GameObject instantiate so that the resulting handle gives the root's
             // TComponent. Release it with ReleaseInstance so the instance is freed too.
-            AsyncOperationHandle<TComponent> result = Addressables.ResourceManager.CreateChainOperation(base.InstantiateAsync(position, rotation, parent), GameObjectReady);
-            return result;
+            return Addressables.ResourceManager.CreateChainOperation(base.InstantiateAsync(position, rotation, parent), GameObjectReady);
         }
 
         /// <summary>
@@ -39,8 +38,7 @@ namespace LansaLix
         /// <returns></returns>
         public AsyncOperationHandle<TComponent> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false)
         {
-            AsyncOperationHandle<TComponent> result = Addressables.ResourceManager.CreateChainOperation(base.InstantiateAsync(parent, instantiateInWorldSpace), GameObjectReady);
-            return result;
+            return Addressables.ResourceManager.CreateChainOperation(base.InstantiateAsync(parent, instantiateInWorldSpace), GameObjectReady);
         }
 
         /// <summary>
@@ -49,8 +47,7 @@ namespace LansaLix
         /// <returns></returns>
         public AsyncOperationHandle<TComponent> LoadAssetAsync()
         {
-            AsyncOperationHandle<TComponent> result = Addressables.ResourceManager.CreateChainOperation(base.LoadAssetAsync<GameObject>(), GameObjectReady);
-            return result;
+            return Addressables.ResourceManager.CreateChainOperation(base.LoadAssetAsync<GameObject>(), GameObjectReady);
         }
 
         /// <summary>

@@ -341,14 +341,12 @@ namespace LansaLix
 
 		public static StringBuilder GetStringBuilder()
 		{
-			var stringBuilder = GenericPools.GetPool<StringBuilder>(GenericPools.CreateStringBuilderPool).Get();
-			return stringBuilder;
+			return GenericPools.GetPool<StringBuilder>(GenericPools.CreateStringBuilderPool).Get();
 		}
 
 		public static UsingGenericPoolObject<StringBuilder> GetStringBuilder(out StringBuilder stringBuilder)
 		{
-			var handle = GenericPools.GetPool<StringBuilder>(GenericPools.CreateStringBuilderPool).Get(out stringBuilder);
-			return handle;
+			return GenericPools.GetPool<StringBuilder>(GenericPools.CreateStringBuilderPool).Get(out stringBuilder);
 		}
 
 		#endregion

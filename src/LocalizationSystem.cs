@@ -559,8 +559,7 @@ public sealed class LocalizationSystem : EcsSystem<LocalizationSystem.Components
             // re-entrantly.
             tempLocalizedString.Clear();
             LocalizationHelper.SetLocalization(tempLocalizedString, localizedText, this);
-            string localized = tempLocalizedString.GetLocalizedString();
-            return localized;
+            return tempLocalizedString.GetLocalizedString();
         }
 
         public string LocalizeList(IEnumerable<string> localizedStrings)

@@ -58,8 +58,7 @@ namespace LansaLix
             /// </summary>
             public Components Copy()
             {
-                Components c = (Components)MemberwiseClone();
-                return c;
+                return (Components)MemberwiseClone();
             }
         }
 

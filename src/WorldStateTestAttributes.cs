@@ -44,8 +44,7 @@ namespace LansaLix
                 Log.Error(LogGroups.Engine, $"Static method {createInstanceFnName} not found in class {classType}");
                 return null;
             }
-            var instance = method.Invoke(null, new object[0]);
-            return instance;
+            return method.Invoke(null, new object[0]);
         }
     }
 

@@ -24,8 +24,7 @@ public class VirtualCameraPerlinShakeClip : PlayableAsset, ITimelineClipAsset
     public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
     {
         // Timeline clones the template, so each clip instance gets its own copy of the values.
-        var playable = ScriptPlayable<VirtualCameraPerlinShakeBehaviour>.Create(graph, template);
-        return playable;
+        return ScriptPlayable<VirtualCameraPerlinShakeBehaviour>.Create(graph, template);
     }
 }
 
