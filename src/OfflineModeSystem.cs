@@ -149,16 +149,14 @@ namespace LansaLix
             {
                 var saveDir = GetFullSaveDir();
                 var fileName = GetPlayerSaveCompletedFileName();
-                var playerSaveFullPath = Path.Combine(saveDir, fileName);
-                return playerSaveFullPath;
+                return Path.Combine(saveDir, fileName);
             }
 
             public string GetPlayerSaveBackupFilePath()
             {
                 var saveDir = GetFullSaveBackupDir();
                 var fileName = GetPlayerSaveCompletedFileName();
-                var playerSaveFullPath = Path.Combine(saveDir, fileName);
-                return playerSaveFullPath;
+                return Path.Combine(saveDir, fileName);
             }
             
             public string GetPlayerSaveCompletedFileName()

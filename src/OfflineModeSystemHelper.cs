@@ -90,14 +90,12 @@ namespace LansaLix
         {
             // The task is returned without awaiting, so read failures show up in the result tuple
             // rather than surfacing here.
-            var result = TryGetPlayerSaveFileAsync(offlineRo.GetPlayerSaveCompletedFilePath(), fileSystem);
-            return result;
+            return TryGetPlayerSaveFileAsync(offlineRo.GetPlayerSaveCompletedFilePath(), fileSystem);
         }
 
         public static bool TryGetCompletedPlayerSaveFile(OfflineModeSystem.State.IReadonly offlineRo, out PlayerSaveFile playerSaveFile, out byte[] playerSaveBytes)
         {
-            var result = TryGetPlayerSaveFile(offlineRo.GetPlayerSaveCompletedFilePath(), out playerSaveFile, out playerSaveBytes);
-            return result;
+            return TryGetPlayerSaveFile(offlineRo.GetPlayerSaveCompletedFilePath(), out playerSaveFile, out playerSaveBytes);
         }
 
         public static byte[] WritePlayerSaveToBytes(PlayerSaveFile playerSaveFile)

@@ -98,8 +98,7 @@ namespace LansaLix
         public bool ApplyScreenInput(InputSignal inputSignal)
         {
             // If the input came to the item, it's true that we applied the screen input
-            bool applied = item.ApplyScreenInput(inputSignal);
-            return applied;
+            return item.ApplyScreenInput(inputSignal);
         }
 
         /// <summary>

@@ -122,8 +122,7 @@ namespace LansaLix
 
         public bool ApplyScreenInput(InputSignal inputSignal)
         {
-            bool applied = item.ApplyScreenInput(inputSignal);
-            return applied;
+            return item.ApplyScreenInput(inputSignal);
         }
 
         /// <summary>

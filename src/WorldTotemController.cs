@@ -130,8 +130,7 @@ namespace LansaLix
                 vfxSystem = appBinding.VfxRequest();
             }
 
-            var isFound = vfxSystem != null;
-            return isFound;
+            return vfxSystem != null;
         }
 
         private void Start()
