@@ -55,8 +55,7 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 m = Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
-                return m;
+                return Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
             }
             set { }
         }
