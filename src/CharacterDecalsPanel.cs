@@ -633,8 +633,7 @@ namespace LansaLix {
             }
             
             foreach (var decalButton in this.decalDesignButtons) {
-                var design = decalButton.ApplyScreenInput(inputSignal);
-                if (design) {
+                if (decalButton.ApplyScreenInput(inputSignal)) {
                     return true;
                 }
             }

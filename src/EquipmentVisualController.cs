@@ -664,8 +664,7 @@ public static class EquipmentVisualHelper
                 renderers.Add(meshRenderer);
             }
         }
-        SkinnedMeshRenderer[] array = skinnedMeshRenderers;
-        foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
+        foreach (SkinnedMeshRenderer skinnedMeshRenderer in skinnedMeshRenderers)
         {
             if (!skinnedMeshRenderer.gameObject.CompareTag("NoHighlight"))
             {

@@ -388,8 +388,7 @@ public sealed class InventoryHandScreenVisual : BaseScreenVisual
 		// Non-equipment items and every slot in a non-accessory swap are left unhighlighted.
 		if (isAccessory && item.ItemData is EquipmentData equipmentData)
 		{
-			bool passesDropFilter = (allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop;
-			item.SetSwapHighlighted(passesDropFilter);
+			item.SetSwapHighlighted((allowUntouchable || equipmentData.CanDrop) && !item.ForceCannotDrop);
 		}
 		else
 		{
