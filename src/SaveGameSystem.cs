@@ -167,8 +167,8 @@ namespace LansaLix
                 // Regular saves fall on every 200th frame. Until the first save exists, any
                 // multiple of 20 also qualifies. For example, a session that becomes saveable at
                 // frame 45 saves at 60, then at 200, 400 and so on.
-                bool readyToSaveAtThisPeriod = frame % 200 == 0;
-                bool readyToSaveFirstTime = (frame % maxTimeWaitForAcknowledgementSecs) == 0 && !hasSavedFirstSaveGame;
+                bool readyToSaveAtThisPeriod = frame % SaveGameFreq.SimFramesPerSave == 0;
+                bool readyToSaveFirstTime = (frame % SaveGameFreq.SimFramesPerSaveFirst) == 0 && !hasSavedFirstSaveGame;
                 if (!readyToSaveAtThisPeriod && !readyToSaveFirstTime)
                     return;
 
@@ -387,7 +387,7 @@ namespace LansaLix
             // Ideally, we'd catch all errors, but it's hard to know when a given SetLatestSaveGame request went through then
             const int maxTimeWaitForAcknowledgementSecs = 20;
             // This local constant hides the State field of the same name.
-            const int maxNumFramesWaitForAcknowledgement = maxTimeWaitForAcknowledgementSecs * 20;
+            const int maxNumFramesWaitForAcknowledgement = maxTimeWaitForAcknowledgementSecs * SimUpdateRate.UpdatesPerSecond;
             // The deadline is counted in server frames acknowledged by the client, not in wall
             // time: 20 × 20 = 400 frames beyond the current one. If those frames stop arriving,
             // the wait does not end on this check.

@@ -467,7 +467,7 @@ namespace LansaLix
                     Log.Assert(LogGroups.Gameplay, frames.PeekBack().frame == frameCur + 1);
                 }
 
-                float actualFrameDt = 0.05f;
+                float actualFrameDt = SimUpdateRate.UpdateRate;
                 // Each frame segment lasts 0.05 s of playback. dtToNextFrame is the part of the
                 // current segment still left: pct 0.4 leaves 0.03 s.
                 float dtToNextFrame = UnityEngine.Mathf.Clamp(actualFrameDt * (1.0f - pctToNextFrame), 0.0f, actualFrameDt);
