@@ -42,7 +42,7 @@ namespace LansaLix
         /// Matches the port in the default backend root URLs and in
         /// BackendGameLiftConfig.DefaultPort; keep them in step.
         /// </summary>
-        public int backendGameLiftPort = 44388;
+        public int backendGameLiftPort = BackendGameLiftConfig.DefaultPort;
         public bool hasBackendGameLiftIpAddress = false;
         public string backendGameLiftIpAddress = "";
         public bool hasBackendRootOverride = false;
@@ -191,7 +191,7 @@ namespace LansaLix
         {
             this.mockBackend = true;
             this.serverType = ServerConfig.ServerType.Local;
-            this.backendGameLiftPort = 44388;
+            this.backendGameLiftPort = BackendGameLiftConfig.DefaultPort;
             
             Log.Info(LogGroups.Engine, $"Change to offline mode: Server: {this.serverType.ToString()}, Backend: {(this.mockBackend == true ? "Mock" : "Backend")}", LogOptions.Essential);
         }
@@ -426,7 +426,7 @@ namespace LansaLix
 
         public bool mockBackend = false;
         public ServerType serverType = ServerType.Local;
-        public int backendGameLiftPort = 44388;
+        public int backendGameLiftPort = BackendGameLiftConfig.DefaultPort;
         public bool hasBackendRootOverride = false;
         public bool hasBackendRootOtherOverride = false;
         public string backendRootOverride = DefaultBackendRootOverride;
