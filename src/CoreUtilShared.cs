@@ -234,7 +234,7 @@ public static class CoreUtilShared
     public static void EnsureCapacity<T>( this List<T> list, int min ) {
         int oldCapacity = list.Capacity;
         if ( oldCapacity < min ) {
-            int newCapacity = ( oldCapacity == 0 ) ? 4 : oldCapacity * 2;
+            int newCapacity = ( oldCapacity == 0 ) ? _listDefaultCapacity : oldCapacity * 2;
             if ( (uint)newCapacity > _MaxArrayLength ) newCapacity = _MaxArrayLength;
             if ( newCapacity < min ) newCapacity = min;
             list.Capacity = newCapacity;
