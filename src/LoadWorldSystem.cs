@@ -728,7 +728,7 @@ namespace LansaLix {
             comps.loadWorldState.IsJoiningUsingPlayerSessionId = false;
 
             comps.network.PlayerActivityService?.GetCur(comps.network)
-                .ClearPlayerActivity(new BackendPlayerService.PlayerRequestData {  playerId = comps.playerAccount.PlayerId }, null, 3, (result) => {
+                .ClearPlayerActivity(new BackendPlayerService.PlayerRequestData {  playerId = comps.playerAccount.PlayerId }, null, HttpRequestBase.ClientClearPlayerActivityMaxAttempts, (result) => {
                     Log.Info(LogGroups.Networking, $"Client clearing player activity result: {result.Success}");
                 });
             

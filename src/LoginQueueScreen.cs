@@ -85,7 +85,7 @@ namespace LansaLix
 
             // The response is routed through AddCallback, so it is handled on the screen's update
             // path with its components, not inside the network callback.
-            comps.network.LoginQueueService?.JoinLoginQueue(loginQueueRequestData, 3, (RequestResult result) =>
+            comps.network.LoginQueueService?.JoinLoginQueue(loginQueueRequestData, HttpRequestBase.ClientJoinLoginQueueMaxAttempts, (RequestResult result) =>
             {
                 AddCallback((Components a) =>
                 {

@@ -461,7 +461,7 @@ namespace LansaLix.ArtemisServer
             }
             
             var authenticationRequestData = new HttpRequestBase.AuthenticationRequestData() { ApiKey = apiKey, PlayerId = serverPlayerId };
-            httpRequest.GetAuthenticationData(authenticationRequestData, 5,
+            httpRequest.GetAuthenticationData(authenticationRequestData, HttpRequestBase.ServerGetAuthenticationDataMaxAttempts,
                 (result) =>
                 {
                     if (result.Success)
