@@ -859,7 +859,7 @@ namespace LansaLix
 
             int playerCountOption = 1;
             bool focusPlayer = false;
-            int dailyChallengeOffset = 0;
+            int dailyChallengeOffset = BackendChallengeService.DailyChallengeOffsetToday;
 
             if (openParams != null)
             {
@@ -869,7 +869,7 @@ namespace LansaLix
             }
 
             int entriesPerPage = visual.GetNumLeaderboardEntriesPerPage(playerCountOption);
-            GetLeaderboardSlice(playerCountOption, focusPlayer, false, 0, entriesPerPage, dailyChallengeOffset == 0, comps);
+            GetLeaderboardSlice(playerCountOption, focusPlayer, false, 0, entriesPerPage, dailyChallengeOffset == BackendChallengeService.DailyChallengeOffsetToday, comps);
         }
 
         private void GetLeaderboardSlice(int playerCountOption, bool focusPlayer, bool onlySteamFriends, int page, int entriesPerPage, bool isTodaysChallenge, Components comps)

@@ -210,7 +210,7 @@ namespace LansaLix
                         
                         SortPlatformFriends(friendsWithActivity);
                         // A full party of 4 disables inviting.
-                        var isPlayerAllowedToUseInvite = a.party.GetNumPartyMembers() < 4;
+                        var isPlayerAllowedToUseInvite = a.party.GetNumPartyMembers() < PartySystem.PartyMaxSize;
                         visual.SetFriendsArea(friendsWithActivity, isPlayerAllowedToUseInvite, a.party.PartyId);
                         visual.SetPartiesArea(a.party.IsInSoloParty());
                         visual.SetFriendsSpinnerVisible(false);
