@@ -47,7 +47,7 @@ namespace LansaLix {
                 float f = Mathf.Atan2(direction.y, direction.x);
                 // Radians become degrees, minus 90, so an up-pointing arrow faces the target.
                 // Direction (1,0) gives -90, pointing right.
-                float z = 57.29578f * f - 90f;
+                float z = Mathf.Rad2Deg * f - 90f;
                 arrowImage.transform.rotation = Quaternion.Euler(0f, 0f, z);
             }
         }

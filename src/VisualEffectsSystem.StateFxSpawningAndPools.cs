@@ -497,7 +497,7 @@ namespace LansaLix
             {
                 // Each call advances the counter, so it cycles 1, 2, 3, 0, 1, … starting from 0.
                 // Two calls in the same frame get different values.
-                loadBalancingFrameCounter = (loadBalancingFrameCounter + 1) % 4;
+                loadBalancingFrameCounter = (loadBalancingFrameCounter + 1) % kwillLoadBalancingFrameWindow;
                 
                 return loadBalancingFrameCounter;
             }
