@@ -778,8 +778,8 @@ namespace LansaLix
 
             foreach (PlayerRecordVariableData playerRecordVariableData in visual.OnScreenOpenPlayerRecords)
             {
-                bool playerRecord = PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(comps.networkRo.LocalEntityHandleInWorld, playerRecordVariableData.Guid, comps.worldClient.GetWorldEngineRo(), comps.worldStateRo, comps.assetLibrary);
-                if (!playerRecord)
+                bool recordIsSet = PlayerRecordQuerySystem.MakeSimpleBoolVariableQuery(comps.networkRo.LocalEntityHandleInWorld, playerRecordVariableData.Guid, comps.worldClient.GetWorldEngineRo(), comps.worldStateRo, comps.assetLibrary);
+                if (!recordIsSet)
                 {
                     comps.worldClient.BufferWorldCommand(new WorldCommandSetPlayerRecord(comps.networkRo.LocalEntityHandleInWorld, playerRecordVariableData.Guid, true));
                 }

@@ -1077,7 +1077,7 @@ namespace LansaLix
             
             // Auth requests give up after 3 seconds. A timeout takes the failure path, but it is
             // not logged.
-            int timeoutSeconds = 3;
+            int maxAttempts = 3;
             
             var authenticationRequestData = new HttpRequestBase.AuthenticationRequestData()
             {
@@ -1090,7 +1090,7 @@ namespace LansaLix
                 IsBoot = isBoot && !comps.network.AnalyticsBootRequestSent
             };
 
-            comps.network.HttpRequest?.Default.GetAuthenticationData(authenticationRequestData, timeoutSeconds, result =>
+            comps.network.HttpRequest?.Default.GetAuthenticationData(authenticationRequestData, maxAttempts, result =>
             {
                 deferredCallbacks.AddCallback(callbackComps =>
                 {
@@ -1164,7 +1164,7 @@ namespace LansaLix
             // not affect the token flags.
             if (comps.network.HttpRequest?.Default != comps.network.AlwaysLiveHttpRequest && !comps.offline.IsOfflineMode())
             {
-                comps.network.AlwaysLiveHttpRequest?.GetAuthenticationData(authenticationRequestData, timeoutSeconds,
+                comps.network.AlwaysLiveHttpRequest?.GetAuthenticationData(authenticationRequestData, maxAttempts,
                     result =>
                     {
                         if (!result.Success)
