@@ -230,7 +230,7 @@ namespace LansaLix.Ares {
                     FixVec2 dir = (moveToPosition - combatZoneCenter).Normalize();
                     // This pulls the destination 0.1 inside the fence. For example, with radius 10
                     // the unit is placed at distance 9.9 from the centre along the same direction.
-                    moveToPosition = (FixVec2)combatZoneCenter + dir * (combatZoneRadius - Fix.Ratio(1, 10));
+                    moveToPosition = combatZoneCenter + dir * (combatZoneRadius - Fix.Ratio(1, 10));
                 }
             }
             FixVec2 movingUnitPostion = worldState.GetWorldBoardDBRo().GetEntityPosition(unitHandle);

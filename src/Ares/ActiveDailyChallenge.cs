@@ -436,7 +436,7 @@ namespace LansaLix.Ares
       // WARNING. This member function is generated
       hash.Advance(seed);
       hash.Advance(partySize);
-      hash.Advance((long)startTimeSeconds);
+      hash.Advance(startTimeSeconds);
       hash.Advance(endTimeSeconds);
       hash.AdvanceList(stageMutatorGuids);
       hash.Advance(villainGuid);

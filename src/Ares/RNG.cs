@@ -87,7 +87,7 @@ namespace LansaLix.Ares
 
         public double NextDouble()
         {
-            return (double)random.NextDouble();
+            return random.NextDouble();
         }
 
         /// <summary>

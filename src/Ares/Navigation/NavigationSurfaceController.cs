@@ -29,11 +29,11 @@ namespace LansaLix.Ares.Navigation
         public CollectObjects CollectObjects { get => m_CollectObjects; set => m_CollectObjects = value; }
 
         [SerializeField]
-        private float3 m_Size = (Vector3)new Vector3(10f, 10f, 10f);
+        private float3 m_Size = new Vector3(10f, 10f, 10f);
         public Vector3 Size { get => (Vector3)m_Size; set => m_Size = (float3)value; }
 
         [SerializeField]
-        private float3 m_Center = (Vector3)new Vector3(0f, 2f, 0f);
+        private float3 m_Center = new Vector3(0f, 2f, 0f);
         public Vector3 Center { get => (Vector3)m_Center; set => m_Center = (float3)value; }
 
         [SerializeField]

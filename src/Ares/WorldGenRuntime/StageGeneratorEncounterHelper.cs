@@ -83,7 +83,7 @@ namespace LansaLix.Ares.WorldGenRuntime
                     // weights. With weights 3, 0 and 5, an index of 0 to 2 selects the first
                     // encounter and 3 to 7 selects the third. Zero-weight entries are skipped so
                     // they can never be chosen.
-                    int encounterIndex = (int)rng.Range(0, weightSum);
+                    int encounterIndex = rng.Range(0, weightSum);
                     CombatEncounter encounterToSpawn = null;
                     foreach (CombatEncounterWithWeight weightedEncounter in availableEncounters)
                     {
@@ -606,7 +606,7 @@ namespace LansaLix.Ares.WorldGenRuntime
             int maxTotalSpawnSearchIterations = 5000;
             // Minimum spacing between enemies. Only entities already in the target list are
             // checked, so wave entities are not spaced against the initial ones.
-            Fix minDistance = ((Fix)FixedPointyExtensions.FloatToFix(1.3f));
+            Fix minDistance = FixedPointyExtensions.FloatToFix(1.3f);
             FixVec2 worldPos;
 
             // Units with a fixed spawn offset skip random placement and all validity checks.
