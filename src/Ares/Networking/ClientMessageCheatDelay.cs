@@ -39,11 +39,11 @@ public class ClientMessageCheatDelay : IClientMessageCheat
     /// <summary>
     /// An absent field reads as 0, because a zero delay is never written; see AddInt's default.
     /// </summary>
-    public int DelayMs { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int DelayMs { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
     /// <summary>
     /// This is stored as one byte, and any nonzero byte reads as true.
     /// </summary>
-    public bool Blocking { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+    public bool Blocking { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
     public static Offset<ClientMessageCheatDelay.FbClientMessageCheatDelay> CreateFbClientMessageCheatDelay(FlatBufferBuilder builder,
       IFlatBufferContext context,

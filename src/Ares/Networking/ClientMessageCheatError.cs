@@ -36,7 +36,7 @@ public class ClientMessageCheatError : IClientMessageCheat
     /// <summary>
     /// An absent field means false, because AddBool leaves out a false value.
     /// </summary>
-    public bool CauseException { get { int o = __p.__offset(4); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+    public bool CauseException { get { int o = __p.__offset(4); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
     public static Offset<ClientMessageCheatError.FbClientMessageCheatError> CreateFbClientMessageCheatError(FlatBufferBuilder builder,
       IFlatBufferContext context,

@@ -36,7 +36,7 @@ public class ClientMessageCheatSendExtraBytes : IClientMessageCheat
     /// <summary>
     /// An absent field reads as 0, because a count of zero is never written.
     /// </summary>
-    public int NumExtraBytes { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int NumExtraBytes { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
     public static Offset<ClientMessageCheatSendExtraBytes.FbClientMessageCheatSendExtraBytes> CreateFbClientMessageCheatSendExtraBytes(FlatBufferBuilder builder,
       IFlatBufferContext context,

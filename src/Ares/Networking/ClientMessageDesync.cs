@@ -66,9 +66,9 @@ namespace LansaLix.Ares.Networking {
       /// Absent fields read back as 0, so a zero frame or hash cannot be told apart from a missing
       /// one.
       /// </summary>
-      public int FrameDesync { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-      public int ExpectedVerifyHash { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-      public int DesyncVerifyHash { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+      public int FrameDesync { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+      public int ExpectedVerifyHash { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+      public int DesyncVerifyHash { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
       public WorldState.FbWorldState? WorldStateDesync { get { int o = __p.__offset(10); return o != 0 ? (WorldState.FbWorldState?)(new WorldState.FbWorldState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
       public static Offset<FbClientMessageDesync> CreateFbClientMessageDesync(FlatBufferBuilder builder,

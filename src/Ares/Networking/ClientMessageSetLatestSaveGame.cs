@@ -58,9 +58,9 @@ namespace LansaLix.Ares.Networking {
             /// A field whose slot offset is 0 was never written and reads as 0. A real zero and an
             /// omitted field therefore read the same.
             /// </summary>
-            public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int SaveGameHash { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int SaveGameId { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int SaveGameHash { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int SaveGameId { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<FbClientMessageSetLatestSaveGame> CreateFbClientMessageSetLatestSaveGame(FlatBufferBuilder builder,
                 IFlatBufferContext context,

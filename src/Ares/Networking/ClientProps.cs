@@ -71,7 +71,7 @@ namespace LansaLix.Ares.Networking
 #endif
             public byte[] GetClientVersionArray() { return __p.__vector_as_array<byte>(14); }
             public FbArrayByte.FbFbArrayByte? SaveGameFileBytes { get { int o = __p.__offset(16); return o != 0 ? (FbArrayByte.FbFbArrayByte?)(new FbArrayByte.FbFbArrayByte()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
-            public bool ForceSaveGame { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool ForceSaveGame { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             public FbArrayByte.FbFbArrayByte? PlayerSaveFileBytes { get { int o = __p.__offset(20); return o != 0 ? (FbArrayByte.FbFbArrayByte?)(new FbArrayByte.FbFbArrayByte()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
             public long ClientTimeUtcSecs { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetLong(o + __p.bb_pos) : (long)0; } }
 

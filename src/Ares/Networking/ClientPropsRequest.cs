@@ -37,7 +37,7 @@ namespace LansaLix.Ares.Networking
 			public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
 			public FbClientPropsRequest __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-			public int SaveGameId { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int SaveGameId { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public string SaveGamePlayerId { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 #if ENABLE_SPAN_T
 			public Span<byte> GetSaveGamePlayerIdBytes() { return __p.__vector_as_span<byte>(6, 1); }

@@ -48,8 +48,8 @@ namespace LansaLix.Ares.Networking
           public FbCommandFrame __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
           public EntityHandle.FbEntityHandle? CommandOwnerEntHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-          public int Frame { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-          public bool TrulyMissing { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+          public int Frame { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+          public bool TrulyMissing { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
           public InputState.FbInputState? InputState { get { int o = __p.__offset(10); return o != 0 ? (InputState.FbInputState?)(new InputState.FbInputState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
           public FbWorldCommand? WorldCommands(int j) { int o = __p.__offset(12); return o != 0 ? (FbWorldCommand?)(new FbWorldCommand()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
           public int WorldCommandsLength { get { int o = __p.__offset(12); return o != 0 ? __p.__vector_len(o) : 0; } }

@@ -30,7 +30,7 @@ namespace LansaLix.Ares.Networking
             /// Absent fields read as 0, so a stored ack of 0 cannot be told apart from one that was
             /// never written, unlike the in-memory default of -1.
             /// </summary>
-            public int MostRecentServerWorldStateFrameAckByClient { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int MostRecentServerWorldStateFrameAckByClient { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public CommandFrame.FbCommandFrame? CommandFrames(int j) { int o = __p.__offset(6); return o != 0 ? (CommandFrame.FbCommandFrame?)(new CommandFrame.FbCommandFrame()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
             public int CommandFramesLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
             public ushort ClientLatencyTrackingId { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetUshort(o + __p.bb_pos) : (ushort)0; } }

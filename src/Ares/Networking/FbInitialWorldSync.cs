@@ -60,7 +60,7 @@ public struct FbInitialWorldSync : IFlatbufferObject
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
   public FbInitialWorldSync __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-  public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+  public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
   public WorldState.FbWorldState? WorldState { get { int o = __p.__offset(6); return o != 0 ? (WorldState.FbWorldState?)(new WorldState.FbWorldState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
   public string PlayerId { get { int o = __p.__offset(8); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 #if ENABLE_SPAN_T
@@ -97,7 +97,7 @@ public struct FbInitialWorldSync : IFlatbufferObject
   public ArraySegment<byte>? GetServerInstanceRegionBytes() { return __p.__vector_as_arraysegment(16); }
 #endif
   public byte[] GetServerInstanceRegionArray() { return __p.__vector_as_array<byte>(16); }
-  public bool IsResuming { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+  public bool IsResuming { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
   public static Offset<FbInitialWorldSync> CreateFbInitialWorldSync(FlatBufferBuilder builder,
       IFlatBufferContext context,
