@@ -441,10 +441,10 @@ namespace LansaLix.Ares.Networking
 			/// An absent scalar reads as false. This matches the default passed to AddBool, so a
 			/// value equal to the default can be left out of the buffer and still round-trip.
 			/// </summary>
-			public bool PointerDown { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool PointerDown { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 			
-			public bool IsPointerMoveDir { get { int o = __p.__offset(10); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-			public bool PointerHasWorldPos { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool IsPointerMoveDir { get { int o = __p.__offset(10); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+			public bool PointerHasWorldPos { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
 			public FixedPointy.FixVec2.FbFixVec2? PointerPos
 			{
@@ -455,7 +455,7 @@ namespace LansaLix.Ares.Networking
 				}
 			}
 			
-			public bool PointerIsOverUI { get { int o = __p.__offset(16); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool PointerIsOverUI { get { int o = __p.__offset(16); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 			
 			public EntityHandle.FbEntityHandle? PointerOverEntity
 			{
@@ -475,7 +475,7 @@ namespace LansaLix.Ares.Networking
 				}
 			}
 			
-			public bool IsActivity { get { int o = __p.__offset(22); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool IsActivity { get { int o = __p.__offset(22); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 			
 			public FbHandleAbilityInUse? SelectedAbilityInUse
 			{
@@ -487,9 +487,9 @@ namespace LansaLix.Ares.Networking
 			}
 			
 
-			public bool IsFeedbackScreenOpen { get { int o = __p.__offset(26); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool IsFeedbackScreenOpen { get { int o = __p.__offset(26); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
-			public bool IsChatScreenOpen { get { int o = __p.__offset(28); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool IsChatScreenOpen { get { int o = __p.__offset(28); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
 			public byte MovementContext { get { int o = __p.__offset(30); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
 			

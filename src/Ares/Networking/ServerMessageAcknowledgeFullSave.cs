@@ -44,7 +44,7 @@ namespace LansaLix.Ares.Networking
                 return this;
             }
 
-            public bool Success { get { int o = __p.__offset(4); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool Success { get { int o = __p.__offset(4); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<ServerMessageAcknowledgeFullSave.FbServerMessageAcknowledgeFullSave> CreateFbServerMessageAcknowledgeFullSave(FlatBufferBuilder builder,
                 IFlatBufferContext context,

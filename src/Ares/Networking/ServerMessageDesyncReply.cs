@@ -52,7 +52,7 @@ namespace LansaLix.Ares.Networking
                 return this;
             }
 
-            public int DesyncFrame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)-1; } }
+            public int DesyncFrame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : -1; } }
             public string DesyncReport { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
             public ArraySegment<byte>? GetDesyncReportBytes() { return __p.__vector_as_arraysegment(6); }
             public byte[] GetDesyncReportArray() { return __p.__vector_as_array<byte>(6); }

@@ -68,7 +68,7 @@ namespace LansaLix.Ares.Networking
                     // (healthReport). These slots must match the field indices passed to AddInt
                     // and AddOffset below.
                     int o = __p.__offset(4);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

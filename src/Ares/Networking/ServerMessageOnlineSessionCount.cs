@@ -83,7 +83,7 @@ namespace LansaLix.Ares.Networking
                     int o = __p.__offset(6);
                     // A count of 0 is never stored, because it equals the default, and an absent
                     // field also reads 0.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

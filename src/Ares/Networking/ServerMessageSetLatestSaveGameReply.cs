@@ -71,7 +71,7 @@ namespace LansaLix.Ares.Networking
                     // Slot 4 is field 0 (saveGameId), slot 6 is field 1 (errorMsg), matching
                     // AddInt(0) and AddOffset(1).
                     int o = __p.__offset(4);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

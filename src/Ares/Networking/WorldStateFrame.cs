@@ -235,10 +235,10 @@ namespace LansaLix.Ares.Networking
             public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
             public FbWorldStateFrame __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-            public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Frame { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public CommandFrame.FbCommandFrame? CommandFrames(int j) { int o = __p.__offset(6); return o != 0 ? (CommandFrame.FbCommandFrame?)(new CommandFrame.FbCommandFrame()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
             public int CommandFramesLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public int VerifyHash { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int VerifyHash { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public ServerDebugData.FbServerDebugData? ServerDebugData { get { int o = __p.__offset(10); return o != 0 ? (ServerDebugData.FbServerDebugData?)(new ServerDebugData.FbServerDebugData()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
             public static Offset<WorldStateFrame.FbWorldStateFrame> CreateFbWorldStateFrame(FlatBufferBuilder builder, IFlatBufferContext context,

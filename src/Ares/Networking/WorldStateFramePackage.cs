@@ -290,8 +290,8 @@ namespace LansaLix.Ares.Networking
 			/// An absent field reads as 0, not -1. A -1 ack or buffer size equal to the default is
 			/// not written, so it comes back from binary as 0.
 			/// </summary>
-			public int MostRecentAckClientCommandFrameByServer { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-			public int CurrentCommandFrameBufferSize { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int MostRecentAckClientCommandFrameByServer { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+			public int CurrentCommandFrameBufferSize { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public ushort ServerLatencyTrackingId { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetUshort(o + __p.bb_pos) : (ushort)0; } }
 			public ushort MostRecentClientLatencyTrackingId { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetUshort(o + __p.bb_pos) : (ushort)0; } }
 
