@@ -190,12 +190,12 @@ namespace LansaLix.Ares
           public string NewAbilityDataId { get { int o = __p.__offset(8); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
           public ArraySegment<byte>? GetNewAbilityDataIdBytes() { return __p.__vector_as_arraysegment(8); }
           public byte[] GetNewAbilityDataIdArray() { return __p.__vector_as_array<byte>(8); }
-          public int Slot { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+          public int Slot { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
           /// <summary>
           /// IsForCheat travels on the wire, so a client can set it; IsValidCommandFromClient turns
           /// it away unless cheats are enabled.
           /// </summary>
-          public bool IsForCheat { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+          public bool IsForCheat { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
           public static Offset<FbWorldCommandAbilityUnlockForRunDraftEnd> CreateFbWorldCommandAbilityUnlockForRunDraftEnd(FlatBufferBuilder builder, IFlatBufferContext context,
             EntityHandle draftingUnitHandle = default,

@@ -90,7 +90,7 @@ namespace LansaLix.Ares
           /// An absent field reads as 0, which the constructor's assert would reject, so a buffer
           /// missing this field yields a command that never passed that check.
           /// </summary>
-          public int CountAbilitiesToDraft { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+          public int CountAbilitiesToDraft { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
           /// <summary>
           /// An absent field reads as null, not string.Empty, so an unpacked command may carry a
           /// null draftDataId.

@@ -94,7 +94,7 @@ namespace LansaLix.Ares
             public ArraySegment<byte>? GetNewAbilityUpgradeGuidBytes() { return __p.__vector_as_arraysegment(10); }
 #endif
             public byte[] GetNewAbilityUpgradeGuidArray() { return __p.__vector_as_array<byte>(10); }
-            public bool BypassDraft { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool BypassDraft { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static FlatBuffers.Offset<WorldCommandAbilityUpgradeDraftEnd.FbWorldCommandAbilityUpgradeDraftEnd> CreateFbWorldCommandAbilityUpgradeDraftEnd(FlatBufferBuilder builder, IFlatBufferContext context,
                LansaLix.Ares.EntityHandle entityHandle = default(LansaLix.Ares.EntityHandle),

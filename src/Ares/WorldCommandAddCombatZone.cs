@@ -225,7 +225,7 @@ namespace LansaLix.Ares
                     var o = __p.__offset(12);
                     // An absent field reads back as 0. This is also why a value of 0 is never
                     // written, since it matches the default.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

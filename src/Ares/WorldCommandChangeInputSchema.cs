@@ -64,7 +64,7 @@ namespace LansaLix.Ares
             /// A missing field reads as false. This matches AddBool's default, so a false value
             /// need not be written at all.
             /// </summary>
-            public bool IsUsingGamepad { get { int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsUsingGamepad { get { int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<FbWorldCommandChangeInputSchema> CreateFbWorldCommandChangeInputSchema(FlatBufferBuilder builder, IFlatBufferContext context, LansaLix.Ares.EntityHandle EntityHandle = default, bool IsUsingGamepad = false)
             {

@@ -140,7 +140,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(8);
-                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool) false;
+                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false;
                 }
             }
 
@@ -149,7 +149,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(10);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int) 0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -158,7 +158,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(12);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int) 0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -167,7 +167,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(14);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int) 0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -176,7 +176,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(16);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int) 0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -185,7 +185,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(18);
-                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool) false;
+                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false;
                 }
             }
 

@@ -79,7 +79,7 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, and AddPoints writes nothing for 0, so zero points and a
             /// missing field decode identically.
             /// </summary>
-            public int Points { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Points { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static FlatBuffers.Offset<WorldCommandCheatAddFriendshipPoints.FbWorldCommandCheatAddFriendshipPoints> CreateFbWorldCommandCheatAddFriendshipPoints(FlatBuffers.FlatBufferBuilder builder,
                 IFlatBufferContext context,

@@ -120,7 +120,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(10);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
             public int LootLevel
@@ -128,7 +128,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(12);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
             public bool Remove

@@ -78,7 +78,7 @@ namespace LansaLix.Ares {
       /// <summary>
       /// An absent field reads as 0, a real slot index, not the -1 the class uses for unset.
       /// </summary>
-      public int AbilitySlotIndex { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+      public int AbilitySlotIndex { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
       public static FlatBuffers.Offset<FbWorldCommandCheatDropAbilityInUse> CreateFbWorldCommandCheatDropAbilityInUse(FlatBuffers.FlatBufferBuilder builder,
           IFlatBufferContext context,

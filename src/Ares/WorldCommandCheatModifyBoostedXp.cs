@@ -103,8 +103,8 @@ namespace LansaLix.Ares
 			/// A missing field reads as 0, which equals the builder default, so an amount of 0 is
 			/// never stored.
 			/// </summary>
-			public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-			public bool Absolute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+			public bool Absolute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 		
 			public static Offset<WorldCommandCheatModifyBoostedXp.FbWorldCommandCheatModifyBoostedXp> CreateFbWorldCommandCheatModifyBoostedXp(FlatBufferBuilder builder,
 				IFlatBufferContext context,

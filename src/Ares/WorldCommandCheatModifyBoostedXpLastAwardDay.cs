@@ -87,7 +87,7 @@ namespace LansaLix.Ares
 			/// A missing field reads as 0, so day 0 is never written to the buffer and comes back
 			/// as 0 on read.
 			/// </summary>
-			public int DayOfYear { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int DayOfYear { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 		
 			public static Offset<WorldCommandCheatModifyBoostedXpLastAwardDay.FbWorldCommandCheatModifyBoostedXpLastAwardDay> CreateFbWorldCommandCheatModifyBoostedXpLastAwardDay(FlatBufferBuilder builder,
 				IFlatBufferContext context,
