@@ -92,12 +92,12 @@ namespace LansaLix.Ares
 			public WorldCommandCheatModifyBoostedXpPartialDayDeduction.FbWorldCommandCheatModifyBoostedXpPartialDayDeduction __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 		
 			public EntityHandle.FbEntityHandle? PlayerUnitHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-			public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			/// <summary>
 			/// Absolute is stored as one byte; any nonzero byte reads as true, and a missing field
 			/// reads as false.
 			/// </summary>
-			public bool Absolute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool Absolute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 		
 			public static Offset<WorldCommandCheatModifyBoostedXpPartialDayDeduction.FbWorldCommandCheatModifyBoostedXpPartialDayDeduction> CreateFbWorldCommandCheatModifyBoostedXpPartialDayDeduction(FlatBufferBuilder builder,
 				IFlatBufferContext context,

@@ -81,7 +81,7 @@ namespace LansaLix.Ares
             /// An absent seed reads as 0, and the builder omits a seed of 0, so zero round-trips as
             /// the default.
             /// </summary>
-            public int RngSeed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int RngSeed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<FbWorldCommandCheatRandomizeAllowedBooks> CreateFbWorldCommandCheatRandomizeAllowedBooks(FlatBufferBuilder builder, IFlatBufferContext context,
                 EntityHandle playerUnitHandle = default,

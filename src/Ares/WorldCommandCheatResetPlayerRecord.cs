@@ -91,8 +91,8 @@ namespace LansaLix.Ares
             /// FlatBuffers stores bools as one byte, and any non-zero byte reads as true. An absent
             /// field reads as false.
             /// </summary>
-            public bool ResetCharacterLevelRecord { get { int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool ResetPlayerLevelRecord { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool ResetCharacterLevelRecord { get { int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool ResetPlayerLevelRecord { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static FlatBuffers.Offset<WorldCommandCheatResetPlayerRecord.FbWorldCommandCheatResetPlayerRecord> CreateFbWorldCommandCheatResetPlayerRecord(FlatBuffers.FlatBufferBuilder builder,
                 IFlatBufferContext context,

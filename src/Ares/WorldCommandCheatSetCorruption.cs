@@ -77,12 +77,12 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, which is also the default written by AddAmount, so an
             /// amount of 0 may not be stored in the buffer.
             /// </summary>
-            public int Amount { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Amount { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             /// <summary>
             /// Bools are stored as one byte; any nonzero byte reads as true, and an absent field
             /// reads as false.
             /// </summary>
-            public bool Absolute { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool Absolute { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             
             /// <summary>
             /// Scalar fields are written inline, so unlike the ping commands the whole table can be

@@ -59,7 +59,7 @@ namespace LansaLix.Ares
             /// <summary>
             /// A missing field reads as 0, so a buffer without Amount sets mana to zero.
             /// </summary>
-            public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Amount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<WorldCommandCheatSetMana.FbWorldCommandCheatSetMana> CreateFbWorldCommandCheatSetMana(FlatBufferBuilder builder, IFlatBufferContext context,
                 EntityHandle entityHandle = default(EntityHandle),

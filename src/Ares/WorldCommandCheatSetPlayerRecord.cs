@@ -131,7 +131,7 @@ namespace LansaLix.Ares
                     int o = __p.__offset(8);
                     // An absent field reads as 0, and AddValue uses 0 as its default, so a value
                     // of 0 is never written and still round-trips as 0.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

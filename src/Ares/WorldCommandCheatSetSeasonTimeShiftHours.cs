@@ -56,7 +56,7 @@ namespace LansaLix.Ares
             /// A missing field reads as 0, and because AddInt with default 0 skips writing zero, a
             /// shift of 0 is never stored explicitly.
             /// </summary>
-            public int Hours { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int Hours { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<WorldCommandCheatSetSeasonTimeShiftHours.FbWorldCommandCheatSetSeasonTimeShiftHours> CreateFbWorldCommandCheatSetSeasonTimeShiftHours(FlatBufferBuilder builder, IFlatBufferContext context,
                 EntityHandle entityHandle = default(EntityHandle),

@@ -175,11 +175,11 @@ namespace LansaLix.Ares {
   /// 0.
   /// </summary>
   public byte Team { get { int o = __p.__offset(10); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-  public bool Objective { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+  public bool Objective { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
   public string ScriptableObjectGuid { get { int o = __p.__offset(14); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
   public ArraySegment<byte>? GetScriptableObjectGuidBytes() { return __p.__vector_as_arraysegment(14); }
   public byte[] GetScriptableObjectGuidArray() { return __p.__vector_as_array<byte>(14); }
-  public bool IsSpawningInBattle { get { int o = __p.__offset(16); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+  public bool IsSpawningInBattle { get { int o = __p.__offset(16); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
   /// <summary>
   /// Stored as a byte and cast back to CombatEncounterEnemyScalingModel in UnPackTo. An absent
   /// field reads as 0.
@@ -189,11 +189,11 @@ namespace LansaLix.Ares {
   /// An absent field reads as 0, not -1, so a chunk layer of -1 only survives the round trip
   /// because a non-default value is always written.
   /// </summary>
-  public int ChunkLayerOfUnit { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-  public int GroupSuffixIndex { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-  public bool Prespawn { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-  public bool IsInitialWave { get { int o = __p.__offset(26); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-  public bool FindValidSpawnPosition { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+  public int ChunkLayerOfUnit { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+  public int GroupSuffixIndex { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+  public bool Prespawn { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+  public bool IsInitialWave { get { int o = __p.__offset(26); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+  public bool FindValidSpawnPosition { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
   public static Offset<LansaLix.Ares.WorldCommandCheatSpawnUnit.FbWorldCommandCheatSpawnUnit> CreateFbWorldCommandCheatSpawnUnit(FlatBufferBuilder builder,
       IFlatBufferContext context,

@@ -110,7 +110,7 @@ namespace LansaLix.Ares
                     int o = __p.__offset(8);
                     // An absent field reads as 0. The builder also skips a stack count equal to
                     // its default 0, so zero and missing cannot be told apart.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
             public static Offset<WorldCommandCheatStatus.FbWorldCommandCheatStatus> CreateFbWorldCommandCheatStatus(FlatBufferBuilder builder, IFlatBufferContext context, EntityHandle entityHandle = default(EntityHandle), StringOffset statusDataGuidOffset = default(StringOffset), int stackCount = 0)

@@ -1080,7 +1080,7 @@ namespace LansaLix.Ares
             /// An absent field reads as false. AddBool with a default of false usually writes
             /// nothing for false, so absence is the normal encoding.
             /// </summary>
-            public bool Scheduled { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool Scheduled { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<WorldCommandEntityInteractionStateChange.FbWorldCommandEntityInteractionStateChange> CreateFbWorldCommandEntityInteractionStateChange(FlatBufferBuilder builder, IFlatBufferContext context,
                 EntityHandle entityInstigator = new EntityHandle(),

@@ -58,7 +58,7 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, so a buffer without the count unpacks to a cap of 0 and
             /// not the default of 1.
             /// </summary>
-            public int MaxPlayerCount { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int MaxPlayerCount { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<FbWorldCommandMaxPlayerCount> CreateFbWorldCommandMaxPlayerCount(FlatBufferBuilder builder, IFlatBufferContext context, int maxPlayerCount = 0)
             {

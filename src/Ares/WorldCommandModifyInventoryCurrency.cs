@@ -38,7 +38,7 @@ namespace LansaLix.Ares
 			/// An absent field means relative, so a zero delta written with absolute false costs
 			/// nothing on the wire.
 			/// </summary>
-			public bool Absolute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool Absolute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
 			public static FlatBuffers.Offset<FbWorldCommandModifyInventoryCurrency> CreateFbWorldCommandModifyInventoryCurrency(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
 				EntityHandle ownerUnitHandle = default(EntityHandle),
