@@ -136,7 +136,7 @@ public UsedGameplayTag.FbUsedGameplayTag __assign(int _i, FlatBuffers.ByteBuffer
 public string GameplayTag { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 public ArraySegment<byte>? GetGameplayTagBytes() { return __p.__vector_as_arraysegment(4); }
 public byte[] GetGameplayTagArray() { return __p.__vector_as_array<byte>(4); }
-public int Count { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+public int Count { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
 public static Offset<UsedGameplayTag.FbUsedGameplayTag> CreateFbUsedGameplayTag(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
 StringOffset gameplayTagOffset = default(StringOffset), int count = 0) {

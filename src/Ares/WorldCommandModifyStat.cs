@@ -30,8 +30,8 @@ namespace LansaLix.Ares
 			/// <summary>
 			/// Unlike the currency commands this is a 32-bit int, so larger deltas cannot be sent.
 			/// </summary>
-			public int ValueDelta { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-			public bool Absolute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public int ValueDelta { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+			public bool Absolute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 			/// <summary>
 			/// Stored as uint on the wire and cast back to GameplayChangeContext in UnPackTo; the
 			/// values have to stay in step on both ends.

@@ -85,8 +85,8 @@ namespace LansaLix.Ares
             public string CosmeticDataId { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
             public ArraySegment<byte>? GetCosmeticDataIdBytes() { return __p.__vector_as_arraysegment(6); }
             public byte[] GetCosmeticDataIdArray() { return __p.__vector_as_array<byte>(6); }
-            public bool IsPlaying { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsScheduled { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsPlaying { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsScheduled { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<WorldCommandPlayCosmetic.FbWorldCommandPlayCosmetic> CreateFbWorldCommandPlayCosmetic(FlatBufferBuilder builder, IFlatBufferContext context,
               EntityHandle unitPlayerEntHandle = default,

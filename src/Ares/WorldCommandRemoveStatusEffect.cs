@@ -49,7 +49,7 @@ namespace LansaLix.Ares
 			public FbWorldCommandRemoveStatusEffect __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
 			public EntityHandle.FbEntityHandle? EntityHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-			public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public string StatusDataId { get { int o = __p.__offset(8); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 			#if ENABLE_SPAN_T
 			public Span<byte> GetStatusDataIdBytes() { return __p.__vector_as_span<byte>(8); }

@@ -32,7 +32,7 @@ namespace LansaLix.Ares
 				{
 					// A missing field reads as false, matching the default passed to AddBool, so a
 					// false flag is never written and still round-trips.
-					int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false;
+					int o = __p.__offset(6); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false;
 				}
 			}
 

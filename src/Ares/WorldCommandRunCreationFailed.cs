@@ -104,8 +104,8 @@ namespace LansaLix.Ares {
       public ArraySegment<byte>? GetPartyIdBytes() { return __p.__vector_as_arraysegment(6); }
 #endif
       public byte[] GetPartyIdArray() { return __p.__vector_as_array<byte>(6); }
-      public bool FailedForEntireParty { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-      public bool PartyMembersMissing { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+      public bool FailedForEntireParty { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+      public bool PartyMembersMissing { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
       public string FailureReasonKey { get { int o = __p.__offset(12); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 #if ENABLE_SPAN_T
       public Span<byte> GetFailureReasonKeyBytes() { return __p.__vector_as_span<byte>(12, 1); }

@@ -54,7 +54,7 @@ namespace LansaLix.Ares
             public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
             public FbWorldCommandSetLifePoints __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-            public int LifePoints { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int LifePoints { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<FbWorldCommandSetLifePoints> CreateFbWorldCommandSetLifePoints(FlatBufferBuilder builder, IFlatBufferContext context,
                int lifePoints = 0) {

@@ -175,7 +175,7 @@ namespace LansaLix.Ares
                 {
                     int o = __p.__offset(8);
                     // A missing value field decodes to 0, the same as an explicit 0.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

@@ -197,7 +197,7 @@ namespace LansaLix.Ares
             public WorldCommandShuffleDailyQuests.FbWorldCommandShuffleDailyQuests __assign(int _i, ByteBuffer _bb) { __init(_i, _bb);  return this; }
 
             public EntityHandle.FbEntityHandle? PlayerHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int CurrentDay { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int CurrentDay { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<WorldCommandShuffleDailyQuests.FbWorldCommandShuffleDailyQuests> CreateFbWorldCommandShuffleDailyQuests(FlatBufferBuilder builder, IFlatBufferContext context,
                 EntityHandle playerHandle = default,

@@ -190,8 +190,8 @@ public class WorldCommandSpawnUnit : WorldCommand, IVerifyHash, ICopyTo<WorldCom
         public bool IsSpawningInBattle { get { int o = __p.__offset(16); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
         public bool AllowSubstitutions { get { int o = __p.__offset(18); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
         public byte ScalingModel { get { int o = __p.__offset(20); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-        public int ChunkLayerOfUnit { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-        public int GroupSuffixIndex { get { int o = __p.__offset(24); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+        public int ChunkLayerOfUnit { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+        public int GroupSuffixIndex { get { int o = __p.__offset(24); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
         public bool Prespawn { get { int o = __p.__offset(26); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
         public bool IsInitialWave { get { int o = __p.__offset(28); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
         public bool FindValidSpawnPosition { get { int o = __p.__offset(30); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }

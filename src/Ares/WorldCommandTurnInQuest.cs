@@ -111,7 +111,7 @@ namespace LansaLix.Ares
       /// <summary>
       /// Bools equal to the default false are not written, so reading an absent field gives false.
       /// </summary>
-      public bool Cheat { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+      public bool Cheat { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
       public static Offset<FbWorldCommandTurnInQuest> CreateFbWorldCommandTurnInQuest(FlatBufferBuilder builder, IFlatBufferContext context,
           EntityHandle entityHandle = default(EntityHandle),

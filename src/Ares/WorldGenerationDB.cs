@@ -43,7 +43,7 @@ namespace LansaLix.Ares {
             /// their default, and tables, structs and strings to null.
             /// </summary>
             public RNG.FbRNG? Rng { get { int o = __p.__offset(4); return o != 0 ? (RNG.FbRNG?)(new RNG.FbRNG()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
-            public int RngSeed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int RngSeed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             /// <summary>
             /// Vector elements are 4-byte offsets, so element j is at 4 × j past the vector start.
             /// j is not range checked; callers must keep it below ActiveStageChunksLength.
@@ -60,23 +60,23 @@ namespace LansaLix.Ares {
             public string StageObjectiveGuid { get { int o = __p.__offset(12); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
             public ArraySegment<byte>? GetStageObjectiveGuidBytes() { return __p.__vector_as_arraysegment(12); }
             public byte[] GetStageObjectiveGuidArray() { return __p.__vector_as_array<byte>(12); }
-            public int StageChallengeRating { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int StageChallengeRating { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             /// <summary>
             /// SpawnPosition is a struct stored inline in the table, so it is read at the field
             /// position itself, not through __indirect as table fields are.
             /// </summary>
             public FixedPointy.FixVec2.FbFixVec2? SpawnPosition { get { int o = __p.__offset(16); return o != 0 ? (FixedPointy.FixVec2.FbFixVec2?)(new FixedPointy.FixVec2.FbFixVec2()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public FixedPointy.Fix.FbFix? SpawnRotation { get { int o = __p.__offset(18); return o != 0 ? (FixedPointy.Fix.FbFix?)(new FixedPointy.Fix.FbFix()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int MaxPlayerCount { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int MaxPlayerCount { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public EntityHandle.FbEntityHandle? LastUnlockedChunk { get { int o = __p.__offset(22); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public string StageMutators(int j) { int o = __p.__offset(24); return o != 0 ? __p.__string(__p.__vector(o) + j * 4) : null; }
             public int StageMutatorsLength { get { int o = __p.__offset(24); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public bool AllChunkChoicesUnlocked { get { int o = __p.__offset(26); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool CheatAllowAllStages { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public int CurrentTier { get { int o = __p.__offset(30); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool IsRanked { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsDailyChallenge { get { int o = __p.__offset(34); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public int RunDifficultyLevel { get { int o = __p.__offset(36); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public bool AllChunkChoicesUnlocked { get { int o = __p.__offset(26); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool CheatAllowAllStages { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public int CurrentTier { get { int o = __p.__offset(30); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool IsRanked { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsDailyChallenge { get { int o = __p.__offset(34); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public int RunDifficultyLevel { get { int o = __p.__offset(36); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public string ChallengeRunDataGuid { get { int o = __p.__offset(38); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
             public ArraySegment<byte>? GetChallengeRunDataGuidBytes() { return __p.__vector_as_arraysegment(38); }
             public byte[] GetChallengeRunDataGuidArray() { return __p.__vector_as_array<byte>(38); }
@@ -105,16 +105,16 @@ namespace LansaLix.Ares {
             public string VillainGuid { get { int o = __p.__offset(64); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
             public ArraySegment<byte>? GetVillainGuidBytes() { return __p.__vector_as_arraysegment(64); }
             public byte[] GetVillainGuidArray() { return __p.__vector_as_array<byte>(64); }
-            public int EncounterCountUntilForcedRandomUnitSpawn { get { int o = __p.__offset(66); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int EncounterCountUntilAllowRandomUnitSpawn { get { int o = __p.__offset(68); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int CurrentRandomUnitSpawnCount { get { int o = __p.__offset(70); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int FinalVillainChallengeFightSpawnAttemptCounter { get { int o = __p.__offset(72); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool FinalVillainChallengeFightOptionSeen { get { int o = __p.__offset(74); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public int AbsoluteLayerCounter { get { int o = __p.__offset(76); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int EncounterCountUntilForcedRandomUnitSpawn { get { int o = __p.__offset(66); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int EncounterCountUntilAllowRandomUnitSpawn { get { int o = __p.__offset(68); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int CurrentRandomUnitSpawnCount { get { int o = __p.__offset(70); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int FinalVillainChallengeFightSpawnAttemptCounter { get { int o = __p.__offset(72); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool FinalVillainChallengeFightOptionSeen { get { int o = __p.__offset(74); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public int AbsoluteLayerCounter { get { int o = __p.__offset(76); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public string DailyChallengeMutatorDataGuids(int j) { int o = __p.__offset(78); return o != 0 ? __p.__string(__p.__vector(o) + j * 4) : null; }
             public int DailyChallengeMutatorDataGuidsLength { get { int o = __p.__offset(78); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public int DayOfYearRunStarted { get { int o = __p.__offset(80); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int NumEncountersCompletedThisStage { get { int o = __p.__offset(82); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int DayOfYearRunStarted { get { int o = __p.__offset(80); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int NumEncountersCompletedThisStage { get { int o = __p.__offset(82); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             /// <summary>
             /// Writes the complete table in one go. Every string, vector and sub-table offset
