@@ -177,7 +177,7 @@ public class AIActionRegularIntentState : IVerifyHash, ICopyTo<AIActionRegularIn
             /// flags round-trip unchanged.
             /// </summary>
             public bool PlayAnimationIfNoTargetsHit { get { int o = __p.__offset(14); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
-            public int EnemyAbilityUseThreshold { get { int o = __p.__offset(16); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int EnemyAbilityUseThreshold { get { int o = __p.__offset(16); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public bool AimAtAttackerOnAllyKilled { get { int o = __p.__offset(18); return o != 0 && 0!=__p.bb.Get(o + __p.bb_pos); } }
 
             public static Offset<FbAIActionRegularIntentState> CreateFbAIActionRegularIntentState(FlatBufferBuilder builder, IFlatBufferContext context,

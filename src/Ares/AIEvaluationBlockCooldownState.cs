@@ -19,7 +19,7 @@ namespace LansaLix.Ares
 			public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
 			public FbAIEvaluationBlockCooldownState __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-			public int ActionCooldowns(int j) { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+			public int ActionCooldowns(int j) { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
 			public int ActionCooldownsLength { get { int o = __p.__offset(4); return o != 0 ? __p.__vector_len(o) : 0; } }
 #if ENABLE_SPAN_T
   public Span<int> GetActionCooldownsBytes() { return __p.__vector_as_span<int>(4); }

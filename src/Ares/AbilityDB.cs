@@ -472,7 +472,7 @@ namespace LansaLix.Ares
             public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
             public FbAbilityDB __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-            public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public AbilityContext.FbAbilityContext? AbilityContexts(int j) { int o = __p.__offset(6); return o != 0 ? (AbilityContext.FbAbilityContext?)(new AbilityContext.FbAbilityContext()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
             public int AbilityContextsLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
             public string CurrentlyExecutedAbilityId { get { int o = __p.__offset(8); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }

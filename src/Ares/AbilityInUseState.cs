@@ -36,9 +36,9 @@ namespace LansaLix.Ares
           public string AbilityDataId { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
           public ArraySegment<byte>? GetAbilityDataIdBytes() { return __p.__vector_as_arraysegment(6); }
           public byte[] GetAbilityDataIdArray() { return __p.__vector_as_array<byte>(6); }
-          public int LocationIndex { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-          public int CooldownTurnCount { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-          public int ManaCostAdjustment { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+          public int LocationIndex { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+          public int CooldownTurnCount { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+          public int ManaCostAdjustment { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
           /// <summary>
           /// Vector elements are 4-byte offsets to child tables, so element j sits at j * 4 and
           /// must be followed indirectly. j is not range-checked here; callers must keep it below
@@ -48,8 +48,8 @@ namespace LansaLix.Ares
           public int UpgradesLength { get { int o = __p.__offset(14); return o != 0 ? __p.__vector_len(o) : 0; } }
           public AbilityInUseStatusEffectState.FbAbilityInUseStatusEffectState? StatusEffects(int j) { int o = __p.__offset(16); return o != 0 ? (AbilityInUseStatusEffectState.FbAbilityInUseStatusEffectState?)(new AbilityInUseStatusEffectState.FbAbilityInUseStatusEffectState()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
           public int StatusEffectsLength { get { int o = __p.__offset(16); return o != 0 ? __p.__vector_len(o) : 0; } }
-          public bool IsAbilityAscended { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-          public bool WillCrit { get { int o = __p.__offset(20); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+          public bool IsAbilityAscended { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+          public bool WillCrit { get { int o = __p.__offset(20); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
           /// <summary>
           /// Fields are added largest-first (vectors, then ints, then bools) so the builder needs

@@ -78,7 +78,7 @@ namespace LansaLix.Ares
             /// A missing stack count reads as 0. AddInt drops a value equal to its default 0 unless
             /// the builder forces defaults, so zero stacks round-trip without being stored.
             /// </summary>
-            public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public static Offset<FbAbilityInUseStatusEffectState> CreateFbAbilityInUseStatusEffectState(FlatBufferBuilder builder,
                IFlatBufferContext context,
                FbHandleStatusEffectT statusEffectInstanceHandle = null,

@@ -194,8 +194,8 @@ namespace LansaLix.Ares
             /// leaves out values equal to the default, so a saved draft with 0 rolls has no stored
             /// field and still reads back as 0.
             /// </summary>
-            public int NumRolls { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool IsComplete { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int NumRolls { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool IsComplete { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<FbActiveAbilityAscensionDraft> CreateFbActiveAbilityAscensionDraft(FlatBufferBuilder builder,
                 IFlatBufferContext context,

@@ -108,7 +108,7 @@ namespace LansaLix.Ares
                 // Each int is 4 bytes, so index j is at byte j * 4; for example, j = 3 is at byte
                 // 12. An absent vector yields 0 for any j. j is not checked against
                 // AllowedAbilityLocationIndicesLength.
-                return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0;
+                return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0;
             }
             public int AllowedAbilityLocationIndicesLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
             public ArraySegment<byte>? GetAllowedAbilityLocationIndicesBytes() { return __p.__vector_as_arraysegment(6); }

@@ -101,7 +101,7 @@ namespace LansaLix.Ares
           // in the Add calls. A return of 0 means the field was not written, and the getter falls
           // back to its default.
           int o = __p.__offset(4);
-          return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+          return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
         }
       }
 
@@ -110,7 +110,7 @@ namespace LansaLix.Ares
         get
         {
           int o = __p.__offset(6);
-          return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+          return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
         }
       }
 

@@ -308,7 +308,7 @@ namespace LansaLix.Ares
 
                     // An absent field reads as 0. AddInt leaves out a 0, so a zero roll count
                     // takes no space.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)default(System.Int32);
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : default(System.Int32);
                 }
             }
 

@@ -115,7 +115,7 @@ namespace LansaLix.Ares
             public ArraySegment<byte>? GetDraftDataIdBytes() { return __p.__vector_as_arraysegment(4); }
 #endif
             public byte[] GetDraftDataIdArray() { return __p.__vector_as_array<byte>(4); }
-            public int NumToDraft { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int NumToDraft { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public byte BaseRarity { get { int o = __p.__offset(8); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public byte MaxRarity { get { int o = __p.__offset(10); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public ActivePassiveUpgradeDraftChoice.FbActivePassiveUpgradeDraftChoice? DraftChoices(int j) { int o = __p.__offset(12); return o != 0 ? (ActivePassiveUpgradeDraftChoice.FbActivePassiveUpgradeDraftChoice?)(new ActivePassiveUpgradeDraftChoice.FbActivePassiveUpgradeDraftChoice()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }

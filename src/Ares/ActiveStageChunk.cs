@@ -225,11 +225,11 @@ namespace LansaLix.Ares
             /// Zero and false values are left out of the buffer by the builder and read back as
             /// these same defaults, so they survive a save and load.
             /// </summary>
-            public int RelativeLayer { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int AbsoluteLayer { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool ChunkChoiceMadeOnThisChunk { get { int o = __p.__offset(16); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsUnlocked { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool AreOutgoingConnectionsUnlocked { get { int o = __p.__offset(20); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int RelativeLayer { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int AbsoluteLayer { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool ChunkChoiceMadeOnThisChunk { get { int o = __p.__offset(16); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsUnlocked { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool AreOutgoingConnectionsUnlocked { get { int o = __p.__offset(20); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
             /// <summary>
             /// Strings and vectors must be built before StartTable, because FlatBuffers forbids
