@@ -122,8 +122,8 @@ namespace LansaLix.Ares
             public Fix.FbFix? RotationInDegrees { get { int o = __p.__offset(8); return o != 0 ? (Fix.FbFix?)(new Fix.FbFix()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public Fix.FbFix? NormalizedScale { get { int o = __p.__offset(10); return o != 0 ? (Fix.FbFix?)(new Fix.FbFix()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public FixColor3.FbFixColor3? DecalTint { get { int o = __p.__offset(12); return o != 0 ? (FixColor3.FbFixColor3?)(new FixColor3.FbFixColor3()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool IsMirrored { get { int o = __p.__offset(14); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public int SortIndex { get { int o = __p.__offset(16); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public bool IsMirrored { get { int o = __p.__offset(14); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public int SortIndex { get { int o = __p.__offset(16); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<CharacterFaceDecalPlacement.FbCharacterFaceDecalPlacement> CreateFbCharacterFaceDecalPlacement(FlatBufferBuilder builder, IFlatBufferContext context,
                             StringOffset dataIdOffset = default(StringOffset),

@@ -62,7 +62,7 @@ namespace LansaLix.Ares
 			public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
 			public FbCombatEncounterEnemyWaveGenerated __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-			public int EnemyValueToSpawnWave { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int EnemyValueToSpawnWave { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public WorldCommandSpawnUnit.FbWorldCommandSpawnUnit? Enemies(int j) { int o = __p.__offset(6); return o != 0 ? (WorldCommandSpawnUnit.FbWorldCommandSpawnUnit?)(new WorldCommandSpawnUnit.FbWorldCommandSpawnUnit()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
 			public int EnemiesLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
 

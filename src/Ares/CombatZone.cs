@@ -222,7 +222,7 @@ namespace LansaLix.Ares {
 			public byte[] GetEncounterGuidArray() { return __p.__vector_as_array<byte>(6); }
 			public FixedPointy.Fix.FbFix? TriggerRadius { get { int o = __p.__offset(8); return o != 0 ? (FixedPointy.Fix.FbFix?)(new FixedPointy.Fix.FbFix()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 			public FixedPointy.Fix.FbFix? FenceRadius { get { int o = __p.__offset(10); return o != 0 ? (FixedPointy.Fix.FbFix?)(new FixedPointy.Fix.FbFix()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-			public int NumEnemyWavesSpawned { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int NumEnemyWavesSpawned { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public CombatEncounterEnemyWaveGenerated.FbCombatEncounterEnemyWaveGenerated? EnemyWaves(int j) { int o = __p.__offset(14); return o != 0 ? (CombatEncounterEnemyWaveGenerated.FbCombatEncounterEnemyWaveGenerated?)(new CombatEncounterEnemyWaveGenerated.FbCombatEncounterEnemyWaveGenerated()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
 			public int EnemyWavesLength { get { int o = __p.__offset(14); return o != 0 ? __p.__vector_len(o) : 0; } }
 			public CombatState.FbCombatState? State { get { int o = __p.__offset(16); return o != 0 ? (CombatState.FbCombatState?)(new CombatState.FbCombatState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
@@ -248,7 +248,7 @@ namespace LansaLix.Ares {
 			public ArraySegment<byte>? GetBlightDataGuidBytes() { return __p.__vector_as_arraysegment(28); }
 #endif
 			public byte[] GetBlightDataGuidArray() { return __p.__vector_as_array<byte>(28); }
-			public int BlightEffectIndices(int j) { int o = __p.__offset(30); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+			public int BlightEffectIndices(int j) { int o = __p.__offset(30); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
 			public int BlightEffectIndicesLength { get { int o = __p.__offset(30); return o != 0 ? __p.__vector_len(o) : 0; } }
 #if ENABLE_SPAN_T
 			public Span<int> GetBlightEffectIndicesBytes() { return __p.__vector_as_span<int>(30, 4); }

@@ -25,10 +25,10 @@ namespace LansaLix.Ares
             /// 0 to 4 used by the Add* methods below; both must change together.
             /// </summary>
             public EntityHandle.FbEntityHandle? UnitHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int DayLastVaultSeen { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int DayLastVaultSeen { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public CosmeticVaultHistoryEntry.FbCosmeticVaultHistoryEntry? VaultHistory(int j) { int o = __p.__offset(8); return o != 0 ? (CosmeticVaultHistoryEntry.FbCosmeticVaultHistoryEntry?)(new CosmeticVaultHistoryEntry.FbCosmeticVaultHistoryEntry()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
             public int VaultHistoryLength { get { int o = __p.__offset(8); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public int GuardiansFoughtSinceLastVaultSeen { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int GuardiansFoughtSinceLastVaultSeen { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             /// <summary>
             /// Returns null when the string field was never written. This is the case when Pack saw
             /// a null guid.

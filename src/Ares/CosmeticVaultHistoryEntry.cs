@@ -57,8 +57,8 @@ namespace LansaLix.Ares
             /// An absent field reads as 0. Because AddInt skips values equal to its default 0, a
             /// stored 0 and a missing field look the same.
             /// </summary>
-            public int DayOfYear { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int NumVaultsSeen { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int DayOfYear { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int NumVaultsSeen { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<CosmeticVaultHistoryEntry.FbCosmeticVaultHistoryEntry> CreateFbCosmeticVaultHistoryEntry(FlatBufferBuilder builder, IFlatBufferContext context,
                 int dayOfYear = 0,

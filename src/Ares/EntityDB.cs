@@ -142,7 +142,7 @@ namespace LansaLix.Ares
             public int ActiveEntitiesLength { get { int o = __p.__offset(4); return o != 0 ? __p.__vector_len(o) : 0; } }
             public EntityType ActiveEntityTypes(int j) { int o = __p.__offset(6); return o != 0 ? (EntityType)__p.bb.Get(__p.__vector(o) + j * 1) : (EntityType)0; }
             public int ActiveEntityTypesLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public int NextEntityHandle { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int NextEntityHandle { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<FbEntityDB> CreateFbEntityDB(FlatBufferBuilder builder,
                 IFlatBufferContext context,

@@ -222,18 +222,18 @@ namespace LansaLix.Ares {
             public byte CollisionShape { get { int o = __p.__offset(16); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public FixedPointy.FixVec3.FbFixVec3? CollisionCenter { get { int o = __p.__offset(18); return o != 0 ? (FixedPointy.FixVec3.FbFixVec3?)(new FixedPointy.FixVec3.FbFixVec3()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public FixedPointy.FixVec3.FbFixVec3? CollisionExtents { get { int o = __p.__offset(20); return o != 0 ? (FixedPointy.FixVec3.FbFixVec3?)(new FixedPointy.FixVec3.FbFixVec3()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int CollisionFilterFlags { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool CollisionIsFilteredPerUnit { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int CollisionFilterFlags { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool CollisionIsFilteredPerUnit { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             /// <summary>
             /// Elements are inline structs with a 4-byte stride, which must match the element size
             /// given in StartCollisionUnitsAllowedToCollideVector and the size of FbEntityHandle.
             /// </summary>
             public LansaLix.Ares.EntityHandle.FbEntityHandle? CollisionUnitsAllowedToCollide(int j) { int o = __p.__offset(26); return o != 0 ? (LansaLix.Ares.EntityHandle.FbEntityHandle?)(new LansaLix.Ares.EntityHandle.FbEntityHandle()).__assign(__p.__vector(o) + j * 4, __p.bb) : null; }
             public int CollisionUnitsAllowedToCollideLength { get { int o = __p.__offset(26); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public bool MoveTowardGoal { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool MoveTowardGoal { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             public FixedPointy.FixVec2.FbFixVec2? GoalWorldPosition { get { int o = __p.__offset(30); return o != 0 ? (FixedPointy.FixVec2.FbFixVec2?)(new FixedPointy.FixVec2.FbFixVec2()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool IsMoving { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool UseSelectionShapeOverride { get { int o = __p.__offset(34); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsMoving { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool UseSelectionShapeOverride { get { int o = __p.__offset(34); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public SelectionShapeOverride.FbSelectionShapeOverride? SelectionShapeOverride { get { int o = __p.__offset(36); return o != 0 ? (SelectionShapeOverride.FbSelectionShapeOverride?)(new SelectionShapeOverride.FbSelectionShapeOverride()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 
             public static FlatBuffers.Offset<FbEntityInWorld> CreateFbEntityInWorld(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,

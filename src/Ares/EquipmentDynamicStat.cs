@@ -97,7 +97,7 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, which matches the default passed to AddInt. A value of 0
             /// is therefore never written and reads back the same.
             /// </summary>
-            public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<EquipmentDynamicStat.FbEquipmentDynamicStat> CreateFbEquipmentDynamicStat(FlatBufferBuilder builder, IFlatBufferContext context,
                 StringOffset statDataGuidOffset = default(StringOffset),

@@ -32,8 +32,8 @@ public struct FbActiveAbilityDraft : IFlatbufferObject
   public ActiveAbilityUnlockDraft.FbActiveAbilityUnlockDraft ChoiceAsFbActiveAbilityUnlockDraft() { return Choice<ActiveAbilityUnlockDraft.FbActiveAbilityUnlockDraft>().Value; }
   public ActivePassiveUpgradeDraft.FbActivePassiveUpgradeDraft ChoiceAsFbActivePassiveUpgradeDraft() { return Choice<ActivePassiveUpgradeDraft.FbActivePassiveUpgradeDraft>().Value; }
   public EntityHandle.FbEntityHandle? InteractableHandle { get { int o = __p.__offset(8); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-  public int NumRolls { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-  public bool IsComplete { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+  public int NumRolls { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+  public bool IsComplete { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
   /// <summary>
   /// Fields are added in decreasing size (int, struct, offset, then the bytes) so the builder pads

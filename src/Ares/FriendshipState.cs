@@ -89,12 +89,12 @@ namespace LansaLix.Ares
 			public string NpcGuid { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 			public ArraySegment<byte>? GetNpcGuidBytes() { return __p.__vector_as_arraysegment(4); }
 			public byte[] GetNpcGuidArray() { return __p.__vector_as_array<byte>(4); }
-			public int FriendshipPoints { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int FriendshipPoints { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			/// <summary>
 			/// Absent fields read as 0. Builders drop values equal to the default, so a level of 0
 			/// is not stored and reads back as 0, not as the class default of 1.
 			/// </summary>
-			public int FriendshipLevel { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int FriendshipLevel { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
 			public static Offset<FriendshipState.FbFriendshipState> CreateFbFriendshipState(FlatBufferBuilder builder,
 				IFlatBufferContext context,

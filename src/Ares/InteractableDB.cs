@@ -400,7 +400,7 @@ public class InteractableDB : IWorldStateSystem, IWorldStateSystemReadonly, IVer
 
 		public InteractableState.FbInteractableState? InteractableStates(int j) { int o = __p.__offset(4); return o != 0 ? (InteractableState.FbInteractableState?)(new InteractableState.FbInteractableState()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
 		public int InteractableStatesLength { get { int o = __p.__offset(4); return o != 0 ? __p.__vector_len(o) : 0; } }
-		public int ChunkLocalIdentifierCounter { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+		public int ChunkLocalIdentifierCounter { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
 		public static Offset<InteractableDB.FbInteractableDB> CreateFbInteractableDB(FlatBufferBuilder builder, IFlatBufferContext context,
 			VectorOffset interactableStatesOffset = default(VectorOffset),
