@@ -46,7 +46,7 @@ namespace LansaLix.Ares
             public LansaLix.Ares.InteractablePerPlayerUnitState.FbInteractablePerPlayerUnitState? PerPlayerUnitState(int j) { int o = __p.__offset(18); return o != 0 ? (LansaLix.Ares.InteractablePerPlayerUnitState.FbInteractablePerPlayerUnitState?)(new LansaLix.Ares.InteractablePerPlayerUnitState.FbInteractablePerPlayerUnitState()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
             public int PerPlayerUnitStateLength { get { int o = __p.__offset(18); return o != 0 ? __p.__vector_len(o) : 0; } }
             public LansaLix.Ares.EntityHandle.FbEntityHandle? EntityHandleLinkedTo { get { int o = __p.__offset(20); return o != 0 ? (LansaLix.Ares.EntityHandle.FbEntityHandle?)(new LansaLix.Ares.EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int ChunkLocalIdentifier { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int ChunkLocalIdentifier { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static global::FlatBuffers.Offset<InteractableState.FbInteractableState> CreateFbInteractableState(global::FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
                 LansaLix.Ares.EntityHandle entityHandle = default(LansaLix.Ares.EntityHandle),
@@ -284,7 +284,7 @@ namespace LansaLix.Ares
 
             public LansaLix.Ares.EntityHandle.FbEntityHandle? PlayerUnitHandle { get { int o = __p.__offset(4); return o != 0 ? (LansaLix.Ares.EntityHandle.FbEntityHandle?)(new LansaLix.Ares.EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public LansaLix.Ares.InteractionStateHandle.FbInteractionStateHandle? InteractionStateHandle { get { int o = __p.__offset(6); return o != 0 ? (LansaLix.Ares.InteractionStateHandle.FbInteractionStateHandle?)(new LansaLix.Ares.InteractionStateHandle.FbInteractionStateHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int ChanceModifier { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int ChanceModifier { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static global::FlatBuffers.Offset<InteractablePerPlayerUnitState.FbInteractablePerPlayerUnitState> CreateFbInteractablePerPlayerUnitState(global::FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
                 LansaLix.Ares.EntityHandle playerUnitHandle = default(LansaLix.Ares.EntityHandle),

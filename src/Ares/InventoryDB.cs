@@ -94,7 +94,7 @@ namespace LansaLix.Ares
             /// A zero vtable offset means the field was never written, so a missing handle counter
             /// reads back as 0, the same default the builder omits.
             /// </summary>
-            public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public InventoryContext.FbInventoryContext? InventoryContexts(int j) {
                 int o = __p.__offset(6);
                 if (o == 0) return null;

@@ -138,8 +138,8 @@ namespace LansaLix.Ares
             public FbHandleInven? InventoryHandle { get { int o = __p.__offset(4); return o != 0 ? (FbHandleInven?)(new FbHandleInven()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public InventoryLocation.FbInventoryLocation? Location { get { int o = __p.__offset(6); return o != 0 ? (InventoryLocation.FbInventoryLocation?)(new InventoryLocation.FbInventoryLocation()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? ItemEntHandle { get { int o = __p.__offset(8); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int StackCount { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool ForceCannotDrop { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int StackCount { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool ForceCannotDrop { get { int o = __p.__offset(12); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             /// <summary>
             /// Fields are added largest first (int, then structs, then bool), so the builder needs

@@ -41,14 +41,14 @@ namespace LansaLix.Ares {
 			/// A missing bool field reads as false. AddBool with default false skips writing false
 			/// values, so false round-trips by being absent.
 			/// </summary>
-			public bool WillNotifyAsDraftOnPickup { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-			public bool IgnorePlayerRecordFilter { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-			public bool WasPreviouslyEquipped { get { int o = __p.__offset(14); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool WillNotifyAsDraftOnPickup { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+			public bool IgnorePlayerRecordFilter { get { int o = __p.__offset(12); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+			public bool WasPreviouslyEquipped { get { int o = __p.__offset(14); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 			public EquipmentRolls.FbEquipmentRolls? ItemEquipmentRolls { get { int o = __p.__offset(16); return o != 0 ? (EquipmentRolls.FbEquipmentRolls?)(new EquipmentRolls.FbEquipmentRolls()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 			public StatEntryListState.FbStatEntryListState? ItemEquipmentStatEntries { get { int o = __p.__offset(18); return o != 0 ? (StatEntryListState.FbStatEntryListState?)(new StatEntryListState.FbStatEntryListState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 			public EquipmentDynamicStats.FbEquipmentDynamicStats? ItemEquipmentDynamicStats { get { int o = __p.__offset(20); return o != 0 ? (EquipmentDynamicStats.FbEquipmentDynamicStats?)(new EquipmentDynamicStats.FbEquipmentDynamicStats()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 			public StatusEffectEntryListState.FbStatusEffectEntryListState? ItemEquipmentStatusEffectEntries { get { int o = __p.__offset(22); return o != 0 ? (StatusEffectEntryListState.FbStatusEffectEntryListState?)(new StatusEffectEntryListState.FbStatusEffectEntryListState()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
-			public bool ItemEquipmentStateHasValue { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool ItemEquipmentStateHasValue { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
 			/// <summary>
 			/// Strings and child tables must already be built and passed in as offsets. FlatBuffers

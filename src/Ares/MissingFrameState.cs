@@ -83,7 +83,7 @@ namespace LansaLix.Ares
                     // Vtable slot 4 is field 0 and slot 6 is field 1 (4 + 2 × id). An absent field
                     // reads as 0, the same default AddInt leaves unwritten.
                     int o = __p.__offset(4);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 

@@ -72,7 +72,7 @@ public class PendingQuestReward : IVerifyHash, ICopyTo<PendingQuestReward>, Pend
     /// An absent field reads as 0. Because AddInt passes 0 as the default, a zero count is never
     /// written and loads back as 0 through this fallback.
     /// </summary>
-    public int NumGrantFailures { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int NumGrantFailures { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
     public static Offset<FbPendingQuestReward> CreateFbPendingQuestReward(FlatBufferBuilder builder, IFlatBufferContext context,
        StringOffset questDataGuidOffset = default(StringOffset),

@@ -93,10 +93,10 @@ namespace LansaLix.Ares
             public EntityHandle.FbEntityHandle? PickupHandle { get { int o = __p.__offset(6); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? CreatorUnitHandle { get { int o = __p.__offset(8); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? CombatZoneHandle { get { int o = __p.__offset(10); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int TurnCountUntilRemoved { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int TurnCountSinceSpawned { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int TurnCountUntilRemoved { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int TurnCountSinceSpawned { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public byte PickupPriority { get { int o = __p.__offset(16); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-            public bool IsRemoved { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsRemoved { get { int o = __p.__offset(18); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<FbPickupState> CreateFbPickupState(FlatBufferBuilder builder, IFlatBufferContext context,
                 StringOffset pickupDataGuidOffset = default,

@@ -160,7 +160,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(6);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -172,7 +172,7 @@ namespace LansaLix.Ares
                     // An absent field reads as 0, not -1. Because -1 differs from the 0 default,
                     // an unset day is always written when packed. A buffer lacking this field
                     // unpacks as day 0, which TryGet reports as set.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
 
@@ -181,7 +181,7 @@ namespace LansaLix.Ares
                 get
                 {
                     int o = __p.__offset(10);
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0;
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0;
                 }
             }
             public long StartTimeSecondsForLastDailyChallengeXpBoost
@@ -198,7 +198,7 @@ namespace LansaLix.Ares
                 {
                     int o = __p.__offset(14);
                     // Booleans are stored as a single byte, and any nonzero byte reads as true.
-                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false;
+                    return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false;
                 }
             }
 
@@ -235,7 +235,7 @@ namespace LansaLix.Ares
             public static void AddBoostedXpEarned(FlatBuffers.FlatBufferBuilder builder, int boostedXpEarned) { builder.AddInt(1, boostedXpEarned, 0); }
             public static void AddBoostedXpLastAwardDayOfYear(FlatBuffers.FlatBufferBuilder builder, int boostedXpLastAwardDayOfYear) { builder.AddInt(2, boostedXpLastAwardDayOfYear, 0); }
             public static void AddBoostedXpAccrualPartialDayDeduction(FlatBuffers.FlatBufferBuilder builder, int boostedXpAccrualPartialDayDeduction) { builder.AddInt(3, boostedXpAccrualPartialDayDeduction, 0); }
-            public static void AddStartTimeSecondsForLastDailyChallengeXpBoost(FlatBuffers.FlatBufferBuilder builder, long startTimeSecondsForLastDailyChallengeXpBoost) { builder.AddLong(4, (long)startTimeSecondsForLastDailyChallengeXpBoost, 0L); }
+            public static void AddStartTimeSecondsForLastDailyChallengeXpBoost(FlatBuffers.FlatBufferBuilder builder, long startTimeSecondsForLastDailyChallengeXpBoost) { builder.AddLong(4, startTimeSecondsForLastDailyChallengeXpBoost, 0L); }
             public static void AddBoostXpForDailyChallenge(FlatBuffers.FlatBufferBuilder builder, bool boostXpForDailyChallenge) { builder.AddBool(5, boostXpForDailyChallenge, false); }
             public static FlatBuffers.Offset<LansaLix.Ares.PlayerBoostedXpContext.FbPlayerBoostedXpContext> EndFbPlayerBoostedXpContext(FlatBuffers.FlatBufferBuilder builder)
             {

@@ -76,7 +76,7 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, which AddHp omits when written, so 0 hp round-trips
             /// unchanged.
             /// </summary>
-            public Int32 Hp { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public Int32 Hp { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public static Offset<FbPlayerHpState> CreateFbPlayerHpState(FlatBufferBuilder builder, IFlatBufferContext context, EntityHandle playerHandle = default,
       Int32 hp = 0) {
                 // Slot 0 holds the handle and slot 1 the hp, matching the offsets 4 and 6 used by

@@ -123,9 +123,9 @@ namespace LansaLix.Ares
           /// A bool stored as one byte; any nonzero byte reads as true, and an absent field reads
           /// as false.
           /// </summary>
-          public bool IsChatting { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+          public bool IsChatting { get { int o = __p.__offset(6); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
-          public bool IsSubmittingFeedback { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+          public bool IsSubmittingFeedback { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
           public static FlatBuffers.Offset<PlayerPropertyContext.FbPlayerPropertyContext> CreateFbPlayerPropertyContext(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
               EntityHandle ownerEntHandle = default,

@@ -18,7 +18,7 @@ namespace LansaLix.Ares
             public FbPlayerRecordBoolVariableSet __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
             public short SetId { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetShort(o + __p.bb_pos) : (short)0; } }
-            public int Data(int j) { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+            public int Data(int j) { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
             public int DataLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
             public ArraySegment<byte>? GetDataBytes() { return __p.__vector_as_arraysegment(6); }
             public int[] GetDataArray() { return __p.__vector_as_array<int>(6); }
