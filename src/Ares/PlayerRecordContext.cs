@@ -350,7 +350,7 @@ namespace LansaLix.Ares
             /// + bb_pos without an __indirect hop, unlike the table-valued fields below.
             /// </summary>
             public EntityHandle.FbEntityHandle? EntityHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new LansaLix.Ares.EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public int PatchVersion { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int PatchVersion { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             /// <summary>
             /// Each vector element is a 4-byte offset to a separate table, hence j * 4 plus
             /// __indirect. No bounds check is made against BoolVariableSetsLength; callers must

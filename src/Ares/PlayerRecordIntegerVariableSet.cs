@@ -113,7 +113,7 @@ public struct FbPlayerRecordIntegerVariableSet : IFlatbufferObject
   /// Each element is 4 bytes wide in the buffer, hence the j * 4 stride; j is not range-checked
   /// against DataLength.
   /// </summary>
-  public int Data(int j) { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+  public int Data(int j) { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
   public int DataLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
   public ArraySegment<byte>? GetDataBytes() { return __p.__vector_as_arraysegment(6); }
   public int[] GetDataArray() { return __p.__vector_as_array<int>(6); }

@@ -63,7 +63,7 @@ public struct FbPlayerRecordSavedHubRolledDialogueEvents : IFlatbufferObject
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
   public PlayerRecordSavedHubRolledDialogueEvents.FbPlayerRecordSavedHubRolledDialogueEvents __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-  public int RunsCompletedWhenEventsWereSaved { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+  public int RunsCompletedWhenEventsWereSaved { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
   /// <summary>
   /// Returns null when the vector field is absent, but that branch is only reached with j in range
   /// when the length is zero, so UnPackTo never adds a null from it.

@@ -238,7 +238,7 @@ namespace LansaLix.Ares
             public EntityHandle.FbEntityHandle? ChannelingCombatZoneHandle { get { int o = __p.__offset(16); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? ChannelingGenericInteractable { get { int o = __p.__offset(18); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? ChannelingNewRunInteractable { get { int o = __p.__offset(20); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool IsInputLockedForChanneling { get { int o = __p.__offset(22); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsInputLockedForChanneling { get { int o = __p.__offset(22); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             public EntityHandle.FbEntityHandle? PreviousAgreedVoteHandle { get { int o = __p.__offset(24); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 
             public static Offset<PlayerVotingContext.FbPlayerVotingContext> CreateFbPlayerVotingContext(FlatBufferBuilder builder, IFlatBufferContext context,

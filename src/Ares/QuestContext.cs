@@ -26,7 +26,7 @@ namespace LansaLix.Ares
 			/// An absent field reads as 0. That matches the builder's default, which means a stored
 			/// 0 and a missing field cannot be told apart.
 			/// </summary>
-			public int DailyQuestDayLastRefreshed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int DailyQuestDayLastRefreshed { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			/// <summary>
 			/// Each element is a 4-byte offset to a table, so element j lives at vector start + j*4
 			/// and is reached indirectly.
@@ -45,10 +45,10 @@ namespace LansaLix.Ares
 			public int RunQuestsCompletedInCurrentRunLength { get { int o = __p.__offset(18); return o != 0 ? __p.__vector_len(o) : 0; } }
 			public LansaLix.Ares.RolledRunOnlyQuest.FbRolledRunOnlyQuest? RolledRunOnlyQuests(int j) { int o = __p.__offset(20); return o != 0 ? (LansaLix.Ares.RolledRunOnlyQuest.FbRolledRunOnlyQuest?)(new LansaLix.Ares.RolledRunOnlyQuest.FbRolledRunOnlyQuest()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
 			public int RolledRunOnlyQuestsLength { get { int o = __p.__offset(20); return o != 0 ? __p.__vector_len(o) : 0; } }
-			public bool ShouldEvalChanges { get { int o = __p.__offset(22); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public bool ShouldEvalChanges { get { int o = __p.__offset(22); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 			public LansaLix.Ares.PendingQuestReward.FbPendingQuestReward? PendingQuestRewards(int j) { int o = __p.__offset(24); return o != 0 ? (LansaLix.Ares.PendingQuestReward.FbPendingQuestReward?)(new LansaLix.Ares.PendingQuestReward.FbPendingQuestReward()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
 			public int PendingQuestRewardsLength { get { int o = __p.__offset(24); return o != 0 ? __p.__vector_len(o) : 0; } }
-			public int QuestActiveStateChangeCounter { get { int o = __p.__offset(26); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int QuestActiveStateChangeCounter { get { int o = __p.__offset(26); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 		
 			public static global::FlatBuffers.Offset<LansaLix.Ares.QuestContext.FbQuestContext> CreateFbQuestContext(
 				global::FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,

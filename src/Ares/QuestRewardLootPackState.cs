@@ -56,7 +56,7 @@ namespace LansaLix.Ares
 			/// <summary>
 			/// An absent field reads as 0 because AddInt skips values equal to the default 0.
 			/// </summary>
-			public int LootLevel { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int LootLevel { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public static FlatBuffers.Offset<QuestRewardLootPackState.FbQuestRewardLootPackState> CreateFbQuestRewardLootPackState(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context,
 				EntityHandle entityHandle = default(EntityHandle),
 				FlatBuffers.StringOffset itemDataIdOffset = default(FlatBuffers.StringOffset),

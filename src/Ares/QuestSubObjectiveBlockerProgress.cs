@@ -87,7 +87,7 @@ namespace LansaLix.Ares
             public ArraySegment<byte>? GetSubObjectiveIdBytes() { return __p.__vector_as_arraysegment(6); }
 #endif
                         public byte[] GetSubObjectiveIdArray() { return __p.__vector_as_array<byte>(6); }
-                        public int Progress { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+                        public int Progress { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
             public static Offset<QuestSubObjectiveBlockerProgress.FbQuestSubObjectiveBlockerProgress> CreateFbQuestSubObjectiveBlockerProgress(FlatBufferBuilder builder, IFlatBufferContext context,
                             StringOffset completionBlockerIdOffset = default(StringOffset),

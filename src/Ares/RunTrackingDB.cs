@@ -27,9 +27,9 @@ using FlatBuffers;
                 public ArraySegment<byte>? GetEncounterGuidBytes() { return __p.__vector_as_arraysegment(4); }
                 #endif
                 public byte[] GetEncounterGuidArray() { return __p.__vector_as_array<byte>(4); }
-                public int Tier { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-                public int TurnsToComplete { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-                public int HealthDeltaFromCombatStart { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+                public int Tier { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+                public int TurnsToComplete { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+                public int HealthDeltaFromCombatStart { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
                 public static Offset<FbCompletedEncounterDetails> CreateFbCompletedEncounterDetails(FlatBufferBuilder builder, IFlatBufferContext context,
                     StringOffset encounterGuidOffset = default(StringOffset),

@@ -55,7 +55,7 @@ namespace LansaLix.Ares
         /// <summary>
         /// An absent field reads as 0, which unpacks to the enum member with value 0.
         /// </summary>
-        public int StageRecordVariable { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+        public int StageRecordVariable { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
         public FixedPointy.FixVec2.FbFixVec2? UpdaterPosition { get { int o = __p.__offset(6); return o != 0 ? (FixedPointy.FixVec2.FbFixVec2?)(new FixedPointy.FixVec2.FbFixVec2()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 
         public static Offset<LansaLix.Ares.StageRecordEntry.FbStageRecordEntry> CreateFbStageRecordEntry(FlatBufferBuilder builder, IFlatBufferContext context,

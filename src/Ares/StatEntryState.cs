@@ -89,9 +89,9 @@ namespace LansaLix.Ares
             /// Absent numeric and flag fields read back as 0 and false, the same defaults the Add
             /// methods skip writing.
             /// </summary>
-            public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool IsPrimaryAttribute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsFixedAttribute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool IsPrimaryAttribute { get { int o = __p.__offset(8); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsFixedAttribute { get { int o = __p.__offset(10); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<FbStatEntryState> CreateFbStatEntryState(FlatBufferBuilder builder,
                 IFlatBufferContext context,

@@ -37,7 +37,7 @@ namespace LansaLix.Ares.SharedSOs
 			public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
 			public FbStageRecordUpdate __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-			public int StageRecordVariable { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int StageRecordVariable { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
 			public static Offset<FbStageRecordUpdate> CreateFbStageRecordUpdate(FlatBufferBuilder builder, IFlatBufferContext context,
 				int stageRecordVariable = 0)
