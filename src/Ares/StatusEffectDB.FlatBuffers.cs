@@ -22,7 +22,7 @@ public partial class StatusEffectDB
     public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
     public FbStatusEffectDB __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-    public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int HandleCounter { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
     public StatusEffectContext.FbStatusEffectContext? StatusEffectContexts(int j) { int o = __p.__offset(6); return o != 0 ? (StatusEffectContext.FbStatusEffectContext?)(new StatusEffectContext.FbStatusEffectContext()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
     public int StatusEffectContextsLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
 

@@ -66,7 +66,7 @@ namespace LansaLix.Ares
 			public string StatDataGuid { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 			public ArraySegment<byte>? GetStatDataGuidBytes() { return __p.__vector_as_arraysegment(4); }
 			public byte[] GetStatDataGuidArray() { return __p.__vector_as_array<byte>(4); }
-			public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int StatValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public static Offset<LansaLix.Ares.StatusEffectDynamicStat.FbStatusEffectDynamicStat> CreateFbStatusEffectDynamicStat(FlatBufferBuilder builder, IFlatBufferContext context, StringOffset statDataGuidOffset = default(StringOffset), int statValue = 0) {
 				// Slot 0 holds the guid and slot 1 the value, which the readers find at vtable
 				// offsets 4 and 6. The order of the Add calls only changes the byte layout, but

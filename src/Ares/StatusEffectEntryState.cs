@@ -96,9 +96,9 @@ namespace LansaLix.Ares
 			/// value equal to that default, so a zero stack count is never written yet still reads
 			/// back as 0.
 			/// </summary>
-			public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-			public bool IsPrimaryAttribute { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-			public bool IsFixedAttribute { get { int o = __p.__offset(10); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+			public int StackCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+			public bool IsPrimaryAttribute { get { int o = __p.__offset(8); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+			public bool IsFixedAttribute { get { int o = __p.__offset(10); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
 			public static FlatBuffers.Offset<FbStatusEffectEntryState> CreateFbStatusEffectEntryState(FlatBuffers.FlatBufferBuilder builder, IFlatBufferContext context, FlatBuffers.StringOffset statusIdOffset = default(FlatBuffers.StringOffset), int stackCount = 0, bool isPrimaryAttribute = false, bool isFixedAttribute = false)
 			{

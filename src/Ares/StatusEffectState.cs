@@ -259,22 +259,22 @@ namespace LansaLix.Ares {
 		  public ArraySegment<byte>? GetStatusDataIdBytes() { return __p.__vector_as_arraysegment(4); }
 		#endif
 		  public byte[] GetStatusDataIdArray() { return __p.__vector_as_array<byte>(4); }
-		  public int Stacks { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-		  public int PendingStacks { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-		  public int TurnIndexAdded { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+		  public int Stacks { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+		  public int PendingStacks { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+		  public int TurnIndexAdded { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 		  public EntityHandle.FbEntityHandle? CombatZoneWhereAddedHandle { get { int o = __p.__offset(12); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 		  public FbHandleStatusEffect? InstanceHandle { get { int o = __p.__offset(14); return o != 0 ? (FbHandleStatusEffect?)(new FbHandleStatusEffect()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 		  public EntityHandle.FbEntityHandle? SourceUnitEntityHandle { get { int o = __p.__offset(16); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 		  public EntityHandle.FbEntityHandle? ContextTargetUnitEntityHandle { get { int o = __p.__offset(18); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
 		  public EntityHandle.FbEntityHandle? ContextEquipmentHandle { get { int o = __p.__offset(20); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-		  public int ContextInteger { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-		  public bool IsChanneled { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-		  public int EffectMaxCountdownCount { get { int o = __p.__offset(26); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-		  public bool IsCountdownEffect { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-		  public bool EffectCountdownUsesTargeting { get { int o = __p.__offset(30); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-		  public bool EffectCountdownIgnoresBalanceScaling { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+		  public int ContextInteger { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+		  public bool IsChanneled { get { int o = __p.__offset(24); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+		  public int EffectMaxCountdownCount { get { int o = __p.__offset(26); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+		  public bool IsCountdownEffect { get { int o = __p.__offset(28); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+		  public bool EffectCountdownUsesTargeting { get { int o = __p.__offset(30); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
+		  public bool EffectCountdownIgnoresBalanceScaling { get { int o = __p.__offset(32); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
 		  public byte Team { get { int o = __p.__offset(34); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-		  public int ProcEffectCountsPerTurn(int j) { int o = __p.__offset(36); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+		  public int ProcEffectCountsPerTurn(int j) { int o = __p.__offset(36); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
 		  public int ProcEffectCountsPerTurnLength { get { int o = __p.__offset(36); return o != 0 ? __p.__vector_len(o) : 0; } }
 		#if ENABLE_SPAN_T
 		  public Span<byte> GetProcEffectCountsPerTurnBytes() { return __p.__vector_as_span<byte>(36, 4); }
@@ -282,7 +282,7 @@ namespace LansaLix.Ares {
 		  public ArraySegment<byte>? GetProcEffectCountsPerTurnBytes() { return __p.__vector_as_arraysegment(36); }
 		#endif
 		  public int[] GetProcEffectCountsPerTurnArray() { return __p.__vector_as_array<int>(36); }
-		  public int ProcEffectCountsPerEncounter(int j) { int o = __p.__offset(38); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+		  public int ProcEffectCountsPerEncounter(int j) { int o = __p.__offset(38); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
 		  public int ProcEffectCountsPerEncounterLength { get { int o = __p.__offset(38); return o != 0 ? __p.__vector_len(o) : 0; } }
 		#if ENABLE_SPAN_T
 		  public Span<byte> GetProcEffectCountsPerEncounterBytes() { return __p.__vector_as_span<byte>(38, 4); }
@@ -290,7 +290,7 @@ namespace LansaLix.Ares {
 		  public ArraySegment<byte>? GetProcEffectCountsPerEncounterBytes() { return __p.__vector_as_arraysegment(38); }
 		#endif
 		  public int[] GetProcEffectCountsPerEncounterArray() { return __p.__vector_as_array<int>(38); }
-		  public int PendingProcEffectCounts(int j) { int o = __p.__offset(40); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
+		  public int PendingProcEffectCounts(int j) { int o = __p.__offset(40); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : 0; }
 		  public int PendingProcEffectCountsLength { get { int o = __p.__offset(40); return o != 0 ? __p.__vector_len(o) : 0; } }
 		#if ENABLE_SPAN_T
 		  public Span<byte> GetPendingProcEffectCountsBytes() { return __p.__vector_as_span<byte>(40, 4); }

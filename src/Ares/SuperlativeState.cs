@@ -90,7 +90,7 @@ namespace LansaLix.Ares
                     int o = __p.__offset(6); 
                     // An absent counter reads as 0. The builder omits a counter of 0 because it
                     // equals the default.
-                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; 
+                    return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; 
                 }
             }
             

@@ -258,7 +258,7 @@ namespace LansaLix.Ares
             /// <summary>
             /// An absent field reads as false, matching the default passed to AddBool.
             /// </summary>
-            public bool IsRemoved { get { int o = __p.__offset(14); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool IsRemoved { get { int o = __p.__offset(14); return o != 0 ? 0!=__p.bb.Get(o + __p.bb_pos) : false; } }
             public static Offset<TotemState.FbTotemState> CreateFbTotemState(FlatBufferBuilder builder, IFlatBufferContext context,
                 StringOffset totemDataGuidOffset = default,
                 EntityHandle totemHandle = default(EntityHandle),

@@ -98,7 +98,7 @@ namespace LansaLix.Ares
 			public FbTurnPhaseStateMachine __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
 			public TurnPhase CurrentTurnPhase { get { int o = __p.__offset(4); return o != 0 ? (TurnPhase)__p.bb.Get(o + __p.bb_pos) : TurnPhase.INITIAL; } }
-			public int CurrentTurn { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int CurrentTurn { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 
 			public static Offset<FbTurnPhaseStateMachine> CreateFbTurnPhaseStateMachine(FlatBufferBuilder builder, IFlatBufferContext context,
 				TurnPhase currentTurnPhase = TurnPhase.INITIAL,

@@ -94,7 +94,7 @@ namespace LansaLix.Ares
             /// An absent field reads as 0, the same default AddInt skips writing, so zero lives
             /// round-trips as 0.
             /// </summary>
-            public Int32 ExtraLivesValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public Int32 ExtraLivesValue { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public static Offset<FbUnitExtraLivesState> CreateFbUnitExtraLivesState(FlatBufferBuilder builder, IFlatBufferContext context, EntityHandle unitHandle = default,
       Int32 extraLivesValue = 0) {
                 // Two slots: 0 for the handle, 1 for the lives count; the slot numbers must match

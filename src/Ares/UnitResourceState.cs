@@ -92,7 +92,7 @@ namespace LansaLix.Ares
 			/// position is o plus bb_pos.
 			/// </summary>
 			public EntityHandle.FbEntityHandle? EntityHandle { get { int o = __p.__offset(4); return o != 0 ? (EntityHandle.FbEntityHandle?)(new EntityHandle.FbEntityHandle()).__assign(o + __p.bb_pos, __p.bb) : null; } }
-			public int ManaPoints { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+			public int ManaPoints { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
 			public static Offset<UnitResourceState.FbUnitResourceState> CreateFbUnitResourceState(FlatBufferBuilder builder, IFlatBufferContext context,
 			   EntityHandle entityHandle = default(EntityHandle),
 			   int manaPoints = 0)

@@ -515,20 +515,20 @@ namespace LansaLix.Ares
             public byte Team { get { int o = __p.__offset(10); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public FixedPointy.Fix.FbFix? TargetingRadius { get { int o = __p.__offset(12); return o != 0 ? (FixedPointy.Fix.FbFix?)new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb) : null; } }
             public FixedPointy.Fix.FbFix? MovementRadius { get { int o = __p.__offset(14); return o != 0 ? (FixedPointy.Fix.FbFix?)new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool WasSpawnedDuringCombat { get { int o = __p.__offset(16); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool HasTriggeredDeathEffects { get { int o = __p.__offset(18); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public int Initiative { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool Invulnerable { get { int o = __p.__offset(22); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsInBossPhaseTransition { get { int o = __p.__offset(24); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IgnoreMovementRadius { get { int o = __p.__offset(26); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool SkipsPauseOnAction { get { int o = __p.__offset(28); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsImmobile { get { int o = __p.__offset(30); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool HasRespawnOrb { get { int o = __p.__offset(32); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsPreSpawned { get { int o = __p.__offset(34); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsInitialWave { get { int o = __p.__offset(36); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool OverrideGlobalPauseOnAction { get { int o = __p.__offset(38); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool WasSpawnedDuringCombat { get { int o = __p.__offset(16); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool HasTriggeredDeathEffects { get { int o = __p.__offset(18); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public int Initiative { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool Invulnerable { get { int o = __p.__offset(22); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsInBossPhaseTransition { get { int o = __p.__offset(24); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IgnoreMovementRadius { get { int o = __p.__offset(26); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool SkipsPauseOnAction { get { int o = __p.__offset(28); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsImmobile { get { int o = __p.__offset(30); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool HasRespawnOrb { get { int o = __p.__offset(32); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsPreSpawned { get { int o = __p.__offset(34); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsInitialWave { get { int o = __p.__offset(36); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool OverrideGlobalPauseOnAction { get { int o = __p.__offset(38); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public FixedPointy.Fix.FbFix? UnitPauseOnActionDuration { get { int o = __p.__offset(40); return o != 0 ? (FixedPointy.Fix.FbFix?)new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool OverrideGlobalMovePathVelocity { get { int o = __p.__offset(42); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool OverrideGlobalMovePathVelocity { get { int o = __p.__offset(42); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public FixedPointy.Fix.FbFix? UnitMovePathVelocity { get { int o = __p.__offset(44); return o != 0 ? (FixedPointy.Fix.FbFix?)new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb) : null; } }
             public FixedPointy.Fix.FbFix? AttackRange { get { int o = __p.__offset(46); return o != 0 ? (FixedPointy.Fix.FbFix?)new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb) : null; } }
             public string DisplayName { get { int o = __p.__offset(48); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
@@ -570,7 +570,7 @@ namespace LansaLix.Ares
             public int PartyMembersLength { get { int o = __p.__offset(58); return o != 0 ? __p.__vector_len(o) : 0; } }
             public string ObtainedFirstTimeLootIds(int j) { int o = __p.__offset(60); return o != 0 ? __p.__string(__p.__vector(o) + j * 4) : null; }
             public int ObtainedFirstTimeLootIdsLength { get { int o = __p.__offset(60); return o != 0 ? __p.__vector_len(o) : 0; } }
-            public bool HasEndedTurn { get { int o = __p.__offset(62); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool HasEndedTurn { get { int o = __p.__offset(62); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public string ActionDataIdThatCausedDeath { get { int o = __p.__offset(64); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 #if ENABLE_SPAN_T
             public Span<byte> GetActionDataIdThatCausedDeathBytes() { return __p.__vector_as_span<byte>(64, 1); }
@@ -592,23 +592,23 @@ namespace LansaLix.Ares
             public ArraySegment<byte>? GetStatusEffectDataIdThatCausedDeathBytes() { return __p.__vector_as_arraysegment(68); }
 #endif
             public byte[] GetStatusEffectDataIdThatCausedDeathArray() { return __p.__vector_as_array<byte>(68); }
-            public int DynamicTargetingIndex { get { int o = __p.__offset(70); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int DynamicTargetingIndex { get { int o = __p.__offset(70); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public EntityHandle.FbEntityHandle? DirectTargetEntityHandle { get { int o = __p.__offset(72); return o != 0 ? (EntityHandle.FbEntityHandle?)new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool DirectTargetIsLocked { get { int o = __p.__offset(74); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsDespawned { get { int o = __p.__offset(76); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsCheater { get { int o = __p.__offset(78); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool DirectTargetIsLocked { get { int o = __p.__offset(74); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsDespawned { get { int o = __p.__offset(76); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsCheater { get { int o = __p.__offset(78); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public StatEntryListState.FbStatEntryListState? Stats { get { int o = __p.__offset(80); return o != 0 ? (StatEntryListState.FbStatEntryListState?)new StatEntryListState.FbStatEntryListState().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
             public EntityHandle.FbEntityHandle? MostRecentAttackerHandle { get { int o = __p.__offset(82); return o != 0 ? (EntityHandle.FbEntityHandle?)new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb) : null; } }
-            public bool GodModeEnabled { get { int o = __p.__offset(84); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
-            public bool IsSuspended { get { int o = __p.__offset(86); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public bool GodModeEnabled { get { int o = __p.__offset(84); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
+            public bool IsSuspended { get { int o = __p.__offset(86); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
             public byte PointerDownMovementState { get { int o = __p.__offset(88); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public byte MovementContext { get { int o = __p.__offset(90); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
             public byte MovementLocks { get { int o = __p.__offset(92); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-            public int PersonalRngSeed { get { int o = __p.__offset(94); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int PersonalRngSeed { get { int o = __p.__offset(94); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public MissingFrameState.FbMissingFrameState? MissingFrameState { get { int o = __p.__offset(96); return o != 0 ? (MissingFrameState.FbMissingFrameState?)new MissingFrameState.FbMissingFrameState().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
             public byte ScalingModel { get { int o = __p.__offset(98); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; } }
-            public int ChunkLayer { get { int o = __p.__offset(100); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int GroupSuffixIndex { get { int o = __p.__offset(102); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+            public int ChunkLayer { get { int o = __p.__offset(100); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int GroupSuffixIndex { get { int o = __p.__offset(102); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
             public AnalyticsReference.FbAnalyticsReference? AnalyticsReference { get { int o = __p.__offset(104); return o != 0 ? (AnalyticsReference.FbAnalyticsReference?)new AnalyticsReference.FbAnalyticsReference().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
             public string CurrentAIState { get { int o = __p.__offset(106); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
 #if ENABLE_SPAN_T
@@ -617,9 +617,9 @@ namespace LansaLix.Ares
             public ArraySegment<byte>? GetCurrentAIStateBytes() { return __p.__vector_as_arraysegment(106); }
 #endif
             public byte[] GetCurrentAIStateArray() { return __p.__vector_as_array<byte>(106); }
-            public int CurrentAiBehaviorDataIndex { get { int o = __p.__offset(108); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public int NumTurnsTakenThisCombat { get { int o = __p.__offset(110); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
-            public bool IsUsingGamepad { get { int o = __p.__offset(112); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : (bool)false; } }
+            public int CurrentAiBehaviorDataIndex { get { int o = __p.__offset(108); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public int NumTurnsTakenThisCombat { get { int o = __p.__offset(110); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : 0; } }
+            public bool IsUsingGamepad { get { int o = __p.__offset(112); return o != 0 ? 0 != __p.bb.Get(o + __p.bb_pos) : false; } }
 
             public static Offset<UnitState.FbUnitState> CreateFbUnitState(FlatBufferBuilder builder,
                 IFlatBufferContext context,
