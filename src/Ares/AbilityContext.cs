@@ -360,8 +360,7 @@ public class AbilityContext : IVerifyHash, ICopyTo<AbilityContext>, AbilityConte
 		AbilityInUseState abilityInUseState = FindAbilityInUseState(abilityInUseHandle);
 		if (abilityInUseState == null)
 		{
-			IReadOnlyList<AbilityUpgradeState.IReadonly> result = new List<AbilityUpgradeState.IReadonly>();
-			return result;
+			return new List<AbilityUpgradeState.IReadonly>();
 		}
 
 		return abilityInUseState.GetUpgrades();

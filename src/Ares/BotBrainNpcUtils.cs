@@ -77,8 +77,7 @@ namespace LansaLix.Ares
 			if (animList == null || animList.Count == 0)
 				return false;
 			foreach (var animData in animList) {
-				bool result = IsAnimDataCurrentlyActive(blackboard, animData);
-				if (result)
+				if (IsAnimDataCurrentlyActive(blackboard, animData))
 					return true;
 			}
 			return false;

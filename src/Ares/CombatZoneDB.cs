@@ -174,8 +174,7 @@ namespace LansaLix.Ares
 			CombatZone combatZoneFromEntityHandle = this.GetCombatZoneFromEntityHandle(entHandle, true);
 			if (combatZoneFromEntityHandle == null)
 			{
-				IReadOnlyList<string> result = Array.Empty<string>();
-				return result;
+				return Array.Empty<string>();
 			}
 			return combatZoneFromEntityHandle.GetInteractablesToSpawnOnVictory();
 		}

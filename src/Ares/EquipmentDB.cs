@@ -76,8 +76,7 @@ namespace LansaLix.Ares
             {
                 // Every call on a missing handle allocates a fresh object, so changes made to it
                 // through a cast are not stored anywhere.
-                EquipmentRolls.IReadonly roRef = new EquipmentRolls();
-                return roRef; 
+                return new EquipmentRolls(); 
             }
             return equipmentStateForEntity.GetEquipmentRolls();
         }
@@ -122,8 +121,7 @@ namespace LansaLix.Ares
             EquipmentState equipmentStateForEntity = FindItem(entHandle);
             if (equipmentStateForEntity == null)
             {
-                EquipmentDynamicStats.IReadonly roRef = new EquipmentDynamicStats();
-                return roRef;
+                return new EquipmentDynamicStats();
                    
             }
             return equipmentStateForEntity.GetEquipmentDynamicStats();

@@ -396,8 +396,7 @@ namespace LansaLix.Ares
 		/// </summary>
 		public QuestState FindQuestState(string questDataGuid)
 		{
-			var result = questStateCache.Get(questDataGuid);
-			return result;
+			return questStateCache.Get(questDataGuid);
 		}
 
 		/// <summary>
