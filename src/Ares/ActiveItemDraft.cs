@@ -362,8 +362,7 @@ namespace LansaLix.Ares
             {
                 int o = builder.EndTable();
 
-                var offset = new Offset<FbActiveItemDraft>(o);
-                return offset;
+                return new Offset<FbActiveItemDraft>(o);
             }
 
             public ActiveItemDraft UnPack()

@@ -130,8 +130,7 @@ namespace LansaLix.Ares
             {
                 int o = builder.EndTable();
 
-                var offset = new Offset<FbLootListDraftDiscardPile>(o);
-                return offset;
+                return new Offset<FbLootListDraftDiscardPile>(o);
             }
             public LootListDraftDiscardPile UnPack()
             {

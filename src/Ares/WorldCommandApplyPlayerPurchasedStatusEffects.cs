@@ -76,8 +76,7 @@ namespace LansaLix.Ares
       public static void StartFbWorldCommandApplyPlayerPurchasedStatusEffects(FlatBuffers.FlatBufferBuilder builder) { builder.StartTable(1); }
       public static void AddPlayerUnitHandle(FlatBuffers.FlatBufferBuilder builder, FlatBuffers.Offset<LansaLix.Ares.EntityHandle.FbEntityHandle> playerUnitHandleOffset) { builder.AddStruct(0, playerUnitHandleOffset.Value, 0); }
       public static FlatBuffers.Offset<LansaLix.Ares.WorldCommandApplyPlayerPurchasedStatusEffects.FbWorldCommandApplyPlayerPurchasedStatusEffects> EndFbWorldCommandApplyPlayerPurchasedStatusEffects(FlatBuffers.FlatBufferBuilder builder) {
-        var o = new FlatBuffers.Offset<LansaLix.Ares.WorldCommandApplyPlayerPurchasedStatusEffects.FbWorldCommandApplyPlayerPurchasedStatusEffects>(builder.EndTable());
-        return o;
+        return new FlatBuffers.Offset<LansaLix.Ares.WorldCommandApplyPlayerPurchasedStatusEffects.FbWorldCommandApplyPlayerPurchasedStatusEffects>(builder.EndTable());
       }
       public WorldCommandApplyPlayerPurchasedStatusEffects UnPack() {
         var _o = new WorldCommandApplyPlayerPurchasedStatusEffects();

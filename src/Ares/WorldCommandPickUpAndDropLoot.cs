@@ -309,8 +309,7 @@ namespace LansaLix.Ares
       public static void AddWorldCommandId(FlatBuffers.FlatBufferBuilder builder, FlatBuffers.Offset<LansaLix.Ares.WorldCommandId.FbWorldCommandId> worldCommandIdOffset) { builder.AddStruct(3, worldCommandIdOffset.Value, 0); }
       public static void AddConsumeAfterPickingUp(FlatBuffers.FlatBufferBuilder builder, bool consumeAfterPickingUp) { builder.AddBool(4, consumeAfterPickingUp, false); }
       public static FlatBuffers.Offset<LansaLix.Ares.WorldCommandPickUpAndDropLoot.FbWorldCommandPickUpAndDropLoot> EndFbWorldCommandPickUpAndDropLoot(FlatBuffers.FlatBufferBuilder builder) {
-        var o = new FlatBuffers.Offset<LansaLix.Ares.WorldCommandPickUpAndDropLoot.FbWorldCommandPickUpAndDropLoot>(builder.EndTable());
-        return o;
+        return new FlatBuffers.Offset<LansaLix.Ares.WorldCommandPickUpAndDropLoot.FbWorldCommandPickUpAndDropLoot>(builder.EndTable());
       }
       public WorldCommandPickUpAndDropLoot UnPack() {
         var _o = new WorldCommandPickUpAndDropLoot();
