@@ -421,8 +421,7 @@ namespace LansaLix.Ares
 
             public AbilityAscensionDraftDB UnPack()
             {
-                AbilityAscensionDraftDB result = new AbilityAscensionDraftDB();
-                return UnPackTo(result);
+                return UnPackTo(new AbilityAscensionDraftDB());
             }
 
             public AbilityAscensionDraftDB UnPackTo(AbilityAscensionDraftDB _o)

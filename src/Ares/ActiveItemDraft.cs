@@ -367,8 +367,7 @@ namespace LansaLix.Ares
 
             public ActiveItemDraft UnPack()
             {
-                ActiveItemDraft result = new ActiveItemDraft();
-                return UnPackTo(result);
+                return UnPackTo(new ActiveItemDraft());
             }
 
             public ActiveItemDraft UnPackTo(ActiveItemDraft _o)

@@ -182,8 +182,7 @@ namespace LansaLix.Ares
 
             public EquipmentDynamicStats UnPack()
             {
-                EquipmentDynamicStats result = new EquipmentDynamicStats();
-                return UnPackTo(result);
+                return UnPackTo(new EquipmentDynamicStats());
             }
 
             /// <summary>

@@ -419,8 +419,7 @@ namespace LansaLix.Ares
 
             public EquipmentState UnPack()
             {
-                EquipmentState result = new EquipmentState();
-                return UnPackTo(result);
+                return UnPackTo(new EquipmentState());
             }
 
             /// <summary>

@@ -134,8 +134,7 @@ namespace LansaLix.Ares
             }
             public LootListDraftDiscardPile UnPack()
             {
-                LootListDraftDiscardPile result = new LootListDraftDiscardPile();
-                return UnPackTo(result);
+                return UnPackTo(new LootListDraftDiscardPile());
             }
             public LootListDraftDiscardPile UnPackTo(LootListDraftDiscardPile _o)
             {

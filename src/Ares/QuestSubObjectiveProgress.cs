@@ -167,8 +167,7 @@ namespace LansaLix.Ares
 
             public QuestSubObjectiveProgress UnPack()
             {
-                QuestSubObjectiveProgress result = new QuestSubObjectiveProgress();
-                return UnPackTo(result);
+                return UnPackTo(new QuestSubObjectiveProgress());
             }
 
             public QuestSubObjectiveProgress UnPackTo(QuestSubObjectiveProgress _o)

@@ -122,8 +122,7 @@ namespace LansaLix.Ares
 			}
 			public StatusEffectEntryState UnPack()
 			{
-				StatusEffectEntryState result = new StatusEffectEntryState();
-				return UnPackTo(result);
+				return UnPackTo(new StatusEffectEntryState());
 			}
 			public StatusEffectEntryState UnPackTo(StatusEffectEntryState _o)
 			{
@@ -254,8 +253,7 @@ namespace LansaLix.Ares
 			}
 			public StatusEffectEntryListState UnPack()
 			{
-				StatusEffectEntryListState result = new StatusEffectEntryListState();
-				return UnPackTo(result);
+				return UnPackTo(new StatusEffectEntryListState());
 			}
 			public StatusEffectEntryListState UnPackTo(StatusEffectEntryListState _o)
 			{
