@@ -98,10 +98,9 @@ namespace LansaLix.Ares
             public InventoryContext.FbInventoryContext? InventoryContexts(int j) {
                 int o = __p.__offset(6);
                 if (o == 0) return null;
-                InventoryContext.FbInventoryContext inventoryContext = new InventoryContext.FbInventoryContext();
                 // Each vector element is a 4-byte offset to a table, so element j sits at vector
                 // start plus j * 4 and is followed indirectly.
-                return inventoryContext.__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb); 
+                return new InventoryContext.FbInventoryContext().__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb); 
             }
             public int InventoryContextsLength { get { int o = __p.__offset(6); return o != 0 ? __p.__vector_len(o) : 0; } }
             public static global::FlatBuffers.Offset<FbInventoryDB> CreateFbInventoryDB(global::FlatBuffers.FlatBufferBuilder builder,

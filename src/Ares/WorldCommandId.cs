@@ -69,7 +69,7 @@ namespace LansaLix.Ares {
       public void __init(int _i, ByteBuffer _bb) { __p = new Struct(_i, _bb); }
       public FbWorldCommandId __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
-      public EntityHandle.FbEntityHandle ClientPlayerHandle { get { var clientPlayerHandle = new EntityHandle.FbEntityHandle(); return clientPlayerHandle.__assign(__p.bb_pos, __p.bb); } }
+      public EntityHandle.FbEntityHandle ClientPlayerHandle { get { return new EntityHandle.FbEntityHandle().__assign(__p.bb_pos, __p.bb); } }
       /// <summary>
       /// Fixed 12-byte layout with the handle at offset 0, frame at 4 and index at 8.
       /// </summary>

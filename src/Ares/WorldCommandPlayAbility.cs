@@ -444,8 +444,7 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        EntityHandle.FbEntityHandle entityHandle = new EntityHandle.FbEntityHandle();
-                        return entityHandle.__assign(o + __p.bb_pos, __p.bb);
+                        return new EntityHandle.FbEntityHandle().__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -461,8 +460,7 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FbHandleAbilityInUse abilityInUseHandle = new FbHandleAbilityInUse();
-                        return abilityInUseHandle.__assign(o + __p.bb_pos, __p.bb);
+                        return new FbHandleAbilityInUse().__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -478,8 +476,7 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FixedPointy.FixVec2.FbFixVec2 targetPosition = new FixedPointy.FixVec2.FbFixVec2();
-                        return targetPosition.__assign(o + __p.bb_pos, __p.bb);
+                        return new FixedPointy.FixVec2.FbFixVec2().__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
@@ -495,8 +492,7 @@ namespace LansaLix.Ares
                     }
                     else
                     {
-                        FixedPointy.Fix.FbFix targetRotation = new FixedPointy.Fix.FbFix();
-                        return targetRotation.__assign(o + __p.bb_pos, __p.bb);
+                        return new FixedPointy.Fix.FbFix().__assign(o + __p.bb_pos, __p.bb);
                     }
                 }
             }
