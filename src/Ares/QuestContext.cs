@@ -159,7 +159,7 @@ namespace LansaLix.Ares
 			public QuestContext UnPackTo(QuestContext _o) {
 			  var t = _o;
 			  EntityHandle _ownerEntHandle;
-			  if (OwnerEntHandle == null) { EntityHandle tempOwnerEntHandle = default;  _ownerEntHandle = tempOwnerEntHandle; } else { _ownerEntHandle = OwnerEntHandle.Value.UnPack(); };
+			  if (OwnerEntHandle == null) { _ownerEntHandle = default; } else { _ownerEntHandle = OwnerEntHandle.Value.UnPack(); };
 			  t.ownerEntHandle = _ownerEntHandle;
 			  _o.dailyQuestDayLastRefreshed = DailyQuestDayLastRefreshed;
 			  _o.questStateCache.Clear();

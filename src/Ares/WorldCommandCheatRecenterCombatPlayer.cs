@@ -124,13 +124,11 @@ namespace LansaLix.Ares
                 WorldCommandCheatRecenterCombatPlayer __obj = _o;
                 // An absent handle unpacks to default(EntityHandle), not to InvalidEntity, so the
                 // field initializer's value is overwritten either way.
-                var tempValue___entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
-                __obj.entityHandle = tempValue___entityHandle;
+                __obj.entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
                 WorldCommandCheatRecenterCombatPlayer __obj2 = _o;
                 // An absent leniency unpacks to default(Fix), which replaces the 50 from the field
                 // initializer.
-                var tempValue___recenterLeniency = this.RecenterLeniency.HasValue ? this.RecenterLeniency.Value.UnPack() : default(FixedPointy.Fix);
-                __obj2.recenterLeniency = tempValue___recenterLeniency;
+                __obj2.recenterLeniency = this.RecenterLeniency.HasValue ? this.RecenterLeniency.Value.UnPack() : default(FixedPointy.Fix);
                 return _o;
             }
 

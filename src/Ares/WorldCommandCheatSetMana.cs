@@ -91,8 +91,7 @@ namespace LansaLix.Ares
             public WorldCommandCheatSetMana UnPackTo(WorldCommandCheatSetMana _o)
             {
                 WorldCommandCheatSetMana __obj = _o;
-                var tempValue___entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
-                __obj.entityHandle = tempValue___entityHandle;
+                __obj.entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
                 // The value is copied directly, with no lookup for a missing field beyond the 0
                 // default.
                 _o.amount = Amount;

@@ -88,8 +88,7 @@ namespace LansaLix.Ares
             public WorldCommandCheatSetSeasonTimeShiftHours UnPackTo(WorldCommandCheatSetSeasonTimeShiftHours _o)
             {
                 WorldCommandCheatSetSeasonTimeShiftHours __obj = _o;
-                var tempValue___entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
-                __obj.entityHandle = tempValue___entityHandle;
+                __obj.entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
                 _o.hours = this.Hours;
                 return _o;
             }

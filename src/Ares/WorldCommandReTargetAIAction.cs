@@ -73,8 +73,7 @@ namespace LansaLix.Ares
                 WorldCommandReTargetAIAction __obj = _o;
                 // If the field is missing, the handle is default(EntityHandle) and is passed to
                 // the helper unchecked.
-                var tempValue___entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
-                __obj.entityHandle = tempValue___entityHandle;
+                __obj.entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
                 return _o;
             }
 

@@ -73,8 +73,7 @@ namespace LansaLix.Ares
             public WorldCommandRecenterCombatPosition UnPackTo(WorldCommandRecenterCombatPosition _o)
             {
                 WorldCommandRecenterCombatPosition __obj = _o;
-                var tempValue___entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
-                __obj.entityHandle = tempValue___entityHandle;
+                __obj.entityHandle = this.EntityHandle.HasValue ? this.EntityHandle.Value.UnPack() : default(EntityHandle);
                 return _o;
             }
 
