@@ -332,8 +332,7 @@ namespace LansaLix.Ares
 
         public static PlayerSaveHashes CreateEmpty(EntityHandle setPlayerEntHandle)
         {
-            var playerSaveHashes = new PlayerSaveHashes(setPlayerEntHandle);
-            return playerSaveHashes;
+            return new PlayerSaveHashes(setPlayerEntHandle);
         }
 
         //-----------------------------------------------------------------------------------------

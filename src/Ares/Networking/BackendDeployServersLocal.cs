@@ -133,8 +133,7 @@ namespace LansaLix.Ares.Networking {
 		}
 
 		private HttpRequestBase CreateRequester(int port) {
-			var httpRequest = new LocalHttpRequest(_mockNetworkPorts, port);
-			return httpRequest;
+			return new LocalHttpRequest(_mockNetworkPorts, port);
 		}
 
         /// <summary>

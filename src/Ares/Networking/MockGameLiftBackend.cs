@@ -205,8 +205,7 @@ namespace LansaLix.Ares.Networking
 					// in such a case we need to start a server and 'start a game session' before reservePlayerSessions can take effect
 					_pendingServer = server;
 					// we return a game session id so that the client doesn't timeout while waiting for the connection to the client
-					var gamePlacement = new GamePlacementWrapper() { gameSessionId = server.gameSessionId };
-					return gamePlacement;
+					return new GamePlacementWrapper() { gameSessionId = server.gameSessionId };
 				}
 				// The session is added before launch so that OnProcessReady, called back over HTTP
 				// by the new process, can find it by gameSessionId.

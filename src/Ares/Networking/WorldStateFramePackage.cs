@@ -48,8 +48,7 @@ namespace LansaLix.Ares.Networking
 		public static WorldStateFramePackage DeserializeFromBinary(byte[] fbBuffer)
 		{
 			ByteBuffer byteBuffer = new ByteBuffer(fbBuffer);
-			WorldStateFramePackage worldStateFramePackage = WorldStateFramePackage.FbWorldStateFramePackage.GetRootAsFbWorldStateFramePackage(byteBuffer).UnPack();
-			return worldStateFramePackage;
+			return WorldStateFramePackage.FbWorldStateFramePackage.GetRootAsFbWorldStateFramePackage(byteBuffer).UnPack();
 		}
 
 		/// <summary>
