@@ -26,7 +26,7 @@ namespace LansaLix.Ares
 				InventoryLocationType.Paperdoll => PaperdollLocationTypeHelper.GetNumSlots(), 
 				InventoryLocationType.Bank => MaxNumBankSlots, 
 				InventoryLocationType.Overflow => MaxNumOverflowSlots, 
-				InventoryLocationType.Innate => 5, 
+				InventoryLocationType.Innate => MaxInnateSlots, 
 				_ => 0, 
 			};
 			Log.Assert(LogGroups.Gameplay, maxNumSlots > 0 || inventoryLocationType == InventoryLocationType.None, $"{inventoryLocationType} {maxNumSlots}");

@@ -157,7 +157,7 @@ namespace LansaLix.Ares
             mostRecentServerLatencyTrackingId = 0;
             clientLatencyStopwatch = new Stopwatch();
             clientLatencyStopwatch.Start();
-            clientLatencyTrackingBuffer = new CircularBuffer<ClientLatencyTrackingTime>(200);
+            clientLatencyTrackingBuffer = new CircularBuffer<ClientLatencyTrackingTime>(NumLatencyTrackingTimes);
 
             mostRecentRTT = 0;
             estimatedRTT.Clear();
@@ -264,7 +264,7 @@ namespace LansaLix.Ares
 
                 // Converts the RTT to frames at 20 per second. For example, 150 ms gives ceil(3.0)
                 // = 3 frames, plus the target of 4 makes 7 frames needed.
-                int numFramesForFrameRtt = (int)Math.Ceiling(timeForFrameRtt * 20f);
+                int numFramesForFrameRtt = (int)Math.Ceiling(timeForFrameRtt * CommonLimits.SimUpdateRate);
                 int estimatedNumFramesNeeded = numFramesForFrameRtt + targetCommandFrameBufferSize;
                 int diffEstimatedNumFramesNeeded = estimatedNumFramesNeeded - GetClientNumPredictedFrames();
 
