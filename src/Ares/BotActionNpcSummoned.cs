@@ -48,12 +48,12 @@ namespace LansaLix.Ares
             // The defaults are written first, so a failed lookup leaves the action in a
             // not-summonable state, which the update then handles by dismissing.
             blackboard.SetBool(CAN_SUMMON, false);
-            blackboard.SetInt(SUMMON_HANDLE, -1);
-            blackboard.SetInt(DISMISS_HANDLE, -1);
+            blackboard.SetInt(SUMMON_HANDLE, EntityHandle.INVALID_VALUE);
+            blackboard.SetInt(DISMISS_HANDLE, EntityHandle.INVALID_VALUE);
 
             IDataViewerInteractable npcToSummon = null;
             IDataViewerInteractable npcToDismiss = null;
-            EntityHandle npcToSync = new EntityHandle(-1);
+            EntityHandle npcToSync = new EntityHandle(EntityHandle.INVALID_VALUE);
 
             if (comps.viewers.TryGetViewers(out IList<IDataViewerInteractable> interactables))
             {
@@ -122,7 +122,7 @@ namespace LansaLix.Ares
 
 
                 // Check if dismissed NPC has finished disappearing
-                if (blackboard.TryGetInt(DISMISS_HANDLE, out var dismissHandle) && dismissHandle != -1)
+                if (blackboard.TryGetInt(DISMISS_HANDLE, out var dismissHandle) && dismissHandle != EntityHandle.INVALID_VALUE)
                 {
                     var dismissingHandle = new EntityHandle(dismissHandle);
 
@@ -134,12 +134,12 @@ namespace LansaLix.Ares
                     }
 
                     // Clearing the handle means this wait is not repeated on later updates.
-                    blackboard.SetInt(DISMISS_HANDLE, -1);
+                    blackboard.SetInt(DISMISS_HANDLE, EntityHandle.INVALID_VALUE);
                 }
 
 
                 // Tell Summoned NPC it can appear
-                if (blackboard.TryGetInt(SUMMON_HANDLE, out var summonHandle) && summonHandle != -1)
+                if (blackboard.TryGetInt(SUMMON_HANDLE, out var summonHandle) && summonHandle != EntityHandle.INVALID_VALUE)
                 {
                     var summoningHandle = new EntityHandle(summonHandle);
 
@@ -151,7 +151,7 @@ namespace LansaLix.Ares
                         viewerInteractable.SetVisualOverrideStateSummoned(true);
                     }
 
-                    blackboard.SetInt(SUMMON_HANDLE, -1);
+                    blackboard.SetInt(SUMMON_HANDLE, EntityHandle.INVALID_VALUE);
                 }
             }
         }

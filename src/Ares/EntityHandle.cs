@@ -23,10 +23,7 @@ namespace LansaLix.Ares {
       handle = setHandle;
     }
 
-    /// <summary>
-    /// Tests the literal rather than INVALID_VALUE, so the two must stay equal.
-    /// </summary>
-    public bool IsValid { get { return Handle != -1; } }
+    public bool IsValid { get { return Handle != INVALID_VALUE; } }
     public bool IsInvalid { get { return !IsValid; } }
 
     public static bool operator ==(EntityHandle a, EntityHandle b) {
