@@ -92,7 +92,7 @@ namespace LansaLix.Ares
 
             // If this is the first time granting boosted xp, initialize and exit. Don't want to sweep xp over a long time the 
             // first time they play since they haven't had a chance to collect boosted xp yet
-            if (boostedXpWrapper.boostedXpLastAwardDayOfYear == -1)
+            if (boostedXpWrapper.boostedXpLastAwardDayOfYear == BoostedXpWrapper.DayOfYearUnset)
             {
                 // The day is set without accruing, so a first session never grants XP for days
                 // before play began.
