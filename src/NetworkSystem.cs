@@ -1075,7 +1075,7 @@ namespace LansaLix
 
             EnvironmentConfig environmentConfig = comps.environmentConfig.Copy();
             
-            // Auth requests give up after 3 seconds. A timeout takes the failure path, but it is
+            // Auth requests are tried up to 3 times. A timeout takes the failure path, but it is
             // not logged.
             int maxAttempts = 3;
             

@@ -158,9 +158,8 @@ namespace LansaLix
 
                     if (memberData.currentLevel != -1)
                     {
-                        // The level is shown only when the difficulty data is a
-                        // DifficultyTierData. Any other type, or null, skips the level even when a
-                        // level is known.
+                        // The level is shown only when the difficulty data is set; null skips the
+                        // level even when a level is known.
                         var difficultyLevelData = memberData.difficultyLevelData;
 
                         if (difficultyLevelData != null)
