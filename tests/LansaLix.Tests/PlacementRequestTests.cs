@@ -1,4 +1,5 @@
 using System.Linq;
+using LansaLix.Ares.Networking;
 using LansaLix.EcsEventSystem;
 using Xunit;
 
@@ -39,6 +40,19 @@ namespace LansaLix.Tests
             EventRequestGamePlacement offline = JoinFirstRun(true);
             Assert.True(offline.IsFirstRun);
             Assert.False(offline.ReservePlayerSessions);
+        }
+
+        /// <summary>
+        /// A placement without a world isn't sent, and the caller still gets its answer: a failure.
+        /// </summary>
+        [Fact]
+        public void APlacementWithoutAWorldCompletesAsAFailure()
+        {
+            RequestResult? completed = null;
+            new BackendGameServerService(new NullHttpRequest()).CreateGameWithPlacement(
+                        new BackendGameServerService.GamePlacementRequestData { playerId = "player-1" }, (result, placement) => completed = result);
+
+            Assert.False(Assert.NotNull(completed).Success);
         }
     }
 }

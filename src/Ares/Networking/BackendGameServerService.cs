@@ -65,8 +65,9 @@ namespace LansaLix.Ares.Networking
             if (worldParam == null)
             {
                 Log.Error(LogGroups.Networking, "No 'world' specified in CreateGameWithPlacement request");
-                // Without a world the request is not sent and onComplete is never called, so
-                // callers waiting on it will hang.
+                // Without a world the request is not sent; onComplete gets a failure, so callers
+                // waiting on it don't hang.
+                onComplete?.Invoke(new RequestResult(false), null);
                 return;
             }
             // Steps numbered out of 12 trace one join across client and server logs; this is step
