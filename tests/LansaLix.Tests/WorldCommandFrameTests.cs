@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Reflection;
+using FixedPointy;
 using LansaLix.Ares;
 using LansaLix.Ares.Networking;
+using LansaLix.Ares.WorldHandle;
 using Xunit;
 
 namespace LansaLix.Tests
@@ -74,6 +76,31 @@ namespace LansaLix.Tests
                     Assert.Equal(field.GetValue(expected), field.GetValue(actual));
                 }
             }
+        }
+
+        /// <summary>
+        /// A package with a gap between two frames: the frame after the gap still reads its player's
+        /// input against the frame before it, as the server wrote it.
+        /// </summary>
+        [Fact]
+        public void AFrameAfterAGapInThePackageReadsItsInputAgainstThePrecedingFrame()
+        {
+            var player = new EntityHandle(7);
+            var input = new InputState(new FixVec2(Fix.Zero, Fix.One), Fix.One, false, false, false, FixVec2.Zero, false,
+                EntityHandle.InvalidEntity, FixVec2.Zero, true, Handle<AbilityInUse>.Invalid, false, false, 0);
+            var package = new WorldStateFramePackage(player, 40, 2);
+            foreach (int frame in new[] { 41, 43, 44 })
+            {
+                var commandFrame = new CommandFrame(frame, input);
+                commandFrame.SetCommandOwnerEntityHandle(player);
+                package.AddWorldStateFrame(new WorldStateFrame(frame, commandFrame, 0, null));
+            }
+
+            WorldStateFramePackage unpacked = WorldStateFramePackage.ConvertFromMinimized(package.ConvertToMinimized(null), null);
+
+            CommandFrame afterGap = Assert.Single(unpacked.GetWorldStateFrames()[2].GetCommandFrames());
+            Assert.True(afterGap.IsInputStateValid());
+            Assert.Equal(input.GetMoveDir(), afterGap.GetInputState().GetMoveDir());
         }
     }
 }

@@ -240,13 +240,9 @@ namespace LansaLix.Ares.Networking
 				worldStateFrame.ReadFromMinimized(reader, mostRecentAckClientCommandFrameByServer, worldStateFramePrev);
 				worldStateFrames.Add(worldStateFrame);
 
-				// The baseline moves forward only when there is none yet or the new frame directly
-				// follows it. Otherwise the older baseline is kept for the next frame.
-				if (worldStateFramePrev == null || worldStateFramePrev.GetFrame() == worldStateFrame.GetFrame() - 1)
-				{
-					//reset worldStateFramePrev if we are missing a prev
-					worldStateFramePrev = worldStateFrame;
-				}
+				// The baseline moves forward to each frame read, as WriteToMinimized moves it to each
+				// frame written, gap or not.
+				worldStateFramePrev = worldStateFrame;
 			}
 		}
 
