@@ -140,9 +140,9 @@ namespace LansaLix
             
             visual.OnItemActionFailedFilter = (canDrop) => { AddCallback(g =>
             {
-                // When canDrop is true the inventory cannot drop the item; when it is false the
+                // When canDrop is false the inventory cannot drop the item; when it is true the
                 // action would leave the slot empty. The two cases show different messages.
-                var key = canDrop ? MsgLocKey.CannotBeDropped : MsgLocKey.ImpossibleVestigeAction_SlotWouldBeEmpty;
+                var key = canDrop ? MsgLocKey.ImpossibleVestigeAction_SlotWouldBeEmpty : MsgLocKey.CannotBeDropped;
                 g.events.AddEvent(EventGenericNotification.Create(g.networkRo.LocalEntityHandleInWorld, g.localizationRo.Localize(key.GetKey()), true));
             });};
             
