@@ -695,12 +695,6 @@ namespace LansaLix
                     isVideoPlayingOrPausedTop = (info.VideoPlayerHelper == videoPlayerHelperTop);
                     isVideoPlayingOrPausedBottom = (info.VideoPlayerHelper == videoPlayerHelperBottom);
 
-                    //play intro
-                    info.NotificationType = info.NotificationType == NotificationType.NewQuests ? NotificationType.Toast :
-                        (info.NotificationType == NotificationType.VestigeUnlocked ||
-                         info.NotificationType == NotificationType.EquipmentUnlocked ||
-                         info.NotificationType == NotificationType.AbilityUnlocked ||
-                         info.NotificationType == NotificationType.CharacterClassUnlocked) ? NotificationType.AbilityUnlocked : info.NotificationType;
                     var sfx = info.NotificationType switch
                     {
                         NotificationType.ObjectiveComplete or
@@ -714,6 +708,12 @@ namespace LansaLix
                         NotificationType.NewQuests => notifGeneralAudio,
                         _ => (EventReference?)null,
                     };
+                    //play intro
+                    info.NotificationType = info.NotificationType == NotificationType.NewQuests ? NotificationType.Toast :
+                        (info.NotificationType == NotificationType.VestigeUnlocked ||
+                         info.NotificationType == NotificationType.EquipmentUnlocked ||
+                         info.NotificationType == NotificationType.AbilityUnlocked ||
+                         info.NotificationType == NotificationType.CharacterClassUnlocked) ? NotificationType.AbilityUnlocked : info.NotificationType;
                     info.VideoPlayerHelper.PlayVideo(info.IntroClip, info.Animation, $"NotificationScreen_{info.NotificationType}_Intro", null);
                     switch (info.NotificationType)
                     {
