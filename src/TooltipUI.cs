@@ -236,12 +236,11 @@ namespace LansaLix
 				// Set Dash always after an area other than the last.
 				if (i + 1 < localAreas.Count)
 				{
-					// The dash is picked by the area index i, not by numDashesShown, so the dashes
-					// list needs an entry for every area index that can be followed by another
-					// area.
+					// The dashes are taken in order, one for each dash shown, so the last one
+					// shown is the one hidden below.
 					if (numDashesShown < dashes.Count)
 					{
-						var dash = dashes[i];
+						var dash = dashes[numDashesShown];
 						var dashRectTransform = dash.RectTransform;
 						// Each dash takes dashPadding above, dashHeight, and dashPadding below.
 						// With the defaults of 2 and 17, one dash adds 21 to the height.
