@@ -610,8 +610,8 @@ namespace LansaLix
 				TooltipAreaHelper.AppendToList(helperAreas[index].Set(localPlayerUnitHandle, LocalizationSystemHelper.LocalizeSafe(localizationRo, statusEffectData.NameKey, localizationContext), LocalizationSystemHelper.LocalizeSafe(localizationRo, statusEffectData.DescriptionKey, localizationContext), null, HorizontalAlignmentOptions.Center), tooltipAreas);
 				index++;
 
-				// This bound uses i rather than index, and the stat loop below has no bound at
-				// all, so slots are not guaranteed to exist for every entry.
+				// This bound uses i rather than index, which comes to the same with the first
+				// slot taken. The stat loop below stops at the last slot as well.
 				for (var i = 0; i < additionalHelperDatas.Count && i < helperAreas.Count - 1; i++)
 				{
 					TooltipAreaHelper.AppendToList(helperAreas[index].Set(localPlayerUnitHandle, additionalHelperDatas[i], localizationContext), tooltipAreas);
@@ -621,7 +621,7 @@ namespace LansaLix
 				foreach (var stat in statusEffectData.StatEntries)
 				{
 					// Only stats that have a description key get a helper.
-					if (!string.IsNullOrEmpty(stat.StatData.DescriptionKey))
+					if (!string.IsNullOrEmpty(stat.StatData.DescriptionKey) && index < helperAreas.Count)
 					{
 						TooltipAreaHelper.AppendToList(helperAreas[index].Set(localPlayerUnitHandle, stat.StatData, localizationContext), tooltipAreas);
 						index++;
