@@ -166,14 +166,13 @@ namespace LansaLix.Ares
                         var originalValue = variableSet.GetValue(variable.SetPosition);
                         try
                         {
-                            // An out-of-range result clamps to byte.MaxValue. A negative result
-                            // clamps to 255 as well. For example, 250 + 10 gives 255, and 3 - 5
-                            // gives 255, not 0.
+                            // An out-of-range result clamps to the nearer end. For example,
+                            // 250 + 10 gives 255, and 3 - 5 gives 0.
                             originalValue = checked((byte)(originalValue + amount));
                         }
                         catch (Exception)
                         {
-                            originalValue = byte.MaxValue;
+                            originalValue = amount < 0 ? byte.MinValue : byte.MaxValue;
                         }
                         variableSet.SetValue(variable.SetPosition, originalValue);
 
@@ -185,13 +184,13 @@ namespace LansaLix.Ares
                         var originalValue = variableSet.GetValue(variable.SetPosition);
                         try
                         {
-                            // On overflow in either direction the value becomes int.MaxValue. For
-                            // example, int.MaxValue + 1 gives int.MaxValue.
+                            // On overflow the value clamps to the nearer end. For example,
+                            // int.MaxValue + 1 gives int.MaxValue.
                             originalValue = checked(originalValue + amount);
                         }
                         catch (Exception)
                         {
-                            originalValue = int.MaxValue;
+                            originalValue = amount < 0 ? int.MinValue : int.MaxValue;
                         }
                         variableSet.SetValue(variable.SetPosition, originalValue);
                         break;

@@ -28,6 +28,7 @@ namespace LansaLix.Tests
         private const string RunQuestGuid = "1000000000000000000000000000000b";
         private const string OtherRunQuestGuid = "1000000000000000000000000000000c";
         private const string UntrackableQuestGuid = "1000000000000000000000000000000d";
+        private const string ByteRecordGuid = "1000000000000000000000000000000e";
         private const int CurrentPatchVersion = 3;
 
         private static readonly (string name, string className, string guid, string yaml)[] Assets =
@@ -64,6 +65,10 @@ namespace LansaLix.Tests
                 "setPosition: 1",
                 "dataType: " + (int)PlayerRecordVariableDataType.Integer,
                 "lifetime: " + (int)PlayerRecordVariableLifetime.QuestObjectiveOnly)),
+            ("ByteRecord", "LansaLix.Ares.PlayerRecordVariableData", ByteRecordGuid, Yaml(
+                "setId: 2",
+                "dataType: " + (int)PlayerRecordVariableDataType.Byte,
+                "lifetime: " + (int)PlayerRecordVariableLifetime.Perpetual)),
         };
 
         private static (string, string, string, string) Quest(string name, string guid, QuestType questType, params string[] fields) =>
@@ -236,6 +241,20 @@ namespace LansaLix.Tests
             // Untracking frees the side quests' place.
             Assert.False(Track(SideQuestGuid, false));
             Assert.True(Track(OtherSideQuestGuid, true));
+        }
+
+        [Fact]
+        public void AByteRecordDecrementedBelowZeroStopsAtZero()
+        {
+            (WorldEngine _, WorldState worldState, AssetLibrary assetLibrary) = CreateWorld();
+            EntityHandle player = worldState.GetEntityDB().AddEntity(EntityType.Unit);
+            PlayerRecordDBV2 playerRecordDb = worldState.GetPlayerRecordDB();
+            playerRecordDb.RegisterEntity(player);
+            Assert.True(assetLibrary.TryGetData(ByteRecordGuid, out PlayerRecordVariableData byteRecord));
+
+            playerRecordDb.SetPlayerRecordValue(player, byteRecord, (byte)3);
+            playerRecordDb.IncrementPlayerRecordValue(player, byteRecord, -5);
+            Assert.Equal(0, playerRecordDb.GetPlayerRecordValue(player, byteRecord).GetByte());
         }
     }
 }
