@@ -722,8 +722,8 @@ namespace LansaLix
                 {
                     Log.Error(LogGroups.Save,
                         "Failed to serialize PlayerSaveFile: " + offline.serializationError);
-                    yield break;
                 }
+                yield break;
             }
 
             var saveDir = GetFullSaveDir();
