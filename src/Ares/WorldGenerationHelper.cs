@@ -101,14 +101,14 @@ namespace LansaLix.Ares
         }
         
         /// <summary>
-        /// Adds the stage's difficulty multiplier to the base difficulty for the stored challenge
-        /// rating; the two values are added, not multiplied.
+        /// Multiplies the base difficulty for the stored challenge rating by the stage's difficulty
+        /// multiplier.
         /// </summary>
         public static int CalculateStageDifficulty(StageProgressionDefinition stageProgressionDefinition, GlobalGameData globalGameData, WorldGenerationDB.IReadonly worldGenerationDbRo)
         {
             int challengeRating = worldGenerationDbRo.GetStageChallengeRating();
             ChallengeRatingStageDifficultyMap challengeRatingMap = globalGameData.GetChallengeRatingStageDifficultyMap();
-            return challengeRatingMap.StageDifficultyForChallengeRating(challengeRating) + 
+            return challengeRatingMap.StageDifficultyForChallengeRating(challengeRating) * 
                    GetStageTargetDifficultyMultiplier(stageProgressionDefinition);
         }
         
