@@ -360,6 +360,7 @@ namespace LansaLix.Ares
                     // Any timing other than OnNextTurnDirectAttack clears the remembered direct
                     // target, so a later direct attack must pick a new one.
                     unitCombatDB.SetDirectTargetEntityHandle(abilityOwnerEntHandle, EntityHandle.InvalidEntity);
+                    directTargetEntityHandle = EntityHandle.InvalidEntity;
                 }
 
                 foreach (var possibleTargetEntHandle in unitCombatDB.GetUnits())
