@@ -202,7 +202,7 @@ namespace LansaLix.Ares
                 // face the closest enemy instead, and movementTriggered stays false.
                 if (movePath.Count > 0)
                 {
-                    AIMoveHelper.MovePath(movingUnitEntHandle, movePath, worldEngine, worldState, assetLibrary, worldStateChanges, teamOverride);
+                    AIMoveHelper.MovePath(movingUnitEntHandle, movePath, worldEngine, worldState, assetLibrary, worldStateChanges, false, null, teamOverride);
                     movementTriggered = true;
                 }
                 else
