@@ -189,9 +189,12 @@ namespace LansaLix
 				setAssetReferenceSprite = FallbackSpriteIcon;
 			}
 
-			// The owner passed in is overwritten here: every load is owned by the Feedback screen.
-			ScreenName screenName = ScreenName.Feedback;
-			clientAssetOwnerId = new ScreenAssetOwnerId(screenName);
+			// A load without an owner of its own is owned by the Feedback screen.
+			if (!clientAssetOwnerId.IsValid)
+			{
+				ScreenName screenName = ScreenName.Feedback;
+				clientAssetOwnerId = new ScreenAssetOwnerId(screenName);
+			}
 
 			this.clientAssetOwnerId = clientAssetOwnerId;
 			this.assetReferenceSprite = setAssetReferenceSprite;

@@ -38,6 +38,8 @@ namespace LansaLix.Tests
                 WorldState.IReadonly worldState = appState.WorldClient.GetWorldStateRo();
                 Assert.True(worldState.GetCharacterClassDBRo().TryGetCharacterClassDataId(appState.Network.LocalEntityHandle, out string classId, false));
                 Assert.Equal(otherClass.Guid, classId);
+                // The pictures the screen showed were loaded for the player, their owner.
+                Assert.True(appState.ClientAssetDB.HasAnySprite(appState.Network.LocalEntityHandleInWorld));
 
                 // Kept in the save: the next start's character is of that class.
                 string characterId = appState.PlayerAccount.CurrentCharacterId;
