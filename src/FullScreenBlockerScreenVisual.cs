@@ -79,9 +79,8 @@ namespace LansaLix
 				if (ColorExtensions.Approximately(targetColor, invisibleColor))
 				{
 					blocker.gameObject.SetActive(false);
+					blockerType &= ~currentBlockerType;
 				}
-
-				blockerType &= ~currentBlockerType;
 			}
 		}
 
