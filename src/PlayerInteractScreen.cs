@@ -154,9 +154,8 @@ namespace LansaLix
             bool wasQueued,
             PlayerInteractScreen.Components comps)
         {
-            // Two layer removals are queued against the one layer added on open.
+            // One layer removal is queued against the one layer added on open.
             comps.events.AddEvent(EventScreenClose.Create(GetScreenName()));
-            comps.events.AddEvent(EventGamepadUILayerRemoved.Create());
             comps.events.AddEvent(EventGamepadUILayerRemoved.Create());
         }
     }
