@@ -90,12 +90,12 @@ namespace LansaLix
             tweenableCanvas.gameObject.SetActive(true);
             
             videoPlayerHelper.Initialize(videoPlayer, tweenableCanvas, outroVideo);
+            SetSelectedEntry(null);
             foreach(RadialMenuEntry entry in radialMenuEntries)
             {
                 entry.selected = false;
                 entry.useAltLocString = false;
             }
-            SetSelectedEntry(null);
         }
 
         void InternalSetButtonState(RadialMenuEntry entry, bool enabled)
