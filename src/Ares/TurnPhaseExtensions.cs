@@ -12,7 +12,7 @@ namespace LansaLix.Ares {
         }
         
         /// <summary>
-        /// Active means past INVALID and not yet FINAL.
+        /// Active means past INITIAL and not yet FINAL.
         /// </summary>
         public static bool IsCombatActive(this TurnPhase turnPhase) {
             return turnPhase.HasCombatStarted() && !turnPhase.IsCombatFinished();
