@@ -115,8 +115,8 @@ namespace LansaLix
 		}
 
 		/// <summary>
-		/// Meshes are rebuilt only when a radius actually changes. The center mask is pushed only
-		/// on that same path, so a new center with unchanged radii is not applied.
+		/// Meshes are rebuilt only when a radius actually changes. The center mask is pushed on
+		/// every call, so a new center with unchanged radii is applied too.
 		/// </summary>
 		public void UpdateVisuals(bool isActive, int manaCost, float distancePerUnit, FixVec2 setCombatCenter, float deadZone)
 		{
@@ -136,21 +136,21 @@ namespace LansaLix
 					innerRadius = inner;
 					outerRadius = outer;
 					UpdateRadius();
+				}
 
-					if (RendererMaterial.Material != null)
-					{
-						RendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
-					}
+				if (RendererMaterial.Material != null)
+				{
+					RendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
+				}
 
-					if (InnerRingRendererMaterial.Material != null)
-					{
-						InnerRingRendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
-					}
+				if (InnerRingRendererMaterial.Material != null)
+				{
+					InnerRingRendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
+				}
 
-					if (OuterRingRendererMaterial.Material != null)
-					{
-						OuterRingRendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
-					}
+				if (OuterRingRendererMaterial.Material != null)
+				{
+					OuterRingRendererMaterial.Material.SetVector(centerMaskId, setCombatCenter.FixVec2ToVector3());
 				}
 			}
 		}
