@@ -41,7 +41,7 @@ namespace LansaLix.Ares
 		/// <param name="setEntityHandle">entity handle of the unit we're creating the space for</param>
 		/// <param name="setDataGuid">occupied space data guid that we're using for description / debugging</param>
 		/// <param name="setOrigin">origin of the occupied space (this is usually the unit position)</param>
-		/// <param name="setTarget">for Rectangle's, this is the target position, for Cone's, this is ignored, for Circle's, this is optional</param>
+		/// <param name="setTarget">for Rectangle's, this is the target position, for Cone's, this is the position the cone faces, for Circle's, this is optional</param>
 		/// <param name="setWidthOrRadius">occupied space width for Rectangle's, occupied space length for Cone's, occupied space radius for Circle's</param>
 		/// <param name="setConeAngle">optional cone angle for Cone's</param>
 		public UnitOccupiedSpace(OccupiedSpaceType setOccupiedSpaceType, EntityHandle setEntityHandle, string setDataGuid, FixVec2 setOrigin, FixVec2 setTarget, Fix setWidthOrRadius, Fix? setConeAngle = default)
@@ -68,7 +68,7 @@ namespace LansaLix.Ares
 					// The constructor's widthOrRadius argument becomes the cone's reach (length),
 					// and the angle moves into widthOrRadius. A missing angle becomes 0.
 					widthOrRadius = setConeAngle ?? (Fix) 0;
-					target = FixVec2.Zero;
+					target = setTarget;
 					length = setWidthOrRadius;
 					midPoint = FixVec2.Zero;
 					break;
