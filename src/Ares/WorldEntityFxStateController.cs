@@ -578,10 +578,8 @@ namespace LansaLix.Ares
             }
             IsVfxInitialized = false;
 
-            // vfxRequest is cleared before the Bound* getters below are read. Those getters then
-            // return only instances that were already cached.
-            vfxRequest = null;
-
+            // vfxRequest is cleared only after the Bound* getters below are read, so an instance
+            // that was never cached is still resolved from its handle and despawned.
             BoundIntroFxController?.Despawn(true);
             BoundIntroFxController = null;
 
@@ -590,6 +588,8 @@ namespace LansaLix.Ares
 
             BoundMotionFxController?.Despawn(true);
             BoundMotionFxController = null;
+
+            vfxRequest = null;
 
             // Listeners added through RegisterVfxSystemUpdateCallback are dropped here. They must
             // be registered again after the next init.
