@@ -82,8 +82,13 @@ namespace LansaLix.Ares {
         /// <summary>
         /// Sets up one projectile per target for Volley and Chained, but only one for Ricochet.
         /// Targets whose spawn fails are skipped, so there can be fewer projectiles than targets.
+        /// Nothing is spawned when the parent cast has no projectile trigger option.
         /// </summary>
         protected override void PrepareCustomProjectiles(VisualEffectsSystem.AbilityPlayedInfo abilityPlayed) {
+            if (parentFxAbilityCast.ProjectileTriggerOption == FxAbilityCast.FxProjectileTriggerOption.None) {
+                return;
+            }
+
             var spawnTimeDelay = 0.0f;
             switch (targetingStyle) {
                 case FxTargetingStyles.Volley:
