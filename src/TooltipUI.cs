@@ -539,9 +539,9 @@ namespace LansaLix
 				TooltipAreaHelper.AppendToList(helperAreas[1].Set(localPlayerUnitHandle, manualHelperTitle, manualHelperDescription), tooltipAreas);
 			}
 
-			// Set before ResizeTooltip, which clears the icon state at its start.
-			inputIconContainer.SetState(allowRightClickHelper ? InputIconContainerUI.State.Inspect : InputIconContainerUI.State.NONE);
 			ResizeTooltip(defaultPos, flippedPos, anchor, false);
+			// Set after ResizeTooltip, which clears the icon state at its start.
+			inputIconContainer.SetState(allowRightClickHelper ? InputIconContainerUI.State.Inspect : InputIconContainerUI.State.NONE);
 		}
 
 		// Use for anything status-mechanic such as stats or challenge mechanics w/ StatusEffectData + description
