@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using FixedPointy;
 using LansaLix;
 using LansaLix.Ares;
 using LansaLix.Ares.SharedSOs;
@@ -12,7 +13,9 @@ namespace LansaLix.Tests
     /// Damage and healing written to units through DamageHelper, the helper the combat world
     /// commands call: the shield absorbs first, HP stops at 0 and the unit is dead, the dead take
     /// no more hits or heals, a friendly unit out of combat keeps 1 HP, heals stop at max HP, and
-    /// the heal stats round as their comments state.
+    /// the heal stats round as their comments state. Beside them, the threat an enemy's cone
+    /// ability leaves, built by CombatEngineHelper.TryGetOccupiedSpaceForThreat as the AI's
+    /// movement scoring tests a unit's spot against it, faces where the enemy aims.
     /// </summary>
     // Not beside other simulation tests: the engine's pools and prediction flag are static.
     [Collection("EngineLoop")]
@@ -27,10 +30,13 @@ namespace LansaLix.Tests
         const string GlobalGameDataGuid = "00000000000000000000000000000001";
         const string PlayerRecordUpdatesGuid = "00000000000000000000000000000002";
         const string StrikeGuid = "00000000000000000000000000000003";
+        const string EnemyUnitGuid = "00000000000000000000000000000004";
+        const string ConeGuid = "00000000000000000000000000000005";
 
         /// <summary>
         /// The global data damage and healing read: the health orb tuning and the player record
-        /// update lists, both empty.
+        /// update lists, both empty. Beside them, an enemy unit and its cone ability: 60 degrees
+        /// wide, reaching 5.
         /// </summary>
         sealed class CombatAssetLibrary : AssetLibrary
         {
@@ -44,6 +50,14 @@ namespace LansaLix.Tests
                     "  healthOrbData: {}\n");
                 Add("PlayerRecordUpdates", "LansaLix.Ares.SharedSOs.GlobalPlayerRecordUpdateListData", PlayerRecordUpdatesGuid, "");
                 Add("Strike", "LansaLix.Ares.SharedSOs.ActionData", StrikeGuid, "");
+                Add("Enemy", "LansaLix.Ares.SharedSOs.UnitData", EnemyUnitGuid, "");
+                Add("Cone", "LansaLix.Ares.SharedSOs.AbilityData", ConeGuid,
+                    "  targetInfo:\n" +
+                    "    range:\n" +
+                    "      minRange: {fixedRaw: 0}\n" +
+                    "      maxRange: {fixedRaw: " + 5 * 65536 + "}\n" +
+                    "    rangeMode: " + (int)RangeMode.Cone + "\n" +
+                    "    width: {fixedRaw: " + 60 * 65536 + "}\n");
                 AssetLibraryServerDesktop.SetManifestClassTypes(manifest, "Assembly-CSharp");
             }
 
@@ -197,6 +211,28 @@ namespace LansaLix.Tests
             // A positive heal cut to nothing still heals 1.
             unitCombatDb.SetStat(ally, StatDataGuids.HealDecreasePercent, 100);
             Assert.Equal(1, DamageHelper.GetHeal(7, healer, ally, worldState));
+        }
+
+        [Fact]
+        public void ConeThreatFacesItsTargetNotTheWorldOrigin()
+        {
+            EntityHandle enemy = worldState.GetEntityDB().AddEntity(EntityType.Unit);
+            worldState.GetScriptableObjectDB().RegisterEntity(enemy);
+            worldState.GetScriptableObjectDB().SetGuid(enemy, EnemyUnitGuid);
+            Assert.True(assetLibrary.TryGetData(ConeGuid, out AbilityData cone, true));
+
+            // The enemy at (10, 0) aims its cone at (20, 0), away from the world origin.
+            Assert.True(CombatEngineHelper.TryGetOccupiedSpaceForThreat(enemy, cone, new FixVec2(10, 0), new FixVec2(20, 0),
+                out UnitOccupiedSpace threat, worldState, assetLibrary));
+
+            // A unit of radius 1 at (13, 0) stands inside the cone; one at (7, 0) stands behind it.
+            EntityHandle player = worldState.GetEntityDB().AddEntity(EntityType.Unit);
+            var inFront = new UnitOccupiedSpace(player, new FixVec2(13, 0), Fix.One, null);
+            var behind = new UnitOccupiedSpace(player, new FixVec2(7, 0), Fix.One, null);
+            Assert.True(inFront.UnitSpaceIntersectsOtherUnitSpace(threat, out _));
+            Assert.True(threat.UnitSpaceIntersectsOtherUnitSpace(inFront, out _));
+            Assert.False(behind.UnitSpaceIntersectsOtherUnitSpace(threat, out _));
+            Assert.False(threat.UnitSpaceIntersectsOtherUnitSpace(behind, out _));
         }
     }
 }
